@@ -1,0 +1,39 @@
+/*
+ * Pulls the ObjectQuery behind a query by reading private fields through reflection. A LinqKit
+ * ExpandableQuery is unwrapped first, so the field walk starts from the query it wraps.
+ */
+using System.Linq;
+using System.Reflection;
+using System.Data.Entity.Core.Objects;
+
+namespace iSiMAN5.Data
+{
+    public static class Extensions
+    {
+        public static ObjectQuery<T> GetObjectQueryFromQueryable<T>(this IQueryable<T> query)
+        {
+            //This is complicated because the internals of DbQuery are Private
+            //  if EF had left both private members internal, it would have been easier to hookup. Oh well!
+            if (query is LinqKit.ExpandableQuery<T>)
+            {
+                // The wrapped query is read from the private _inner field and replaces query.
+                query = (query.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.Name.Equals("_inner")).FirstOrDefault().GetValue(query) as IQueryable<T>);
+            }
+            // There are two hops: _internalQuery on the query, then _objectQuery on that object.
+            // If a field is missing, FirstOrDefault returns null and GetValue throws
+            // NullReferenceException. A value of another type makes the as cast return null.
+            var internalQuery = query.GetType()
+                .GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Where(f => f.Name.Equals("_internalQuery"))
+                .FirstOrDefault()
+                .GetValue(query);
+            return internalQuery.GetType()
+                .GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Where(f => f.Name.Equals("_objectQuery"))
+                .FirstOrDefault()
+                .GetValue(internalQuery) as ObjectQuery<T>;
+        }
+    }
+
+    
+}

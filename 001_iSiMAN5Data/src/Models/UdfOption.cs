@@ -1,0 +1,35 @@
+/*
+ * One selectable value of a user-defined field, stored in D_UdfOption and tied to its settings by
+ * UdfSettingsGuid.
+ */
+using iSiMAN5.Data.Models.Base;
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace iSiMAN5.Data.Models
+{
+    [Table("D_UdfOption")]
+    public class UdfOption : TrackedEntity
+    {
+        [Required]
+        public Guid UdfSettingsGuid { get; set; }
+
+        [Required]
+        public string Value { get; set; }
+        public virtual UdfSettings UdfSettings { get; set; }
+
+        public int? BrinonorId { get; set; }
+
+        public UdfOption Clone()
+        {
+            // Only Value and RecordState are copied; BrinonorId and UdfSettingsGuid stay unset, and
+            // the settings clones fill in the key.
+            return new UdfOption
+            {
+                Value =  Value,
+                RecordState = RecordState,
+            };
+        }
+    }
+}

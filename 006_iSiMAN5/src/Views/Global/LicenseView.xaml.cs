@@ -1,0 +1,19 @@
+/*
+ * LicenseView code-behind; the constructor only loads the XAML and adds no behaviour.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace iSiMAN5.Views.Global
+{
+    /// <summary>
+    /// Interaction logic for LicenseView.xaml
+    /// </summary>
+    public partial class LicenseView : UserControl
+    {
+        public LicenseView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+/*
+ * SettingsView code-behind; the class holds no fields or handlers, and its constructor only builds
+ * the control from XAML.
+ */
+using iSiMAN5.Services.Interface.File;
+using iSiMAN5.Services.Interface.Settings;
+using iSiMAN5.ViewModels.Global;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace iSiMAN5.Views.Global
+{
+    /// <summary>
+    /// Interaction logic for SettingsView.xaml
+    /// </summary>
+    public partial class SettingsView : UserControl
+    {
+        public SettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,42 @@
+/*
+ * Shows a Syncfusion grid of works to pick from, with Ok and Close buttons. The constructor
+ * replaces some of the grid's filter-row renderers.
+ */
+using iSiMAN5.Configuration;
+using iSiMAN5.Data;
+using MahApps.Metro.Controls.Dialogs;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using static iSiMAN5.App.Core;
+using static iSiMAN5.App.Localization.LocalizationHelper;
+using static iSiMAN5.App.PopUps.InvalidFormattingDisplayer;
+using static iSiMAN5.App.Settings;
+using static iSiMAN5.Data.ObjectExtensions;
+using static iSiMAN5.Data.SerializationHelper;
+using static iSiMAN5.Data.WorkOrder;
+using static LanguageResources.LanguageResources;
+using iSiMAN5.App.Controls.Syncfusion;
+using Syncfusion.UI.Xaml.Grid.Cells;
+using Syncfusion.UI.Xaml.Grid;
+using iSiMAN5.Services;
+
+namespace iSiMAN5.Views.Global.WorkOrders
+{
+    public partial class WorkChooserView : UserControl
+    {
+        public WorkChooserView()
+        {
+            InitializeComponent();
+
+            // Adds a "MultiSelectExcept" renderer that takes "111" as its all-items identifier and
+            // shows the localized CheckAllExceptTechnical text.
+            WorkGrid.FilterRowCellRenderers.Add("MultiSelectExcept", new GridFilterRowMultiSelectExceptRenderer(allItemsIdentificator: "111", checkAllExceptText: GetLocalized(nameof(CheckAllExceptTechnical))));
+            // Removing the existing entry first lets the sorted renderer take over the same key,
+            // so filter cells using MultiSelectComboBox get it instead.
+            WorkGrid.FilterRowCellRenderers.Remove("MultiSelectComboBox");
+            WorkGrid.FilterRowCellRenderers.Add("MultiSelectComboBox", new GridFilterRowMultiSelectSortedRenderer());
+        }
+
+    }
+}

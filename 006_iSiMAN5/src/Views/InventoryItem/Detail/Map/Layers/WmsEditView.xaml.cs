@@ -1,0 +1,20 @@
+/*
+ * WmsEditView code-behind; it keeps no state, and its constructor only builds the control from
+ * XAML.
+ */
+using iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers;
+using System.Windows.Controls;
+
+namespace iSiMAN5.Views.InventoryItem.Detail.Map.Layers
+{
+    /// <summary>
+    /// Interaction logic for WmsEditView.xaml
+    /// </summary>
+    public partial class WmsEditView : UserControl
+    {
+        public WmsEditView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Data;
+using Calvobex.GoogleMap.GeoData;
+
+/// <summary>
+/// Represents a place request using a bounds to limit the search.
+/// </summary>
+internal class BoundsPlaceRequest : PlaceRequestBase
+{
+    /// <summary>
+    /// The bounds to limit the scope of the search.
+    /// </summary>
+    private LatLngBounds m_Bounds;
+
+    /// <summary>
+    /// Gets the bounds to limit the scope of the search.
+    /// </summary>
+    public LatLngBounds Bounds
+    {
+        get { return m_Bounds; }
+        set { m_Bounds = value; }
+    }
+
+    public override void Validate()
+    {
+        base.Validate();
+
+        if (Bounds == null)
+        {
+            throw new NoNullAllowedException("Bounds must be not null");
+        }
+    }
+}

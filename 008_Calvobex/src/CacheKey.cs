@@ -1,0 +1,62 @@
+using System;
+
+internal abstract class CacheKey : SerializableMessage
+{
+    internal EntryKind Kind { get; private set; }
+
+    internal byte Region { get; set; }
+
+    internal short Zone { get; set; }
+
+    internal string Locale { get; set; }
+
+    internal string Tag { get; set; }
+
+    internal DateTime Created { get; set; }
+
+    internal DateTime Expires { get; set; }
+
+    internal int Version { get; set; }
+
+    protected CacheKey(EntryKind kind)
+    {
+        this.Kind = kind;
+
+        Version = -1;
+    }
+
+    public override bool Equals(object obj)
+    {
+        if (obj is CacheKey key)
+        {
+            if (Kind != key.Kind ||
+                Region != key.Region ||
+                Zone != key.Zone ||
+                Locale != key.Locale ||
+                Tag != key.Tag ||
+                Created != key.Created ||
+                Expires != key.Expires ||
+                Version != key.Version)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        return false;
+    }
+
+    public override int GetHashCode()
+    {
+        return
+            Kind.GetHashCode() ^
+            Region.GetHashCode() ^
+            Zone.GetHashCode() ^
+            Locale.GetHashCode() ^
+            Tag.GetHashCode() ^
+            Created.GetHashCode() ^
+            Expires.GetHashCode() ^
+            Version.GetHashCode();
+    }
+}

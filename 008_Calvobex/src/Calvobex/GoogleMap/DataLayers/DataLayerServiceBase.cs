@@ -1,0 +1,84 @@
+namespace Calvobex.GoogleMap.DataLayers
+{
+	/// <summary>
+	/// Base class of DataLayerService.
+	/// </summary>
+	public abstract class DataLayerServiceBase
+	{
+		private readonly BridgeSettings _MapView;
+
+		bool _TrafficLayerEnable = false;
+
+		/// <summary>
+		/// Is Traffic Layer enable?
+		/// </summary>
+		public bool TrafficLayerEnable
+		{
+			get
+			{
+				if(_MapView.Client.ListenBrowserEvents)
+					_TrafficLayerEnable = _MapView.GetToggle18();
+
+				return _TrafficLayerEnable;
+			}
+			set
+			{
+				_TrafficLayerEnable = value;
+
+				if(_MapView.Client.ListenBrowserEvents)
+					_MapView.SetToggle18(_TrafficLayerEnable);
+			}
+		}
+
+		bool _TransitLayerEnable = false;
+
+		/// <summary>
+		/// Is Transit Layer enable?
+		/// </summary>
+		public bool TransitLayerEnable
+		{
+			get
+			{
+				if(_MapView.Client.ListenBrowserEvents)
+					_TransitLayerEnable = _MapView.GetToggle19();
+
+				return _TransitLayerEnable;
+			}
+			set
+			{
+				_TransitLayerEnable = value;
+
+				if(_MapView.Client.ListenBrowserEvents)
+					_MapView.SetToggle19(_TransitLayerEnable);
+			}
+		}
+
+		bool _BicyclingLayerEnable = false;
+
+		/// <summary>
+		/// Is Bicycling Layer enable?
+		/// </summary>
+		public bool BicyclingLayerEnable
+		{
+			get
+			{
+				if(_MapView.Client.ListenBrowserEvents)
+					_BicyclingLayerEnable = _MapView.GetToggle20();
+
+				return _BicyclingLayerEnable;
+			}
+			set
+			{
+				_BicyclingLayerEnable = value;
+
+				if(_MapView.Client.ListenBrowserEvents)
+					_MapView.SetToggle20(value);
+			}
+		}
+
+		internal DataLayerServiceBase(BridgeSettings mapView, DataLayer dataLayer)
+		{
+			_MapView = mapView;
+		}
+	}
+}

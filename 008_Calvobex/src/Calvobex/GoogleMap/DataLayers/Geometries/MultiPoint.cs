@@ -1,0 +1,85 @@
+using Calvobex.GoogleMap.DataLayers.WindowsForms;
+using Calvobex.GoogleMap.GeoData;
+using Calvobex.GoogleMap.GeoData.Extensions;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Calvobex.GoogleMap.DataLayers.Geometries
+{
+    public partial class MultiPoint : Geometry
+    {
+        private List<Point> points;
+
+        internal List<Point> Points
+        {
+            get
+            {
+                return this.points;
+            }
+            private set
+            {
+                this.points= value;
+            }
+        }
+
+        #region Constructors
+        public MultiPoint(List<Point> points)
+                        : base(EGeometryType.MultiPoint)
+        {
+            List<Point> items = points;
+            if (points == null)
+                items = new List<Point>();
+            Points = items;
+        }
+        #endregion Constructors
+
+        #region Public Methods
+
+        public List<Point> GetPoints()
+        {
+            return this.Points;
+        }
+
+        public MultiPoint CopyTo()
+        {
+            return new MultiPoint(GeometryListExtensions.DeepCopy(this.Points));
+        }
+
+        public override void Clear()
+        {
+            using (var enumerator = this.Points.GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                {
+                    Point point = enumerator.Current;
+                    point.Clear();
+                }
+            }
+            this.Points.Clear();
+        }
+
+        public override Geometry CopyToGeometry()
+        {
+            return CopyTo();
+        }
+
+        public override bool Equals(object obj)
+        {
+            MultiPoint other = obj as MultiPoint;
+
+            if (other == null) return false;
+            if (!base.Equals(obj)) return false;
+            
+            return this.Points.SequenceEqual(other.Points);
+        }
+
+        public override int GetHashCode()
+        {
+            return (base.GetHashCode() ^ this.Points.GetHashCode());
+        }
+
+        #endregion Public Methods
+    }
+}

@@ -1,0 +1,95 @@
+using Point = System.Windows.Point;
+#region Namespaces
+
+using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
+#endregion
+
+namespace Calvobex.GoogleMap.DataLayers.Wpf
+{
+	/// <summary>
+	/// Represents the class for the arguments for the DataFeatureOver, DataFeatureOut, and DataFeatureOn events of the DataLayerService.
+	/// </summary>
+	public class DataFeatureMouseRoutedEventArgs : System.Windows.RoutedEventArgs
+	{
+		private DataFeature _DataFeature;
+
+		/// <summary>
+		/// Get or Set the DataFeature. 
+		/// </summary>
+		public DataFeature DataFeature
+		{
+			get
+			{
+				return _DataFeature;
+			}
+
+			set
+			{
+				_DataFeature = value;
+			}
+		}
+
+		private int _DataFeatureIndex;
+
+		/// <summary>
+		/// Get or Set the DataFeatureIndex.
+		/// </summary>
+		public int DataFeatureIndex
+		{
+			get
+			{
+				return _DataFeatureIndex;
+			}
+
+			set
+			{
+				_DataFeatureIndex = value;
+			}
+		}
+
+		private Point _Position;
+
+		/// <summary>
+		/// Get or Set the Pixel X/Y Position on the screen.
+		/// </summary>
+		public Point Position
+		{
+			get
+			{
+				return _Position;
+			}
+
+			set
+			{
+				_Position = value;
+			}
+		}
+
+		private GeoData.LatLng _Location;
+
+		/// <summary>
+		/// Get or Set the current Geographical Location.
+		/// </summary>
+		public GeoData.LatLng Location
+		{
+			get
+			{
+				return _Location;
+			}
+
+			set
+			{
+				_Location = value;
+			}
+		}
+
+		public DataFeatureMouseRoutedEventArgs(DataFeature dataFeature, int dataFeatureIndex, Point position, GeoData.LatLng location, System.Windows.RoutedEvent rEvt)
+			: base(rEvt)
+		{
+			this.DataFeature = dataFeature;
+			this.DataFeatureIndex = dataFeatureIndex;
+			this.Position = position;
+			this.Location = location;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace Calvobex.GoogleMap.DisplaySettings
+{
+    /// <summary>
+    /// The mode of display.
+    /// </summary>
+    public enum DisplayModeOption
+    {
+        /// <summary>
+        /// Filtering states for the features.
+        /// </summary>
+        Normal,
+
+        /// <summary>
+        /// Highlight state for the features.
+        /// </summary>
+        Highlight
+    }
+}

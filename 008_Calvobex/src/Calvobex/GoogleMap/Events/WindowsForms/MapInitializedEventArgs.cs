@@ -1,0 +1,32 @@
+using System;
+
+namespace Calvobex.GoogleMap.Events.WindowsForms
+{
+	public class MapInitializedEventArgs : EventArgs
+	{
+		public Calvobex.GoogleMap.GeoData.LatLng MapCenter
+		{
+			get;
+			set;
+		}
+
+		public int MapZoom
+		{
+			get;
+			set;
+		}
+
+		public Calvobex.GoogleMap.GeoData.LatLngBounds MapBounds
+		{
+			get;
+			set;
+		}
+
+		public MapInitializedEventArgs(Calvobex.GoogleMap.GeoData.LatLng mapCenter, int mapZoom, Calvobex.GoogleMap.GeoData.LatLngBounds mapBounds)
+		{
+			MapCenter = mapCenter;
+			MapZoom = mapZoom;
+			MapBounds = mapBounds;
+		}
+	}
+}

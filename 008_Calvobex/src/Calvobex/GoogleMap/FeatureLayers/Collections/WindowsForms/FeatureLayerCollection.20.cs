@@ -1,0 +1,138 @@
+/*
+ * Exposes five events for clustered icon pins: a click, mouse-over and mouse-leave on a whole
+ * cluster, and a mouse-over and mouse-leave on a single pin. Each event keeps its subscribers in
+ * its own delegate field. Its add and remove accessors replace that field with an atomic
+ * compare-and-swap retry loop instead of taking a lock, so handlers can be attached and detached
+ * from several threads at once without losing an update. The accessors only change subscriber
+ * lists and never invoke a handler.
+ */
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+
+using System;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+    public sealed partial class FeatureLayerCollection : LayerCollection {
+        /// <summary>
+        /// ClusterableIconPin Events
+        /// </summary>
+        public event EventHandler<FeatureClusterMouseClickEventArgs> ClusterableIconPinClusterMouseClick {
+            add {
+                // Snapshot of the current subscribers; the loop keeps refreshing it until no other
+                // thread has changed the field between the read and the swap.
+                EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterMouseClickHandler4;
+                EventHandler<FeatureClusterMouseClickEventArgs> temp;
+                do {
+                    temp = handler;
+                    // CompareExchange stores the combined delegate only if the field still equals
+                    // temp, and it returns what the field held. For example, this thread reads A
+                    // and builds A+B, but another thread has meanwhile stored A+C. The exchange
+                    // returns A+C, writes nothing, and the next pass builds A+C+B. Adding the same
+                    // handler twice subscribes it twice, and adding null leaves the list
+                    // unchanged.
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(temp, value), temp);
+                } while (handler != temp);
+            }
+            remove {
+                EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterMouseClickHandler4;
+                EventHandler<FeatureClusterMouseClickEventArgs> temp;
+                do {
+                    temp = handler;
+                    // Delegate.Remove drops the last occurrence of value, so a twice-added handler
+                    // needs two removals. If value is null or not subscribed, the result equals
+                    // temp and the field is rewritten unchanged. Removing the only handler leaves
+                    // the field null.
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(temp, value), temp);
+                } while (handler != temp);
+            }
+        }
+        /// <summary>
+        /// Uses the same swap loop on clusterMouseOverHandler3. Its argument type is shared with
+        /// the cluster mouse-leave event but not with the click event.
+        /// </summary>
+        public event EventHandler<FeatureClusterMouseEventArgs> ClusterableIconPinClusterMouseOver {
+            add {
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseOverHandler3;
+                EventHandler<FeatureClusterMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(temp, value), temp);
+                } while (handler != temp);
+            }
+            remove {
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseOverHandler3;
+                EventHandler<FeatureClusterMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(temp, value), temp);
+                } while (handler != temp);
+            }
+        }
+        /// <summary>
+        /// Uses the same swap loop on clusterMouseLeaveHandler2, with the cluster mouse argument
+        /// type.
+        /// </summary>
+        public event EventHandler<FeatureClusterMouseEventArgs> ClusterableIconPinClusterMouseLeave {
+            add {
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseLeaveHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(temp, value), temp);
+                } while (handler != temp);
+            }
+            remove {
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseLeaveHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(temp, value), temp);
+                } while (handler != temp);
+            }
+        }
+        /// <summary>
+        /// This is the per-pin mouse-over event, using FeatureMouseEventArgs instead of a cluster
+        /// argument type. Its subscribers live in featureMouseHandler23.
+        /// </summary>
+        public event EventHandler<FeatureMouseEventArgs> ClusterableIconPinMouseOver {
+            add {
+                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler23;
+                EventHandler<FeatureMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(temp, value), temp);
+                } while (handler != temp);
+            }
+            remove {
+                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler23;
+                EventHandler<FeatureMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(temp, value), temp);
+                } while (handler != temp);
+            }
+        }
+        /// <summary>
+        /// This is the per-pin mouse-leave event, kept in featureMouseHandler24. It must stay a
+        /// separate field from the mouse-over one so the two subscriber lists never mix.
+        /// </summary>
+        public event EventHandler<FeatureMouseEventArgs> ClusterableIconPinMouseLeave {
+            add {
+                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler24;
+                EventHandler<FeatureMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(temp, value), temp);
+                } while (handler != temp);
+            }
+            remove {
+                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler24;
+                EventHandler<FeatureMouseEventArgs> temp;
+                do {
+                    temp = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(temp, value), temp);
+                } while (handler != temp);
+            }
+        }
+    }
+}

@@ -1,0 +1,188 @@
+/*
+ * Exposes five events for clustered pins: cluster mouse click, cluster mouse leave, cluster mouse
+ * over, single-pin mouse over, and clustering end. Each event has explicit add and remove
+ * accessors that keep its subscribers in a backing delegate field. Every accessor runs the same
+ * lock-free loop: it reads the field, builds a new combined or reduced delegate, and publishes it
+ * with Interlocked.CompareExchange. It retries whenever another thread changed the field in
+ * between. Because delegates are immutable, a reader of the field always sees a complete old or
+ * new invocation list.
+ */
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+using System;
+using System.Threading;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+	public sealed partial class FeatureLayerCollection : LayerCollection
+	{
+		public event EventHandler<FeatureClusterMouseClickEventArgs> ClusterablePin3ClusterMouseClick
+		{
+			add
+			{
+				// This is a snapshot of the field. Each later pass of the loop starts from the
+				// value the last CompareExchange actually found.
+				EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler6;
+				EventHandler<FeatureClusterMouseClickEventArgs> previous;
+				do
+				{
+					previous = current;
+					// Delegate.Combine returns value itself when previous is null and appends
+					// otherwise, so subscribing the same handler twice makes it run twice.
+					EventHandler<FeatureClusterMouseClickEventArgs> combined = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(previous, value);
+					// CompareExchange stores combined only if the field still holds previous, and
+					// it returns what the field held. Example: one thread reads A and builds A+B
+					// while another publishes A+C. The exchange returns A+C, which differs from
+					// previous, so the loop reruns and yields A+C+B.
+					current = Interlocked.CompareExchange(ref clusterMouseClickHandler6, combined, previous);
+				}
+				while (current != previous);
+			}
+			remove
+			{
+				EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler6;
+				EventHandler<FeatureClusterMouseClickEventArgs> previous;
+				do
+				{
+					previous = current;
+					// Delegate.Remove drops only the last occurrence of value. A handler that was
+					// never added leaves previous unchanged, and removing the sole handler yields
+					// null.
+					EventHandler<FeatureClusterMouseClickEventArgs> reduced = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(previous, value);
+					// As in add, a lost race reruns the removal against the newer list, so no
+					// concurrent subscription is overwritten.
+					current = Interlocked.CompareExchange(ref clusterMouseClickHandler6, reduced, previous);
+				}
+				while (current != previous);
+			}
+		}
+
+		/// <summary>
+		/// This uses the same loop, with subscribers kept in clusterMouseLeaveHandler4.
+		/// </summary>
+		public event EventHandler<FeatureClusterMouseEventArgs> ClusterablePin3ClusterMouseLeave
+		{
+			add
+			{
+				EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseLeaveHandler4;
+				EventHandler<FeatureClusterMouseEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureClusterMouseEventArgs> combined = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange(ref clusterMouseLeaveHandler4, combined, previous);
+				}
+				while (current != previous);
+			}
+			remove
+			{
+				EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseLeaveHandler4;
+				EventHandler<FeatureClusterMouseEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureClusterMouseEventArgs> reduced = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange(ref clusterMouseLeaveHandler4, reduced, previous);
+				}
+				while (current != previous);
+			}
+		}
+
+		/// <summary>
+		/// Handlers added to this event live only in the field clusterMouseDown, so renaming that
+		/// field or sharing it with another event changes who receives it.
+		/// </summary>
+		public event EventHandler<FeatureClusterMouseEventArgs> ClusterablePin3ClusterMouseOver
+		{
+			add
+			{
+				EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseDown;
+				EventHandler<FeatureClusterMouseEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureClusterMouseEventArgs> combined = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange(ref clusterMouseDown, combined, previous);
+				}
+				while (current != previous);
+			}
+			remove
+			{
+				EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseDown;
+				EventHandler<FeatureClusterMouseEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureClusterMouseEventArgs> reduced = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange(ref clusterMouseDown, reduced, previous);
+				}
+				while (current != previous);
+			}
+		}
+
+		/// <summary>
+		/// This event carries FeatureMouseEventArgs for a single pin rather than a cluster argument
+		/// type. Its subscribers are kept in featureMouseHandler39.
+		/// </summary>
+		public event EventHandler<FeatureMouseEventArgs> ClusterablePin3MouseOver
+		{
+			add
+			{
+				EventHandler<FeatureMouseEventArgs> current = featureMouseHandler39;
+				EventHandler<FeatureMouseEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange(ref featureMouseHandler39, combined, previous);
+				}
+				while (current != previous);
+			}
+			remove
+			{
+				EventHandler<FeatureMouseEventArgs> current = featureMouseHandler39;
+				EventHandler<FeatureMouseEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange(ref featureMouseHandler39, reduced, previous);
+				}
+				while (current != previous);
+			}
+		}
+
+		/// <summary>
+		/// Subscribers to the clustering-end notification are kept in clusteringEndHandler4, under
+		/// the same retry rules.
+		/// </summary>
+		public event EventHandler<FeatureClusteringEventArgs> ClusterablePin3ClusteringEnd
+		{
+			add
+			{
+				EventHandler<FeatureClusteringEventArgs> current = clusteringEndHandler4;
+				EventHandler<FeatureClusteringEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureClusteringEventArgs> combined = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange(ref clusteringEndHandler4, combined, previous);
+				}
+				while (current != previous);
+			}
+			// Unsubscribing while another thread subscribes is safe to repeat, because each pass
+			// recomputes the removal from the latest list.
+			remove
+			{
+				EventHandler<FeatureClusteringEventArgs> current = clusteringEndHandler4;
+				EventHandler<FeatureClusteringEventArgs> previous;
+				do
+				{
+					previous = current;
+					EventHandler<FeatureClusteringEventArgs> reduced = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange(ref clusteringEndHandler4, reduced, previous);
+				}
+				while (current != previous);
+			}
+		}
+	}
+}

@@ -1,0 +1,218 @@
+/*
+ * Exposes five pointer events for map pins (drag end, hover, leave, click and double-click), each
+ * backed by its own delegate field in the partial class that holds the combined handler list.
+ * Every add and remove accessor updates its field with the same lock-free retry loop. It takes a
+ * snapshot, builds a new delegate from it, and publishes that delegate with
+ * Interlocked.CompareExchange only if the field still holds the snapshot. Because delegates are
+ * immutable, anyone reading the field gets either the old list or the new one, never a half-built
+ * one. No lock is taken, so accessors never wait on each other; they can only retry.
+ */
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+    using System;
+
+    public sealed partial class FeatureLayerCollection : LayerCollection
+    {
+        /// <summary>
+        /// Subscribers to this event are stored in dragEndHandler4, and both accessors below change
+        /// only that field.
+        /// </summary>
+        public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> ClusterablePin3DragEnd
+        {
+            // Suppose A is already subscribed and one thread adds B while another adds C. One
+            // CompareExchange fails, and that thread loops again with the newer list. The field
+            // ends as A+B+C or A+C+B, and no handler is lost.
+            add
+            {
+                // Holds the candidate delegate built on each pass; its initial null is never
+                // published.
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventarguments = null;
+                // The first snapshot of the field. After a failed exchange it is replaced by the
+                // value CompareExchange found there, so the retry starts from the latest list
+                // without another read.
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventhandler = this.dragEndHandler4;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> obvalue;
+                do
+                {
+                    // obvalue is the value the exchange expects to find, and the new delegate is
+                    // computed from it, so the write is valid only if nothing changed the field in
+                    // between.
+                    obvalue = eventhandler;
+                    // Delegate.Combine returns a new delegate and leaves obvalue untouched. With
+                    // an empty field the result is value itself, and a null value returns obvalue
+                    // unchanged. Adding the same handler twice puts it in the list twice, so it
+                    // runs twice per event.
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Combine(obvalue, value);
+                    // Writes eventarguments only if the field still equals obvalue, and returns
+                    // what the field held before the call. The loop condition casts to object so
+                    // that it compares references, just as CompareExchange does. The delegate ==
+                    // operator compares invocation lists by content, so it could end the loop
+                    // after a failed exchange if another thread had stored an equal but different
+                    // list.
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+            // Unsubscribing uses the same loop with Delegate.Remove, so a concurrent add or remove
+            // on this event is never overwritten.
+            remove
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventhandler = this.dragEndHandler4;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    // Delegate.Remove drops the last occurrence of value, so a handler added twice
+                    // must be removed twice. Removing a handler that is not subscribed returns
+                    // obvalue itself. Removing the only handler gives null, which leaves the event
+                    // with no subscribers.
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(obvalue, value);
+                    // When the handler was absent, this exchange writes back the same reference,
+                    // succeeds at once and ends the loop.
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+        }
+
+        /// <summary>
+        /// Hover handlers are kept in featureMouseHandler41, and these accessors repeat the
+        /// drag-end pattern for this field and argument type.
+        /// </summary>
+        public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> Pin4MouseOver
+        {
+            add
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler41;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+            remove
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler41;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+        }
+
+        /// <summary>
+        /// Leave handlers use featureMouseHandler42, a different field from the hover one.
+        /// Subscribing to one of these two events therefore never affects the other, even though
+        /// both carry FeatureMouseEventArgs.
+        /// </summary>
+        public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> Pin4MouseLeave
+        {
+            add
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler42;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+            remove
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler42;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+        }
+
+        /// <summary>
+        /// Click handlers are held in featureMouseClickHandler21 and receive
+        /// FeatureMouseClickEventArgs, using the same retry loop as above.
+        /// </summary>
+        public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> Pin4MouseClick
+        {
+            add
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventhandler = this.featureMouseClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Combine(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+            remove
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventhandler = this.featureMouseClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Remove(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+        }
+
+        /// <summary>
+        /// Double-click handlers use featureMouseDoubleClickHandler21, separate from the click
+        /// field, so a client may subscribe to either event alone.
+        /// </summary>
+        public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> Pin4MouseDoubleClick
+        {
+            add
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventhandler = this.featureMouseDoubleClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+            // As in every remove accessor here, a null value leaves the list as it is, and removal
+            // does not throw when the handler is missing.
+            remove
+            {
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventhandler = this.featureMouseDoubleClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> obvalue;
+                do
+                {
+                    obvalue = eventhandler;
+                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(obvalue, value);
+                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, eventarguments, obvalue);
+                }
+                while ((object)eventhandler != (object)obvalue);
+            }
+        }
+    }
+}

@@ -1,0 +1,197 @@
+/*
+ * Turns screen and map coordinates from the map into one mouse-over or double-click event, picked
+ * by feature layer type, and looks up layers by id in a dictionary created empty by the
+ * constructor. AddTypedLayerItem and AddTypedLayerShape share the same steps: build a LatLng and a
+ * truncated Point, then switch on the layer type and raise the matching handler field with path,
+ * pointType, point and latLng. Each call raises at most one event, and none when no case matches
+ * or no subscriber is attached. The drag event keeps its own subscriber list in
+ * featureDragHandler66, updated without locks.
+ */
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+using Calvobex.Constants;
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+using Calvobex.GoogleMap.Features;
+using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
+using Calvobex.GoogleMap.GeoData;
+using Newtonsoft.Json.Linq;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
+    public sealed partial class FeatureLayerCollection : LayerCollection {
+        /// <summary>
+        /// Custom accessors make subscribing safe across threads without a lock: each loop reads
+        /// the field, builds a new delegate, and publishes it only if the field still holds the
+        /// value it started from.
+        /// </summary>
+        public event EventHandler<FeatureDragEventArgs> ClusterablePin4DragEnd {
+            add {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler66, previous;
+                do {
+                    previous = current;
+                    // Delegates are immutable, so Combine builds a new chain; with no subscribers
+                    // yet, previous is null and Combine returns value itself.
+                    EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
+                    // CompareExchange returns the field's value before the swap; if another thread
+                    // changed it meanwhile, that value differs from previous, the swap is skipped,
+                    // and the loop retries with the newer chain.
+                    current = Interlocked.CompareExchange(ref featureDragHandler66, combined, previous);
+                } while (current != previous);
+            }
+            // Same retry loop as add, so a concurrent add or remove is never lost.
+            remove {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler66, previous;
+                do {
+                    previous = current;
+                    // Remove drops the last matching occurrence; if value was never added it
+                    // returns previous unchanged, and removing the only handler yields null.
+                    EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange(ref featureDragHandler66, reduced, previous);
+                } while (current != previous);
+            }
+        }
+        /// <summary>
+        /// The base receives the bridge; the dictionary starts empty, and its default comparer
+        /// makes layer ids case-sensitive.
+        /// </summary>
+        internal FeatureLayerCollection(BridgeBase bridge) : base(bridge) {featureLayersByName = new Dictionary<string, IFeatureLayer>();}
+
+        /// <summary>
+        /// Read-only lookup that returns null for an unknown id instead of throwing, so callers
+        /// must check the result; a null layerId still throws from ContainsKey.
+        /// </summary>
+        public override IFeatureLayer this[string layerId] {
+            get {
+                if (!featureLayersByName.ContainsKey(layerId)) return null;
+                return featureLayersByName[layerId];
+            }
+        }
+        /// <summary>
+        /// Despite its name, this only raises the mouse event for the given layer type; nothing is
+        /// stored. Every event gets its own args object holding the same path, pointType, point and
+        /// latLng.
+        /// </summary>
+        internal override void AddTypedLayerItem(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
+            LatLng latLng = new LatLng(lat, lng);
+            // The casts truncate toward zero, so X = 12.9 and Y = -3.7 become the point (12, -3).
+            Point point = new Point((int)X, (int)Y);
+            // Each case pairs a plain type with its clusterable variant; a type not listed here,
+            // such as a new enum value, falls through and raises nothing.
+            switch (type) {
+                // The null-conditional Invoke reads the field once, so the call is skipped when
+                // nobody has subscribed.
+                case EFeatureLayerType.Icon: featureMouseHandler1?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableIcon:OnClusterableIconMouseEvent?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.CharPin: charPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableCharPin:clusterableCharPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.DotPin: dotPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableDotPin:featureMouseHandler19?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.IconPin: featureMouseHandler21?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableIconPin:featureMouseHandler23?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.TextPin: featureMouseHandler25?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableTextPin:clusterableTextPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin1: featureMouseHandler29?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin1:clusterablePin1MouseOverDelegate?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin2: featureMouseHandler33?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin2:featureMouseHandler35?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin3: Pin3MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin3:featureMouseHandler39?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin4: featureMouseHandler41?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+                // The last case sends ClusterablePin4 mouse-overs to featureMouseHandler43;
+                // dragging that layer goes through featureDragHandler66 instead.
+                case EFeatureLayerType.ClusterablePin4: featureMouseHandler43?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                    break;
+            }
+        }
+        /// <summary>
+        /// Despite its name, this mirrors AddTypedLayerItem for double-clicks: the same coordinate
+        /// conversion and type switch, but it raises double-click events with
+        /// FeatureMouseDoubleClickEventArgs.
+        /// </summary>
+        internal override void AddTypedLayerShape(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
+            LatLng latLng = new LatLng(lat, lng);
+            // Same truncation as the mouse-over path, so both events report identical pixel
+            // positions for the same input.
+            Point point = new Point((int)X, (int)Y);
+            // Only one handler runs per call; an unmatched type raises no event and gives no
+            // error.
+            switch (type) {
+                case EFeatureLayerType.Icon: featureMouseDoubleClickHandler1?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableIcon: featureMouseDoubleClickHandler2?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.CharPin: charPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableCharPin: clusterableCharPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.DotPin: dotPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableDotPin: featureMouseDoubleClickHandler10?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                // This case uses OnIconPinMouseDoubleClickEvent rather than a numbered handler
+                // field; renaming either side breaks the IconPin double-click.
+                case EFeatureLayerType.IconPin: OnIconPinMouseDoubleClickEvent?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableIconPin: featureMouseDoubleClickHandler12?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.TextPin: featureMouseDoubleClickHandler13?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableTextPin: OnClusterableTextPinMouseDbClickEvent?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin1: featureMouseDoubleClickHandler15?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin1: clusterablePin1MouseDoubleClickDelegate?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin2: featureMouseDoubleClickHandler17?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin2: featureMouseDoubleClickHandler18?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin3: featureMouseDoubleClickHandler19?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin3: clusterablePin3MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin4: featureMouseDoubleClickHandler21?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+                // The last case sends ClusterablePin4 double-clicks to
+                // featureMouseDoubleClickHandler22; with no subscriber, the double-click is
+                // silently dropped.
+                case EFeatureLayerType.ClusterablePin4: featureMouseDoubleClickHandler22?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,194 @@
+/*
+ * Exposes five events on the feature layer collection: double-click, drag start, drag and drag end
+ * on clusterable icons, and mouse move over polylines. Each event has explicit add and remove
+ * accessors over its own backing delegate field. Rather than taking a lock, every accessor builds
+ * a new delegate and publishes it with a compare-and-swap loop, retrying until no other thread has
+ * changed the field in between. Because of this, concurrent subscribe and unsubscribe calls never
+ * drop one another's handlers.
+ */
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows.Forms;
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+    public sealed partial class FeatureLayerCollection : LayerCollection
+    {
+        public event EventHandler<FeatureMouseDoubleClickEventArgs> ClusterableIconMouseDoubleClick
+        {
+            add
+            {
+                // The field is read once before the loop; later passes reuse the value that
+                // CompareExchange returned instead of reading it again.
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler2;
+                EventHandler<FeatureMouseDoubleClickEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    // Delegates are immutable, so Combine returns a new invocation list and leaves
+                    // previous untouched. A null value gives back previous, and adding the same
+                    // handler twice subscribes it twice.
+                    EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
+                    // The combined delegate is stored only if the field still holds previous, and
+                    // the field's prior value is returned either way. For example, thread A reads
+                    // H1, then thread B swaps in H1+H2. A's exchange returns H1+H2, which differs
+                    // from H1, so A loops again and stores H1+H2+H3.
+                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler2, combined, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+            // Removal uses the same retry loop, so an unsubscribe racing with a subscribe on
+            // another thread cannot undo it.
+            remove
+            {
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler2;
+                EventHandler<FeatureMouseDoubleClickEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    // Remove drops the last occurrence of value's invocation list. An unsubscribed
+                    // handler leaves previous unchanged, so the exchange succeeds without effect.
+                    // Removing the only handler sets the field to null.
+                    EventHandler<FeatureMouseDoubleClickEventArgs> removed = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
+                    // If the field changed since it was read, the removal is recomputed from the
+                    // newer list rather than overwriting it.
+                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler2, removed, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+        }
+
+        /// <summary>
+        /// Drag start follows the same lock-free pattern, storing its handlers in
+        /// featureDragHandler4.
+        /// </summary>
+        public event EventHandler<FeatureDragEventArgs> ClusterableIconDragStart
+        {
+            add
+            {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler4;
+                EventHandler<FeatureDragEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
+                    // Drag start, drag and drag end each use their own field, so a handler
+                    // attached to one of them is never called for the others, even though all
+                    // three share one argument type.
+                    current = Interlocked.CompareExchange(ref featureDragHandler4, combined, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+            remove
+            {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler4;
+                EventHandler<FeatureDragEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange(ref featureDragHandler4, removed, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+        }
+
+        /// <summary>
+        /// The in-progress drag event keeps its handlers in featureDragHandler5.
+        /// </summary>
+        public event EventHandler<FeatureDragEventArgs> ClusterableIconDrag
+        {
+            add
+            {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler5;
+                EventHandler<FeatureDragEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange(ref featureDragHandler5, combined, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+            remove
+            {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler5;
+                EventHandler<FeatureDragEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange(ref featureDragHandler5, removed, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+        }
+
+        /// <summary>
+        /// The drag end event keeps its handlers in featureDragHandler6.
+        /// </summary>
+        public event EventHandler<FeatureDragEventArgs> ClusterableIconDragEnd
+        {
+            add
+            {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler6;
+                EventHandler<FeatureDragEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange(ref featureDragHandler6, combined, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+            remove
+            {
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler6;
+                EventHandler<FeatureDragEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange(ref featureDragHandler6, removed, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+        }
+
+        /// <summary>
+        /// Polyline mouse move stores its handlers in featureMouseHandler5, using the same
+        /// compare-and-swap add and remove.
+        /// </summary>
+        public event EventHandler<FeatureMouseEventArgs> PolylineMouseMove
+        {
+            add
+            {
+                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler5;
+                EventHandler<FeatureMouseEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange(ref featureMouseHandler5, combined, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+            remove
+            {
+                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler5;
+                EventHandler<FeatureMouseEventArgs> previous;
+                do
+                {
+                    previous = current;
+                    EventHandler<FeatureMouseEventArgs> removed = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
+                    // The loop ends only when the exchange reports the value this pass started
+                    // from, which confirms that the write took effect.
+                    current = Interlocked.CompareExchange(ref featureMouseHandler5, removed, previous);
+                }
+                while (!ReferenceEquals(current, previous));
+            }
+        }
+    }
+}

@@ -1,0 +1,253 @@
+/*
+ * Turns feature callbacks into events on this collection, and writes changed outlines back into
+ * their layers. Each callback carries a layer name, a feature sequence number, a screen position
+ * and a latitude/longitude. Each mouse relay returns early when its handler field is null.
+ * Otherwise it truncates the screen position to a Point, wraps the coordinates in a LatLng and
+ * raises the handler with this collection as sender. The outline methods parse a path string with
+ * PathExtensions and replace the outline of the feature at the given sequence in the named layer.
+ * The polygon drag methods store that outline before checking for a handler, so the layer changes
+ * whether or not anyone listens.
+ */
+using System.Drawing;
+
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+using Calvobex.GoogleMap.GeoData;
+using Calvobex.GoogleMap.GeoData.Extensions;
+using Calvobex.GoogleMap.Events;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+    public sealed partial class FeatureLayerCollection : LayerCollection
+    {
+        internal override void SyncLayerBounds02(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
+        {
+            // Checking the handler first means no Point or LatLng is allocated when nothing is
+            // subscribed.
+            if (featureMouseHandler6 == null)
+                return;
+
+            // The cast truncates toward zero, so mapX 12.9 becomes 12 and -3.7 becomes -3;
+            // fractional pixels never reach subscribers.
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            // markerSeq is passed through unchanged, so subscribers receive the same sequence
+            // number that identifies the feature within layerName.
+            featureMouseHandler6(this, new FeatureMouseEventArgs(layerName, markerSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SyncLayerIndexedBounds01(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng, int _button)
+        {
+            if (featureMouseClick == null)
+                return;
+
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            // An int cast to an enum is not range checked, so a _button value outside
+            // MouseButtonOption's named members still reaches subscribers, as an unnamed enum
+            // value.
+            featureMouseClick(this, new FeatureMouseClickEventArgs(layerName, markerSeq, pointEvent, latlngEvent, (MouseButtonOption)_button));
+        }
+
+        internal override void SyncLayerBounds03(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
+        {
+            if (featureMouseDoubleClick == null)
+                return;
+
+
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            featureMouseDoubleClick(this, new FeatureMouseDoubleClickEventArgs(layerName, markerSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SetLayerFlagLabel01(string layerName, int polylineSeq, bool plus, string path)
+        {
+            // Parsing runs before the layer lookup, so if FromJson throws, no layer is fetched or
+            // changed.
+            Path newPath = PathExtensions.FromJson(path);
+
+            var layer = GetPolylineLayer(layerName);
+
+            // SetPath replaces the whole stored outline of the polyline at polylineSeq with the
+            // parsed path; no event is raised for this update.
+            layer.Collection.SetPath(polylineSeq, newPath);
+        }
+
+        internal override void SyncLayerBounds04(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
+        {
+            // This relay and SyncLayerBounds05 differ only in which handler field they check and
+            // invoke.
+            if (featureMouseEnter == null)
+                return;
+
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            // polygonSeq fills the same sequence slot of FeatureMouseEventArgs that markerSeq
+            // fills in the marker relays.
+            featureMouseEnter(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SyncLayerBounds05(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
+        {
+            if (featureMouseHandler8 == null)
+                return;
+
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            featureMouseHandler8(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SyncLayerIndexedBounds02(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, int _button)
+        {
+            if (featureMouseButtonClick == null)
+                return;
+
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            // As with SyncLayerIndexedBounds01, the raw _button int is cast without validation.
+            featureMouseButtonClick(this, new FeatureMouseClickEventArgs(layerName, polygonSeq, pointEvent, latlngEvent, (MouseButtonOption)_button));
+        }
+
+        internal override void SyncLayerBounds06(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
+        {
+            if (featureMouseButtonDoubleClick == null)
+                return;
+
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            featureMouseButtonDoubleClick(this, new FeatureMouseDoubleClickEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SetLayerLabel04(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
+        {
+            // The Point and LatLng are built before the layer update but are used only for the
+            // drag event at the end.
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+            var layer = GetPolygonLayer(layerName);
+
+            var newPaths = PathExtensions.FromPaths_V3(path);
+
+            // The outline is stored before the handler check, so the polygon layer holds the
+            // dragged shape even when featureDragHandler10 has no subscribers.
+            layer.Collection.SetPaths(polygonSeq, newPaths);
+
+            if (featureDragHandler10 == null)
+                return;
+
+            featureDragHandler10(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SetLayerLabel05(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
+        {
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+            var layer = GetPolygonLayer(layerName);
+
+            var newPaths = PathExtensions.FromPaths_V3(path);
+
+            // Same store-then-notify order as SetLayerLabel04, with featureDragHandler11 as the
+            // only difference.
+            layer.Collection.SetPaths(polygonSeq, newPaths);
+
+            if (featureDragHandler11 == null)
+                return;
+
+            featureDragHandler11(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SetLayerLabel06(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
+        {
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+            var layer = GetPolygonLayer(layerName);
+
+            var newPaths = PathExtensions.FromPaths_V3(path);
+
+            // Storing before raising featureDragEnd means a subscriber reading the layer from the
+            // handler already sees the final outline.
+            layer.Collection.SetPaths(polygonSeq, newPaths);
+
+            if (featureDragEnd == null)
+                return;
+
+            featureDragEnd(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+        }
+
+        internal override void SetLayerFlagLabel02(string layerName, int polygonSeq, bool plus, string selectedPaths)
+        {
+            // Unlike SetLayerFlagLabel01, polygon outlines come as a multi-path string parsed with
+            // FromPaths_V3 and are stored with SetPaths rather than SetPath.
+            var paths = PathExtensions.FromPaths_V3(selectedPaths);
+
+            var layer = GetPolygonLayer(layerName);
+
+            layer.Collection.SetPaths(polygonSeq, paths);
+        }
+
+        internal override void SyncLayerBounds07(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng)
+        {
+            // This relay invokes circleMouseMoveHandler, and its sequence parameter is named
+            // polylineSeq; the code builds the same FeatureMouseEventArgs as the other mouse
+            // relays.
+            if (circleMouseMoveHandler == null)
+                return;
+
+            Point pointEvent = new Point((int)mapX, (int)mapY);
+
+            LatLng latlngEvent = null;
+
+            latlngEvent = new LatLng(lat, lng);
+
+
+            // The sequence number is passed through unchanged, as in every other relay here.
+            circleMouseMoveHandler(this, new FeatureMouseEventArgs(layerName, polylineSeq, pointEvent, latlngEvent));
+        }
+    }
+}

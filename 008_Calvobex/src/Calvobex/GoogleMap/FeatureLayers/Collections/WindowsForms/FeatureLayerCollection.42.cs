@@ -1,0 +1,343 @@
+/*
+ * Relays map-side activity on circle, rectangle, generic feature and cluster layers to handlers
+ * the host application registers, each time turning the raw screen coordinates into a Point and
+ * the latitude/longitude into a LatLng. Circle and rectangle drag notifications first write the
+ * reported center and radius, or south-west/north-east bounds, into the layer's stored collection
+ * and only then raise the handler, so the stored shape follows the map whether or not anyone
+ * listens. The two methods taking a state flag store geometry the same way but raise nothing. When
+ * clustering ends, the layer's cluster list is refilled from JSON before the end event is raised.
+ * Layers are found by path and shapes within them by index.
+ */
+using System.Collections.Generic;
+using System.Drawing;
+
+using Calvobex.GoogleMap.GeoData;
+
+using Calvobex.GoogleMap;
+using Calvobex.GoogleMap.Events;
+
+using Calvobex.GoogleMap.FeatureLayers;
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+    /// <summary>
+    /// Layer collection class for FeatureLayerControl related class.
+    /// This class holds the features information.
+    /// </summary>
+    public sealed partial class FeatureLayerCollection : LayerCollection
+    {
+        #region Mouse Events for FeatureData
+
+        /// <summary>
+        /// Raises circleMouseLeaveHandler; when no handler is attached nothing is built at all. The
+        /// int casts truncate toward zero, so mx 12.9 becomes 12 and -0.5 becomes 0.
+        /// </summary>
+        internal override void SyncLayerBounds08(string path, int index, double mx, double my, double lat, double lng)
+        {
+            if (circleMouseLeaveHandler != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+#pragma warning disable CS0618
+                // CS0618 is the obsolete-member warning, silenced only around this event-args
+                // construction.
+                this.circleMouseLeaveHandler(this, new FeatureMouseEventArgs(path, index, point, clickPosition));
+#pragma warning restore CS0618
+            }
+        }
+
+        /// <summary>
+        /// Click variant for circles: the extra button value is cast straight to MouseButtonOption
+        /// with no range check, so a number the enum does not define still passes through
+        /// unchanged.
+        /// </summary>
+        internal override void SyncLayerIndexedBounds03(string path, int index, double mx, double my, double lat, double lng, int button)
+        {
+            if (circleMouseClickHandler != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+                this.circleMouseClickHandler(this, new FeatureMouseClickEventArgs(path, index, point, clickPosition, (MouseButtonOption)button));
+            }
+        }
+
+        /// <summary>
+        /// Same pattern as the leave notification, raising circleMouseDoubleClickHandler instead.
+        /// </summary>
+        internal override void SyncLayerBounds09(string path, int index, double mx, double my, double lat, double lng)
+        {
+            if (circleMouseDoubleClickHandler != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+                this.circleMouseDoubleClickHandler(this, new FeatureMouseDoubleClickEventArgs(path, index, point, clickPosition));
+            }
+        }
+
+        #endregion
+
+        #region Drag Events for FeatureData
+
+        /// <summary>
+        /// Circle drag start. Two positions arrive: lat/lng with mx/my go to the event as the
+        /// pointer location, while lat_c/lng_c and radius are what gets stored for the circle at
+        /// index.
+        /// </summary>
+        internal override void ApplyLayerExtent01(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        {
+            var point = new Point((int)mx, (int)my);
+            var position = new LatLng(lat, lng);
+
+            // The store update runs before and regardless of the handler check, so a handler
+            // reading the layer already sees the new center and radius.
+            var layer = this.GetCircleLayer(path);
+            layer.Collection.SetCenter(index, lat_c, lng_c);
+            layer.Collection.SetRadius(index, radius);
+
+            if (circleDragStartHandler != null)
+                this.circleDragStartHandler(this, new FeatureDragEventArgs(path, index, point, position));
+        }
+
+        /// <summary>
+        /// Same as the drag-start method but raises circleDragHandler, so the stored circle is
+        /// rewritten on every drag step.
+        /// </summary>
+        internal override void ApplyLayerExtent02(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        {
+            var point = new Point((int)mx, (int)my);
+            var position = new LatLng(lat, lng);
+
+            var layer = this.GetCircleLayer(path);
+            layer.Collection.SetCenter(index, lat_c, lng_c);
+            layer.Collection.SetRadius(index, radius);
+
+            if (circleDragHandler != null)
+                this.circleDragHandler(this, new FeatureDragEventArgs(path, index, point, position));
+        }
+
+        /// <summary>
+        /// Final drag notification; the center and radius stored here are the ones the circle keeps
+        /// after the drag, then circleDragEndHandler is raised.
+        /// </summary>
+        internal override void ApplyLayerExtent03(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        {
+            var point = new Point((int)mx, (int)my);
+            var position = new LatLng(lat, lng);
+
+            var layer = this.GetCircleLayer(path);
+            layer.Collection.SetCenter(index, lat_c, lng_c);
+            layer.Collection.SetRadius(index, radius);
+
+            if (circleDragEndHandler != null)
+                this.circleDragEndHandler(this, new FeatureDragEventArgs(path, index, point, position));
+        }
+
+        /// <summary>
+        /// Writes center and radius for the circle at index without raising any event; state is not
+        /// consulted.
+        /// </summary>
+        internal override void SetLayerVisibility01(string path, int index, bool state, double lat, double lng, double radius)
+        {
+            var layer = this.GetCircleLayer(path);
+            layer.Collection.SetCenter(index, lat, lng);
+            layer.Collection.SetRadius(index, radius);
+        }
+
+        #endregion
+
+        #region Mouse Events for FeatureData
+
+        /// <summary>
+        /// Feature mouse notification raising featureMouseHandler11, built the same way as the
+        /// circle leave event.
+        /// </summary>
+        internal override void SyncLayerBounds10(string path, int index, double mx, double my, double lat, double lng)
+        {
+            if (featureMouseHandler11 != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+#pragma warning disable CS0618
+                this.featureMouseHandler11(this, new FeatureMouseEventArgs(path, index, point, clickPosition));
+#pragma warning restore CS0618
+            }
+        }
+
+        /// <summary>
+        /// Identical to the previous method apart from raising featureMouseHandler12.
+        /// </summary>
+        internal override void SyncLayerBounds11(string path, int index, double mx, double my, double lat, double lng)
+        {
+            if (featureMouseHandler12 != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+#pragma warning disable CS0618
+                this.featureMouseHandler12(this, new FeatureMouseEventArgs(path, index, point, clickPosition));
+#pragma warning restore CS0618
+            }
+        }
+
+        /// <summary>
+        /// Click for features; the button number is cast to MouseButtonOption exactly as in the
+        /// circle click.
+        /// </summary>
+        internal override void SyncLayerIndexedBounds04(string path, int index, double mx, double my, double lat, double lng, int button)
+        {
+            if (featureMouseClickHandler6 != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+                this.featureMouseClickHandler6(this, new FeatureMouseClickEventArgs(path, index, point, clickPosition, (MouseButtonOption)button));
+            }
+        }
+
+        /// <summary>
+        /// Double-click for features, raising featureMouseDoubleClickHandler6.
+        /// </summary>
+        internal override void SyncLayerBounds12(string path, int index, double mx, double my, double lat, double lng)
+        {
+            if (featureMouseDoubleClickHandler6 != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+                this.featureMouseDoubleClickHandler6(this, new FeatureMouseDoubleClickEventArgs(path, index, point, clickPosition));
+            }
+        }
+
+        #endregion
+
+        #region Drag Events for FeatureData
+
+        /// <summary>
+        /// Rectangle drag: the argument order matters, because LatLngBounds is built as south-west
+        /// latitude, south-west longitude, north-east latitude, north-east longitude.
+        /// </summary>
+        internal override void ApplyLayerExtentWide01(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        {
+            var point = new Point((int)mx, (int)my);
+            var position = new LatLng(lat, lng);
+
+            // Bounds are stored before featureDragHandler16 runs, keeping the collection in step
+            // even with no handler attached.
+            var layer = this.GetRectangleLayer(path);
+            layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
+
+            if (featureDragHandler16 != null)
+                this.featureDragHandler16(this, new FeatureDragEventArgs(path, index, point, position));
+        }
+
+        /// <summary>
+        /// Same storing step as the previous method, then raises featureDragHandler17.
+        /// </summary>
+        internal override void ApplyLayerExtentWide02(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        {
+            var point = new Point((int)mx, (int)my);
+            var position = new LatLng(lat, lng);
+
+            var layer = this.GetRectangleLayer(path);
+            layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
+
+            if (featureDragHandler17 != null)
+                this.featureDragHandler17(this, new FeatureDragEventArgs(path, index, point, position));
+        }
+
+        /// <summary>
+        /// Same storing step again, then raises featureDragHandler18.
+        /// </summary>
+        internal override void ApplyLayerExtentWide03(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        {
+            var point = new Point((int)mx, (int)my);
+            var position = new LatLng(lat, lng);
+
+            var layer = this.GetRectangleLayer(path);
+            layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
+
+            if (featureDragHandler18 != null)
+                this.featureDragHandler18(this, new FeatureDragEventArgs(path, index, point, position));
+        }
+
+        /// <summary>
+        /// Rectangle counterpart of the circle store-only method: bounds are written, no event is
+        /// raised and state is not read.
+        /// </summary>
+        internal override void SetLayerVisibility02(string path, int index, bool state, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        {
+            var layer = this.GetRectangleLayer(path);
+            layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Only announces that clustering has begun; the stored cluster list is left untouched
+        /// until the end notification arrives.
+        /// </summary>
+        internal override void ClearLayerBatch01(string path)
+        {
+            if (clusteringBeginHandler != null)
+            {
+                var arg = new FeatureClusteringEventArgs(path);
+                this.clusteringBeginHandler(this, arg);
+            }
+        }
+
+        /// <summary>
+        /// Sets the features in this collection.
+        /// </summary>
+        /// <param name="path">The layer path.</param>
+        /// <param name="json">The json string.</param>
+        internal override void RelinkLayerPair01(string path, string json)
+        {
+            // Refreshes the cluster list of the layer at path from the json text, then reports
+            // that clustering has finished.
+            var layer = this.GetClusterableIconLayer(path);
+            // The list is cleared before the JSON is parsed, so if deserializing throws, the layer
+            // is left with no clusters.
+            layer.ClusterCollection.esw.Clear();
+            // features is the same list instance as esw, so AddRange refills it in place and any
+            // code holding that list sees the new clusters; a null result from Deserialize would
+            // make AddRange throw ArgumentNullException.
+            var features = layer.ClusterCollection.esw;
+            var updated = JsonHelper.Deserialize<Features.Clusters.Cluster[]>(json);
+            features.AddRange(updated);
+
+            // The end handler is raised only after the list is refilled, so handlers can read the
+            // new clusters directly.
+            if (clusteringEndHandler != null)
+            {
+                var arg = new FeatureClusteringEventArgs(path);
+                this.clusteringEndHandler(this, arg);
+            }
+        }
+
+        /// <summary>
+        /// Cluster click: index identifies the cluster and indexes is handed to the event args as
+        /// received, together with the converted pointer and map positions.
+        /// </summary>
+        internal override void UpdateLayerSeries01(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
+        {
+            if (clusterMouseClickHandler != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+                this.clusterMouseClickHandler(this, new FeatureClusterMouseClickEventArgs(path, index, indexes, point, clickPosition));
+            }
+        }
+
+        /// <summary>
+        /// Hover counterpart of the cluster click, raising clusterMouseOverHandler with
+        /// FeatureClusterMouseEventArgs.
+        /// </summary>
+        internal override void UpdateLayerSeries02(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
+        {
+            if (clusterMouseOverHandler != null)
+            {
+                var point = new Point((int)mx, (int)my);
+                var clickPosition = new LatLng(lat, lng);
+                this.clusterMouseOverHandler(this, new FeatureClusterMouseEventArgs(path, index, indexes, point, clickPosition));
+            }
+        }
+    }
+}

@@ -1,0 +1,288 @@
+/*
+ * Bridges clustering callbacks from the embedded map into .NET events on this collection. The
+ * three ClearLayerBatch overrides raise the clustering-begin event for a feature collection id.
+ * The four RelinkLayerPair overrides then empty one layer's cluster list, refill it from a JSON
+ * array of ve records, and raise the matching clustering-end event. The UpdateLayerSeries
+ * overrides turn raw screen coordinates and latitude/longitude into a Point and a LatLng and raise
+ * click, hover or leave events for a cluster. Every event is skipped when it has no subscribers,
+ * so nothing is built in that case.
+ */
+using System.Collections.Generic;
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+using Calvobex.GoogleMap.GeoData;
+using dv = System.Drawing;
+using ve = Calvobex.GoogleMap.Features.Clusters.Cluster;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+    public sealed partial class FeatureLayerCollection : LayerCollection
+    {
+        /// <summary>
+        /// Raises the clustering-begin event held in clusteringBeginHandler4, passing only the
+        /// feature collection id. No layer is looked up or changed here; the layer's clusters are
+        /// replaced later, in RelinkLayerPair08.
+        /// </summary>
+        internal override void ClearLayerBatch08(string FeatureCollectionId)
+        {
+            if (!(this.clusteringBeginHandler4 == null))
+            {
+                this.clusteringBeginHandler4.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId));
+            }
+        }
+
+        /// <summary>
+        /// Same as ClearLayerBatch08, but for clusteringBeginHandler3, whose matching refill is
+        /// RelinkLayerPair07.
+        /// </summary>
+        internal override void ClearLayerBatch07(string FeatureCollectionId2)
+        {
+            if (!(this.clusteringBeginHandler3 == null))
+            {
+                this.clusteringBeginHandler3.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId2));
+            }
+        }
+
+        /// <summary>
+        /// Same begin notification for clusterablePin1ClusteringBegin, whose matching refill is
+        /// RelinkLayerPair06.
+        /// </summary>
+        internal override void ClearLayerBatch06(string FeatureCollectionId3)
+        {
+            if (!(this.clusterablePin1ClusteringBegin == null))
+            {
+                this.clusterablePin1ClusteringBegin.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId3));
+            }
+        }
+
+        /// <summary>
+        /// Replaces the cluster list of the pin layer found by GetClusterablePin3Layer and then
+        /// raises clusteringEndHandler4. Subscribers to the end event therefore always see the new
+        /// list, never the old one.
+        /// </summary>
+        internal override void RelinkLayerPair08(string FeatureCollectionId4, string ClusterInformationJsonString)
+        {
+            var pinLayer = this.GetClusterablePin3Layer(FeatureCollectionId4);
+            // The list is cleared before the JSON is parsed. If Deserialize throws, the layer is
+            // left with no clusters and the end event is not raised.
+            pinLayer.ClusterCollection.etc.Clear();
+            var clusters = pinLayer.ClusterCollection.etc;
+            // The payload must be a JSON array of ve objects. For example, an array of three
+            // elements adds exactly three clusters, and an empty array leaves the list empty.
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            clusters.AddRange(clusterInformation);
+            // The list is rebuilt even when nobody listens; only the event is skipped.
+            if (this.clusteringEndHandler4 == null)
+            {
+                return;
+            }
+
+            this.clusteringEndHandler4.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId4));
+        }
+
+        /// <summary>
+        /// Same replace-then-notify steps as RelinkLayerPair08, using GetClusterablePin2Layer, the
+        /// eta list and clusteringEndHandler3.
+        /// </summary>
+        internal override void RelinkLayerPair07(string FeatureCollectionId5, string ClusterInformationJsonString)
+        {
+            var pinLayer = this.GetClusterablePin2Layer(FeatureCollectionId5);
+            pinLayer.ClusterCollection.eta.Clear();
+            var clusters = pinLayer.ClusterCollection.eta;
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            clusters.AddRange(clusterInformation);
+            if (this.clusteringEndHandler3 == null)
+            {
+                return;
+            }
+
+            this.clusteringEndHandler3.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId5));
+        }
+
+        /// <summary>
+        /// Same steps again, using GetClusterablePin1Layer, the esy list and
+        /// clusterablePin1ClusteringEnd.
+        /// </summary>
+        internal override void RelinkLayerPair06(string FeatureCollectionId6, string ClusterInformationJsonString)
+        {
+            var pinLayer = this.GetClusterablePin1Layer(FeatureCollectionId6);
+            pinLayer.ClusterCollection.esy.Clear();
+            var clusters = pinLayer.ClusterCollection.esy;
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            clusters.AddRange(clusterInformation);
+            if (this.clusterablePin1ClusteringEnd == null)
+            {
+                return;
+            }
+
+            this.clusterablePin1ClusteringEnd.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId6));
+        }
+
+        /// <summary>
+        /// Same steps for the text pin layer from GetClusterableTextPinLayer, refilling its etm
+        /// list and raising clusterableTextPinClusteringEndHandler.
+        /// </summary>
+        internal override void RelinkLayerPair05(string FeatureCollectionId7, string ClusterInformationJsonString)
+        {
+            var textPinLayer = this.GetClusterableTextPinLayer(FeatureCollectionId7);
+            textPinLayer.ClusterCollection.etm.Clear();
+            var clusters = textPinLayer.ClusterCollection.etm;
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            clusters.AddRange(clusterInformation);
+            if (this.clusterableTextPinClusteringEndHandler == null)
+            {
+                return;
+            }
+
+            this.clusterableTextPinClusteringEndHandler.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId7));
+        }
+
+        /// <summary>
+        /// Raises the text-pin cluster click event. UniqueIdentifier and FeatureArrayId are passed
+        /// through unchanged, so subscribers receive the same list instance.
+        /// </summary>
+        internal override void UpdateLayerSeries13(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterableTextPinClusterMouseClickHandler == null)
+            {
+                return;
+            }
+            // Latitude comes first here, matching the order of the incoming lat and lon
+            // parameters.
+            LatLng latLng = new LatLng(lat, lon);
+            // The int casts truncate toward zero. For example, x = 12.9 and y = -3.7 become the
+            // point (12, -3), so pixels are never rounded.
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterableTextPinClusterMouseClickHandler.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Text-pin cluster hover. Unlike the click methods, it builds FeatureClusterMouseEventArgs
+        /// rather than FeatureClusterMouseClickEventArgs, with the same conversions.
+        /// </summary>
+        internal override void UpdateLayerSeries14(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterableTextPinClusterMouseOverHandler == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterableTextPinClusterMouseOverHandler.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Text-pin cluster leave, built the same way as the hover event.
+        /// </summary>
+        internal override void UpdateLayerSeries15(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterableTextPinClusterMouseLeaveHandler == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterableTextPinClusterMouseLeaveHandler.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Click event for clusterablePin1 clusters, using the click-specific argument type.
+        /// </summary>
+        internal override void UpdateLayerSeries16(string FeatureCollectionId11, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterablePin1ClusterMouseClick == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterablePin1ClusterMouseClick.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId11, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Hover event for clusterablePin1 clusters, using the same truncating point conversion.
+        /// </summary>
+        internal override void UpdateLayerSeries17(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterablePin1ClusterMouseOver == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterablePin1ClusterMouseOver.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Leave event for clusterablePin1 clusters, raised through
+        /// clusterablePin1ClusterMouseLeaveDelegate.
+        /// </summary>
+        internal override void UpdateLayerSeries18(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterablePin1ClusterMouseLeaveDelegate == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterablePin1ClusterMouseLeaveDelegate.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Click event raised through clusterMouseClickHandler5, with the same argument building as
+        /// the other click methods.
+        /// </summary>
+        internal override void UpdateLayerSeries19(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterMouseClickHandler5 == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterMouseClickHandler5.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Hover event raised through clusterMouseOverHandler4.
+        /// </summary>
+        internal override void UpdateLayerSeries20(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterMouseOverHandler4 == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterMouseOverHandler4.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Leave event raised through clusterMouseLeaveHandler3.
+        /// </summary>
+        internal override void UpdateLayerSeries21(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterMouseLeaveHandler3 == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterMouseLeaveHandler3.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+
+        /// <summary>
+        /// Click event raised through clusterMouseClickHandler6, built the same way as
+        /// UpdateLayerSeries19 but on a separate event field.
+        /// </summary>
+        internal override void UpdateLayerSeries22(string FeatureCollectionId16, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        {
+            if (this.clusterMouseClickHandler6 == null)
+            {
+                return;
+            }
+            LatLng latLng = new LatLng(lat, lon);
+            dv.Point point = new dv.Point((int)x, (int)y);
+            this.clusterMouseClickHandler6.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId16, UniqueIdentifier, FeatureArrayId, point, latLng));
+        }
+    }
+}

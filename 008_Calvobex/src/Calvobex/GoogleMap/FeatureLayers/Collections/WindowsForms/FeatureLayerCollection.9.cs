@@ -1,0 +1,147 @@
+/*
+ * Exposes four rectangle mouse events: move, leave, click and double-click. Each event keeps its
+ * subscribers in its own delegate field. Every add and remove accessor runs the same lock-free
+ * retry loop: it reads the field, builds a new combined or reduced delegate, and publishes it with
+ * Interlocked.CompareExchange only if the field still holds the value it read. Because delegates
+ * are immutable, a reader of a field sees either the old list or the new one, never a half-updated
+ * one.
+ */
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+using Calvobex.GoogleMap.Models.Layers;
+using System;
+using System.Collections.Generic;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
+{
+    public sealed partial class FeatureLayerCollection : LayerCollection
+    {
+        /// <summary>
+        /// Subscribers are stored in featureMouseHandler11. Adding the same handler twice stores it
+        /// twice, so it runs twice each time the event is raised.
+        /// </summary>
+        public event EventHandler<FeatureMouseEventArgs> RectangleMouseMove
+        {
+            add
+            {
+                // This is a snapshot of the current list. The loop starts from it and refreshes it
+                // whenever another thread changed the field first.
+                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler11;
+                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    // CompareExchange writes Combine(snapshot, value) only if the field still
+                    // equals eventHandler2, and it always returns the field's prior value. For
+                    // example, if another thread added B after the snapshot {A}, it returns {A,B},
+                    // so the loop retries and stores {A,B,value}. A null value leaves the list
+                    // unchanged.
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+            // Remove drops the last occurrence of value. If value is not subscribed, the same list
+            // is written back unchanged. Removing the only handler leaves the field null.
+            remove
+            {
+                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler11;
+                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    // This retries exactly like the add loop, so a concurrent add is not lost by
+                    // this removal.
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+        }
+        /// <summary>
+        /// Uses the same pattern over featureMouseHandler12, separate from the move event's field.
+        /// </summary>
+        public event EventHandler<FeatureMouseEventArgs> RectangleMouseLeave
+        {
+            add
+            {
+                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler12;
+                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+            remove
+            {
+                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler12;
+                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+        }
+        /// <summary>
+        /// Click subscribers live in featureMouseClickHandler6 and receive
+        /// FeatureMouseClickEventArgs rather than the plain mouse arguments.
+        /// </summary>
+        public event EventHandler<FeatureMouseClickEventArgs> RectangleMouseClick
+        {
+            add
+            {
+                EventHandler<FeatureMouseClickEventArgs> eventHandler = this.featureMouseClickHandler6;
+                EventHandler<FeatureMouseClickEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    // The loop ends once the exchange returns the snapshot it was given, which
+                    // means the write took effect.
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+            remove
+            {
+                EventHandler<FeatureMouseClickEventArgs> eventHandler = this.featureMouseClickHandler6;
+                EventHandler<FeatureMouseClickEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+        }
+        /// <summary>
+        /// Double-click uses featureMouseDoubleClickHandler6 with FeatureMouseDoubleClickEventArgs.
+        /// Its accessors follow the same rules for duplicate, null and unsubscribed handlers.
+        /// </summary>
+        public event EventHandler<FeatureMouseDoubleClickEventArgs> RectangleMouseDoubleClick
+        {
+            add
+            {
+                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler = this.featureMouseDoubleClickHandler6;
+                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+            remove
+            {
+                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler = this.featureMouseDoubleClickHandler6;
+                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler2;
+                do
+                {
+                    eventHandler2 = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                }
+                while (eventHandler != eventHandler2);
+            }
+        }
+    }
+}

@@ -1,0 +1,198 @@
+using Calvobex.GoogleMap.Features.Clusters;
+using Calvobex.GoogleMap.GeoData;
+
+using System.Collections.Generic;
+using System.Windows;
+using Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy;
+using Calvobex.GoogleMap.FeatureLayers.Events.Wpf;
+
+namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
+{
+    public sealed partial class FeatureLayerCollection : LayerCollection
+    {
+        internal override void RelinkLayerPair05(string elementId, string chars0)
+        {
+            var layer = GetClusterableTextPinLayer(elementId);
+            layer.ClusterCollection.Items.Clear();
+            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            map.RaiseEvent(
+                new FeatureClusteringRoutedEventArgs(elementId, ClusterableTextPinClusteringEndEvent));
+        }
+
+        internal override void UpdateLayerSeries13(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterableTextPinClusterMouseClickEvent));
+        }
+
+        internal override void FireClusterablePin1ClusteringBegin(string elementId)
+        {
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringBeginEvent));
+        }
+
+        internal override void RelinkLayerPair06(string elementId, string chars0)
+        {
+            var layer = GetClusterablePin1Layer(elementId);
+            layer.ClusterCollection.Items.Clear();
+            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+
+            map.RaiseEvent(
+                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringEndEvent));
+        }
+
+        internal override void UpdateLayerSeries16(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseClickEvent));
+        }
+
+        internal override void UpdateLayerSeries18(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseLeaveEvent));
+        }
+
+        internal override void FireClusterablePin2ClusteringBegin(string elementId)
+        {
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringBeginEvent));
+        }
+
+        internal override void RelinkLayerPair07(string elementId, string chars0)
+        {
+            var layer = GetClusterablePin2Layer(elementId);
+            layer.ClusterCollection.Items.Clear();
+            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+
+            map.RaiseEvent(
+                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringEndEvent));
+        }
+
+        internal override void UpdateLayerSeries19(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseClickEvent));
+        }
+
+        internal override void UpdateLayerSeries20(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseOverEvent));
+        }
+
+        internal override void ClearLayerBatch08(string elementId)
+        {
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin3ClusteringBeginEvent));
+        }
+
+        internal override void RelinkLayerPair08(string elementId, string chars0)
+        {
+            var layer = GetClusterablePin3Layer(elementId);
+            layer.ClusterCollection.Items.Clear();
+            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+
+            map.RaiseEvent(
+                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin3ClusteringEndEvent));
+        }
+
+        internal override void UpdateLayerSeries22(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseClickEvent));
+        }
+
+        internal override void UpdateLayerSeries24(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseLeaveEvent));
+        }
+
+        internal override void ClearLayerBatch09(string elementId)
+        {
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringBeginEvent));
+        }
+
+        internal override void FireClusterablePin4ClusteringEnd(string elementId, string chars0)
+        {
+            var layer = GetClusterablePin4Layer(elementId);
+            layer.ClusterCollection.Items.Clear();
+            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+
+            map.RaiseEvent(
+                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringEndEvent));
+        }
+
+        internal override void FireClusterablePin4ClusterMouseClicked(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin4ClusterMouseClickEvent));
+        }
+
+        internal override void UpdateLayerSeries26(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        {
+            var point = new Point((int)left, (int)top);
+            var latLng = new LatLng(latitude, longitude);
+            map.RaiseEvent(
+                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin4ClusterMouseOverEvent));
+        }
+
+        protected internal override void AddLayer(IFeatureLayer layer)
+        {
+            Host.EnsureInitialized();
+            featureLayers.Add(layer.Id, layer);
+            Host.InvokeMember("LAYER ({0}, {1}) was not added. IF YOU WANT TO USE FEATURE LAYER, PLEASE USE IT AS A TYPE INTRODUCED IN Calvobex.GoogleMap.FeatureLayers.Interfaces!", new object[] { layer.Id, (int)layer.FeatureLayerType });
+        }
+
+        public override CharPinLayer GetCharPinLayer(string layerId) => (CharPinLayer)featureLayers[layerId];
+
+        public override ClusterableCharPinLayer GetClusterableCharPinLayer(string layerId) => (ClusterableCharPinLayer)featureLayers[layerId];
+
+
+        public override DotPinLayer GetDotPinLayer(string layerId) => (DotPinLayer)featureLayers[layerId];
+
+        public override ClusterableDotPinLayer GetClusterableDotPinLayer(string layerId) => (ClusterableDotPinLayer)featureLayers[layerId];
+
+
+        public override IconPinLayer GetIconPinLayer(string layerId) => (IconPinLayer)featureLayers[layerId];
+
+        public override ClusterableIconPinLayer GetClusterableIconPinLayer(string layerId) => (ClusterableIconPinLayer)featureLayers[layerId];
+
+
+        public override TextPinLayer GetTextPinLayer(string layerId) => (TextPinLayer)featureLayers[layerId];
+
+        public override ClusterableTextPinLayer GetClusterableTextPinLayer(string layerId) => (ClusterableTextPinLayer)featureLayers[layerId];
+
+
+        public override IconLayer GetIconLayer(string layerId) => (IconLayer)featureLayers[layerId];
+
+        public override ClusterableIconLayer GetClusterableIconLayer(string layerId) => (ClusterableIconLayer)featureLayers[layerId];
+
+
+        public override PolylineLayer GetPolylineLayer(string layerId) => (PolylineLayer)featureLayers[layerId];
+
+        public override PolygonLayer GetPolygonLayer(string layerId) => (PolygonLayer)featureLayers[layerId];
+
+        public override HeatmapLayer GetHeatmapLayer(string layerId) => (HeatmapLayer)featureLayers[layerId];
+
+        public override CircleLayer GetCircleLayer(string layerId) => (CircleLayer)featureLayers[layerId];
+
+
+        public override RectangleLayer GetRectangleLayer(string layerId) => (RectangleLayer)featureLayers[layerId];
+
+    }
+}

@@ -1,0 +1,43 @@
+using Calvobex.GoogleMap.Geocoding.Results;
+using System;
+using System.Collections.Generic;
+
+
+namespace Calvobex.GoogleMap.Geocoding
+{
+    public class GeocodingCompletedEventArgs : EventArgs
+    {
+        private GeocoderStatusOption status;
+        private List<GeocoderResult> resultCollection;
+
+        public GeocoderStatusOption Status
+        {
+          get
+          {
+            return this.status;
+          }
+          set
+          {
+            this.status = value;
+          }
+        }
+
+        public List<GeocoderResult> ResultCollection
+        {
+          get
+          {
+            return this.resultCollection;
+          }
+          set
+          {
+            this.resultCollection = value;
+          }
+        }
+
+        public GeocodingCompletedEventArgs(GeocoderStatusOption status, List<GeocoderResult> resultCollection)
+        {
+          this.Status = status;
+          this.ResultCollection = resultCollection;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Drawing;
+
+using Calvobex.GoogleMap.GeoData;
+
+namespace Calvobex.GoogleMap.Math
+{
+    public class MathService
+    {
+        private readonly MapBridge mapBridge;
+
+        internal MathService(MapBridge bridge) => mapBridge = bridge;
+
+        public LatLng ConvertPointToLatLng(Point point)
+        {
+            mapBridge.Wrapped.EnsureLoaded();
+            return mapBridge.ToLatLng((double)point.X, (double)point.Y);
+        }
+
+        public Point ConvertLatLngToPoint(LatLng latLng)
+        {
+            mapBridge.Wrapped.EnsureLoaded();
+            return mapBridge.ToPoint(latLng.Lat, latLng.Lng);
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
+
+internal static class ClusterablePinExtensions2
+{
+    internal static void NotifyPinStateChanged(this ClusterablePin4Collection collection, int pinId, bool value)
+    {
+        collection.Layer.euk.InvokeMember("AddPin", new object[] { collection.Layer.Id, pinId, value });
+    }
+
+    internal static void NotifyPinVisibilityChanged(this ClusterablePin4Collection collection, int pinId, bool value)
+    {
+        collection.Layer.euk.InvokeMember("RemovePin", new object[] { collection.Layer.Id, pinId, value });
+    }
+
+    internal static void NotifyPinSelectionChanged(this ClusterablePin4Collection collection, int pinId, bool value)
+    {
+        collection.Layer.euk.InvokeMember("UpdatePin", new object[] { collection.Layer.Id, pinId, value });
+    }
+
+    internal static void NotifyCollectionToggled(this ClusterablePin4Collection collection, bool value)
+    {
+        collection.Layer.euk.InvokeMember("ShowClusterPin", new object[] { collection.Layer.Id, value });
+    }
+
+    internal static void NotifyPinIndexChanged(this ClusterablePin4Collection collection, int pinId)
+    {
+        collection.Layer.euk.InvokeMember("UpdateClusterPin", new object[] { collection.Layer.Id, pinId });
+    }
+
+    internal static void NotifyPinEnabledChanged(this ClusterablePin4Collection collection, int pinId, bool value)
+    {
+        collection.Layer.euk.InvokeMember("RemovePins", new object[] { collection.Layer.Id, pinId, value });
+    }
+
+    internal static void NotifyPinValueChanged(this ClusterablePin4Collection collection, int pinId, int value)
+    {
+        collection.Layer.euk.InvokeMember("DragPin", new object[] { collection.Layer.Id, pinId, value });
+    }
+
+    internal static void NotifyPinDraggableChanged(this ClusterablePin4Collection collection, int pinId, bool value)
+    {
+        collection.Layer.euk.InvokeMember("UpdatePinText", new object[] { collection.Layer.Id, pinId, value });
+    }
+
+    internal static void NotifyPinClickableChanged(this ClusterablePin4Collection collection, int pinId, bool value)
+    {
+        collection.Layer.euk.InvokeMember("UpdatePinTooltip", new object[] { collection.Layer.Id, pinId, value });
+    }
+
+    internal static void NotifyPinPositionChanged(this ClusterablePin4Collection collection, int pinId, double first, double second)
+    {
+        collection.Layer.euk.InvokeMember("UpdatePinLocation", new object[] { collection.Layer.Id, pinId, first, second });
+    }
+
+    internal static void NotifyPinRemoved(this ClusterablePin4Collection collection, int pinId)
+    {
+        collection.Layer.euk.InvokeMember("Cluster", new object[] { collection.Layer.Id, pinId });
+    }
+
+
+    internal static void NotifyCollectionCleared(this ClusterablePin4Collection collection)
+    {
+        collection.Layer.euk.InvokeMember("ShowPath", new object[] { collection.Layer.Id });
+    }
+
+    private static readonly int LabelSizeIncrement = ResourceTable.GetInt(3);
+
+    private static readonly int LabelMargin = ResourceTable.GetInt(0);
+
+}

@@ -1,0 +1,91 @@
+using Calvobex.GoogleMap.DisplaySettings;
+using Calvobex.GoogleMap.DisplaySettings.Clusters;
+using Calvobex.GoogleMap.DisplaySettings.Markers;
+using Calvobex.GoogleMap.DisplaySettings.Markers.Legacy;
+using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
+using System;
+
+internal static class DotPinCollectionExtensions {
+  internal static void CreateDotPinCluster(this ClusterableDotPinCollection collection, DotPinDisplaySet pinSet) {
+    DotPinDisplaySettings settings = pinSet.GetModeSettings(pinSet.DisplayMode);
+    string url = InfoWindowBuilder.DotPinUrl(pinSet.DotPinFeature, settings);
+    Array sizes = Enum.GetValues(typeof(EClusterSize));
+    string[] clusterStyles = new string[sizes.Length];
+    foreach (EClusterSize size in sizes) {
+      clusterStyles[(int) size] = BridgeBase.ScriptBridge.ToScriptValue(collection.Layer.ClusterStyles[(int) size]);
+    }
+    object[] args = new object[ResourceTable.GetInt(43)];
+    args[ResourceTable.GetInt(0)] = collection.Layer.Id;
+    args[ResourceTable.GetInt(1)] = pinSet.DotPinFeature.Lat;
+    args[ResourceTable.GetInt(3)] = pinSet.DotPinFeature.Lng;
+    args[ResourceTable.GetInt(2)] = url;
+    args[ResourceTable.GetInt(6)] = 0;
+    args[ResourceTable.GetInt(12)] = 0;
+    args[ResourceTable.GetInt(18)] = ColorConverter.ToHexString(Color.Black);
+    args[ResourceTable.GetInt(14)] = MarkerDisplaySettings.KeyPrefix;
+    args[ResourceTable.GetInt(19)] = MarkerMetrics.GetLabelHeight(EMarkerSize.Medium) + StringDecryptor.DecryptString("", 59063);
+    args[ResourceTable.GetInt(31)] = StringDecryptor.DecryptString("", 60209);
+    args[ResourceTable.GetInt(20)] = pinSet.DotPinFeature.Description;
+    args[ResourceTable.GetInt(34)] = JsonHelper.Serialize(clusterStyles);
+    args[ResourceTable.GetInt(17)] = JsonHelper.Serialize(ClusterSizeTable.SizeCodes);
+    args[ResourceTable.GetInt(15)] = true;
+    args[ResourceTable.GetInt(35)] = collection.Layer.ClusterInspectable;
+    args[ResourceTable.GetInt(36)] = collection.Layer.ClusterClickable;
+    args[ResourceTable.GetInt(37)] = pinSet.Active;
+    args[ResourceTable.GetInt(38)] = pinSet.IsOutlined;
+    args[ResourceTable.GetInt(39)] = pinSet.IsFilled;
+    args[ResourceTable.GetInt(40)] = pinSet.IsClickable;
+    args[ResourceTable.GetInt(10)] = pinSet.IsDraggable;
+    args[ResourceTable.GetInt(41)] = pinSet.Opacity;
+    args[ResourceTable.GetInt(42)] = pinSet.IsVisible;
+    collection.Layer.Bridge.InvokeMember("addDotPin", args);
+  }
+
+  internal static void SetDotPinIndexFlag(this ClusterableDotPinCollection collection, int index, bool value) {
+    collection.Layer.Bridge.InvokeMember("setInspectorVisible", new object[] { collection.Layer.Id, index, value });
+  }
+
+  internal static void SetDotPinIndexState(this ClusterableDotPinCollection collection, int index, bool value) {
+    collection.Layer.Bridge.InvokeMember("setInspectorVisibleByAnchor", new object[] { collection.Layer.Id, index, value });
+  }
+
+  internal static void SetDotPinVisibility(this ClusterableDotPinCollection collection, int index, bool value) {
+    collection.Layer.Bridge.InvokeMember("setClusterInspectorVisible", new object[] { collection.Layer.Id, index, value });
+  }
+
+  internal static void SetDotPinBool(this ClusterableDotPinCollection collection, bool value) {
+    collection.Layer.Bridge.InvokeMember("setClusterable", new object[] { collection.Layer.Id, value });
+  }
+
+  internal static void SetDotPinIndex(this ClusterableDotPinCollection collection, int value) {
+    collection.Layer.Bridge.InvokeMember("setClusterSize", new object[] { collection.Layer.Id, value });
+  }
+
+  internal static void SetDotPinLabelFlag(this ClusterableDotPinCollection collection, int index, bool value) {
+    collection.Layer.Bridge.InvokeMember("setPinVisible", new object[] { collection.Layer.Id, index, value });
+  }
+
+  internal static void SetDotPinIntPair(this ClusterableDotPinCollection collection, int index, int value) {
+    collection.Layer.Bridge.InvokeMember("setPinExtend", new object[] { collection.Layer.Id, index, value });
+  }
+
+  internal static void SetDotPinHighlight(this ClusterableDotPinCollection collection, int index, bool value) {
+    collection.Layer.Bridge.InvokeMember("setPinBlind", new object[] { collection.Layer.Id, index, value });
+  }
+
+  internal static void SetDotPinSelection(this ClusterableDotPinCollection collection, int index, bool value) {
+    collection.Layer.Bridge.InvokeMember("setPinDragEnabled", new object[] { collection.Layer.Id, index, value });
+  }
+
+  internal static void SetDotPinCoordinates(this ClusterableDotPinCollection collection, int index, double latitude, double longitude) {
+    collection.Layer.Bridge.InvokeMember("setPinCoordinates", new object[] { collection.Layer.Id, index, latitude, longitude });
+  }
+
+  internal static void SetDotPinLevel(this ClusterableDotPinCollection collection, int index) {
+    collection.Layer.Bridge.InvokeMember("foldInspector", new object[] { collection.Layer.Id, index });
+  }
+
+  internal static void RefreshDotPinCollection(this ClusterableDotPinCollection collection) {
+    collection.Layer.Bridge.InvokeMember("removeInspector", new object[] { collection.Layer.Id });
+  }
+}

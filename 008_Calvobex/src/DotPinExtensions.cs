@@ -1,0 +1,124 @@
+using Calvobex.GoogleMap.DisplaySettings;
+using Calvobex.GoogleMap.DisplaySettings.Markers;
+using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
+
+internal static class DotPinExtensions
+{
+    internal static void ApplyDotPinStyle(this DotPinCollection collection, int markerId, DotPinDisplaySet displaySet)
+    {
+        var markerDisplaySetting = displaySet.GetModeSettings(displaySet.DisplayMode);
+        var text = InfoWindowBuilder.DotPinUrl(displaySet.DotPinFeature, markerDisplaySetting);
+
+        collection.Layer.Bridge.InvokeMember("AddMarkerToEventStack", new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            text,
+            0,
+            0,
+            ColorConverter.ToHexString(Color.Black),
+            MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(default(EMarkerSize)) + StringDecryptor.DecryptString("", 60327),
+            StringDecryptor.DecryptString("", 61495),
+            displaySet.DotPinFeature.Description
+        });
+    }
+
+    internal static void SetDotPinVisibility(this DotPinCollection collection, int markerId, bool isVisible)
+    {
+        collection.Layer.Bridge.InvokeMember("setMarkerVisibleTo", new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            isVisible
+        });
+    }
+
+    internal static void SetDotPinEnabled(this DotPinCollection collection, int markerId, bool isClickable)
+    {
+        collection.Layer.Bridge.InvokeMember("setMarkerClickableTo", new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            isClickable
+        });
+    }
+
+    internal static void SetDotPinFlag(this DotPinCollection collection, int markerId, bool isDraggable)
+    {
+        collection.Layer.Bridge.InvokeMember("setMarkerDraggableTo", new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            isDraggable
+        });
+    }
+
+    internal static void SetDotPinState(this DotPinCollection collection, int markerId, bool value)
+    {
+        collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 63565), new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            value
+        });
+    }
+
+    internal static void SetDotPinValue(this DotPinCollection collection, int markerId, int zIndex)
+    {
+        collection.Layer.Bridge.InvokeMember("setMarkerZIndexTo", new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            zIndex
+        });
+    }
+
+    internal static void SetDotPinSelected(this DotPinCollection collection, int markerId, bool isClusterable)
+    {
+        collection.Layer.Bridge.InvokeMember("setMarkerClusterableTo", new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            isClusterable
+        });
+    }
+
+    internal static void SetDotPinHighlighted(this DotPinCollection collection, int markerId, bool value)
+    {
+        collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 58125), new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            value
+        });
+    }
+
+    internal static void SetDotPinCoordinates(this DotPinCollection collection, int markerId, double lat, double lng)
+    {
+        collection.Layer.Bridge.InvokeMember("scaleMarkerOnByHeadWidthDirectlyAt", new object[]
+        {
+            collection.Layer.Id,
+            markerId,
+            lat,
+            lng
+        });
+    }
+
+    internal static void SetDotPinIndex(this DotPinCollection collection, int markerId)
+    {
+        collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 60369), new object[]
+        {
+            collection.Layer.Id,
+            markerId
+        });
+    }
+
+    internal static void RefreshDotPin(this DotPinCollection collection)
+    {
+        collection.Layer.Bridge.InvokeMember("removeMarkerFromMap", new object[]
+        {
+            collection.Layer.Id
+        });
+    }
+}

@@ -1,0 +1,65 @@
+using System.Data;
+using Calvobex.GoogleMap.GeoData;
+
+/// <summary>
+/// Represents a place request using a location and radius to limit the search.
+/// </summary>
+internal class LocationRadiusPlaceRequest : PlaceRequestBase
+{
+    /// <summary>
+    /// The radius to use for the search.
+    /// </summary>
+    private int m_Radius;
+
+    /// <summary>
+    /// The location to use for the search.
+    /// </summary>
+    private LatLng m_Location;
+
+    /// <summary>
+    /// Gets or sets location used to limit the search.
+    /// </summary>
+    public LatLng Location
+    {
+        get { return m_Location; }
+        set { m_Location = value; }
+    }
+
+    /// <summary>
+    /// Gets or sets radius in meters (min 0, max 50000).
+    /// </summary>
+    public int Radius
+    {
+        get { return m_Radius; }
+        set
+        {
+            if (value < 0)
+            {
+                m_Radius = 0;
+            }
+            else if (value > 50000)
+            {
+                m_Radius = 50000;
+            }
+            else
+            {
+                m_Radius = value;
+            }
+        }
+    }
+
+    public LocationRadiusPlaceRequest()
+    {
+        Location = null;
+        Radius = 10000;
+    }
+
+    public override void Validate()
+    {
+        base.Validate();
+        if (Location == null)
+        {
+            throw new NoNullAllowedException("Location must not be null");
+        }
+    }
+}

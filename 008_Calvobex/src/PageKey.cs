@@ -1,0 +1,6 @@
+internal class PageKey : SerializableRecord
+{
+    internal PageKey() : base((EntryKind)(byte)ResourceTable.GetInt(1))
+    {
+    }
+}

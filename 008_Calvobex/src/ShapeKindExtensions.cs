@@ -1,0 +1,9 @@
+using System;
+
+internal static class ShapeKindExtensions
+{
+    internal static Boolean IsSet(this CacheStatus status)
+    {
+        return (status == CacheStatus.Active || status == CacheStatus.Pinned);
+    }
+}

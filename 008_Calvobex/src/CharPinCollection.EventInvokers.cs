@@ -1,7 +1,6 @@
 using Calvobex.GoogleMap.DisplaySettings.Markers;
 using Calvobex.GoogleMap.DisplaySettings.Markers.Legacy;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
-using Calvobex.GoogleMap.Internal;
 
 /// <summary>
 /// CharPinCollection: Native Invokers

@@ -2,7 +2,6 @@ using Calvobex.GoogleMap.DisplaySettings.Clusters;
 using Calvobex.GoogleMap.DisplaySettings.Markers;
 using Calvobex.GoogleMap.DisplaySettings.Markers.Legacy;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
-using Calvobex.GoogleMap.Internal;
 
 /// <summary>
 /// ClusterableCharPinCollection: Native Invokers

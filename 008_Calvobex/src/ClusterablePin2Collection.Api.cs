@@ -1,7 +1,4 @@
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
-using Calvobex.GoogleMap.Features.Extras;
-using Calvobex.GoogleMap.Features.Serialization.Request;
-using Calvobex.GoogleMap.Features.Serialization.Response;
 using Newtonsoft.Json;
 
 internal static class CollectionNotifier

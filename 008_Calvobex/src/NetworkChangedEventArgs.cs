@@ -6,7 +6,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
-using NETWORKLIST;
 
 internal class NetworkFlags
 {

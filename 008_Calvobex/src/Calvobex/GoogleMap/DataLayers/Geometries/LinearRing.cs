@@ -1,8 +1,6 @@
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
 using Calvobex.GoogleMap.GeoData;
 using Calvobex.GoogleMap.GeoData.Extensions;
-using Calvobex.GoogleMap.WindowsForms;
-using Calvobex.GoogleMap.WindowsForms.Extensions;
 using System;
 using System.Collections.Generic;
 

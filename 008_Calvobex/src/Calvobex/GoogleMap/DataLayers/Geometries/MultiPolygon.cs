@@ -1,5 +1,4 @@
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
-using Calvobex.GoogleMap.WindowsForms;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,6 @@
-using Calvobex.GoogleMap.DataLayers.Features;
 using Calvobex.GoogleMap.DataLayers.Geometries;
-using Calvobex.GoogleMap.DataLayers.WindowsForms.Events;
 using Calvobex.GoogleMap.GeoData;
 using Calvobex.GoogleMap.GeoData.Extensions;
-using Calvobex.GoogleMap.WindowsForms;
-using Calvobex.GoogleMap.WindowsForms.Controls;
-using Calvobex.GoogleMap.WindowsForms.Overlays;
 using Newtonsoft.Json;
 using System.Windows.Forms;
 

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Calvobex.GoogleMap.DataLayers;
 using Calvobex.GoogleMap.Maps;
 using Calvobex.GoogleMap.Maps.Wpf;
-using Calvobex.GoogleMap.Maps.Wpf.Services;
 
 
 namespace Calvobex.GoogleMap.DataLayers.Wpf

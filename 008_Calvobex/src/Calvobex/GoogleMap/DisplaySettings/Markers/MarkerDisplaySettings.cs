@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using Calvobex.GoogleMap.Javascript.DataTypes;
-using Calvobex.GoogleMap.Utilities.Converters;
 using Graphics = System.Drawing.Graphics;
 
 namespace Calvobex.GoogleMap.DisplaySettings.Markers

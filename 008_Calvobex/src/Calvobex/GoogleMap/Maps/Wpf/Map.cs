@@ -18,7 +18,6 @@ using Calvobex.GoogleMap.Kml.Data;
 using Calvobex.GoogleMap.Languages;
 using Calvobex.GoogleMap.Math;
 using Calvobex.GoogleMap.Places;
-using Calvobex.GoogleMap.Resources;
 using UserControl = System.Windows.Controls.UserControl;
 using WebBrowser = System.Windows.Controls.WebBrowser;
 namespace Calvobex.GoogleMap.Maps.Wpf;

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Calvobex.GoogleMap.DisplaySettings.Colors;
 
 namespace Calvobex.GoogleMap.DisplaySettings.Markers.Legacy
 {

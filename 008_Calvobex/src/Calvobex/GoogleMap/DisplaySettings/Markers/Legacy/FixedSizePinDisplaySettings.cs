@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
 
-using Calvobex.GoogleMap.DisplaySettings.Colors;
 
 namespace Calvobex.GoogleMap.DisplaySettings.Markers.Legacy
 {

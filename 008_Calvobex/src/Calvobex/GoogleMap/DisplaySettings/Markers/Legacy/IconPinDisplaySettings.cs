@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 
 using Calvobex.GoogleMap.Features.Markers.Legacy;
-using Calvobex.GoogleMap.Visualize.Factories.Markers.Pins;
 
 namespace Calvobex.GoogleMap.DisplaySettings.Markers.Legacy
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing.Drawing2D;
 using System.Text;
-using Calvobex.GoogleMap.Javascript.DataTypes;
-using Calvobex.GoogleMap.Utilities.Converters;
 using Graphics = System.Drawing.Graphics;
 using Pen = System.Drawing.Pen;
 using Point = System.Drawing.Point;

@@ -3,11 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Xml.Serialization;
 
-using Calvobex.GoogleMap.DisplaySettings.Colors;
 using Calvobex.GoogleMap.Features.Markers;
-using Calvobex.GoogleMap.Geometries;
 using System.Drawing.Drawing2D;
-using Calvobex.GoogleMap.Visualize.Factories.Markers;
 
 namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins
 {

@@ -1,7 +1,6 @@
 using system = System;
 using System.Drawing.Drawing2D;
 using Calvobex.GoogleMap.DisplaySettings;
-using Calvobex.PlatformInvokes;
 
 namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins {
 	public class Pin4DisplaySettings : PinDisplaySettings {

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using System.Xml.Serialization;
 
-using Calvobex.GoogleMap.DisplaySettings.Colors;
 
 namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins
 {

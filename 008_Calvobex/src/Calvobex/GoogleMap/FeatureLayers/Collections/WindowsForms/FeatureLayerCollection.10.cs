@@ -13,18 +13,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Threading;
-using Calvobex.GoogleMap.CoordinateServices.Enums;
-using Calvobex.GoogleMap.CoordinateServices.Extentions;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.Layers.WindowsForms;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
-using Calvobex.GoogleMap.Features.Markers.WindowsForms;
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
-using Calvobex.GoogleMap.DataLayers.WindowsForms.Enums;
-using Calvobex.GoogleMap.Collections.WindowsForms.Bases;
-using Calvobex.GoogleMap.Layers.Collections.WindowsForms;
-using Calvobex.GoogleMap.Layers.WindowsForms;
-using Calvobex.GoogleMap.Features.WindowsForms.Bases;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

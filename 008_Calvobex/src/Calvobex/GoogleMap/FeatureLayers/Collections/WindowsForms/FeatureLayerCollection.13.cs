@@ -10,11 +10,8 @@ using System;
 using System.Threading;
 using Calvobex.GoogleMap.DataLayers;
 using Calvobex.GoogleMap.Features;
-using Calvobex.GoogleMap.FeatureLayers.Collections.Concreate;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.Features.WindowsForms;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections;
-using Calvobex.GoogleMap.Features.Collections.ShapeCollections;
 using Calvobex.GoogleMap.Maps;
 using Newtonsoft.Json;
 

@@ -6,10 +6,8 @@
  * on another thread is retried rather than overwritten. Subscribing and unsubscribing need no call
  * order and work while a field is still null.
  */
-using Calvobex.GoogleMap.Base.ConstructModels;
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
-using Calvobex.GoogleMap.Features.Events.WindowsForms;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 using System;
 using System.Collections.Generic;

@@ -9,12 +9,8 @@
  */
 using System;
 using System.Collections.Generic;
-using Calvobex.GoogleMap.MapView;
-using Calvobex.GoogleMap.Features.BasicShape;
 using Calvobex.GoogleMap.Features.Markers;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.Features.MarkerOverlays;
-using Calvobex.GoogleMap.Features.Collections.AbstractCollections;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

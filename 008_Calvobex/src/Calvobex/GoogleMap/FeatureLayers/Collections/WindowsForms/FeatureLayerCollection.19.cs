@@ -8,10 +8,7 @@
  */
 #nullable disable
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
-using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.WindowsForms;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.WindowsForms;
-using Calvobex.GoogleMap.WindowsForms;
 using System;
 using System.Threading;
 

@@ -12,17 +12,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
-using Calvobex.GoogleMap.Datas.Geometries;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 using Calvobex.GoogleMap.Features;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections;
-using Calvobex.GoogleMap.Features.Markers.ClusterableIconPins;
 using Calvobex.GoogleMap.Properties;
-using Calvobex.GoogleMap.Services.Geocoding;
-using Calvobex.GoogleMap.Utility;
-using Calvobex.GoogleMap.Web.WindowsForms;
-using Calvobex.GoogleMap.ZoomPropertys;
-using Calvobex.GoogleMap.ZoomPropertys.WindowsForms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

@@ -5,7 +5,6 @@
  * removed on one thread is therefore never overwritten by a concurrent change on another thread.
  * All five events use the same loop and differ only in the field and the event-args type.
  */
-using Calvobex.GoogleMap.GoogleObjects;
 using Calvobex.GoogleMap.Features.Collections;
 using Calvobex.GoogleMap.DataLayers;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
@@ -14,7 +13,6 @@ using System.Threading;
 using Newtonsoft.Json;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
-using Calvobex.GoogleMap.WindowsForms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

@@ -11,8 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
-using Calvobex.GoogleMap.FeatureLayers.Collections.Calvobex.GoogleMap.Layers.Collection;
-using Calvobex.GoogleMap.FeatureLayers.Layers.WindowsForms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

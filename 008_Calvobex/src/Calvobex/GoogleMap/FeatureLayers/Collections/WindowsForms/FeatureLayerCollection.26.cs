@@ -12,7 +12,6 @@ using System.Drawing.Design;
 using System.Threading;
 
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.Overlays.Controls;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

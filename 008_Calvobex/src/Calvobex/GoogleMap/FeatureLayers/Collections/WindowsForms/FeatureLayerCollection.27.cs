@@ -6,7 +6,6 @@
  * subscribe and unsubscribe at once without losing a handler.
  */
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.WindowsForms;
 using System;
 using System.Threading;
 

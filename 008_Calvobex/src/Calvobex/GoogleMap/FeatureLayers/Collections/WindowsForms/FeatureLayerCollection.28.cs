@@ -9,7 +9,6 @@
  * field.
  */
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.WindowsForms;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -9,15 +9,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Calvobex.GoogleMap.Features.Pins;
-using Calvobex.GoogleMap.Base.Geometry.WindowsForms;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
-using Calvobex.GoogleMap.Features.Clusterable.WindowsForms;
-using Calvobex.GoogleMap.Features.Events;
-using Calvobex.GoogleMap.Base.Collections.WindowsForms;
-using Calvobex.GoogleMap.Features.Map.Main;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.Features.Map.WindowsForms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

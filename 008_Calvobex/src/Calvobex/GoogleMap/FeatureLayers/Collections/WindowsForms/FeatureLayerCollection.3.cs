@@ -6,9 +6,6 @@
  * Delegates are immutable, so code already holding an older invocation list is not affected by a
  * later change, and no lock is taken.
  */
-using Calvobex.GoogleMap.FeatureLayers.Features.WindowsForms;
-using Calvobex.GoogleMap.FeatureLayers.Interactions.WindowsForms;
-using Calvobex.GoogleMap.FeatureLayers.Layers;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 using Calvobex.GoogleMap.Features;
 using System;

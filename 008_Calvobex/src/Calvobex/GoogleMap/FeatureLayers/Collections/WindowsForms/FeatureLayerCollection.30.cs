@@ -15,10 +15,6 @@ using Newtonsoft.Json.Linq;
 using Calvobex.GoogleMap.Features;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
 using Calvobex.GoogleMap.FeatureLayers.Events;
-using Calvobex.GoogleMap.Features.Collections.LineCollections;
-using Calvobex.GoogleMap.Mash;
-using Calvobex.GoogleMap.Features.Collections.PolygonCollections;
-using Calvobex.GoogleMap.Features.Geometries;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

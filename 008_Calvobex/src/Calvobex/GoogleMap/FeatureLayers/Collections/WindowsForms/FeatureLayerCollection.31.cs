@@ -8,9 +8,6 @@
  * order.
  */
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.Layers.Interfaces;
-using Calvobex.GoogleMap.FeatureLayers.Layers.WindowsForms;
-using GmpCore;
 using System;
 using System.Collections.Generic;
 

@@ -11,32 +11,12 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 
-using Calvobex.GoogleMap.GmapUi;
-using Calvobex.GoogleMap.QueryNForm;
-using Calvobex.GoogleMap.QueryNForm.QueryData;
-using Calvobex.GoogleMap.Notifications;
-using Calvobex.GoogleMap.Notifications.EventArgs;
-using Calvobex.GoogleMap.Utilities;
-using Calvobex.GoogleMap.Events.GoogleMap;
 using Calvobex.GoogleMap.Events.WindowsForms;
-using Calvobex.GoogleMap.Layers.Collections;
-using Calvobex.GoogleMap.Layers.OverlayLayers;
-using Calvobex.GoogleMap.Layers.OverlayLayers.Collections;
-using Calvobex.GoogleMap.Layers.OverlayLayers.Utilities;
-using Calvobex.GoogleMap.Layers.RegularLayers;
-using Calvobex.GoogleMap.Layers.RegularLayers.Collections;
-using Calvobex.GoogleMap.Features.Collections.GeometryCollections;
-using Calvobex.GoogleMap.Features.Collections.MarkerCollections.BillboardCollections;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
-using Calvobex.GoogleMap.Features.Collections.GeometryCollections.CircleCollections;
-using Calvobex.GoogleMap.Features.Collections.GeometryCollections.PolygonCollections;
-using Calvobex.GoogleMap.Features.Collections.GeometryCollections.PolylineCollections;
 using Calvobex.GoogleMap.FeatureLayers;
 using Calvobex.GoogleMap.FeatureLayers.Collections;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 using Calvobex.GoogleMap.DataLayers;
-using Calvobex.GoogleMap.DataLayers.OverlayDataLayers;
-using Calvobex.GoogleMap.DataLayers.Collections.OverlayDataLayerCollection;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

@@ -7,7 +7,6 @@
 #region Directives
 
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.Templates.WindowsForms;
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -9,12 +9,9 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Calvobex.Diagnostics;
-using Calvobex.GoogleMap.Events.MapEvents.WindowsForm;
 using Calvobex.GoogleMap.Features.Collections;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
-using Calvobex.GoogleMap.Features.Collections.GeocodableLocationCollections;
 using Calvobex.GoogleMap.Maps.WindowsForms;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms

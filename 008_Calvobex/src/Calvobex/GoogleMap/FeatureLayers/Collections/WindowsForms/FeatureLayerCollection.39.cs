@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
-using Calvobex.Constants;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 using Calvobex.GoogleMap.Features;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;

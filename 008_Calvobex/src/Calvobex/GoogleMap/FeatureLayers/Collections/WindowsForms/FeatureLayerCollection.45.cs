@@ -11,15 +11,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Drawing;
-    using Collections.Generic;
-    using FeatureLayers.MarkerLayers.HtmlOverlayViewLayers;
     using Events.WindowsFoms;
     using FeatureLayers.MarkerLayers.Legacy;
     using FeatureLayers.MarkerLayers.PinLayers;
-    using FeatureLayers.PolygonLayers;
-    using FeatureLayers.PolylineLayers;
     using GeoData;
-    using StringHelpers;
 
     /// <summary>
     ///     Represents a collection of feature layers.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Calvobex.GoogleMap.Exceptions;
-using Calvobex.GoogleMap.FeatureLayers.Extensions;
 using Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy;
 using Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers;
 using Calvobex.GoogleMap.Features.Collections;

@@ -14,9 +14,7 @@ using Newtonsoft.Json;
 
 using Calvobex.GoogleMap.Features;
 using Calvobex.GoogleMap.DataLayers.WindowsForms;
-using Calvobex.GoogleMap.DataLayers.EventArgs;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections;
-using Calvobex.GoogleMap.Features.Collections.ShapeCollections;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms

@@ -13,13 +13,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Calvobex.GoogleMap.DataLayers;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.Features.Interfaces;
-using Calvobex.GoogleMap.FeatureLayers.Features.Layers.WindowsForms;
-using Calvobex.GoogleMap.FeatureLayers.Features.Layers.WindowsForms.Interfaces;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
-using Calvobex.GoogleMap.GooglePanel.Interfaces.Map;
-using Calvobex.GoogleMap.Helpers;
-using Calvobex.GoogleMap.Helpers.MapProvider.Projection;
 
 #endregion
 

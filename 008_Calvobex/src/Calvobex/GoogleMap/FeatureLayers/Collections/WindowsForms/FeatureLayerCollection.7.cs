@@ -8,14 +8,9 @@
  */
 using System;
 using System.Threading;
-using Calvobex.Collections;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
-    using GoogleMap.Base;
-    using GoogleMap.Events.Base;
-    using GoogleMap.Collections.WindowsForms;
-    using GoogleMap.FeatureLayers.Collections.Base;
     using GoogleMap.FeatureLayers.Events.WindowsFoms;
 
     /// <summary>

@@ -7,7 +7,6 @@
  * one.
  */
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.Models.Layers;
 using System;
 using System.Collections.Generic;
 

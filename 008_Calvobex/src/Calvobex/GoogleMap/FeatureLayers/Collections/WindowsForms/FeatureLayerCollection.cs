@@ -7,23 +7,8 @@
  * double click and three drag. A cluster group has five slots: two clustering, one cluster click
  * and two cluster pointer. A null field means no handler is attached to that slot.
  */
-using Calvobex.GoogleMap.Converts;
-using Calvobex.GoogleMap.Converts.WindowsFoms;
-using Calvobex.GoogleMap.Data.Json.Requests;
-using Calvobex.GoogleMap.Enums;
-using Calvobex.GoogleMap.Events.WindowsFoms;
 using Calvobex.GoogleMap.Exceptions;
-using Calvobex.GoogleMap.FeatureLayers.Canvases.WindowsForms;
-using Calvobex.GoogleMap.FeatureLayers.Channels;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using Calvobex.GoogleMap.FeatureLayers.Features.WindowsForms;
-using Calvobex.GoogleMap.FeatureLayers.Features.WindowsForms.BuiltIns;
-using Calvobex.GoogleMap.FeatureLayers.Features.WindowsForms.BuiltIns.Rectangles;
-using Calvobex.GoogleMap.FeatureLayers.Quadrants;
-using Calvobex.GoogleMap.FeatureLayers.Quadrants.Responses;
-using Calvobex.GoogleMap.Tiles;
-using Calvobex.GoogleMap.Types;
-using Calvobex.GoogleMap.Types.WindowsFoms;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

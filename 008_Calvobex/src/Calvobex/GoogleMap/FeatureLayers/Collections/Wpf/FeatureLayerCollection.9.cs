@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using System.Linq;
-using Calvobex.GoogleMap.Collections.Generic;
 using Calvobex.GoogleMap.Exceptions;
 using Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy;
 using Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers;

@@ -10,8 +10,6 @@
  */
 using System.Collections.Generic;
 using System.Windows;
-using Calvobex.GoogleMap.FeatureLayers.Wpf;
-using Calvobex.GoogleMap.Intern;
 using Calvobex.GoogleMap.Maps.Wpf;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf

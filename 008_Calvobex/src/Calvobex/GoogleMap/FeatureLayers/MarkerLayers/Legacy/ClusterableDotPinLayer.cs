@@ -13,7 +13,6 @@ using Calvobex.GoogleMap.DisplaySettings.Clusters;
 using Calvobex.GoogleMap.DisplaySettings.Markers.Legacy;
 using Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
-using Calvobex.GoogleMap.Features.Legacy;
 
 namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
 {

@@ -6,8 +6,6 @@
  * internal Apply methods each call the owner's EnsureInitialized first. Layer-wide label and count
  * switches are passed on unchanged.
  */
-using Calvobex.GoogleMap.BoundsLoaders;
-using Calvobex.GoogleMap.DataLayers.Primitives.DataFeatures;
 using Calvobex.GoogleMap.DisplaySettings;
 using Calvobex.GoogleMap.DisplaySettings.Clusters;
 using Calvobex.GoogleMap.FeatureLayers;

@@ -7,12 +7,8 @@
  * display-settings getters skip it.
  */
 using System.Collections.Generic;
-using Calvobex.GoogleMap.BoundsLoaders;
-using Calvobex.GoogleMap.DataLayers.Primitives.DataFeatures;
 using Calvobex.GoogleMap.DisplaySettings;
-using Calvobex.GoogleMap.DisplaySettings.Collection;
 using Calvobex.GoogleMap.DisplaySettings.Markers.Legacy;
-using Calvobex.GoogleMap.Features.Collections.Primitives;
 using Calvobex.GoogleMap.Features.Markers.Legacy;
 using Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy;
 

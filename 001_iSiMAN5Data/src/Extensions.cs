@@ -14,7 +14,7 @@ namespace iSiMAN5.Data
         {
             //This is complicated because the internals of DbQuery are Private
             //  if EF had left both private members internal, it would have been easier to hookup. Oh well!
-            if (query is LinqKit.ExpandableQuery<T>)
+            if (query is LinqKit.Core.ExpandableQuery<T>)
             {
                 // The wrapped query is read from the private _inner field and replaces query.
                 query = (query.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.Name.Equals("_inner")).FirstOrDefault().GetValue(query) as IQueryable<T>);

@@ -495,7 +495,7 @@ namespace iSiMAN5.Data
         /// on every entity type, not only on the type named here. "Guid" is let back in by
         /// FillInventoryItemHistory for item-level entities.
         /// </summary>
-        private static readonly List<string> _historyExclude = new List<string> { nameof(TrackedEntity.LastChange), nameof(TrackedEntity.RecordState), nameof(Tree.Attachment), nameof(TreeGroup.InventoryItemGuid), nameof(TreeGroup.Index), nameof(TreeGroup.ProjectGuid), nameof(TreeGroup.Guid), nameof(TreeGroup.GpsLatitude), nameof(TreeGroup.GpsLongitude), nameof(Tree.GpsHeight), nameof(TreeGroup.GroupGeometry), nameof(TreeGroup.GeoTags) };
+        private static readonly List<string> _historyExclude = new List<string> { nameof(TrackedEntity.LastChange), nameof(TrackedEntity.RecordState), nameof(Tree.Attachments), nameof(TreeGroup.InventoryItemGuid), nameof(TreePathogen.Index), nameof(TreeGroup.ProjectGuid), nameof(TreeGroup.Guid), nameof(Tree.GpsLatitude), nameof(Tree.GpsLongitude), nameof(Tree.GpsHeight), nameof(TreeGroup.GroupGeometry), nameof(Work.GeoTags) };
 
         /// <summary>
         /// List.Contains uses ordinal, case-sensitive string comparison, so a property that differs
@@ -546,7 +546,7 @@ namespace iSiMAN5.Data
                     // whether RecordState itself changed in this edit.
                     DbPropertyEntry recordState = entry.Property(nameof(iSiMAN5.Data.Models.Base.TrackedEntity.RecordState));
                     // Example: a Modified entry whose RecordState went from Deleted back to
-                    // another state yields Undeleted; a Modified entry whose RecordState is now
+                    // another state yields Restored; a Modified entry whose RecordState is now
                     // Archived yields Archived, whatever else changed.
                     var state = GetEntityState(entry.State, entity.RecordState, recordState);
                     Guid? relatedEntityGuid;
@@ -555,7 +555,7 @@ namespace iSiMAN5.Data
                     // ties the row to the child record inside the item.
                     switch (entity.EntityType)
                     {
-                        case (Models.EntityType.InventoryItem):
+                        case (Models.EntityType.Tree):
                         case (Models.EntityType.TreeGroup):
                         case (Models.EntityType.Shrub):
                         case (Models.EntityType.ShrubGroup):
@@ -566,7 +566,7 @@ namespace iSiMAN5.Data
                             break;
                     }
                     // Added and Modified produce one row per changed property; Deleted, Archived,
-                    // ParentRemoved and Undeleted drop to the else branch and produce a single
+                    // ParentRemoved and Restored drop to the else branch and produce a single
                     // summary row with no property name.
                     if (state == Models.EntityState.Added || state == Models.EntityState.Modified)
                     {
@@ -721,8 +721,8 @@ namespace iSiMAN5.Data
                 case (RecordStates.Archived): return Models.EntityState.Archived;
                 case (RecordStates.ParentRemoved): return Models.EntityState.ParentRemoved;
                 // RecordState changed to any other value means the record was brought back
-                // (Undeleted); if RecordState did not change, this is an ordinary edit (Modified).
-                default: return (recordStateProperty.IsModified) ? Models.EntityState.Undeleted : Models.EntityState.Modified;
+                // (Restored); if RecordState did not change, this is an ordinary edit (Modified).
+                default: return (recordStateProperty.IsModified) ? Models.EntityState.Restored : Models.EntityState.Modified;
             }
         }
 

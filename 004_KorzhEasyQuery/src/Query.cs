@@ -1159,13 +1159,13 @@ namespace Korzh.EasyQuery
         /// <param name="rwOptions">Loading options</param>
         protected virtual void LoadNode(System.Xml.XmlReader reader, EasyData.BitOptions rwOptions)
         {
-            // Description is read only with the Description option, and a Model element only when
+            // Description is read only with the Description option, and a DataModel element only when
             // StoreModelPath is set. ExtraData and InnerData are always read, whatever the
             // options, and are parsed from their JSON text.
             if (Utils.TextEq(reader.Name, "Description") && rwOptions.Contains(QueryReadWriteOptions.Description)) {
                 Description = Utils.GetElementContentAsString(reader);
             }
-            else if (Utils.TextEq(reader.Name, "Model") && StoreModelPath) {
+            else if (Utils.TextEq(reader.Name, "DataModel") && StoreModelPath) {
                 LoadModelFromXmlReader(reader);
             }
             else if (Utils.TextEq(reader.Name, "Columns") && rwOptions.Contains(QueryReadWriteOptions.Columns)) {
@@ -1804,10 +1804,10 @@ namespace Korzh.EasyQuery
                 if (isConditionsLoading)
                     Root.Conditions.Clear();
 
-                // Any other starting token throws BadImageFormatException carrying the reader
+                // Any other starting token throws BadJsonFormatException carrying the reader
                 // path.
                 if (reader.TokenType != Newtonsoft.Json.JsonToken.StartObject)
-                    throw new BadImageFormatException(reader.Path);
+                    throw new BadJsonFormatException(reader.Path);
                 while (await reader.ReadAsync(ct).ConfigureAwait(false) && (reader.TokenType != Newtonsoft.Json.JsonToken.EndObject)) {
                     // After the previous value, the next token is a property name, so Value holds
                     // that name.
@@ -1878,10 +1878,6 @@ namespace Korzh.EasyQuery
                             await reader.SkipAsync(ct).ConfigureAwait(false);
                         }
                     }
-                    if (StoreModelPath)
-                        await reader.ReadAsStringAsync(ct).ConfigureAwait(false);
-                    else
-                        await reader.SkipAsync(ct).ConfigureAwait(false);
                     break;
                 case "timezoneOffset":
                     // A JSON null becomes 0.

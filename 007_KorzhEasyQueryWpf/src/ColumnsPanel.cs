@@ -139,7 +139,7 @@ namespace Korzh.EasyQuery.Wpf
                                 var attr = subNode.Data as EntityAttr;
                                 if (attr != null && attr.UseInResult)
                                 {
-                                    var column = this.Query.CreateColumn(attr.Id, null, EasyData.SortDirection.None);
+                                    var column = this.Query.CreateColumn(new ColumnDescriptor(attr.Id, null, EasyData.SortDirection.None));
                                     this.Query.Columns.Add(column);
                                 }
                             }
@@ -159,7 +159,7 @@ namespace Korzh.EasyQuery.Wpf
                             // attribute when it has one; otherwise it is added as it is.
                             if (!attrib.UseInResult && attrib.LookupAttr != null)
                                 attrib = attrib.LookupAttr;
-                            var column = this.Query.CreateColumn(attrib.Id, null, EasyData.SortDirection.None);
+                            var column = this.Query.CreateColumn(new ColumnDescriptor(attrib.Id, null, EasyData.SortDirection.None));
                             this.Query.Columns.Add(column);
                         }
                     }

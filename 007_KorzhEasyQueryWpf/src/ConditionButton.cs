@@ -86,7 +86,7 @@ namespace Korzh.EasyQuery.Wpf
             addGroupInto.Header = QueryPanel.Texts.Get("CmdAddGroupInto");
             addGroupInto.Click += (o, e) =>
             {
-                if (EditMode != EditModeKind.None)
+                if (EditMode != EditModeKind.All)
                     return;
 
                 // Adds an AndAll group to the condition's parent, or to the root when the
@@ -101,7 +101,7 @@ namespace Korzh.EasyQuery.Wpf
             addCondition.Header = QueryPanel.Texts.Get("CmdAddNewCondition");
             addCondition.Click += (o, e) =>
             {
-                if (EditMode != EditModeKind.None)
+                if (EditMode != EditModeKind.All)
                     return;
 
                 // A group receives the new condition itself; a simple condition gets a new sibling
@@ -114,8 +114,8 @@ namespace Korzh.EasyQuery.Wpf
             _button.ContextMenu.Items.Add(addCondition);
             // IsGroup is tested first, so Parent is only read for simple conditions. EditMode is
             // evaluated here at build time, so this item is absent whenever the menu was built
-            // outside None mode.
-            if (!_condition.IsGroup && !_condition.Parent.IsRoot && EditMode == EditModeKind.None)
+            // outside All mode.
+            if (!_condition.IsGroup && !_condition.Parent.IsRoot && EditMode == EditModeKind.All)
             {
                 var addAfter = new MenuItem();
                 addAfter.Header = QueryPanel.Texts.Get("CmdAddConditionAfter");
@@ -139,8 +139,8 @@ namespace Korzh.EasyQuery.Wpf
                 var deleteCondition = new MenuItem {Header = QueryPanel.Texts.Get("CmdDeleteCondition")};
                 deleteCondition.Click += (o, e) =>
                 {
-                    // Deletion happens only in None mode; in any other mode the click is ignored.
-                    if (EditMode == EditModeKind.None)
+                    // Deletion happens only in All mode; in any other mode the click is ignored.
+                    if (EditMode == EditModeKind.All)
                     {
                         _condition.Parent.Conditions.Remove(_condition);
                     }
@@ -189,8 +189,8 @@ namespace Korzh.EasyQuery.Wpf
                 moveUp.Header = QueryPanel.Texts.Get("CmdMoveUp");
                 moveUp.Click += (o, e) =>
                 {
-                    // Moving is allowed only in None and FixedConditions modes.
-                    if (EditMode == EditModeKind.None || EditMode == EditModeKind.FixedConditions)
+                    // Moving is allowed only in All and FixedConditions modes.
+                    if (EditMode == EditModeKind.All || EditMode == EditModeKind.FixedConditions)
                     {
                         _condition.MoveUp();
                     }
@@ -200,7 +200,7 @@ namespace Korzh.EasyQuery.Wpf
                 moveDown.Header = QueryPanel.Texts.Get("CmdMoveDown");
                 moveDown.Click += (o, e) =>
                 {
-                    if (EditMode == EditModeKind.None || EditMode == EditModeKind.FixedConditions)
+                    if (EditMode == EditModeKind.All || EditMode == EditModeKind.FixedConditions)
                     {
                         _condition.MoveDown();
                     }

@@ -20,7 +20,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using EasyData;
-using Korzh.EasyQuery.Xml;
 namespace Korzh.EasyQuery.Wpf
 {
     /// <summary>

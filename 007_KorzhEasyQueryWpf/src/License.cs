@@ -1,6 +1,6 @@
 /*
  * Lets host applications set the license key by forwarding reads and writes to
- * Korzh.EasyQuery.License.IntKey.
+ * Korzh.EasyQuery.License.IntKey, and exposes that class's licence state.
  */
 using System.ComponentModel;
 
@@ -15,6 +15,17 @@ namespace Korzh.EasyQuery.Wpf {
                 Korzh.EasyQuery.License.IntKey = value;
             }
         } 
+
+        /// <summary>
+        /// The licence state, read from Korzh.EasyQuery.License (QueryPanel checks these four).
+        /// </summary>
+        static public bool IsValid => Korzh.EasyQuery.License.IsValid;
+
+        static public bool IsTrial => Korzh.EasyQuery.License.IsTrial;
+
+        static public bool IsExpired => Korzh.EasyQuery.License.IsExpired;
+
+        static public bool IsStart => Korzh.EasyQuery.License.IsStart;
 
         /// <summary>
         /// Runs before the first access to Key.

@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using EasyData;
 
 namespace Korzh.EasyQuery.Wpf
 {

@@ -8,8 +8,6 @@
  * handlers are attached on Loaded and removed on Unloaded.
  */
 using EasyData;
-using Korzh.EasyQuery.Metabase;
-using Korzh.WindowsComponents;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -16,6 +16,7 @@ internal abstract class BridgeBase
     internal abstract object InvokeMember( string name, object[] arguments );
     internal abstract Image CaptureImage();
     internal abstract BitmapImage CaptureBitmap();
+    internal abstract PinEventSource Surface { get; }
 
     internal static event EventHandler ConnectivityChanged
     {
@@ -67,7 +68,7 @@ internal abstract class BridgeBase
       }
     }
 
-    internal bool IsConnectedToInternet { get { return NetworkListService.IsConnectedToInternet; } }
+    internal bool IsConnectedToInternet { get { return (NetworkListService ?? (NetworkListService = new NETWORKLIST.NetworkListManager())).IsConnectedToInternet; } }
 
     internal void EnsureInitialized()
     {

@@ -25,6 +25,28 @@ internal abstract class CacheKey : SerializableMessage
         Version = -1;
     }
 
+    internal override void WriteTo(System.IO.BinaryWriter writer)
+    {
+        writer.Write(Region);
+        writer.Write(Zone);
+        writer.Write(Locale ?? string.Empty);
+        writer.Write(Tag ?? string.Empty);
+        writer.Write(Created.Ticks);
+        writer.Write(Expires.Ticks);
+        writer.Write(Version);
+    }
+
+    internal override void ReadFrom(System.IO.BinaryReader reader)
+    {
+        Region = reader.ReadByte();
+        Zone = reader.ReadInt16();
+        Locale = reader.ReadString();
+        Tag = reader.ReadString();
+        Created = new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
+        Expires = new DateTime(reader.ReadInt64(), DateTimeKind.Utc);
+        Version = reader.ReadInt32();
+    }
+
     public override bool Equals(object obj)
     {
         if (obj is CacheKey key)

@@ -523,7 +523,7 @@ internal class BrowserSiteHost : IBrowserHost
         return (uint)ResourceTable.GetInt(272);
     }
 
-    public uint SetModeless(bool a)
+    public uint EnableModeless(bool a)
     {
         return (uint)ResourceTable.GetInt(272);
     }
@@ -533,7 +533,7 @@ internal class BrowserSiteHost : IBrowserHost
         return (uint)ResourceTable.GetInt(272);
     }
 
-    public uint SetFrameActive(bool a)
+    public uint OnFrameWindowActivate(bool a)
     {
         return (uint)ResourceTable.GetInt(272);
     }

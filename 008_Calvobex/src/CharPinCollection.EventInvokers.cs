@@ -15,7 +15,7 @@ internal static class CharPinCollectionExtensions
 
         string url = InfoWindowBuilder.CharPinUrl(pin.CharPinFeature, settings);
 
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_add_pin_char, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_add_pin_char, new object[] {
             collection.Layer.Id,
             pin.CharPinFeature.Lat,
             pin.CharPinFeature.Lng,
@@ -43,7 +43,7 @@ internal static class CharPinCollectionExtensions
 
         string url = InfoWindowBuilder.CharPinUrl(pin.CharPinFeature, settings);
 
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_insert_pin_char, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_insert_pin_char, new object[] {
             collection.Layer.Id,
             index,
             url,
@@ -59,7 +59,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinState(this CharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_enable_char_marker_cinfow, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_enable_char_marker_cinfow, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -68,7 +68,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinEnabled(this CharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_enable_char_marker, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_enable_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -77,7 +77,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinDraggable(this CharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_make_draggable_char, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_make_draggable_char, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -86,7 +86,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinVisible(this CharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_show_char_marker, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_show_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -95,7 +95,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinZIndex(this CharPinCollection collection, int index, int zIndex)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_zindex_char_marker, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_zindex_char_marker, new object[] {
             collection.Layer.Id,
             index,
             zIndex,
@@ -104,7 +104,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinSelected(this CharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_make_flat_char_marker, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_make_flat_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -113,7 +113,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinClickable(this CharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_make_float_char_marker, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_make_float_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -122,7 +122,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void SetPinPosition(this CharPinCollection collection, int index, double lat, double lng)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_position_set_char_marker, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_position_set_char_marker, new object[] {
             collection.Layer.Id,
             index,
             lat,
@@ -132,7 +132,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void RemovePin(this CharPinCollection collection, int index)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_char_marker_hop, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_char_marker_hop, new object[] {
             collection.Layer.Id,
             index,
         });
@@ -140,7 +140,7 @@ internal static class CharPinCollectionExtensions
 
     internal static void ClearPins(this CharPinCollection collection)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_clear_char_markers, new object[] {
+        collection.Layer.Owner.InvokeMember(CalvobexConstants.method_clear_char_markers, new object[] {
             collection.Layer.Id,
         });
     }

@@ -42,8 +42,8 @@ internal class CharPinDisplaySet : PinDisplayBase
         // Objects created here, rather than the arguments, go into the array; the arguments are
         // only read through CopyFrom.
         this.displaySettings = new CharPinDisplaySettings[] { new CharPinDisplaySettings(), new CharPinDisplaySettings() };
-        this.displaySettings[(int)DisplayModeOption.Std].CopyFrom(displaySettingsStd);
-        this.displaySettings[(int)DisplayModeOption.Alt].CopyFrom(displaySettingsAlt);
+        this.displaySettings[(int)DisplayModeOption.Normal].CopyFrom(displaySettingsStd);
+        this.displaySettings[(int)DisplayModeOption.Highlight].CopyFrom(displaySettingsAlt);
     }
 
     /// <summary>

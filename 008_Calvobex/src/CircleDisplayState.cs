@@ -11,8 +11,8 @@ internal class CircleDisplayState : FeatureDisplayBase
     {
         this.Circle = circle;
         this.m_circleDisplaySettingsCollection = new[] { new CircleDisplaySettings(), new CircleDisplaySettings() };
-        this.m_circleDisplaySettingsCollection[(int)DisplayModeOption.Regular].CopyFrom(regular);
-        this.m_circleDisplaySettingsCollection[(int)DisplayModeOption.MouseHover].CopyFrom(mouseHover);
+        this.m_circleDisplaySettingsCollection[(int)DisplayModeOption.Normal].CopyFrom(regular);
+        this.m_circleDisplaySettingsCollection[(int)DisplayModeOption.Highlight].CopyFrom(mouseHover);
     }
 
     internal CircleDisplaySettings GetSettings(DisplayModeOption displayModeOption)

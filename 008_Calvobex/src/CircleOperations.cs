@@ -9,11 +9,11 @@ internal static class CircleOperations
         string strokeColor = "#" + ColorConverter.ToRgbString(displaySettings.StrokeColor);
         string fillColor = "#" + ColorConverter.ToRgbString(displaySettings.FillColor);
 
-        self.Layer.Bridge.InvokeMember("circle.setOptions", new object[]
+        self.Layer.Map.InvokeMember("circle.setOptions", new object[]
         {
             self.Layer.Id,
-            entity.Circle.Position.Lat,
-            entity.Circle.Position.Lng,
+            entity.Circle.Center.Lat,
+            entity.Circle.Center.Lng,
             entity.Circle.Radius,
             strokeColor,
             displaySettings.StrokeOpacity,
@@ -34,50 +34,50 @@ internal static class CircleOperations
 
     internal static void SetCircleFlag(this CircleCollection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("circle.setVisible", new object[] { self.Layer.Id, index, value });
+        self.Layer.Map.InvokeMember("circle.setVisible", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void SetCircleToggle(this CircleCollection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("circle.setFocusableVisible", new object[] { self.Layer.Id, index, value });
+        self.Layer.Map.InvokeMember("circle.setFocusableVisible", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void SetCircleState(this CircleCollection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("circle.setInvisible", new object[] { self.Layer.Id, index, value });
+        self.Layer.Map.InvokeMember("circle.setInvisible", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void SetCircleOption(this CircleCollection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("circle.setStrokeOpacityAndVisible", new object[] { self.Layer.Id, index, value });
+        self.Layer.Map.InvokeMember("circle.setStrokeOpacityAndVisible", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void SetCircleValue(this CircleCollection self, int index, int value)
     {
-        self.Layer.Bridge.InvokeMember("circle.drawFocusableVisible", new object[] { self.Layer.Id, index, value });
+        self.Layer.Map.InvokeMember("circle.drawFocusableVisible", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void SetCircleVisibility(this CircleCollection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("circle.setStrokeWeightAndVisible", new object[] { self.Layer.Id, index, value });
+        self.Layer.Map.InvokeMember("circle.setStrokeWeightAndVisible", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void SetCircleEditable(this CircleCollection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("circle.setStrokeVisible", new object[] { self.Layer.Id, index, value });
+        self.Layer.Map.InvokeMember("circle.setStrokeVisible", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void SetCircleCenter(this CircleCollection self, int index, double lat, double lng)
     {
-        self.Layer.Bridge.InvokeMember("circle.setPosition", new object[] { self.Layer.Id, index, lat, lng });
+        self.Layer.Map.InvokeMember("circle.setPosition", new object[] { self.Layer.Id, index, lat, lng });
         CircleDisplayState entity = self.Entries[index];
-        entity.Circle.Position.Lat = lat;
-        entity.Circle.Position.Lng = lng;
+        entity.Circle.Center.Lat = lat;
+        entity.Circle.Center.Lng = lng;
     }
 
     internal static void SetCircleRadius(this CircleCollection self, int index, double radius)
     {
-        self.Layer.Bridge.InvokeMember("circle.setRadius", new object[] { self.Layer.Id, index, radius });
+        self.Layer.Map.InvokeMember("circle.setRadius", new object[] { self.Layer.Id, index, radius });
         self.Entries[index].Circle.Radius = radius;
     }
 
@@ -88,7 +88,7 @@ internal static class CircleOperations
         string strokeColor = "#" + ColorConverter.ToRgbString(displaySettings.StrokeColor);
         string fillColor = "#" + ColorConverter.ToRgbString(displaySettings.FillColor);
 
-        self.Layer.Bridge.InvokeMember("circle.setOptions", new object[]
+        self.Layer.Map.InvokeMember("circle.setOptions", new object[]
         {
             self.Layer.Id,
             index,
@@ -102,13 +102,13 @@ internal static class CircleOperations
 
     internal static void RemoveCircleAt(this CircleCollection self, int index)
     {
-        self.Layer.Bridge.InvokeMember("circle.removeRecord", new object[] { self.Layer.Id, index });
+        self.Layer.Map.InvokeMember("circle.removeRecord", new object[] { self.Layer.Id, index });
         self.Entries.RemoveAt(index);
     }
 
     internal static void ClearCircles(this CircleCollection self)
     {
-        self.Layer.Bridge.InvokeMember("circle.clearAllRecord", new object[] { self.Layer.Id });
+        self.Layer.Map.InvokeMember("circle.clearAllRecord", new object[] { self.Layer.Id });
         self.Entries.Clear();
     }
 }

@@ -6,13 +6,13 @@ internal static class ClusterCollectionExtensions
 {
     internal static EClusterSize ReadClusterSize(this ClusterableTextPinClusterCollection clusteredTextPinCollection, int clusterFontSizeId)
     {
-        return (EClusterSize)clusteredTextPinCollection.TextPinLayer.MapControl.InvokeMember("gdsmap_getClusterableTextPinClusteringFontSizeMinimumClusterSize_",
+        return (EClusterSize)clusteredTextPinCollection.TextPinLayer.Host.InvokeMember("gdsmap_getClusterableTextPinClusteringFontSizeMinimumClusterSize_",
             new object[] { clusteredTextPinCollection.TextPinLayer.Id, clusterFontSizeId });
     }
 
     internal static void WriteClusterLabel(this ClusterableTextPinClusterCollection clusteredTextPinCollection, int clusterFontSizeId, string clusterFontWeight, int clusterFontSize, int minimumClusterSize)
     {
-        clusteredTextPinCollection.TextPinLayer.MapControl.InvokeMember("gdsmap_setClusterableTextPinClusterFontWeightFontSizeMinimumClusterSize_",
+        clusteredTextPinCollection.TextPinLayer.Host.InvokeMember("gdsmap_setClusterableTextPinClusterFontWeightFontSizeMinimumClusterSize_",
             new object[]
             {
                 clusteredTextPinCollection.TextPinLayer.Id,
@@ -25,13 +25,13 @@ internal static class ClusterCollectionExtensions
 
     internal static void WriteClusterFlag(this ClusterableTextPinClusterCollection clusteredTextPinCollection, bool topTextPinClusterIsLargeCluster)
     {
-        clusteredTextPinCollection.TextPinLayer.MapControl.InvokeMember("gdsmap_setIsTopClusterClusterableTextPinClusters_",
+        clusteredTextPinCollection.TextPinLayer.Host.InvokeMember("gdsmap_setIsTopClusterClusterableTextPinClusters_",
             new object[] { clusteredTextPinCollection.TextPinLayer.Id, topTextPinClusterIsLargeCluster });
     }
 
     internal static void WriteClusterToggle(this ClusterableTextPinClusterCollection clusteredTextPinCollection, bool criticalTextPinIsTopCluster)
     {
-        clusteredTextPinCollection.TextPinLayer.MapControl.InvokeMember("gdsmap_setIsTopClusterCriticalClusterableTextPinClusters_",
+        clusteredTextPinCollection.TextPinLayer.Host.InvokeMember("gdsmap_setIsTopClusterCriticalClusterableTextPinClusters_",
             new object[] { clusteredTextPinCollection.TextPinLayer.Id, criticalTextPinIsTopCluster });
     }
 
@@ -41,11 +41,11 @@ internal static class ClusterCollectionExtensions
         var minimumClusterSizes = new string[clusterSizes.Length];
         foreach (EClusterSize size in clusterSizes)
         {
-            minimumClusterSizes[(int)size] = BridgeBase.ScriptBridge.GetImagePath(clusteredTextPinCollection.TextPinLayer.ActiveFontSizes[(int)size]);
+            minimumClusterSizes[(int)size] = BridgeBase.ScriptBridge.GetImagePath(clusteredTextPinCollection.TextPinLayer.ClusterStyles[(int)size]);
         }
 
         if (clusteredTextPinCollection.Count <= 0) return;
-        clusteredTextPinCollection.TextPinLayer.MapControl.InvokeMember("gdsmap_setClusterableTextPinClusterActiveFontSizes",
+        clusteredTextPinCollection.TextPinLayer.Host.InvokeMember("gdsmap_setClusterableTextPinClusterActiveFontSizes",
             new object[]
             {
                 clusteredTextPinCollection.TextPinLayer.Id,

@@ -50,7 +50,7 @@ internal class ClusterDisplaySettings : IDisplaySettings
         StringBuilder resultHashAttribute = new StringBuilder();
         resultHashAttribute.Append(DefaultLabel);
         resultHashAttribute.Append(ClusterSize.ToText());
-        resultHashAttribute.Append(FillColor.czh());
+        resultHashAttribute.Append(FillColor.ToHtmlHex());
         return (resultHashAttribute.ToString());
     }
 

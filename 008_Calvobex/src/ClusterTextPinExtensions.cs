@@ -13,9 +13,9 @@ internal static class ClusterTextPinExtensions
         var clusterSizeMarkerStyles = Enum.GetValues(typeof(EClusterSize));
         var sizedMarkerStyles = new string[clusterSizeMarkerStyles.Length];
         foreach (EClusterSize clusterSize in clusterSizeMarkerStyles)
-            sizedMarkerStyles[(int)clusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.ClusterLayer.ClusterIconProfile[(int)clusterSize]);
+            sizedMarkerStyles[(int)clusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.ClusterLayer.ClusterStyles[(int)clusterSize]);
 
-        collection.ClusterLayer.Bridge.InvokeMember("PinTextClusterablePutOnAsTwoSizes", new object[]
+        collection.ClusterLayer.Host.InvokeMember("PinTextClusterablePutOnAsTwoSizes", new object[]
         {
             collection.ClusterLayer.Id,
             displaySet.TextPinFeature.Lat,
@@ -48,7 +48,7 @@ internal static class ClusterTextPinExtensions
         var textDisplaySetting = displaySet.GetModeSettings(displaySet.DisplayMode);
         var text = InfoWindowBuilder.TextPinUrl(displaySet.TextPinFeature, textDisplaySetting);
 
-        collection.ClusterLayer.Bridge.InvokeMember("PinTextClusterablePutOn", new object[]
+        collection.ClusterLayer.Host.InvokeMember("PinTextClusterablePutOn", new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -65,7 +65,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinStatus(this ClusterableTextPinCollection collection, int markerId, bool isVisible)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("setMarkerTextVisibleTo", new object[]
+        collection.ClusterLayer.Host.InvokeMember("setMarkerTextVisibleTo", new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -75,7 +75,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinVisibility(this ClusterableTextPinCollection collection, int markerId, bool isClickable)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("setMarkerTextClickableTo", new object[]
+        collection.ClusterLayer.Host.InvokeMember("setMarkerTextClickableTo", new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -85,7 +85,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinFlag(this ClusterableTextPinCollection collection, int markerId, bool isDraggable)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("setMarkerTextDraggableTo", new object[]
+        collection.ClusterLayer.Host.InvokeMember("setMarkerTextDraggableTo", new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -95,7 +95,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterBool(this ClusterableTextPinCollection collection, bool isInspectable)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("setMarkerInspectableTo", new object[]
+        collection.ClusterLayer.Host.InvokeMember("setMarkerInspectableTo", new object[]
         {
             collection.ClusterLayer.Id,
             isInspectable
@@ -104,7 +104,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterInt(this ClusterableTextPinCollection collection, int markerId)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("lockTextMarker", new object[]
+        collection.ClusterLayer.Host.InvokeMember("lockTextMarker", new object[]
         {
             collection.ClusterLayer.Id,
             markerId
@@ -113,7 +113,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinEnabled(this ClusterableTextPinCollection collection, int markerId, bool value)
     {
-        collection.ClusterLayer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 58158), new object[]
+        collection.ClusterLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 58158), new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -123,7 +123,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinValue(this ClusterableTextPinCollection collection, int markerId, int zIndex)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("setMarkerTextZIndexTo", new object[]
+        collection.ClusterLayer.Host.InvokeMember("setMarkerTextZIndexTo", new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -133,7 +133,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinFocus(this ClusterableTextPinCollection collection, int markerId, bool isClusterable)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("setMarkerTextClusterableTo", new object[]
+        collection.ClusterLayer.Host.InvokeMember("setMarkerTextClusterableTo", new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -143,7 +143,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinActive(this ClusterableTextPinCollection collection, int markerId, bool value)
     {
-        collection.ClusterLayer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 62357), new object[]
+        collection.ClusterLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 62357), new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -153,7 +153,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinCoordinates(this ClusterableTextPinCollection collection, int markerId, double lat, double lng)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("scaleMarkerTextOnByHeadWidthDirectlyAt", new object[]
+        collection.ClusterLayer.Host.InvokeMember("scaleMarkerTextOnByHeadWidthDirectlyAt", new object[]
         {
             collection.ClusterLayer.Id,
             markerId,
@@ -164,7 +164,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void SetClusterPinIndex(this ClusterableTextPinCollection collection, int markerId)
     {
-        collection.ClusterLayer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 61519), new object[]
+        collection.ClusterLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 61519), new object[]
         {
             collection.ClusterLayer.Id,
             markerId
@@ -173,7 +173,7 @@ internal static class ClusterTextPinExtensions
 
     internal static void RefreshClusterPin(this ClusterableTextPinCollection collection)
     {
-        collection.ClusterLayer.Bridge.InvokeMember("removeTextMarkerFromMap", new object[]
+        collection.ClusterLayer.Host.InvokeMember("removeTextMarkerFromMap", new object[]
         {
             collection.ClusterLayer.Id
         });

@@ -20,9 +20,9 @@ internal static class ClusterablePinExtensions3
         string[] iconPaths = new string[clusterSizes.Length];
         foreach (EClusterSize size in clusterSizes)
         {
-            iconPaths[(int)size] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterIcons[(int)size]);
+            iconPaths[(int)size] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterStyles[(int)size]);
         }
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_add_clusterable_pin_char, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_add_clusterable_pin_char, new object[] {
             collection.Layer.Id,
             pin.CharPinFeature.Lat,
             pin.CharPinFeature.Lng,
@@ -51,7 +51,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinState(this ClusterableCharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_enable_char_marker_cinfow, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_enable_char_marker_cinfow, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -60,7 +60,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinEnabled(this ClusterableCharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_enable_clusterable_char_marker, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_enable_clusterable_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -69,7 +69,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinDraggable(this ClusterableCharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_make_draggable_char, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_make_draggable_char, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -78,7 +78,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterEnabled(this ClusterableCharPinCollection collection, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_show_clusterable_char_markers, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_show_clusterable_char_markers, new object[] {
             collection.Layer.Id,
             value,
         });
@@ -86,7 +86,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void RemoveClusterablePin(this ClusterableCharPinCollection collection, int index)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_char_marker_hop, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_char_marker_hop, new object[] {
             collection.Layer.Id,
             index,
         });
@@ -94,7 +94,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinVisible(this ClusterableCharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_show_char_marker, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_show_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -103,7 +103,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinZIndex(this ClusterableCharPinCollection collection, int index, int zIndex)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_zindex_char_marker, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_zindex_char_marker, new object[] {
             collection.Layer.Id,
             index,
             zIndex,
@@ -112,7 +112,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinSelected(this ClusterableCharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_make_flat_char_marker, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_make_flat_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -121,7 +121,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinClickable(this ClusterableCharPinCollection collection, int index, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_make_float_char_marker, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_make_float_char_marker, new object[] {
             collection.Layer.Id,
             index,
             value,
@@ -130,7 +130,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void SetClusterablePinPosition(this ClusterableCharPinCollection collection, int index, double lat, double lng)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_position_set_char_marker, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_position_set_char_marker, new object[] {
             collection.Layer.Id,
             index,
             lat,
@@ -140,7 +140,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void RemoveClusterablePinById(this ClusterableCharPinCollection collection, int index)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_bounce_char_marker, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_bounce_char_marker, new object[] {
             collection.Layer.Id,
             index,
         });
@@ -148,7 +148,7 @@ internal static class ClusterablePinExtensions3
 
     internal static void ClearClusterablePins(this ClusterableCharPinCollection collection)
     {
-        collection.Layer.Bridge.InvokeMember(CalvobexConstants.method_clear_char_markers, new object[] {
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_clear_char_markers, new object[] {
             collection.Layer.Id,
         });
     }

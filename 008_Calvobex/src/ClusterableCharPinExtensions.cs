@@ -4,12 +4,12 @@ using System;
 
 internal static class ClusterableCharPinExtensions {
 
-    internal static EClusterSize GetCharClusterSize(this ClusterableCharPinClusterCollection collection, int index) => (EClusterSize)collection.CharPinLayer.CharPinBridge.InvokeMember(StringDecryptor.DecryptString("", 59105), new object[]
+    internal static EClusterSize GetCharClusterSize(this ClusterableCharPinClusterCollection collection, int index) => (EClusterSize)collection.CharPinLayer.Source.InvokeMember(StringDecryptor.DecryptString("", 59105), new object[]
     {
         collection.CharPinLayer.Id,
         index
     });
-    internal static void SetCharClusterStyle(this ClusterableCharPinClusterCollection collection, int index, string symbol, int size, int defaultValue) => collection.CharPinLayer.CharPinBridge.InvokeMember(StringDecryptor.DecryptString("", 62869), new object[]
+    internal static void SetCharClusterStyle(this ClusterableCharPinClusterCollection collection, int index, string symbol, int size, int defaultValue) => collection.CharPinLayer.Source.InvokeMember(StringDecryptor.DecryptString("", 62869), new object[]
     {
         collection.CharPinLayer.Id,
         index,//index
@@ -17,12 +17,12 @@ internal static class ClusterableCharPinExtensions {
         size,
         defaultValue
     });
-    internal static void SetCharClusterFlag(this ClusterableCharPinClusterCollection collection, bool value) => collection.CharPinLayer.CharPinBridge.InvokeMember(StringDecryptor.DecryptString("", 62390), new object[]
+    internal static void SetCharClusterFlag(this ClusterableCharPinClusterCollection collection, bool value) => collection.CharPinLayer.Source.InvokeMember(StringDecryptor.DecryptString("", 62390), new object[]
     {
         collection.CharPinLayer.Id,
         value//value
     });
-    internal static void SetCharClusterVisible(this ClusterableCharPinClusterCollection collection, bool value) => collection.CharPinLayer.CharPinBridge.InvokeMember(StringDecryptor.DecryptString("", 62169), new object[]
+    internal static void SetCharClusterVisible(this ClusterableCharPinClusterCollection collection, bool value) => collection.CharPinLayer.Source.InvokeMember(StringDecryptor.DecryptString("", 62169), new object[]
     {
         collection.CharPinLayer.Id,
         value//value
@@ -35,7 +35,7 @@ internal static class ClusterableCharPinExtensions {
 
         foreach (EClusterSize item in CSU)
         {
-            array[(int)item] = BridgeBase.ScriptBridge.ToScript(collection.CharPinLayer.CharClusterIcons[(int)item]);
+            array[(int)item] = BridgeBase.ScriptBridge.GetImagePath(collection.CharPinLayer.ClusterStyles[(int)item]);
         }
 
         if (collection.Count <= 0)
@@ -43,7 +43,7 @@ internal static class ClusterableCharPinExtensions {
             return;
         }
 
-        collection.CharPinLayer.CharPinBridge.InvokeMember(StringDecryptor.DecryptString("", 60176), new object[]
+        collection.CharPinLayer.Source.InvokeMember(StringDecryptor.DecryptString("", 60176), new object[]
         {
             collection.CharPinLayer.Id,
             JsonHelper.Serialize<string[]>(array),

@@ -4,12 +4,12 @@ using System;
 
 internal static class ClusterableDotPinExtensions {
 
-    internal static EClusterSize GetDotClusterSize(this ClusterableDotPinClusterCollection collection, int index) => (EClusterSize)collection.DotPinLayer.DotPinBridge.InvokeMember(StringDecryptor.DecryptString("", 63325), new object[]
+    internal static EClusterSize GetDotClusterSize(this ClusterableDotPinClusterCollection collection, int index) => (EClusterSize)collection.DotPinLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 63325), new object[]
     {
         collection.DotPinLayer.Id,
         index
     });
-    internal static void SetDotClusterStyle(this ClusterableDotPinClusterCollection collection, int index, string symbol, int size, int defaultValue) => collection.DotPinLayer.DotPinBridge.InvokeMember(StringDecryptor.DecryptString("", 58557), new object[]
+    internal static void SetDotClusterStyle(this ClusterableDotPinClusterCollection collection, int index, string symbol, int size, int defaultValue) => collection.DotPinLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 58557), new object[]
     {
         collection.DotPinLayer.Id,
         index,//index
@@ -17,12 +17,12 @@ internal static class ClusterableDotPinExtensions {
         size,
         defaultValue
     });
-    internal static void SetDotClusterFlag(this ClusterableDotPinClusterCollection collection, bool value) => collection.DotPinLayer.DotPinBridge.InvokeMember(StringDecryptor.DecryptString("", 59168), new object[]
+    internal static void SetDotClusterFlag(this ClusterableDotPinClusterCollection collection, bool value) => collection.DotPinLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 59168), new object[]
     {
         collection.DotPinLayer.Id,
         value//value
     });
-    internal static void SetDotClusterVisible(this ClusterableDotPinClusterCollection collection, bool value) => collection.DotPinLayer.DotPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61643), new object[]
+    internal static void SetDotClusterVisible(this ClusterableDotPinClusterCollection collection, bool value) => collection.DotPinLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 61643), new object[]
     {
         collection.DotPinLayer.Id,
         value//value
@@ -35,7 +35,7 @@ internal static class ClusterableDotPinExtensions {
 
         foreach (EClusterSize item in CSU)
         {
-            array[(int)item] = BridgeBase.ScriptBridge.ToScript(collection.DotPinLayer.DotClusterIcons[(int)item]);
+            array[(int)item] = BridgeBase.ScriptBridge.GetImagePath(collection.DotPinLayer.ClusterColors[(int)item]);
         }
 
         if (collection.Count <= 0)
@@ -43,7 +43,7 @@ internal static class ClusterableDotPinExtensions {
             return;
         }
 
-        collection.DotPinLayer.DotPinBridge.InvokeMember(StringDecryptor.DecryptString("", 59871), new object[]
+        collection.DotPinLayer.Host.InvokeMember(StringDecryptor.DecryptString("", 59871), new object[]
         {
             collection.DotPinLayer.Id,
             JsonHelper.Serialize<string[]>(array),

@@ -15,7 +15,7 @@ internal static class ClusterableIconCollectionExtensions
         string[] clusterImagePaths = new string[clusterSizes.Length];
         foreach (EClusterSize clusterSize in clusterSizes)
         {
-            clusterImagePaths[(int)clusterSize] = BridgeBase.ScriptBridge.GetImagePath(self.Layer.ClusterStyles[(int)clusterSize]);
+            clusterImagePaths[(int)clusterSize] = BridgeBase.ScriptBridge.GetImagePath(self.Layer.SizeStyles[(int)clusterSize]);
         }
 
         int imageWidth;
@@ -25,7 +25,7 @@ internal static class ClusterableIconCollectionExtensions
         }
 
         Point point = PointResolver.ResolvePoint(imageWidth, entity.Icon.Text, out var width);
-        self.Layer.Bridge.InvokeMember("icon.setOptions", new object[]
+        self.Layer.Owner.InvokeMember("icon.setOptions", new object[]
             {
                 self.Layer.Id,
                 entity.Icon.Lat,
@@ -67,7 +67,7 @@ internal static class ClusterableIconCollectionExtensions
         }
 
         Point point = PointResolver.ResolvePoint(imageWidth, entity.Icon.Text, out var width);
-        self.Layer.Bridge.InvokeMember("icon.setOptions", new object[]
+        self.Layer.Owner.InvokeMember("icon.setOptions", new object[]
             {
                 self.Layer.Id,
                 index,
@@ -84,61 +84,61 @@ internal static class ClusterableIconCollectionExtensions
 
     internal static void SetIconFlag(this ClusterableIconCollection self, int index, bool should)
     {
-        self.Layer.Bridge.InvokeMember("icon.setFocusableVisible", new object[] { self.Layer.Id, index, should });
+        self.Layer.Owner.InvokeMember("icon.setFocusableVisible", new object[] { self.Layer.Id, index, should });
     }
 
     internal static void SetIconToggle(this ClusterableIconCollection self, int index, bool should)
     {
-        self.Layer.Bridge.InvokeMember("icon.setVisible", new object[] { self.Layer.Id, index, should });
+        self.Layer.Owner.InvokeMember("icon.setVisible", new object[] { self.Layer.Id, index, should });
     }
 
     internal static void SetIconState(this ClusterableIconCollection self, int index, bool should)
     {
-        self.Layer.Bridge.InvokeMember("icon.drawFocusableVisible", new object[] { self.Layer.Id, index, should });
+        self.Layer.Owner.InvokeMember("icon.drawFocusableVisible", new object[] { self.Layer.Id, index, should });
     }
 
     internal static void SetIconVisibility(this ClusterableIconCollection self, bool should)
     {
-        self.Layer.Bridge.InvokeMember("icon.setAllVisible", new object[] { self.Layer.Id, should });
+        self.Layer.Owner.InvokeMember("icon.setAllVisible", new object[] { self.Layer.Id, should });
     }
 
     internal static void RemoveIconAt(this ClusterableIconCollection self, int index)
     {
-        self.Layer.Bridge.InvokeMember("icon.drawMultipleZoom", new object[] { self.Layer.Id, index });
+        self.Layer.Owner.InvokeMember("icon.drawMultipleZoom", new object[] { self.Layer.Id, index });
     }
 
     internal static void SetIconOption(this ClusterableIconCollection self, int index, bool should)
     {
-        self.Layer.Bridge.InvokeMember("icon.setInvisible", new object[] { self.Layer.Id, index, should });
+        self.Layer.Owner.InvokeMember("icon.setInvisible", new object[] { self.Layer.Id, index, should });
     }
 
     internal static void SetIconValue(this ClusterableIconCollection self, int index, int count)
     {
-        self.Layer.Bridge.InvokeMember("icon.setVisibleOrInvisible", new object[] { self.Layer.Id, index, count });
+        self.Layer.Owner.InvokeMember("icon.setVisibleOrInvisible", new object[] { self.Layer.Id, index, count });
     }
 
     internal static void SetIconEditable(this ClusterableIconCollection self, int index, bool should)
     {
-        self.Layer.Bridge.InvokeMember("icon.setClickable", new object[] { self.Layer.Id, index, should });
+        self.Layer.Owner.InvokeMember("icon.setClickable", new object[] { self.Layer.Id, index, should });
     }
 
     internal static void SetIconDraggable(this ClusterableIconCollection self, int index, bool should)
     {
-        self.Layer.Bridge.InvokeMember("icon.setUnclickable", new object[] { self.Layer.Id, index, should });
+        self.Layer.Owner.InvokeMember("icon.setUnclickable", new object[] { self.Layer.Id, index, should });
     }
 
     internal static void SetIconPosition(this ClusterableIconCollection self, int index, double lat, double lng)
     {
-        self.Layer.Bridge.InvokeMember("icon.setPosition", new object[] { self.Layer.Id, index, lat, lng });
+        self.Layer.Owner.InvokeMember("icon.setPosition", new object[] { self.Layer.Id, index, lat, lng });
     }
 
     internal static void RemoveIconAtIndex(this ClusterableIconCollection self, int index)
     {
-        self.Layer.Bridge.InvokeMember("icon.drawIndexZoom", new object[] { self.Layer.Id, index });
+        self.Layer.Owner.InvokeMember("icon.drawIndexZoom", new object[] { self.Layer.Id, index });
     }
 
     internal static void ClearIcons(this ClusterableIconCollection self)
     {
-        self.Layer.Bridge.InvokeMember("icon.drawZoom", new object[] { self.Layer.Id });
+        self.Layer.Owner.InvokeMember("icon.drawZoom", new object[] { self.Layer.Id });
     }
 }

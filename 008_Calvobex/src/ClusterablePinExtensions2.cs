@@ -4,63 +4,63 @@ internal static class ClusterablePinExtensions2
 {
     internal static void NotifyPinStateChanged(this ClusterablePin4Collection collection, int pinId, bool value)
     {
-        collection.Layer.euk.InvokeMember("AddPin", new object[] { collection.Layer.Id, pinId, value });
+        collection.Layer.Owner.InvokeMember("AddPin", new object[] { collection.Layer.Id, pinId, value });
     }
 
     internal static void NotifyPinVisibilityChanged(this ClusterablePin4Collection collection, int pinId, bool value)
     {
-        collection.Layer.euk.InvokeMember("RemovePin", new object[] { collection.Layer.Id, pinId, value });
+        collection.Layer.Owner.InvokeMember("RemovePin", new object[] { collection.Layer.Id, pinId, value });
     }
 
     internal static void NotifyPinSelectionChanged(this ClusterablePin4Collection collection, int pinId, bool value)
     {
-        collection.Layer.euk.InvokeMember("UpdatePin", new object[] { collection.Layer.Id, pinId, value });
+        collection.Layer.Owner.InvokeMember("UpdatePin", new object[] { collection.Layer.Id, pinId, value });
     }
 
     internal static void NotifyCollectionToggled(this ClusterablePin4Collection collection, bool value)
     {
-        collection.Layer.euk.InvokeMember("ShowClusterPin", new object[] { collection.Layer.Id, value });
+        collection.Layer.Owner.InvokeMember("ShowClusterPin", new object[] { collection.Layer.Id, value });
     }
 
     internal static void NotifyPinIndexChanged(this ClusterablePin4Collection collection, int pinId)
     {
-        collection.Layer.euk.InvokeMember("UpdateClusterPin", new object[] { collection.Layer.Id, pinId });
+        collection.Layer.Owner.InvokeMember("UpdateClusterPin", new object[] { collection.Layer.Id, pinId });
     }
 
     internal static void NotifyPinEnabledChanged(this ClusterablePin4Collection collection, int pinId, bool value)
     {
-        collection.Layer.euk.InvokeMember("RemovePins", new object[] { collection.Layer.Id, pinId, value });
+        collection.Layer.Owner.InvokeMember("RemovePins", new object[] { collection.Layer.Id, pinId, value });
     }
 
     internal static void NotifyPinValueChanged(this ClusterablePin4Collection collection, int pinId, int value)
     {
-        collection.Layer.euk.InvokeMember("DragPin", new object[] { collection.Layer.Id, pinId, value });
+        collection.Layer.Owner.InvokeMember("DragPin", new object[] { collection.Layer.Id, pinId, value });
     }
 
     internal static void NotifyPinDraggableChanged(this ClusterablePin4Collection collection, int pinId, bool value)
     {
-        collection.Layer.euk.InvokeMember("UpdatePinText", new object[] { collection.Layer.Id, pinId, value });
+        collection.Layer.Owner.InvokeMember("UpdatePinText", new object[] { collection.Layer.Id, pinId, value });
     }
 
     internal static void NotifyPinClickableChanged(this ClusterablePin4Collection collection, int pinId, bool value)
     {
-        collection.Layer.euk.InvokeMember("UpdatePinTooltip", new object[] { collection.Layer.Id, pinId, value });
+        collection.Layer.Owner.InvokeMember("UpdatePinTooltip", new object[] { collection.Layer.Id, pinId, value });
     }
 
     internal static void NotifyPinPositionChanged(this ClusterablePin4Collection collection, int pinId, double first, double second)
     {
-        collection.Layer.euk.InvokeMember("UpdatePinLocation", new object[] { collection.Layer.Id, pinId, first, second });
+        collection.Layer.Owner.InvokeMember("UpdatePinLocation", new object[] { collection.Layer.Id, pinId, first, second });
     }
 
     internal static void NotifyPinRemoved(this ClusterablePin4Collection collection, int pinId)
     {
-        collection.Layer.euk.InvokeMember("Cluster", new object[] { collection.Layer.Id, pinId });
+        collection.Layer.Owner.InvokeMember("Cluster", new object[] { collection.Layer.Id, pinId });
     }
 
 
     internal static void NotifyCollectionCleared(this ClusterablePin4Collection collection)
     {
-        collection.Layer.euk.InvokeMember("ShowPath", new object[] { collection.Layer.Id });
+        collection.Layer.Owner.InvokeMember("ShowPath", new object[] { collection.Layer.Id });
     }
 
     private static readonly int LabelSizeIncrement = ResourceTable.GetInt(3);

@@ -12,7 +12,7 @@ internal static class DotPinCollectionExtensions {
     Array sizes = Enum.GetValues(typeof(EClusterSize));
     string[] clusterStyles = new string[sizes.Length];
     foreach (EClusterSize size in sizes) {
-      clusterStyles[(int) size] = BridgeBase.ScriptBridge.ToScriptValue(collection.Layer.ClusterStyles[(int) size]);
+      clusterStyles[(int) size] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterColors[(int) size]);
     }
     object[] args = new object[ResourceTable.GetInt(43)];
     args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -38,54 +38,54 @@ internal static class DotPinCollectionExtensions {
     args[ResourceTable.GetInt(10)] = pinSet.IsDraggable;
     args[ResourceTable.GetInt(41)] = pinSet.Opacity;
     args[ResourceTable.GetInt(42)] = pinSet.IsVisible;
-    collection.Layer.Bridge.InvokeMember("addDotPin", args);
+    collection.Layer.Host.InvokeMember("addDotPin", args);
   }
 
   internal static void SetDotPinIndexFlag(this ClusterableDotPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setInspectorVisible", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Host.InvokeMember("setInspectorVisible", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetDotPinIndexState(this ClusterableDotPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setInspectorVisibleByAnchor", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Host.InvokeMember("setInspectorVisibleByAnchor", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetDotPinVisibility(this ClusterableDotPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setClusterInspectorVisible", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Host.InvokeMember("setClusterInspectorVisible", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetDotPinBool(this ClusterableDotPinCollection collection, bool value) {
-    collection.Layer.Bridge.InvokeMember("setClusterable", new object[] { collection.Layer.Id, value });
+    collection.Layer.Host.InvokeMember("setClusterable", new object[] { collection.Layer.Id, value });
   }
 
   internal static void SetDotPinIndex(this ClusterableDotPinCollection collection, int value) {
-    collection.Layer.Bridge.InvokeMember("setClusterSize", new object[] { collection.Layer.Id, value });
+    collection.Layer.Host.InvokeMember("setClusterSize", new object[] { collection.Layer.Id, value });
   }
 
   internal static void SetDotPinLabelFlag(this ClusterableDotPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setPinVisible", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Host.InvokeMember("setPinVisible", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetDotPinIntPair(this ClusterableDotPinCollection collection, int index, int value) {
-    collection.Layer.Bridge.InvokeMember("setPinExtend", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Host.InvokeMember("setPinExtend", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetDotPinHighlight(this ClusterableDotPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setPinBlind", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Host.InvokeMember("setPinBlind", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetDotPinSelection(this ClusterableDotPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setPinDragEnabled", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Host.InvokeMember("setPinDragEnabled", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetDotPinCoordinates(this ClusterableDotPinCollection collection, int index, double latitude, double longitude) {
-    collection.Layer.Bridge.InvokeMember("setPinCoordinates", new object[] { collection.Layer.Id, index, latitude, longitude });
+    collection.Layer.Host.InvokeMember("setPinCoordinates", new object[] { collection.Layer.Id, index, latitude, longitude });
   }
 
   internal static void SetDotPinLevel(this ClusterableDotPinCollection collection, int index) {
-    collection.Layer.Bridge.InvokeMember("foldInspector", new object[] { collection.Layer.Id, index });
+    collection.Layer.Host.InvokeMember("foldInspector", new object[] { collection.Layer.Id, index });
   }
 
   internal static void RefreshDotPinCollection(this ClusterableDotPinCollection collection) {
-    collection.Layer.Bridge.InvokeMember("removeInspector", new object[] { collection.Layer.Id });
+    collection.Layer.Host.InvokeMember("removeInspector", new object[] { collection.Layer.Id });
   }
 }

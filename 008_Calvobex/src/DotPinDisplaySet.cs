@@ -42,8 +42,8 @@ internal class DotPinDisplaySet : PinDisplayBase
         // New objects fill the array, so the caller's settings instances are never stored, only
         // passed to CopyFrom.
         this.displaySettings = new DotPinDisplaySettings[] { new DotPinDisplaySettings(), new DotPinDisplaySettings() };
-        this.displaySettings[(int)DisplayModeOption.Std].CopyFrom(displaySettingsStd);
-        this.displaySettings[(int)DisplayModeOption.Alt].CopyFrom(displaySettingsAlt);
+        this.displaySettings[(int)DisplayModeOption.Normal].CopyFrom(displaySettingsStd);
+        this.displaySettings[(int)DisplayModeOption.Highlight].CopyFrom(displaySettingsAlt);
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ internal static class DotPinExtensions
         var markerDisplaySetting = displaySet.GetModeSettings(displaySet.DisplayMode);
         var text = InfoWindowBuilder.DotPinUrl(displaySet.DotPinFeature, markerDisplaySetting);
 
-        collection.Layer.Bridge.InvokeMember("AddMarkerToEventStack", new object[]
+        collection.Layer.Host.InvokeMember("AddMarkerToEventStack", new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -26,7 +26,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinVisibility(this DotPinCollection collection, int markerId, bool isVisible)
     {
-        collection.Layer.Bridge.InvokeMember("setMarkerVisibleTo", new object[]
+        collection.Layer.Host.InvokeMember("setMarkerVisibleTo", new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -36,7 +36,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinEnabled(this DotPinCollection collection, int markerId, bool isClickable)
     {
-        collection.Layer.Bridge.InvokeMember("setMarkerClickableTo", new object[]
+        collection.Layer.Host.InvokeMember("setMarkerClickableTo", new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -46,7 +46,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinFlag(this DotPinCollection collection, int markerId, bool isDraggable)
     {
-        collection.Layer.Bridge.InvokeMember("setMarkerDraggableTo", new object[]
+        collection.Layer.Host.InvokeMember("setMarkerDraggableTo", new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -56,7 +56,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinState(this DotPinCollection collection, int markerId, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 63565), new object[]
+        collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 63565), new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -66,7 +66,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinValue(this DotPinCollection collection, int markerId, int zIndex)
     {
-        collection.Layer.Bridge.InvokeMember("setMarkerZIndexTo", new object[]
+        collection.Layer.Host.InvokeMember("setMarkerZIndexTo", new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -76,7 +76,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinSelected(this DotPinCollection collection, int markerId, bool isClusterable)
     {
-        collection.Layer.Bridge.InvokeMember("setMarkerClusterableTo", new object[]
+        collection.Layer.Host.InvokeMember("setMarkerClusterableTo", new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -86,7 +86,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinHighlighted(this DotPinCollection collection, int markerId, bool value)
     {
-        collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 58125), new object[]
+        collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 58125), new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -96,7 +96,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinCoordinates(this DotPinCollection collection, int markerId, double lat, double lng)
     {
-        collection.Layer.Bridge.InvokeMember("scaleMarkerOnByHeadWidthDirectlyAt", new object[]
+        collection.Layer.Host.InvokeMember("scaleMarkerOnByHeadWidthDirectlyAt", new object[]
         {
             collection.Layer.Id,
             markerId,
@@ -107,7 +107,7 @@ internal static class DotPinExtensions
 
     internal static void SetDotPinIndex(this DotPinCollection collection, int markerId)
     {
-        collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 60369), new object[]
+        collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 60369), new object[]
         {
             collection.Layer.Id,
             markerId
@@ -116,7 +116,7 @@ internal static class DotPinExtensions
 
     internal static void RefreshDotPin(this DotPinCollection collection)
     {
-        collection.Layer.Bridge.InvokeMember("removeMarkerFromMap", new object[]
+        collection.Layer.Host.InvokeMember("removeMarkerFromMap", new object[]
         {
             collection.Layer.Id
         });

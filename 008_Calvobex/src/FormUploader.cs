@@ -54,7 +54,7 @@ internal class FormUploader : MessageQueueBase {
 	}
 
 	private void UploadFirstReport(RequestMessage request) {
-		LabelKind response = LabelKind.Failed;
+		LabelKind response = LabelKind.ConnectionFailed;
 		try {
 			using (var client = new WebClient()) {
 				var values = new NameValueCollection() { { WS.PARAM_SECURE_ID, request.MessageId }, { WS.PARAM_FROM_GEO, request.MessageSource }, { WS.PARAM_TO_GEO, request.MessageTarget }, { WS.PARAM_FROM_DATE, request.RequestBody } };
@@ -65,7 +65,7 @@ internal class FormUploader : MessageQueueBase {
 				response = ParseStatusCode(s);
 			}
 		} catch(Exception) {
-			response = LabelKind.Failed;
+			response = LabelKind.ConnectionFailed;
 		}
 		if(PrimaryCallback != null) {
 			PrimaryCallback(response);
@@ -73,7 +73,7 @@ internal class FormUploader : MessageQueueBase {
 	}
 
 	private void UploadSecondReport(ResponseMessage request) {
-		LabelKind response = LabelKind.Failed;
+		LabelKind response = LabelKind.ConnectionFailed;
 		try {
 			using (var client = new WebClient()) {
 				var values = new NameValueCollection() { { WS.PARAM_SECURE_ID, request.MessageId }, { WS.PARAM_FROM_GEO, request.MessageSource }, { WS.PARAM_TO_GEO, request.MessageTarget }, { WS.PARAM_FROM_DATE, request.ResponseBody } };
@@ -84,7 +84,7 @@ internal class FormUploader : MessageQueueBase {
 				response = ParseStatusCode(s);
 			}
 		} catch(Exception) {
-			response = LabelKind.Failed;
+			response = LabelKind.ConnectionFailed;
 		}
 		if(SecondaryCallback != null) {
 			SecondaryCallback(response);

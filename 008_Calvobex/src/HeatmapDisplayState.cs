@@ -11,8 +11,8 @@ internal class HeatmapDisplayState : DisplayStateBase
     {
         this.Heatmap = heatmap;
         this.m_heatmapDisplaySettingsCollection = new[] { new HeatmapDisplaySettings(), new HeatmapDisplaySettings() };
-        this.m_heatmapDisplaySettingsCollection[(int)DisplayModeOption.Regular].CopyFrom(regular);
-        this.m_heatmapDisplaySettingsCollection[(int)DisplayModeOption.MouseHover].CopyFrom(mouseHover);
+        this.m_heatmapDisplaySettingsCollection[(int)DisplayModeOption.Normal].CopyFrom(regular);
+        this.m_heatmapDisplaySettingsCollection[(int)DisplayModeOption.Highlight].CopyFrom(mouseHover);
     }
 
     internal HeatmapDisplaySettings GetSettings(DisplayModeOption displayModeOption)

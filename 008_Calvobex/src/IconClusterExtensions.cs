@@ -7,13 +7,13 @@ internal static class IconClusterExtensions
 {
     internal static EClusterSize GetClusterSize(this ClusterableIconClusterCollection collection, int clusterSize)
     {
-        return (EClusterSize)collection.Layer.Map.InvokeMember(
+        return (EClusterSize)collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterableIcon_SetClusterMaxZoom",
             new object[] { collection.Layer.Id, clusterSize });
     }
     internal static void SetClusterOption(this ClusterableIconClusterCollection collection, int clusterSize, string clusterRadius, int maxZoomLevel, int clusterRedrawVariable)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterableIcon_SetClusterRadiusAndMaxZoom",
             new object[]
             {
@@ -26,13 +26,13 @@ internal static class IconClusterExtensions
     }
     internal static void SetShowLabels(this ClusterableIconClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterableIcon_SetClusteringEnabled",
             new object[] { collection.Layer.Id, isEnabled });
     }
     internal static void SetShowCounts(this ClusterableIconClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterableIcon_SetChunkClustering",
             new object[] { collection.Layer.Id, isEnabled });
     }
@@ -43,13 +43,13 @@ internal static class IconClusterExtensions
 
         foreach (EClusterSize eClusterSize in clusterTypes)
         {
-            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.CreateClusterCallbackJs(collection.Layer.DisplaySettingsProperties[(int)eClusterSize]);
+            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.SizeStyles[(int)eClusterSize]);
         }
 
         if (collection.Count <= 0)
             return;
 
-        collection.Layer.Map.InvokeMember
+        collection.Layer.Owner.InvokeMember
             (
                 "__PerformCluster_ClusterableIcon_FormatClusters",
                 new object[]

@@ -11,8 +11,8 @@ internal class IconDisplayState : PinDisplayBase
     {
         this.Icon = icon;
         this.m_iconDisplaySettingsSettings = new[] { new IconDisplaySettings(), new IconDisplaySettings() };
-        this.m_iconDisplaySettingsSettings[(int)DisplayModeOption.Regular].CopyFrom(regular);
-        this.m_iconDisplaySettingsSettings[(int)DisplayModeOption.MouseHover].CopyFrom(mouseHover);
+        this.m_iconDisplaySettingsSettings[(int)DisplayModeOption.Normal].CopyFrom(regular);
+        this.m_iconDisplaySettingsSettings[(int)DisplayModeOption.Highlight].CopyFrom(mouseHover);
     }
 
     internal IconDisplaySettings GetSettings(DisplayModeOption displayModeOption)

@@ -12,7 +12,7 @@ internal static class IconPinCollectionExtensions {
     Array sizes = Enum.GetValues(typeof(EClusterSize));
     string[] clusterStyles = new string[sizes.Length];
     foreach (EClusterSize size in sizes) {
-      clusterStyles[(int) size] = BridgeBase.ScriptBridge.ToScriptValue(collection.Layer.ClusterStyles[(int) size]);
+      clusterStyles[(int) size] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterColors[(int) size]);
     }
     object[] args = new object[ResourceTable.GetInt(43)];
     args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -38,54 +38,54 @@ internal static class IconPinCollectionExtensions {
     args[ResourceTable.GetInt(10)] = pinSet.IsDraggable;
     args[ResourceTable.GetInt(41)] = pinSet.Opacity;
     args[ResourceTable.GetInt(42)] = pinSet.IsVisible;
-    collection.Layer.Bridge.InvokeMember("addIconPin", args);
+    collection.Layer.Source.InvokeMember("addIconPin", args);
   }
 
   internal static void SetIconPinIndexFlag(this ClusterableIconPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setInspectorVisible", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Source.InvokeMember("setInspectorVisible", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetIconPinIndexState(this ClusterableIconPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setInspectorVisibleByAnchor", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Source.InvokeMember("setInspectorVisibleByAnchor", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetIconPinVisibility(this ClusterableIconPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setClusterInspectorVisible", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Source.InvokeMember("setClusterInspectorVisible", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetIconPinBool(this ClusterableIconPinCollection collection, bool value) {
-    collection.Layer.Bridge.InvokeMember("setClusterable", new object[] { collection.Layer.Id, value });
+    collection.Layer.Source.InvokeMember("setClusterable", new object[] { collection.Layer.Id, value });
   }
 
   internal static void SetIconPinIndex(this ClusterableIconPinCollection collection, int value) {
-    collection.Layer.Bridge.InvokeMember("setClusterSize", new object[] { collection.Layer.Id, value });
+    collection.Layer.Source.InvokeMember("setClusterSize", new object[] { collection.Layer.Id, value });
   }
 
   internal static void SetIconPinLabelFlag(this ClusterableIconPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setPinVisible", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Source.InvokeMember("setPinVisible", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetIconPinIntPair(this ClusterableIconPinCollection collection, int index, int value) {
-    collection.Layer.Bridge.InvokeMember("setPinExtend", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Source.InvokeMember("setPinExtend", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetIconPinHighlight(this ClusterableIconPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setPinBlind", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Source.InvokeMember("setPinBlind", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetIconPinSelection(this ClusterableIconPinCollection collection, int index, bool value) {
-    collection.Layer.Bridge.InvokeMember("setPinDragEnabled", new object[] { collection.Layer.Id, index, value });
+    collection.Layer.Source.InvokeMember("setPinDragEnabled", new object[] { collection.Layer.Id, index, value });
   }
 
   internal static void SetIconPinCoordinates(this ClusterableIconPinCollection collection, int index, double latitude, double longitude) {
-    collection.Layer.Bridge.InvokeMember("setPinCoordinates", new object[] { collection.Layer.Id, index, latitude, longitude });
+    collection.Layer.Source.InvokeMember("setPinCoordinates", new object[] { collection.Layer.Id, index, latitude, longitude });
   }
 
   internal static void SetIconPinLevel(this ClusterableIconPinCollection collection, int index) {
-    collection.Layer.Bridge.InvokeMember("foldInspector", new object[] { collection.Layer.Id, index });
+    collection.Layer.Source.InvokeMember("foldInspector", new object[] { collection.Layer.Id, index });
   }
 
   internal static void RefreshIconPinCollection(this ClusterableIconPinCollection collection) {
-    collection.Layer.Bridge.InvokeMember("removeInspector", new object[] { collection.Layer.Id });
+    collection.Layer.Source.InvokeMember("removeInspector", new object[] { collection.Layer.Id });
   }
 }

@@ -42,8 +42,8 @@ internal class IconPinDisplaySet : PinDisplayBase
         // The array gets objects made here, not the arguments, which are only read through
         // CopyFrom.
         this.displaySettings = new IconPinDisplaySettings[] { new IconPinDisplaySettings(), new IconPinDisplaySettings() };
-        this.displaySettings[(int)DisplayModeOption.Std].CopyFrom(displaySettingsStd);
-        this.displaySettings[(int)DisplayModeOption.Alt].CopyFrom(displaySettingsAlt);
+        this.displaySettings[(int)DisplayModeOption.Normal].CopyFrom(displaySettingsStd);
+        this.displaySettings[(int)DisplayModeOption.Highlight].CopyFrom(displaySettingsAlt);
     }
 
     /// <summary>

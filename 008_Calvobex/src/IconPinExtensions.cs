@@ -2,56 +2,56 @@ using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
 
 internal static class IconPinExtensions {
 
-    internal static void SetIconPinFlag(this IconPinCollection collection, int index, bool value) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 63366), new object[]
+    internal static void SetIconPinFlag(this IconPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 63366), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetIconPinEnabled(this IconPinCollection collection, int index, bool value) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 60083), new object[]
+    internal static void SetIconPinEnabled(this IconPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 60083), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetIconPinVisible(this IconPinCollection collection, int index, bool value) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 57359), new object[]
+    internal static void SetIconPinVisible(this IconPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 57359), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetIconPinDraggable(this IconPinCollection collection, int index, bool value) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 58299), new object[]
+    internal static void SetIconPinDraggable(this IconPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 58299), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetIconPinOrder(this IconPinCollection collection, int index, int value) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 57994), new object[]
+    internal static void SetIconPinOrder(this IconPinCollection collection, int index, int value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 57994), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetIconPinClickable(this IconPinCollection collection, int index, bool value) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61977), new object[]
+    internal static void SetIconPinClickable(this IconPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 61977), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetIconPinOpacityFlag(this IconPinCollection collection, int index, bool value) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61495), new object[]
+    internal static void SetIconPinOpacityFlag(this IconPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 61495), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetIconPinAnchor(this IconPinCollection collection, int index, double anchorX, double anchorY) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61132), new object[]
+    internal static void SetIconPinAnchor(this IconPinCollection collection, int index, double anchorX, double anchorY) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 61132), new object[]
     {
         collection.Layer.Id,
         index,//index
@@ -59,13 +59,13 @@ internal static class IconPinExtensions {
         anchorY,
     });
 
-    internal static void SetIconPinIndex(this IconPinCollection collection, int index) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 59529), new object[]
+    internal static void SetIconPinIndex(this IconPinCollection collection, int index) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 59529), new object[]
     {
         collection.Layer.Id,
         index,//index
     });
 
-    internal static void ResetIconPins(this IconPinCollection collection) => collection.Layer.IconPinBridge.InvokeMember(StringDecryptor.DecryptString("", 62855), new object[]
+    internal static void ResetIconPins(this IconPinCollection collection) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 62855), new object[]
     {
         collection.Layer.Id
     });

@@ -8,7 +8,7 @@ internal class MarkerIconCache : TempImageCache {
 	public MarkerIconCache(Guid id) : base(id) { }
 
 	#region [Methods]
-	internal override string GetImagePath(MarkerDisplaySettings settings) {
+	internal override string GetMarkerImagePath(MarkerDisplaySettings settings) {
 		if(settings == null) {
 			return string.Empty;
 		}
@@ -16,7 +16,7 @@ internal class MarkerIconCache : TempImageCache {
 		string p = string.Empty;
 		lock (lockObject) {
 			try {
-				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.GetStringKeyFromLayerIDDataItemID().GetHashCode().ToString("X8"), PATH_EXT);
+				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.BuildSettingsString().GetHashCode().ToString("X8"), PATH_EXT);
 
 				if(!System.IO.File.Exists(p)) {//do not re-explore the same bitmap with same setting again if already rendered
 					double s = MarkerMetrics.GetRadius(settings.Size);
@@ -37,7 +37,7 @@ internal class MarkerIconCache : TempImageCache {
 		return p;
 	}
 
-	internal override string GetImagePath3(ClusterDisplaySettings labelSettings) {
+	internal override string GetImagePath(ClusterDisplaySettings labelSettings) {
 		if(labelSettings == null) {
 			return string.Empty;
 		}
@@ -71,7 +71,7 @@ internal class PinIconCache : TempImageCache {
 	public PinIconCache(Guid id) : base(id) { }
 
 	#region [Methods]
-	internal override string GetImagePath(MarkerDisplaySettings settings) {
+	internal override string GetMarkerImagePath(MarkerDisplaySettings settings) {
 		if(settings == null) {
 			return string.Empty;
 		}
@@ -79,7 +79,7 @@ internal class PinIconCache : TempImageCache {
 		string p = string.Empty;
 		lock (lockObject) {
 			try {
-				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.GetStringKeyFromLayerIDDataItemID().GetHashCode().ToString("X8"), PATH_EXT);
+				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.BuildSettingsString().GetHashCode().ToString("X8"), PATH_EXT);
 
 				if(!System.IO.File.Exists(p)) {//do not re-explore the same bitmap with same setting again if already rendered
 					double s = MarkerMetrics.GetRadius(settings.Size);
@@ -100,7 +100,7 @@ internal class PinIconCache : TempImageCache {
 		return p;
 	}
 
-	internal override string GetImagePath2(ClusterDisplaySettings labelSettings) {
+	internal override string GetImagePath(ClusterDisplaySettings labelSettings) {
 		if(labelSettings == null) {
 			return string.Empty;
 		}

@@ -39,7 +39,7 @@ internal sealed class IndexedTypeSpec : TypeSpecBase
     {
         get
         {
-            return OrientationOption.lcs;
+            return OrientationOption.Custom;
         }
     }
 
@@ -61,7 +61,7 @@ internal sealed class IndexedTypeSpec : TypeSpecBase
     {
         get
         {
-            return base.DisplayName + this.BuildSuffix() + StringDecoder.edm("_cdStr", 58670) + base.eyo.exo;
+            return base.DisplayName + this.BuildSuffix() + StringDecryptor.DecryptString("_cdStr", 58670) + base.eyo.exo;
         }
     }
     #endregion
@@ -71,15 +71,15 @@ internal sealed class IndexedTypeSpec : TypeSpecBase
     private string BuildSuffix()
     {
         StringBuilder stringBuilder = new StringBuilder();
-        stringBuilder.Append(StringDecoder.edm("_cdStr", 57849));
+        stringBuilder.Append(StringDecryptor.DecryptString("_cdStr", 57849));
         for (int i = 0; i < this.argumentIndex; i++)
         {
             if (i < this.argumentIndex - 1)
             {
-                stringBuilder.Append(StringDecoder.edm("_cdStr", 63338));
+                stringBuilder.Append(StringDecryptor.DecryptString("_cdStr", 63338));
             }
         }
-        stringBuilder.Append(StringDecoder.edm("_cdStr", 59256));
+        stringBuilder.Append(StringDecryptor.DecryptString("_cdStr", 59256));
         return stringBuilder.ToString();
     }
 

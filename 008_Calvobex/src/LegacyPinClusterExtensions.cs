@@ -7,13 +7,13 @@ internal static class LegacyPinClusterExtensions
 {
     internal static EClusterSize GetLegacyClusterSize(this ClusterableIconPinClusterCollection collection, int clusterSize)
     {
-        return (EClusterSize)collection.IconPinLayer.Map.InvokeMember(
+        return (EClusterSize)collection.IconPinLayer.Source.InvokeMember(
             "__PerformCluster_ClusterableIconPin_SetClusterMaxZoom",
             new object[] { collection.IconPinLayer.Id, clusterSize });
     }
     internal static void SetLegacyClusterOption(this ClusterableIconPinClusterCollection collection, int clusterSize, string clusterRadius, int maxZoomLevel, int clusterRedrawVariable)
     {
-        collection.IconPinLayer.Map.InvokeMember(
+        collection.IconPinLayer.Source.InvokeMember(
             "__PerformCluster_ClusterableIconPin_SetClusterRadiusAndMaxZoom",
             new object[]
             {
@@ -26,13 +26,13 @@ internal static class LegacyPinClusterExtensions
     }
     internal static void SetLegacyShowLabels(this ClusterableIconPinClusterCollection collection, bool isEnabled)
     {
-        collection.IconPinLayer.Map.InvokeMember(
+        collection.IconPinLayer.Source.InvokeMember(
             "__PerformCluster_ClusterableIconPin_SetClusteringEnabled",
             new object[] { collection.IconPinLayer.Id, isEnabled });
     }
     internal static void SetLegacyShowCounts(this ClusterableIconPinClusterCollection collection, bool isEnabled)
     {
-        collection.IconPinLayer.Map.InvokeMember(
+        collection.IconPinLayer.Source.InvokeMember(
             "__PerformCluster_ClusterableIconPin_SetChunkClustering",
             new object[] { collection.IconPinLayer.Id, isEnabled });
     }
@@ -43,13 +43,13 @@ internal static class LegacyPinClusterExtensions
 
         foreach (EClusterSize eClusterSize in clusterTypes)
         {
-            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.CreateClusterCallbackJs(collection.IconPinLayer.DisplaySettingsProperties[(int)eClusterSize]);
+            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.IconPinLayer.ClusterColors[(int)eClusterSize]);
         }
 
         if (collection.Count <= 0)
             return;
 
-        collection.IconPinLayer.Map.InvokeMember
+        collection.IconPinLayer.Source.InvokeMember
             (
                 "__PerformCluster_ClusterableIconPin_FormatClusters",
                 new object[]

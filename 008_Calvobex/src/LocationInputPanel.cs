@@ -52,15 +52,15 @@ internal class LocationInputPanel : UserControl
 		{
 			switch (registrationForm.LicenseResult)
 			{
-				case LabelKind.Valid:
+				case LabelKind.Success:
 					SetCustomUri(StringDecryptor.DecryptString("", 57944), false);
 					break;
-				case LabelKind.Expired:
+				case LabelKind.InvalidCode:
 					SetCustomUri(StringDecryptor.DecryptString("", 58508), true);
 					break;
-				case LabelKind.Invalid:
-				case LabelKind.Mismatch:
-				case LabelKind.Unavailable:
+				case LabelKind.ConnectionFailed:
+				case LabelKind.ServerUnavailable:
+				case LabelKind.ServerRejected:
 					SetCustomUri(StringDecryptor.DecryptString("", 58052), true);
 					break;
 				default:
@@ -72,13 +72,13 @@ internal class LocationInputPanel : UserControl
 		{
 			switch (registrationForm.LicenseResult)
 			{
-				case LabelKind.Valid:
+				case LabelKind.Success:
 					SetCustomUri(StringDecryptor.DecryptString("", 57944), false);
 					break;
-				case LabelKind.Expired:
+				case LabelKind.InvalidCode:
 					SetCustomUri(StringDecryptor.DecryptString("", 57473), true);
 					break;
-				case LabelKind.Invalid:
+				case LabelKind.ConnectionFailed:
 					SetCustomUri(StringDecryptor.DecryptString("", 57518), true);
 					break;
 				default:

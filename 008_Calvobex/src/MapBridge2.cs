@@ -19,7 +19,7 @@ internal class MapBridge2 : BridgeBase
 
     internal Calvobex.GoogleMap.Maps.Wpf.Map MapControl { get; private set; }
 
-    internal override PinEventSource Host
+    internal override PinEventSource Surface
     {
         get { return _host; }
     }

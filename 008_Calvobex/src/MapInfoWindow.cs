@@ -31,7 +31,7 @@ internal class MapInfoWindow
 
 	internal void OnNetworkChanged()
 	{
-		_worker.TryStart();
+		_worker.Stop();
 	}
 
 	private void ShowNotification(string a, bool b)

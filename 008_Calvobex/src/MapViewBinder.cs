@@ -19,14 +19,14 @@ internal class MapViewBinder
 
     internal string PrimaryText
     {
-        get => Base.FeatureStore.PrimaryText;
-        set => Base.FeatureStore.PrimaryText = value;
+        get => Base.FeatureStore.Title;
+        set => Base.FeatureStore.Title = value;
     }
 
     internal string SecondaryText
     {
-        get => Base.FeatureStore.SecondaryText;
-        set => Base.FeatureStore.SecondaryText = value;
+        get => Base.FeatureStore.Description;
+        set => Base.FeatureStore.Description = value;
     }
 
     #endregion //Properties
@@ -43,10 +43,10 @@ internal class MapViewBinder
         Base = bridge;
         Options = options;
 
-        Base.Surface.PinSelected += OnPinSelected;
-        Base.Surface.FeatureStatusChanged += OnFeatureStatusChanged;
-        Base.Surface.PinReleased += OnPinReleased;
-        Base.Surface.PinDragged += OnPinDragged;
+        Base.Surface.Selected += OnPinSelected;
+        Base.Surface.Moved += OnFeatureStatusChanged;
+        Base.Surface.Hovered += OnPinReleased;
+        Base.Surface.Dragged += OnPinDragged;
     }
 
     #endregion //Constructors
@@ -86,7 +86,7 @@ internal class MapViewBinder
             HasInternet = HostMap.DataLayerService.TransitLayerEnable
         };
 
-        var status = Base.Surface.MapStatus;
+        var status = Base.Surface.Owner;
 
         if ((int)status == ResourceTable.GetInt(19) || (int)status == ResourceTable.GetInt(6))
         {
@@ -110,13 +110,13 @@ internal class MapViewBinder
 
     private void OnFeatureStatusChanged(object sender, FeatureEventArgs e)
     {
-        if (e.Status != Base.Surface.MapStatus)
+        if (e.State != Base.Surface.Owner)
         {
             ShowMessage(MessageRenderer.RenderFourth(Options), true);
             return;
         }
 
-        switch (e.Status)
+        switch (e.State)
         {
             case CacheStatus.Loading:
                 ShowMessage(MessageRenderer.RenderFifth(Options), true);
@@ -124,7 +124,7 @@ internal class MapViewBinder
             case CacheStatus.OnlineReady:
             case CacheStatus.CachedReady:
             case CacheStatus.OfflineReady:
-                ShowMap(e.Key, e.Index);
+                ShowMap(e.Name, e.Offset);
                 break;
             case CacheStatus.OnlineTimedOut:
                 ShowMessage(MessageRenderer.RenderTenth(Options), true);
@@ -174,13 +174,13 @@ internal class MapViewBinder
 
     private void OnPinDragged(object sender, PinDraggedEventArgs e)
     {
-        if (e.Status != Base.Surface.PinStatus)
+        if (e.State != Base.Surface.Anchor)
         {
             ShowSecondaryMessage(MessageRenderer.RenderFourth(Options), true);
             return;
         }
 
-        switch (e.Status)
+        switch (e.State)
         {
             case CacheStatus.Loading:
                 ShowSecondaryMessage(MessageRenderer.RenderFifth(Options), true);

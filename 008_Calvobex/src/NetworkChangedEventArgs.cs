@@ -6,6 +6,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
+using NETWORKLIST;
 
 internal class NetworkFlags
 {

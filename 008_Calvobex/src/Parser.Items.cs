@@ -15,6 +15,8 @@ internal partial class GeocoderResultParser
         TypeCollection,
     }
 
+    private const string DefaultValue = TokenHelper.NotAvailable;
+
     private static readonly int ItemCount = System.Enum.GetValues(typeof(ItemOption)).Length;
 
     internal static GeocoderResult ParseResult(int seed, string value)

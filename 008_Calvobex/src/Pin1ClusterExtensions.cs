@@ -7,13 +7,13 @@ internal static class Pin1ClusterExtensions
 {
     internal static EClusterSize GetPin1ClusterSize(this ClusterablePin1ClusterCollection collection, int clusterSize)
     {
-        return (EClusterSize)collection.Layer.Map.InvokeMember(
+        return (EClusterSize)collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_1_SetClusterMaxZoom",
             new object[] { collection.Layer.Id, clusterSize });
     }
     internal static void SetPin1ClusterOption(this ClusterablePin1ClusterCollection collection, int clusterSize, string clusterRadius, int maxZoomLevel, int clusterRedrawVariable)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_1_SetClusterRadiusAndMaxZoom",
             new object[]
             {
@@ -26,13 +26,13 @@ internal static class Pin1ClusterExtensions
     }
     internal static void SetPin1ShowLabels(this ClusterablePin1ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_1_SetClusteringEnabled",
             new object[] { collection.Layer.Id, isEnabled });
     }
     internal static void SetPin1ShowCounts(this ClusterablePin1ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_1_SetChunkClustering",
             new object[] { collection.Layer.Id, isEnabled });
     }
@@ -43,13 +43,13 @@ internal static class Pin1ClusterExtensions
 
         foreach (EClusterSize eClusterSize in clusterTypes)
         {
-            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.CreateClusterCallbackJs(collection.Layer.DisplaySettingsProperties[(int)eClusterSize]);
+            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterColors[(int)eClusterSize]);
         }
 
         if (collection.Count <= 0)
             return;
 
-        collection.Layer.Map.InvokeMember
+        collection.Layer.Host.InvokeMember
             (
                 "__PerformCluster_ClusterablePin_1_FormatClusters",
                 new object[]

@@ -7,13 +7,13 @@ internal static class Pin2ClusterExtensions
 {
     internal static EClusterSize GetPin2ClusterSize(this ClusterablePin2ClusterCollection collection, int clusterSize)
     {
-        return (EClusterSize)collection.Layer.Map.InvokeMember(
+        return (EClusterSize)collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_2_SetClusterMaxZoom",
             new object[] { collection.Layer.Id, clusterSize });
     }
     internal static void SetPin2ClusterOption(this ClusterablePin2ClusterCollection collection, int clusterSize, string clusterRadius, int maxZoomLevel, int clusterRedrawVariable)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_2_SetClusterRadiusAndMaxZoom",
             new object[]
             {
@@ -26,13 +26,13 @@ internal static class Pin2ClusterExtensions
     }
     internal static void SetPin2ShowLabels(this ClusterablePin2ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_2_SetClusteringEnabled",
             new object[] { collection.Layer.Id, isEnabled });
     }
     internal static void SetPin2ShowCounts(this ClusterablePin2ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Host.InvokeMember(
             "__PerformCluster_ClusterablePin_2_SetChunkClustering",
             new object[] { collection.Layer.Id, isEnabled });
     }
@@ -43,13 +43,13 @@ internal static class Pin2ClusterExtensions
 
         foreach (EClusterSize eClusterSize in clusterTypes)
         {
-            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.CreateClusterCallbackJs(collection.Layer.DisplaySettingsProperties[(int)eClusterSize]);
+            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterStyles[(int)eClusterSize]);
         }
 
         if (collection.Count <= 0)
             return;
 
-        collection.Layer.Map.InvokeMember
+        collection.Layer.Host.InvokeMember
             (
                 "__PerformCluster_ClusterablePin_2_FormatClusters",
                 new object[]

@@ -25,10 +25,10 @@ internal static class ClusterablePinExtensions
         string[] sizes = new string[Enum.GetValues(typeof(EClusterSize)).Length];
         foreach (EClusterSize s in Enum.GetValues(typeof(EClusterSize)))
         {
-            sizes[(int)s] = BridgeBase.ScriptBridge.GetImagePath(features.Layer.ClusterDisplaySettings[(int)s]);
+            sizes[(int)s] = BridgeBase.ScriptBridge.GetImagePath(features.Layer.ClusterColors[(int)s]);
         }
 
-        features.Layer.Scripter.InvokeMember("gmx.addPin{0!Id}", new object[]
+        features.Layer.Owner.InvokeMember("gmx.addPin{0!Id}", new object[]
         {
             features.Layer.Id,
             marker.Feature.Lat, 
@@ -71,7 +71,7 @@ internal static class ClusterablePinExtensions
         {
             textPoint = Pin1DisplaySettings.GetAnchorPoint(format.Size);
         }
-        features.Layer.Scripter.InvokeMember(@"gmx.addPin{0!Id}", new object[]
+        features.Layer.Owner.InvokeMember(@"gmx.addPin{0!Id}", new object[]
         {
                 features.Layer.Id,
                 i,
@@ -88,62 +88,62 @@ internal static class ClusterablePinExtensions
 
     internal static void SetClusterVisible(this ClusterablePin3Collection features, int i, bool value)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].setVisibleProperty({1},{2})", new object[] { features.Layer.Id, i, value });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].setVisibleProperty({1},{2})", new object[] { features.Layer.Id, i, value });
     }
 
     internal static void SetClusterEnabled(this ClusterablePin3Collection features, int i, bool value)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].setDisableAutoPan({1},{2})", new object[] { features.Layer.Id, i, value });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].setDisableAutoPan({1},{2})", new object[] { features.Layer.Id, i, value });
     }
 
     internal static void SetClusterDraggable(this ClusterablePin3Collection features, int i, bool value)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].setDraggableProperty({1},{2})", new object[] { features.Layer.Id, i, value });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].setDraggableProperty({1},{2})", new object[] { features.Layer.Id, i, value });
     }
 
     internal static void SetAllClustersVisible(this ClusterablePin3Collection features, bool value)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].setIsVisible({1})", new object[] { features.Layer.Id, value });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].setIsVisible({1})", new object[] { features.Layer.Id, value });
     }
 
     internal static void SetClusterSize(this ClusterablePin3Collection features, int i)
     {
-        features.Layer.Scripter.InvokeMember("", new object[] { features.Layer.Id, i });
+        features.Layer.Owner.InvokeMember("", new object[] { features.Layer.Id, i });
     }
 
     internal static void SetClusterClickable(this ClusterablePin3Collection features, int i, bool value)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].setTriggersMouseEventsProperty({1},{2})", new object[] { features.Layer.Id, i, value });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].setTriggersMouseEventsProperty({1},{2})", new object[] { features.Layer.Id, i, value });
     }
 
     internal static void SetClusterZIndex(this ClusterablePin3Collection features, int i, int z)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].setZIndex({1},{2})", new object[] { features.Layer.Id, i, z });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].setZIndex({1},{2})", new object[] { features.Layer.Id, i, z });
     }
 
     internal static void SetClusterLabelVisible(this ClusterablePin3Collection features, int i, bool value)
     {
-        features.Layer.Scripter.InvokeMember("", new object[] { features.Layer.Id, i, value });
+        features.Layer.Owner.InvokeMember("", new object[] { features.Layer.Id, i, value });
     }
 
     internal static void SetClusterOpacityEnabled(this ClusterablePin3Collection features, int i, bool value)
     {
-        features.Layer.Scripter.InvokeMember("", new object[] { features.Layer.Id, i, value });
+        features.Layer.Owner.InvokeMember("", new object[] { features.Layer.Id, i, value });
     }
 
     internal static void SetClusterPosition(this ClusterablePin3Collection features, int i, double lat, double lng)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].setLatLng({1},{2},{3})", new object[] { features.Layer.Id, i, lat, lng });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].setLatLng({1},{2},{3})", new object[] { features.Layer.Id, i, lat, lng });
     }
 
     internal static void RemoveCluster(this ClusterablePin3Collection features, int i)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].regenerate({1})", new object[] { features.Layer.Id, i });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].regenerate({1})", new object[] { features.Layer.Id, i });
     }
 
     internal static void ResetCluster(this ClusterablePin3Collection features)
     {
-        features.Layer.Scripter.InvokeMember("gmx.layers.pin['{0}'].remove()", new object[] { features.Layer.Id });
+        features.Layer.Owner.InvokeMember("gmx.layers.pin['{0}'].remove()", new object[] { features.Layer.Id });
     }
 
     private static readonly int TextPadding = 2;

@@ -7,13 +7,13 @@ internal static class Pin3ClusterExtensions
 {
     internal static EClusterSize GetPin3ClusterSize(this ClusterablePin3ClusterCollection collection, int clusterSize)
     {
-        return (EClusterSize)collection.Layer.Map.InvokeMember(
+        return (EClusterSize)collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_3_SetClusterMaxZoom",
             new object[] { collection.Layer.Id, clusterSize });
     }
     internal static void SetPin3ClusterOption(this ClusterablePin3ClusterCollection collection, int clusterSize, string clusterRadius, int maxZoomLevel, int clusterRedrawVariable)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_3_SetClusterRadiusAndMaxZoom",
             new object[]
             {
@@ -26,13 +26,13 @@ internal static class Pin3ClusterExtensions
     }
     internal static void SetPin3ShowLabels(this ClusterablePin3ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_3_SetClusteringEnabled",
             new object[] { collection.Layer.Id, isEnabled });
     }
     internal static void SetPin3ShowCounts(this ClusterablePin3ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_3_SetChunkClustering",
             new object[] { collection.Layer.Id, isEnabled });
     }
@@ -43,13 +43,13 @@ internal static class Pin3ClusterExtensions
 
         foreach (EClusterSize eClusterSize in clusterTypes)
         {
-            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.CreateClusterCallbackJs(collection.Layer.DisplaySettingsProperties[(int)eClusterSize]);
+            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterColors[(int)eClusterSize]);
         }
 
         if (collection.Count <= 0)
             return;
 
-        collection.Layer.Map.InvokeMember
+        collection.Layer.Owner.InvokeMember
             (
                 "__PerformCluster_ClusterablePin_3_FormatClusters",
                 new object[]

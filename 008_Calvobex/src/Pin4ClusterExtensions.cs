@@ -7,13 +7,13 @@ internal static class Pin4ClusterExtensions
 {
     internal static EClusterSize GetPin4ClusterSize(this ClusterablePin4ClusterCollection collection, int clusterSize)
     {
-        return (EClusterSize)collection.Layer.Map.InvokeMember(
+        return (EClusterSize)collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_4_SetClusterMaxZoom",
             new object[] { collection.Layer.Id, clusterSize });
     }
     internal static void SetPin4ClusterOption(this ClusterablePin4ClusterCollection collection, int clusterSize, string clusterRadius, int maxZoomLevel, int clusterRedrawVariable)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_4_SetClusterRadiusAndMaxZoom",
             new object[]
             {
@@ -26,13 +26,13 @@ internal static class Pin4ClusterExtensions
     }
     internal static void SetPin4ShowLabels(this ClusterablePin4ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_4_SetClusteringEnabled",
             new object[] { collection.Layer.Id, isEnabled });
     }
     internal static void SetPin4ShowCounts(this ClusterablePin4ClusterCollection collection, bool isEnabled)
     {
-        collection.Layer.Map.InvokeMember(
+        collection.Layer.Owner.InvokeMember(
             "__PerformCluster_ClusterablePin_4_SetChunkClustering",
             new object[] { collection.Layer.Id, isEnabled });
     }
@@ -43,13 +43,13 @@ internal static class Pin4ClusterExtensions
 
         foreach (EClusterSize eClusterSize in clusterTypes)
         {
-            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.CreateClusterCallbackJs(collection.Layer.DisplaySettingsProperties[(int)eClusterSize]);
+            customClusterAttributes[(int)eClusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterColorSettings[(int)eClusterSize]);
         }
 
         if (collection.Count <= 0)
             return;
 
-        collection.Layer.Map.InvokeMember
+        collection.Layer.Owner.InvokeMember
             (
                 "__PerformCluster_ClusterablePin_4_FormatClusters",
                 new object[]

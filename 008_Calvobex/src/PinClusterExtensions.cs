@@ -39,9 +39,9 @@ internal static class PinClusterExtensions
 		string[] clusterImages = new string[values.Length];
 		foreach (EClusterSize clusterSize in values)
 		{
-			clusterImages[(int)clusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterDisplaySettings[(int)clusterSize]);
+			clusterImages[(int)clusterSize] = BridgeBase.ScriptBridge.GetImagePath(collection.Layer.ClusterColors[(int)clusterSize]);
 		}
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 59858), new object[]
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 59858), new object[]
 		{
 			collection.Layer.Id,
 			pin.Feature.Lat,
@@ -94,7 +94,7 @@ internal static class PinClusterExtensions
 		{
 			point = Pin1DisplaySettings.GetAnchorPoint(settings.Size);
 		}
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 62713), new object[]
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 62713), new object[]
 		{
 			collection.Layer.Id,
 			index,
@@ -111,61 +111,61 @@ internal static class PinClusterExtensions
 
 	internal static void SendPinIntFlag(this ClusterablePin1Collection collection, int index, bool value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 63222), new object[] { collection.Layer.Id, index, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 63222), new object[] { collection.Layer.Id, index, value });
 	}
 
 	internal static void SendPinDisplayFlag(this ClusterablePin1Collection collection, int index, bool value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 58390), new object[] { collection.Layer.Id, index, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 58390), new object[] { collection.Layer.Id, index, value });
 	}
 
 	internal static void SendPinHoverFlag(this ClusterablePin1Collection collection, int index, bool value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 57462), new object[] { collection.Layer.Id, index, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 57462), new object[] { collection.Layer.Id, index, value });
 	}
 
 	internal static void SendPinBoolFlag(this ClusterablePin1Collection collection, bool value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 63479), new object[] { collection.Layer.Id, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 63479), new object[] { collection.Layer.Id, value });
 	}
 
 	internal static void SendPinIntValue(this ClusterablePin1Collection collection, int value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 63551), new object[] { collection.Layer.Id, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 63551), new object[] { collection.Layer.Id, value });
 	}
 
 	internal static void SendPinSelectionFlag(this ClusterablePin1Collection collection, int index, bool value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 61577), new object[] { collection.Layer.Id, index, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 61577), new object[] { collection.Layer.Id, index, value });
 	}
 
 	internal static void SendPinIntPair(this ClusterablePin1Collection collection, int index, int value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 63249), new object[] { collection.Layer.Id, index, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 63249), new object[] { collection.Layer.Id, index, value });
 	}
 
 	internal static void SendPinLayerFlag(this ClusterablePin1Collection collection, int index, bool value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 58108), new object[] { collection.Layer.Id, index, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 58108), new object[] { collection.Layer.Id, index, value });
 	}
 
 	internal static void SendPinEnabledFlag(this ClusterablePin1Collection collection, int index, bool value)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 61042), new object[] { collection.Layer.Id, index, value });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 61042), new object[] { collection.Layer.Id, index, value });
 	}
 
 	internal static void SendPinCoordinates(this ClusterablePin1Collection collection, int index, double lat, double lng)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 63391), new object[] { collection.Layer.Id, index, lat, lng });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 63391), new object[] { collection.Layer.Id, index, lat, lng });
 	}
 
 	internal static void SendPinIndex(this ClusterablePin1Collection collection, int index)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 60314), new object[] { collection.Layer.Id, index });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 60314), new object[] { collection.Layer.Id, index });
 	}
 
 	internal static void SendPinReset(this ClusterablePin1Collection collection)
 	{
-		collection.Layer.Bridge.InvokeMember(StringDecryptor.DecryptString("", 61462), new object[] { collection.Layer.Id });
+		collection.Layer.Host.InvokeMember(StringDecryptor.DecryptString("", 61462), new object[] { collection.Layer.Id });
 	}
 }

@@ -39,7 +39,7 @@ static class PinCollectionExtensions
             anchor = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, fontSize, p.Feature.Text, (int)MarkerMetrics.GetRadius(q.Size), LabelOffset);
         }
 
-        self.Layer.Bridge.InvokeMember("AddCalvobexGmap1MarkerPin1", new object[]
+        self.Layer.Owner.InvokeMember("AddCalvobexGmap1MarkerPin1", new object[]
         {
             self.Layer.Id,
             p.Feature.Lat,
@@ -90,7 +90,7 @@ static class PinCollectionExtensions
             anchor = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, fontSize, p.Feature.Text, (int)MarkerMetrics.GetRadius(q.Size), LabelOffset);
         }
 
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1", new object[]
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1", new object[]
         {
             self.Layer.Id,
             index,
@@ -111,52 +111,52 @@ static class PinCollectionExtensions
 
     internal static void NotifyPinState(this Pin1Collection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1Pp", new object[] { self.Layer.Id, index, value });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1Pp", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void NotifyPinStateTwo(this Pin1Collection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1Opacity", new object[] { self.Layer.Id, index, value });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1Opacity", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void NotifyPinStateThree(this Pin1Collection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1PpsView", new object[] { self.Layer.Id, index, value });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1PpsView", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void NotifyPinStateFour(this Pin1Collection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1PpsDrag", new object[] { self.Layer.Id, index, value });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1PpsDrag", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void NotifyPinIntValue(this Pin1Collection self, int index, int value)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1Info", new object[] { self.Layer.Id, index, value });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1Info", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void NotifyPinStateFive(this Pin1Collection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1Reduce", new object[] { self.Layer.Id, index, value });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1Reduce", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void NotifyPinStateSix(this Pin1Collection self, int index, bool value)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1Back", new object[] { self.Layer.Id, index, value });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1Back", new object[] { self.Layer.Id, index, value });
     }
 
     internal static void NotifyPinCoordinates(this Pin1Collection self, int index, double a, double b)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1PpsLat", new object[] { self.Layer.Id, index, a, b });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1PpsLat", new object[] { self.Layer.Id, index, a, b });
     }
 
     internal static void NotifyPinRemoved(this Pin1Collection self, int index)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1PpsHide", new object[] { self.Layer.Id, index });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1PpsHide", new object[] { self.Layer.Id, index });
     }
 
     internal static void NotifyPinCleared(this Pin1Collection self)
     {
-        self.Layer.Bridge.InvokeMember("SetCalvobexGmap1MarkerPin1HideAll", new object[] { self.Layer.Id });
+        self.Layer.Owner.InvokeMember("SetCalvobexGmap1MarkerPin1HideAll", new object[] { self.Layer.Id });
     }
 
     #endregion

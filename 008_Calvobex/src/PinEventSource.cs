@@ -128,6 +128,16 @@ abstract class PinEventSource
     /// Indicates whether the pin can be dragged
     /// </summary>
     internal abstract bool CanDrag();
+
+    /// <summary>
+    /// Tells the pin that its overlay was hidden
+    /// </summary>
+    internal abstract void NotifyOverlayHidden();
+
+    /// <summary>
+    /// Releases the pin
+    /// </summary>
+    internal abstract void Release();
     #endregion
     // ==========================================================
     // ==========================================================    

@@ -59,7 +59,7 @@ internal static class PinFourExtensions
             position = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, fontSize, marker.Pin.Text,
                                                         (int)MarkerMetrics.GetRadius(settings.Size), LabelOffset);
         }
-        collection.Layer.Bridge.InvokeMember("^Pin.AddWithText({0}, new LatLng({1},{2}),'{3}',{4},{5},'{6}','{7}',{8},'{9}','{10}','{11}',{12},'{13}','{14}',{15},{16},{17},{18},{19})",
+        collection.Layer.Context.InvokeMember("^Pin.AddWithText({0}, new LatLng({1},{2}),'{3}',{4},{5},'{6}','{7}',{8},'{9}','{10}','{11}',{12},'{13}','{14}',{15},{16},{17},{18},{19})",
                                             new object[]
                                             {
                                                 /*0*/collection.Layer.Id,
@@ -84,7 +84,7 @@ internal static class PinFourExtensions
     }
 
     internal static void NotifyPin4Visibility(this Pin4Collection collection, int index, bool value) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 "^Pin.SetVisible({0},{1},'{2}')",
                                                 new object[]
                                                 {
@@ -94,7 +94,7 @@ internal static class PinFourExtensions
                                                 });
 
     internal static void NotifyPin4Selection(this Pin4Collection collection, int index, bool value) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 "^Pin.SetSelected({0},{1},{2})",
                                                 new object[]
                                                 {
@@ -104,7 +104,7 @@ internal static class PinFourExtensions
                                                 });
 
     internal static void NotifyPin4Focus(this Pin4Collection collection, int index, bool value) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 "^Pin.SetDraggable({0},{1},{2})",
                                                 new object[]
                                                 {
@@ -114,7 +114,7 @@ internal static class PinFourExtensions
                                                 });
 
     internal static void NotifyPin4Highlight(this Pin4Collection collection, int index, bool value) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 "^Pin.SetPinSelectable({0},{1},{2})",
                                                 new object[]
                                                 {
@@ -123,7 +123,7 @@ internal static class PinFourExtensions
                                                 });
 
     internal static void NotifyPin4Count(this Pin4Collection collection, int index, int value) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 "^Pin.SetIcon({0},{1},{2},{3})",
                                                 new object[]
                                                 {
@@ -133,7 +133,7 @@ internal static class PinFourExtensions
                                                 });
 
     internal static void NotifyPin4Enabled(this Pin4Collection collection, int index, bool value) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 StringDecryptor.DecryptString("", 62979),
                                                 new object[]
                                                 {
@@ -143,7 +143,7 @@ internal static class PinFourExtensions
                                                 });
 
     internal static void NotifyPin4Draggable(this Pin4Collection collection, int index, bool value) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 StringDecryptor.DecryptString("", 57893),
                                                 new object[]
                                                 {
@@ -153,7 +153,7 @@ internal static class PinFourExtensions
                                                 });
 
     internal static void NotifyPin4Position(this Pin4Collection collection, int index, double lat, double lng) =>
-            collection.Layer.Bridge.InvokeMember(
+            collection.Layer.Context.InvokeMember(
                                                 StringDecryptor.DecryptString("", 57886),
                                                 new object[]
                                                 {
@@ -163,7 +163,7 @@ internal static class PinFourExtensions
                                                     /*3*/lng
                                                 });
 
-    internal static void NotifyPin4Removed(this Pin4Collection collection, int index) => collection.Layer.Bridge.InvokeMember(
+    internal static void NotifyPin4Removed(this Pin4Collection collection, int index) => collection.Layer.Context.InvokeMember(
                                                                                                   "^Pin.Remove({0},{1})",
                                                                                                   new object[]
                                                                                                   {
@@ -171,5 +171,5 @@ internal static class PinFourExtensions
                                                                                                       /*1*/index
                                                                                                   });
 
-    internal static void NotifyPin4Cleared(this Pin4Collection collection) => collection.Layer.Bridge.InvokeMember("^Pin.RemoveAll({0})", new object[] { collection.Layer.Id });
+    internal static void NotifyPin4Cleared(this Pin4Collection collection) => collection.Layer.Context.InvokeMember("^Pin.RemoveAll({0})", new object[] { collection.Layer.Id });
 }

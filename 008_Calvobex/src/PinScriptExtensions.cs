@@ -27,7 +27,7 @@ internal static class PinScriptExtensions
         {
             labelPosition = Calvobex.GoogleMap.DisplaySettings.Markers.Pins.Pin1DisplaySettings.GetAnchorPoint(settings.Size);
         }
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 60804);
         object[] args = new object[ResourceTable.GetInt(39)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -79,7 +79,7 @@ internal static class PinScriptExtensions
         {
             labelPosition = Calvobex.GoogleMap.DisplaySettings.Markers.Pins.Pin1DisplaySettings.GetAnchorPoint(settings.Size);
         }
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 63333);
         object[] args = new object[ResourceTable.GetInt(20)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -96,7 +96,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinVisible(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, bool value)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 61123);
         object[] args = new object[ResourceTable.GetInt(2)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -106,7 +106,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinDraggable(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, bool value)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 61693);
         object[] args = new object[ResourceTable.GetInt(2)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -116,7 +116,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinClickable(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, bool value)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 60880);
         object[] args = new object[ResourceTable.GetInt(2)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -126,7 +126,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinOptimized(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, bool value)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 61794);
         object[] args = new object[ResourceTable.GetInt(2)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -136,7 +136,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinZIndex(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, int zIndex)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 62625);
         object[] args = new object[ResourceTable.GetInt(2)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -146,7 +146,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinTitleVisible(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, bool value)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 62414);
         object[] args = new object[ResourceTable.GetInt(2)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -156,7 +156,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinRaised(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, bool value)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 58232);
         object[] args = new object[ResourceTable.GetInt(2)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -166,7 +166,7 @@ internal static class PinScriptExtensions
     }
     internal static void SetPinPosition(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index, double lat, double lng)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 61769);
         object[] args = new object[ResourceTable.GetInt(6)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -177,7 +177,7 @@ internal static class PinScriptExtensions
     }
     internal static void RemovePin(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection, int index)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 61095);
         object[] args = new object[ResourceTable.GetInt(3)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;
@@ -186,7 +186,7 @@ internal static class PinScriptExtensions
     }
     internal static void ClearPins(this Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection collection)
     {
-        BridgeBase bridge = collection.Layer.eug;
+        BridgeBase bridge = collection.Layer.Owner;
         string function = StringDecryptor.DecryptString("", 57610);
         object[] args = new object[ResourceTable.GetInt(1)];
         args[ResourceTable.GetInt(0)] = collection.Layer.Id;

@@ -59,7 +59,7 @@ internal static class PinThreeExtensions
             position = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, fontSize, marker.Feature.Text,
                                                         (int)MarkerMetrics.GetRadius(settings.Size), LabelOffset);
         }
-        collection.MarkerLayer.Bridge.InvokeMember("^Pin.AddWithText({0}, new LatLng({1},{2}),'{3}',{4},{5},'{6}','{7}',{8},'{9}','{10}','{11}',{12},'{13}','{14}',{15},{16},{17},{18},{19})",
+        collection.MarkerLayer.Context.InvokeMember("^Pin.AddWithText({0}, new LatLng({1},{2}),'{3}',{4},{5},'{6}','{7}',{8},'{9}','{10}','{11}',{12},'{13}','{14}',{15},{16},{17},{18},{19})",
                                             new object[]
                                             {
                                                 /*0*/collection.MarkerLayer.Id,
@@ -107,7 +107,7 @@ internal static class PinThreeExtensions
             position = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, fontSize, marker.Feature.Text,
                                                         (int)MarkerMetrics.GetRadius(settings.Size), LabelOffset);
         }
-        collection.MarkerLayer.Bridge.InvokeMember("^Pin.AddWithText({0}, new LatLng({1},{2}),'{3}',{4},{5},'{6}','{7}',{8},'{9}','{10}')",
+        collection.MarkerLayer.Context.InvokeMember("^Pin.AddWithText({0}, new LatLng({1},{2}),'{3}',{4},{5},'{6}','{7}',{8},'{9}','{10}')",
                                             new object[]
                                             {
                                                 /*0*/collection.MarkerLayer.Id,
@@ -124,7 +124,7 @@ internal static class PinThreeExtensions
     }
 
     internal static void NotifyPin3Visibility(this Pin3Collection collection, int index, bool value) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 "^Pin.SetVisible({0},{1},'{2}')",
                                                 new object[]
                                                 {
@@ -134,7 +134,7 @@ internal static class PinThreeExtensions
                                                 });
 
     internal static void NotifyPin3Selection(this Pin3Collection collection, int index, bool value) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 "^Pin.SetSelected({0},{1},{2})",
                                                 new object[]
                                                 {
@@ -144,7 +144,7 @@ internal static class PinThreeExtensions
                                                 });
 
     internal static void NotifyPin3Focus(this Pin3Collection collection, int index, bool value) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 "^Pin.SetDraggable({0},{1},{2})",
                                                 new object[]
                                                 {
@@ -154,7 +154,7 @@ internal static class PinThreeExtensions
                                                 });
 
     internal static void NotifyPin3Highlight(this Pin3Collection collection, int index, bool value) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 "^Pin.SetPinSelectable({0},{1},{2})",
                                                 new object[]
                                                 {
@@ -164,7 +164,7 @@ internal static class PinThreeExtensions
                                                 });
 
     internal static void NotifyPin3Count(this Pin3Collection collection, int index, int value) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 "^Pin.SetIcon({0},{1},{2},{3})",
                                                 new object[]
                                                 {
@@ -174,7 +174,7 @@ internal static class PinThreeExtensions
                                                 });
 
     internal static void NotifyPin3Enabled(this Pin3Collection collection, int index, bool value) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 StringDecryptor.DecryptString("", 62794),
                                                 new object[]
                                                 {
@@ -184,7 +184,7 @@ internal static class PinThreeExtensions
                                                 });
 
     internal static void NotifyPin3Draggable(this Pin3Collection collection, int index, bool value) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 StringDecryptor.DecryptString("", 57403),
                                                 new object[]
                                                 {
@@ -194,7 +194,7 @@ internal static class PinThreeExtensions
                                                 });
 
     internal static void NotifyPin3Position(this Pin3Collection collection, int index, double lat, double lng) =>
-            collection.MarkerLayer.Bridge.InvokeMember(
+            collection.MarkerLayer.Context.InvokeMember(
                                                 StringDecryptor.DecryptString("", 58468),
                                                 new object[]
                                                 {
@@ -204,7 +204,7 @@ internal static class PinThreeExtensions
                                                     /*3*/lng
                                                 });
 
-    internal static void NotifyPin3Removed(this Pin3Collection collection, int index) => collection.MarkerLayer.Bridge.InvokeMember(
+    internal static void NotifyPin3Removed(this Pin3Collection collection, int index) => collection.MarkerLayer.Context.InvokeMember(
                                                                                                   "^Pin.Remove({0},{1})",
                                                                                                   new object[]
                                                                                                   {
@@ -212,5 +212,5 @@ internal static class PinThreeExtensions
                                                                                                       /*1*/index
                                                                                                   });
 
-    internal static void NotifyPin3Cleared(this Pin3Collection collection) => collection.MarkerLayer.Bridge.InvokeMember("^Pin.RemoveAll({0})", new object[] { collection.MarkerLayer.Id });
+    internal static void NotifyPin3Cleared(this Pin3Collection collection) => collection.MarkerLayer.Context.InvokeMember("^Pin.RemoveAll({0})", new object[] { collection.MarkerLayer.Id });
 }

@@ -11,8 +11,8 @@ internal class PolygonDisplayState : FeatureDisplayBase
     {
         this.Polygon = polygon;
         this.m_polygonDisplaySettingsCollection = new[] { new PolygonDisplaySettings(), new PolygonDisplaySettings() };
-        this.m_polygonDisplaySettingsCollection[(int)DisplayModeOption.Regular].CopyFrom(regular);
-        this.m_polygonDisplaySettingsCollection[(int)DisplayModeOption.MouseHover].CopyFrom(mouseHover);
+        this.m_polygonDisplaySettingsCollection[(int)DisplayModeOption.Normal].CopyFrom(regular);
+        this.m_polygonDisplaySettingsCollection[(int)DisplayModeOption.Highlight].CopyFrom(mouseHover);
     }
 
     internal PolygonDisplaySettings GetSettings(DisplayModeOption displayModeOption)

@@ -26,7 +26,7 @@ internal static class PolylineCollectionExtensions
         var color_string = $"#{ColorConverter.ToRgbString(display_settings.StrokeColor)}";
         if (arrow_style != null)
         {
-            me.Layer.Bridge.InvokeMember("Add", new object[] {
+            me.Layer.Context.InvokeMember("Add", new object[] {
                                                           me.Layer.Id, 
                                                           path_encoded_string, 
                                                           (int)arrow_style.Option, 
@@ -42,7 +42,7 @@ internal static class PolylineCollectionExtensions
                                                           me.Layer.Editable });
         } else if (dash_style.Option == Calvobex.GoogleMap.Styles.LineDashStyle.Options.Dash)
         {
-            me.Layer.Bridge.InvokeMember("Add", new object[] {
+            me.Layer.Context.InvokeMember("Add", new object[] {
                                                           me.Layer.Id,
                                                           path_encoded_string,
                                                           color_string,
@@ -57,7 +57,7 @@ internal static class PolylineCollectionExtensions
                                                           me.Layer.Editable });
         } else
         {
-            me.Layer.Bridge.InvokeMember("Add", new object[] {
+            me.Layer.Context.InvokeMember("Add", new object[] {
                                                           me.Layer.Id,
                                                           path_encoded_string,
                                                           color_string,
@@ -77,7 +77,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineClickable(this PolylineCollection me, int valueIndex, bool value)
     {
-        me.Layer.Bridge.InvokeMember("SetClickable", new object[] {
+        me.Layer.Context.InvokeMember("SetClickable", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });
@@ -85,7 +85,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineVisible(this PolylineCollection me, int valueIndex, bool value)
     {
-        me.Layer.Bridge.InvokeMember("SetVisible", new object[] {
+        me.Layer.Context.InvokeMember("SetVisible", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });
@@ -93,7 +93,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineInspectable(this PolylineCollection me, int valueIndex, bool value)
     {
-        me.Layer.Bridge.InvokeMember("SetInspectable", new object[] {
+        me.Layer.Context.InvokeMember("SetInspectable", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });
@@ -101,7 +101,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineDraggable(this PolylineCollection me, int valueIndex, bool value)
     {
-        me.Layer.Bridge.InvokeMember("SetDraggable", new object[] {
+        me.Layer.Context.InvokeMember("SetDraggable", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });
@@ -109,7 +109,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineEditable(this PolylineCollection me, int valueIndex, bool value)
     {
-        me.Layer.Bridge.InvokeMember("SetEditable", new object[] {
+        me.Layer.Context.InvokeMember("SetEditable", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });
@@ -117,7 +117,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineZIndex(this PolylineCollection me, int valueIndex, int value)
     {
-        me.Layer.Bridge.InvokeMember("SetZIndex", new object[] {
+        me.Layer.Context.InvokeMember("SetZIndex", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });
@@ -125,7 +125,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineDoubleClickable(this PolylineCollection me, int valueIndex, bool value)
     {
-        me.Layer.Bridge.InvokeMember("SetSuppressInfoWindows", new object[] {
+        me.Layer.Context.InvokeMember("SetSuppressInfoWindows", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });
@@ -136,7 +136,7 @@ internal static class PolylineCollectionExtensions
         var polyline = me.Entries[valueIndex];
         string path_encoded_string = PathExtensions.ToJson(path);
 
-        me.Layer.Bridge.InvokeMember("Set", new object[] {
+        me.Layer.Context.InvokeMember("Set", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        path_encoded_string });
@@ -166,7 +166,7 @@ internal static class PolylineCollectionExtensions
         var color_string = $"#{ColorConverter.ToRgbString(display_settings.StrokeColor)}";
         if (arrow_style != null)
         {
-            me.Layer.Bridge.InvokeMember("SetDisplaySettings", new object[] {
+            me.Layer.Context.InvokeMember("SetDisplaySettings", new object[] {
                                                            me.Layer.Id,
                                                            valueIndex,
                                                            (int)arrow_style.Option,
@@ -176,7 +176,7 @@ internal static class PolylineCollectionExtensions
         }
         else if (dash_style.Option == Calvobex.GoogleMap.Styles.LineDashStyle.Options.Dash)
         {
-            me.Layer.Bridge.InvokeMember("SetDisplaySettings", new object[] {
+            me.Layer.Context.InvokeMember("SetDisplaySettings", new object[] {
                                                            me.Layer.Id,
                                                            valueIndex,
                                                            color_string,
@@ -185,7 +185,7 @@ internal static class PolylineCollectionExtensions
         }
         else
         {
-            me.Layer.Bridge.InvokeMember("SetDisplaySettings", new object[] {
+            me.Layer.Context.InvokeMember("SetDisplaySettings", new object[] {
                                                            me.Layer.Id,
                                                            valueIndex,
                                                            color_string,
@@ -196,7 +196,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void RemovePolyline(this PolylineCollection me, int index)
     {
-        me.Layer.Bridge.InvokeMember("RemoveAt", new object[] {
+        me.Layer.Context.InvokeMember("RemoveAt", new object[] {
                                                        me.Layer.Id,
                                                        index });
         me.Entries.RemoveAt(index);
@@ -204,7 +204,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void ClearPolylines(this PolylineCollection me)
     {
-        me.Layer.Bridge.InvokeMember("Clear", new object[] {
+        me.Layer.Context.InvokeMember("Clear", new object[] {
                                                        me.Layer.Id });
         me.Entries.Clear();
     }

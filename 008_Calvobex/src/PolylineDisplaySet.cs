@@ -40,8 +40,8 @@ internal class PolylineDisplaySet : FeatureDisplayBase
         // Fresh objects are created, so the array never holds the caller's instances; the caller's
         // settings are only passed to CopyFrom.
         this.displaySettings = new PolylineDisplaySettings[] { new PolylineDisplaySettings(), new PolylineDisplaySettings() };
-        this.displaySettings[(int)DisplayModeOption.Std].CopyFrom(displaySettingsStd);
-        this.displaySettings[(int)DisplayModeOption.Alt].CopyFrom(displaySettingsAlt);
+        this.displaySettings[(int)DisplayModeOption.Normal].CopyFrom(displaySettingsStd);
+        this.displaySettings[(int)DisplayModeOption.Highlight].CopyFrom(displaySettingsAlt);
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ static class RectangleCollectionExtensions
         var strokeColor = "#" + ColorConverter.ToRgbString(dispSett.StrokeColor);
         var fillColor = "#" + ColorConverter.ToRgbString(dispSett.FillColor);
 
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 58852), new object[] {
             This.Layer.Id,
             value.RectangleFeature.Bounds.SwLatLng.Lat, value.RectangleFeature.Bounds.SwLatLng.Lng, value.RectangleFeature.Bounds.NeLatLng.Lat, value.RectangleFeature.Bounds.NeLatLng.Lng,
@@ -24,43 +24,43 @@ static class RectangleCollectionExtensions
 
     internal static void SetRectangleToggle(this RectangleCollection This, int value_Id, bool value)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 62103), new object[] { This.Layer.Id, value_Id, value });
     }
 
     internal static void SetRectangleEnabled(this RectangleCollection This, int value_Id, bool value)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 62831), new object[] { This.Layer.Id, value_Id, value });
     }
 
     internal static void SetRectangleHighlight(this RectangleCollection This, int value_Id, bool value)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 59962), new object[] { This.Layer.Id, value_Id, value });
     }
 
     internal static void SetRectangleLocked(this RectangleCollection This, int value_Id, bool value)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 62774), new object[] { This.Layer.Id, value_Id, value });
     }
 
     internal static void SetRectangleIntValue(this RectangleCollection This, int value_Id, int value)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 61220), new object[] { This.Layer.Id, value_Id, value });
     }
 
     internal static void SetRectangleVisibility(this RectangleCollection This, int value_Id, bool value)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 59654), new object[] { This.Layer.Id, value_Id, value });
     }
 
     internal static void SetRectangleInspectable(this RectangleCollection This, int value_Id, bool value)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 58400), new object[] { This.Layer.Id, value_Id, value });
     }
 
@@ -68,7 +68,7 @@ static class RectangleCollectionExtensions
         double neLat, double neLng,
         double swLat, double swLng)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 58273), new object[] { This.Layer.Id, value_Id, neLat, neLng, swLat, swLng });
         This.Entries[value_Id].RectangleFeature.Bounds = new LatLngBounds(neLat, neLng, swLat, swLng);
     }
@@ -80,21 +80,21 @@ static class RectangleCollectionExtensions
         var strokeColor = "#" + ColorConverter.ToRgbString(dispSett.StrokeColor);
         var fillColor = "#" + ColorConverter.ToRgbString(dispSett.FillColor);
 
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 57697), new object[] { This.Layer.Id, value_Id,
             strokeColor, dispSett.StrokeOpacity, dispSett.StrokeWeight, fillColor, dispSett.FillOpacity });
     }
 
     internal static void RemoveRectangleAt(this RectangleCollection This, int value_Id)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 62351), new object[] { This.Layer.Id, value_Id });
         This.Entries.RemoveAt(value_Id);
     }
 
     internal static void ClearRectangles(this RectangleCollection This)
     {
-        var p = This.Layer.Bridge;
+        var p = This.Layer.Host;
         p.InvokeMember(StringDecryptor.DecryptString("", 63341), new object[] { This.Layer.Id });
         This.Entries.Clear();
     }

@@ -40,8 +40,8 @@ internal class RectangleDisplaySet : FeatureDisplayBase
         // New objects are made, so the caller's settings instances are never stored, only handed
         // to CopyFrom.
         this.displaySettings = new RectangleDisplaySettings[] { new RectangleDisplaySettings(), new RectangleDisplaySettings() };
-        this.displaySettings[(int)DisplayModeOption.Std].CopyFrom(displaySettingsStd);
-        this.displaySettings[(int)DisplayModeOption.Alt].CopyFrom(displaySettingsAlt);
+        this.displaySettings[(int)DisplayModeOption.Normal].CopyFrom(displaySettingsStd);
+        this.displaySettings[(int)DisplayModeOption.Highlight].CopyFrom(displaySettingsAlt);
     }
 
     /// <summary>

@@ -200,8 +200,8 @@ internal partial class RegistrationForm : Form
         // If the form is closing then we disable it first so it cannot be closed by the user.
         Enabled = false;
 
-        progressTask.TryStart();
-        dwk.TryStart();
+        progressTask.Stop();
+        dwk.Stop();
         System.Threading.Thread.Sleep(1000);
     }
 

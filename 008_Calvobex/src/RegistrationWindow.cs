@@ -546,8 +546,8 @@ internal class RegistrationWindow : Window
 	{
 		IsEnabled = false;
 
-		progressTask.TryStart();
-		formUploader.TryStart();
+		progressTask.Stop();
+		formUploader.Stop();
 		Thread.Sleep(ResourceTable.GetInt(21));
 	}
 

@@ -42,8 +42,8 @@ internal class TextPinDisplaySet : PinDisplayBase
         // Fresh objects are stored, so the caller's settings instances never enter the array; they
         // are only handed to CopyFrom.
         this.displaySettings = new TextPinDisplaySettings[] { new TextPinDisplaySettings(), new TextPinDisplaySettings() };
-        this.displaySettings[(int)DisplayModeOption.Std].CopyFrom(displaySettingsStd);
-        this.displaySettings[(int)DisplayModeOption.Alt].CopyFrom(displaySettingsAlt);
+        this.displaySettings[(int)DisplayModeOption.Normal].CopyFrom(displaySettingsStd);
+        this.displaySettings[(int)DisplayModeOption.Highlight].CopyFrom(displaySettingsAlt);
     }
 
     /// <summary>

@@ -2,56 +2,56 @@ using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
 
 internal static class TextPinExtensions {
 
-    internal static void SetTextPinFlag(this TextPinCollection collection, int index, bool value) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61473), new object[]
+    internal static void SetTextPinFlag(this TextPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 61473), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetTextPinEnabled(this TextPinCollection collection, int index, bool value) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61470), new object[]
+    internal static void SetTextPinEnabled(this TextPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 61470), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetTextPinVisible(this TextPinCollection collection, int index, bool value) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 63145), new object[]
+    internal static void SetTextPinVisible(this TextPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 63145), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetTextPinDraggable(this TextPinCollection collection, int index, bool value) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 58886), new object[]
+    internal static void SetTextPinDraggable(this TextPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 58886), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetTextPinOrder(this TextPinCollection collection, int index, int value) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 63446), new object[]
+    internal static void SetTextPinOrder(this TextPinCollection collection, int index, int value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 63446), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetTextPinClickable(this TextPinCollection collection, int index, bool value) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 63410), new object[]
+    internal static void SetTextPinClickable(this TextPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 63410), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetTextPinOpacityFlag(this TextPinCollection collection, int index, bool value) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61637), new object[]
+    internal static void SetTextPinOpacityFlag(this TextPinCollection collection, int index, bool value) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 61637), new object[]
     {
         collection.Layer.Id,
         index,//index
         value//value
     });
 
-    internal static void SetTextPinAnchor(this TextPinCollection collection, int index, double anchorX, double anchorY) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 59351), new object[]
+    internal static void SetTextPinAnchor(this TextPinCollection collection, int index, double anchorX, double anchorY) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 59351), new object[]
     {
         collection.Layer.Id,
         index,//index
@@ -59,13 +59,13 @@ internal static class TextPinExtensions {
         anchorY,
     });
 
-    internal static void SetTextPinIndex(this TextPinCollection collection, int index) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 62492), new object[]
+    internal static void SetTextPinIndex(this TextPinCollection collection, int index) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 62492), new object[]
     {
         collection.Layer.Id,
         index,//index
     });
 
-    internal static void ResetTextPins(this TextPinCollection collection) => collection.Layer.TextPinBridge.InvokeMember(StringDecryptor.DecryptString("", 61832), new object[]
+    internal static void ResetTextPins(this TextPinCollection collection) => collection.Layer.Owner.InvokeMember(StringDecryptor.DecryptString("", 61832), new object[]
     {
         collection.Layer.Id
     });

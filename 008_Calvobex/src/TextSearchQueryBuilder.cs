@@ -11,7 +11,7 @@ internal class TextSearchQueryBuilder
         var getRadarParams = new StringBuilder();
         getRadarParams.Append(TokenHelper.FormatString(request.Query));
         getRadarParams.Append(delimiter);
-        getRadarParams.Append(TokenHelper.FormatString(PlaceTypeNames2.LookupPlaceTypeName(request.Type)));
+        getRadarParams.Append(TokenHelper.FormatString(PlaceTypeNames.GetPlaceTypeName(request.Type)));
 
         return getRadarParams.ToString();
     }

@@ -77,6 +77,18 @@ namespace iSiMAN5.Data.Databases
         /// </summary>
         private const int THUMB_SIZE = 200;
 
+        /// <summary>
+        /// Type and seed type start Undefined, so Init reads them from the settings and SetStorage
+        /// takes effect; thumbnails are JPEG (*_thumb.jpg).
+        /// </summary>
+        public MultimediaStorage(IDatabase database)
+        {
+            _database = database;
+            _thumbFormat = new JpegFormat();
+            StorageType = StorageTypes.Undefined;
+            _initType = StorageTypes.Undefined;
+        }
+
         public StorageTypes StorageType { get; private set; }
         public string Path { get; private set; }
 
@@ -143,7 +155,7 @@ namespace iSiMAN5.Data.Databases
                     // is false.
                     if (typeSettings != null && typeSettings.Value == ((int)StorageTypes.Internal).ToString())
                     {
-                        if (_database.Type == DatabaseTypes.Sqlite)
+                        if (_database.Type == DatabaseType.SQLite)
                         {
                             StorageType = StorageTypes.Internal;
                         }
@@ -175,7 +187,7 @@ namespace iSiMAN5.Data.Databases
             {
                 if (type == StorageTypes.Internal)
                 {
-                    if (_database.Type != DatabaseTypes.Sqlite)
+                    if (_database.Type != DatabaseType.SQLite)
                     {
                         throw new ISiManDataException(LocalizationHelper.Localize("Messages.InternalStorageNotAllowed", "Internal storage is allowed only for SQLite database."));
                     }
@@ -250,7 +262,7 @@ namespace iSiMAN5.Data.Databases
             byte[] data = null;
             byte[] thumbnail = null;
 
-            if (attachment.DataType == AttachmentType.Image)
+            if (attachment.DataType == Attachment.AttachmentDataTypes.Image)
             {
                 using (ImageFactory imageFactory = new ImageFactory(false).Load(filePath))
                 {
@@ -315,7 +327,7 @@ namespace iSiMAN5.Data.Databases
             byte[] newData = null;
             byte[] thumbnail = null;
 
-            if (attachment.DataType == AttachmentType.Image)
+            if (attachment.DataType == Attachment.AttachmentDataTypes.Image)
             {
                 using (ImageFactory newImageFactory = new ImageFactory(false).Load(data))
                 {
@@ -391,7 +403,7 @@ namespace iSiMAN5.Data.Databases
         {
             byte[] thumbnail = null;
 
-            if (attachment.DataType == AttachmentType.Image)
+            if (attachment.DataType == Attachment.AttachmentDataTypes.Image)
             {
                 if (StorageType == StorageTypes.Internal)
                 {
@@ -824,7 +836,7 @@ namespace iSiMAN5.Data.Databases
         /// </summary>
         private string GetExternalStorageThumbnailPath(Attachment attachment, Project project)
         {
-            if (StorageType == StorageTypes.External && !string.IsNullOrEmpty(attachment.DiskStorageFileName) && attachment.DataType == AttachmentType.Image)
+            if (StorageType == StorageTypes.External && !string.IsNullOrEmpty(attachment.DiskStorageFileName) && attachment.DataType == Attachment.AttachmentDataTypes.Image)
             {
                 string assetFile = attachment.DiskStorageFileName;
                 var projectDir = GetProjectDir(project);
@@ -940,7 +952,7 @@ namespace iSiMAN5.Data.Databases
             // 3333×2500 becomes about 267×200.
             imageFactory.PreserveExifData = false;
             thumbnail = imageFactory.Resize(new ResizeLayer(new Size(THUMB_SIZE, THUMB_SIZE)) { ResizeMode = ResizeMode.Min, Upscale = false })
-                .Resolution(96, 96, MetaData.PropertyTagResolutionUnit.Inch)
+                .Resolution(96, 96, ImageProcessor.Imaging.MetaData.PropertyTagResolutionUnit.Inch)
                 .ToByteArray(_thumbFormat);
         }
     }

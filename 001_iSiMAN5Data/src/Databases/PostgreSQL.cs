@@ -462,7 +462,7 @@ namespace iSiMAN5.Data.Databases
         {
             // Skips the IsInitialized check in GetRepository so that Open can read and upgrade the
             // version table while Init is still running. Each repository gets its own new context.
-            return new EFRepository(this, GetContext());
+            return new EFRepository(this, GetContext(false));
         }
 
         /// <summary>
@@ -562,7 +562,7 @@ namespace iSiMAN5.Data.Databases
 
 			// A second context, now on the new database, runs the schema script from resources and
 			// then seeds the initial data before Open validates the result.
-			using (var ctx = GetContext())
+			using (var ctx = GetContext(false))
             {
                 // Create schema.
                 await ctx.Database.ExecuteSqlCommandAsync(Properties.Resources.pgsql);

@@ -13,6 +13,7 @@ namespace iSiMAN5.Data.Databases
   using iSiMAN5.Data.Repositories;
   using iSiMAN5.Data.Models.Base;
   using iSiMAN5.Data.Models;
+  using iSiMAN5.Data.Models.Lookuptables;
   using Npgsql;
   using CalroNia.Wpf.Extensions;
   using System;
@@ -92,7 +93,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""InspectionDate"" != @InspectionDate
 	;
 
@@ -119,7 +120,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""Inspector"" != @Inspector
 	;
 
@@ -129,7 +130,7 @@ UPDATE ""D_InventoryItem"" SET
 	""LastChange"" = @LastChange
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""InspectionDate"" != @InspectionDate OR ""Inspector"" != @Inspector)
 ;";
       // The date is sent twice. The typed value is used for the comparison and the update, and the
@@ -173,7 +174,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""InspectionDate"" != @InspectionDate
 	;
 
@@ -200,7 +201,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""Inspector"" != @Inspector
 	;
 
@@ -210,7 +211,7 @@ UPDATE ""D_InventoryItem"" SET
 	""LastChange"" = @LastChange
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""InspectionDate"" != @InspectionDate OR ""Inspector"" != @Inspector)
 ;";
       RunQuery(sql,
@@ -259,7 +260,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""InspectionCycleGuid"" != @InspectionCycleGuid OR ""InspectionCycleGuid"" IS NULL)
 	;
 
@@ -268,7 +269,7 @@ UPDATE ""D_InventoryItem"" SET
 	""LastChange"" = @LastChange
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""InspectionCycleGuid"" != @InspectionCycleGuid OR ""InspectionCycleGuid"" IS NULL)
 ;";
       RunQuery(sql,
@@ -312,7 +313,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""InspectionCycleGuid"" != @InspectionCycleGuid OR ""InspectionCycleGuid"" IS NULL)
 	;
 
@@ -321,7 +322,7 @@ UPDATE ""D_InventoryItem"" SET
 	""LastChange"" = @LastChange
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""InspectionCycleGuid"" != @InspectionCycleGuid OR ""InspectionCycleGuid"" IS NULL)
 ;";
       RunQuery(sql,
@@ -366,7 +367,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""LevelGuid"" != @LevelGuid OR ""LevelGuid"" IS NULL)
 	;
 
@@ -375,7 +376,7 @@ UPDATE ""D_InventoryItem"" SET
 	""LastChange"" = @LastChange
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   (""LevelGuid"" != @LevelGuid OR ""LevelGuid"" IS NULL)
 ;";
       RunQuery(sql,
@@ -401,7 +402,7 @@ UPDATE ""D_Work"" SET
 	""{nameof(Work.LastChange)}"" = @{nameof(Work.LastChange)}
 WHERE 
 	""Guid"" IN ({ids}) AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""{nameof(Work.WorkOrderGuid)}"" IS NULL AND
   ""{nameof(Work.DoneDate)}"" IS NULL
 ;";
@@ -477,7 +478,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""LevelGuid"" = @LevelGuid  AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""{nameof(InventoryItem.Number)}"" >= @StartNumber
 	;
 
@@ -486,7 +487,7 @@ UPDATE ""D_InventoryItem"" SET
 	""{nameof(InventoryItem.LastChange)}"" = @LastChange
 WHERE 
 	""LevelGuid"" = @LevelGuid  AND
-	""RecordState"" = {(int)RecordStates.Normal} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""{nameof(InventoryItem.Number)}"" >= @StartNumber
 ;";
       RunQuery(sql,
@@ -521,7 +522,7 @@ FROM
 ""D_InventoryItem"" 
 WHERE 
 	""LevelGuid"" = @LevelGuid  AND
-	""RecordState"" = {(int)RecordStates.Normal}
+	""RecordState"" = {(int)RecordStates.Active}
 ORDER BY ""{nameof(InventoryItem.Number)}""
 ;
 
@@ -588,7 +589,7 @@ FROM
 ""D_InventoryItem"" 
 WHERE 
 	""LevelGuid"" = @LevelGuid  AND
-	""RecordState"" = {(int)RecordStates.Normal}
+	""RecordState"" = {(int)RecordStates.Active}
 ORDER BY ""{nameof(InventoryItem.Number)}""
 ;
 
@@ -699,9 +700,9 @@ DROP TABLE ""Tmp_ResetTags""
       // A delete (newState Deleted) moves chosen levels from Normal to Deleted and their children
       // from Normal to ParentRemoved. A restore (newState Normal) moves chosen levels from Deleted
       // to Normal and their children from ParentRemoved to Normal.
-      var newChildState = newState == RecordStates.Normal ? RecordStates.Normal : RecordStates.ParentRemoved;
-      var oldState = newState == RecordStates.Normal ? RecordStates.Deleted : RecordStates.Normal;
-      var oldChildState = newState == RecordStates.Normal ? RecordStates.ParentRemoved : RecordStates.Normal;
+      var newChildState = newState == RecordStates.Active ? RecordStates.Active : RecordStates.ParentRemoved;
+      var oldState = newState == RecordStates.Active ? RecordStates.Deleted : RecordStates.Active;
+      var oldChildState = newState == RecordStates.Active ? RecordStates.ParentRemoved : RecordStates.Active;
 
       // The recursive CTE starts from the chosen levels in any state and descends only through
       // child levels in OldChildState. A subtree below a child that is in another state is not
@@ -867,9 +868,9 @@ DROP TABLE ""Tmp_Levels""
 
       var projectIn = CreateIn(projectGuids);
 
-      var newChildState = newState == RecordStates.Normal ? RecordStates.Normal : RecordStates.ParentRemoved;
-      var oldState = newState == RecordStates.Normal ? RecordStates.Deleted : RecordStates.Normal;
-      var oldChildState = newState == RecordStates.Normal ? RecordStates.ParentRemoved : RecordStates.Normal;
+      var newChildState = newState == RecordStates.Active ? RecordStates.Active : RecordStates.ParentRemoved;
+      var oldState = newState == RecordStates.Active ? RecordStates.Deleted : RecordStates.Active;
+      var oldChildState = newState == RecordStates.Active ? RecordStates.ParentRemoved : RecordStates.Active;
 
       var sql = $@"
 UPDATE ""D_Project""
@@ -1242,7 +1243,7 @@ WHERE ""ProjectGuid"" = @ProjectGuid AND
     /// WHERE, which changes every row of the table. Progress reporting, commit and rollback work as
     /// in InsertData.
     /// </summary>
-    public override async Task UpdateData(List<(string table, string column, object value, List<(string column, dynamic value)> conditions)> updates, IProgress<int>? progress = null)
+    public override async Task UpdateData(List<(string targetTable, string column, object value, List<(string column, dynamic value)> conditions)> updates, IProgress<int>? progress = null)
     {
       var totalCount = updates.Count;
 
@@ -1775,7 +1776,7 @@ WHERE ""D_InventoryItemGroupSpecies"".""{nameof(InventoryItemGroupSpecies.Invent
       {
         sql += $@"SELECT {string.Join(",", attachmentColumns)}
 FROM ""D_Attachment""
-WHERE ""D_Attachment"".""{nameof(Attachment.InventoryItemGuid)}"" IN ({inventoryItemSql})" +
+WHERE ""D_Attachment"".""{nameof(InventoryItemAttachment.InventoryItemGuid)}"" IN ({inventoryItemSql})" +
 (recordStateFilterEnabled ? " AND \"D_Attachment\".\"RecordState\" = @DynamicFilterParam_000001" : "") + @"
 ;";
         tablesToReturn.Add("D_Attachment");
@@ -1831,7 +1832,7 @@ WHERE ""D_Attachment"".""{nameof(Attachment.InventoryItemGuid)}"" IN ({inventory
 
         // Single quotes in the settings guid text are doubled before it is placed inside the SQL
         // literal.
-        query = $@"SELECT DISTINCT ""{column}"" FROM ""D_UdfData"" WHERE ""RecordState"" = {(int)RecordStates.Normal} AND ""UdfSettingsGuid"" = '{udfSettingGuid?.Replace("'", "''")}'";
+        query = $@"SELECT DISTINCT ""{column}"" FROM ""D_UdfData"" WHERE ""RecordState"" = {(int)RecordStates.Active} AND ""UdfSettingsGuid"" = '{udfSettingGuid?.Replace("'", "''")}'";
       }
       else if (table.StartsWith("Level"))
       {
@@ -1843,11 +1844,11 @@ WHERE ""D_Attachment"".""{nameof(Attachment.InventoryItemGuid)}"" IN ({inventory
 
         // The join also requires the level and its settings to share a RecordState, and the depth
         // number is written into the SQL as an integer literal.
-        query = $@"SELECT DISTINCT ""D_Level"".""{column}"" FROM ""D_Level"" INNER JOIN ""D_LevelSettings"" ON ""D_Level"".""{nameof(Level.LevelSettingsGuid)}"" = ""D_LevelSettings"".""Guid"" AND ""D_Level"".""RecordState"" = ""D_LevelSettings"".""RecordState"" WHERE ""D_Level"".""RecordState"" = {(int)RecordStates.Normal} AND ""D_LevelSettings"".""{nameof(LevelSettings.Depth)}"" = {int.Parse(levelSettingsDepth)}";
+        query = $@"SELECT DISTINCT ""D_Level"".""{column}"" FROM ""D_Level"" INNER JOIN ""D_LevelSettings"" ON ""D_Level"".""{nameof(Level.LevelSettingsGuid)}"" = ""D_LevelSettings"".""Guid"" AND ""D_Level"".""RecordState"" = ""D_LevelSettings"".""RecordState"" WHERE ""D_Level"".""RecordState"" = {(int)RecordStates.Active} AND ""D_LevelSettings"".""{nameof(LevelSettings.Depth)}"" = {int.Parse(levelSettingsDepth)}";
       }
       else
       {
-        query = $@"SELECT DISTINCT ""{column}"" FROM ""{table}"" WHERE ""RecordState"" = {(int)RecordStates.Normal}";
+        query = $@"SELECT DISTINCT ""{column}"" FROM ""{table}"" WHERE ""RecordState"" = {(int)RecordStates.Active}";
         tableSettings = table;
       }
 
@@ -1887,14 +1888,14 @@ WHERE ""D_Attachment"".""{nameof(Attachment.InventoryItemGuid)}"" IN ({inventory
     /// Converts (name, value) tuples to NpgsqlParameters and runs the query into a DataTable. A
     /// null list sends no parameters.
     /// </summary>
-    public override async Task<DataTable> QueryDataAsync(string sql, List<(string column, dynamic value)> parameters = null)
+    public override async Task<DataTable> QueryDataAsync(string sql, List<(string name, dynamic value)> parameters = null)
     {
       var parms = new List<NpgsqlParameter>();
       if (parameters != null)
       {
         foreach (var x in parameters)
         {
-          var paramKey = x.column;
+          var paramKey = x.name;
           var paramValue = x.value;
           parms.Add(new NpgsqlParameter(paramKey, paramValue));
         }
@@ -2049,7 +2050,7 @@ WHERE ""D_InventoryItem"".""Guid"" IN ({inventoryItemSql})
 SELECT * FROM (
 	SELECT ""Guid"" as ""ProjectGuid"", ""Name"" as ""ProjectName"", null::uuid as ""LevelGuid"", null as ""LevelName"", null::uuid as ""InventoryItemGuid"", null as ""InventoryItemTag""
 	FROM ""D_Project""
-	WHERE ""{nameof(Project.RecordState)}"" = {(int)RecordStates.Normal} AND LOWER(""{nameof(Project.Name)}"") LIKE LOWER(@SearchText)
+	WHERE ""{nameof(Project.RecordState)}"" = {(int)RecordStates.Active} AND LOWER(""{nameof(Project.Name)}"") LIKE LOWER(@SearchText)
 
 	UNION ALL
 
@@ -2058,7 +2059,7 @@ SELECT * FROM (
 	FROM ""D_Level""
 	INNER JOIN ""D_LevelSettings"" ON ""D_Level"".""LevelSettingsGuid"" = ""D_LevelSettings"".""Guid""
 	INNER JOIN ""D_Project"" ON ""D_LevelSettings"".""ProjectSettingsGuid"" = ""D_Project"".""Guid""
-	WHERE ""D_Level"".""RecordState"" = {(int)RecordStates.Normal} AND LOWER(""D_Level"".""Name"") LIKE LOWER(@SearchText)
+	WHERE ""D_Level"".""RecordState"" = {(int)RecordStates.Active} AND LOWER(""D_Level"".""Name"") LIKE LOWER(@SearchText)
 
 	UNION ALL
 
@@ -2067,7 +2068,7 @@ SELECT * FROM (
 	FROM ""D_InventoryItem""
 	INNER JOIN ""D_Level"" ON ""D_InventoryItem"".""LevelGuid"" = ""D_Level"".""Guid""
 	INNER JOIN ""D_Project"" ON ""D_InventoryItem"".""ProjectGuid"" = ""D_Project"".""Guid""
-	WHERE ""D_InventoryItem"".""RecordState"" = {(int)RecordStates.Normal} AND LOWER(""D_InventoryItem"".""{nameof(InventoryItem.Tag)}"") LIKE LOWER(@SearchText)
+	WHERE ""D_InventoryItem"".""RecordState"" = {(int)RecordStates.Active} AND LOWER(""D_InventoryItem"".""{nameof(InventoryItem.Tag)}"") LIKE LOWER(@SearchText)
 ) as t
 ; ";
 
@@ -2088,7 +2089,7 @@ SELECT * FROM (
       var sql = $@"
 SELECT
 	CASE
-		WHEN NOT EXISTS(SELECT ""{nameof(InventoryItem.Guid)}"" FROM ""D_InventoryItem"" WHERE ""{nameof(InventoryItem.Tag)}"" = (""MaxLevelTag""+1)::text AND ""{nameof(InventoryItem.RecordState)}"" = {(int)RecordStates.Normal} AND ""{nameof(InventoryItem.ProjectGuid)}"" = @ProjectGuid)
+		WHEN NOT EXISTS(SELECT ""{nameof(InventoryItem.Guid)}"" FROM ""D_InventoryItem"" WHERE ""{nameof(InventoryItem.Tag)}"" = (""MaxLevelTag""+1)::text AND ""{nameof(InventoryItem.RecordState)}"" = {(int)RecordStates.Active} AND ""{nameof(InventoryItem.ProjectGuid)}"" = @ProjectGuid)
 		THEN ""MaxLevelTag"" + 1
 		ELSE ""MaxProjectTag"" + 1
 		END AS ""NextTag""
@@ -2096,10 +2097,10 @@ FROM
 (SELECT
 	(SELECT COALESCE(MAX(CASE WHEN length(substring(trim(""{nameof(InventoryItem.Tag)}"") from '[0-9]*')) > 0 THEN substring(trim(""{nameof(InventoryItem.Tag)}"") from '[0-9]*')::integer ELSE 0 END), 0)
 	FROM ""D_InventoryItem""
-	WHERE ""RecordState"" = {(int)RecordStates.Normal} AND ""{nameof(InventoryItem.LevelGuid)}"" = @LevelGuid) as ""MaxLevelTag"",
+	WHERE ""RecordState"" = {(int)RecordStates.Active} AND ""{nameof(InventoryItem.LevelGuid)}"" = @LevelGuid) as ""MaxLevelTag"",
 	(SELECT COALESCE(MAX(CASE WHEN length(substring(trim(""{nameof(InventoryItem.Tag)}"") from '[0-9]*')) > 0 THEN substring(trim(""{nameof(InventoryItem.Tag)}"") from '[0-9]*')::integer ELSE 0 END), 0)
 	FROM ""D_InventoryItem""
-	WHERE ""RecordState"" = {(int)RecordStates.Normal} AND ""{nameof(InventoryItem.ProjectGuid)}"" = @ProjectGuid) as ""MaxProjectTag""
+	WHERE ""RecordState"" = {(int)RecordStates.Active} AND ""{nameof(InventoryItem.ProjectGuid)}"" = @ProjectGuid) as ""MaxProjectTag""
 ) AS ""t""
 ; ";
 
@@ -2380,7 +2381,7 @@ FROM
         };
 
         var values = new Dictionary<string, dynamic?>();
-        PropertyInfo[] workProperties = typeof(Work).GetPropertiesInfo();
+        List<PropertyInfo> workProperties = typeof(Work).GetPropertiesInfo();
         foreach (var prop in workProperties)
         {
           // NotMapped properties have no column, so they are skipped, and Attachments is left out
@@ -2438,7 +2439,7 @@ SELECT
 	@Inspector,
 	""{nameof(Work.InventoryItemGuid)}"",
 	""{nameof(Work.Guid)}"",
-	{(int)InventoryItemTypes.Work},
+	{(int)EntityType.Work},
 	{(int)EntityState.Added},
 	'{{0}}',
   {{1}},
@@ -2493,7 +2494,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""{conditionColumn}"" IN ({guidIn}) AND
-	""{nameof(InventoryItem.RecordState)}"" = {(int)RecordStates.Normal} AND
+	""{nameof(InventoryItem.RecordState)}"" = {(int)RecordStates.Active} AND
 	""{nameof(InventoryItem.Type)}"" IN ({inventoryItemTypesIn});
 	
 INSERT INTO ""D_Work"" SELECT * FROM ""Tmp_Work"";
@@ -2523,7 +2524,7 @@ DROP TABLE ""Tmp_Work"";
     /// subquery. A restore (Normal) brings back items that are Deleted or Archived and children
     /// that are ParentRemoved. Any other target moves Normal items to that state and their Normal
     /// children to ParentRemoved. History gets one row per changed item, with EntityState
-    /// InReplacement for a restore, Deleted for a delete and Archived otherwise.
+    /// Restored for a restore, Deleted for a delete and Archived otherwise.
     /// </summary>
     private async Task InventoryItemChangeState(string inventoryItemIn, RecordStates newState)
     {
@@ -2538,14 +2539,14 @@ DROP TABLE ""Tmp_Work"";
         return;
       }
 
-      var newChildState = newState == RecordStates.Normal ? RecordStates.Normal : RecordStates.ParentRemoved;
-      var oldState = newState == RecordStates.Normal ? RecordStates.Deleted : RecordStates.Normal;
+      var newChildState = newState == RecordStates.Active ? RecordStates.Active : RecordStates.ParentRemoved;
+      var oldState = newState == RecordStates.Active ? RecordStates.Deleted : RecordStates.Active;
       // OldState1 and OldState2 let a single restore cover both deleted and archived items. For a
       // delete or an archive, both are Normal.
-      var oldState2 = newState == RecordStates.Normal ? RecordStates.Archived : RecordStates.Normal;
-      var oldChildState = newState == RecordStates.Normal ? RecordStates.ParentRemoved : RecordStates.Normal;
+      var oldState2 = newState == RecordStates.Active ? RecordStates.Archived : RecordStates.Active;
+      var oldChildState = newState == RecordStates.Active ? RecordStates.ParentRemoved : RecordStates.Active;
 
-      var entityState = newState == RecordStates.Normal ? EntityState.InReplacement : (newState == RecordStates.Deleted ? EntityState.Deleted : EntityState.Archived);
+      var entityState = newState == RecordStates.Active ? EntityState.Restored : (newState == RecordStates.Deleted ? EntityState.Deleted : EntityState.Archived);
 
       // Children are updated first. Their conditions look only at InventoryItemGuid and the
       // child's own state, so the order relative to the items does not change which rows match.
@@ -2561,7 +2562,7 @@ WHERE
 UPDATE ""D_UdfData""
 SET ""{nameof(UdfData.LastChange)}"" = @LastChange, ""{nameof(UdfData.RecordState)}"" = @NewChildState
 WHERE
-	""{nameof(UdfData.InventoryItemGuid)}"" IN ({inventoryItemIn}) AND
+	""{nameof(InventoryItemUdfData.InventoryItemGuid)}"" IN ({inventoryItemIn}) AND
 	""{nameof(UdfData.RecordState)}"" = @OldChildState
 ;";
 
@@ -2569,7 +2570,7 @@ WHERE
 UPDATE ""D_Attachment""
 SET ""{nameof(Attachment.LastChange)}"" = @LastChange, ""{nameof(Attachment.RecordState)}"" = @NewChildState
 WHERE
-	""{nameof(Attachment.WorkGuid)}"" IN (SELECT ""Guid"" FROM ""D_Work"" WHERE ""InventoryItemGuid"" IN ({inventoryItemIn})) AND
+	""{nameof(WorkAttachment.WorkGuid)}"" IN (SELECT ""Guid"" FROM ""D_Work"" WHERE ""InventoryItemGuid"" IN ({inventoryItemIn})) AND
 	""{nameof(Attachment.RecordState)}"" = @OldChildState
 ;";
 
@@ -2601,7 +2602,7 @@ WHERE
 UPDATE ""D_Attachment""
 SET ""{nameof(Attachment.LastChange)}"" = @LastChange, ""{nameof(Attachment.RecordState)}"" = @NewChildState
 WHERE
-	""{nameof(Attachment.InventoryItemGuid)}"" IN ({inventoryItemIn}) AND
+	""{nameof(InventoryItemAttachment.InventoryItemGuid)}"" IN ({inventoryItemIn}) AND
 	""{nameof(Attachment.RecordState)}"" = @OldChildState
 ;";
 
@@ -2648,7 +2649,7 @@ WHERE
     }
 
     /// <summary>
-    /// Archives items of type InventoryItem or Tree that are Normal and have at least one done work
+    /// Archives items of type Tree or Shrub that are Normal and have at least one done work
     /// whose technology has AutoArchive set, narrowed by filter, a SQL condition over
     /// D_InventoryItem or D_Work. FellingDate is first set to the latest qualifying DoneDate and
     /// logged. The same condition text is then passed to InventoryItemChangeState, which archives
@@ -2663,9 +2664,9 @@ SELECT ""D_InventoryItem"".""{nameof(InventoryItem.Guid)}""
 FROM ""D_InventoryItem""
 JOIN ""D_Work"" ON ""D_Work"".""{nameof(Work.InventoryItemGuid)}"" = ""D_InventoryItem"".""{nameof(InventoryItem.Guid)}""
 JOIN ""L_Technology"" ON ""D_Work"".""{nameof(Work.TechnologyGuid)}"" = ""L_Technology"".""{nameof(Technology.Guid)}""
-WHERE ""D_InventoryItem"".""{nameof(InventoryItem.Type)}"" IN ({(int)InventoryItemTypes.InventoryItem},{(int)InventoryItemTypes.Tree}) 
+WHERE ""D_InventoryItem"".""{nameof(InventoryItem.Type)}"" IN ({(int)InventoryItemTypes.Shrub},{(int)InventoryItemTypes.Tree}) 
   AND {filter}
-  AND ""D_InventoryItem"".""{nameof(InventoryItem.RecordState)}"" = {(int)RecordStates.Normal} 
+  AND ""D_InventoryItem"".""{nameof(InventoryItem.RecordState)}"" = {(int)RecordStates.Active} 
   AND ""{nameof(Work.DoneDate)}"" IS NOT NULL 
   AND ""L_Technology"".""{nameof(Technology.AutoArchive)}"" = True
 ";

@@ -240,7 +240,7 @@ namespace iSiMAN5.Data.Databases
     /// <param name="inventoryItemQuery">Query pro Guidy majetků</param>
     /// <param name="workQuery">Query pro Guidy prací</param>
     /// <param name="recordStateFilterEnabled">Indicator nastavení filtru stavu záznamu</param>
-    public abstract Task<DataSet> GetInventoryItemTableData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string column, dynamic value)> conditions)? queryFilter, IList<(string columnName, string databaseCode, string type)> columns, bool recordStateFilterEnabled = true);
+    public abstract Task<DataSet> GetInventoryItemTableData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string param, dynamic value)> parameters)? queryFilter, IList<(string table, string column, string alias)> columns, bool recordStateFilterEnabled = true);
 
     /// <summary>
     /// Vrací data pro zjištění hodnot do databázového vysvětlujícího itemu 
@@ -270,7 +270,7 @@ namespace iSiMAN5.Data.Databases
     /// <param name="workQuery">Query pro Guidy prací</param>
     /// <param name="recordStateFilterEnabled">Indicator nastavení filtru stavu záznamu</param>
     /// <returns></returns>
-    public abstract Task<DataTable> GetChartSeriesData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string column, dynamic value)> conditions)? queryFilter, IList<(string columnName, string databaseCode, string type)> columns, bool recordStateFilterEnabled = true);
+    public abstract Task<DataTable> GetChartSeriesData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string param, dynamic value)> parameters)? queryFilter, IList<(string table, string column, string alias)> columns, bool recordStateFilterEnabled = true);
 
     /// <summary>
     /// Zařadí majetek do zadané práce
@@ -365,7 +365,7 @@ UPDATE ""{InventoryItem.TABLE_NAME}"" SET
 	""{InventoryItem.DEF_LastChange}"" = @LastChange
 WHERE 
 	""{conditionColumn}"" IN ({itemsQuery}) AND
-	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Saved} AND
+	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Active} AND
   ""{InventoryItem.DEF_StemDiam1}"" IS NOT NULL AND ""{InventoryItem.DEF_StemDiam1}"" != 0
 ;
 
@@ -374,7 +374,7 @@ UPDATE ""{InventoryItem.TABLE_NAME}"" SET
 	""{InventoryItem.DEF_LastChange}"" = @LastChange
 WHERE 
 	""{conditionColumn}"" IN ({itemsQuery}) AND
-	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Saved} AND
+	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Active} AND
   ""{InventoryItem.DEF_StemDiam2}"" IS NOT NULL AND ""{InventoryItem.DEF_StemDiam2}"" != 0
 ;
 
@@ -383,7 +383,7 @@ UPDATE ""{InventoryItem.TABLE_NAME}"" SET
 	""{InventoryItem.DEF_LastChange}"" = @LastChange
 WHERE 
 	""{conditionColumn}"" IN ({itemsQuery}) AND
-	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Saved} AND
+	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Active} AND
   ""{InventoryItem.DEF_StemDiam3}"" IS NOT NULL AND ""{InventoryItem.DEF_StemDiam3}"" != 0
 ;";
       // π is passed as a decimal parameter, and the result is the return value of the single
@@ -409,7 +409,7 @@ WHERE
 SELECT COUNT(""Guid"")
 FROM ""{InventoryItem.TABLE_NAME}""
 WHERE 
-	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Saved} AND
+	""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Active} AND
   ""{InventoryItem.DEF_LevelGuid}"" = @LevelGuid AND
 	""{InventoryItem.DEF_Number}"" IN (SELECT ""{InventoryItem.DEF_Number}"" FROM ""{InventoryItem.TABLE_NAME}"" WHERE ""{InventoryItem.DEF_Guid}"" IN ({itemsQueryNumbers}))
 	;";
@@ -482,7 +482,7 @@ SELECT ""{InventoryItem.DEF_LevelGuid}""
 FROM ""{LevelLeaf.TABLE_NAME}""
 LEFT JOIN ""{InventoryItem.TABLE_NAME}"" ON ""{LevelLeaf.TABLE_NAME}"".""{LevelLeaf.DEF_LeafGuid}"" = ""{InventoryItem.TABLE_NAME}"".""{InventoryItem.DEF_LevelGuid}""
 WHERE 
- (""{InventoryItem.DEF_InspectionDate}"" < @StartDate OR ""{InventoryItem.DEF_InspectionDate}"" > @EndDate) AND ""{InventoryItem.TABLE_NAME}"".""{InventoryItem.DEF_ProjectGuid}"" = @ProjectGuid AND ""{InventoryItem.TABLE_NAME}"".""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Saved}
+ (""{InventoryItem.DEF_InspectionDate}"" < @StartDate OR ""{InventoryItem.DEF_InspectionDate}"" > @EndDate) AND ""{InventoryItem.TABLE_NAME}"".""{InventoryItem.DEF_ProjectGuid}"" = @ProjectGuid AND ""{InventoryItem.TABLE_NAME}"".""{InventoryItem.DEF_RecordState}"" = {(int)RecordStates.Active}
  GROUP BY ""{InventoryItem.TABLE_NAME}"".""{InventoryItem.DEF_LevelGuid}""
     ;";
 
@@ -744,9 +744,9 @@ WHERE
       return RunQuery(sql,
         CreateParameter("LastChange", DateTime.Now),
         CreateParameter("NewState", (int)RecordStates.Deleted),
-        CreateParameter("NewChildState", (int)RecordStates.DeletedByParent),
-        CreateParameter("OldState", (int)RecordStates.Saved),
-        CreateParameter("OldChildState", (int)RecordStates.Saved));
+        CreateParameter("NewChildState", (int)RecordStates.ParentRemoved),
+        CreateParameter("OldState", (int)RecordStates.Active),
+        CreateParameter("OldChildState", (int)RecordStates.Active));
     }
 
     /// <summary>
@@ -776,7 +776,7 @@ WHERE
       return RunQuery(sql,
         CreateParameter("LastChange", DateTime.Now),
         CreateParameter("NewState", (int)RecordStates.Deleted),
-        CreateParameter("OldState", (int)RecordStates.Saved));
+        CreateParameter("OldState", (int)RecordStates.Active));
     }
 
     /// <summary>
@@ -828,9 +828,9 @@ WHERE
       return RunQuery(sql,
         CreateParameter("LastChange", DateTime.Now),
         CreateParameter("NewState", (int)RecordStates.Deleted),
-        CreateParameter("NewChildState", (int)RecordStates.DeletedByParent),
-        CreateParameter("OldState", (int)RecordStates.Saved),
-        CreateParameter("OldChildState", (int)RecordStates.Saved));
+        CreateParameter("NewChildState", (int)RecordStates.ParentRemoved),
+        CreateParameter("OldState", (int)RecordStates.Active),
+        CreateParameter("OldChildState", (int)RecordStates.Active));
     }
 
     #endregion

@@ -1,6 +1,3 @@
-using iSiMAN5.Data.Databases.Queries;
-using iSiMAN5.Data.Databases.Queries.SQLite;
-using iSiMAN5.Data.Databases.Storages;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Repositories;
 using log4net;

@@ -96,7 +96,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[Guid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   [InspectionDate] != @InspectionDate
 	;
 
@@ -123,7 +123,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[Guid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   [Inspector] != @Inspector
 	;
 
@@ -133,7 +133,7 @@ UPDATE [D_InventoryItem] SET
 	[LastChange] = @LastChange
 WHERE 
 	[Guid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([InspectionDate] != @InspectionDate OR [Inspector] != @Inspector)
 ;";
 			// The date is passed twice: as a DateTime for the column and the comparison, and as
@@ -181,7 +181,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   [InspectionDate] != @InspectionDate
 	;
 
@@ -208,7 +208,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   [Inspector] != @Inspector
 	;
 
@@ -218,7 +218,7 @@ UPDATE [D_InventoryItem] SET
 	[LastChange] = @LastChange
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([InspectionDate] != @InspectionDate OR [Inspector] != @Inspector)
 ;";
 			RunQuery(sql,
@@ -267,7 +267,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[Guid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([InspectionCycleGuid] != @InspectionCycleGuid OR [InspectionCycleGuid] IS NULL)
 	;
 
@@ -276,7 +276,7 @@ UPDATE [D_InventoryItem] SET
 	[LastChange] = @LastChange
 WHERE 
 	[Guid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([InspectionCycleGuid] != @InspectionCycleGuid OR [InspectionCycleGuid] IS NULL)
 ;";
 			// No text form of the value is passed here; the textual old and new values come from
@@ -323,7 +323,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([InspectionCycleGuid] != @InspectionCycleGuid OR [InspectionCycleGuid] IS NULL)
 	;
 
@@ -332,7 +332,7 @@ UPDATE [D_InventoryItem] SET
 	[LastChange] = @LastChange
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([InspectionCycleGuid] != @InspectionCycleGuid OR [InspectionCycleGuid] IS NULL)
 ;";
 			RunQuery(sql,
@@ -379,7 +379,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[Guid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([LevelGuid] != @LevelGuid OR [LevelGuid] IS NULL)
 	;
 
@@ -388,7 +388,7 @@ UPDATE [D_InventoryItem] SET
 	[LastChange] = @LastChange
 WHERE 
 	[Guid] IN ({guidIn}) AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   ([LevelGuid] != @LevelGuid OR [LevelGuid] IS NULL)
 ;";
 			RunQuery(sql,
@@ -415,7 +415,7 @@ UPDATE ""D_Work"" SET
 	""LastChange"" = @LastChange
 WHERE 
 	""Guid"" IN ({guidIn}) AND
-	""RecordState"" = {(int)RecordStates.Intact} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
   ""WorkOrderGuid"" IS NULL AND
   ""DoneDate"" IS NULL
 ;";
@@ -502,7 +502,7 @@ SELECT
 FROM [D_InventoryItem]
 WHERE 
 	[LevelGuid] = @LevelGuid  AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   [Number] >= @StartNumber
 	;
 
@@ -511,7 +511,7 @@ UPDATE [D_InventoryItem] SET
 	[LastChange] = @LastChange
 WHERE 
 	[LevelGuid] = @LevelGuid  AND
-	[RecordState] = {(int)RecordStates.Intact} AND
+	[RecordState] = {(int)RecordStates.Active} AND
   [Number] >= @StartNumber
 ;";
 			RunQuery(sql,
@@ -555,7 +555,7 @@ FROM
 [D_InventoryItem] 
 WHERE 
 	[LevelGuid] = @LevelGuid AND
-	[RecordState] = {(int)RecordStates.Intact}
+	[RecordState] = {(int)RecordStates.Active}
 ORDER BY [Number]
 ;
 
@@ -635,7 +635,7 @@ FROM
 [D_InventoryItem] 
 WHERE 
 	[LevelGuid] = @LevelGuid AND
-	[RecordState] = {(int)RecordStates.Intact}
+	[RecordState] = {(int)RecordStates.Active}
 ORDER BY [Number]
 ;
 
@@ -737,9 +737,9 @@ DROP TABLE [Tmp_ResetTags]
 			// The three derived states pair the target with the state a row must currently have.
 			// Every UPDATE below changes only rows in the expected old state, so repeating the
 			// call changes nothing further.
-			var newChildState = newState == RecordStates.Intact ? RecordStates.Intact : RecordStates.ParentRemoved;
-			var oldState = newState != RecordStates.Intact ? RecordStates.Intact : RecordStates.Deleted;
-			var oldChildState = newState == RecordStates.Intact ? RecordStates.ParentRemoved : RecordStates.Intact;
+			var newChildState = newState == RecordStates.Active ? RecordStates.Active : RecordStates.ParentRemoved;
+			var oldState = newState != RecordStates.Active ? RecordStates.Active : RecordStates.Deleted;
+			var oldChildState = newState == RecordStates.Active ? RecordStates.ParentRemoved : RecordStates.Active;
 			// The recursive CTE walks D_Level downward from the selected levels through
 			// ParentGuid, following only children in OldChildState. When deleting, a subtree below
 			// a level that is already deleted is therefore not collected; when restoring, only
@@ -891,9 +891,9 @@ DROP TABLE [Tmp_Levels]
 			if (projectGuids.Count == 0)
 				return;
 			var guidIn = CreateIn(projectGuids);
-			var newChildState = newState == RecordStates.Intact ? RecordStates.Intact : RecordStates.ParentRemoved;
-			var oldState = newState != RecordStates.Intact ? RecordStates.Intact : RecordStates.Deleted;
-			var oldChildState = newState == RecordStates.Intact ? RecordStates.ParentRemoved : RecordStates.Intact;
+			var newChildState = newState == RecordStates.Active ? RecordStates.Active : RecordStates.ParentRemoved;
+			var oldState = newState != RecordStates.Active ? RecordStates.Active : RecordStates.Deleted;
+			var oldChildState = newState == RecordStates.Active ? RecordStates.ParentRemoved : RecordStates.Active;
 			var sql = $@"
 UPDATE [D_Project]
 SET [LastChange] = @LastChange, [RecordState] = @NewState
@@ -1067,7 +1067,7 @@ WHERE
 		/// import must stamp every row it writes with this same value. The history Date is that
 		/// timestamp too, and no property columns are filled.
 		/// </summary>
-		public override async Task SetImportHistory(Guid projectGuid, DateTime lastChange, EntityState state)
+		public override async Task SetImportHistory(Guid projectGuid, DateTime lastChange, Models.EntityState state)
 		{
 			var sql = $@"
 INSERT INTO [D_InventoryItemHistory]
@@ -1485,7 +1485,7 @@ DROP TABLE [Tmp_Levels]
 		/// intersected with queryFilter's SQL. Every SELECT filters by that item set as an IN
 		/// subquery, so one parameter list serves the whole multi-statement batch.
 		/// </summary>
-		public override async Task<DataSet> GetInventoryItemTableData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string, List<(string, object)>)? queryFilter, IList<(string Table, string Column, string Header)> columns, bool recordStateFilterEnabled = true)
+		public override async Task<DataSet> GetInventoryItemTableData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string param, dynamic value)> parameters)? queryFilter, IList<(string table, string column, string alias)> columns, bool recordStateFilterEnabled = true)
 		{
 			// GetQuery turns each LINQ query into SQL text plus parameters; a null workQuery
 			// yields null text, so the works are not narrowed further.
@@ -1506,14 +1506,14 @@ DROP TABLE [Tmp_Levels]
 			// below need D_InventoryItem.Guid and an InventoryItemGuid column in each child table.
 			// Their header equals the column name, so the DataTable columns can be found by that
 			// name.
-			if (columns.Any(x => x.Table == "D_InventoryItem"))
+			if (columns.Any(x => x.table == "D_InventoryItem"))
 			{
-				if (!columns.Any(x => x.Table == "D_InventoryItem" && x.Column == "Guid"))
+				if (!columns.Any(x => x.table == "D_InventoryItem" && x.column == "Guid"))
 					columns.Add(("D_InventoryItem", "Guid", "Guid"));
 			}
 			foreach (var childTable in new[] { "D_Work", "D_TreePathogen", "D_InventoryItemGroupSpecies", "D_Attachment" })
 			{
-				if (columns.Any(x => x.Table == childTable) && !columns.Any(x => x.Table == childTable && x.Column == "InventoryItemGuid"))
+				if (columns.Any(x => x.table == childTable) && !columns.Any(x => x.table == childTable && x.column == "InventoryItemGuid"))
 					columns.Add((childTable, "InventoryItemGuid", "InventoryItemGuid"));
 			}
 			var sSelect = new List<string>();
@@ -1633,7 +1633,7 @@ DROP TABLE [Tmp_Levels]
 				var udfGuid = column;
 				table = "D_UdfData";
 				column = "Value";
-				sql = $"SELECT DISTINCT \"{column}\" FROM \"D_UdfData\" WHERE \"RecordState\" = {(int)RecordStates.Intact} AND \"UdfSettingsGuid\" = @UdfSettingsGuid";
+				sql = $"SELECT DISTINCT \"{column}\" FROM \"D_UdfData\" WHERE \"RecordState\" = {(int)RecordStates.Active} AND \"UdfSettingsGuid\" = @UdfSettingsGuid";
 				parameters.Add(new SQLiteParameter("UdfSettingsGuid", udfGuid));
 			}
 			else if (table.StartsWith("Level"))
@@ -1643,12 +1643,12 @@ DROP TABLE [Tmp_Levels]
 				filterColumn = "D_LevelSettings";
 				column = "Name";
 				// The join also requires the level and its settings to share a record state.
-				sql = $"SELECT DISTINCT \"D_Level\".\"{column}\" FROM \"D_Level\" INNER JOIN \"D_LevelSettings\" ON \"D_Level\".\"LevelSettingsGuid\" = \"D_LevelSettings\".\"Guid\" AND \"D_Level\".\"RecordState\" = \"D_LevelSettings\".\"RecordState\" WHERE \"D_Level\".\"RecordState\" = {(int)RecordStates.Intact} AND \"D_LevelSettings\".\"Depth\" = @Depth";
+				sql = $"SELECT DISTINCT \"D_Level\".\"{column}\" FROM \"D_Level\" INNER JOIN \"D_LevelSettings\" ON \"D_Level\".\"LevelSettingsGuid\" = \"D_LevelSettings\".\"Guid\" AND \"D_Level\".\"RecordState\" = \"D_LevelSettings\".\"RecordState\" WHERE \"D_Level\".\"RecordState\" = {(int)RecordStates.Active} AND \"D_LevelSettings\".\"Depth\" = @Depth";
 				parameters.Add(new SQLiteParameter("Depth", depth));
 			}
 			else
 			{
-				sql = $"SELECT DISTINCT \"{column}\" FROM \"{table}\" WHERE \"RecordState\" = {(int)RecordStates.Intact}";
+				sql = $"SELECT DISTINCT \"{column}\" FROM \"{table}\" WHERE \"RecordState\" = {(int)RecordStates.Active}";
 				filterColumn = table;
 			}
 			// The project restriction comes from GetProjectCondition for the table, or for
@@ -1737,7 +1737,7 @@ DROP TABLE [Tmp_Levels]
 		/// DynamicFilterParam_000001 record-state condition, whatever recordStateFilterEnabled
 		/// says.
 		/// </summary>
-		public override async Task<DataTable> GetChartSeriesData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string, List<(string, object)>)? queryFilter, IList<(string Table, string Column, string Header)> columns, bool recordStateFilterEnabled = true)
+		public override async Task<DataTable> GetChartSeriesData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string param, dynamic value)> parameters)? queryFilter, IList<(string table, string column, string alias)> columns, bool recordStateFilterEnabled = true)
 		{
 			var (inventoryItemIds, parameters) = GetQuery(inventoryItemQuery, recordStateFilterEnabled);
 			var workIds = GetQuery(workQuery, recordStateFilterEnabled).Sql;
@@ -1829,7 +1829,7 @@ DROP TABLE [Tmp_Levels]
 SELECT * FROM (
 	SELECT ""Guid"" as ""ProjectGuid"", ""Name"" as ""ProjectName"", null as ""LevelGuid"", null as ""LevelName"", null as ""InventoryItemGuid"", null as ""InventoryItemTag""
 	FROM ""D_Project""
-	WHERE ""RecordState"" = {(int)RecordStates.Intact} AND LOWER(""Name"") LIKE LOWER(@SearchText)
+	WHERE ""RecordState"" = {(int)RecordStates.Active} AND LOWER(""Name"") LIKE LOWER(@SearchText)
 
 	UNION ALL
 
@@ -1838,7 +1838,7 @@ SELECT * FROM (
 	FROM ""D_Level""
 	INNER JOIN ""D_LevelSettings"" ON ""D_Level"".""LevelSettingsGuid"" = ""D_LevelSettings"".""Guid""
 	INNER JOIN ""D_Project"" ON ""D_LevelSettings"".""ProjectSettingsGuid"" = ""D_Project"".""Guid""
-	WHERE ""D_Level"".""RecordState"" = {(int)RecordStates.Intact} AND LOWER(""D_Level"".""Name"") LIKE LOWER(@SearchText)
+	WHERE ""D_Level"".""RecordState"" = {(int)RecordStates.Active} AND LOWER(""D_Level"".""Name"") LIKE LOWER(@SearchText)
 
 	UNION ALL
 
@@ -1847,7 +1847,7 @@ SELECT * FROM (
 	FROM ""D_InventoryItem""
 	INNER JOIN ""D_Level"" ON ""D_InventoryItem"".""LevelGuid"" = ""D_Level"".""Guid""
 	INNER JOIN ""D_Project"" ON ""D_InventoryItem"".""ProjectGuid"" = ""D_Project"".""Guid""
-	WHERE ""D_InventoryItem"".""RecordState"" = {(int)RecordStates.Intact} AND LOWER(""D_InventoryItem"".""Tag"") LIKE LOWER(@SearchText)
+	WHERE ""D_InventoryItem"".""RecordState"" = {(int)RecordStates.Active} AND LOWER(""D_InventoryItem"".""Tag"") LIKE LOWER(@SearchText)
 ) as t
 ; ";
 			return await QueryDataAsync(sql,
@@ -1868,7 +1868,7 @@ SELECT * FROM (
 			var sql = $@"
 SELECT
 	CASE
-		WHEN NOT EXISTS(SELECT ""Guid"" FROM ""D_InventoryItem"" WHERE ""Tag"" = ""MaxLevelTag""+1 AND ""RecordState"" = {(int)RecordStates.Intact} AND ""ProjectGuid"" = @ProjectGuid)
+		WHEN NOT EXISTS(SELECT ""Guid"" FROM ""D_InventoryItem"" WHERE ""Tag"" = ""MaxLevelTag""+1 AND ""RecordState"" = {(int)RecordStates.Active} AND ""ProjectGuid"" = @ProjectGuid)
 		THEN ""MaxLevelTag"" + 1
 		ELSE ""MaxProjectTag"" + 1
 		END AS ""NextTag""
@@ -2201,7 +2201,7 @@ SELECT
 FROM ""D_InventoryItem""
 WHERE 
 	""{conditionColumn}"" IN ({guidIn}) AND
-	""RecordState"" = {(int)RecordStates.Intact} AND
+	""RecordState"" = {(int)RecordStates.Active} AND
 	""Type"" IN ({typeIn});
 	
 INSERT INTO ""D_Work"" SELECT * FROM ""Tmp_Work"";
@@ -2238,11 +2238,11 @@ DROP TABLE ""Tmp_Work"";
 			// Example for Archived: child state ParentRemoved, both old item states Intact, old
 			// child state Intact, history state Archived. For Intact: child state Intact, old item
 			// states Deleted and Archived, old child state ParentRemoved, history state Restored.
-			var newChildState = newState == RecordStates.Intact ? RecordStates.Intact : RecordStates.ParentRemoved;
-			var oldState1 = newState != RecordStates.Intact ? RecordStates.Intact : RecordStates.Deleted;
-			var oldState2 = newState == RecordStates.Intact ? RecordStates.Archived : RecordStates.Intact;
-			var oldChildState = newState == RecordStates.Intact ? RecordStates.ParentRemoved : RecordStates.Intact;
-			var entityState = newState == RecordStates.Intact ? EntityState.Restored : newState == RecordStates.Deleted ? EntityState.Deleted : EntityState.Archived;
+			var newChildState = newState == RecordStates.Active ? RecordStates.Active : RecordStates.ParentRemoved;
+			var oldState1 = newState != RecordStates.Active ? RecordStates.Active : RecordStates.Deleted;
+			var oldState2 = newState == RecordStates.Active ? RecordStates.Archived : RecordStates.Active;
+			var oldChildState = newState == RecordStates.Active ? RecordStates.ParentRemoved : RecordStates.Active;
+			var entityState = newState == RecordStates.Active ? Models.EntityState.Restored : newState == RecordStates.Deleted ? Models.EntityState.Deleted : Models.EntityState.Archived;
 			// Dependents come first and the items last. When inventoryItemIn is a subquery that
 			// requires intact items, as in auto-archiving, it stops matching once the items change
 			// state, so every statement that uses it must run before the item UPDATE.
@@ -2352,7 +2352,7 @@ JOIN ""D_Work"" ON ""D_Work"".""InventoryItemGuid"" = ""D_InventoryItem"".""Guid
 JOIN ""L_Technology"" ON ""D_Work"".""TechnologyGuid"" = ""L_Technology"".""Guid""
 WHERE ""D_InventoryItem"".""Type"" IN (0,2) 
   AND {filter}
-  AND ""D_InventoryItem"".""RecordState"" = {(int)RecordStates.Intact} 
+  AND ""D_InventoryItem"".""RecordState"" = {(int)RecordStates.Active} 
   AND ""DoneDate"" IS NOT NULL 
   AND ""L_Technology"".""AutoArchive"" = True
 ";

@@ -10,13 +10,18 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.ModelConfiguration;
 using iSiMAN5.Data.Models.Base;
-using iSiMAN5.Data.Models.Reference;
 
 namespace iSiMAN5.Data.Models
 {
     [Table("D_Attachment")]
     public abstract partial class Attachment: TrackedEntity
     {
+        /// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+        public const string TABLE_NAME = "D_Attachment";
+        public const string DEF_Data = nameof(AttachmentData.Data);
+        public const string DEF_DiskStorageFileName = nameof(DiskStorageFileName);
+        public const string DEF_Guid = nameof(Guid);
+
         /// <summary>
         /// Attachment name.
         /// </summary>

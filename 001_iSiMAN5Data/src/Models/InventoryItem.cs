@@ -18,6 +18,19 @@ namespace iSiMAN5.Data.Models
 	[Table("D_InventoryItem")]
 	public class InventoryItem : TrackedEntity
 	{
+		/// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+		public const string TABLE_NAME = "D_InventoryItem";
+		public const string DEF_Guid = nameof(Guid);
+		public const string DEF_InspectionDate = nameof(InspectionDate);
+		public const string DEF_LastChange = nameof(LastChange);
+		public const string DEF_LevelGuid = nameof(LevelGuid);
+		public const string DEF_Number = nameof(Number);
+		public const string DEF_ProjectGuid = nameof(ProjectGuid);
+		public const string DEF_RecordState = nameof(RecordState);
+		public const string DEF_StemDiam1 = nameof(Tree.StemDiam1);
+		public const string DEF_StemDiam2 = nameof(Tree.StemDiam2);
+		public const string DEF_StemDiam3 = nameof(Tree.StemDiam3);
+
 		public InventoryItem()
 		{
 			InventoryItemNotes = new HashSet<InventoryItemNote>();

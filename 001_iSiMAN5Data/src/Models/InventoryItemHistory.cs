@@ -17,6 +17,19 @@ namespace iSiMAN5.Data.Models
     [Table("D_InventoryItemHistory")]
     public class InventoryItemHistory : BaseEntity
     {
+        /// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+        public const string TABLE_NAME = "D_InventoryItemHistory";
+        public const string DEF_Author = nameof(Author);
+        public const string DEF_Date = nameof(Date);
+        public const string DEF_EntityState = nameof(EntityState);
+        public const string DEF_EntityType = nameof(EntityType);
+        public const string DEF_Guid = nameof(Guid);
+        public const string DEF_InventoryItemGuid = nameof(InventoryItemGuid);
+        public const string DEF_NewValue = nameof(NewValue);
+        public const string DEF_OldValue = nameof(OldValue);
+        public const string DEF_PropertyName = nameof(PropertyName);
+        public const string DEF_RelatedEntityGuid = nameof(RelatedEntityGuid);
+
         public Guid InventoryItemGuid { get; set; }
 
         public DateTime Date { get; set; }

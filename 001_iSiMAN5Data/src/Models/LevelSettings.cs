@@ -18,6 +18,12 @@ namespace iSiMAN5.Data.Models
     [Table("D_LevelSettings")]
     public class LevelSettings : TrackedEntity
     {
+        /// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+        public const string TABLE_NAME = "D_LevelSettings";
+        public const string DEF_Guid = nameof(Guid);
+        public const string DEF_LastChange = nameof(LastChange);
+        public const string DEF_RecordState = nameof(RecordState);
+
         public LevelSettings()
         {
             Levels = new HashSet<Level>();

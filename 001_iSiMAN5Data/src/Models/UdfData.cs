@@ -11,6 +11,12 @@ namespace iSiMAN5.Data.Models
 	[Table("D_UdfData")]
 	public class UdfData : TrackedEntity
 	{
+		/// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+		public const string TABLE_NAME = "D_UdfData";
+		public const string DEF_LastChange = nameof(LastChange);
+		public const string DEF_RecordState = nameof(RecordState);
+		public const string DEF_UdfSettingsGuid = nameof(InventoryItemUdfData.UdfSettingsGuid);
+
 		#region props
 		public string Value { get; set; }
 

@@ -12,6 +12,13 @@ namespace iSiMAN5.Data.Models
     [Table("D_UdfOption")]
     public class UdfOption : TrackedEntity
     {
+        /// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+        public const string TABLE_NAME = "D_UdfOption";
+        public const string DEF_Guid = nameof(Guid);
+        public const string DEF_LastChange = nameof(LastChange);
+        public const string DEF_RecordState = nameof(RecordState);
+        public const string DEF_UdfSettingsGuid = nameof(UdfSettingsGuid);
+
         [Required]
         public Guid UdfSettingsGuid { get; set; }
 

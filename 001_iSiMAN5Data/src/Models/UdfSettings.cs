@@ -18,6 +18,13 @@ namespace iSiMAN5.Data.Models
     [Table("D_UdfSettings")]
     public class UdfSettings : TrackedEntity, IInventoryItemHistoryLookup
     {
+        /// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+        public const string TABLE_NAME = "D_UdfSettings";
+        public const string DEF_Guid = nameof(Guid);
+        public const string DEF_LastChange = nameof(LastChange);
+        public const string DEF_LevelSettingsGuid = nameof(LevelUdfSettings.LevelSettingsGuid);
+        public const string DEF_RecordState = nameof(RecordState);
+
         public UdfSettings()
         {
             UdfOptions = new HashSet<UdfOption>();

@@ -21,6 +21,17 @@ namespace iSiMAN5.Data.Models
     [Table("D_Work")]
     public class Work : TrackedEntity, IInventoryItemHistoryMember
     {
+        /// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+        public const string TABLE_NAME = "D_Work";
+        public const string DEF_AcceptanceDate = nameof(AcceptanceDate);
+        public const string DEF_Acceptor = nameof(Acceptor);
+        public const string DEF_Cost = nameof(Cost);
+        public const string DEF_DoneDate = nameof(DoneDate);
+        public const string DEF_Guid = nameof(Guid);
+        public const string DEF_InventoryItemGuid = nameof(InventoryItemGuid);
+        public const string DEF_LastChange = nameof(LastChange);
+        public const string DEF_WorkOrderGuid = nameof(WorkOrderGuid);
+
         /// <summary>
         /// Attachments starts empty so files can be added before the task is saved.
         /// </summary>

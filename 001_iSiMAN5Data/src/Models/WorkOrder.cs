@@ -19,6 +19,13 @@ namespace iSiMAN5.Data.Models
     [Table("D_WorkOrder")]
     public class WorkOrder : TrackedEntity
     {
+        /// <summary>Table and column names that the raw SQL of QueriesBase and its subclasses is built from.</summary>
+        public const string TABLE_NAME = "D_WorkOrder";
+        public const string DEF_CostNetto = nameof(CostNetto);
+        public const string DEF_Guid = nameof(Guid);
+        public const string DEF_LastChange = nameof(LastChange);
+        public const string DEF_ProjectGuid = nameof(ProjectGuid);
+
         /// <summary>
         /// Starts both collections empty rather than null, so a new order can take works and
         /// attachments before it is saved.

@@ -186,7 +186,7 @@ namespace iSiMAN5.Data.Repositories
             _context.Set<TEntity>().Attach(entity);
             // Attach leaves the entity Unchanged. Setting Modified makes the next save write all
             // of its columns, not only the changed ones.
-            _context.Entry(entity).State = EntityState.Modified;
+            _context.Entry(entity).State = System.Data.Entity.EntityState.Modified;
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace iSiMAN5.Data.Repositories
                 {
                     // no history of this entity - just detach it if it is attached
                     if (IsAttached(entity))
-                        _context.Entry(entity).State = EntityState.Detached;
+                        _context.Entry(entity).State = System.Data.Entity.EntityState.Detached;
                     // An unsaved entity never gets RecordState set and never has BeforeDelete
                     // called.
                     return;

@@ -186,8 +186,8 @@ namespace Korzh.EasyQuery.EntityFramework
                                     link.Table2 = pkTable;
                                     // A required key joins inner, an optional one left outer, so
                                     // rows with a null key stay in results.
-                                    link.LinkType = fk.IsRequired ? TableLinkType.Inner : TableLinkType.LeftOuter;
-                                    link.AddCondition(LinkCondType.Table1AttrIsEqualTable2Attr, fkColumnName, pkColumnName, "=");
+                                    link.LinkType = fk.IsRequired ? TableLinkType.Inner : TableLinkType.Left;
+                                    link.AddCondition(LinkCondType.Simple, fkColumnName, pkColumnName, "=");
                                     _dbModel.Links.Add(link);
                                 }
 
@@ -576,7 +576,7 @@ namespace Korzh.EasyQuery.EntityFramework
                     }
                     // List editors get a fixed set of equality, list and null operators instead of
                     // the defaults.
-                    entityAttr.Operations.AddByIDs(_dbModel, "Equal,InList,NotEqual,NotInList,IsNull,NotNull");
+                    entityAttr.Operations.AddByIDs(_dbModel, "Equal,InList,NotEqual,NotInList,IsNull,IsNotNull");
                 }
             }
             // A foreign key without a list attribute tries to build a lookup from the referenced
@@ -619,7 +619,7 @@ namespace Korzh.EasyQuery.EntityFramework
                         var sqlEditor = new SqlListValueEditor(valueEditorId, sqlExpr);
                         entityAttr.DefaultEditor = sqlEditor;
                         _dbModel.Editors.Add(sqlEditor);
-                        entityAttr.Operations.AddByIDs(_dbModel, "Equal,InList,NotEqual,NotInList,IsNull,NotNull");
+                        entityAttr.Operations.AddByIDs(_dbModel, "Equal,InList,NotEqual,NotInList,IsNull,IsNotNull");
                         return;
                     }
                 } else

@@ -203,7 +203,7 @@ namespace Korzh.EasyQuery.EntityFramework
 					// equality condition per column with the dependent column first.
 					for (int i = 0; i < principalRefs.Length; i++)
 					{
-						tl.AddCondition(LinkCondType.Equal,
+						tl.AddCondition(LinkCondType.Simple,
 							dependentRefs[i].Attribute("Name").Value,
 							principalRefs[i].Attribute("Name").Value,
 							"=");

@@ -97,7 +97,7 @@ namespace Korzh.EasyQuery.Db
                                                 Table2 = tbl2
                                             };
 
-                                            link.AddCondition(LinkCondType.FieldField, f1.Name, f2.Name, "=");
+                                            link.AddCondition(LinkCondType.Simple, f1.Name, f2.Name, "=");
                                             _model.Links.Add(link);
 
                                             found = true;

@@ -118,7 +118,7 @@ namespace Korzh.EasyQuery.Db
 
                         // A nullable referencing field gives an outer link, so rows with no
                         // referenced row are not lost.
-                        TableLink tbl = new TableLink() { Table1 = t1, Table2 = t2, LinkType = isOutJoin? TableLinkType.Outer : TableLinkType.Inner };
+                        TableLink tbl = new TableLink() { Table1 = t1, Table2 = t2, LinkType = isOutJoin? TableLinkType.Left : TableLinkType.Inner };
                         TableLink.Condition cond = new TableLink.Condition(tbl);
                         cond.Expr1 = link.Field1Name;
                         cond.Expr2 = link.Field2Name;

@@ -13,10 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using Korzh.EasyQuery.DataModel;
-using Korzh.EasyQuery.Db.EntityFramework;
 using Korzh.EasyQuery.Db;
-using Korzh.EasyQuery.Query;
 
 namespace Korzh.EasyQuery.Db
 {
@@ -200,7 +197,7 @@ namespace Korzh.EasyQuery.Db
         // 1. extraColumns: renders extra columns just at the end of SELECT clause
         // 2. extraConditions: renders extra conditions at the end of WHERE clause
         // resets themselves after each command
-        public bool BuildSQLEx(string extraColumns, string extraConditions)
+        public bool BuildSQLEx(string extraColumns, string extraConditions = "")
         {
             // CHECK if SQL-build is possible at all for the current syntax
             if (Formats.SqlSyntax == SqlSyntax.EntitySql)

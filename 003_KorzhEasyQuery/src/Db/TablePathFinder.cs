@@ -9,7 +9,7 @@ using System;
 
 namespace Korzh.EasyQuery.Db
 {
-    public class TablePathFinder
+    public partial class TablePathFinder
     {
         private TableList _usedTables;
 

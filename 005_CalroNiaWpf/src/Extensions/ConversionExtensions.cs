@@ -65,7 +65,7 @@ namespace CalroNia.Wpf.Extensions
             }
         }
 
-        public static T TryConvert<T>(this object value, T failValue)
+        public static T TryConvert<T>(this object value, T failValue = default)
         {
             if (value == null || value == System.DBNull.Value)
                 return failValue;
@@ -79,7 +79,7 @@ namespace CalroNia.Wpf.Extensions
             }
         }
 
-        public static decimal? TryConvertToInvariantDecimal(this string value, decimal? failValue)
+        public static decimal? TryConvertToInvariantDecimal(this string value, decimal? failValue = null)
         {
             if (string.IsNullOrEmpty(value))
                 return failValue;

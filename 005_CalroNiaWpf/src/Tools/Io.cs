@@ -162,7 +162,7 @@ namespace CalroNia.Wpf.Tools {
             return result;
         }
 
-        public static string DownloadString(string url) {
+        public static string DownloadString(this string url) {
             // Caching is turned off both locally, through the policy, and toward servers and
             // proxies, through the Cache-Control header. UTF-8 is the client's text encoding.
             using (var client = new System.Net.WebClient {

@@ -96,7 +96,7 @@ namespace CalroNia.Wpf.Tools {
         /// <param name="obj">Оbject to serialize.</param>
         /// <typeparam name="T">The type of object to serialize.</typeparam>
         /// <returns>The serialized object.</returns>
-        public static string ExtendedXMLSerialize<T>(T obj, IConfigurationContainer config = null, [CallerMemberName] string caller = "", [CallerFilePath] string file = "") {
+        public static string ExtendedXMLSerialize<T>(this T obj, IConfigurationContainer config = null, [CallerMemberName] string caller = "", [CallerFilePath] string file = "") {
             IExtendedXmlSerializer serializer = GetSerializer<T>(config, caller, file);
 
             return serializer.Serialize(obj);
@@ -106,7 +106,7 @@ namespace CalroNia.Wpf.Tools {
         /// <param name="serialized">Serialized object.</param>
         /// <typeparam name="T">The type of object to deserialize.</typeparam>
         /// <returns>The deserialized object.</returns>
-        public static T ExtendedXMLDeserialize<T>(string serialized, IConfigurationContainer config = null, [CallerMemberName] string caller = "", [CallerFilePath] string file = "") {
+        public static T ExtendedXMLDeserialize<T>(this string serialized, IConfigurationContainer config = null, [CallerMemberName] string caller = "", [CallerFilePath] string file = "") {
             IExtendedXmlSerializer serializer = GetSerializer<T>(config, caller, file);
 
             return serializer.Deserialize<T>(serialized);

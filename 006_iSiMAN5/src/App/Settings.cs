@@ -8,7 +8,6 @@
  * it assigns, so only real changes notify, and only notifications reach the disk.
  */
 using ExtendedXmlSerializer;
-using ExtendedXmlSerializer.ExtensionModel.Types.Sources;
 using iSiMAN5.App;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Enums;

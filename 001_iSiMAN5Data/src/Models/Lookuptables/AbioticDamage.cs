@@ -9,7 +9,6 @@ using iSiMAN5.Data.Models.Base;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration;
-using iSiMAN5.Data.Helpers.Dataexchange;
 
 namespace iSiMAN5.Data.Models.Lookuptables
 {

@@ -10,7 +10,6 @@ using iSiMAN5.Data.Models.Base;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration;
-using iSiMAN5.Data.Helpers.Dataexchange;
 
 namespace iSiMAN5.Data.Models.Lookuptables
 {

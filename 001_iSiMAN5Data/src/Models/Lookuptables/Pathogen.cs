@@ -11,8 +11,6 @@ namespace iSiMAN5.Data.Models.Lookuptables
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel.DataAnnotations.Schema;
     using System.Data.Entity;
-    using iSiMAN5.Data.DbMigrations.Base;
-    using iSiMAN5.Data.Models.Base.Enums;
     using System.Data.Entity.ModelConfiguration;
     using System.Data.Entity.ModelConfiguration.Configuration;
 

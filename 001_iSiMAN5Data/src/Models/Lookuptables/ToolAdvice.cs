@@ -7,7 +7,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration;
 
-using iSiMAN5.Data.Contracts.Base;
 using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Repositories;
 

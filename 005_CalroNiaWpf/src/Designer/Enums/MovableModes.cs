@@ -7,6 +7,8 @@ namespace CalroNia.Wpf.Designer.Enums
     {
         None,
         Border,
-        Whole
+        Whole,
+        // Set by the app on a canvas item that serves as the fixed background (the print map).
+        Moving
     }
 }

@@ -18,7 +18,6 @@ using iSiMAN5.Data.Query.Filters;
 using iSiMAN5.Data.Repositories;
 using CalroNia.Wpf.Data;
 using CalroNia.Wpf.Extensions;
-using CalroNia.Wpf.Services;
 using System;
 using System.Data;
 using System.Linq;

@@ -14,7 +14,6 @@ using Microsoft.Win32;
 using MediaDevices;
 using NetTopologySuite.Geometries;
 using CalroNia.Wpf.Extensions;
-using CalroNia.Wpf.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -24,7 +24,6 @@ using iSiMAN5.Data.Repositories;
 using log4net;
 using CalroNia.Wpf.Data;
 using CalroNia.Wpf.Extensions;
-using CalroNia.Wpf.Services;
 
 namespace iSiMAN5.App.ExportImport
 {

@@ -27,11 +27,8 @@ using iSiMAN5.Data.Repositories;
 using log4net;
 using MahApps.Metro.IconPacks;
 using SkiaSharp;
-using CalroNia.Wpf.Commands;
 using CalroNia.Wpf.Data;
-using CalroNia.Wpf.Dialogs;
 using CalroNia.Wpf.Extensions;
-using CalroNia.Wpf.ViewModels;
 using Attachment = iSiMAN5.Data.Models.Attachment;
 
 namespace iSiMAN5.App.ExportImport

@@ -11,7 +11,6 @@ using MahApps.Metro.Controls;
 using Caliburn.Micro;
 using NaturalSort.Extension;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using CalroNia.Wpf.Extensions;
 using System;
@@ -37,7 +36,6 @@ using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Models.Lookuptables;
 using iSiMAN5.Data.Models.Lookuptables.PathogenLocation;
 using iSiMAN5.Data.Repositories;
-using Syncfusion.Linq;
 
 namespace iSiMAN5.App.Model
 {

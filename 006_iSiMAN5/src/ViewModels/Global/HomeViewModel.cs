@@ -22,7 +22,6 @@ using iSiMAN5.App.Controls.Menu;
 using iSiMAN5.ViewModels.Admin;
 using MahApps.Metro.IconPacks;
 using MaterialDesignThemes.Wpf;
-using Syncfusion.Data.Extensions;
 using System.Diagnostics;
 using System.Windows;
 using System.IO;

@@ -13,7 +13,6 @@ using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Repositories;
 using iSiMAN5.ViewModels.Base;
-using Syncfusion.Data.Extensions;
 using CalroNia.Wpf.Extensions;
 using System;
 using System.Collections.Generic;

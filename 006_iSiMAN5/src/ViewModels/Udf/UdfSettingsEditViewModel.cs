@@ -13,7 +13,6 @@ using iSiMAN5.App.Localization;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
 using iSiMAN5.ViewModels.Base;
-using CalroNia.Wpf.Helpers;
 using CalroNia.Wpf.Extensions;
 using iSiMAN5.App.Model.Dto;
 using static iSiMAN5.Data.Models.UdfSettings;

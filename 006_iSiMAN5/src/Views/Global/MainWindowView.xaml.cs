@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using CalroNia.Wpf.Controls;
-using Syncfusion.UI.Xaml.Data;
 using static iSiMAN5.App.Core;
 using static iSiMAN5.App.Settings;
 

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace iSiMAN5.App.Model.Base
 {
@@ -31,7 +32,7 @@ namespace iSiMAN5.App.Model.Base
 
 		public event PropertyChangedEventHandler? PropertyChanged;
 
-		public virtual void OnPropertyChanged(string propertyName)
+		public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		{
 			// Validation is started but not awaited, so PropertyChanged is normally raised before
 			// the property's errors are updated.

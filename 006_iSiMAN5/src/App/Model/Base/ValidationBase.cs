@@ -8,7 +8,6 @@
  */
 using iSiMAN5.App.Controls;
 using CalroNia.Wpf.Extensions;
-using CalroNia.Wpf.Extensions.Enum;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -17,7 +17,6 @@ using iSiMAN5.App.Localization;
 using iSiMAN5.Models;
 using iSiMAN5.Service.Custom;
 using iSiMAN5.ViewModels.Base;
-using Syncfusion.Windows.Controls.Input;
 
 namespace iSiMAN5.ViewModels.Global.Editors
 {

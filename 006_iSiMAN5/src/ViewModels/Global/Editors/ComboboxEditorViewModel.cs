@@ -11,7 +11,6 @@ using iSiMAN5.App.Attributes;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.ViewModels.Base;
-using CalroNia.Wpf.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

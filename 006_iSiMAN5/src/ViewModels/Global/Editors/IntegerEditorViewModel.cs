@@ -12,7 +12,6 @@ using iSiMAN5.ViewModels.Base;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using CalroNia.Wpf.Extensions;
-using CalroNia.Wpf.Mvvm;
 
 namespace iSiMAN5.ViewModels.Global.Editors
 {

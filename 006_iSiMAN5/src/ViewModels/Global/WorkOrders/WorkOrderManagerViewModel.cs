@@ -7,7 +7,6 @@
  * what changed, and logs and shows any exception. The work grid's columns are built in code once
  * the view attaches, and nothing loads until Init or a display mode change.
  */
-using Dragablz.Dockablz;
 using iSiMAN5.App;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Localization;

@@ -53,14 +53,10 @@ using iSiMAN5.Views.InventoryItem.Detail;
 using Mapsui;
 using Mapsui.Geometries;
 using Mapsui.Geometries.WellKnownText;
-using CalroNia.Wpf.Attributes;
 using CalroNia.Wpf.Collections;
-using CalroNia.Wpf.Enums;
 using CalroNia.Wpf.Extensions;
-using CalroNia.Wpf.Helpers;
 using log4net;
 using MahApps.Metro.Controls.Dialogs;
-using Syncfusion.Windows.Controls.Input;
 
     internal partial class BasicViewModel : InventoryItemViewBase, IViewAware
     {

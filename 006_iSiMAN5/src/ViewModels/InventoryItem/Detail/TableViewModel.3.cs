@@ -33,7 +33,6 @@ using iSiMAN5.ViewModels.Project.Detail;
 using iSiMAN5.Views.InventoryItem;
 using iSiMAN5.Views.InventoryItem.Detail;
 using Syncfusion.Data;
-using Syncfusion.Data.Events;
 using Syncfusion.UI.Xaml.Grid;
 using CalroNia.Wpf.Collections;
 using CalroNia.Wpf.Extensions;

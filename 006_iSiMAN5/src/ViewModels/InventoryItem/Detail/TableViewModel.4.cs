@@ -24,7 +24,6 @@ using iSiMAN5.ViewModels.Project.Detail;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Helpers;
 using CalroNia.Wpf.Collections;
-using CalroNia.Wpf.Commands;
 using System.Windows.Input;
 using Syncfusion.UI.Xaml.ScrollAxis;
 using iSiMAN5.App.Model.Dto.TableView;

@@ -3,7 +3,6 @@
  * loads it and swaps the automation peer.
  */
 using FastReport.Design.StandardDesigner;
-using FastReport.TypeEditors;
 using MahApps.Metro.Controls;
 using CalroNia.Wpf.Controls;
 using System.Windows.Automation.Peers;

@@ -54,7 +54,7 @@ namespace Calvobex.GoogleMap.DataLayers
             if (string.IsNullOrEmpty(url))
                 return;
 
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
             dataLayer.NotifyInfo(url);
         }
 
@@ -65,13 +65,13 @@ namespace Calvobex.GoogleMap.DataLayers
 
             var geoJson = System.IO.File.ReadAllText(fullPath);
 
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
             dataLayer.NotifyWarning(geoJson);
         }
 
         public string ExportDataFeatureCollectionToGeoJsonString()
         {
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
 
             return dataLayer.SerializeFeatures();
         }
@@ -83,7 +83,7 @@ namespace Calvobex.GoogleMap.DataLayers
             if (dataFeature.Geometry == null)
                 return;
 
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
             var geoJsonString = dataLayer.SerializeFeature(dataFeature);
             dataLayer.NotifyWarning(geoJsonString);
         }
@@ -121,7 +121,7 @@ namespace Calvobex.GoogleMap.DataLayers
             if (styleOptions == null)
                 return;
 
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
             dataLayer.SetFeatureStyle(dataFeatureIndex, styleOptions);
         }
 
@@ -130,7 +130,7 @@ namespace Calvobex.GoogleMap.DataLayers
             if (styleOptions == null)
                 return;
 
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
             dataLayer.SetDefaultStyle(styleOptions);
         }
 
@@ -141,13 +141,13 @@ namespace Calvobex.GoogleMap.DataLayers
             if (dataFeatureIndex >= dataLayer.Features.Count)
                 return;
 
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
             dataLayer.SetFeatureIndex(dataFeatureIndex);
         }
 
         public StyleOptions GetStyle()
         {
-            dataLayer.Bridge.EnsureMapAvailable();
+            dataLayer.Bridge.EnsureInitialized();
 
             return dataLayer.GetDefaultStyle();
         }

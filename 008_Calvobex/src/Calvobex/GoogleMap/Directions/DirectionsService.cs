@@ -30,37 +30,37 @@ namespace Calvobex.GoogleMap.Directions
         
         public bool AutoDisplayRouteEnable { get
         {
-            if (this.controllerAttribute.Dispatch.eoq) 
+            if (this.controllerAttribute.Dispatch.EnsureInitialized) 
             { this.autoDisplayRoute = this.controllerAttribute.ReadFlag(); }
             return (this.autoDisplayRoute);
         } set
         {
             this.autoDisplayRoute = value;
-            if (this.controllerAttribute.Dispatch.eoq) 
+            if (this.controllerAttribute.Dispatch.EnsureInitialized) 
             { this.controllerAttribute.WriteFlag(this.autoDisplayRoute); }
         } }
         
         public Int32 AutoDisplayedRouteCount { get
         {
-            if (this.controllerAttribute.Dispatch.eoq) { this.autoDisplayedRouteCount = this.controllerAttribute.ReadCount(); }
+            if (this.controllerAttribute.Dispatch.EnsureInitialized) { this.autoDisplayedRouteCount = this.controllerAttribute.ReadCount(); }
             return (this.autoDisplayedRouteCount);
         } }
         
         public void RemoveAllAutoDisplayedRoutes()
         {
-            this.controllerAttribute.Dispatch.anf();
+            this.controllerAttribute.Dispatch.EnsureInitialized();
             this.controllerAttribute.Reset();
         }
 
         public void RemoveAutoDisplayedRoute(int index)
         {
-            this.controllerAttribute.Dispatch.anf();
+            this.controllerAttribute.Dispatch.EnsureInitialized();
             this.controllerAttribute.WriteCount(index);
         }
 
         public void BeginDirectionsService(DirectionsRequest directionsRequest)
         {
-            this.controllerAttribute.Dispatch.anf();
+            this.controllerAttribute.Dispatch.EnsureInitialized();
             this.controllerAttribute.SendDirectionsRequest(directionsRequest);
         }
     }

@@ -13,6 +13,11 @@ namespace Calvobex.GoogleMap.DisplaySettings
         /// <summary>
         /// Highlight state for the features.
         /// </summary>
-        Highlight
+        Highlight,
+
+        /// <summary>
+        /// Highlight state for the features (the name the application uses).
+        /// </summary>
+        Highlighted = Highlight
     }
 }

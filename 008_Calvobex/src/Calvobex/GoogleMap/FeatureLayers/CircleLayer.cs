@@ -290,7 +290,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 for (int i = 0; i < Collection.Count; i++)
                 {
                     // Every circle is given the same layer-owned instance for the Default mode.
-                    Collection.SetDisplaySettings(i, DisplayModeOption.Default, sDefaultDisplaySettings);
+                    Collection.SetDisplaySettings(i, DisplayModeOption.Normal, sDefaultDisplaySettings);
                 }
             }
         }
@@ -315,7 +315,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 {
                     // Highlight settings are registered under OnMouseOver, so this is what the
                     // collection gets for the mouse-over display.
-                    Collection.SetDisplaySettings(i, DisplayModeOption.OnMouseOver, sHighlightDisplaySettings);
+                    Collection.SetDisplaySettings(i, DisplayModeOption.Highlight, sHighlightDisplaySettings);
                 }
             }
         }
@@ -359,7 +359,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
             // so two layers built with the same name share an Id.
             Id = displayName;
             // Always Manual for this class, since the setter is private and called only here.
-            FeatureLayerType = EFeatureLayerType.Manual;
+            FeatureLayerType = EFeatureLayerType.Circle;
             // Created before the display settings fields are assigned, so both are still null at
             // this point.
             Collection = new CircleCollection(this);

@@ -94,7 +94,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
 
                 for (var i = 0; i < IconCollection.Count; i++)
                 {
-                    IconCollection.SetDisplaySettings(i, DisplayModeOption.NotHighlighted, _iconDisplaySettings);
+                    IconCollection.SetDisplaySettings(i, DisplayModeOption.Normal, _iconDisplaySettings);
                 }
             }
         }
@@ -118,7 +118,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 for (var i = 0; i < IconCollection.Count; i++)
                 {
                     // Only the highlighted slot of each icon is rewritten.
-                    IconCollection.SetDisplaySettings(i, DisplayModeOption.Highlighted, _iconHighlightDisplaySettings);
+                    IconCollection.SetDisplaySettings(i, DisplayModeOption.Highlight, _iconHighlightDisplaySettings);
                 }
             }
         }
@@ -163,7 +163,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 // highlighted ones keep their current look, since this color belongs to the normal
                 // style. For example, with three clusters of this size, two normal and one
                 // highlighted, ApplyClusterDisplayMode is called twice.
-                if (dispMode != DisplayModeOption.NotHighlighted)
+                if (dispMode != DisplayModeOption.Normal)
                 {
                     continue;
                 }
@@ -197,7 +197,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
 
                 // Mirror of SetClusterColor: only highlighted clusters of the given size are
                 // reapplied with the new highlight color.
-                if (dispMode != DisplayModeOption.Highlighted)
+                if (dispMode != DisplayModeOption.Highlight)
                 {
                     continue;
                 }

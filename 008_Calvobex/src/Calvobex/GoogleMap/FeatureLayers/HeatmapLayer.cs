@@ -88,7 +88,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
 
                 for (var i = 0; i < Collection.Count; i++)
                 {
-                    Collection.SetDisplaySettings(i, DisplayModeOption.NotHighlighted, _displaySettings);
+                    Collection.SetDisplaySettings(i, DisplayModeOption.Normal, _displaySettings);
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 {
                     // Only the highlighted slot of each feature is replaced; the settings applied
                     // through DisplaySettings stay as they were.
-                    Collection.SetDisplaySettings(i, DisplayModeOption.Highlighted, _highlightDisplaySettings);
+                    Collection.SetDisplaySettings(i, DisplayModeOption.Highlight, _highlightDisplaySettings);
                 }
             }
         }

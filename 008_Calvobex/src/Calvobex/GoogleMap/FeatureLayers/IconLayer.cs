@@ -102,7 +102,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 for (int i = 0;  i < IconCollection.Count;  i++)
                 {
                     // Every icon gets the same layer-owned instance for the Default mode.
-                    IconCollection.SetDisplaySettings(i, DisplayModeOption.Default, sIconsDisplaySettings);
+                    IconCollection.SetDisplaySettings(i, DisplayModeOption.Normal, sIconsDisplaySettings);
                 }
             }
         }
@@ -123,7 +123,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 for (int i = 0; i < IconCollection.Count; i++)
                 {
                     // The highlight instance is registered under OnMouseOver for each icon.
-                    IconCollection.SetDisplaySettings(i, DisplayModeOption.OnMouseOver, sIconsHighlightDisplaySettings);
+                    IconCollection.SetDisplaySettings(i, DisplayModeOption.Highlight, sIconsHighlightDisplaySettings);
                 }
             }
         }
@@ -316,7 +316,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
             Map = map;
             // Id stays the construction-time name even if DisplayName is changed later.
             Id = displayName;
-            FeatureLayerType = EFeatureLayerType.Manual;
+            FeatureLayerType = EFeatureLayerType.Icon;
             // Created before the display settings fields are assigned, so both are still null at
             // this point.
             IconCollection = new IconCollection(this);

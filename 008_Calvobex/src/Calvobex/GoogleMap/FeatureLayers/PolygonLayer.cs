@@ -73,7 +73,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
             this.Collection = new PolygonCollection(this);
             // A polygon layer always reports StaticPolygon, because the private setter is used
             // only here.
-            this.FeatureLayerType = EFeatureLayerType.StaticPolygon;
+            this.FeatureLayerType = EFeatureLayerType.Polygon;
             this.displaySettings = new PolygonDisplaySettings();
             // The highlight style differs from a fresh PolygonDisplaySettings only in the two
             // colours set here.
@@ -250,13 +250,13 @@ namespace Calvobex.GoogleMap.FeatureLayers
             get { return this.highlightDisplaySettings; }
             set
             {
-                // Same steps as DisplaySettings, but it passes DisplayModeOption.Highlit, so this
+                // Same steps as DisplaySettings, but it passes DisplayModeOption.Highlight, so this
                 // setter makes no call for the normal style.
                 if (value == null)
                     return;
                 this.highlightDisplaySettings.CopyFrom(value);
                 for (int i = 0; i < this.Collection.Count; i++)
-                    this.Collection.SetDisplaySettings(i, DisplayModeOption.Highlit, highlightDisplaySettings);
+                    this.Collection.SetDisplaySettings(i, DisplayModeOption.Highlight, highlightDisplaySettings);
             }
         }
 

@@ -66,7 +66,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
             // to be pushed down.
             Collection = new PolylineCollection(this);
             // Fixed for this class: every polyline layer reports StaticPolyline.
-            this.FeatureLayerType = EFeatureLayerType.StaticPolyline;
+            this.FeatureLayerType = EFeatureLayerType.Polyline;
             this.displaySettings = new PolylineDisplaySettings();
             // The highlighted style differs from the default one only in its LightBlue stroke
             // colour.
@@ -241,13 +241,13 @@ namespace Calvobex.GoogleMap.FeatureLayers
             get { return this.highlightDisplaySettings; }
             set
             {
-                // This follows DisplaySettings but uses DisplayModeOption.Highlit, so only the
+                // This follows DisplaySettings but uses DisplayModeOption.Highlight, so only the
                 // highlighted style is sent to the polylines here.
                 if (value == null)
                     return;
                 this.highlightDisplaySettings.CopyFrom(value);
                 for (int i = 0; i < this.Collection.Count; i++)
-                    this.Collection.SetDisplaySettings(i, DisplayModeOption.Highlit, highlightDisplaySettings);
+                    this.Collection.SetDisplaySettings(i, DisplayModeOption.Highlight, highlightDisplaySettings);
             }
         }
 

@@ -220,7 +220,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 this.displaySettings.CopyFrom(value);
                 for (int i = 0; i < this.Collection.Count; i++)
                 {
-                    this.Collection.SetDisplaySettings(i, DisplayModeOption.NormalMode, this.displaySettings);
+                    this.Collection.SetDisplaySettings(i, DisplayModeOption.Normal, this.displaySettings);
                 }
             }
         }
@@ -242,7 +242,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 this.highlightDisplaySettings.CopyFrom(value);
                 for (int i = 0; i < this.Collection.Count; i++)
                 {
-                    this.Collection.SetDisplaySettings(i, DisplayModeOption.SelectedMode, this.highlightDisplaySettings);
+                    this.Collection.SetDisplaySettings(i, DisplayModeOption.Highlight, this.highlightDisplaySettings);
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public double? ComputeArea(Path path)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.GetPathLength(path);
         }
 
@@ -38,7 +38,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public double? ComputeDistanceBetween(LatLng from, LatLng to)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.GetDistance(from, to);
         }
 
@@ -53,7 +53,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public double? ComputeHeading(LatLng from, LatLng to)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.GetBearing(from, to);
         }
 
@@ -66,7 +66,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public double? ComputeLength(Path path)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.GetPathArea(path);
         }
 
@@ -81,7 +81,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public LatLng ComputeOffset(LatLng from, double distance, double heading)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.Translate(from, distance, heading);
         }
 
@@ -97,7 +97,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public LatLng ComputeOffsetOrigin(LatLng to, double distance, double heading)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.TranslateRelative(to, distance, heading);
         }
 
@@ -113,7 +113,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public double? ComputeSignedArea(Path path)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.GetPathPerimeter(path);
         }
 
@@ -129,7 +129,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public LatLng Interpolate(LatLng from, LatLng to, double fraction)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.Interpolate(from, to, fraction);
         }
 
@@ -145,7 +145,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public bool? ContainsLocation(LatLng point, Polygon polygon)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.IsPointInPolygon(point, polygon);
         }
 
@@ -164,7 +164,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public bool? IsLocationOnEdge(LatLng point, Polyline polyline, double tolerance = 1e-9)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.IsNearPolyline(point, polyline, tolerance);
         }
 
@@ -183,7 +183,7 @@ namespace Calvobex.GoogleMap.Geometry
         ///
         public bool? IsLocationOnEdge(LatLng point, Polygon polygon, double tolerance = 1e-9)
         {
-            this.geometry.Host.anf();
+            this.geometry.Host.EnsureInitialized();
             return this.geometry.IsNearPolygon(point, polygon, tolerance);
         }
     }

@@ -12,13 +12,13 @@ namespace Calvobex.GoogleMap.Math
 
         public LatLng ConvertPointToLatLng(Point point)
         {
-            mapBridge.Wrapped.EnsureLoaded();
+            mapBridge.Wrapped.EnsureInitialized();
             return mapBridge.ToLatLng((double)point.X, (double)point.Y);
         }
 
         public Point ConvertLatLngToPoint(LatLng latLng)
         {
-            mapBridge.Wrapped.EnsureLoaded();
+            mapBridge.Wrapped.EnsureInitialized();
             return mapBridge.ToPoint(latLng.Lat, latLng.Lng);
         }
     }

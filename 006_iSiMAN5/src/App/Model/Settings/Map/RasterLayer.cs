@@ -5,6 +5,7 @@
  * cached until ClearProvider is called, and the built layer is kept in MapsuiLayer. Scale limits
  * become resolutions at 96 dpi, and a null limit leaves that side unbounded.
  */
+extern alias sqlitenet;
 using BruTile;
 using BruTile.Cache;
 using BruTile.MbTiles;
@@ -23,7 +24,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using SQLite;
+using sqlitenet::SQLite;
 using System.Xml.Serialization;
 using TileLayer = iSiMAN5.App.Controls.Map.Layers.TileLayer;
 

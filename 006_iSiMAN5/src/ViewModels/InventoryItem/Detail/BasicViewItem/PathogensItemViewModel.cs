@@ -21,7 +21,6 @@ using iSiMAN5.ViewModels.Converters;
 using CalroNia.Wpf.Extensions;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using CalroNia.Wpf.Validation;
 using System;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem

@@ -20,7 +20,6 @@ using Mapsui.Utilities;
 using Mapsui.Widgets;
 using Mapsui.Widgets.Zoom;
 using CalroNia.Wpf.Collections;
-using CalroNia.Wpf.Converters.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

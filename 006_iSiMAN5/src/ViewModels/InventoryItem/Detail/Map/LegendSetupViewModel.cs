@@ -24,7 +24,6 @@ using iSiMAN5.App.Comparers;
 using iSiMAN5.App.Localization;
 using CalroNia.Wpf.Tools;
 using CalroNia.Wpf.Collections;
-using CalroNia.Wpf.Converters;
 using CalroNia.Wpf.Extensions;
 using iSiMAN5.App.Controls.Map;
 

@@ -21,7 +21,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.WindowsRuntime;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;

@@ -65,6 +65,14 @@ namespace Calvobex.GoogleMap.DataLayers.Geometries
             return CopyTo();
         }
 
+        internal override object ToDictionary()
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            data.Add("type", this.Type.ToString());
+            data.Add("coordinates", this.LineStrings.Select(l => l.LinePath.LatLngs.Select(x => new double[] { x.Lng, x.Lat }).ToArray()).ToArray());
+            return data;
+        }
+
         public override bool Equals(object obj)
         {
             MultiLineString other = obj as MultiLineString;

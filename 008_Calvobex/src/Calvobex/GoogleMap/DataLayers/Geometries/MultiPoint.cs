@@ -65,6 +65,14 @@ namespace Calvobex.GoogleMap.DataLayers.Geometries
             return CopyTo();
         }
 
+        internal override object ToDictionary()
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            data.Add("type", this.Type.ToString());
+            data.Add("coordinates", this.Points.Select(p => new double[] { p.Lng, p.Lat }).ToArray());
+            return data;
+        }
+
         public override bool Equals(object obj)
         {
             MultiPoint other = obj as MultiPoint;

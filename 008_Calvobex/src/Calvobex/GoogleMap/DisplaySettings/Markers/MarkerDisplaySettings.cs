@@ -88,12 +88,12 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers
         /// Used to trigger an image change
         /// </summary>
         /// <returns></returns>
-        internal override string DisplayHashCode()
+        internal override string BuildSettingsString()
         {
             StringBuilder hashCode = new StringBuilder();
-            hashCode.Append(base.DisplayHashCode());
+            hashCode.Append(base.BuildSettingsString());
             hashCode.Append(MarkerSizeExtensions.ToText(Size));
-            hashCode.Append(TextColor.DisplayHashCode());
+            hashCode.Append(TextColor.ToHtmlHex());
             hashCode.Append(FormattingExtensions.FormatInt((int)TextPosition));
             return hashCode.ToString();
         }

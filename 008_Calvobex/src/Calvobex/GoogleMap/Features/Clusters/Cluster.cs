@@ -70,7 +70,7 @@ namespace Calvobex.GoogleMap.Features.Clusters
 
         public Cluster()
         {
-            DisplayMode = DisplayModeOption.Default;
+            DisplayMode = DisplayModeOption.Normal;
             MarkerIndices = new List<int>();
         }
 

@@ -134,16 +134,16 @@ namespace Calvobex.GoogleMap.Features.Collections
         public void Add(Circle circle) {
 
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // The layer's DisplaySettings and HighlightDisplaySettings are fetched at the moment
             // of the call, so the new circle receives whatever the layer holds at that moment.
             CircleDisplaySettings displaySettings = this.Layer.DisplaySettings;
             CircleDisplaySettings highlightDisplaySettings = this.Layer.HighlightDisplaySettings;
-            // This overload always passes DisplayModeOption.None, so every circle added through it
+            // This overload always passes DisplayModeOption.Normal, so every circle added through it
             // starts in that mode.
             CircleDisplayState entity = new CircleDisplayState(
-                circle, DisplayModeOption.None, displaySettings, highlightDisplaySettings
+                circle, DisplayModeOption.Normal, displaySettings, highlightDisplaySettings
             );
 
             // The page check runs before the entry is built, so an uninitialized page throws
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.Features.Collections
             CircleDisplaySettings highlightDisplaySettings
         ) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // This works like the other overload, except that the caller chooses the mode and both
             // settings objects. They are passed through without checks here, so any null handling
@@ -211,7 +211,7 @@ namespace Calvobex.GoogleMap.Features.Collections
             CircleDisplaySettings displaySettings
         ) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Update the circle display mode and display settings.
             this.Entries[circleIndex].SetSettings(displayMode, displaySettings);
@@ -238,7 +238,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public void SetCenter(int circleIndex, double lat, double lng) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // The center is not stored in Entries. The coordinates go straight to
             // CircleOperations.SetCircleCenter, with no range check on lat or lng here.
@@ -258,7 +258,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public void SetRadius(int circleIndex, double radius) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // As in SetCenter, the radius is passed on with no check here, so zero or negative
             // values reach CircleOperations.SetCircleRadius unchanged.
@@ -306,11 +306,18 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public bool GetInspectable(int index) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // The inspectable state is read from the entry's IsOutlined flag. No member of this
             // class writes IsOutlined, so the value is whatever the entry holds.
             return this.Entries[index].IsOutlined;
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            this.Layer.Map.EnsureInitialized();
+            this.Entries[index].IsOutlined = inspectable;
+            CircleOperations.SetCircleFlag(this, index, inspectable);
         }
 
         /// <summary>
@@ -327,7 +334,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public bool GetClickable(int index) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Returns IsFilled, the same flag that SetClickable writes. For example, after
             // SetClickable(0, true), GetClickable(0) returns true.
@@ -351,7 +358,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public void SetClickable(int circleIndex, bool clickable) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Update the circle's clickable state.
             this.Entries[circleIndex].IsFilled = clickable;
@@ -380,7 +387,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public bool GetDoubleClickable(int index) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Reads IsClickable, which is the flag that SetDoubleClickable writes, so the value
             // set there is the value read here.
@@ -404,7 +411,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public void SetDoubleClickable(int circleIndex, bool doubleClickable) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Update the circle's double-clickable state.
             this.Entries[circleIndex].IsClickable = doubleClickable;
@@ -428,7 +435,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public bool GetVisible(int index) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Visibility is held in the entry's IsDraggable flag, which is the flag that
             // SetVisible writes.
@@ -452,7 +459,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public void SetVisible(int circleIndex, bool visible) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Update the circle's visibility.
             this.Entries[circleIndex].IsDraggable = visible;
@@ -477,7 +484,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public int GetZIndex(int index) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // The z-index is kept in the entry's int Opacity property, which SetZIndex writes. Any
             // int is accepted, including negative values.
@@ -501,7 +508,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public void SetZIndex(int circleIndex, int zIndex) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Update the circle's z-index.
             this.Entries[circleIndex].Opacity = zIndex;
@@ -525,11 +532,18 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public bool GetDraggable(int index) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Reads the entry's IsVisible flag. No member of this class writes IsVisible, so the
             // value is whatever the entry holds.
             return this.Entries[index].IsVisible;
+        }
+
+        public void SetDraggable(int index, bool draggable)
+        {
+            this.Layer.Map.EnsureInitialized();
+            this.Entries[index].IsVisible = draggable;
+            CircleOperations.SetCircleVisibility(this, index, draggable);
         }
 
         /// <summary>
@@ -548,7 +562,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public bool GetEditable(int index) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Reads Enabled, which is the flag that SetEditable writes, so a value set there is
             // returned here.
@@ -572,7 +586,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         ///
         public void SetEditable(int circleIndex, bool editable) {
             // Make sure host page is initialized and that circles are supported.
-            this.Layer.Map.ThrowIfPageNotInitialized();
+            this.Layer.Map.EnsureInitialized();
 
             // Update the circle's editable state.
             this.Entries[circleIndex].Enabled = editable;

@@ -163,6 +163,13 @@ namespace Calvobex.GoogleMap.Features.Collections
             ClusterableIconCollectionExtensions.SetIconPosition(this, index, lat, lng);
         }
 
+        public void RemoveAll()
+        {
+            Layer.Owner.EnsureInitialized();
+            ClusterableIconCollectionExtensions.ClearIcons(this);
+            Entries.Clear();
+        }
+
         public void Remove(int index)
         {
             Layer.Owner.EnsureInitialized();
@@ -179,10 +186,24 @@ namespace Calvobex.GoogleMap.Features.Collections
             return Entries[index].IsOutlined;
         }
 
+        public void SetInspectable(int index, bool inspectable)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsOutlined = inspectable;
+            ClusterableIconCollectionExtensions.SetIconFlag(this, index, inspectable);
+        }
+
         public bool GetClickable(int index)
         {
             Layer.Owner.EnsureInitialized();
             return Entries[index].IsFilled;
+        }
+
+        public void SetClickable(int index, bool clickable)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsFilled = clickable;
+            ClusterableIconCollectionExtensions.SetIconToggle(this, index, clickable);
         }
 
         public bool GetDoubleClickable(int index)

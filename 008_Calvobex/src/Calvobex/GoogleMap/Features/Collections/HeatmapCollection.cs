@@ -130,7 +130,7 @@ namespace Calvobex.GoogleMap.Features.Collections
 			HeatmapDisplayState item;
 
 			//check to confirm DataLayer is initialized
-			Layer.Owner.CheckMapIsInitialized();
+			Layer.Owner.EnsureInitialized();
 			// Bundles the heatmap with its default mode and both settings objects, so later calls
 			// can look them up by index.
 			item = new HeatmapDisplayState(
@@ -155,7 +155,7 @@ namespace Calvobex.GoogleMap.Features.Collections
 			HeatmapDisplaySettings displaySettings)
 		{
 			//check to confirm DataLayer is initialized
-			Layer.Owner.CheckMapIsInitialized();
+			Layer.Owner.EnsureInitialized();
 			// The new settings are stored before UpdateHeatmap runs, so the update sees them; with
 			// the two steps swapped, the old settings would be applied.
 			Entries[heatmapIndex].SetSettings(displayMode, displaySettings);
@@ -172,7 +172,7 @@ namespace Calvobex.GoogleMap.Features.Collections
 			List<WeightedLatLng> weightedLatLngs)
 		{
 			//check to confirm DataLayer is initialized
-			Layer.Owner.CheckMapIsInitialized();
+			Layer.Owner.EnsureInitialized();
 			// The entry itself is left as it is here; the index and coordinate list go straight to
 			// the extension helper.
 			HeatmapCollectionExtensions.SetHeatmapData(this, heatmapIndex, weightedLatLngs);
@@ -206,7 +206,7 @@ namespace Calvobex.GoogleMap.Features.Collections
 		/// <returns>True if the heatmap is visible.</returns>
 		public bool GetVisible(int index)
 		{
-			Layer.Owner.CheckMapIsInitialized();
+			Layer.Owner.EnsureInitialized();
 			return Entries[index].IsDraggable;
 		}
 
@@ -219,7 +219,7 @@ namespace Calvobex.GoogleMap.Features.Collections
 			int heatmapIndex,
 			bool visible)
 		{
-			Layer.Owner.CheckMapIsInitialized();
+			Layer.Owner.EnsureInitialized();
 			Entries[heatmapIndex].IsDraggable = visible;
 			// The value sent through SetHeatmapFlag is the same one just stored in the entry, so
 			// the stored state and the flag sent match.

@@ -132,7 +132,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         public void Add(Icon icon)
         {
             // Runs first, so the session rule is checked before the list or the map is touched.
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // The new icon starts in Normal mode and uses the layer's current normal and highlight
             // settings objects.
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         {
             // Follows the same session rule and order as the default Add: the caller supplies the
             // mode and both settings, while the flags still come from the layer.
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Uses the same field mapping as the other Add overload, and the two must be kept in
             // step.
@@ -205,7 +205,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="displaySettings">The display settings to be applied.</param>
         public void SetDisplaySettings(int index, DisplayModeOption displayMode, IconDisplaySettings displaySettings)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Only the settings for the named mode are replaced, and DisplayMode stays as it was.
             Entries[index].SetSettings(displayMode, displaySettings);
@@ -222,7 +222,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="displayMode">The display mode to be applied.</param>
         public void SetDisplayMode(int index, DisplayModeOption displayMode)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Changing the mode changes which stored settings GetSettings returns. For example,
             // switching from Normal to Highlight makes the highlight settings given at Add apply.
@@ -242,7 +242,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="description">The description to be set. Pass null reference to clear the description.</param>
         public void SetDescription(int index, string description)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // A null description is stored as it is, which the parameter documentation describes
             // as clearing it.
@@ -258,7 +258,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="text">The text to be set. Pass null reference to clear the text.</param>
         public void SetText(int index, string text)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             Entries[index].Icon.Text = text;
 
@@ -276,7 +276,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         public void SetOptions(int index, string text, string description, IconDisplaySettings displaySettings,
             IconDisplaySettings highlightDisplaySettings)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Both settings, the description and the text are all written before one UpdateIcon
             // call. This way the map gets a single update carrying all four values instead of one
@@ -297,7 +297,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="lng">The longitude to be set.</param>
         public void SetLocation(int index, double lat, double lng)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // The coordinates are written onto the Icon object itself, so reading the icon through
             // the indexer afterwards shows the new position.
@@ -319,7 +319,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon to remove.</param>
         public void Remove(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Later entries shift down by one. For example, with three icons, removing index 1
             // turns the old index 2 into index 1, so callers that hold indices must adjust them.
@@ -335,7 +335,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// </summary>
         public void RemoveAll()
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Local state is cleared first, and afterwards Count is 0, so any indexed call throws
             // until icons are added again.
@@ -354,7 +354,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon.</param>
         public bool GetInspectable(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Inspectable state is kept in IsOutlined, which is set from the layer at Add or later
             // by SetInspectable.
@@ -368,7 +368,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="inspectable">true for inspectable; false for not inspectable.</param>
         public void SetInspectable(int index, bool inspectable)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             Entries[index].IsOutlined = inspectable;
 
@@ -382,7 +382,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon.</param>
         public bool GetClickable(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             return Entries[index].IsFilled;
         }
@@ -394,7 +394,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="clickable">true for clickable; false for not clickable.</param>
         public void SetClickable(int index, bool clickable)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Clickable state is kept in IsFilled, and SetIconEnabled sends the same value to the
             // map.
@@ -408,7 +408,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon.</param>
         public bool GetDoubleClickable(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             return Entries[index].IsClickable;
         }
@@ -420,7 +420,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="doubleClickable">true for double clickable; false for not double clickable.</param>
         public void SetDoubleClickable(int index, bool doubleClickable)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Double-clickable state is kept in IsClickable, which GetDoubleClickable reads, and
             // the same value is passed to the map through SetIconHidden.
@@ -439,11 +439,18 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon.</param>
         public bool GetVisible(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Visibility is read from IsDraggable, which Add fills from the layer's Visible
             // setting.
             return Entries[index].IsDraggable;
+        }
+
+        public void SetVisible(int index, bool visible)
+        {
+            Layer.Map.EnsureInitialized();
+            Entries[index].IsDraggable = visible;
+            IconCollectionExtensions.SetIconSelected(this, index, visible);
         }
 
         /// <summary>
@@ -452,7 +459,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon.</param>
         public int GetZIndex(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // ZIndex is kept in the integer Opacity field, which is set from Layer.ZIndex at Add
             // or later by SetZIndex.
@@ -466,7 +473,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="zIndex">The ZIndex to be set.</param>
         public void SetZIndex(int index, int zIndex)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // The value is stored as given with no range check, then sent to the map through
             // SetIconIndex.
@@ -481,11 +488,18 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon.</param>
         public bool GetDraggable(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Draggable state is kept in IsVisible, which is filled from Layer.IconDraggable at
             // Add.
             return Entries[index].IsVisible;
+        }
+
+        public void SetDraggable(int index, bool draggable)
+        {
+            Layer.Map.EnsureInitialized();
+            Entries[index].IsVisible = draggable;
+            IconCollectionExtensions.SetIconLocked(this, index, draggable);
         }
 
         /// <summary>
@@ -494,11 +508,18 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="index">The index of the icon.</param>
         public bool GetShowDescription(int index)
         {
-            Layer.Map.CheckIsInUpdatingSession();
+            Layer.Map.EnsureInitialized();
 
             // Whether the description is shown is kept in Active, which is copied from
             // Layer.ShowIconDescription at Add.
             return Entries[index].Active;
+        }
+
+        public void SetShowDescription(int index, bool showDescription)
+        {
+            Layer.Map.EnsureInitialized();
+            Entries[index].Active = showDescription;
+            IconCollectionExtensions.SetIconPinned(this, index, showDescription);
         }
 
         #endregion

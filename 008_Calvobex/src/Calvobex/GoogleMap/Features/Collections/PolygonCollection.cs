@@ -84,7 +84,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         {
             // The thread check comes before the entry is built, so nothing is created or passed on
             // until it has run.
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Both settings objects go into the entry with the starting mode, and
             // GetDisplaySettings later picks one of them by mode through GetSettings.
             var vmPolygon = new PolygonDisplayState(polygon, displayMode, displaySettings, highlightDisplaySettings);
@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="displaySettings">顯示模式選項狀態</param>
         public void SetDisplaySettings(int polygonIndex, DisplayModeOption displayMode, PolygonDisplaySettings displaySettings)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // The settings are stored on the entry first because ApplyPolygonStyle gets only the
             // index, so it can work only from what the entry holds after this line.
             this.Entries[polygonIndex].SetSettings(displayMode, displaySettings);
@@ -115,7 +115,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="displayMode">顯示模式</param>
         public void SetDisplayMode(int polygonIndex, DisplayModeOption displayMode)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Only the mode value changes; the settings objects already held by the entry are
             // neither passed in nor replaced.
             this.Entries[polygonIndex].DisplayMode = displayMode;
@@ -131,7 +131,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="paths">路徑</param>
         public void SetPaths(int polygonIndex, List<Path> paths)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Unlike the other setters, nothing is written to the entry here; the paths and index
             // go straight to the helper.
             PolygonCollectionExtensions.UpdatePolygonPaths(this, polygonIndex, paths);
@@ -157,9 +157,16 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可被檢視</returns>
         public bool GetInspectable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Returns the entry's IsOutlined flag, which no method of this class writes.
             return this.Entries[index].IsOutlined;
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            this.Layer.Context.EnsureInitialized();
+            this.Entries[index].IsOutlined = inspectable;
+            PolygonCollectionExtensions.SetPolygonInspectable(this, index, inspectable);
         }
 
         /// <summary>
@@ -169,7 +176,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可接收滑鼠單點觸發事件</returns>
         public bool GetClickable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Reads IsFilled, the flag SetClickable writes, so after SetClickable(2, true) this
             // returns true for index 2.
             return this.Entries[index].IsFilled;
@@ -182,7 +189,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="clickable">是否可接收滑鼠單點觸發事件</param>
         public void SetClickable(int polygonIndex, bool clickable)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // The flag is stored on the entry before the helper runs, so GetClickable already
             // reports the new value.
             this.Entries[polygonIndex].IsFilled = clickable;
@@ -197,9 +204,16 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可接收滑鼠雙點觸發事件</returns>
         public bool GetDoubleClickable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Returns the entry's IsClickable flag; this class has no method that sets it.
             return this.Entries[index].IsClickable;
+        }
+
+        public void SetDoubleClickable(int index, bool doubleClickable)
+        {
+            this.Layer.Context.EnsureInitialized();
+            this.Entries[index].IsClickable = doubleClickable;
+            PolygonCollectionExtensions.SetPolygonEnabled(this, index, doubleClickable);
         }
 
         /// <summary>
@@ -209,9 +223,16 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否顯示畫面</returns>
         public bool GetVisible(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Returns the entry's IsDraggable flag, which no method of this class writes.
             return this.Entries[index].IsDraggable;
+        }
+
+        public void SetVisible(int index, bool visible)
+        {
+            this.Layer.Context.EnsureInitialized();
+            this.Entries[index].IsDraggable = visible;
+            PolygonCollectionExtensions.SetPolygonHidden(this, index, visible);
         }
 
         /// <summary>
@@ -221,9 +242,16 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>顯示階層</returns>
         public int GetZIndex(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // The int result is the entry's Opacity value, passed back unchanged.
             return this.Entries[index].Opacity;
+        }
+
+        public void SetZIndex(int index, int zIndex)
+        {
+            this.Layer.Context.EnsureInitialized();
+            this.Entries[index].Opacity = zIndex;
+            PolygonCollectionExtensions.SetPolygonIndex(this, index, zIndex);
         }
 
         /// <summary>
@@ -233,7 +261,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可被滑鼠拖曳</returns>
         public bool GetDraggable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Reads IsVisible, the flag SetDraggable writes, so the two calls round-trip.
             return this.Entries[index].IsVisible;
         }
@@ -245,7 +273,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="draggable">是否可被滑鼠拖曳</param>
         public void SetDraggable(int polygonIndex, bool draggable)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Stored on the entry first so GetDraggable reflects it at once; the same value then
             // goes to SetPolygonLocked.
             this.Entries[polygonIndex].IsVisible = draggable;
@@ -259,7 +287,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可被編輯</returns>
         public bool GetEditable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Reads Enabled, the flag SetEditable writes.
             return this.Entries[index].Enabled;
         }
@@ -271,7 +299,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="editable">是否可被編輯</param>
         public void SetEditable(int polygonIndex, bool editable)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Stored before SetPolygonPinned is called, and the helper gets the same value
             // directly.
             this.Entries[polygonIndex].Enabled = editable;

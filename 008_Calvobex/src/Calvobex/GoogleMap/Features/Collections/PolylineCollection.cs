@@ -83,13 +83,20 @@ namespace Calvobex.GoogleMap.Features.Collections
         {
             // Runs before the display set is created, so nothing is built or handed on until the
             // check has run.
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // The normal and highlight settings are stored together with the starting mode, and
             // GetDisplaySettings later picks one of them through GetModeSettings.
             var vmPolyline = new PolylineDisplaySet(polyline, displayMode, displaySettings, highlightDisplaySettings);
             // The new entry is not put into Entries here; the helper gets it together with this
             // collection.
             PolylineCollectionExtensions.AddPolyline(this, vmPolyline);
+        }
+
+        public void SetDisplaySettings(int index, DisplayModeOption displayMode, PolylineDisplaySettings displaySettings)
+        {
+            this.Layer.Context.EnsureInitialized();
+            this.Entries[index].SetModeSettings(displayMode, displaySettings);
+            PolylineCollectionExtensions.ApplyPolylineStyle(this, index);
         }
 
         /// <summary>
@@ -99,7 +106,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="path">路徑</param>
         public void SetPath(int polylineIndex, Path path)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Nothing on the entry changes here; the path and index go straight to the helper.
             PolylineCollectionExtensions.SetPolylinePath(this, polylineIndex, path);
         }
@@ -124,9 +131,16 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可被檢視</returns>
         public bool GetInspectable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Returns the entry's IsOutlined flag, which no method of this class writes.
             return this.Entries[index].IsOutlined;
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            this.Layer.Context.EnsureInitialized();
+            this.Entries[index].IsOutlined = inspectable;
+            PolylineCollectionExtensions.SetPolylineInspectable(this, index, inspectable);
         }
 
         /// <summary>
@@ -136,7 +150,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可接收滑鼠單點觸發事件</returns>
         public bool GetClickable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Reads IsFilled, the flag SetClickable writes.
             return this.Entries[index].IsFilled;
         }
@@ -148,7 +162,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="clickable">是否可接收滑鼠單點觸發事件</param>
         public void SetClickable(int polylineIndex, bool clickable)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Stored first so GetClickable reflects the new value; the helper then gets the same
             // value directly.
             this.Entries[polylineIndex].IsFilled = clickable;
@@ -162,7 +176,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可接收滑鼠雙點觸發事件</returns>
         public bool GetDoubleClickable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Reads IsClickable, the flag SetDoubleClickable writes.
             return this.Entries[index].IsClickable;
         }
@@ -174,7 +188,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="doubleClickable">是否可接收滑鼠雙點觸發事件</param>
         public void SetDoubleClickable(int polylineIndex, bool doubleClickable)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // After SetDoubleClickable(1, false), GetDoubleClickable(1) returns false, because
             // both use this flag.
             this.Entries[polylineIndex].IsClickable = doubleClickable;
@@ -189,7 +203,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否顯示畫面</returns>
         public bool GetVisible(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Reads IsDraggable, the flag SetVisible writes.
             return this.Entries[index].IsDraggable;
         }
@@ -201,7 +215,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="visible">是否顯示畫面</param>
         public void SetVisible(int polylineIndex, bool visible)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // The entry is updated before the helper call, so GetVisible agrees with the value
             // passed on.
             this.Entries[polylineIndex].IsDraggable = visible;
@@ -215,7 +229,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>顯示階層</returns>
         public int GetZIndex(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // The result is the entry's Opacity value, the int that SetZIndex stores.
             return this.Entries[index].Opacity;
         }
@@ -227,7 +241,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="zIndex">顯示階層數值</param>
         public void SetZIndex(int polylineIndex, int zIndex)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // For example, SetZIndex(0, 5) puts 5 here, and GetZIndex(0) then returns 5; no range
             // is checked.
             this.Entries[polylineIndex].Opacity = zIndex;
@@ -242,9 +256,16 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可被滑鼠拖曳</returns>
         public bool GetDraggable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Returns the entry's IsVisible flag; this class has no method that sets it.
             return this.Entries[index].IsVisible;
+        }
+
+        public void SetDraggable(int index, bool draggable)
+        {
+            this.Layer.Context.EnsureInitialized();
+            this.Entries[index].IsVisible = draggable;
+            PolylineCollectionExtensions.SetPolylineVisible(this, index, draggable);
         }
 
         /// <summary>
@@ -254,7 +275,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>是否可被編輯</returns>
         public bool GetEditable(int index)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Reads Enabled, the flag SetEditable writes.
             return this.Entries[index].Enabled;
         }
@@ -266,7 +287,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="editable">是否可被編輯</param>
         public void SetEditable(int polylineIndex, bool editable)
         {
-            this.Layer.Context.VerifyThreadAccess();
+            this.Layer.Context.EnsureInitialized();
             // Stored before the helper call, which receives the same value.
             this.Entries[polylineIndex].Enabled = editable;
             PolylineCollectionExtensions.SetPolylineDoubleClickable(this, polylineIndex, editable);

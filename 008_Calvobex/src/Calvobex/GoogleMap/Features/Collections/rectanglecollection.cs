@@ -117,7 +117,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         {
             RectangleDisplaySettings displaySettings, displaySettingsHighlight;
 
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // Both settings objects are taken from the layer at the moment of adding, so each new
             // entry starts from the layer-wide look.
@@ -125,13 +125,20 @@ namespace Calvobex.GoogleMap.Features.Collections
 
             displaySettingsHighlight = Layer.HighlightDisplaySettings;
 
-            // The entry is built with DisplayModeOption.Default, so a new rectangle uses the
+            // The entry is built with DisplayModeOption.Normal, so a new rectangle uses the
             // layer's settings until SetDisplayMode assigns another mode.
-            RectangleDisplaySet rectangle_intern = new RectangleDisplaySet(rectangle, DisplayModeOption.Default, displaySettings, displaySettingsHighlight);
+            RectangleDisplaySet rectangle_intern = new RectangleDisplaySet(rectangle, DisplayModeOption.Normal, displaySettings, displaySettingsHighlight);
 
             // Nothing is put into Entries in this method. The entry reaches the list, and the map,
             // only through AddRectangle, which also decides which index the rectangle gets.
             RectangleCollectionExtensions.AddRectangle(this, rectangle_intern);
+        }
+
+        public void SetDisplaySettings(int index, DisplayModeOption displayMode, RectangleDisplaySettings displaySettings)
+        {
+            Layer.Host.EnsureInitialized();
+            Entries[index].SetModeSettings(displayMode, displaySettings);
+            RectangleCollectionExtensions.UpdateRectangleStyle(this, index);
         }
 
         /// <summary>
@@ -142,7 +149,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <remarks>If no explicit (Default) display mode is set, the rectangle displays based on the display settings of the <see cref="RectangleLayer"/>.</remarks>
         public void SetDisplayMode(int rectangleIndex, DisplayModeOption displayMode)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // The mode is written to the entry first, so GetDisplayMode returns it at once.
             // UpdateRectangleStyle then receives the collection and the index, not the mode.
@@ -160,7 +167,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="bounds">The actual <see cref="LatLngBounds"/> of the rectangle.</param>
         public void SetBounds(int rectangleIndex, LatLngBounds bounds)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // The bounds are not stored on the entry; they are unpacked into four numbers in the
             // order south-west latitude, south-west longitude, north-east latitude, north-east
@@ -197,11 +204,18 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns><c>true</c> if the rectangle is inspectable; otherwise, <c>false</c>.</returns>
         public bool GetInspectable(int index)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // This getter returns the entry's IsOutlined flag, i.e. the last value stored on the
             // entry, with no round trip to the map.
             return Entries[index].IsOutlined;
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            Layer.Host.EnsureInitialized();
+            Entries[index].IsOutlined = inspectable;
+            RectangleCollectionExtensions.SetRectangleInspectable(this, index, inspectable);
         }
 
         /// <summary>
@@ -211,10 +225,17 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns><c>true</c> if the rectangle is clickable; otherwise, <c>false</c>.</returns>
         public bool GetClickable(int index)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // This getter returns the entry's IsFilled flag, as stored on the entry.
             return Entries[index].IsFilled;
+        }
+
+        public void SetClickable(int index, bool clickable)
+        {
+            Layer.Host.EnsureInitialized();
+            Entries[index].IsFilled = clickable;
+            RectangleCollectionExtensions.SetRectangleEnabled(this, index, clickable);
         }
 
         /// <summary>
@@ -224,7 +245,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns><c>true</c> if the rectangle is double clickable; otherwise, <c>false</c>.</returns>
         public bool GetDoubleClickable(int index)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // This getter returns the entry's IsClickable flag, the same field that
             // SetDoubleClickable writes.
@@ -238,7 +259,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="doubleClickable"><c>true</c> if the rectangle is double clickable; otherwise, <c>false</c>.</param>
         public void SetDoubleClickable(int rectangleIndex, bool doubleClickable)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // The flag is stored before the map is told, so GetDoubleClickable reflects the new
             // value even while SetRectangleHighlight is running.
@@ -256,7 +277,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns><c>true</c> if the rectangle is visible; otherwise, <c>false</c>.</returns>
         public bool GetVisible(int index)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // This getter returns the entry's IsDraggable flag, the field that SetVisible writes.
             return Entries[index].IsDraggable;
@@ -269,7 +290,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="visible"><c>true</c> if the rectangle is visible; otherwise, <c>false</c>.</param>
         public void SetVisible(int rectangleIndex, bool visible)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // An index outside 0 to Count - 1 throws here, before anything is sent to the map.
             Entries[rectangleIndex].IsDraggable = visible;
@@ -285,7 +306,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns>The zIndex of the rectangle.</returns>
         public int GetZIndex(int index)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // This getter returns the entry's Opacity value, the int that SetZIndex writes.
             return Entries[index].Opacity;
@@ -298,7 +319,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="zIndex">The zIndex of the rectangle.</param>
         public void SetZIndex(int rectangleIndex, int zIndex)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // No range is enforced, so zero and negative values are stored as given. For example,
             // SetZIndex(2, -1) stores -1 on the entry at index 2.
@@ -316,7 +337,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns><c>true</c> if the rectangle is draggable; otherwise, <c>false</c>.</returns>
         public bool GetDraggable(int index)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // This getter returns the entry's IsVisible flag, the field that SetDraggable writes.
             return Entries[index].IsVisible;
@@ -329,7 +350,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <param name="draggable"><c>true</c> if the rectangle is draggable; otherwise, <c>false</c>.</param>
         public void SetDraggable(int rectangleIndex, bool draggable)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // The stored flag is what GetDraggable returns afterwards, whatever the map does with
             // the call below.
@@ -347,11 +368,18 @@ namespace Calvobex.GoogleMap.Features.Collections
         /// <returns><c>true</c> if the rectangle is editable; otherwise, <c>false</c>.</returns>
         public bool GetEditable(int index)
         {
-            Layer.Host.WorkOnGoogleMaps();
+            Layer.Host.EnsureInitialized();
 
             // This getter returns the entry's Enabled flag. No method in this class writes
             // Enabled, so the value comes from the entry itself.
             return Entries[index].Enabled;
+        }
+
+        public void SetEditable(int index, bool editable)
+        {
+            Layer.Host.EnsureInitialized();
+            Entries[index].Enabled = editable;
+            RectangleCollectionExtensions.SetRectangleToggle(this, index, editable);
         }
     }
 

@@ -47,6 +47,16 @@ namespace Calvobex.GoogleMap.GeoData.Extensions
         }
 
         /// <summary>
+        /// Convert string to Path list
+        /// </summary>
+        /// <param name="value">The string to convert</param>
+        /// <returns>The converted Path list</returns>
+        internal static List<Path> FromJsonList(this string value)
+        {
+            return LatLngExtensions.FromJsonLatLngGroups(value).Select(latLngs => new Path(latLngs)).ToList();
+        }
+
+        /// <summary>
         /// Copy values from another Path
         /// </summary>
         /// <param name="path">The Path to copy values to</param>

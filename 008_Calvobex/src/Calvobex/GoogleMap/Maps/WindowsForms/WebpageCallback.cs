@@ -129,14 +129,14 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         {
             // The bridge keeps no reference to FeatureLayerCollection; it reads the property from
             // the map on every call.
-            this.m_map.FeatureLayerCollection.OnMarkerMouseOver
+            this.m_map.FeatureLayerCollection.AddTypedLayerItem
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
         public void RaiseMapMarkerMouseLeaveEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnMarkerMouseLeave
+            this.m_map.FeatureLayerCollection.AddTypedLayerNode
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -147,14 +147,14 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapMarkerMouseClickEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.OnMarkerMouseClick
+            this.m_map.FeatureLayerCollection.AddTypedLayerIndexedNode
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapMarkerMouseDoubleClickEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnMarkerMouseDoubleClick
+            this.m_map.FeatureLayerCollection.AddTypedLayerShape
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -166,14 +166,14 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapMarkerDragStartEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnMarkerDragStart
+            this.m_map.FeatureLayerCollection.AddTypedLayerMarker
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
         public void RaiseMapMarkerDragEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnMarkerDrag
+            this.m_map.FeatureLayerCollection.AddTypedLayerOverlay
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -184,7 +184,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapMarkerDragEndEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnMarkerDragEnd
+            this.m_map.FeatureLayerCollection.AddTypedLayerFeature
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -196,28 +196,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolylineMouseMoveEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineMouseMove
+            this.m_map.FeatureLayerCollection.SyncLayerBounds01
                 (layerId, polylineIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolylineMouseLeaveEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineMouseLeave
+            this.m_map.FeatureLayerCollection.SyncLayerBounds02
                 (layerId, polylineIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolylineMouseClickEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineMouseClick
+            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds01
                 (layerId, polylineIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapPolylineMouseDoubleClickEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineMouseDoubleClick
+            this.m_map.FeatureLayerCollection.SyncLayerBounds03
                 (layerId, polylineIndex, x, y, lat, lng);
         }
 
@@ -228,21 +228,21 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolylineDragStartEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineDragStart
+            this.m_map.FeatureLayerCollection.SetLayerLabel01
                 (layerId, polylineIndex, x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineDrag
+            this.m_map.FeatureLayerCollection.SetLayerLabel02
                 (layerId, polylineIndex, x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEndEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineDragEnd
+            this.m_map.FeatureLayerCollection.SetLayerLabel03
                 (layerId, polylineIndex, x, y, lat, lng, pathStr);
         }
 
@@ -253,7 +253,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolylineEditableChangedEvent
             (string layerId, int polylineIndex, bool editable, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolylineEditableChanged
+            this.m_map.FeatureLayerCollection.SetLayerFlagLabel01
                 (layerId, polylineIndex, editable, pathStr);
         }
 
@@ -264,28 +264,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolygonMouseMoveEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonMouseMove
+            this.m_map.FeatureLayerCollection.SyncLayerBounds04
                 (layerId, polygonIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseLeaveEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonMouseLeave
+            this.m_map.FeatureLayerCollection.SyncLayerBounds05
                 (layerId, polygonIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseClickEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonMouseClick
+            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds02
                 (layerId, polygonIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapPolygonMouseDoubleClickEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonMouseDoubleClick
+            this.m_map.FeatureLayerCollection.SyncLayerBounds06
                 (layerId, polygonIndex, x, y, lat, lng);
         }
 
@@ -296,26 +296,26 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolygonDragStartEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonDragStart
+            this.m_map.FeatureLayerCollection.SetLayerLabel04
                 (layerId, polygonIndex, x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonDrag(layerId, polygonIndex, x, y, lat, lng, pathsStr);
+            this.m_map.FeatureLayerCollection.SetLayerLabel05(layerId, polygonIndex, x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEndEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonDragEnd(layerId, polygonIndex, x, y, lat, lng, pathsStr);
+            this.m_map.FeatureLayerCollection.SetLayerLabel06(layerId, polygonIndex, x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonEditableChangedEvent
             (string layerId, int polygonIndex, bool editable, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.OnPolygonEditableChanged(layerId, polygonIndex, editable, pathsStr);
+            this.m_map.FeatureLayerCollection.SetLayerFlagLabel02(layerId, polygonIndex, editable, pathsStr);
         }
 
         /// <summary>
@@ -325,28 +325,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapCircleMouseMoveEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnCircleMouseMove
+            this.m_map.FeatureLayerCollection.SyncLayerBounds07
                 (layerId, circleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseLeaveEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnCircleMouseLeave
+            this.m_map.FeatureLayerCollection.SyncLayerBounds08
                 (layerId, circleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseClickEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.OnCircleMouseClick
+            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds03
                 (layerId, circleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapCircleMouseDoubleClickEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnCircleMouseDoubleClick
+            this.m_map.FeatureLayerCollection.SyncLayerBounds09
                 (layerId, circleIndex, x, y, lat, lng);
         }
 
@@ -358,7 +358,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int circleIndex, double x, double y, double lat, double lng,
                 double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.OnCircleDragStart
+            this.m_map.FeatureLayerCollection.ApplyLayerExtent01
                 (layerId, circleIndex, x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -366,7 +366,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int circleIndex, double x, double y, double lat, double lng,
                 double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.OnCircleDrag
+            this.m_map.FeatureLayerCollection.ApplyLayerExtent02
                 (layerId, circleIndex, x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -374,7 +374,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int circleIndex, double x, double y, double lat, double lng,
                 double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.OnCircleDragEnd
+            this.m_map.FeatureLayerCollection.ApplyLayerExtent03
                 (layerId, circleIndex, x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -385,7 +385,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapCircleEditableChangedEvent
             (string layerId, int circleIndex, bool editable, double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.OnCircleEditableChanged
+            this.m_map.FeatureLayerCollection.SetLayerVisibility01
                 (layerId, circleIndex, editable, centerLat, centerLng, radius);
         }
 
@@ -396,28 +396,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapRectangleMouseMoveEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleMouseMove
+            this.m_map.FeatureLayerCollection.SyncLayerBounds10
                 (layerId, rectangleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseLeaveEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleMouseLeave
+            this.m_map.FeatureLayerCollection.SyncLayerBounds11
                 (layerId, rectangleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseClickEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleMouseClick
+            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds04
                 (layerId, rectangleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapRectangleMouseDoubleClickEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleMouseDoubleClick
+            this.m_map.FeatureLayerCollection.SyncLayerBounds12
                 (layerId, rectangleIndex, x, y, lat, lng);
         }
 
@@ -429,7 +429,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng,
                 double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleDragStart
+            this.m_map.FeatureLayerCollection.ApplyLayerExtentWide01
                 (layerId, rectangleIndex, x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -437,7 +437,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng,
                 double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleDrag
+            this.m_map.FeatureLayerCollection.ApplyLayerExtentWide02
                 (layerId, rectangleIndex, x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -445,7 +445,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng,
                 double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleDragEnd
+            this.m_map.FeatureLayerCollection.ApplyLayerExtentWide03
                 (layerId, rectangleIndex, x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -456,7 +456,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapRectangleEditableChangedEvent
             (string layerId, int rectangleIndex, bool editable, double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.OnRectangleEditableChanged
+            this.m_map.FeatureLayerCollection.SetLayerVisibility02
                 (layerId, rectangleIndex, editable, swLat, swLng, neLat, neLng);
         }
 
@@ -545,8 +545,8 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         }
 
         /// <summary>
-        /// Routes the start of clustering to the handler for the named marker layer type. Each type
-        /// from Marker to Marker9 has its own FeatureLayerCollection method, so adding a marker
+        /// Routes the start of clustering to the handler for the named marker layer type. Each
+        /// clusterable layer type has its own FeatureLayerCollection method, so adding a marker
         /// type means adding a case here and in the two switches below.
         /// </summary>
         public void RaiseFeatureClusteringBeginEvent
@@ -557,34 +557,32 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             // and the notice is dropped without any error.
             switch (featureLayerTypeEnum)
             {
-                // Marker maps to the OnMarkerCommon handler, while Marker2 to Marker9 map to
-                // handlers that carry their own number.
-                case EFeatureLayerType.Marker:
-                    this.m_map.FeatureLayerCollection.OnMarkerCommonClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableIcon:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch01(layerId);
                     break;
-                case EFeatureLayerType.Marker2:
-                    this.m_map.FeatureLayerCollection.OnMarker2ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableCharPin:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch02(layerId);
                     break;
-                case EFeatureLayerType.Marker3:
-                    this.m_map.FeatureLayerCollection.OnMarker3ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableDotPin:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch03(layerId);
                     break;
-                case EFeatureLayerType.Marker4:
-                    this.m_map.FeatureLayerCollection.OnMarker4ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableIconPin:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch04(layerId);
                     break;
-                case EFeatureLayerType.Marker5:
-                    this.m_map.FeatureLayerCollection.OnMarker5ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableTextPin:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch05(layerId);
                     break;
-                case EFeatureLayerType.Marker6:
-                    this.m_map.FeatureLayerCollection.OnMarker6ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin1:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch06(layerId);
                     break;
-                case EFeatureLayerType.Marker7:
-                    this.m_map.FeatureLayerCollection.OnMarker7ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin2:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch07(layerId);
                     break;
-                case EFeatureLayerType.Marker8:
-                    this.m_map.FeatureLayerCollection.OnMarker8ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin3:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch08(layerId);
                     break;
-                case EFeatureLayerType.Marker9:
-                    this.m_map.FeatureLayerCollection.OnMarker9ClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin4:
+                    this.m_map.FeatureLayerCollection.ClearLayerBatch09(layerId);
                     break;
             }
         }
@@ -601,32 +599,32 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             EFeatureLayerType featureLayerTypeEnum = (EFeatureLayerType)featureLayerType;
             switch (featureLayerTypeEnum)
             {
-                case EFeatureLayerType.Marker:
-                    this.m_map.FeatureLayerCollection.OnMarkerCommonClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableIcon:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair01(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker2:
-                    this.m_map.FeatureLayerCollection.OnMarker2ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableCharPin:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair02(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker3:
-                    this.m_map.FeatureLayerCollection.OnMarker3ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableDotPin:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair03(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker4:
-                    this.m_map.FeatureLayerCollection.OnMarker4ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableIconPin:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair04(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker5:
-                    this.m_map.FeatureLayerCollection.OnMarker5ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableTextPin:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair05(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker6:
-                    this.m_map.FeatureLayerCollection.OnMarker6ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin1:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair06(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker7:
-                    this.m_map.FeatureLayerCollection.OnMarker7ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin2:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair07(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker8:
-                    this.m_map.FeatureLayerCollection.OnMarker8ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin3:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair08(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Marker9:
-                    this.m_map.FeatureLayerCollection.OnMarker9ClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin4:
+                    this.m_map.FeatureLayerCollection.RelinkLayerPair09(layerId, clustersStr);
                     break;
             }
         }
@@ -643,53 +641,32 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             EFeatureLayerType featureLayerTypeEnum = (EFeatureLayerType)featureLayerType;
             switch (featureLayerTypeEnum)
             {
-                case EFeatureLayerType.Marker:
-                    // The parse is written out in every case, but only the matching case runs. The
-                    // string is therefore parsed once per call, before the handler is entered, and
-                    // an unmatched type code skips the parse entirely.
-                    this.m_map.FeatureLayerCollection.OnMarkerClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterableIcon:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries01(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker2:
-                    this.m_map.FeatureLayerCollection.OnMarker2ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterableCharPin:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries04(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker3:
-                    this.m_map.FeatureLayerCollection.OnMarker3ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterableDotPin:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries07(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker4:
-                    this.m_map.FeatureLayerCollection.OnMarker4ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterableIconPin:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries10(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker5:
-                    this.m_map.FeatureLayerCollection.OnMarker5ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterableTextPin:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries13(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker6:
-                    this.m_map.FeatureLayerCollection.OnMarker6ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin1:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries16(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker7:
-                    this.m_map.FeatureLayerCollection.OnMarker7ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin2:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries19(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker8:
-                    this.m_map.FeatureLayerCollection.OnMarker8ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin3:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries22(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Marker9:
-                    this.m_map.FeatureLayerCollection.OnMarker9ClusterMouseClick
-                        (layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(),
-                                x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin4:
+                    this.m_map.FeatureLayerCollection.UpdateLayerSeries25(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
             }
         }

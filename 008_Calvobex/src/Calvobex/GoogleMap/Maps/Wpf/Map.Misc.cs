@@ -44,6 +44,20 @@ public partial class Map
         _mapManager.SetRestriction(bounds);
     }
 
+    /// <summary>
+    /// Clears the layers and data features and shows the map page again.
+    /// </summary>
+    public void StartOver()
+    {
+        FeatureLayerCollection.RemoveAll();
+
+        IsMapInitialized = false;
+        KmlLayerCollection.RemoveAll();
+        DataLayerService.DataLayer.ClearDataFeatures();
+
+        ResetMapView();
+    }
+
     public bool RefreshProxySettings()
     {
         return ProxySettings.ApplyProxySettings();

@@ -668,7 +668,7 @@ public partial class Map : UserControl, IMapOptions
         }
         if (BridgeBase.ScriptBridge == null)
         {
-            BridgeBase.ScriptBridge = new MarkerIconCache(AppDefaults.DefaultGuid);
+            BridgeBase.ScriptBridge = new MarkerIconCache(DefaultConfig.DefaultProviderId);
         }
     }
     
@@ -685,18 +685,18 @@ public partial class Map : UserControl, IMapOptions
         Grid.SetRow(_overlayPanel, 0);
 
         _browserSiteHost = new BrowserSiteHost(_webBrowser);
-        _overlayPanel.ExtractText(AppDefaults.DefaultSettings);
-        _coreUtilities = new MapBridge2(this, AppDefaults.DefaultSettings);
+        _overlayPanel.ExtractText(DefaultConfig.DefaultOptions);
+        _coreUtilities = new MapBridge2(this, DefaultConfig.DefaultOptions);
 
         _webpageCallback = new WebpageCallback(this);
         _webBrowser.ObjectForScripting = _webpageCallback;
-        _googleMapManager = new MapHostBridge(this, _coreUtilities, AppDefaults.DefaultSettings);
+        _googleMapManager = new MapHostBridge(this, _coreUtilities, DefaultConfig.DefaultOptions);
 
         _mapManager = new MapBridge(_coreUtilities);
         _geocodingSender = new GeocodingRequestSender(_coreUtilities);
         _dispatchWrapper = new DispatchWrapper(_coreUtilities);
         _propertyHandler = new BridgeSettings(_coreUtilities);
-        _infoWindow = new MapInfoWindow(this, AppDefaults.DefaultSettings);
+        _infoWindow = new MapInfoWindow(this, DefaultConfig.DefaultOptions);
         _dataLayer = new DataLayer(_coreUtilities);
         _elevationSender = new ElevationRequestSender(_coreUtilities);
         _dynamicGeometry = new DynamicGeometry(_coreUtilities);
@@ -875,7 +875,7 @@ public partial class Map : UserControl, IMapOptions
     
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
-        _coreUtilities.Host.Dispose();
+        _coreUtilities.Surface.Release();
         _infoWindow.OnNetworkChanged();
         ReferenceCounter.Decrement();
         if (ReferenceCounter.Count == 0)

@@ -133,7 +133,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseOverEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnMarkerMouseOver((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.AddTypedLayerItem((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -144,7 +144,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseLeaveEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnMarkerMouseLeave((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.AddTypedLayerNode((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -155,7 +155,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseClickEvent(int featureLayerType, string layerId, int markerIndex,
              double x, double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.OnMarkerMouseClick((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.AddTypedLayerIndexedNode((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng, button);
 
         }
@@ -163,7 +163,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseDoubleClickEvent(int featureLayerType, string layerId, int markerIndex,
              double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnMarkerMouseDoubleClick((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.AddTypedLayerShape((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerDragStartEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnMarkerDragStart((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.AddTypedLayerMarker((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -186,7 +186,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerDragEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnMarkerDrag((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.AddTypedLayerOverlay((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -197,7 +197,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerDragEndEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnMarkerDragEnd((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.AddTypedLayerFeature((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -209,14 +209,14 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineMouseMoveEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnPolylineMouseMove(layerId, polylineIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds01(layerId, polylineIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapPolylineMouseLeaveEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnPolylineMouseLeave(layerId, polylineIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds02(layerId, polylineIndex,
                 x, y, lat, lng);
         }
 
@@ -226,14 +226,14 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineMouseClickEvent(string layerId, int polylineIndex,
              double x, double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.OnPolylineMouseClick(layerId, polylineIndex,
+            _host.FeatureLayerCollection.SyncLayerIndexedBounds01(layerId, polylineIndex,
                 x, y, lat, lng, button);
         }
 
         public void RaiseMapPolylineMouseDoubleClickEvent(string layerId, int polylineIndex,
              double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnPolylineMouseDoubleClick(layerId, polylineIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds03(layerId, polylineIndex,
                 x, y, lat, lng);
         }
 
@@ -245,21 +245,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineDragStartEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng, string pathStr)
         {
-            _host.FeatureLayerCollection.OnPolylineDragStart(layerId, polylineIndex,
+            _host.FeatureLayerCollection.SetLayerLabel01(layerId, polylineIndex,
                 x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng, string pathStr)
         {
-            _host.FeatureLayerCollection.OnPolylineDrag(layerId, polylineIndex,
+            _host.FeatureLayerCollection.SetLayerLabel02(layerId, polylineIndex,
                 x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEndEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng, string pathStr)
         {
-            _host.FeatureLayerCollection.OnPolylineDragEnd(layerId, polylineIndex,
+            _host.FeatureLayerCollection.SetLayerLabel03(layerId, polylineIndex,
                 x, y, lat, lng, pathStr);
         }
 
@@ -270,7 +270,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineEditableChangedEvent(string layerId, int polylineIndex,
             bool editable, string pathStr)
         {
-            _host.FeatureLayerCollection.OnPolylineEditableChanged(layerId, polylineIndex, editable, pathStr);
+            _host.FeatureLayerCollection.SetLayerFlagLabel01(layerId, polylineIndex, editable, pathStr);
         }
 
         /// <summary>
@@ -280,28 +280,28 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolygonMouseMoveEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnPolygonMouseMove(layerId, polygonIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds04(layerId, polygonIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseLeaveEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnPolygonMouseLeave(layerId, polygonIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds05(layerId, polygonIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseClickEvent(string layerId, int polygonIndex,
              double x, double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.OnPolygonMouseClick(layerId, polygonIndex,
+            _host.FeatureLayerCollection.SyncLayerIndexedBounds02(layerId, polygonIndex,
                 x, y, lat, lng, button);
         }
 
         public void RaiseMapPolygonMouseDoubleClickEvent(string layerId, int polygonIndex,
              double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnPolygonMouseDoubleClick(layerId, polygonIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds06(layerId, polygonIndex,
                 x, y, lat, lng);
         }
 
@@ -313,21 +313,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolygonDragStartEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng, string pathsStr)
         {
-            _host.FeatureLayerCollection.OnPolygonDragStart(layerId, polygonIndex,
+            _host.FeatureLayerCollection.SetLayerLabel04(layerId, polygonIndex,
                 x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng, string pathsStr)
         {
-            _host.FeatureLayerCollection.OnPolygonDrag(layerId, polygonIndex,
+            _host.FeatureLayerCollection.SetLayerLabel05(layerId, polygonIndex,
                 x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEndEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng, string pathsStr)
         {
-            _host.FeatureLayerCollection.OnPolygonDragEnd(layerId, polygonIndex,
+            _host.FeatureLayerCollection.SetLayerLabel06(layerId, polygonIndex,
                 x, y, lat, lng, pathsStr);
         }
 
@@ -338,7 +338,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolygonEditableChangedEvent(string layerId,
             int polygonIndex, bool editable, string pathsStr)
         {
-            _host.FeatureLayerCollection.OnPolygonEditableChanged(layerId, polygonIndex, editable, pathsStr);
+            _host.FeatureLayerCollection.SetLayerFlagLabel02(layerId, polygonIndex, editable, pathsStr);
         }
 
         /// <summary>
@@ -348,28 +348,28 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapCircleMouseMoveEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnCircleMouseMove(layerId, circleIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds07(layerId, circleIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseLeaveEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnCircleMouseLeave(layerId,
+            _host.FeatureLayerCollection.SyncLayerBounds08(layerId,
                 circleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseClickEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.OnCircleMouseClick(layerId,
+            _host.FeatureLayerCollection.SyncLayerIndexedBounds03(layerId,
                 circleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapCircleMouseDoubleClickEvent(string layerId, int circleIndex, double x,
              double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnCircleMouseDoubleClick(layerId,
+            _host.FeatureLayerCollection.SyncLayerBounds09(layerId,
                 circleIndex, x, y, lat, lng);
         }
 
@@ -382,21 +382,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapCircleDragStartEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.OnCircleDragStart(layerId, circleIndex,
+            _host.FeatureLayerCollection.ApplyLayerExtent01(layerId, circleIndex,
                 x, y, lat, lng, centerLat, centerLng, radius);
         }
 
         public void RaiseMapCircleDragEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.OnCircleDrag(layerId, circleIndex,
+            _host.FeatureLayerCollection.ApplyLayerExtent02(layerId, circleIndex,
                 x, y, lat, lng, centerLat, centerLng, radius);
         }
 
         public void RaiseMapCircleDragEndEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.OnCircleDragEnd(layerId, circleIndex,
+            _host.FeatureLayerCollection.ApplyLayerExtent03(layerId, circleIndex,
                 x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -406,7 +406,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapCircleEditableChangedEvent(string layerId, int circleIndex,
             bool editable, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.OnCircleEditableChanged(layerId, circleIndex, editable,
+            _host.FeatureLayerCollection.SetLayerVisibility01(layerId, circleIndex, editable,
                 centerLat, centerLng, radius);
         }
 
@@ -417,28 +417,28 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapRectangleMouseMoveEvent(string layerId, int rectangleIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnRectangleMouseMove(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.SyncLayerBounds10(layerId, rectangleIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseLeaveEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnRectangleMouseLeave(layerId,
+            _host.FeatureLayerCollection.SyncLayerBounds11(layerId,
                 rectangleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseClickEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.OnRectangleMouseClick(layerId,
+            _host.FeatureLayerCollection.SyncLayerIndexedBounds04(layerId,
                 rectangleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapRectangleMouseDoubleClickEvent(string layerId, int rectangleIndex, double x,
              double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.OnRectangleMouseDoubleClick(layerId,
+            _host.FeatureLayerCollection.SyncLayerBounds12(layerId,
                 rectangleIndex, x, y, lat, lng);
         }
 
@@ -451,21 +451,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapRectangleDragStartEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.OnRectangleDragStart(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.ApplyLayerExtentWide01(layerId, rectangleIndex,
                 x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
         public void RaiseMapRectangleDragEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.OnRectangleDrag(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.ApplyLayerExtentWide02(layerId, rectangleIndex,
                 x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
         public void RaiseMapRectangleDragEndEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.OnRectangleDragEnd(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.ApplyLayerExtentWide03(layerId, rectangleIndex,
                 x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -475,7 +475,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapRectangleEditableChangedEvent(string layerId, int rectangleIndex,
             bool editable, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.OnRectangleEditableChanged(layerId,
+            _host.FeatureLayerCollection.SetLayerVisibility02(layerId,
                 rectangleIndex, editable, swLat, swLng, neLat, neLng);
         }
 
@@ -563,9 +563,9 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         #region FeatureLayer
 
         /// <summary>
-        /// Every listed layer type makes the same call, and the type itself is not forwarded, so
-        /// the switch acts only as a filter. A featureLayerType that matches none of these fourteen
-        /// members is dropped with no call and no error. A new layer type meant to take part in
+        /// Each clusterable layer type goes to its own FeatureLayerCollection handler. A
+        /// featureLayerType that matches none of these nine members is dropped with no call and no
+        /// error. A new layer type meant to take part in
         /// clustering needs a case here and in each cluster method below.
         /// </summary>
         public void RaiseFeatureClusteringBeginEvent(int featureLayerType, string layerId)
@@ -574,47 +574,32 @@ namespace Calvobex.GoogleMap.Maps.Wpf
             // falls past every case.
             switch (((EFeatureLayerType)featureLayerType))
             {
-                case EFeatureLayerType.BluePushpin:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableIcon:
+                    _host.FeatureLayerCollection.ClearLayerBatch01(layerId);
                     break;
-                case EFeatureLayerType.RedPushpin:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableCharPin:
+                    _host.FeatureLayerCollection.ClearLayerBatch02(layerId);
                     break;
-                case EFeatureLayerType.BlackPushpin:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableDotPin:
+                    _host.FeatureLayerCollection.ClearLayerBatch03(layerId);
                     break;
-                case EFeatureLayerType.GreenPushpin:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableIconPin:
+                    _host.FeatureLayerCollection.ClearLayerBatch04(layerId);
                     break;
-                case EFeatureLayerType.BluePushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterableTextPin:
+                    _host.FeatureLayerCollection.ClearLayerBatch05(layerId);
                     break;
-                case EFeatureLayerType.RedPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin1:
+                    _host.FeatureLayerCollection.ClearLayerBatch06(layerId);
                     break;
-                case EFeatureLayerType.BlackPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin2:
+                    _host.FeatureLayerCollection.ClearLayerBatch07(layerId);
                     break;
-                case EFeatureLayerType.GreenPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin3:
+                    _host.FeatureLayerCollection.ClearLayerBatch08(layerId);
                     break;
-                case EFeatureLayerType.Pushpin:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
-                    break;
-                case EFeatureLayerType.PushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
-                    break;
-                case EFeatureLayerType.Polyline:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
-                    break;
-                case EFeatureLayerType.Polygon:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
-                    break;
-                case EFeatureLayerType.Circle:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
-                    break;
-                case EFeatureLayerType.Rectangle:
-                    _host.FeatureLayerCollection.OnClusteringBegin(layerId);
+                case EFeatureLayerType.ClusterablePin4:
+                    _host.FeatureLayerCollection.ClearLayerBatch09(layerId);
                     break;
             }
         }
@@ -629,47 +614,32 @@ namespace Calvobex.GoogleMap.Maps.Wpf
             // can receive a begin without an end, or an end without a begin.
             switch (((EFeatureLayerType)featureLayerType))
             {
-                case EFeatureLayerType.BluePushpin:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableIcon:
+                    _host.FeatureLayerCollection.RelinkLayerPair01(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.RedPushpin:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableCharPin:
+                    _host.FeatureLayerCollection.RelinkLayerPair02(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.BlackPushpin:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableDotPin:
+                    _host.FeatureLayerCollection.RelinkLayerPair03(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.GreenPushpin:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableIconPin:
+                    _host.FeatureLayerCollection.RelinkLayerPair04(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.BluePushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterableTextPin:
+                    _host.FeatureLayerCollection.RelinkLayerPair05(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.RedPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin1:
+                    _host.FeatureLayerCollection.RelinkLayerPair06(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.BlackPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin2:
+                    _host.FeatureLayerCollection.RelinkLayerPair07(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.GreenPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin3:
+                    _host.FeatureLayerCollection.RelinkLayerPair08(layerId, clustersStr);
                     break;
-                case EFeatureLayerType.Pushpin:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
-                    break;
-                case EFeatureLayerType.PushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
-                    break;
-                case EFeatureLayerType.Polyline:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
-                    break;
-                case EFeatureLayerType.Polygon:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
-                    break;
-                case EFeatureLayerType.Circle:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
-                    break;
-                case EFeatureLayerType.Rectangle:
-                    _host.FeatureLayerCollection.OnClusteringEnd(layerId, clustersStr);
+                case EFeatureLayerType.ClusterablePin4:
+                    _host.FeatureLayerCollection.RelinkLayerPair09(layerId, clustersStr);
                     break;
             }
         }
@@ -685,134 +655,71 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         {
             switch (((EFeatureLayerType)featureLayerType))
             {
-                case EFeatureLayerType.BluePushpin:
-                    // If the deserializer returns null, ToList throws ArgumentNullException before
-                    // OnClusterMouseClick runs. Nothing in this method catches exceptions, so any
-                    // failure goes back to the caller.
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableIcon:
+                    _host.FeatureLayerCollection.UpdateLayerSeries01(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.RedPushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableCharPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries04(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.BlackPushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableDotPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries07(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.GreenPushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableIconPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries10(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.BluePushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableTextPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries13(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.RedPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin1:
+                    _host.FeatureLayerCollection.UpdateLayerSeries16(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.BlackPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin2:
+                    _host.FeatureLayerCollection.UpdateLayerSeries19(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.GreenPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin3:
+                    _host.FeatureLayerCollection.UpdateLayerSeries22(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                // Plain Pushpin and PushpinWithNumerical need their own cases beside the coloured
-                // variants, because a switch matches exact enum values only.
-                case EFeatureLayerType.Pushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.PushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Polyline:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Polygon:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Circle:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Rectangle:
-                    _host.FeatureLayerCollection.OnClusterMouseClick(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin4:
+                    _host.FeatureLayerCollection.UpdateLayerSeries25(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
             }
         }
 
         /// <summary>
-        /// This mirrors the click method except for the target, OnClusterMouseOver, and the lack of
-        /// a button value. The same index-list parsing and the same fourteen-type filter apply.
+        /// This mirrors the click method except for the targets, the mouse-over handlers, and the lack of
+        /// a button value. The same index-list parsing and the same nine-type filter apply.
         /// </summary>
         public void RaiseFeatureClusterMouseOverEvent(int featureLayerType, string layerId, int clusterIndex,
             string indexListString, double x, double y, double lat, double lng)
         {
             switch (((EFeatureLayerType)featureLayerType))
             {
-                case EFeatureLayerType.BluePushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableIcon:
+                    _host.FeatureLayerCollection.UpdateLayerSeries02(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.RedPushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableCharPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries05(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.BlackPushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableDotPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries08(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.GreenPushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableIconPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries11(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.BluePushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterableTextPin:
+                    _host.FeatureLayerCollection.UpdateLayerSeries14(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.RedPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin1:
+                    _host.FeatureLayerCollection.UpdateLayerSeries17(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.BlackPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin2:
+                    _host.FeatureLayerCollection.UpdateLayerSeries20(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.GreenPushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin3:
+                    _host.FeatureLayerCollection.UpdateLayerSeries23(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
-                case EFeatureLayerType.Pushpin:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.PushpinWithNumerical:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Polyline:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Polygon:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Circle:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
-                    break;
-                case EFeatureLayerType.Rectangle:
-                    _host.FeatureLayerCollection.OnClusterMouseOver(layerId, clusterIndex,
-                        JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                case EFeatureLayerType.ClusterablePin4:
+                    _host.FeatureLayerCollection.UpdateLayerSeries26(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
             }
         }

@@ -21,7 +21,6 @@ using iSiMAN5.ViewModels.Interfaces;
 
 using CalroNia.Wpf.Extensions;
 
-using Syncfusion.Data.Extensions;
 
 using System;
 using System.Collections.Generic;

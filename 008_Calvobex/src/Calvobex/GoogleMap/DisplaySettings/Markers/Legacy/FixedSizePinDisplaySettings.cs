@@ -20,7 +20,7 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers.Legacy
         [Obsolete("Only for serialization use."), SuppressMessage("ReSharper", "VirtualMemberCallInConstructor")]
         public FixedSizePinDisplaySettings(string name)
             : base(name) {
-            this.PinStyle = EPinStyle.A;
+            this.PinStyle = EPinStyle.Default;
             this.FillColor = Color.Purple;
             this.StarFillColor = Color.Yellow;
         }

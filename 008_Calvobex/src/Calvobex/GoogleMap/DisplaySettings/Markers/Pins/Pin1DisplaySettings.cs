@@ -101,11 +101,11 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins
         /// <returns>
         /// The System.String.
         /// </returns>
-        internal override string DisplayHashCode()
+        internal override string BuildSettingsString()
         {
             StringBuilder hashCode = new StringBuilder();
-            hashCode.Append(base.DisplayHashCode());
-            hashCode.Append(CircleFillColor.DisplayHashCode());
+            hashCode.Append(base.BuildSettingsString());
+            hashCode.Append(CircleFillColor.ToHtmlHex());
 
             return hashCode.ToString();
         }

@@ -58,14 +58,14 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins {
 			return base.GetHashCode() ^ PostColor.GetHashCode();
 		}
 
-		internal override string GetStringKeyFromLayerIDDataItemID() {
+		internal override string BuildSettingsString() {
 			var sb = new system.Text.StringBuilder();
-			sb.Append(base.GetStringKeyFromLayerIDDataItemID());
-			sb.Append(PostColor.czh());
+			sb.Append(base.BuildSettingsString());
+			sb.Append(PostColor.ToHtmlHex());
 			return sb.ToString();
 		}
 
-		internal override void DrawPin(system.Drawing.Graphics graphics) {
+		internal override void Draw(system.Drawing.Graphics graphics) {
 			double width = MarkerMetrics.GetRadius(Size);
 			double height = MarkerMetrics.GetOffset(Size);
 			double postWidth = PinOffsetTable.GetOffsetZ(Size);

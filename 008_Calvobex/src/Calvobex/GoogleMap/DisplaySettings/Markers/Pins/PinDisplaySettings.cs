@@ -68,10 +68,10 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins
 
         #endregion
 
-        internal override string GetTitle() {
+        internal override string BuildSettingsString() {
             var sb = new StringBuilder();
 
-            sb.Append(base.GetTitle());
+            sb.Append(base.BuildSettingsString());
             sb.Append(this.BorderColor.ToHtmlHex());
             sb.Append(this.FillColor.ToHtmlHex());
 

@@ -15,7 +15,7 @@ using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
-    public sealed partial class FeatureLayerCollection : Calvobex.GoogleMap.Type.Layer.WindowsForms.LayerCollection
+    public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
         /// Click subscribers receive FeatureMouseClickEventArgs; both accessors below read and

@@ -14,7 +14,7 @@ using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
-    public sealed partial class FeatureLayerCollection : Features.Collections.AbstractCollections.LayerCollection
+    public sealed partial class FeatureLayerCollection : LayerCollection
     {
         #region Events
 

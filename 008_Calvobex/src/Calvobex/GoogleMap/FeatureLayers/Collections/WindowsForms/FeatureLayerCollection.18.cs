@@ -16,7 +16,7 @@ using Calvobex.GoogleMap.DataLayers.WindowsForms;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
-    public sealed partial class FeatureLayerCollection : Calvobex.GoogleMap.Collections.WindowsForms.LayerCollection
+    public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
         /// This event will be raised when a dot/icon pin dragging  ends  
@@ -179,7 +179,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The double-click subscribers use the same compare-and-swap pattern on their own
                 // field.
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = css;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler11;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -187,13 +187,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     // Retries until the combined list is published over the value read in this
                     // pass.
-                    current = Interlocked.CompareExchange(ref css, combined, previous);
+                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler11, combined, previous);
                 }
                 while (current != previous);
             }
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = css;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler11;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -201,7 +201,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> reduced = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     // A removal racing with an add is retried, so both changes end up in the final
                     // list.
-                    current = Interlocked.CompareExchange(ref css, reduced, previous);
+                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler11, reduced, previous);
                 }
                 while (current != previous);
             }

@@ -18,7 +18,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     /// 要素レイヤを格納するコレクションです。<br/>
     /// [<see cref="GoogleMap"/> >> <see cref="FeatureLayerManager"/> >> <strong>[<see cref="FeatureLayerCollection"/>]</strong> >> <see cref="FeatureLayer"/> >> <see cref="Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection"/> >> <see cref="Calvobex.GoogleMap.Features.WindowsForms.MarkerFeatures.PinFeatures.Pin2Feature"/>]
     /// </summary>
-    public sealed partial class FeatureLayerCollection : Calvobex.GoogleMap.DataLayers.Collections.WindowsForms.LayerCollection
+    public sealed partial class FeatureLayerCollection : LayerCollection
     {
         #region アイコンピンドラッグイベント
 
@@ -111,11 +111,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> IconPinDragEnd
         {
-            // The drag-end handler list is kept in the field csv. Adding follows the same read,
+            // The drag-end handler list is kept in the field featureDragHandler33. Adding follows the same read,
             // combine and compare-exchange steps as the other events.
             add
             {
-                EventHandler<FeatureDragEventArgs> current = csv;
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler33;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
@@ -123,21 +123,21 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(original, value);
                     // A failed exchange loads the newer list into current, so the next pass
                     // combines with it instead of the stale copy.
-                    current = Interlocked.CompareExchange(ref csv, combined, original);
+                    current = Interlocked.CompareExchange(ref featureDragHandler33, combined, original);
                 }
                 while (current != original);
             }
-            // Removal from the drag-end list ends after one pass unless another thread changed csv
+            // Removal from the drag-end list ends after one pass unless another thread changed featureDragHandler33
             // in the meantime.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = csv;
+                EventHandler<FeatureDragEventArgs> current = featureDragHandler33;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref csv, removed, original);
+                    current = Interlocked.CompareExchange(ref featureDragHandler33, removed, original);
                 }
                 while (current != original);
             }

@@ -22,9 +22,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                // Snapshot of ctx. The loop keeps working from this value until no other thread
+                // Snapshot of clusterableTextPinMouseDoubleClickHandler. The loop keeps working from this value until no other thread
                 // has changed the field between the read and the exchange.
-                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = ctx;
+                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = clusterableTextPinMouseDoubleClickHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -34,11 +34,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Adding the same handler twice lists it twice.
                     EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> combined =
                         (EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
-                    // CompareExchange stores combined only if ctx still equals previous, and it
-                    // returns whatever ctx held. If another thread subscribed in the meantime,
+                    // CompareExchange stores combined only if clusterableTextPinMouseDoubleClickHandler still equals previous, and it
+                    // returns whatever clusterableTextPinMouseDoubleClickHandler held. If another thread subscribed in the meantime,
                     // current differs from previous and the loop retries from that newer list, so
                     // neither subscription is lost.
-                    current = Interlocked.CompareExchange(ref ctx, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableTextPinMouseDoubleClickHandler, combined, previous);
                 }
                 while (current != previous);
             }
@@ -46,7 +46,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Remove starts from the same kind of snapshot as add, so a concurrent add and
                 // remove are serialized by the retry loop rather than by a lock.
-                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = ctx;
+                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = clusterableTextPinMouseDoubleClickHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -57,9 +57,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // subscribers.
                     EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> remaining =
                         (EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
-                    // Same retry rule as add: if ctx changed after it was read, the removal is
+                    // Same retry rule as add: if clusterableTextPinMouseDoubleClickHandler changed after it was read, the removal is
                     // recomputed against the newer list.
-                    current = Interlocked.CompareExchange(ref ctx, remaining, previous);
+                    current = Interlocked.CompareExchange(ref clusterableTextPinMouseDoubleClickHandler, remaining, previous);
                 }
                 while (current != previous);
             }

@@ -92,13 +92,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Backed by the field cur, which serves only this drag-start event.
+        /// Backed by the field clusterablePin1DragStartHandler, which serves only this drag-start event.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> ClusterablePin1DragStart
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = cur;
+                EventHandler<FeatureDragEventArgs> current = clusterablePin1DragStartHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
@@ -106,20 +106,20 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(original, value);
                     // A failed swap here returns the newer list from another thread, and the loop
                     // retries combining with it.
-                    current = Interlocked.CompareExchange(ref cur, combined, original);
+                    current = Interlocked.CompareExchange(ref clusterablePin1DragStartHandler, combined, original);
                 }
                 while (current != original);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = cur;
+                EventHandler<FeatureDragEventArgs> current = clusterablePin1DragStartHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
-                    // Removing a handler that was never added leaves cur unchanged.
-                    current = Interlocked.CompareExchange(ref cur, reduced, original);
+                    // Removing a handler that was never added leaves clusterablePin1DragStartHandler unchanged.
+                    current = Interlocked.CompareExchange(ref clusterablePin1DragStartHandler, reduced, original);
                 }
                 while (current != original);
             }

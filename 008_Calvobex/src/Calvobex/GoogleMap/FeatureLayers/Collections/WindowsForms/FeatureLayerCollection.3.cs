@@ -98,14 +98,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Hover handlers for a single icon take FeatureMouseEventArgs and are held in cpu, updated
+        /// Hover handlers for a single icon take FeatureMouseEventArgs and are held in featureMouseHandler3, updated
         /// by the same loop.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconMouseOver
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = cpu;
+                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler3;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -114,13 +114,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // ReferenceEquals compares delegate identity, not the contents of the
                     // invocation lists, so any replacement of the field forces another pass, even
                     // one with an equal list.
-                    current = Interlocked.CompareExchange(ref cpu, combined, previous);
+                    current = Interlocked.CompareExchange(ref featureMouseHandler3, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = cpu;
+                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler3;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -128,7 +128,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Removing from a field that is already null makes Remove return null, so the
                     // exchange stores null again and the loop exits at once.
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref cpu, reduced, previous);
+                    current = Interlocked.CompareExchange(ref featureMouseHandler3, reduced, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -136,7 +136,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Leave handlers for a single icon are kept in featureMouseHandler4, separate from the
-        /// hover handlers in cpu.
+        /// hover handlers in featureMouseHandler3.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconMouseLeave
         {

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using BaseFeatureLayerCollection = Calvobex.GoogleMap.Collections.LayerCollection;
+using BaseFeatureLayerCollection = Calvobex.GoogleMap.FeatureLayers.Collections.LayerCollection;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {

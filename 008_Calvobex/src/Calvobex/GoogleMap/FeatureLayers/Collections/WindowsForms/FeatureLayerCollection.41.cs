@@ -164,7 +164,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
             var layer = GetPolygonLayer(layerName);
 
-            var newPaths = PathExtensions.FromPaths_V3(path);
+            var newPaths = PathExtensions.FromJsonList(path);
 
             // The outline is stored before the handler check, so the polygon layer holds the
             // dragged shape even when featureDragHandler10 has no subscribers.
@@ -186,7 +186,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
             var layer = GetPolygonLayer(layerName);
 
-            var newPaths = PathExtensions.FromPaths_V3(path);
+            var newPaths = PathExtensions.FromJsonList(path);
 
             // Same store-then-notify order as SetLayerLabel04, with featureDragHandler11 as the
             // only difference.
@@ -208,7 +208,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
             var layer = GetPolygonLayer(layerName);
 
-            var newPaths = PathExtensions.FromPaths_V3(path);
+            var newPaths = PathExtensions.FromJsonList(path);
 
             // Storing before raising featureDragEnd means a subscriber reading the layer from the
             // handler already sees the final outline.
@@ -224,7 +224,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             // Unlike SetLayerFlagLabel01, polygon outlines come as a multi-path string parsed with
             // FromPaths_V3 and are stored with SetPaths rather than SetPath.
-            var paths = PathExtensions.FromPaths_V3(selectedPaths);
+            var paths = PathExtensions.FromJsonList(selectedPaths);
 
             var layer = GetPolygonLayer(layerName);
 

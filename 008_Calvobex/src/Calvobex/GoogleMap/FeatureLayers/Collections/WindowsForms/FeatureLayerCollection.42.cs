@@ -295,11 +295,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var layer = this.GetClusterableIconLayer(path);
             // The list is cleared before the JSON is parsed, so if deserializing throws, the layer
             // is left with no clusters.
-            layer.ClusterCollection.esw.Clear();
+            layer.ClusterCollection.Clusters.Clear();
             // features is the same list instance as esw, so AddRange refills it in place and any
             // code holding that list sees the new clusters; a null result from Deserialize would
             // make AddRange throw ArgumentNullException.
-            var features = layer.ClusterCollection.esw;
+            var features = layer.ClusterCollection.Clusters;
             var updated = JsonHelper.Deserialize<Features.Clusters.Cluster[]>(json);
             features.AddRange(updated);
 

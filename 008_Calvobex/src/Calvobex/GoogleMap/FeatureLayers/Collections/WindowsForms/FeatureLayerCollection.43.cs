@@ -26,10 +26,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		internal override void RelinkLayerPair02(string layerId, string clusterArrayJson)
 		{
 			ClusterableCharPinLayer clusterableCharPinLayer = GetClusterableCharPinLayer(layerId);
-			clusterableCharPinLayer.ClusterCollection.ClusterList.Clear();
+			clusterableCharPinLayer.ClusterCollection.Clusters.Clear();
 			// AddRange of an empty array leaves the list empty, and the end event still fires
 			// afterwards.
-			clusterableCharPinLayer.ClusterCollection.ClusterList.AddRange(JsonHelper.Deserialize<Cluster[]>(clusterArrayJson));
+			clusterableCharPinLayer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(clusterArrayJson));
 			// Raised only after the list is refilled, so handlers see the new clusters rather than
 			// the old ones.
 			clusteringEndHandler2?.Invoke(this, new FeatureClusteringEventArgs(layerId));
@@ -42,8 +42,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		internal override void RelinkLayerPair03(string layerId, string clusterArrayJson)
 		{
 			ClusterableDotPinLayer clusterableDotPinLayer = GetClusterableDotPinLayer(layerId);
-			clusterableDotPinLayer.ClusterCollection.ClusterList.Clear();
-			clusterableDotPinLayer.ClusterCollection.ClusterList.AddRange(JsonHelper.Deserialize<Cluster[]>(clusterArrayJson));
+			clusterableDotPinLayer.ClusterCollection.Clusters.Clear();
+			clusterableDotPinLayer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(clusterArrayJson));
 			clusteringDotReloadHandler?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
 
@@ -53,8 +53,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		internal override void RelinkLayerPair04(string layerId, string clusterArrayJson)
 		{
 			ClusterableIconPinLayer clusterableIconPinLayer = GetClusterableIconPinLayer(layerId);
-			clusterableIconPinLayer.ClusterCollection.ClusterList.Clear();
-			clusterableIconPinLayer.ClusterCollection.ClusterList.AddRange(JsonHelper.Deserialize<Cluster[]>(clusterArrayJson));
+			clusterableIconPinLayer.ClusterCollection.Clusters.Clear();
+			clusterableIconPinLayer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(clusterArrayJson));
 			clusterableIconPinClusteringEndHandler?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
 

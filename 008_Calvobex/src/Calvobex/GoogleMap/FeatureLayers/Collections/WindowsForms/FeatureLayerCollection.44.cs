@@ -64,8 +64,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var pinLayer = this.GetClusterablePin3Layer(FeatureCollectionId4);
             // The list is cleared before the JSON is parsed. If Deserialize throws, the layer is
             // left with no clusters and the end event is not raised.
-            pinLayer.ClusterCollection.etc.Clear();
-            var clusters = pinLayer.ClusterCollection.etc;
+            pinLayer.ClusterCollection.Clusters.Clear();
+            var clusters = pinLayer.ClusterCollection.Clusters;
             // The payload must be a JSON array of ve objects. For example, an array of three
             // elements adds exactly three clusters, and an empty array leaves the list empty.
             var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
@@ -86,8 +86,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         internal override void RelinkLayerPair07(string FeatureCollectionId5, string ClusterInformationJsonString)
         {
             var pinLayer = this.GetClusterablePin2Layer(FeatureCollectionId5);
-            pinLayer.ClusterCollection.eta.Clear();
-            var clusters = pinLayer.ClusterCollection.eta;
+            pinLayer.ClusterCollection.Clusters.Clear();
+            var clusters = pinLayer.ClusterCollection.Clusters;
             var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
             clusters.AddRange(clusterInformation);
             if (this.clusteringEndHandler3 == null)
@@ -105,8 +105,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         internal override void RelinkLayerPair06(string FeatureCollectionId6, string ClusterInformationJsonString)
         {
             var pinLayer = this.GetClusterablePin1Layer(FeatureCollectionId6);
-            pinLayer.ClusterCollection.esy.Clear();
-            var clusters = pinLayer.ClusterCollection.esy;
+            pinLayer.ClusterCollection.Clusters.Clear();
+            var clusters = pinLayer.ClusterCollection.Clusters;
             var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
             clusters.AddRange(clusterInformation);
             if (this.clusterablePin1ClusteringEnd == null)
@@ -124,8 +124,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         internal override void RelinkLayerPair05(string FeatureCollectionId7, string ClusterInformationJsonString)
         {
             var textPinLayer = this.GetClusterableTextPinLayer(FeatureCollectionId7);
-            textPinLayer.ClusterCollection.etm.Clear();
-            var clusters = textPinLayer.ClusterCollection.etm;
+            textPinLayer.ClusterCollection.Clusters.Clear();
+            var clusters = textPinLayer.ClusterCollection.Clusters;
             var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
             clusters.AddRange(clusterInformation);
             if (this.clusterableTextPinClusteringEndHandler == null)

@@ -2,7 +2,7 @@
  * Turns cluster callbacks into public events and returns layers by id. Each cluster mouse method
  * converts raw screen and geographic doubles into a Point and a LatLng, wraps them with the layer
  * id, cluster count and pin fill colours in event args, and raises one event. ClearLayerBatch09
- * and LoadLayerClusteringResult raise the clustering begin and end events. Between those two
+ * and RelinkLayerPair09 raise the clustering begin and end events. Between those two
  * events, the clustering result for a ClusterablePin4Layer is loaded from JSON. The layer getters
  * all read the shared featureLayersByName lookup and cast the entry to the requested layer type.
  */
@@ -83,17 +83,17 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// GetClusterablePin4Layer. If the entry under layerId is some other layer type, the cast
         /// there throws InvalidCastException before anything is cleared.
         /// </summary>
-        internal override void LoadLayerClusteringResult(string layerId, string resultString)
+        internal override void RelinkLayerPair09(string layerId, string resultString)
         {
             var cpin2Layer = GetClusterablePin4Layer(layerId);
             // Clearing first makes each result replace the previous one instead of adding to it.
             // The clear happens before deserializing, so a failure in JsonHelper.Deserialize
             // leaves the layer with no clusters rather than the old ones.
-            cpin2Layer.ClusterCollection.clusters.Clear();
+            cpin2Layer.ClusterCollection.Clusters.Clear();
 
             // clusters refers to the same list that was just cleared, so AddRange below fills the
             // layer's own ClusterCollection.
-            List<Features.Clusters.Cluster> clusters = cpin2Layer.ClusterCollection.clusters;
+            List<Features.Clusters.Cluster> clusters = cpin2Layer.ClusterCollection.Clusters;
             // If the deserialized array is null, AddRange throws ArgumentNullException and the
             // list stays empty. An empty array also leaves it empty, but the end event is still
             // raised.
@@ -115,7 +115,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// FeatureClusterMouseClickEventArgs instead of FeatureClusterMouseEventArgs, so click
         /// handlers receive a separate args type.
         /// </summary>
-        internal override void InvokeOnLayerClusterMouseClick(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void UpdateLayerSeries25(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
         {
             {
                 if (clusterClickHandler != null)
@@ -381,7 +381,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </remarks>
         public override ClusterablePin4Layer GetClusterablePin4Layer(string layerId)
         {
-            // LoadLayerClusteringResult depends on this getter. Loading clustering results
+            // RelinkLayerPair09 depends on this getter. Loading clustering results
             // therefore works only for layers stored as ClusterablePin4Layer.
             return (ClusterablePin4Layer)featureLayersByName[layerId];
         }

@@ -77,8 +77,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         }
 
         /// <summary>
-        /// The click, double-click and drag accessors only attach handlers here, and nothing in
-        /// this class raises their routed events.
+        /// The click, double-click and drag accessors follow the same pattern; their routed
+        /// events are raised by the matching hook methods (FeatureLayerCollection.Hooks.cs).
         /// </summary>
         public event RoutedEventHandler ClusterablePin2MouseClick
         {

@@ -65,7 +65,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
             LatLng latLng = new LatLng(lat, lng);
             // pathsString is parsed before the event is raised, so if faw throws, no event is
             // raised and nothing is stored.
-            List<Path> paths = pathsString.faw();
+            List<Path> paths = pathsString.FromJsonList();
             Point point = new Point((int)x, (int)y);
                 
             // WPF RaiseEvent runs handlers synchronously, so while they run, the stored paths
@@ -90,7 +90,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         internal override void SetLayerLabel05(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
         {
             LatLng latLng = new LatLng(lat, lng);
-            List<Path> paths = pathsString.faw();
+            List<Path> paths = pathsString.FromJsonList();
             Point point = new Point((int)x, (int)y);
 
             map.RaiseEvent(new FeatureDragRoutedEventArgs(
@@ -113,7 +113,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         internal override void SetLayerLabel06(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
         {
             LatLng latLng = new LatLng(lat, lng);
-            List<Path> paths = pathsString.faw();
+            List<Path> paths = pathsString.FromJsonList();
             Point point = new Point((int)x, (int)y);
 
             map.RaiseEvent(new FeatureDragRoutedEventArgs(
@@ -134,7 +134,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// </summary>
         internal override void SetLayerFlagLabel02(string sender, int polygonID, bool isRedo, string pathsString)
         {
-            List<Path> paths = pathsString.faw();
+            List<Path> paths = pathsString.FromJsonList();
             base.GetPolygonLayer(sender).Collection.SetPaths(polygonID, paths);
         }
 
@@ -241,7 +241,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises CircleDragEndEvent, then stores the final center and radius.
         /// </summary>
-        internal override void OnCircleDragEnd(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
+        internal override void ApplyLayerExtent03(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -274,7 +274,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises RectangleMouseLeaveEvent for rectangleID; no rectangle geometry is stored here.
         /// </summary>
-        internal override void OnRectangleMouseLeave(string sender, int rectangleID, double x, double y, double lat, double lng)
+        internal override void SyncLayerBounds11(string sender, int rectangleID, double x, double y, double lat, double lng)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);

@@ -96,8 +96,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
       // Clearing before AddRange means the list is replaced, not merged, so a JSON "[]" leaves it
       // empty. If deserialization throws, the list has already been emptied and the end event
       // below is not raised.
-      layer.ClusterCollection.MarkerClusters.Clear();
-      layer.ClusterCollection.MarkerClusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
+      layer.ClusterCollection.Clusters.Clear();
+      layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
 
       // Raised after the list is refilled, so handlers of the end event read the new clusters.
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableIconClusteringEndEvent));
@@ -148,8 +148,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     internal override void RelinkLayerPair02(string layername, string jsonClusters)
     {
       ClusterableCharPinLayer layer = GetClusterableCharPinLayer(layername);
-      layer.ClusterCollection.MarkerClusters.Clear();
-      layer.ClusterCollection.MarkerClusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
+      layer.ClusterCollection.Clusters.Clear();
+      layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
 
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableCharPinClusteringEndEvent));
     }
@@ -194,8 +194,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     internal override void RelinkLayerPair03(string layername, string jsonClusters)
     {
       ClusterableDotPinLayer layer = GetClusterableDotPinLayer(layername);
-      layer.ClusterCollection.MarkerClusters.Clear();
-      layer.ClusterCollection.MarkerClusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
+      layer.ClusterCollection.Clusters.Clear();
+      layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
 
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableDotPinClusteringEndEvent));
     }
@@ -204,7 +204,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Click on a dot-pin cluster. It uses FeatureClusterMouseClickRoutedEventArgs, not the
     /// mouse-over and mouse-leave argument type, so click handlers must expect that class.
     /// </summary>
-    internal override void InternalOnClusterableDotPinClusterMouseClick(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void UpdateLayerSeries07(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -229,8 +229,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     internal override void RelinkLayerPair04(string layername, string jsonClusters)
     {
       ClusterableIconPinLayer layer = GetClusterableIconPinLayer(layername);
-      layer.ClusterCollection.MarkerClusters.Clear();
-      layer.ClusterCollection.MarkerClusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
+      layer.ClusterCollection.Clusters.Clear();
+      layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(jsonClusters));
 
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableIconPinClusteringEndEvent));
 
@@ -279,7 +279,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Start of clustering for a text-pin layer. It only raises the begin event and stores nothing.
     /// </summary>
-    internal override void InternalOnClusterableTextPinCluster(string layername)
+    internal override void ClearLayerBatch05(string layername)
     {
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableTextPinClusteringBeginEvent));
     }

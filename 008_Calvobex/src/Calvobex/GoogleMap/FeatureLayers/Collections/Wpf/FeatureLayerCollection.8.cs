@@ -13,8 +13,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         internal override void RelinkLayerPair05(string elementId, string chars0)
         {
             var layer = GetClusterableTextPinLayer(elementId);
-            layer.ClusterCollection.Items.Clear();
-            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.Clear();
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
             map.RaiseEvent(
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterableTextPinClusteringEndEvent));
         }
@@ -27,7 +27,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterableTextPinClusterMouseClickEvent));
         }
 
-        internal override void FireClusterablePin1ClusteringBegin(string elementId)
+        internal override void ClearLayerBatch06(string elementId)
         {
             map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringBeginEvent));
         }
@@ -35,8 +35,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         internal override void RelinkLayerPair06(string elementId, string chars0)
         {
             var layer = GetClusterablePin1Layer(elementId);
-            layer.ClusterCollection.Items.Clear();
-            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.Clear();
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
 
             map.RaiseEvent(
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringEndEvent));
@@ -58,7 +58,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseLeaveEvent));
         }
 
-        internal override void FireClusterablePin2ClusteringBegin(string elementId)
+        internal override void ClearLayerBatch07(string elementId)
         {
             map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringBeginEvent));
         }
@@ -66,8 +66,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         internal override void RelinkLayerPair07(string elementId, string chars0)
         {
             var layer = GetClusterablePin2Layer(elementId);
-            layer.ClusterCollection.Items.Clear();
-            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.Clear();
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
 
             map.RaiseEvent(
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringEndEvent));
@@ -97,8 +97,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         internal override void RelinkLayerPair08(string elementId, string chars0)
         {
             var layer = GetClusterablePin3Layer(elementId);
-            layer.ClusterCollection.Items.Clear();
-            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.Clear();
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
 
             map.RaiseEvent(
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin3ClusteringEndEvent));
@@ -125,17 +125,17 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
             map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringBeginEvent));
         }
 
-        internal override void FireClusterablePin4ClusteringEnd(string elementId, string chars0)
+        internal override void RelinkLayerPair09(string elementId, string chars0)
         {
             var layer = GetClusterablePin4Layer(elementId);
-            layer.ClusterCollection.Items.Clear();
-            layer.ClusterCollection.Items.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.Clear();
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
 
             map.RaiseEvent(
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringEndEvent));
         }
 
-        internal override void FireClusterablePin4ClusterMouseClicked(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void UpdateLayerSeries25(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);

@@ -86,7 +86,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 // empty collection only the stored settings change.
                 for (var i = 0; i < MarkerCollection.Count; i++)
                 {
-                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Default, _drawingProperty);
+                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Normal, _drawingProperty);
                 }
             }
         }
@@ -146,7 +146,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 // ones are left alone. For example, with three clusters of this size and one of
                 // them highlighted, two are redrawn.
                 var displayMode = ClusterCollection.GetDisplayMode(i);
-                if (displayMode != DisplayModeOption.Default)
+                if (displayMode != DisplayModeOption.Normal)
                     continue;
 
                 ClusterCollection.ApplyDisplayMode(i, displayMode, size);
@@ -191,7 +191,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
             // Id is taken from displayName as well, so two layers with the same caption share an
             // Id, and later changes to DisplayName leave Id as it was.
             Id = displayName;
-            FeatureLayerType = EFeatureLayerType.ClusterableDotPinLayer;
+            FeatureLayerType = EFeatureLayerType.ClusterableDotPin;
             DisplayName = displayName;
 
             // Each cluster size gets its own settings objects: plain ones start with the

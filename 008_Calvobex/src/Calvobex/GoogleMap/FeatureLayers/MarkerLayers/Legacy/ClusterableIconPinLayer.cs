@@ -131,7 +131,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 for (var i = 0; i < MarkerCollection.Count; i++)
                 {
                     MarkerCollection.SetDisplaySettings(i,
-                     DisplayModeOption.Default, markerDisplaySettings);
+                     DisplayModeOption.Normal, markerDisplaySettings);
                 }
             }
         }
@@ -149,7 +149,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 for (var i = 0; i < MarkerCollection.Count; i++)
                 {
                     MarkerCollection.SetDisplaySettings(i,
-                        DisplayModeOption.Highlighted, markerHighlightDisplaySettings);
+                        DisplayModeOption.Highlight, markerHighlightDisplaySettings);
                 }
             }
         }
@@ -194,7 +194,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
             ClusterColors = new ClusterDisplaySettings[sizes.Length];
             ClusterHighlightColors = new ClusterDisplaySettings[sizes.Length];
             Id = id;
-            FeatureLayerType = EFeatureLayerType.Point;
+            FeatureLayerType = EFeatureLayerType.ClusterableIconPin;
             DisplayName = id;
 
             foreach (EClusterSize size in sizes)
@@ -252,7 +252,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 if (LegacyPinClusterExtensions.GetLegacyClusterSize(ClusterCollection, i) != size) continue;
                 var p = ClusterCollection.GetDisplayMode(i);
                 // Clusters in any mode other than Default are skipped here.
-                if (p != DisplayModeOption.Default) continue;
+                if (p != DisplayModeOption.Normal) continue;
                 ClusterCollection.ApplyDisplayMode(i, p, size);
             }
         }
@@ -272,7 +272,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 var p = ClusterCollection.GetDisplayMode(i);
                 // Only clusters of this size that are currently in Highlighted mode are
                 // re-applied. This loop has no label refresh before it.
-                if (p != DisplayModeOption.Highlighted) continue;
+                if (p != DisplayModeOption.Highlight) continue;
                 ClusterCollection.ApplyDisplayMode(i, p, size);
             }
         }

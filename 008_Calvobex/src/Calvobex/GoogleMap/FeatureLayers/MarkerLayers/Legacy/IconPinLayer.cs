@@ -55,7 +55,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
         /// <summary>
         /// The feature layer type.
         /// </summary>
-        public EFeatureLayerType FeatureLayerType { get; private set; } = EFeatureLayerType.Marker;
+        public EFeatureLayerType FeatureLayerType { get; private set; } = EFeatureLayerType.IconPin;
 
         /// <summary>
         /// The id, as supplied by the client application, uniquely identifying the layer.
@@ -84,7 +84,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 // This runs on every assignment, even one equal to the current settings, and gives
                 // each marker the layer's own instance under Default mode.
                 for (var i = 0; i < MarkerCollection.Count; i++)
-                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Default, _markerDisplaySettings);
+                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Normal, _markerDisplaySettings);
             }
         }
 
@@ -106,7 +106,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 // Each marker receives the highlight instance under the Selected mode, leaving its
                 // Default-mode settings untouched.
                 for (var i = 0; i < MarkerCollection.Count; i++)
-                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Selected, _markerHighlightDisplaySettings);
+                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Highlight, _markerHighlightDisplaySettings);
             }
         }
 

@@ -55,7 +55,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
         /// <summary>
         /// The feature layer type.
         /// </summary>
-        public EFeatureLayerType FeatureLayerType { get; private set; } = EFeatureLayerType.Marker;
+        public EFeatureLayerType FeatureLayerType { get; private set; } = EFeatureLayerType.TextPin;
 
         /// <summary>
         /// The id, as supplied by the client application, uniquely identifying the layer.
@@ -86,7 +86,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 // reruns this loop every time; each marker is handed the layer's own instance, not
                 // the object the caller passed in.
                 for (var i = 0; i < MarkerCollection.Count; i++)
-                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Default, _markerDisplaySettings);
+                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Normal, _markerDisplaySettings);
             }
         }
 
@@ -106,7 +106,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
                 // This is the same pass as above, but the highlight instance is applied under the
                 // Selected mode instead of Default.
                 for (var i = 0; i < MarkerCollection.Count; i++)
-                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Selected, _markerHighlightDisplaySettings);
+                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Highlight, _markerHighlightDisplaySettings);
             }
         }
 

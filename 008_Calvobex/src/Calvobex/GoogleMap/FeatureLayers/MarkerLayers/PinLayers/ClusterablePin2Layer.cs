@@ -97,7 +97,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 if (Pin2ClusterExtensions.GetPin2ClusterSize(this.ClusterCollection, i) == size)
                 {
                     var displayModeOption = this.ClusterCollection.GetDisplayMode(i);
-                    if (displayModeOption == DisplayModeOption.NormalMode)
+                    if (displayModeOption == DisplayModeOption.Normal)
                     {
                         this.ClusterCollection.ApplyDisplayMode(i, displayModeOption, size);
                     }
@@ -122,7 +122,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 if (Pin2ClusterExtensions.GetPin2ClusterSize(this.ClusterCollection, i) == size)
                 {
                     var displayModeOption = this.ClusterCollection.GetDisplayMode(i);
-                    if (displayModeOption == DisplayModeOption.SelectedMode)
+                    if (displayModeOption == DisplayModeOption.Highlight)
                     {
                         this.ClusterCollection.ApplyDisplayMode(i, displayModeOption, size);
                     }
@@ -147,7 +147,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 this.markerDisplaySettings.CopyFrom(value);
                 for (int i = 0; i < this.MarkerCollection.Count; i++)
                 {
-                    this.MarkerCollection.SetDisplaySettings(i, DisplayModeOption.NormalMode, this.markerDisplaySettings);
+                    this.MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Normal, this.markerDisplaySettings);
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 this.markerHighlightDisplaySettings.CopyFrom(value);
                 for (int i = 0; i < this.MarkerCollection.Count; i++)
                 {
-                    this.MarkerCollection.SetDisplaySettings(i, DisplayModeOption.SelectedMode, this.markerHighlightDisplaySettings);
+                    this.MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Highlight, this.markerHighlightDisplaySettings);
                 }
             }
         }

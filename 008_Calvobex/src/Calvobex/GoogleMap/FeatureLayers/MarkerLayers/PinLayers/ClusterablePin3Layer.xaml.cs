@@ -128,7 +128,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
 		        {
-			        MarkerCollection.SetDisplaySettings(lq, DisplayModeOption.DefaultDisplay, markerDisplaySettings);
+			        MarkerCollection.SetDisplaySettings(lq, DisplayModeOption.Normal, markerDisplaySettings);
 		        }
 	        }
         }
@@ -150,7 +150,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
 		        {
-			        MarkerCollection.SetDisplaySettings(lq, DisplayModeOption.InspectDisplay, markerHighlightDisplaySettings);
+			        MarkerCollection.SetDisplaySettings(lq, DisplayModeOption.Highlight, markerHighlightDisplaySettings);
 		        }
 	        }
         }
@@ -196,7 +196,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 		    // DisplayName starts as the id; it is the only one of the two that can be changed
 		    // later.
 		    DisplayName = id;
-		    FeatureLayerType = EFeatureLayerType.MarkerLayer;
+		    FeatureLayerType = EFeatureLayerType.ClusterablePin3;
 
 		    // The arrays are sized by the number of enum values but filled by casting each value
 		    // to int. This requires EClusterSize values to run from 0 to Length - 1 without gaps;
@@ -276,7 +276,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
                 var pt = ClusterCollection.GetDisplayMode(lq);
 
-                if (pt != DisplayModeOption.DefaultDisplay) continue;
+                if (pt != DisplayModeOption.Normal) continue;
 
                 ClusterCollection.ApplyDisplayMode(lq, pt, size);
             }
@@ -302,7 +302,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
                 var pt = ClusterCollection.GetDisplayMode(lq);
 
-                if (pt != DisplayModeOption.InspectDisplay) continue;
+                if (pt != DisplayModeOption.Highlight) continue;
 
                 ClusterCollection.ApplyDisplayMode(lq, pt, size);
             }

@@ -180,7 +180,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             // Id is fixed after construction, while DisplayName starts equal to it and can be
             // changed later through its public setter.
             this.Owner = owner;
-            this.FeatureLayerType = EFeatureLayerType.Pin;
+            this.FeatureLayerType = EFeatureLayerType.ClusterablePin4;
             this.Id = id;
             this.DisplayName = id;
 

@@ -38,7 +38,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 FillColor = Color.LightBlue
             };
 
-            FeatureLayerType = EFeatureLayerType.PinLayer1;
+            FeatureLayerType = EFeatureLayerType.Pin1;
 
             Id = id;
             DisplayName = id;

@@ -71,7 +71,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 // every marker in default mode, while an empty collection only keeps the copy.
                 for (int i = 0; i < MarkerCollection.Count; i++)
                 {
-                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Default, _markerDisplaySettings);
+                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Normal, _markerDisplaySettings);
                 }
             }
         }
@@ -352,7 +352,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             // Context is assigned first so that the collection created at the end receives a layer
             // whose bridge is already bound.
             Context = context;
-            FeatureLayerType = EFeatureLayerType.Pin;
+            FeatureLayerType = EFeatureLayerType.Pin3;
             // The same string becomes both the fixed Id and the initial DisplayName; renaming
             // through DisplayName later leaves Id unchanged.
             DisplayName = idAndName;

@@ -73,7 +73,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 // only the stored copy changes.
                 for (int i = 0; i < MarkerCollection.Count; i++)
                 {
-                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Default, _markerDisplaySettings);
+                    MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Normal, _markerDisplaySettings);
                 }
             }
         }
@@ -355,7 +355,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             // The bridge is bound before the collection is created, so the collection built below
             // receives a layer whose Context is already set.
             Context = context;
-            FeatureLayerType = EFeatureLayerType.Pin;
+            FeatureLayerType = EFeatureLayerType.Pin4;
             // One string serves as Id, which cannot change after construction, and as the first
             // DisplayName, which callers may later rename without affecting Id.
             DisplayName = idAndName;

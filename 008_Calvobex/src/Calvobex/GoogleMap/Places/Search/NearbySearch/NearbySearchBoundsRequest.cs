@@ -31,7 +31,7 @@ namespace Calvobex.GoogleMap.Places.Search.NearbySearch
                 throw new NoNullAllowedException("Bounds must be not null");
             }
 
-            if ((RankBy.HasValue) && (RankBy == RankByOption.ByProminence))
+            if ((RankBy.HasValue) && (RankBy == RankByOption.Prominence))
             {
                 throw new Exception("RankBy can't be RankBy.ByProminence when searching using bounds");
             }

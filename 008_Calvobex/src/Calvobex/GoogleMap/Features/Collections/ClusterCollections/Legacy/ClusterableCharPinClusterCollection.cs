@@ -105,7 +105,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
             // to int.
             EClusterSize eClusterSize = ClusterableCharPinExtensions.GetCharClusterSize(this, clusterIndex);
             // Any mode other than DisplayNormal falls to the highlight array.
-            ClusterDisplaySettings style = (displayMode == DisplayModeOption.DisplayNormal)
+            ClusterDisplaySettings style = (displayMode == DisplayModeOption.Normal)
                 ? CharPinLayer.ClusterStyles[(int)eClusterSize]
                 : CharPinLayer.ClusterHighlightStyles[(int)eClusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(style);
@@ -129,7 +129,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
         {
             this.CharPinLayer.Source.EnsureInitialized();
 
-            ClusterDisplaySettings style = (bDisplayMode == DisplayModeOption.DisplayNormal)
+            ClusterDisplaySettings style = (bDisplayMode == DisplayModeOption.Normal)
                 ? CharPinLayer.ClusterStyles[(int)eClusterSize]
                 : CharPinLayer.ClusterHighlightStyles[(int)eClusterSize];
 

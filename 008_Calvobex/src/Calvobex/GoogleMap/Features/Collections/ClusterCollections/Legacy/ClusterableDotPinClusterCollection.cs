@@ -99,7 +99,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
             EClusterSize eClusterSize = ClusterableDotPinExtensions.GetDotClusterSize(this, clusterIndex);
 
             // DisplayNormal takes the plain colors; every other mode takes the highlight colors.
-            var clusterSettings = displayMode == DisplayModeOption.DisplayNormal ?
+            var clusterSettings = displayMode == DisplayModeOption.Normal ?
                   this.DotPinLayer.ClusterColors[(int)eClusterSize] :
                   this.DotPinLayer.ClusterHighlightColors[(int)eClusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(clusterSettings);
@@ -122,7 +122,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
         {
             this.DotPinLayer.Host.EnsureInitialized();
 
-            var clusterSettings = bDisplayMode == DisplayModeOption.DisplayNormal ?
+            var clusterSettings = bDisplayMode == DisplayModeOption.Normal ?
                  this.DotPinLayer.ClusterColors[(int)eClusterSize] :
                   this.DotPinLayer.ClusterHighlightColors[(int)eClusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(clusterSettings);

@@ -97,7 +97,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
             EClusterSize eClusterSize = LegacyPinClusterExtensions.GetLegacyClusterSize(this, clusterIndex);
             // A mode of DisplayNormal picks the plain colors; every other mode picks the highlight
             // colors.
-            ClusterDisplaySettings iconClusterSettings = (displayMode == DisplayModeOption.DisplayNormal) ?
+            ClusterDisplaySettings iconClusterSettings = (displayMode == DisplayModeOption.Normal) ?
                                           this.IconPinLayer.ClusterColors[(int)eClusterSize] :
                                            this.IconPinLayer.ClusterHighlightColors[(int)eClusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(iconClusterSettings);
@@ -119,7 +119,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
         {
             this.IconPinLayer.Source.EnsureInitialized();
 
-            var clusterSettings = bDisplayMode == DisplayModeOption.DisplayNormal ? 
+            var clusterSettings = bDisplayMode == DisplayModeOption.Normal ? 
                 this.IconPinLayer.ClusterColors[(int)eClusterSize] :
                 this.IconPinLayer.ClusterHighlightColors[(int)eClusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(clusterSettings);

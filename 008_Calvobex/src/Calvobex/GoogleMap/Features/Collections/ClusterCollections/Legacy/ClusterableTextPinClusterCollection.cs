@@ -97,7 +97,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
             EClusterSize eClusterSize = ClusterCollectionExtensions.ReadClusterSize(this, clusterIndex);
 
             // DisplayNormal uses the plain styles; every other mode uses the highlight styles.
-            var clusterSettings = displayMode == DisplayModeOption.DisplayNormal ?
+            var clusterSettings = displayMode == DisplayModeOption.Normal ?
                   TextPinLayer.ClusterStyles[(int)eClusterSize] :
                   TextPinLayer.ClusterHighlightStyles[(int)eClusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(clusterSettings);
@@ -119,7 +119,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.Legacy
         {
             this.TextPinLayer.Host.EnsureInitialized();
 
-            var clusterSettings = bDisplayMode == DisplayModeOption.DisplayNormal ?
+            var clusterSettings = bDisplayMode == DisplayModeOption.Normal ?
                   this.TextPinLayer.ClusterStyles[(int)eClusterSize]:
                   this.TextPinLayer.ClusterHighlightStyles[(int)eClusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(clusterSettings);

@@ -150,7 +150,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
                 ClusterDisplaySettings imageName;
                 // Only MarkerBitmap selects the normal colors; every other mode value falls
                 // through to the highlight colors.
-                if (displayMode == DisplayModeOption.MarkerBitmap)
+                if (displayMode == DisplayModeOption.Normal)
                 {
                     // The enum's integer value is used as the index, so ClusterColors must be
                     // ordered like EClusterSize. For example, a size whose value is 2 picks the
@@ -190,7 +190,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
             // selection rules in step.
             this.Layer.Host.EnsureInitialized();
 
-            ClusterDisplaySettings settings = displayMode == DisplayModeOption.MarkerBitmap
+            ClusterDisplaySettings settings = displayMode == DisplayModeOption.Normal
                 ? this.Layer.ClusterColors[(int)clusterSize]
                 : this.Layer.ClusterHighlightColors[(int)clusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(settings);

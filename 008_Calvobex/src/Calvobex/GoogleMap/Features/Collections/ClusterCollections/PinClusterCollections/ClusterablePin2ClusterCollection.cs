@@ -151,7 +151,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
                 ClusterDisplaySettings imageName;
                 // Only MarkerBitmap picks the normal styles; any other mode value selects the
                 // highlight styles.
-                if (displayMode == DisplayModeOption.MarkerBitmap)
+                if (displayMode == DisplayModeOption.Normal)
                 {
                     // The enum's integer value is the index, so ClusterStyles must follow
                     // EClusterSize's order. For example, a size whose value is 1 takes the second
@@ -191,7 +191,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
             // choosing styles the same way.
             this.Layer.Host.EnsureInitialized();
 
-            ClusterDisplaySettings settings = displayMode == DisplayModeOption.MarkerBitmap
+            ClusterDisplaySettings settings = displayMode == DisplayModeOption.Normal
                 ? this.Layer.ClusterStyles[(int)clusterSize]
                 : this.Layer.ClusterHighlightStyles[(int)clusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(settings);

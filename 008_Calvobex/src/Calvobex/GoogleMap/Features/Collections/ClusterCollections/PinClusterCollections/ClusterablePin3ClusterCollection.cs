@@ -150,7 +150,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
                 ClusterDisplaySettings imageName;
                 // Only MarkerBitmap uses the normal colors; all other mode values use the
                 // highlight colors.
-                if (displayMode == DisplayModeOption.MarkerBitmap)
+                if (displayMode == DisplayModeOption.Normal)
                 {
                     // The enum's integer value is the index, so ClusterColors must be ordered like
                     // EClusterSize. For example, a size whose value is 0 takes the first entry,
@@ -190,7 +190,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
             // choice aligned.
             this.Layer.Owner.EnsureInitialized();
 
-            ClusterDisplaySettings settings = displayMode == DisplayModeOption.MarkerBitmap
+            ClusterDisplaySettings settings = displayMode == DisplayModeOption.Normal
                 ? this.Layer.ClusterColors[(int)clusterSize]
                 : this.Layer.ClusterHighlightColors[(int)clusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(settings);

@@ -150,7 +150,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
                 ClusterDisplaySettings imageName;
                 // Only MarkerBitmap chooses the normal color settings; any other mode value
                 // chooses the highlight settings.
-                if (displayMode == DisplayModeOption.MarkerBitmap)
+                if (displayMode == DisplayModeOption.Normal)
                 {
                     // The enum's integer value is the index, so ClusterColorSettings must match
                     // EClusterSize's order. For example, a size whose value is 3 takes the fourth
@@ -190,7 +190,7 @@ namespace Calvobex.GoogleMap.Features.Collections.ClusterCollections.PinClusterC
             // the same rule.
             this.Layer.Owner.EnsureInitialized();
 
-            ClusterDisplaySettings settings = displayMode == DisplayModeOption.MarkerBitmap
+            ClusterDisplaySettings settings = displayMode == DisplayModeOption.Normal
                 ? this.Layer.ClusterColorSettings[(int)clusterSize]
                 : this.Layer.ClusterHighlightColorSettings[(int)clusterSize];
             string imagePath = BridgeBase.ScriptBridge.GetImagePath(settings);

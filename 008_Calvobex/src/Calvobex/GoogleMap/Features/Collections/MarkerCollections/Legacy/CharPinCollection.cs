@@ -81,7 +81,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void Add(CharPin charPin, DisplayModeOption displayMode, CharPinDisplaySettings displaySettings, CharPinDisplaySettings highlightDisplaySettings)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             // Flags are copied from the layer at this moment, so later changes to the layer do not
             // reach pins that already exist.
             CharPinDisplaySet entry = new CharPinDisplaySet(charPin, displayMode, displaySettings, highlightDisplaySettings)
@@ -106,21 +106,21 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void SetDisplaySettings(int index, DisplayModeOption displayMode, CharPinDisplaySettings displaySettings)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].SetModeSettings(displayMode, displaySettings);
             CharPinCollectionExtensions.UpdateCharPin(this, index, Entries[index]);
         }
 
         public void SetDescription(int index, string description)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].CharPinFeature.Description = description;
             CharPinCollectionExtensions.UpdateCharPin(this, index, Entries[index]);
         }
 
         public void SetText(int index, string text)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].CharPinFeature.Text = text;
             CharPinCollectionExtensions.UpdateCharPin(this, index, Entries[index]);
         }
@@ -131,12 +131,12 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void SetOptions(int index, string text, string description, CharPinDisplaySettings displaySettings, CharPinDisplaySettings highlightDisplaySettings)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].CharPinFeature.Text = text;
             Entries[index].CharPinFeature.Description = description;
             // The plain settings go to Full and the highlight settings go to Partial.
-            Entries[index].SetModeSettings(DisplayModeOption.Full , displaySettings);
-            Entries[index].SetModeSettings(DisplayModeOption.Partial, highlightDisplaySettings);
+            Entries[index].SetModeSettings(DisplayModeOption.Normal , displaySettings);
+            Entries[index].SetModeSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
             CharPinCollectionExtensions.UpdateCharPin(this, index, Entries[index]);
         }
 
@@ -145,7 +145,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void SetLocation(int index, double lat, double lng)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].CharPinFeature.Lat = lat;
             Entries[index].CharPinFeature.Lng = lng;
             CharPinCollectionExtensions.SetPinPosition(this, index, lat, lng);
@@ -157,7 +157,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void Remove(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             CharPinCollectionExtensions.RemovePin(this, index);
             Entries.RemoveAt(index);
         }
@@ -167,7 +167,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void RemoveAll()
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             CharPinCollectionExtensions.ClearPins(this);
             Entries.Clear();
         }
@@ -177,33 +177,54 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public bool GetInspectable(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             return Entries[index].IsOutlined;
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsOutlined = inspectable;
+            CharPinCollectionExtensions.SetPinState(this, index, inspectable);
         }
 
         public bool GetClickable(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             return Entries[index].IsFilled;
+        }
+
+        public void SetClickable(int index, bool clickable)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsFilled = clickable;
+            CharPinCollectionExtensions.SetPinEnabled(this, index, clickable);
         }
 
         public bool GetDoubleClickable(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             return Entries[index].IsClickable;
         }
 
         public void SetDoubleClickable(int index, bool doubleClickable)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].IsClickable = doubleClickable;
             CharPinCollectionExtensions.SetPinDraggable(this, index, doubleClickable);
         }
 
         public bool GetVisible(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             return Entries[index].IsDraggable;
+        }
+
+        public void SetVisible(int index, bool visible)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsDraggable = visible;
+            CharPinCollectionExtensions.SetPinVisible(this, index, visible);
         }
 
         /// <summary>
@@ -212,7 +233,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public int GetZIndex(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             return Entries[index].Opacity;
         }
 
@@ -221,27 +242,27 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void SetZIndex(int index, int zIndex)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].Opacity =  zIndex;
             CharPinCollectionExtensions.SetPinZIndex(this, index, zIndex);
         }
 
         public bool GetDraggable(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             return Entries[index].IsVisible;
         }
 
         public void SetDraggable(int index, bool draggable)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].IsVisible = draggable;
             CharPinCollectionExtensions.SetPinSelected(this, index, draggable);
         }
 
         public bool GetShowDescription(int index)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             return Entries[index].Active;
         }
 
@@ -250,7 +271,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// </summary>
         public void SetShowDescription(int index, bool showDescription)
         {
-            Layer.Owner.RaiseExceptionIfInspectionIsActive();
+            Layer.Owner.EnsureInitialized();
             Entries[index].Active = showDescription;
             CharPinCollectionExtensions.SetPinClickable(this, index, showDescription);
         }

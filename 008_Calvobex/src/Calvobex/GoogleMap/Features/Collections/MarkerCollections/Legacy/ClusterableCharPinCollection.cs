@@ -162,7 +162,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].SetModeSettings(DisplayModeOption.Normal, displaySettings);
             Pins[index].CharPinFeature.Description = description;
-            Pins[index].SetModeSettings(DisplayModeOption.Highlighted, highlightDisplaySettings);
+            Pins[index].SetModeSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
             Pins[index].CharPinFeature.Text = text;
 
             ClusterablePinExtensions3.UpdateClusterablePin(this, index, Pins[index]);
@@ -172,6 +172,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         /// later pin moves down one place, so with three pins, removing 0 makes the old index 1
         /// become 0 for all later calls.
         /// </summary>
+        public void RemoveAll()
+        {
+            Layer.Source.EnsureInitialized();
+
+            ClusterablePinExtensions3.ClearClusterablePins(this);
+
+            Pins.Clear();
+        }
         public void Remove(int index)
         {
             Layer.Source.EnsureInitialized();
@@ -205,6 +213,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             return Pins[index].IsFilled;
         }
 
+        public void SetClickable(int index, bool clickable)
+        {
+            Layer.Source.EnsureInitialized();
+            Pins[index].IsFilled = clickable;
+            ClusterablePinExtensions3.SetClusterablePinEnabled(this, index, clickable);
+        }
+
         /// <summary>
         /// Double-clickable is kept in IsClickable, per the pairing set up in Add.
         /// </summary>
@@ -213,6 +228,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             Layer.Source.EnsureInitialized();
 
             return Pins[index].IsClickable;
+        }
+
+        public void SetDoubleClickable(int index, bool doubleClickable)
+        {
+            Layer.Source.EnsureInitialized();
+            Pins[index].IsClickable = doubleClickable;
+            ClusterablePinExtensions3.SetClusterablePinDraggable(this, index, doubleClickable);
         }
 
         /// <summary>
@@ -306,6 +328,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             Layer.Source.EnsureInitialized();
 
             return Pins[index].Active;
+        }
+
+        public void SetShowDescription(int index, bool showDescription)
+        {
+            Layer.Source.EnsureInitialized();
+            Pins[index].Active = showDescription;
+            ClusterablePinExtensions3.SetClusterablePinClickable(this, index, showDescription);
         }
     }
 }

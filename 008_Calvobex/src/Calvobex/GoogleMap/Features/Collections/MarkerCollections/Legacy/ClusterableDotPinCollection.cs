@@ -136,6 +136,15 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             DotPinCollectionExtensions.SetDotPinCoordinates(this, index, lat, lng);
         }
 
+        public void RemoveAll()
+        {
+            this.Layer.Host.EnsureInitialized();
+
+            this.Entries.Clear();
+
+            DotPinCollectionExtensions.RefreshDotPinCollection(this);
+        }
+
         public void Remove(int index)
         {
             this.Layer.Host.EnsureInitialized();
@@ -153,6 +162,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             // Inspectable is held in IsOutlined, matching the field Add seeds from
             // MarkerInspectable.
             return this.Entries[index].IsOutlined; 
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            this.Layer.Host.EnsureInitialized();
+            this.Entries[index].IsOutlined = inspectable;
+            DotPinCollectionExtensions.SetDotPinIndexFlag(this, index, inspectable);
         }
 
         public bool GetClickable(int index)

@@ -88,6 +88,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             IconPinCollectionExtensions.CreateIconPinCluster(this, item);
         }
 
+        public void SetDisplaySettings(int index, DisplayModeOption displayMode, IconPinDisplaySettings displaySettings)
+        {
+            Layer.Source.EnsureInitialized();
+            Entries[index].SetModeSettings(displayMode, displaySettings);
+            IconPinCollectionExtensions.NotifyMemberChangedEvent(this, index, Entries[index]);
+        }
+
         public void SetDisplayMode(int index, DisplayModeOption displayMode)
         {
             Layer.Source.EnsureInitialized();
@@ -149,11 +156,25 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             return Entries[index].IsOutlined;
         }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            Layer.Source.EnsureInitialized();
+            Entries[index].IsOutlined = inspectable;
+            IconPinCollectionExtensions.SetIconPinIndexFlag(this, index, inspectable);
+        }
         public bool GetClickable(int index)
         {
             Layer.Source.EnsureInitialized();
 
             return Entries[index].IsFilled;
+        }
+
+        public void SetClickable(int index, bool clickable)
+        {
+            Layer.Source.EnsureInitialized();
+            Entries[index].IsFilled = clickable;
+            IconPinCollectionExtensions.SetIconPinLabelFlag(this, index, clickable);
         }
         public bool GetDoubleClickable(int index)
         {
@@ -218,6 +239,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             Layer.Source.EnsureInitialized();
 
 			return Entries[index].IsVisible;	
+        }
+
+        public void SetDraggable(int index, bool draggable)
+        {
+            Layer.Source.EnsureInitialized();
+            Entries[index].IsVisible = draggable;
+            IconPinCollectionExtensions.SetIconPinIndexState(this, index, draggable);
         }
         public bool GetShowDescription(int index)
         {

@@ -107,6 +107,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             this.Entries.Add(p);
         }
 
+        public void SetDisplaySettings(int index, DisplayModeOption displayMode, TextPinDisplaySettings displaySettings)
+        {
+            this.ClusterLayer.Host.EnsureInitialized();
+            this.Entries[index].SetModeSettings(displayMode, displaySettings);
+            ClusterTextPinExtensions.ApplyTextPinStyle(this, index, this.Entries[index]);
+        }
+
         public void SetDisplayMode(int index, DisplayModeOption displayMode)
         {
             this.ClusterLayer.Host.EnsureInitialized();
@@ -255,6 +262,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             // Draggability is read from IsVisible, which Add seeds from MarkerDraggable. No
             // per-pin setter for it exists here.
             return this.Entries[index].IsVisible;
+        }
+
+        public void SetDraggable(int index, bool draggable)
+        {
+            this.ClusterLayer.Host.EnsureInitialized();
+            this.Entries[index].IsVisible = draggable;
+            ClusterTextPinExtensions.SetClusterPinFocus(this, index, draggable);
         }
 
         public bool GetShowDescription(int index)

@@ -81,15 +81,15 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
 		public void Add(DotPin dotPin)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			DotPinDisplaySettings displaySettings = this.Layer.MarkerDisplaySettings;
 			DotPinDisplaySettings highlightDisplaySettings = this.Layer.MarkerHighlightDisplaySettings;
-			// The entry starts in DisplayModeOption.Initial. Each layer default lands in a field
+			// The entry starts in DisplayModeOption.Normal. Each layer default lands in a field
 			// whose name differs from it: inspectable in IsOutlined, clickable in IsFilled,
 			// double-clickable in IsClickable, draggable in IsVisible, the layer's Visible in
 			// IsDraggable, ZIndex in Opacity and ShowMarkerDescription in Active. The getters and
 			// setters below use the same pairing.
-			DotPinDisplaySet item = new DotPinDisplaySet(dotPin, DisplayModeOption.Initial, displaySettings, highlightDisplaySettings)
+			DotPinDisplaySet item = new DotPinDisplaySet(dotPin, DisplayModeOption.Normal, displaySettings, highlightDisplaySettings)
 			{
 				IsOutlined = this.Layer.MarkerInspectable,
 				IsFilled = this.Layer.MarkerClickable,
@@ -105,9 +105,16 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 			this.Entries.Add(item);
 		}
 
+		public void SetDisplaySettings(int index, DisplayModeOption displayMode, DotPinDisplaySettings displaySettings)
+		{
+			this.Layer.Host.EnsureInitialized();
+			this.Entries[index].SetModeSettings(displayMode, displaySettings);
+			DotPinExtensions.ApplyDotPinStyle(this, index, this.Entries[index]);
+		}
+
 		public void SetDisplayMode(int index, DisplayModeOption displayMode)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			// The mode is stored before ApplyDotPinStyle so that the style call receives the entry
 			// with its new mode.
 			this.Entries[index].DisplayMode = displayMode;
@@ -116,46 +123,46 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
 		public bool GetInspectable(int index)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			return this.Entries[index].IsOutlined;
 		}
 
 		public void SetInspectable(int index, bool inspectable)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			this.Entries[index].IsOutlined = inspectable;
 			DotPinExtensions.SetDotPinVisibility(this, index, inspectable);
 		}
 
 		public bool GetClickable(int index)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			return this.Entries[index].IsFilled;
 		}
 
 		public void SetClickable(int index, bool clickable)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			this.Entries[index].IsFilled = clickable;
 			DotPinExtensions.SetDotPinEnabled(this, index, clickable);
 		}
 
 		public bool GetDoubleClickable(int index)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			return this.Entries[index].IsClickable;
 		}
 
 		public void SetDoubleClickable(int index, bool doubleClickable)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			this.Entries[index].IsClickable = doubleClickable;
 			DotPinExtensions.SetDotPinFlag(this, index, doubleClickable);
 		}
 
 		public bool GetVisible(int index)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			// Visibility is read from IsDraggable, the field that Add fills from the layer's
 			// Visible.
 			return this.Entries[index].IsDraggable;
@@ -163,20 +170,20 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
 		public void SetVisible(int index, bool visible)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			this.Entries[index].IsDraggable = visible;
 			DotPinExtensions.SetDotPinState(this, index, visible);
 		}
 
 		public int GetZIndex(int index)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			return this.Entries[index].Opacity;
 		}
 
 		public void SetZIndex(int index, int zIndex)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			// Any int is accepted, kept in Opacity and passed on unchanged.
 			this.Entries[index].Opacity = zIndex;
 			DotPinExtensions.SetDotPinValue(this, index, zIndex);
@@ -184,29 +191,51 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
 		public bool GetDraggable(int index)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			return this.Entries[index].IsVisible;
 		}
 
 		public void SetDraggable(int index, bool draggable)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			this.Entries[index].IsVisible = draggable;
 			DotPinExtensions.SetDotPinSelected(this, index, draggable);
 		}
 
 		public bool GetShowDescription(int index)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			return this.Entries[index].Active;
 		}
 
 		public void SetShowDescription(int index, bool showDescription)
 		{
-			this.Layer.Host.ValidateObject();
+			this.Layer.Host.EnsureInitialized();
 			this.Entries[index].Active = showDescription;
 			// The description switch is kept in Active and forwarded through SetDotPinHighlighted.
 			DotPinExtensions.SetDotPinHighlighted(this, index, showDescription);
+		}
+
+		public void SetLocation(int index, double lat, double lng)
+		{
+			this.Layer.Host.EnsureInitialized();
+			this.Entries[index].DotPinFeature.Lat = lat;
+			this.Entries[index].DotPinFeature.Lng = lng;
+			DotPinExtensions.SetDotPinCoordinates(this, index, lat, lng);
+		}
+
+		public void Remove(int index)
+		{
+			this.Layer.Host.EnsureInitialized();
+			this.Entries.RemoveAt(index);
+			DotPinExtensions.SetDotPinIndex(this, index);
+		}
+
+		public void RemoveAll()
+		{
+			this.Layer.Host.EnsureInitialized();
+			this.Entries.Clear();
+			DotPinExtensions.RefreshDotPin(this);
 		}
 
 		#endregion Methods

@@ -62,7 +62,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             // Runs before the list is touched, so this check happens even when the index later
             // turns out to be out of range.
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.SetModeSettings(displayMode, displaySettings);
             // Sends the whole display set, so the view receives both mode settings and the current
@@ -72,7 +72,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public void SetDisplayMode(int index, DisplayModeOption displayMode)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.DisplayMode = displayMode;
             IconPinExtensions.SendIconPinState(this, index, pair);
@@ -80,7 +80,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public void SetDescription(int index, string description)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.IconPinFeature.Description = description;
             IconPinExtensions.SendIconPinState(this, index, pair);
@@ -90,7 +90,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             // Sets the description and both mode settings, then makes a single SendIconPinState
             // call instead of three.
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.IconPinFeature.Description = description;
             pair.SetModeSettings(DisplayModeOption.Normal, displaySettings);
@@ -100,7 +100,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public void SetLocation(int index, double lat, double lng)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.IconPinFeature.Lat = lat;
             pair.IconPinFeature.Lng = lng;
@@ -109,9 +109,16 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             IconPinExtensions.SetIconPinAnchor(this, index, lat, lng);
         }
 
+        public void RemoveAll()
+        {
+            this.Layer.Owner.EnsureInitialized();
+            IconPinExtensions.ResetIconPins(this);
+            Pins.Clear();
+        }
+
         public void Remove(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             // The view is told before RemoveAt, while the index still names this pin. With five
             // pins, removing index 2 leaves Count 4, and the old index 3 becomes 2.
             IconPinExtensions.SetIconPinIndex(this, index);
@@ -120,7 +127,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public bool GetInspectable(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             // Returns the stored IsOutlined flag and sends nothing to the view.
             return pair.IsOutlined;
@@ -128,7 +135,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public void SetInspectable(int index, bool inspectable)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.IsOutlined = inspectable;
             // The stored flag and the SetIconPinFlag call take the same value, so a later
@@ -138,14 +145,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public bool GetClickable(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             return pair.IsFilled;
         }
 
         public void SetClickable(int index, bool clickable)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.IsFilled = clickable;
             // Stores the value in IsFilled, which GetClickable reads, and passes it on through
@@ -155,14 +162,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public bool GetDoubleClickable(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             return pair.IsClickable;
         }
 
         public void SetDoubleClickable(int index, bool doubleClickable)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.IsClickable = doubleClickable;
             // Stores the value in IsClickable, which GetDoubleClickable reads, and passes it on
@@ -172,29 +179,43 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public bool GetVisible(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             return pair.IsDraggable;
         }
 
+        public void SetVisible(int index, bool visible)
+        {
+            this.Layer.Owner.EnsureInitialized();
+            Pins[index].IsDraggable = visible;
+            IconPinExtensions.SetIconPinOpacityFlag(this, index, visible);
+        }
+
         public int GetZIndex(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             // The value returned here is the stored Opacity.
             return pair.Opacity;
         }
 
+        public void SetZIndex(int index, int zIndex)
+        {
+            this.Layer.Owner.EnsureInitialized();
+            Pins[index].Opacity = zIndex;
+            IconPinExtensions.SetIconPinOrder(this, index, zIndex);
+        }
+
         public bool GetDraggable(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             return pair.IsVisible;
         }
 
         public void SetDraggable(int index, bool draggable)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             pair.IsVisible = draggable;
             // Stores the value in IsVisible, which GetDraggable reads, and passes it on through
@@ -204,10 +225,17 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
         public bool GetShowDescription(int index)
         {
-            this.Layer.Owner.VerifyWaitingMode();
+            this.Layer.Owner.EnsureInitialized();
             IconPinDisplaySet pair = Pins[index];
             // Returns the stored Active flag; nothing in this collection sets it.
             return pair.Active;
+        }
+
+        public void SetShowDescription(int index, bool showDescription)
+        {
+            this.Layer.Owner.EnsureInitialized();
+            Pins[index].Active = showDescription;
+            IconPinExtensions.SetIconPinDraggable(this, index, showDescription);
         }
     }
 }

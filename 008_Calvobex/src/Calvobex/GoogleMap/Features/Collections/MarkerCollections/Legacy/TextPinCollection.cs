@@ -89,6 +89,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             this.SendAddedEvent(pinHolder);
         }
 
+        public void SetDisplaySettings(int index, DisplayModeOption displayMode, TextPinDisplaySettings displaySettings)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].SetModeSettings(displayMode, displaySettings);
+            TextPinExtensions.SendTextPinState(this, index, Entries[index]);
+        }
+
         public void SetDescription(int index, string description)
         {
             Layer.Owner.EnsureInitialized();
@@ -120,6 +127,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             Entries[index].SetModeSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
             Entries[index].TextPinFeature.Text = text;
             Entries[index].TextPinFeature.Description = description;
+        }
+
+        public void RemoveAll()
+        {
+            Layer.Owner.EnsureInitialized();
+
+            Entries.Clear();
+            TextPinExtensions.ResetTextPins(this);
         }
 
         public void Remove(int index)
@@ -170,12 +185,26 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             return Entries[index].IsClickable;
         }
 
+        public void SetDoubleClickable(int index, bool doubleClickable)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsClickable = doubleClickable;
+            TextPinExtensions.SetTextPinDraggable(this, index, doubleClickable);
+        }
+
         public bool GetVisible(int index)
         {
             Layer.Owner.EnsureInitialized();
 
             // Visibility lives in IsDraggable, which Add filled from Layer.Visible.
             return Entries[index].IsDraggable;
+        }
+
+        public void SetVisible(int index, bool visible)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsDraggable = visible;
+            TextPinExtensions.SetTextPinVisible(this, index, visible);
         }
 
         public int GetZIndex(int index)

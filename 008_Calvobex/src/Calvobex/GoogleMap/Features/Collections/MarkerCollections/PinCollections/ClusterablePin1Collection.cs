@@ -207,6 +207,15 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
                 internalPin);
         }
 
+        public void RemoveAll()
+        {
+            this.Layer.Host.EnsureInitialized();
+
+            PinClusterExtensions.SendPinReset(this);
+
+            this.Items.Clear();
+        }
+
         public void Remove(int index)
         {
             this.Layer.Host.EnsureInitialized();
@@ -225,6 +234,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // Inspectable has a getter but no setter here; its value comes from the layer when the
             // pin is added.
             return this.Items[index].IsOutlined;
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            this.Layer.Host.EnsureInitialized();
+            this.Items[index].IsOutlined = inspectable;
+            PinClusterExtensions.SendPinIntFlag(this, index, inspectable);
         }
 
         public bool GetClickable(int index)

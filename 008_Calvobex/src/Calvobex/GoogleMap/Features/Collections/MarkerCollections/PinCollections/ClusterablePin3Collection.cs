@@ -91,7 +91,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             var highlightDisplaySettings = Layer.MarkerHighlightDisplaySettings;
             // New pins start in Displayed mode with the normal and highlight settings the layer
             // holds at the moment of adding.
-            var clusterablePin3Info = new Pin3MarkerState(pin, DisplayModeOption.Displayed, displaySettings, highlightDisplaySettings);
+            var clusterablePin3Info = new Pin3MarkerState(pin, DisplayModeOption.Normal, displaySettings, highlightDisplaySettings);
             // Each layer default goes onto a differently named record property: inspectable into
             // IsOutlined, clickable into IsFilled, double-clickable into IsClickable, draggable
             // into IsVisible, layer visibility into IsDraggable, ZIndex into Opacity and
@@ -187,8 +187,8 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // four changes on.
             Entries[index].Feature.Text = text;
             Entries[index].Feature.Description = description;
-            Entries[index].SetDisplaySettings(DisplayModeOption.Displayed, displaySettings);
-            Entries[index].SetDisplaySettings(DisplayModeOption.Highlighted, highlightDisplaySettings);
+            Entries[index].SetDisplaySettings(DisplayModeOption.Normal, displaySettings);
+            Entries[index].SetDisplaySettings(DisplayModeOption.Highlight, highlightDisplaySettings);
 
             ClusterablePinExtensions.SendClusterMarker(this, index, Entries[index]);
         }
@@ -216,6 +216,15 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// <summary>
         /// Removes all clusterable 3-point pins
         /// </summary>
+        public void Remove(int index)
+        {
+            Layer.Owner.EnsureInitialized();
+
+            Entries.RemoveAt(index);
+
+            ClusterablePinExtensions.RemoveCluster(this, index);
+        }
+
         public void RemoveAll()
         {
             Layer.Owner.EnsureInitialized();
@@ -270,6 +279,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             return Entries[index].IsFilled;
         }
 
+        public void SetClickable(int index, bool clickable)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsFilled = clickable;
+            ClusterablePinExtensions.SetClusterEnabled(this, index, clickable);
+        }
+
         /// <summary>
         /// Gets the doubleClickable of a clusterable 3-point pin by index
         /// </summary>
@@ -281,6 +297,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
             // Double-clickable is kept in IsClickable, which, like clickable, is only set in Add.
             return Entries[index].IsClickable;
+        }
+
+        public void SetDoubleClickable(int index, bool doubleClickable)
+        {
+            Layer.Owner.EnsureInitialized();
+            Entries[index].IsClickable = doubleClickable;
+            ClusterablePinExtensions.SetClusterDraggable(this, index, doubleClickable);
         }
 
         /// <summary>

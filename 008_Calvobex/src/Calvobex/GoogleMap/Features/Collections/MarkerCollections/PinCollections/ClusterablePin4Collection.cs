@@ -106,6 +106,11 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             PinItems[index].Pin.Text = text;
             ClusterablePinExtensions2.RenderPinLabel(this, index, PinItems[index]);
         }
+        public void Remove(int index) {
+            Layer.Owner.EnsureInitialized();
+            ClusterablePinExtensions2.NotifyPinRemoved(this, index);
+            PinItems.RemoveAt(index);
+        }
         public void RemoveAll() {
             Layer.Owner.EnsureInitialized();
             // The notice is sent before Clear, so the items are still listed while it runs.
@@ -115,6 +120,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         public bool GetInspectable(int index) {
             Layer.Owner.EnsureInitialized();
             return PinItems[index].IsOutlined;
+        }
+
+        public void SetInspectable(int index, bool inspectable)
+        {
+            Layer.Owner.EnsureInitialized();
+            PinItems[index].IsOutlined = inspectable;
+            ClusterablePinExtensions2.NotifyPinStateChanged(this, index, inspectable);
         }
         public bool GetClickable(int index) {
             Layer.Owner.EnsureInitialized();

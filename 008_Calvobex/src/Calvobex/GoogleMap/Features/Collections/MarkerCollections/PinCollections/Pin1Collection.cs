@@ -73,7 +73,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
     {
       Pin1MarkerState dataPin;
 
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       // Each flag starts from the layer's current value but is stored under a differently named
       // field. Inspectable goes in IsOutlined, clickable in IsFilled, double-clickable in
@@ -99,7 +99,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public void SetDisplaySettings(int index, DisplayModeOption displayMode, Pin1DisplaySettings displaySettings)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       // Only the settings for the given display mode change, yet the whole entry is resent by
       // index.
@@ -111,7 +111,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public void SetText(int index, string text)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       this.Entries[index].Feature.Text = text;
       PinCollectionExtensions.SendPinDisplayById(this, index, this.Entries[index]);
@@ -121,7 +121,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public void SetOptions(int index, string text, string description, Pin1DisplaySettings displaySettings, Pin1DisplaySettings highlightDisplaySettings)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       this.Entries[index].Feature.Text = text;
       this.Entries[index].Feature.Description = description;
@@ -140,7 +140,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public void Remove(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       // An invalid index throws here, before any notification. Otherwise the display is told the
       // index that was just removed.
@@ -152,7 +152,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public void RemoveAll()
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       // Clears every entry and sends a single clear notice instead of one removal per pin.
       this.Entries.Clear();
@@ -163,14 +163,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public bool GetInspectable(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       return this.Entries[index].IsOutlined;
     }
 
     public void SetInspectable(int index, bool inspectable)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       this.Entries[index].IsOutlined = inspectable;
       // Each setter uses its own notify method, which carries only the index and the new value,
@@ -182,14 +182,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public bool GetClickable(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       return this.Entries[index].IsFilled;
     }
 
     public void SetClickable(int index, bool clickable)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       this.Entries[index].IsFilled = clickable;
       PinCollectionExtensions.NotifyPinStateTwo(this, index, clickable);
@@ -199,14 +199,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public bool GetDoubleClickable(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       return this.Entries[index].IsClickable;
     }
 
     public void SetDoubleClickable(int index, bool doubleClickable)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       this.Entries[index].IsClickable = doubleClickable;
       PinCollectionExtensions.NotifyPinStateThree(this, index, doubleClickable);
@@ -216,30 +216,44 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public bool GetVisible(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       // Visibility is read from IsDraggable and z-index from Opacity. Add sets both from the
       // layer, and no method of this class changes them afterwards.
       return this.Entries[index].IsDraggable;
     }
 
+    public void SetVisible(int index, bool visible)
+    {
+        this.Layer.Owner.EnsureInitialized();
+        this.Entries[index].IsDraggable = visible;
+        PinCollectionExtensions.NotifyPinStateFour(this, index, visible);
+    }
+
     public int GetZIndex(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       return this.Entries[index].Opacity;
     }
 
+    public void SetZIndex(int index, int zIndex)
+    {
+        this.Layer.Owner.EnsureInitialized();
+        this.Entries[index].Opacity = zIndex;
+        PinCollectionExtensions.NotifyPinIntValue(this, index, zIndex);
+    }
+
     public bool GetDraggable(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       return this.Entries[index].IsVisible;
     }
 
     public void SetDraggable(int index, bool draggable)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       // Draggable is stored in IsVisible, which GetDraggable reads back.
       this.Entries[index].IsVisible = draggable;
@@ -250,14 +264,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
     public bool GetShowDescription(int index)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       return this.Entries[index].Active;
     }
 
     public void SetShowDescription(int index, bool showDescription)
     {
-      this.Layer.Owner.VerifyAccess();
+      this.Layer.Owner.EnsureInitialized();
 
       this.Entries[index].Active = showDescription;
       PinCollectionExtensions.NotifyPinStateSix(this, index, showDescription);

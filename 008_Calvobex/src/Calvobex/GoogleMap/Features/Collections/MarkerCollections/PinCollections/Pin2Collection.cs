@@ -92,10 +92,10 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 		{
 			// Runs before any change, so an invalid owner leaves both the list and the map
 			// untouched.
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			Pin2DisplaySettings displaySettings = Layer.MarkerDisplaySettings;
 			Pin2DisplaySettings highlightDisplaySettings = Layer.MarkerHighlightDisplaySettings;
-			Pin2MarkerState item = new Pin2MarkerState(pin, DisplayModeOption.Screen, displaySettings, highlightDisplaySettings)
+			Pin2MarkerState item = new Pin2MarkerState(pin, DisplayModeOption.Normal, displaySettings, highlightDisplaySettings)
 			{
 				IsOutlined = Layer.MarkerInspectable,
 				IsFilled = Layer.MarkerClickable,
@@ -115,7 +115,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 		/// </summary>
 		public void Add(Pin2 pin, DisplayModeOption displayMode, Pin2DisplaySettings displaySettings, Pin2DisplaySettings highlightDisplaySettings)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			Pin2MarkerState item = new Pin2MarkerState(pin, displayMode, displaySettings, highlightDisplaySettings)
 			{
 				IsOutlined = Layer.MarkerInspectable,
@@ -136,14 +136,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 		/// </summary>
 		public void SetDisplayMode(int index, DisplayModeOption displayMode)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			Items[index].DisplayMode = displayMode;
 			PinScriptExtensions.UpdatePinLabelAt(this, index, Items[index]);
 		}
 
 		public void SetText(int index, string text)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			Items[index].Feature.Text = text;
 			PinScriptExtensions.UpdatePinLabelAt(this, index, Items[index]);
 		}
@@ -154,17 +154,31 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 		/// </summary>
 		public void SetOptions(int index, string text, string description, Pin2DisplaySettings displaySettings, Pin2DisplaySettings highlightDisplaySettings)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
-			Items[index].SetDisplaySettings(DisplayModeOption.Screen, displaySettings);
+			Layer.Owner.EnsureInitialized();
+			Items[index].SetDisplaySettings(DisplayModeOption.Normal, displaySettings);
 			Items[index].Feature.Text = text;
 			Items[index].Feature.Description = description;
 			Items[index].SetDisplaySettings(DisplayModeOption.Highlight, highlightDisplaySettings);
 			PinScriptExtensions.UpdatePinLabelAt(this, index, Items[index]);
 		}
 
+		public void SetDisplaySettings(int index, DisplayModeOption displayMode, Pin2DisplaySettings displaySettings)
+		{
+			Layer.Owner.EnsureInitialized();
+			Items[index].SetDisplaySettings(displayMode, displaySettings);
+			PinScriptExtensions.UpdatePinLabelAt(this, index, Items[index]);
+		}
+
+		public void Remove(int index)
+		{
+			Layer.Owner.EnsureInitialized();
+			Items.RemoveAt(index);
+			PinScriptExtensions.RemovePin(this, index);
+		}
+
 		public void RemoveAll()
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			// Clears the local list first and then the map. Afterwards Count is 0 and no earlier
 			// index is valid.
 			Items.Clear();
@@ -173,33 +187,54 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
 		public bool GetInspectable(int index)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			return Items[index].IsOutlined;
 		}
 
 		public void SetInspectable(int index, bool inspectable)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			Items[index].IsOutlined = inspectable;
 			PinScriptExtensions.SetPinVisible(this, index, inspectable);
 		}
 
 		public bool GetClickable(int index)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			return Items[index].IsFilled;
+		}
+
+		public void SetClickable(int index, bool clickable)
+		{
+			Layer.Owner.EnsureInitialized();
+			Items[index].IsFilled = clickable;
+			PinScriptExtensions.SetPinClickable(this, index, clickable);
 		}
 
 		public bool GetDoubleClickable(int index)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			return Items[index].IsClickable;
+		}
+
+		public void SetDoubleClickable(int index, bool doubleClickable)
+		{
+			Layer.Owner.EnsureInitialized();
+			Items[index].IsClickable = doubleClickable;
+			PinScriptExtensions.SetPinOptimized(this, index, doubleClickable);
 		}
 
 		public bool GetVisible(int index)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			return Items[index].IsDraggable;
+		}
+
+		public void SetVisible(int index, bool visible)
+		{
+			Layer.Owner.EnsureInitialized();
+			Items[index].IsDraggable = visible;
+			PinScriptExtensions.SetPinDraggable(this, index, visible);
 		}
 
 		/// <summary>
@@ -207,26 +242,33 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 		/// </summary>
 		public int GetZIndex(int index)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			return Items[index].Opacity;
+		}
+
+		public void SetZIndex(int index, int zIndex)
+		{
+			Layer.Owner.EnsureInitialized();
+			Items[index].Opacity = zIndex;
+			PinScriptExtensions.SetPinZIndex(this, index, zIndex);
 		}
 
 		public bool GetDraggable(int index)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			return Items[index].IsVisible;
 		}
 
 		public void SetDraggable(int index, bool draggable)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			Items[index].IsVisible = draggable;
 			PinScriptExtensions.SetPinTitleVisible(this, index, draggable);
 		}
 
 		public bool GetShowDescription(int index)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			return Items[index].Active;
 		}
 
@@ -236,7 +278,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 		/// </summary>
 		public void SetShowDescription(int index, bool showDescription)
 		{
-			Layer.Owner.ThrowExceptionIfInvalid();
+			Layer.Owner.EnsureInitialized();
 			PinScriptExtensions.SetPinRaised(this, index, showDescription);
 			Items[index].Active = showDescription;
 		}

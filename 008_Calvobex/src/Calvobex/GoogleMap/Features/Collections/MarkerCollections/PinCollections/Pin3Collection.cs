@@ -16,8 +16,8 @@ using Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers;
 
 namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections {
     /// <summary>
-    /// Pins are reached only by integer position, and no member of this class removes or reorders
-    /// entries, so an index handed out by Add keeps pointing at the same pin here.
+    /// Pins are reached only by integer position, and Remove shifts the
+    /// later entries down one place.
     /// </summary>
     public class Pin3Collection : IIndexedCollection {
 
@@ -113,14 +113,14 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Pin3MarkerState feature;
                         
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Get Pin3DisplaySettings
             stDisplay = MarkerLayer.MarkerDisplaySettings;
             stHighlight = MarkerLayer.MarkerHighlightDisplaySettings;
 
             // Construct new feature
-            feature = new Pin3MarkerState(pin, DisplayModeOption.Display, stDisplay, stHighlight);
+            feature = new Pin3MarkerState(pin, DisplayModeOption.Normal, stDisplay, stHighlight);
             // Entry members carry other meanings than their names: IsOutlined holds inspectable,
             // IsFilled clickable, IsClickable double-clickable, IsVisible draggable, IsDraggable
             // visible, Opacity the z-index and Active show-description. All the getters and
@@ -155,7 +155,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         public void Add(Pin3 pin, DisplayModeOption displayMode, Pin3DisplaySettings displaySettings, Pin3DisplaySettings highlightDisplaySettings) {
 
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Construct new feature
             Pin3MarkerState feature = new Pin3MarkerState(pin, displayMode, displaySettings, highlightDisplaySettings);
@@ -180,9 +180,28 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// <summary>
         /// Sets a description on a Pin3 feature.
         /// </summary>
+        public void Remove(int index) {
+            MarkerLayer.Context.EnsureInitialized();
+            Entries.RemoveAt(index);
+            PinThreeExtensions.NotifyPin3Removed(this, index);
+        }
+
+        public void RemoveAll() {
+            MarkerLayer.Context.EnsureInitialized();
+            Entries.Clear();
+            PinThreeExtensions.NotifyPin3Cleared(this);
+        }
+
+        public void SetDisplaySettings(int index, DisplayModeOption displayMode, Pin3DisplaySettings displaySettings)
+        {
+            MarkerLayer.Context.EnsureInitialized();
+            Entries[index].SetDisplaySettings(displayMode, displaySettings);
+            PinThreeExtensions.UpdatePin3MarkerAt(this, index, Entries[index]);
+        }
+
         public void SetDescription(int index, string description) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Modify description
             Entries[index].Feature.Description = description;
@@ -195,7 +214,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetText(int index, string text) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Modify text
             Entries[index].Feature.Text = text;
@@ -208,7 +227,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public bool GetInspectable(int index) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
             
             // Return result
             return Entries[index].IsOutlined;
@@ -218,7 +237,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetInspectable(int index, bool inspectable) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Modify inspectable
             Entries[index].IsOutlined = inspectable;
@@ -231,17 +250,24 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public bool GetClickable(int index) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Return result
             return Entries[index].IsFilled;
+        }
+
+        public void SetClickable(int index, bool clickable)
+        {
+            MarkerLayer.Context.EnsureInitialized();
+            Entries[index].IsFilled = clickable;
+            PinThreeExtensions.NotifyPin3Selection(this, index, clickable);
         }
         /// <summary>
         /// Determines whether a Pin3 feature is double clickable or not.
         /// </summary>
         public bool GetDoubleClickable(int index) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Return result
             return Entries[index].IsClickable;
@@ -251,7 +277,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetDoubleClickable(int index, bool doubleClickable) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Modify double clickable
             Entries[index].IsClickable = doubleClickable;
@@ -264,7 +290,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public bool GetVisible(int index) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Return result
             return Entries[index].IsDraggable;
@@ -274,7 +300,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetVisible(int index, bool visible) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Modify visible
             Entries[index].IsDraggable = visible;
@@ -287,17 +313,24 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public int GetZIndex(int index) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Return result
             return Entries[index].Opacity;
+        }
+
+        public void SetZIndex(int index, int zIndex)
+        {
+            MarkerLayer.Context.EnsureInitialized();
+            Entries[index].Opacity = zIndex;
+            PinThreeExtensions.NotifyPin3Count(this, index, zIndex);
         }
         /// <summary>
         /// Determines whether a Pin3 feature is draggable or not.
         /// </summary>
         public bool GetDraggable(int index) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Return result
             return Entries[index].IsVisible;
@@ -307,7 +340,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetDraggable(int index, bool draggable) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Modify property
             Entries[index].IsVisible = draggable;
@@ -320,7 +353,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public bool GetShowDescription(int index) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Get result
             return Entries[index].Active;
@@ -330,7 +363,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetShowDescription(int index, bool showDescription) {
             // Check thread, throw exception if not
-            MarkerLayer.Context.CheckThread();
+            MarkerLayer.Context.EnsureInitialized();
 
             // Modify property
             Entries[index].Active = showDescription;

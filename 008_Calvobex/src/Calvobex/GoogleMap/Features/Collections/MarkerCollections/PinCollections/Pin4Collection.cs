@@ -70,7 +70,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetDisplaySettings(int index, DisplayModeOption displayMode, Pin4DisplaySettings displaySettings)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].SetPinSettings(displayMode, displaySettings);
 
@@ -79,7 +79,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
         public void SetDisplayMode(int index, DisplayModeOption displayMode)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].DisplayMode = displayMode;
 
@@ -88,7 +88,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
         public void SetDescription(int index, string description)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].Pin.Description = description;
 
@@ -107,11 +107,11 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             , Pin4DisplaySettings displaySettings
             , Pin4DisplaySettings highlightDisplaySettings)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].Pin.Description = description;
-            Entries[index].SetPinSettings(DisplayModeOption.Drawing, displaySettings);
-            Entries[index].SetPinSettings(DisplayModeOption.Hover, highlightDisplaySettings);
+            Entries[index].SetPinSettings(DisplayModeOption.Normal, displaySettings);
+            Entries[index].SetPinSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
             Entries[index].Pin.Text = text;
 
             PinFourExtensions.UpdatePin4Marker(this, index, Entries[index]);
@@ -123,7 +123,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetLocation(int index, double lat, double lng)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].Pin.Lat = lat;
             Entries[index].Pin.Lng = lng;
@@ -138,7 +138,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void Remove(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries.RemoveAt(index);
 
@@ -150,7 +150,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void RemoveAll()
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries.Clear();
 
@@ -162,14 +162,21 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public bool GetInspectable(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             return ((DisplayStateBase)Entries[index]).IsOutlined;
         }
 
+        public void SetInspectable(int index, bool inspectable)
+        {
+            Layer.Context.EnsureInitialized();
+            Entries[index].IsOutlined = inspectable;
+            PinFourExtensions.NotifyPin4Visibility(this, index, inspectable);
+        }
+
         public bool GetClickable(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             return Entries[index].IsFilled;
         }
@@ -180,7 +187,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetClickable(int index, bool clickable)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].IsFilled = clickable;
 
@@ -189,14 +196,21 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
         public bool GetDoubleClickable(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             return Entries[index].IsClickable;
         }
 
+        public void SetDoubleClickable(int index, bool doubleClickable)
+        {
+            Layer.Context.EnsureInitialized();
+            Entries[index].IsClickable = doubleClickable;
+            PinFourExtensions.NotifyPin4Enabled(this, index, doubleClickable);
+        }
+
         public bool GetVisible(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             return Entries[index].IsDraggable;
         }
@@ -207,7 +221,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetVisible(int index, bool visible)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].IsDraggable = visible;
 
@@ -216,7 +230,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
         public int GetZIndex(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             return ((DisplayStateBase)Entries[index]).Opacity;
         }
@@ -227,7 +241,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetZIndex(int index, int zIndex)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].Opacity = zIndex;
 
@@ -236,14 +250,21 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
         public bool GetDraggable(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             return Entries[index].IsVisible;
         }
 
+        public void SetDraggable(int index, bool draggable)
+        {
+            Layer.Context.EnsureInitialized();
+            Entries[index].IsVisible = draggable;
+            PinFourExtensions.NotifyPin4Focus(this, index, draggable);
+        }
+
         public bool GetShowDescription(int index)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             return Entries[index].Active;
         }
@@ -254,7 +275,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         /// </summary>
         public void SetShowDescription(int index, bool showDescription)
         {
-            Layer.Context.Poll();
+            Layer.Context.EnsureInitialized();
 
             Entries[index].Active = showDescription;
             

@@ -1,0 +1,60 @@
+using Korzh.EasyQuery.Db;
+using Xunit;
+
+namespace Korzh.EasyQuery.Tests
+{
+    public class SerializationTests
+    {
+        private static string Sql(DbQuery q)
+        {
+            var builder = new SqlQueryBuilder(q);
+            builder.BuildSQL();
+            return builder.Result.SQL;
+        }
+
+        [Fact]
+        public void JsonRoundTripGivesTheSameSql()
+        {
+            var m = TestModel.Create();
+            var q = TestModel.BigOrdersQuery(m);
+            var json = q.SaveToJsonString();
+            var q2 = new DbQuery(m);
+            q2.LoadFromJsonString(json);
+            Assert.Equal(Sql(q), Sql(q2));
+        }
+
+        [Fact]
+        public void XmlRoundTripGivesTheSameSql()
+        {
+            var m = TestModel.Create();
+            var q = TestModel.BigOrdersQuery(m);
+            q.Description = "big orders";
+            var xml = q.SaveToXmlString();
+            var q2 = new DbQuery(m);
+            q2.LoadFromXmlString(xml);
+            Assert.Equal("big orders", q2.Description);
+            Assert.Equal(Sql(q), Sql(q2));
+        }
+
+        [Fact]
+        public void UnknownAttributeBecomesAGhostThatBlocksTheBuild()
+        {
+            var json = TestModel.BigOrdersQuery(TestModel.Create()).SaveToJsonString();
+            var m = TestModel.Create();
+            m.EntityRoot.SubEntities[0].Attributes.RemoveAll(a => a.Id == "Customer.Name");
+            var q = new DbQuery(m);
+            q.LoadFromJsonString(json);
+            Assert.Throws<Query.Error>(() => new SqlQueryBuilder(q).BuildSQL());
+            q.CleanUp();
+            Assert.Empty(q.Columns);
+            Assert.Single(q.Root.Conditions);
+        }
+
+        [Fact]
+        public void JsonThatIsNoObjectIsRejected()
+        {
+            var q = new DbQuery(TestModel.Create());
+            Assert.Throws<BadJsonFormatException>(() => q.LoadFromJsonString("[1]"));
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Data;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading.Tasks;
+using iSiMAN5.Data.Databases;
+using Xunit;
+
+namespace iSiMAN5.Data.Tests
+{
+    public class QueriesTests
+    {
+        /// <summary>
+        /// SQLiteQueries with its reader step on a plain connection instead of an EF context,
+        /// which cannot be built here (PLAN.md), so QueriesBase's SQL runs as written.
+        /// </summary>
+        private class RawSQLiteQueries : SQLiteQueries
+        {
+            private readonly string _path;
+
+            public RawSQLiteQueries(SQLite database) : base(database) => _path = database.Path;
+
+            private protected override Task<DataTable> QueryDataAsync(string sql, params object[] parameters)
+            {
+                using (var c = Db.Sqlite(_path, ""))
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    cmd.Parameters.AddRange(parameters);
+                    var table = new DataTable();
+                    using (var reader = cmd.ExecuteReader())
+                        table.Load(reader);
+                    return Task.FromResult(table);
+                }
+            }
+        }
+
+        private static SQLite SeededDatabase()
+        {
+            var path = Db.NewSqlitePath();
+            using (var c = Db.Sqlite(path))
+                Db.Seed(c);
+            return new SQLite(path);
+        }
+
+        [Theory]
+        [InlineData("D_InventoryItem", Db.Item)]
+        [InlineData("D_Level", Db.LevelB)]
+        [InlineData("D_Work", Db.Work)]
+        [InlineData("D_Attachment", Db.Attachment)]
+        public void ProjectAndLevelConditions_YieldTheOwningProjectAndLevelOfARow(string table, string guid)
+        {
+            var db = SeededDatabase();
+            using (var c = Db.Sqlite(db.Path, ""))
+            {
+                string Owner(string condition) => (string)Db.Rows(c, $"SELECT {condition} FROM \"{table}\" WHERE \"Guid\" = '{guid}'").Single()[0];
+                Assert.Equal(Db.Project, Owner(db.GetProjectCondition(table)));
+                Assert.Equal(Db.LevelB, Owner(db.GetLevelCondition(table)));
+            }
+        }
+
+        [Fact]
+        public async Task LevelsInspectionDateCheck_ReturnsTheLeafLevelOfItemsInspectedOutsideTheRange()
+        {
+            var db = SeededDatabase();
+            var project = Guid.Parse(Db.Project);
+            var outside = await new RawSQLiteQueries(db).GetLevelsInspectionDateCheck(project, new DateTime(2020, 7, 1), null);
+            Assert.Equal(Db.LevelB, outside.Rows.Cast<DataRow>().Single()[0].ToString());
+            // The end day counts whole: an inspection at 10:00 on the end date is inside the range.
+            Assert.Empty((await new RawSQLiteQueries(db).GetLevelsInspectionDateCheck(project, new DateTime(2020, 6, 15), new DateTime(2020, 6, 15))).Rows);
+        }
+
+        [Fact]
+        public async Task CheckDuplicates_FindsAnActiveItemWithTheSameNumberOnTheLevel()
+        {
+            var db = SeededDatabase();
+            Assert.True(await new RawSQLiteQueries(db).CheckDuplicates(new[] { Guid.Parse(Db.Item) }, Guid.Parse(Db.LevelB)));
+            Assert.False(await new RawSQLiteQueries(db).CheckDuplicates(new[] { Guid.Parse(Db.Item) }, Guid.Parse(Db.LevelA)));
+        }
+
+        [Fact]
+        public void BackupDatabase_LeavesOnlyAZipOfACopyOfTheDatabase()
+        {
+            var db = SeededDatabase();
+            var dir = Path.Combine(Path.GetTempPath(), "isiman-backup-" + Guid.NewGuid().ToString("N"));
+            var zipPath = db.BackupDatabase(dir);
+            Assert.Equal(new[] { zipPath }, Directory.GetFiles(dir));
+            var copy = Path.Combine(dir, "copy.db");
+            using (var zip = ZipFile.OpenRead(zipPath))
+            {
+                Assert.Equal(Path.GetFileNameWithoutExtension(zipPath) + ".db", zip.Entries.Single().Name);
+                using (var entry = zip.Entries[0].Open())
+                using (var file = File.Create(copy))
+                    entry.CopyTo(file);
+            }
+            using (var c = Db.Sqlite(copy, ""))
+                Assert.Equal("B", Db.Rows(c, $"SELECT \"Name\" FROM \"D_Level\" WHERE \"Guid\" = '{Db.LevelB}'").Single()[0]);
+        }
+    }
+}

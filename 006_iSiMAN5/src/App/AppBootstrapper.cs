@@ -8,7 +8,6 @@
  */
 using AutoMapper;
 using Caliburn.Micro;
-using iSiMAN5.App.Helper;
 using iSiMAN5.Data;
 using iSiMAN5.Data.Models;
 using iSiMAN5.ViewModels.InventoryItem;
@@ -27,7 +26,7 @@ namespace iSiMAN5.App
 {
     class AppBootstrapper : global::Caliburn.Micro.BootstrapperBase
     {
-        readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        readonly log4net.ILog _log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// Passing true ties the bootstrapper to the running Application, so its startup, exit and

@@ -72,7 +72,7 @@ namespace iSiMAN5.App
             public const int GIS_MIN_WHEEL_DELAY = 100;
         }
 
-        private static readonly ILog _log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly log4net.ILog _log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         private static readonly List<string> NATIVE_LIBS = new List<string>()
         {

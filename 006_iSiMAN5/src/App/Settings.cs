@@ -40,7 +40,6 @@ using AccessTabletDeviceType = System.Windows.Input.TabletDeviceType;
 using Color = System.Windows.Media.Color;
 using Brush = System.Windows.Media.Brush;
 using ExtendedXmlSerializer.Configuration;
-using iSiMAN5.Data.Model.Auxiliary;
 
 namespace iSiMAN5.App
 {

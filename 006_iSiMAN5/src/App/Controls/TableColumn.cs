@@ -17,7 +17,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using iSiMAN5.App.Controls.Syncfusion;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Model.Attributes;
 using iSiMAN5.App.Model.Base;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.TableView;

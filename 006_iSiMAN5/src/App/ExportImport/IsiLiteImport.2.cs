@@ -10,11 +10,9 @@
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Controls.Map;
 using iSiMAN5.App.Exceptions;
-using iSiMAN5.App.Utils;
 using iSiMAN5.Data;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models.Lookuptables;
-using iSiMAN5.Data.Query.Filters;
 using iSiMAN5.Data.Repositories;
 using CalroNia.Wpf.Data;
 using CalroNia.Wpf.Extensions;

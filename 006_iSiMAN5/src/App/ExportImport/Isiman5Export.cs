@@ -22,7 +22,7 @@ using iSiMAN5.App.Model;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
-using iSiMAN5.Data.Databases.MultimediaStorage;
+using static iSiMAN5.Data.Databases.MultimediaStorage;
 using iSiMAN5.Data.Models.Base;
 using log4net;
 using CalroNia.Wpf.Extensions;

@@ -15,7 +15,6 @@ using iSiMAN5.Data;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Repositories;
-using iSiMAN5.App.Model.Extensions;
 using log4net;
 using CalroNia.Wpf.Tools;
 using System;

@@ -23,18 +23,14 @@ using System.Xml.Serialization;
 using iSiMAN5.App.Comparers;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Menu;
 using iSiMAN5.App.Model.Base;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.Lookuptables;
 using iSiMAN5.App.Model.Interfaces;
-using iSiMAN5.App.Validation;
-using iSiMAN5.App.ViewModels.Lookuptables;
-using iSiMAN5.App.ViewModels.Lookuptables.Details;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Models.Lookuptables;
-using iSiMAN5.Data.Models.Lookuptables.PathogenLocation;
+using static iSiMAN5.Data.Models.Lookuptables.PathogenLocation;
 using iSiMAN5.Data.Repositories;
 
 namespace iSiMAN5.App.Model

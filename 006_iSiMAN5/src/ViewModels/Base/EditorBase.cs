@@ -16,20 +16,15 @@ using System.Windows;
 
 using iSiMAN5.App;
 using iSiMAN5.App.Model.Settings;
-using iSiMAN5.App.Log;
 using iSiMAN5.Data;
 using iSiMAN5.Data.Databases;
-using iSiMAN5.Data.Databases.Extensions.Map;
-using iSiMAN5.ViewModels.Infrastructure.Project;
 
 using CalroNia.Wpf.Extensions;
 
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Model.Dto;
-using iSiMAN5.ViewModels.Map.Control;
 using System.ComponentModel.Design;
 using iSiMAN5.App.Model.Dto.TableView;
-using iSiMAN5.ViewModels.Editor;
 using MahApps.Metro.Controls;
 using iSiMAN5.App.Extensions;
 using iSiMAN5.App.Localization;

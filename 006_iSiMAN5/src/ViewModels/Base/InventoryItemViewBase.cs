@@ -7,10 +7,8 @@
  * They must also assign _detachedViewModel, or SwitchDetachState does nothing.
  */
 using iSiMAN5.App;
-using iSiMAN5.App.Log;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.Data.Databases;
-using iSiMAN5.ViewModels.Export;
 using iSiMAN5.ViewModels.Interfaces;
 using iSiMAN5.ViewModels.InventoryItem;
 using iSiMAN5.ViewModels.InventoryItem.Detail;

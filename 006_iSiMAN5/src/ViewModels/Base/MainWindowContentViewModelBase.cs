@@ -11,8 +11,6 @@ using iSiMAN5.App;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Controls.Menu;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Log;
-using iSiMAN5.App.Model.Extensions;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.ViewModels.Global;
 using MahApps.Metro.IconPacks;

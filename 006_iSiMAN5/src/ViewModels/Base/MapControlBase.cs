@@ -13,14 +13,11 @@ using System.Windows;
 using System.Windows.Controls;
 
 using iSiMAN5.App.Controls.Dialogs;
-using iSiMAN5.App.Helpers;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.TableView;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.Data;
 using iSiMAN5.Data.Databases;
-using iSiMAN5.Data.Databases.Extensions.Map;
-using iSiMAN5.ViewModels.Infrastructure.Map;
 using iSiMAN5.ViewModels.InventoryItem.Detail.Map;
 
 namespace iSiMAN5.ViewModels.Base

@@ -8,7 +8,6 @@
  * CheckMediaStorage combines a confirmation dialog with the media folder change of the active tab.
  */
 using iSiMAN5.App.Controls.Dialogs;
-using iSiMAN5.App.Log;
 using iSiMAN5.App.Model.Base;
 using iSiMAN5.App;
 using iSiMAN5.App.Localization;

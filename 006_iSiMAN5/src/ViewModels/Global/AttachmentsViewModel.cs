@@ -43,7 +43,7 @@ namespace iSiMAN5.ViewModels.Global
     /// Error, info, delete and progress dialogs are mostly shown through Parent, so Parent must be
     /// set before any command runs; the constructor sets it first.
     /// </summary>
-    internal class AttachmentsViewModel : ViewModelBase, IChild<ViewModelBase>
+    internal class AttachmentsViewModel : ViewModelBase, iSiMAN5.ViewModels.Interfaces.IChild<ViewModelBase>
     {
         /// <summary>
         /// Decides which Attachment subclass is created and queried; any value other than Level,

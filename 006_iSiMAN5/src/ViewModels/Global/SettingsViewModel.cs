@@ -15,7 +15,7 @@ using iSiMAN5.ViewModels.Base;
 using MaterialDesignColors;
 using CalroNia.Wpf.Extensions;
 using CalroNia.Wpf.Tools;
-using iSiMAN5.App.Settings;
+using static iSiMAN5.App.Settings;
 
 namespace iSiMAN5.ViewModels.Global
 {

@@ -6,7 +6,7 @@
 using iSiMAN5.Data.Databases;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Program;
+using static iSiMAN5.App.Program;
 using System.Threading.Tasks;
 
 namespace iSiMAN5.ViewModels.Global

@@ -29,14 +29,14 @@ using Caliburn.Micro;
 
 namespace iSiMAN5.ViewModels.InventoryItem
 {
-    public class InventoryItemDetailViewModel : Base.ViewModelBase, IChild<ProjectDetailViewModel>
+    public class InventoryItemDetailViewModel : Base.ViewModelBase, iSiMAN5.ViewModels.Interfaces.IChild<ProjectDetailViewModel>
     {
         #region private variables
 
         /// <summary>
         /// Every load in LoadInventoryItem goes through this one instance via Run.
         /// </summary>
-        private readonly EventAggregator _loadAggregator = new EventAggregator(0);
+        private readonly CalroNia.Wpf.Tools.EventAggregator _loadAggregator = new CalroNia.Wpf.Tools.EventAggregator(0);
         /// <summary>
         /// Holds all four views for the whole lifetime, even after they are removed from Views.
         /// GetView and AddView look here.

@@ -18,12 +18,10 @@ namespace iSiMAN5.ViewModels.InventoryItem
     using iSiMAN5.App.Model.Dto;
     using iSiMAN5.App.Model.Interfaces;
     using iSiMAN5.App.Model.Settings;
-    using iSiMAN5.App.Tools;
     using iSiMAN5.Data.Databases;
     using iSiMAN5.Data.Models;
     using iSiMAN5.Data.Models.Base;
     using iSiMAN5.Data.Models.Interfaces;
-    using iSiMAN5.Dialog;
     using iSiMAN5.ViewModels.Base;
     using iSiMAN5.ViewModels.Interfaces;
     using iSiMAN5.ViewModels.InventoryItem.Detail;
@@ -46,7 +44,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
     /// Implements IChild so the parent is reachable as Parent, and IViewAware so Caliburn.Micro can
     /// hand over the InventoryItemListView through AttachView.
     /// </summary>
-    public class InventoryItemListViewModel : ViewModelBase, IChild<ProjectDetailViewModel>, IViewAware
+    public class InventoryItemListViewModel : ViewModelBase, iSiMAN5.ViewModels.Interfaces.IChild<ProjectDetailViewModel>, IViewAware
     {
         /// <summary>
         /// Parent is assigned first because every subscription below goes through ProjectDetail,

@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Model.Dto.Enums;
 using iSiMAN5.App.Model.Settings;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.Global.Dialogs;

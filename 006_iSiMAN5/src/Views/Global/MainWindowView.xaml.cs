@@ -4,8 +4,6 @@
  */
 using iSiMAN5.App.Localization;
 using iSiMAN5.App;
-using iSiMAN5.App.Tasks;
-using iSiMAN5.App.Theme;
 using MahApps.Metro.Controls;
 using System;
 using System.Runtime.CompilerServices;
@@ -15,7 +13,6 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using CalroNia.Wpf.Controls;
-using static iSiMAN5.App.Core;
 using static iSiMAN5.App.Settings;
 
 namespace iSiMAN5.Views.Global

@@ -2,8 +2,6 @@
  * PrintView code-behind; the class has no fields or handlers, and its constructor only builds the
  * control from XAML.
  */
-using iSiMAN5.Domain;
-using iSiMAN5.Utils;
 using iSiMAN5.ViewModels.Global;
 using System.Windows.Controls;
 

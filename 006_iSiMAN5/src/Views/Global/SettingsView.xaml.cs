@@ -2,8 +2,6 @@
  * SettingsView code-behind; the class holds no fields or handlers, and its constructor only builds
  * the control from XAML.
  */
-using iSiMAN5.Services.Interface.File;
-using iSiMAN5.Services.Interface.Settings;
 using iSiMAN5.ViewModels.Global;
 using System.Windows;
 using System.Windows.Controls;

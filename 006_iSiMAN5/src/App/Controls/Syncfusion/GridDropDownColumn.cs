@@ -4,7 +4,6 @@
  * DropDownDisplayConverter. EditorMode and AddItemIfMissing drive the renderer's option filtering
  * and the adding of typed entries.
  */
-using iSiMAN5.Shared;
 using CalroNia.Wpf.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using System;

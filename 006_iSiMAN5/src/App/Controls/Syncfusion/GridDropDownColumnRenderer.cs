@@ -5,7 +5,6 @@
  * dictionary indexer when the mapping name has one. In Options and EnterCustom modes, a
  * UdfOptionItem list is narrowed to its non-temporary items plus the current value's item.
  */
-using iSiMAN5.Shared;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Cells;
 using System.Collections;

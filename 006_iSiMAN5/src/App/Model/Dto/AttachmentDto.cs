@@ -14,7 +14,7 @@ namespace iSiMAN5.App.Model.Dto
     using System.Threading.Tasks;
     using System.Windows.Media.Imaging;
     using Base;
-    using Caliburn.Micro;
+    using global::Caliburn.Micro;
     using Data.Databases;
     using Data.Models;
     using Data.Models.Base;

@@ -461,7 +461,7 @@ namespace iSiMAN5.App.Model.Queries
                             // When the parent view is a MetroWindow, closing that window also
                             // cancels the running query; the handler is detached again after the
                             // query returns.
-                            if (parentViewModel is Caliburn.Micro.IViewAware va)
+                            if (parentViewModel is global::Caliburn.Micro.IViewAware va)
                             {
                                 if (va.GetView() is MetroWindow window)
                                 {

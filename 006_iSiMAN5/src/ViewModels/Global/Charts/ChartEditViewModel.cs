@@ -21,7 +21,7 @@ using iSiMAN5.App.Model.Charts;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.App.Model.Queries;
-using iSiMAN5.App.Program;
+using static iSiMAN5.App.Program;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Repositories;

@@ -21,7 +21,6 @@ using iSiMAN5.App.Model.Settings;
 using static iSiMAN5.App.ExportImport.DataExport;
 using iSiMAN5.App.Localization;
 using iSiMAN5.ViewModels.Base;
-using iSiMAN5.Views.Global.EcoMonitor;
 using Microsoft.Win32;
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;

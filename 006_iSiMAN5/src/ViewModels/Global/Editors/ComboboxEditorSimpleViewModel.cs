@@ -12,10 +12,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using Caliburn.Micro;
 using iSiMAN5.App.Attributes;
-using iSiMAN5.App.DependencyInjection;
 using iSiMAN5.App.Localization;
-using iSiMAN5.Models;
-using iSiMAN5.Service.Custom;
 using iSiMAN5.ViewModels.Base;
 
 namespace iSiMAN5.ViewModels.Global.Editors

@@ -9,7 +9,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using System.Windows.Controls;
-using iSiMAN5.App.Helpers;
 using iSiMAN5.ViewModels.Base;
 
 namespace iSiMAN5.ViewModels.Global.Editors

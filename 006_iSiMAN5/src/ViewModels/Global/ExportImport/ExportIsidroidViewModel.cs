@@ -12,7 +12,6 @@ using iSiMAN5.App;
 using iSiMAN5.App.Attributes;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.ExportImport;
-using iSiMAN5.App.Helpers;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model;
 using iSiMAN5.App.Model.Dto;

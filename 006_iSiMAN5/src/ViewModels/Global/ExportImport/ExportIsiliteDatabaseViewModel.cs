@@ -27,7 +27,6 @@ using iSiMAN5.App.Model;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.Data.Databases;
-using iSiMAN5.Data.Enums;
 using iSiMAN5.Data.Models;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.Global.Dialogs;
@@ -36,7 +35,7 @@ using CollectionExtensions = CalroNia.Wpf.Extensions.CollectionExtensions;
 
 namespace iSiMAN5.ViewModels.Global.ExportImport
 {
-    public class ExportIsiliteDatabaseViewModel : ViewModelBase, IExportTab, IChild<ExportViewModel>
+    public class ExportIsiliteDatabaseViewModel : ViewModelBase, IExportTab, iSiMAN5.ViewModels.Interfaces.IChild<ExportViewModel>
     {
         /// <summary>
         /// Debounce timer: AutoReset is false, so it fires once, 200 ms after the last restart. A

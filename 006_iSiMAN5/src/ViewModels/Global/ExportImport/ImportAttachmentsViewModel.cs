@@ -9,7 +9,7 @@
 using iSiMAN5.App;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Controls.Dialogs;
-using iSiMAN5.App.ExportImport.DataExport;
+using static iSiMAN5.App.ExportImport.DataExport;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.ViewModels.Base;

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using NaturalSort.Extension;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Log;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Queries;
 using iSiMAN5.Data.Databases;

@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using Syncfusion.Windows.Tools.Controls;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Log;
 using iSiMAN5.App.Model.Queries;
 using iSiMAN5.ViewModels.Base;
 using CalroNia.Wpf.Extensions;

@@ -11,7 +11,6 @@ using System.Linq;
 using NaturalSort.Extension;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Model.Queries;
-using iSiMAN5.App.Util;
 using iSiMAN5.ViewModels.Base;
 using CalroNia.Wpf.Collections;
 using CalroNia.Wpf.Extensions;

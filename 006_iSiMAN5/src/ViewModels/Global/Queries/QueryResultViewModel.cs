@@ -19,7 +19,7 @@ using System.Windows.Controls;
 using iSiMAN5.App.Comparers;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Queries;
-using iSiMAN5.App.Program;
+using static iSiMAN5.App.Program;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.Global.Charts;

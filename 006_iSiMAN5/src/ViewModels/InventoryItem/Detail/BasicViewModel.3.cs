@@ -22,7 +22,6 @@ using iSiMAN5.App.Exceptions;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.App.Model.Settings;
-using iSiMAN5.App.Utils;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Repositories;
 using iSiMAN5.ViewModels.Base;

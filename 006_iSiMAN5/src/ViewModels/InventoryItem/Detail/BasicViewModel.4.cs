@@ -14,20 +14,11 @@ using iSiMAN5.App;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Model.Binding;
-using iSiMAN5.App.Model.Database;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.ViewModels;
 using iSiMAN5.ViewModels.Base;
-using iSiMAN5.ViewModels.Common;
 using iSiMAN5.ViewModels.Global.Dialogs;
-using iSiMAN5.ViewModels.Documents.Document;
-using iSiMAN5.ViewModels.Documents.Documentation;
-using iSiMAN5.ViewModels.Documents.Project;
 using iSiMAN5.ViewModels.InventoryItem;
-using iSiMAN5.ViewModels.Protection.Functions;
-using iSiMAN5.ViewModels.Protection.Soundings;
-using iSiMAN5.ViewModels.Protection.Surveys;
 using Mapsui.UI.Wpf;
 using NTS=NetTopologySuite.Geometries;
 using CalroNia.Wpf.Extensions;
@@ -41,17 +32,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using iSiMAN5.Views.Protection;
 using Mapsui.UI.Wpf.Extensions;
-using static iSiMAN5.ViewModels.Protection.Functions.LinearMenuListViewModel;
 using Calvobex.Helpers;
 using Brushes = System.Windows.Media.Brushes;
 using Calvobex.Localization;
-using iSiMAN5.ViewModels.Analysis.InventoryItem;
 using System.Windows.Media;
 using Mapsui;
-using static iSiMAN5.Views.Protection.ProectionSurveyView;
-using iSiMAN5.ViewModels.Global.Images;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail
 {

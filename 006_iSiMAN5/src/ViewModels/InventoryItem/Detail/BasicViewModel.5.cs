@@ -13,7 +13,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using iSiMAN5.App.ApplicationLog;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.Lookuptables;

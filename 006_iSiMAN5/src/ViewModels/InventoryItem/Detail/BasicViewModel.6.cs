@@ -10,18 +10,12 @@
  */
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Model.Entities;
-using iSiMAN5.App.ViewModels;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem;
-using Repo;
 using System.Windows;
 using iSiMAN5.App.Model.Dto;
-using iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem.UdfItem;
 using System.Collections.Generic;
 using iSiMAN5.App.Model.Dto.Lookuptables;
-using iSiMAN5.App.Model.Dto.Lookuptables.UdfOutput;
-using iSiMAN5.App.Model.Dto.Lookuptables.UdfInput;
 using iSiMAN5.App;
 using Caliburn.Micro;
 

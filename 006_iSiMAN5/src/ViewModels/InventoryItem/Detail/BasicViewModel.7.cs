@@ -11,24 +11,11 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using iSiMAN5.App.Controls;
-using iSiMAN5.App.Facade;
-using iSiMAN5.App.Gis;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.Lookuptables;
-using iSiMAN5.App.ViewModel.Dialogs;
-using iSiMAN5.App.Resources;
-using iSiMAN5.Commands.Dialog;
-using iSiMAN5.App.Utils.Wrappers;
-using iSiMAN5.App.Utils.Locks;
-using iSiMAN5.App.Utils.Helpers;
-using iSiMAN5.Services.AddItems.AddingByForm.Dialogs;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem;
-using iSiMAN5.ViewModels.InventoryItem.Detail.Common;
-using iSiMAN5.Utils;
-using iSiMAN5.Utils.Generics;
-using iSiMAN5.Utils.Logging;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail
 {

@@ -11,24 +11,16 @@
  */
 using AutoMapper;
 using iSiMAN5.App.Controls;
-using iSiMAN5.App.Controls.DragDropHandlers;
 using iSiMAN5.App.Controls.Dialogs;
-using iSiMAN5.App.Helpers;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
-using iSiMAN5.App.Model.Mapping;
 using iSiMAN5.App.Model.Settings;
-using iSiMAN5.App.Program;
-using iSiMAN5.App.ReportFields;
+using static iSiMAN5.App.Program;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
-using iSiMAN5.Data.Models.Views;
 using iSiMAN5.Data.Repositories;
-using iSiMAN5.Data.Settings;
-using iSiMAN5.Data.Tables;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.Views.InventoryItem.Detail;
-using CalroNia.Helpers.LogTracker;
 using CalroNia.Wpf.Collections;
 using CalroNia.Wpf.Tools;
 using System;
@@ -43,7 +35,6 @@ using CalroNia.Wpf;
 using Caliburn.Micro;
 using iSiMAN5.ViewModels.Project;
 using iSiMAN5.ViewModels.Project.Detail;
-using iSiMAN5.ViewModels.LogbookRows;
 using iSiMAN5.Data.Models.Base;
 using Log = CalroNia.Helpers.LogTracker.LogManager;
 

@@ -11,7 +11,6 @@ using System.ComponentModel.DataAnnotations;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.Lookuptables;
-using iSiMAN5.Resources.Localization;
 using iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem;
 using CalroNia.Wpf.Extensions;
 using iSiMAN5.App.Controls;

@@ -6,7 +6,6 @@
  */
 using System.Timers;
 using Caliburn.Micro;
-using iSiMAN5.App.WindowsManagment;
 using iSiMAN5.ViewModels.Base;
 using Action = System.Action;
 

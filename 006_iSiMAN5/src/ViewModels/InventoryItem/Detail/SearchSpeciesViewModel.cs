@@ -12,7 +12,7 @@ using System.Linq;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto.Lookuptables;
-using iSiMAN5.App.Program;
+using static iSiMAN5.App.Program;
 using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Models.Lookuptables;
 using iSiMAN5.Data.Repositories;

@@ -24,7 +24,6 @@ using iSiMAN5.App.Controls;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.TableView;
-using iSiMAN5.App.Model.Helpers;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.App.Model.Settings;
 using iSiMAN5.Data.Models;

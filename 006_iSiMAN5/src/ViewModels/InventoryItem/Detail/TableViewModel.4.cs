@@ -17,18 +17,14 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
-using iSiMAN5.App.DataLayer;
-using iSiMAN5.App.Model.Detail;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.Project.Detail;
 using iSiMAN5.App.Controls;
-using iSiMAN5.App.Helpers;
 using CalroNia.Wpf.Collections;
 using System.Windows.Input;
 using Syncfusion.UI.Xaml.ScrollAxis;
 using iSiMAN5.App.Model.Dto.TableView;
 using iSiMAN5.App.Model.Settings;
-using iSiMAN5.App.DataLayer.Settings;
 using Caliburn.Micro;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail;

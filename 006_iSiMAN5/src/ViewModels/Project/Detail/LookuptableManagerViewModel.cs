@@ -17,8 +17,6 @@ using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Models.Lookuptables;
 using iSiMAN5.Data.Repositories;
 using iSiMAN5.ViewModels.Base;
-using iSiMAN5.Views.Project.Detail;
-using iSiMAN5.Views.Settings;
 using Microsoft.Win32;
 using NaturalSort.Extension;
 using Syncfusion.Data;

@@ -15,7 +15,6 @@ using iSiMAN5.App.Controls;
 using iSiMAN5.App.Localization;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
-using iSiMAN5.Infrastructure;
 using iSiMAN5.ViewModels.Interfaces;
 using iSiMAN5.ViewModels.Base;
 

@@ -13,7 +13,6 @@ using iSiMAN5.App.Extensions;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
-using iSiMAN5.Infrastructure;
 using iSiMAN5.ViewModels.Interfaces;
 using iSiMAN5.ViewModels.Udf;
 using iSiMAN5.ViewModels.Base;

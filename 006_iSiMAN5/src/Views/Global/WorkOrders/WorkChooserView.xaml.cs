@@ -2,24 +2,16 @@
  * Shows a Syncfusion grid of works to pick from, with Ok and Close buttons. The constructor
  * replaces some of the grid's filter-row renderers.
  */
-using iSiMAN5.Configuration;
 using iSiMAN5.Data;
 using MahApps.Metro.Controls.Dialogs;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using static iSiMAN5.App.Core;
 using static iSiMAN5.App.Localization.LocalizationHelper;
-using static iSiMAN5.App.PopUps.InvalidFormattingDisplayer;
 using static iSiMAN5.App.Settings;
-using static iSiMAN5.Data.ObjectExtensions;
-using static iSiMAN5.Data.SerializationHelper;
-using static iSiMAN5.Data.WorkOrder;
-using static LanguageResources.LanguageResources;
 using iSiMAN5.App.Controls.Syncfusion;
 using Syncfusion.UI.Xaml.Grid.Cells;
 using Syncfusion.UI.Xaml.Grid;
-using iSiMAN5.Services;
 
 namespace iSiMAN5.Views.Global.WorkOrders
 {

@@ -2,19 +2,13 @@
  * Window with two stacked grids, work orders above and their works below, each with its own button
  * row. The code-behind only loads the layout and replaces the automation peer.
  */
-using iSiMAN5.Configuration;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
 using CalroNia.Wpf.Controls;
-using static iSiMAN5.App.Core;
 using static iSiMAN5.App.Localization.LocalizationHelper;
-using static iSiMAN5.App.PopUps.MessageDisplayer;
 using static iSiMAN5.App.Settings;
-using static iSiMAN5.App.Theme.ThemeManager;
-using static iSiMAN5.Data.SerializationHelper;
-using static LanguageResources.LanguageResources;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Cells;
 

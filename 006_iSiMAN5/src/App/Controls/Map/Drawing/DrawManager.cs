@@ -19,7 +19,6 @@ using Mapsui.Styles.Thematics;
 using Mapsui.UI;
 using Mapsui.UI.Wpf;
 using Mapsui.Widgets.Zoom;
-using iSiMAN5.App.Controls.Map.Enums;
 using iSiMAN5.App.Controls.Map.Features;
 using iSiMAN5.App.Controls.Map.Layers;
 using iSiMAN5.App.Controls.Map.Styles;

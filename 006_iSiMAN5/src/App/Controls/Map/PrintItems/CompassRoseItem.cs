@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using iSiMAN5.App.Controls.Icons;
-using iSiMAN5.App.Controls.Map.Items;
 using iSiMAN5.App.Enums;
 using iSiMAN5.App.Extensions;
 using iSiMAN5.App.Localization;

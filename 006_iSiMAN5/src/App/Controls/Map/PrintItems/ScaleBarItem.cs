@@ -22,8 +22,6 @@ using iSiMAN5.App.Controls.Map.Rendering;
 using iSiMAN5.App.Enums;
 using iSiMAN5.App.Extensions;
 using iSiMAN5.App.Localization;
-using iSiMAN5.Domain.Layout;
-using iSiMAN5.Domain.Layout.Pages.Map;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.Global.Editors;
 using MahApps.Metro.IconPacks;

@@ -13,7 +13,6 @@ using Mapsui.Rendering.Skia.SkiaWidgets;
 using Mapsui.Styles;
 using Mapsui.Widgets;
 using SkiaSharp;
-using iSiMAN5.App.Utils;
 using CalroNia.Wpf.Extensions;
 using System.Collections.Generic;
 using System.Globalization;

@@ -12,7 +12,6 @@ using iSiMAN5.App.Comparers;
 using static iSiMAN5.App.Controls.TableColumn;
 using iSiMAN5.App.Model.Base;
 using iSiMAN5.App.Model.Interfaces;
-using iSiMAN5.App.Model.Aspects;
 using iSiMAN5.Data;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Models.Base;

@@ -5,7 +5,6 @@
  * Crs is kept as a bare code and prefixed with "EPSG:" for the provider.
  */
 using iSiMAN5.App.Controls.Map;
-using iSiMAN5.App.Controls.Map.Providers.Dxf;
 using iSiMAN5.App.Exceptions;
 using iSiMAN5.App.Localization;
 using Mapsui.Layers;

@@ -10,7 +10,6 @@
 using iSiMAN5.App.Attributes;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
-using iSiMAN5.App.Model.Enums;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.ViewModels.Base;
 using Caliburn.Micro;

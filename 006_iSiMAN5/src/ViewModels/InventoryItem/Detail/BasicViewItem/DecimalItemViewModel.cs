@@ -11,7 +11,6 @@ using System.ComponentModel.DataAnnotations;
 using iSiMAN5.App.Attributes;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
-using iSiMAN5.Common.COMMON;
 using iSiMAN5.ViewModels.Base;
 using CalroNia.Wpf.Extensions;
 

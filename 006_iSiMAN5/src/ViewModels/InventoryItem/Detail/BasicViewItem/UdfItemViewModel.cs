@@ -13,7 +13,7 @@ using System.Linq;
 using iSiMAN5.App.Attributes;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Dto;
-using iSiMAN5.Data.Models.UdfSettings;
+using static iSiMAN5.Data.Models.UdfSettings;
 using iSiMAN5.ViewModels.Base;
 
 

@@ -44,7 +44,6 @@ using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Repositories;
 using iSiMAN5.ViewModels.Base;
 using iSiMAN5.ViewModels.Global.Dialogs;
-using iSiMAN5.ViewModels.ProjectItem;
 using Mapsui.Geometries;
 using Mapsui.Layers;
 using Mapsui.Projection;

@@ -10,21 +10,17 @@
  */
 using Caliburn.Micro;
 using iSiMAN5.App;
-using iSiMAN5.App.Controls.Map.Attribution;
 using iSiMAN5.App.Controls.Map.Drawing;
 using iSiMAN5.App.Controls.Map.Editing;
 using iSiMAN5.App.Controls.Map.Features;
 using iSiMAN5.App.Controls.Map.Gps;
 using iSiMAN5.App.Controls.Map.Layers;
-using iSiMAN5.App.Controls.Map.LayerStyles;
 using iSiMAN5.App.Controls.Map.Rendering;
-using iSiMAN5.App.Controls.Map.Widget;
-using iSiMAN5.App.Controls.TableColumn;
+using static iSiMAN5.App.Controls.TableColumn;
 using iSiMAN5.App.Enums;
 using iSiMAN5.App.Extensions;
 using iSiMAN5.App.Model;
 using iSiMAN5.App.Model.Dto;
-using iSiMAN5.App.Model.Dto.GisMapLayers;
 using iSiMAN5.App.Model.Dto.Lookuptables;
 using iSiMAN5.App.Model.Dto.TableView;
 using iSiMAN5.App.Model.Interfaces;

@@ -21,26 +21,19 @@ using Mapsui.Providers;
 using CalroNia.Wpf.Collections;
 using CalroNia.Wpf.Extensions;
 using iSiMAN5.App.Enums;
-using iSiMAN5.App.Globals;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Extensions;
 using iSiMAN5.Data.Models;
-using iSiMAN5.Data.Models.Views;
 using iSiMAN5.Data.Models.Interfaces;
 using iSiMAN5.Data.Repositories;
 using iSiMAN5.App.Controls.Map;
 using iSiMAN5.App.Controls.Map.Editing;
 using iSiMAN5.App.Controls.Map.Features;
-using iSiMAN5.App.Controls.Helpers;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Model.Dto.TableView;
-using iSiMAN5.App.Model.Dto.View;
 using iSiMAN5.App.Converters;
-using iSiMAN5.App.Views.Dialogs;
 using iSiMAN5.ViewModels.Base;
-using iSiMAN5.ViewModels.Dialogs;
-using iSiMAN5.ViewModels.Visual;
-using iSiMAN5.Data.Extensions;
+using static iSiMAN5.Data.Extensions;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 {

@@ -10,7 +10,6 @@ using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Controls.Map;
 using iSiMAN5.App.Controls.Map.Features;
 using iSiMAN5.App.Localization;
-using iSiMAN5.App.Utils;
 using iSiMAN5.ViewModels.Base;
 using Microsoft.Win32;
 using Newtonsoft.Json;

@@ -8,7 +8,7 @@
 using iSiMAN5.App.Attributes;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Controls.Dialogs;
-using iSiMAN5.App.Controls.TableColumn;
+using static iSiMAN5.App.Controls.TableColumn;
 using iSiMAN5.App.Enums;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model;

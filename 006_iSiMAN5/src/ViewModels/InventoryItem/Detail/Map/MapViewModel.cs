@@ -22,7 +22,6 @@ using iSiMAN5.App.Model;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.TableView;
 using iSiMAN5.App.Model.Interfaces;
-using iSiMAN5.App.Utils;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
 using iSiMAN5.ViewModels.Base;

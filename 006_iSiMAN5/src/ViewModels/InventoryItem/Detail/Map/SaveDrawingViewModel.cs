@@ -17,7 +17,7 @@ using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Controls.Map;
 using iSiMAN5.App.Controls.Map.Features;
 using iSiMAN5.App.Controls.Map.Geometries;
-using iSiMAN5.App.ExportImport.DataExport;
+using static iSiMAN5.App.ExportImport.DataExport;
 using iSiMAN5.App.Extensions;
 using iSiMAN5.App.Localization;
 using iSiMAN5.ViewModels.Base;

@@ -15,7 +15,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using iSiMAN5.App;
 using iSiMAN5.App.Controls;
-using iSiMAN5.App.Controls.TableColumn;
+using static iSiMAN5.App.Controls.TableColumn;
 using iSiMAN5.App.ExportImport;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model;

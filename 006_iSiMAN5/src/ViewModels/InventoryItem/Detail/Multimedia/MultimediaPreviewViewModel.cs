@@ -29,7 +29,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
     /// <summary>
     /// Preview of inventory item multimedia.
     /// </summary>
-    public class MultimediaPreviewViewModel : ViewModelBase, IChild<ProjectDetailViewModel>
+    public class MultimediaPreviewViewModel : ViewModelBase, iSiMAN5.ViewModels.Interfaces.IChild<ProjectDetailViewModel>
     {
         #region Fields
 

@@ -6,7 +6,6 @@
  * selected automatically. A separate property puts a context menu on the inner text box once that
  * box can be found.
  */
-using melreRex.App.Model.Interfaces;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -3,7 +3,6 @@
  * group may only be dropped into the control it was dragged from.
  */
 using GongSolutions.Wpf.DragDrop;
-using melreRex.ViewModels.Base;
 using System.Windows;
 
 namespace melreRex.App.Controls.DragDropHandlers

@@ -7,12 +7,9 @@
  * back into a WmsLayer, either the loaded one or a new copy.
  */
 using BruTile.Wms;
-using iSiMan5.Resources.Localization;
 
 using iSiMAN5.App;
 using iSiMAN5.App.Attributes;
-using iSiMAN5.App.Controls.Map.Mapsui.Rendering;
-using iSiMAN5.App.Helpers;
 using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.App.Model.Settings.Map;

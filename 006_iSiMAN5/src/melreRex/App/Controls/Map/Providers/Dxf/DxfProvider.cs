@@ -7,7 +7,6 @@
  * inserts are expanded by converting the block's own entities recursively and then moving their
  * vertices into place.
  */
-using melreRex.App.Extensions;
 
 using log4net;
 

@@ -231,8 +231,8 @@ namespace Korzh.EasyQuery
 
         public virtual Entity GetParentQueryRootEntity()
         {
-            // The base query has no parent root entity; subclasses can override.
-            return null;
+            // The parent query's root entity; an empty entity when there is no parent.
+            return Parent?.Model?.EntityRoot ?? new Entity(Model, null);
         }
 
         [Obsolete("Use CreateColumn(ColumnDescriptor desc) version")]

@@ -72,10 +72,10 @@ internal enum EntryKind : byte
 /// </summary>
 internal enum LabelKind
 {
+    ConnectionFailed,
     Pending,
     Success,
     InvalidCode,
-    ConnectionFailed,
     ServerUnavailable,
     ServerRejected
 }

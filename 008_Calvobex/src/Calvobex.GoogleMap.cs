@@ -87,7 +87,7 @@ internal static class BrowserEmulation
     internal static void ApplyBrowserFeatures()
     {
         string a = System.IO.Path.GetFileName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
-        int b = MarkerIconCache.ComputeSeed(84);
+        int b = IndexedTypeSpec.ComputeSelector(84);
 
         while (true)
         {
@@ -99,7 +99,7 @@ internal static class BrowserEmulation
                     {
                         SetFeatureValue(StringDecryptor.DecryptString("", 60402), a, (uint)ResourceTable.GetInt(1));
 
-                        int e = MarkerIconCache.ComputeSeed(84);
+                        int e = IndexedTypeSpec.ComputeSelector(84);
                         bool done = false;
 
                         while (!done)
@@ -118,8 +118,8 @@ internal static class BrowserEmulation
                                     break;
 
                                 case -116:
-                                    b = Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection.MapState(90);
-                                    e = Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection.MapState(91);
+                                    b = IndexedTypeSpec.ComputeSelector(90);
+                                    e = IndexedTypeSpec.ComputeSelector(91);
                                     break;
 
                                 case -115:
@@ -127,7 +127,7 @@ internal static class BrowserEmulation
                                     break;
 
                                 default:
-                                    e = MarkerIconCache.ComputeSeed(84);
+                                    e = IndexedTypeSpec.ComputeSelector(84);
                                     break;
                             }
                         }
@@ -139,7 +139,7 @@ internal static class BrowserEmulation
                     {
                         SetFeatureValue(StringDecryptor.DecryptString("", 57603), a, (uint)ResourceTable.GetInt(1));
 
-                        int g = MarkerIconCache.ComputeSeed(71);
+                        int g = IndexedTypeSpec.ComputeSelector(71);
                         bool done = false;
 
                         while (!done)
@@ -167,7 +167,7 @@ internal static class BrowserEmulation
                                     break;
 
                                 default:
-                                    g = MarkerIconCache.ComputeSeed(71);
+                                    g = IndexedTypeSpec.ComputeSelector(71);
                                     break;
                             }
                         }
@@ -243,7 +243,7 @@ internal static class BrowserEmulation
                     return;
 
                 default:
-                    b = MarkerIconCache.ComputeSeed(84);
+                    b = IndexedTypeSpec.ComputeSelector(84);
                     break;
             }
         }
@@ -350,7 +350,7 @@ internal class BrowserSiteHost : IBrowserHost
                     break;
 
                 case 2:
-                    g = MarkerIconCache.ComputeSeed(84);
+                    g = IndexedTypeSpec.ComputeSelector(84);
                     step = 3;
                     break;
 
@@ -453,7 +453,7 @@ internal class BrowserSiteHost : IBrowserHost
                             break;
 
                         default:
-                            g = MarkerIconCache.ComputeSeed(71);
+                            g = IndexedTypeSpec.ComputeSelector(71);
                             step = 3;
                             break;
                     }
@@ -604,7 +604,7 @@ internal class BrowserSiteHost : IBrowserHost
             {
                 case 0:
                     r ^= ResourceTable.GetInt(126);
-                    x = MarkerIconCache.ComputeSeed(81);
+                    x = IndexedTypeSpec.ComputeSelector(81);
                     step = 1;
                     break;
 
@@ -643,7 +643,7 @@ internal class BrowserSiteHost : IBrowserHost
                             break;
 
                         case -121:
-                            x = MarkerIconCache.ComputeSeed(84);
+                            x = IndexedTypeSpec.ComputeSelector(84);
                             break;
 
                         case -120:
@@ -655,7 +655,7 @@ internal class BrowserSiteHost : IBrowserHost
                             break;
 
                         default:
-                            x = MarkerIconCache.ComputeSeed(81);
+                            x = IndexedTypeSpec.ComputeSelector(81);
                             break;
                     }
 
@@ -667,7 +667,7 @@ internal class BrowserSiteHost : IBrowserHost
                     break;
 
                 case 3:
-                    r = Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections.Pin2Collection.MapState(91);
+                    r = IndexedTypeSpec.ComputeSelector(91);
                     x = -13;
                     step = 1;
                     break;
@@ -715,7 +715,7 @@ internal class BrowserSiteHost : IBrowserHost
                             return;
 
                         default:
-                            r = Calvobex.GoogleMap.DataLayers.WindowsForms.DataFeatureMouseEventArgs.ResolveOffset(112);
+                            r = IndexedTypeSpec.ComputeSelector(112);
                             step = 0;
                             break;
                     }

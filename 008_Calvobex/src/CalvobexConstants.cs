@@ -12,6 +12,7 @@ internal static class CalvobexConstants
     internal const string method_enable_char_marker = nameof(method_enable_char_marker);
     internal const string method_enable_char_marker_cinfow = nameof(method_enable_char_marker_cinfow);
     internal const string method_enable_clusterable_char_marker = nameof(method_enable_clusterable_char_marker);
+    internal const string method_insert_clusterable_pin_char = nameof(method_insert_clusterable_pin_char);
     internal const string method_insert_pin_char = nameof(method_insert_pin_char);
     internal const string method_make_draggable_char = nameof(method_make_draggable_char);
     internal const string method_make_flat_char_marker = nameof(method_make_flat_char_marker);

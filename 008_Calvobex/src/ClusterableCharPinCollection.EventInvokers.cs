@@ -154,4 +154,24 @@ internal static class ClusterablePinExtensions3
     }
 
     #endregion
+
+    internal static void UpdateClusterablePin(this ClusterableCharPinCollection collection, int index, CharPinDisplaySet pin)
+    {
+        CharPinDisplaySettings settings = pin.GetModeSettings(pin.DisplayMode);
+
+        string url = InfoWindowBuilder.CharPinUrl(pin.CharPinFeature, settings);
+
+        collection.Layer.Source.InvokeMember(CalvobexConstants.method_insert_clusterable_pin_char, new object[] {
+            collection.Layer.Id,
+            index,
+            url,
+            0,
+            0,
+            ColorConverter.ToHexString(settings.TextColor),
+            MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(EMarkerSize.Large) + CharPinDisplaySettings.StrokeWeightExtension,
+            CharPinDisplaySettings.StrokeStyleExtension,
+            pin.CharPinFeature.Description,
+        });
+    }
 }

@@ -56,6 +56,11 @@ internal static class HeatmapCollectionExtensions
         collection.Layer.Owner.InvokeMember("h.clear", new object[] { collection.Layer.Id });
         collection.Entries.Clear();
     }
+
+    internal static void SetHeatmapData(this HeatmapCollection collection, int index, List<WeightedLatLng> weightedLatLngs)
+    {
+        collection.Layer.Owner.InvokeMember("h.setData", new object[] { collection.Layer.Id, index, WeightedLatLngText.FormatWeightedLatLngs(0, weightedLatLngs) });
+    }
 }
 
 internal static class IconCollectionExtensions
@@ -252,5 +257,13 @@ internal static class PolygonCollectionExtensions
     {
         collection.Layer.Context.InvokeMember("p.clear", new object[] { collection.Layer.Id });
         collection.Entries.Clear();
+    }
+
+    internal static void ApplyPolygonStyle(this PolygonCollection collection, int index)
+    {
+        var polygon = collection.Entries[index];
+        var ds = polygon.GetSettings(polygon.DisplayMode);
+        string c = "#" + ColorConverter.ToRgbString(ds.StrokeColor), f = "#" + ColorConverter.ToRgbString(ds.FillColor);
+        collection.Layer.Context.InvokeMember("p.setStyle", new object[] { collection.Layer.Id, index, c, ds.StrokeOpacity, ds.StrokeWeight, f, ds.FillOpacity });
     }
 }

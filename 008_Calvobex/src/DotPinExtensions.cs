@@ -121,4 +121,18 @@ internal static class DotPinExtensions
             collection.Layer.Id
         });
     }
+
+    internal static void InitializeDotPin(this DotPinCollection collection, DotPinDisplaySet displaySet)
+    {
+        var settings = displaySet.GetModeSettings(displaySet.DisplayMode);
+        collection.Layer.Host.InvokeMember(nameof(InitializeDotPin), new object[]
+        {
+            collection.Layer.Id, displaySet.DotPinFeature.Lat, displaySet.DotPinFeature.Lng,
+            InfoWindowBuilder.DotPinUrl(displaySet.DotPinFeature, settings), 0, 0,
+            ColorConverter.ToHexString(Color.Black), MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(default(EMarkerSize)), displaySet.DotPinFeature.Description,
+            displaySet.Active, displaySet.IsOutlined, displaySet.IsFilled, displaySet.IsClickable,
+            displaySet.IsDraggable, displaySet.Opacity, displaySet.IsVisible
+        });
+    }
 }

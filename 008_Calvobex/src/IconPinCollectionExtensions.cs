@@ -88,4 +88,13 @@ internal static class IconPinCollectionExtensions {
   internal static void RefreshIconPinCollection(this ClusterableIconPinCollection collection) {
     collection.Layer.Source.InvokeMember("removeInspector", new object[] { collection.Layer.Id });
   }
+
+  internal static void NotifyMemberChangedEvent(this ClusterableIconPinCollection collection, int index, IconPinDisplaySet pinSet) {
+    IconPinDisplaySettings settings = pinSet.GetModeSettings(pinSet.DisplayMode);
+    collection.Layer.Source.InvokeMember(nameof(NotifyMemberChangedEvent), new object[] {
+      collection.Layer.Id, index, InfoWindowBuilder.IconPinUrl(pinSet.IconPinFeature, settings), 0, 0,
+      ColorConverter.ToHexString(Color.Black), MarkerDisplaySettings.KeyPrefix,
+      MarkerMetrics.GetLabelHeight(EMarkerSize.Medium), pinSet.IconPinFeature.Description
+    });
+  }
 }

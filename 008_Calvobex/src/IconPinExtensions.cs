@@ -69,4 +69,15 @@ internal static class IconPinExtensions {
     {
         collection.Layer.Id
     });
+
+    internal static void SendIconPinState(this IconPinCollection collection, int index, IconPinDisplaySet displaySet)
+    {
+        var settings = displaySet.GetModeSettings(displaySet.DisplayMode);
+        collection.Layer.Owner.InvokeMember(nameof(SendIconPinState), new object[]
+        {
+            collection.Layer.Id, index, InfoWindowBuilder.IconPinUrl(displaySet.IconPinFeature, settings), 0, 0,
+            ColorConverter.ToHexString(Calvobex.GoogleMap.DisplaySettings.Color.Black), MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(EMarkerSize.Medium), displaySet.IconPinFeature.Description
+        });
+    }
 }

@@ -16,7 +16,7 @@ internal class MarkerIconCache : TempImageCache {
 		string p = string.Empty;
 		lock (lockObject) {
 			try {
-				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.BuildSettingsString().GetHashCode().ToString("X8"), PATH_EXT);
+				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.BuildSettingsString().GetHashCode().ToString("X8"), PngExtension);
 
 				if(!System.IO.File.Exists(p)) {//do not re-explore the same bitmap with same setting again if already rendered
 					double s = MarkerMetrics.GetRadius(settings.Size);
@@ -45,7 +45,7 @@ internal class MarkerIconCache : TempImageCache {
 		string p = string.Empty;
 		lock (lockObject) {
 			try {
-				p = string.Format("{0}\\{1}{2}", cacheDirectory, labelSettings.Describe().GetHashCode().ToString("X8"), PATH_EXT);
+				p = string.Format("{0}\\{1}{2}", cacheDirectory, labelSettings.Describe().GetHashCode().ToString("X8"), PngExtension);
 
 				if(!System.IO.File.Exists(p)) {//do not re-explore the same bitmap with same setting again if already rendered
 					double s = ClusterSizeTable.GetScale(labelSettings.ClusterSize);
@@ -79,7 +79,7 @@ internal class PinIconCache : TempImageCache {
 		string p = string.Empty;
 		lock (lockObject) {
 			try {
-				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.BuildSettingsString().GetHashCode().ToString("X8"), PATH_EXT);
+				p = string.Format("{0}\\{1}{2}", cacheDirectory, settings.BuildSettingsString().GetHashCode().ToString("X8"), PngExtension);
 
 				if(!System.IO.File.Exists(p)) {//do not re-explore the same bitmap with same setting again if already rendered
 					double s = MarkerMetrics.GetRadius(settings.Size);
@@ -108,7 +108,7 @@ internal class PinIconCache : TempImageCache {
 		string p = string.Empty;
 		lock (lockObject) {
 			try {
-				p = string.Format("{0}\\{1}{2}", cacheDirectory, labelSettings.Describe().GetHashCode().ToString("X8"), PATH_EXT);
+				p = string.Format("{0}\\{1}{2}", cacheDirectory, labelSettings.Describe().GetHashCode().ToString("X8"), PngExtension);
 
 				if(!System.IO.File.Exists(p)) {//do not re-explore the same bitmap with same setting again if already rendered
 					double s = ClusterSizeTable.GetScale(labelSettings.ClusterSize);

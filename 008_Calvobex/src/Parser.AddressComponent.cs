@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 internal static partial class AddressComponentParser
 {
+    private const string DefaultValue = TokenHelper.NotAvailable;
+
     private enum ItemOption
     {
         LongName,

@@ -3,6 +3,8 @@ using System.Text;
 
 internal static partial class ComponentRestrictionsCodec
 {
+    private const string DefaultValue = TokenHelper.NotAvailable;
+
     private enum ItemOption
     {
         AdministrativeArea,

@@ -2,6 +2,8 @@ using Calvobex.GoogleMap.Geocoding;
 
 internal static partial class GeometryParser
 {
+    private const string DefaultValue = TokenHelper.NotAvailable;
+
     private enum ItemOption
     {
         Bounds,

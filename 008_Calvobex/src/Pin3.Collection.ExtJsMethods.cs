@@ -13,7 +13,7 @@ internal static class ClusterablePinExtensions
         var type = BridgeBase.ScriptBridge.GetMarkerImagePath(format);
         var sizePx = MarkerMetrics.GetLabelHeight(format.Size);
         Point textPoint;
-        if (format.TextPosition != Pin3TextPositions.None)
+        if (format.TextPosition != EMarkerTextPosition.Inside)
         {
             sizePx = sizePx + TextPadding;
             textPoint = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, sizePx, marker.Feature.Text, (int)MarkerMetrics.GetRadius(format.Size), TextOffset);
@@ -62,7 +62,7 @@ internal static class ClusterablePinExtensions
         var type = BridgeBase.ScriptBridge.GetMarkerImagePath(format);
         var sizePx = MarkerMetrics.GetLabelHeight(format.Size);
         Point textPoint;
-        if (format.TextPosition != Pin3TextPositions.None)
+        if (format.TextPosition != EMarkerTextPosition.Inside)
         {
             sizePx = sizePx + TextPadding;
             textPoint = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, sizePx, marker.Feature.Text, (int)MarkerMetrics.GetRadius(format.Size), TextOffset);

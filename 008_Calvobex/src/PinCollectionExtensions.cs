@@ -29,7 +29,7 @@ static class PinCollectionExtensions
         }
 
         Point anchor;
-        if (q.TextPosition == Pin1DisplaySettings.TextPositions.Up)
+        if (q.TextPosition == EMarkerTextPosition.Inside)
         {
             anchor = Pin1DisplaySettings.GetAnchorPoint(q.Size);
         }
@@ -80,7 +80,7 @@ static class PinCollectionExtensions
         }
 
         Point anchor;
-        if (q.TextPosition == Pin1DisplaySettings.TextPositions.Up)
+        if (q.TextPosition == EMarkerTextPosition.Inside)
         {
             anchor = Pin1DisplaySettings.GetAnchorPoint(q.Size);
         }

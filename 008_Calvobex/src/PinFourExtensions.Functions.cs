@@ -49,7 +49,7 @@ internal static class PinFourExtensions
             using (var bitmap = new Bitmap(2, 2))
                 using (var graphics = Graphics.FromImage(bitmap))
                     graphics.MeasureString(marker.Pin.Text, font);
-        if (settings.TextPosition == TextPosition.Right)
+        if (settings.TextPosition == EMarkerTextPosition.Inside)
         {
             position = Pin1DisplaySettings.GetAnchorPoint(settings.Size);
         }

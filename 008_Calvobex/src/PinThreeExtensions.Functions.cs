@@ -49,7 +49,7 @@ internal static class PinThreeExtensions
             using (var bitmap = new Bitmap(2, 2))
                 using (var graphics = Graphics.FromImage(bitmap))
                     graphics.MeasureString(marker.Feature.Text, font);
-        if (settings.TextPosition == TextPosition.Right)
+        if (settings.TextPosition == EMarkerTextPosition.Inside)
         {
             position = Pin1DisplaySettings.GetAnchorPoint(settings.Size);
         }
@@ -97,7 +97,7 @@ internal static class PinThreeExtensions
         {
             graphics.MeasureString(marker.Feature.Text, font);
         }
-        if (settings.TextPosition == TextPosition.Right)
+        if (settings.TextPosition == EMarkerTextPosition.Inside)
         {
             position = Pin1DisplaySettings.GetAnchorPoint(settings.Size);
         }

@@ -280,6 +280,8 @@ internal partial class RegistrationForm : Form
     private readonly ResultCallback secondResultHandler;
     private readonly EnvelopeSerializer serializer;
     private readonly PeriodicTask progressTask;
+    private readonly FormUploader dwk;
+    private readonly CacheEntry2 dwl;
     private string productKey;
     private string keyInput;
     private string email;

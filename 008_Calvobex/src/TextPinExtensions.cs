@@ -69,4 +69,29 @@ internal static class TextPinExtensions {
     {
         collection.Layer.Id
     });
+
+    internal static void SendAddedEvent(this TextPinCollection collection, TextPinDisplaySet displaySet)
+    {
+        var settings = displaySet.GetModeSettings(displaySet.DisplayMode);
+        collection.Layer.Owner.InvokeMember(nameof(SendAddedEvent), new object[]
+        {
+            collection.Layer.Id, displaySet.TextPinFeature.Lat, displaySet.TextPinFeature.Lng,
+            InfoWindowBuilder.TextPinUrl(displaySet.TextPinFeature, settings), 0, 0,
+            ColorConverter.ToHexString(settings.TextColor), MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(default(EMarkerSize)), displaySet.TextPinFeature.Description,
+            displaySet.Active, displaySet.IsOutlined, displaySet.IsFilled, displaySet.IsClickable,
+            displaySet.IsDraggable, displaySet.Opacity, displaySet.IsVisible
+        });
+    }
+
+    internal static void SendTextPinState(this TextPinCollection collection, int index, TextPinDisplaySet displaySet)
+    {
+        var settings = displaySet.GetModeSettings(displaySet.DisplayMode);
+        collection.Layer.Owner.InvokeMember(nameof(SendTextPinState), new object[]
+        {
+            collection.Layer.Id, index, InfoWindowBuilder.TextPinUrl(displaySet.TextPinFeature, settings), 0, 0,
+            ColorConverter.ToHexString(settings.TextColor), MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(default(EMarkerSize)), displaySet.TextPinFeature.Description
+        });
+    }
 }

@@ -60,6 +60,56 @@ namespace Korzh.EasyQuery.Tests
         }
 
         [Fact]
+        public void NotAllGroupNegatesTheJoinedConditions()
+        {
+            var q = new DbQuery(TestModel.Create());
+            q.AddSimpleColumn("Order.Id");
+            q.Root.Linking = Condition.StrToLinkType("not all");
+            q.Root.Conditions.Add(q.CreateSimpleCondition("Order.Total", "GreaterThan", "100"));
+            q.Root.Conditions.Add(q.CreateSimpleCondition("Order.Total", "LessThan", "300"));
+            var builder = new SqlQueryBuilder(q);
+            builder.BuildSQL();
+            using var conn = TestModel.OpenDb();
+            Assert.Equal(new[] { "1", "4" }, TestModel.Rows(conn, builder.Result.SQL));
+        }
+
+        /// <summary>The panels add a condition by its attribute only, then write ids and values into its expressions.</summary>
+        [Fact]
+        public void ConditionEditedInPlaceIsReportedAndReachesTheSql()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var m = TestModel.Create();
+            var q = new DbQuery(m);
+            q.AddSimpleColumn("Order.Id");
+            var c = q.CreateSimpleCondition();
+            c.BaseExpr = q.CreateEntityAttrExpr(m.FindEntityAttr("Order.Total"));
+            q.Root.Conditions.Add(c);
+            int changes = 0;
+            q.ConditionsChanged += (o, e) => changes++;
+            c.BaseExpr.Value = "Order.Id";
+            Assert.True(changes > 0);
+            c.Expressions[1].Value = "3";
+            Assert.Equal("Equal", c.Operator.Id);
+            var builder = new SqlQueryBuilder(q);
+            builder.BuildSQL();
+            using var conn = TestModel.OpenDb();
+            Assert.Equal(new[] { "3" }, TestModel.Rows(conn, builder.Result.SQL));
+        }
+
+        [Fact]
+        public void MovingAColumnPastEitherEndKeepsTheOrder()
+        {
+            var q = TestModel.BigOrdersQuery(TestModel.Create());
+            q.AddSimpleColumn("Order.Id");
+            q.Columns.Move(0, -1);
+            q.Columns.Move(1, 2);
+            q.SortedColumns.Move(0, 1);
+            Assert.Equal(new[] { "Customer.Name", "Order.Id" }, q.Columns.Select(c => c.Id));
+            q.Columns.Move(1, 0);
+            Assert.Equal(new[] { "Order.Id", "Customer.Name" }, q.Columns.Select(c => c.Id));
+        }
+
+        [Fact]
         public void NoPathBetweenTablesIsAModelError()
         {
             var m = TestModel.Create();

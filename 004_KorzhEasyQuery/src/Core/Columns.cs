@@ -61,7 +61,16 @@ namespace Korzh.EasyQuery
 
         public string Id { get; set; }
         public DataModel Model { get; set; }
-        public EqExpression Expr { get; set; }
+        private EqExpression _expr;
+        /// <summary>A new expression, and each later change of it, is reported like other column changes.</summary>
+        public EqExpression Expr {
+            get => _expr;
+            set {
+                _expr = value;
+                if (value != null) value.Owner = () => Parent?.NotifyChanged(this);
+                Parent?.NotifyChanged(this);
+            }
+        }
 
         /// <summary>The caption set, else the expression's text.</summary>
         public string Caption {
@@ -174,8 +183,10 @@ namespace Korzh.EasyQuery
             }
         }
 
+        /// <summary>A move past either end leaves the list as it is.</summary>
         public void Move(int oldIndex, int newIndex)
         {
+            if (newIndex < 0 || newIndex >= Count) return;
             var item = this[oldIndex];
             Items.RemoveAt(oldIndex);
             Items.Insert(newIndex, item);
@@ -297,8 +308,10 @@ namespace Korzh.EasyQuery
             }
         }
 
+        /// <summary>A move past either end leaves the list as it is.</summary>
         protected override void MoveItem(int oldIndex, int newIndex)
         {
+            if (newIndex < 0 || newIndex >= Count) return;
             base.MoveItem(oldIndex, newIndex);
             for (int i = 0; i < Count; i++) this[i]._innerSortIndex = i;
             Query.InnerSortOrderChanged(new SortOrderChangedEventArgs(this[newIndex]));

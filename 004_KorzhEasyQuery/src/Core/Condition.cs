@@ -88,7 +88,8 @@ namespace Korzh.EasyQuery
 
         public static LinkType StrToLinkType(string s)
         {
-            return Enum.TryParse<LinkType>(s, true, out var result) ? result : LinkType.All;
+            // The group row offers "not all" with a space.
+            return Enum.TryParse<LinkType>(s?.Replace(" ", ""), true, out var result) ? result : LinkType.All;
         }
 
         private bool _isEnabled = true;
@@ -127,6 +128,8 @@ namespace Korzh.EasyQuery
             get => Expressions.Count > 0 ? Expressions[0] : null;
             set {
                 if (Expressions.Count == 0) Expressions.Add(value); else Expressions[0] = value;
+                // Without an operator the attribute's first operation is taken, as CreateSimpleCondition(attrId) does.
+                if (_operator == null && value?.Attribute != null) Operator = value.Attribute.Operations.FirstOrDefault();
             }
         }
 

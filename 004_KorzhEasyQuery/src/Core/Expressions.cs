@@ -49,9 +49,14 @@ namespace Korzh.EasyQuery
         public abstract string Tag { get; }
         public virtual DataKind Kind { get; set; } = DataKind.Scalar;
         public virtual DataType DataType { get; set; } = DataType.Unknown;
-        public virtual string Value { get; set; } = "";
+        private string _value = "";
+        public virtual string Value { get => _value; set { if (_value != value) { _value = value; OnChanged(); } } }
         private string _text;
-        public virtual string Text { get => _text ?? Value; set => _text = value; }
+        public virtual string Text { get => _text ?? Value; set { if (_text != value) { _text = value; OnChanged(); } } }
+
+        /// <summary>Set by the holder (condition, column, aggregate) to hear of this expression's changes.</summary>
+        internal Action Owner;
+        protected void OnChanged() => Owner?.Invoke();
         /// <summary>The attribute this expression is based on, if any.</summary>
         public virtual EntityAttr Attribute => null;
         public virtual bool HasSubQuery => false;
@@ -119,6 +124,12 @@ namespace Korzh.EasyQuery
         public override string Tag => "ENTATTR";
         public override EntityAttr Attribute => _attr;
         public bool IsParentExpr { get; set; }
+
+        /// <summary>Writing an attribute id takes that attribute (a ghost for an unknown id).</summary>
+        public override string Value {
+            get => base.Value;
+            set { if (value != _attr?.Id) SetAttribute(Model.FindEntityAttr(value) ?? Model.CreateGhostAttribute(value)); }
+        }
 
         public void SetAttribute(EntityAttr attr)
         {
@@ -197,8 +208,13 @@ namespace Korzh.EasyQuery
             get => Function?.Id ?? _funcId;
             set { _funcId = value; Function = Model?.AggrFunctions.FindById(value); }
         }
-        public AggrFunction Function { get; set; }
-        public EqExpression Argument { get; set; }
+        private AggrFunction _function;
+        public AggrFunction Function { get => _function; set { _function = value; OnChanged(); } }
+        private EqExpression _argument;
+        public EqExpression Argument {
+            get => _argument;
+            set { _argument = value; if (value != null) value.Owner = OnChanged; }
+        }
         public override EntityAttr Attribute => Argument?.Attribute;
 
         public override DataType DataType {
@@ -268,9 +284,18 @@ namespace Korzh.EasyQuery
         private readonly Condition _owner;
         internal ExpressionList(Condition owner) { _owner = owner; }
 
+        /// <summary>Lets the expression report its own changes (value, text) to the condition.</summary>
+        private EqExpression Own(EqExpression item)
+        {
+            if (item != null) item.Owner = () => _owner.Changed(this, ChangeType.ExpressionChanged);
+            return item;
+        }
+
+        protected override void InsertItem(int index, EqExpression item) => base.InsertItem(index, Own(item));
+
         protected override void SetItem(int index, EqExpression item)
         {
-            base.SetItem(index, item);
+            base.SetItem(index, Own(item));
             _owner.Changed(this, ChangeType.ExpressionChanged);
         }
     }

@@ -46,7 +46,7 @@ namespace iSiMAN5.App
             // member, so a Level filled from this view model keeps its own ParentLevel.
             CalroNia.Wpf.Extensions.ObjectExtensions.AutomapperMappingConfigs.Add(
                 new Tuple<Type,Type>(typeof(LevelEditGeneralViewModel), typeof(Level)), x => {
-                    x.ForMember(nameof(LevelEditGeneralViewModel.ParentLevel)
+                    x.ForMember(nameof(Level.ParentLevel)
                         , y => y.Ignore()
                     );
                 }

@@ -226,7 +226,7 @@ namespace iSiMAN5.App.Model
         /// The first element is the table name when a table is set and null otherwise; the second
         /// and third are the column name and the alias, which falls back to the column name.
         /// </summary>
-        public (string alias, string column, string columnAlias) GetQueryOptions()
+        public (string table, string column, string alias) GetQueryOptions()
             => (DatabaseTable != TableColumn.Tables.None ? TableColumn.GetTableName(DatabaseTable) : null, DatabaseColumnName, DatabaseAlias);
 
         public void ToggleEnabled() => IsEnabled = !IsEnabled;

@@ -34,6 +34,6 @@ namespace iSiMAN5.ViewModels.Interfaces
         /// </summary>
         /// <param name="progress">Progressstate for tracking</param>
         /// <returns></returns>
-        Task<(string message, List<ProjectDto> projects)> Import(IProgress<ProgressState> progress);
+        Task<(string importLog, List<ProjectDto> importedProjects)> Import(IProgress<ProgressState> progress);
     }
 }

@@ -76,7 +76,7 @@ namespace iSiMAN5.App.Model.Interfaces
         /// Method used for query toolset to get connection between selection values and database counter parts.
         /// </summary>
         /// <returns>(Display Key, Table Key, Dto Key)</returns>
-        (string display, string field, string displayProperty) GetQueryOptions();
+        (string table, string column, string alias) GetQueryOptions();
         #endregion
     }
 }

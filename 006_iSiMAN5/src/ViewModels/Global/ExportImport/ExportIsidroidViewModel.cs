@@ -481,7 +481,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
             }
         }
 
-        private LevelDto CreateLevelDto(Level level)
+        private LevelDto CreateLevelDto(Data.Models.Level level)
         {
             var dto = LevelDto.Create(level);
             dto.CheckWhenSelected = false;

@@ -415,7 +415,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
             }
         }
 
-        private LevelDto CreateLevelDto(Level level)
+        private LevelDto CreateLevelDto(Data.Models.Level level)
         {
             var dto = LevelDto.Create(level);
             // Same setting as the root node, so every node in the tree behaves alike.

@@ -456,7 +456,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
         /// <summary>
         /// Imports all checked projects into the current database
         /// </summary>
-        public async Task<(string log, List<ProjectDto> importedProjects)> Import(IProgress<ProgressState> progress)
+        public async Task<(string importLog, List<ProjectDto> importedProjects)> Import(IProgress<ProgressState> progress)
         {
             // Index 0 clears the circumference flag and any other index sets it, the reverse of
             // the mapping in OpenDatabase.

@@ -27,7 +27,7 @@ using PropertyChanged;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail
 {
-    [ImplementPropertyChanged]
+    [AddINotifyPropertyChangedInterface]
     internal class WorkEditViewModel : DialogViewModelBase
     {
         private readonly IComparer<string> _comparer = StringComparer.CurrentCulture.WithNaturalSort();

@@ -18,6 +18,16 @@ namespace Calvobex.GoogleMap.Events
         /// <summary>
         /// Right click
         /// </summary>
-        Right
+        Right,
+
+        /// <summary>
+        /// Left button (the name the application uses).
+        /// </summary>
+        LeftButton = Left,
+
+        /// <summary>
+        /// Right button (the name the application uses).
+        /// </summary>
+        RightButton = Right
     }
 }

@@ -49,7 +49,7 @@ namespace Calvobex.GoogleMap.Kml
 
             // Status starts as UNKNOWN and changes only when the collection's RaiseStatusChanged
             // records a reported value.
-            this.Status = KmlLayerStatusOption.UNKNOWN;
+            this.Status = KmlLayerStatusOption.Unknown;
             this.Options = new KmlLayerOptions();
             this.Url = url;
             this.LayerId = layerId;

@@ -129,6 +129,26 @@ namespace Calvobex.GoogleMap.Languages
         /// <summary>
         /// Language: Welsh
         /// </summary>
-        Welsh
+        Welsh,
+
+        /// <summary>
+        /// Language: EnglishUS (the name the application uses)
+        /// </summary>
+        EL_English = EnglishUS,
+
+        /// <summary>
+        /// Language: German (the name the application uses)
+        /// </summary>
+        EL_German = German,
+
+        /// <summary>
+        /// Language: French (the name the application uses)
+        /// </summary>
+        EL_French = French,
+
+        /// <summary>
+        /// Language: Italian (the name the application uses)
+        /// </summary>
+        EL_Italian = Italian
     }
 }

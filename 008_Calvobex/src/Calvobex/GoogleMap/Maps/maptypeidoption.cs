@@ -29,7 +29,12 @@ namespace Calvobex.GoogleMap.Maps
         /// <summary>
         /// Open Street Map...
         /// </summary>
-        OpenStreetMap
+        OpenStreetMap,
+
+        /// <summary>
+        /// Road map (the name the application uses).
+        /// </summary>
+        Road = Roadmap
     }
     #endregion
 }

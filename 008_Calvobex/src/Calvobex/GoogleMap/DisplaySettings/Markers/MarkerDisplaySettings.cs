@@ -14,7 +14,7 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers
         /// <summary>
         /// Size to produce markers at
         /// </summary>
-        public EMarkerSize Size { get; set; } = EMarkerSize.Size28x28;
+        public EMarkerSize Size { get; set; } = EMarkerSize.Medium;
 
         /// <summary>
         /// Text rendered color if the marker has text
@@ -24,7 +24,7 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers
         /// <summary>
         /// Marker text position relative to the pin location
         /// </summary>
-        public EMarkerTextPosition TextPosition { get; set; } = EMarkerTextPosition.Center;
+        public EMarkerTextPosition TextPosition { get; set; } = EMarkerTextPosition.Inside;
 
         /// <summary>
         /// Constructor

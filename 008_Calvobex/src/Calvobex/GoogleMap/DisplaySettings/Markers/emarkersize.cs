@@ -23,6 +23,11 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers
         /// <summary>
         /// Extra large size.
         /// </summary>
-        ExtraLarge
+        ExtraLarge,
+
+        /// <summary>
+        /// The usual size (the name the application uses).
+        /// </summary>
+        Normal = Medium
     }
 }

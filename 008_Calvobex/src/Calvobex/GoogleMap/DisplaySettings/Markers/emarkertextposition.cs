@@ -13,6 +13,16 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers
         /// <summary>
         /// Outside the marker.
         /// </summary>
-        Outside
+        Outside,
+
+        /// <summary>
+        /// Text at the top, inside the pin head (the name the application uses).
+        /// </summary>
+        Top = Inside,
+
+        /// <summary>
+        /// Text below the pin (the name the application uses).
+        /// </summary>
+        Bottom = Outside
     }
 }

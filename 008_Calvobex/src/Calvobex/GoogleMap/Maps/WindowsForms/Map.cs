@@ -898,7 +898,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
 
             Counter.Increment();
             IsMapInitialized = false;
-            MapLanguage = ELanguage.en;
+            MapLanguage = ELanguage.EnglishUS;
 
             BridgeBase.ConnectivityChanged += new EventHandler(WebBrowserEventHandlerService_WebBrowserLoaded);
         }

@@ -82,7 +82,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                 // nobody has subscribed.
                 case EFeatureLayerType.Icon: featureMouseHandler1?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIcon:OnClusterableIconMouseEvent?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableIcon:featureMouseHandler3?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
                     break;
 
                 case EFeatureLayerType.CharPin: charPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
@@ -158,14 +158,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
 
                 // This case uses OnIconPinMouseDoubleClickEvent rather than a numbered handler
                 // field; renaming either side breaks the IconPin double-click.
-                case EFeatureLayerType.IconPin: OnIconPinMouseDoubleClickEvent?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.IconPin: featureMouseDoubleClickHandler11?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
                     break;
                 case EFeatureLayerType.ClusterableIconPin: featureMouseDoubleClickHandler12?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
                     break;
 
                 case EFeatureLayerType.TextPin: featureMouseDoubleClickHandler13?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableTextPin: OnClusterableTextPinMouseDbClickEvent?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableTextPin: clusterableTextPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
                     break;
 
                 case EFeatureLayerType.Pin1: featureMouseDoubleClickHandler15?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));

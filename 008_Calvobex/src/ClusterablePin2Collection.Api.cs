@@ -70,4 +70,15 @@ internal static class CollectionNotifier
     #endregion
 
     #endregion
+
+    internal static void PublishItem(this ClusterablePin2Collection @this, int index, Pin2MarkerState state)
+    {
+        var settings = state.GetDisplaySettings(state.DisplayMode);
+        @this.Layer.Host.InvokeMember(nameof(PublishItem), new object[]
+        {
+            @this.Layer.Id, index, BridgeBase.ScriptBridge.GetMarkerImagePath(settings),
+            ColorConverter.ToHexString(settings.TextColor), Calvobex.GoogleMap.DisplaySettings.Markers.MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(settings.Size), state.Feature.Text, state.Feature.Description
+        });
+    }
 }

@@ -67,4 +67,27 @@ internal static class ClusterablePinExtensions2
 
     private static readonly int LabelMargin = ResourceTable.GetInt(0);
 
+
+    internal static void NotifyPinAdded(this ClusterablePin4Collection collection, Pin4FeatureStyle state)
+    {
+        var settings = state.GetPinSettings(state.DisplayMode);
+        collection.Layer.Owner.InvokeMember(nameof(NotifyPinAdded), new object[]
+        {
+            collection.Layer.Id, state.Pin.Lat, state.Pin.Lng, BridgeBase.ScriptBridge.GetMarkerImagePath(settings),
+            ColorConverter.ToHexString(settings.TextColor), Calvobex.GoogleMap.DisplaySettings.Markers.MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(settings.Size) + LabelSizeIncrement, LabelMargin, state.Pin.Text, state.Pin.Description,
+            state.Active, state.IsOutlined, state.IsFilled, state.IsClickable, state.IsDraggable, state.Opacity, state.IsVisible
+        });
+    }
+
+    internal static void RenderPinLabel(this ClusterablePin4Collection collection, int index, Pin4FeatureStyle state)
+    {
+        var settings = state.GetPinSettings(state.DisplayMode);
+        collection.Layer.Owner.InvokeMember(nameof(RenderPinLabel), new object[]
+        {
+            collection.Layer.Id, index, BridgeBase.ScriptBridge.GetMarkerImagePath(settings),
+            ColorConverter.ToHexString(settings.TextColor), Calvobex.GoogleMap.DisplaySettings.Markers.MarkerDisplaySettings.KeyPrefix,
+            MarkerMetrics.GetLabelHeight(settings.Size) + LabelSizeIncrement, LabelMargin, state.Pin.Text, state.Pin.Description
+        });
+    }
 }

@@ -57,7 +57,7 @@ internal static class HeatmapCollectionExtensions
         collection.Entries.Clear();
     }
 
-    internal static void SetHeatmapData(this HeatmapCollection collection, int index, List<WeightedLatLng> weightedLatLngs)
+    internal static void SetHeatmapData(this HeatmapCollection collection, int index, List<Calvobex.GoogleMap.GeoData.WeightedLatLng> weightedLatLngs)
     {
         collection.Layer.Owner.InvokeMember("h.setData", new object[] { collection.Layer.Id, index, WeightedLatLngText.FormatWeightedLatLngs(0, weightedLatLngs) });
     }

@@ -152,6 +152,13 @@ internal partial class DataLayer
 		}
 	}
 
+	internal void RemoveFeature(int index)
+	{
+		DataFeature feature = this.Features[index];
+		this.Features.RemoveAt(index);
+		this.NotifyWarning(this.SerializeFeature(feature));
+	}
+
 	internal void ShowPath(List<Path> paths)
 	{
 		bool isNull = paths == null;

@@ -88,4 +88,13 @@ internal static class DotPinCollectionExtensions {
   internal static void RefreshDotPinCollection(this ClusterableDotPinCollection collection) {
     collection.Layer.Host.InvokeMember("removeInspector", new object[] { collection.Layer.Id });
   }
+
+  internal static void RefreshDotPin(this ClusterableDotPinCollection collection, int index, DotPinDisplaySet pinSet) {
+    DotPinDisplaySettings settings = pinSet.GetModeSettings(pinSet.DisplayMode);
+    collection.Layer.Host.InvokeMember(nameof(RefreshDotPin), new object[] {
+      collection.Layer.Id, index, InfoWindowBuilder.DotPinUrl(pinSet.DotPinFeature, settings), 0, 0,
+      ColorConverter.ToHexString(Color.Black), MarkerDisplaySettings.KeyPrefix,
+      MarkerMetrics.GetLabelHeight(EMarkerSize.Medium), pinSet.DotPinFeature.Description
+    });
+  }
 }

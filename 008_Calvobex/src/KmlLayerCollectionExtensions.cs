@@ -35,7 +35,7 @@ internal static class KmlLayerCollectionExtensions
     internal static void UpdateLayerUrl(this KmlLayerCollection thisCollection, string layerId, string kmlUrl)
     {
         var layer = thisCollection.Layers[layerId];
-        layer.Status = KmlLayerStatusOption.Defined;
+        layer.Status = KmlLayerStatusOption.Unknown;
         layer.Url = kmlUrl;
 
         thisCollection.Map.InvokeMember("setStatus", new object[] { layerId, kmlUrl });

@@ -21,7 +21,7 @@ internal class NearbySearchQueryBuilder
         getRadarParams.Append(delimiter);
         getRadarParams.Append(RankByConverter.ToQueryValue(request.RankBy));
         getRadarParams.Append(delimiter);
-        getRadarParams.Append(TokenHelper.FormatString(PlaceTypeNames.GetPlaceTypeName(request.Type)));
+        getRadarParams.Append(TokenHelper.FormatString(request.Type.HasValue ? PlaceTypeNames.GetPlaceTypeName(request.Type.Value) : null));
 
         return getRadarParams.ToString();
     }

@@ -172,4 +172,36 @@ internal static class PinFourExtensions
                                                                                                   });
 
     internal static void NotifyPin4Cleared(this Pin4Collection collection) => collection.Layer.Context.InvokeMember("^Pin.RemoveAll({0})", new object[] { collection.Layer.Id });
+
+    internal static void UpdatePin4Marker(this Pin4Collection collection, int index, Pin4FeatureStyle marker)
+    {
+        Point position;
+        var settings = marker.GetPinSettings(marker.DisplayMode);
+        string imagePath = BridgeBase.ScriptBridge.GetMarkerImagePath(settings);
+        int fontSize = MarkerMetrics.GetLabelHeight(settings.Size);
+        if (settings.TextPosition == EMarkerTextPosition.Inside)
+        {
+            position = Pin1DisplaySettings.GetAnchorPoint(settings.Size);
+        }
+        else
+        {
+            fontSize += LabelPadding;
+            position = LabelLayout.ComputeLabelPosition(MarkerDisplaySettings.KeyPrefix, fontSize, marker.Pin.Text,
+                                                        (int)MarkerMetrics.GetRadius(settings.Size), LabelOffset);
+        }
+        collection.Layer.Context.InvokeMember("^Pin.AddWithText({0}, new LatLng({1},{2}),'{3}',{4},{5},'{6}','{7}',{8},'{9}','{10}')",
+                                            new object[]
+                                            {
+                                                /*0*/collection.Layer.Id,
+                                                /*1*/index,
+                                                /*2*/imagePath,
+                                                /*3*/position.X,
+                                                /*4*/position.Y,
+                                                /*5*/ColorConverter.ToHexString(settings.TextColor),
+                                                /*6*/MarkerDisplaySettings.KeyPrefix,
+                                                /*7*/fontSize + "px",
+                                                /*8*/ToJsStringContent(marker.Pin.Text),
+                                                /*9*/ToJsStringContent(marker.Pin.Description)
+                                            });
+    }
 }

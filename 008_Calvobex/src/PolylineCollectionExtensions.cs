@@ -40,7 +40,7 @@ internal static class PolylineCollectionExtensions
                                                           me.Layer.ZIndex,
                                                           me.Layer.Draggable,
                                                           me.Layer.Editable });
-        } else if (dash_style.Option == Calvobex.GoogleMap.Styles.LineDashStyle.Options.Dash)
+        } else if (dash_style.Option == Calvobex.GoogleMap.Styles.DashStyleOption.Dash)
         {
             me.Layer.Context.InvokeMember("Add", new object[] {
                                                           me.Layer.Id,
@@ -174,7 +174,7 @@ internal static class PolylineCollectionExtensions
                                                            display_settings.StrokeOpacity,
                                                            display_settings.StrokeWeight });
         }
-        else if (dash_style.Option == Calvobex.GoogleMap.Styles.LineDashStyle.Options.Dash)
+        else if (dash_style.Option == Calvobex.GoogleMap.Styles.DashStyleOption.Dash)
         {
             me.Layer.Context.InvokeMember("SetDisplaySettings", new object[] {
                                                            me.Layer.Id,

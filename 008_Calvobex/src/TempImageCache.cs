@@ -47,4 +47,14 @@ internal abstract class TempImageCache
 			catch { }
 		}
 	}
+
+	/// <summary>
+	/// The horizontal and vertical parts of a radius drawn at an angle (degrees) on a marker image.
+	/// </summary>
+	internal static void SineCosine(double angle, double radius, out double x, out double y)
+	{
+		double radians = angle * System.Math.PI / 180.0;
+		x = radius * System.Math.Cos(radians);
+		y = radius * System.Math.Sin(radians);
+	}
 }

@@ -1,3 +1,4 @@
+using Calvobex.GoogleMap.DisplaySettings.Markers;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
 
 internal static class TextPinExtensions {

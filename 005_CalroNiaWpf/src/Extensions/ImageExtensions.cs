@@ -95,7 +95,7 @@ namespace CalroNia.Wpf.Extensions
             }
         }
 
-        public static BitmapImage ToBitmapImage(string path, Rotation rotation = Rotation.Rotate0)
+        public static BitmapImage ToBitmapImage(this string path, Rotation rotation = Rotation.Rotate0)
         {
             // FileMode.Open throws if the file is missing. With OnLoad caching, the file is read
             // fully at EndInit and released when the using block ends.

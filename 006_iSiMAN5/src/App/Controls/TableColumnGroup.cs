@@ -82,7 +82,7 @@ namespace iSiMAN5.App.Controls
         /// Removing the item from its old group first also unhooks that group's handler, so the
         /// item is never subscribed to two groups.
         /// </summary>
-        public void AddItem(TableColumn item, int? index = null)
+        public TableColumn AddItem(TableColumn item, int? index = null)
         {
             if (item.Group != null)
             {
@@ -95,6 +95,7 @@ namespace iSiMAN5.App.Controls
                 this.Items.Add(item);
 
             item.SetupChanged += ItemSetupChanged;
+            return item;
         }
 
         public void RemoveItem(TableColumn item)

@@ -26,6 +26,7 @@ using iSiMAN5.App.Model.Dto.TableView;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
+using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Repositories;
 using NaturalSort.Extension;
 using CalroNia.Wpf.Extensions;
@@ -354,14 +355,14 @@ namespace iSiMAN5.App.ExportImport {
             WorkOrderDto workOrder, System.Collections.Generic.List<System.Guid> selectedWorkGuids, System.Collections.Generic.List<IDataItem> resultColumns) {
             using var repo = database.GetRepository();
 
-            // Record-state filtering is switched off, and the item query then admits only Original
-            // and New records explicitly, so the allowed states are set here rather than by the
+            // Record-state filtering is switched off, and the item query then admits only Active
+            // records explicitly, so the allowed states are set here rather than by the
             // context.
             repo.Context.RecordStateFilterEnabled = false;
 
             var inventoryItemQuery = repo.GetQueryable<InventoryItem>().Where(x =>
                 x.ProjectGuid == project.Guid && x.Works.Any(y => y.WorkOrderGuid == workOrder.Guid) &&
-                (x.RecordState == RecordStates.Original || x.RecordState == RecordStates.New));
+                (x.RecordState == RecordStates.Active));
 
             // The list holds Guid? so that Contains compares against the nullable WorkOrderGuid in
             // the EF query.
@@ -377,8 +378,8 @@ namespace iSiMAN5.App.ExportImport {
             }
 
             // With record-state filtering off, levels are taken only from a project whose own
-            // RecordState is Original.
-            var levels = (await repo.GetQueryable<Project>().Where(x => x.Guid == project.Guid && x.RecordState == RecordStates.Original)
+            // RecordState is Active.
+            var levels = (await repo.GetQueryable<Project>().Where(x => x.Guid == project.Guid && x.RecordState == RecordStates.Active)
                     .SelectMany(x => x.ProjectSettings.LevelSettings.SelectMany(y => y.Levels))
                     .Include(x => x.LevelSettings)
                     .ToListAsync())

@@ -59,7 +59,7 @@ namespace iSiMAN5.App.ExportImport
                     // The export only reads from the source, so automatic change detection is
                     // turned off to spare the context from scanning the many entities it loads.
                     repo.Context.AutoDetectChangesEnabled = false;
-                    // With this switched off, queries that need only Active or Updated rows filter
+                    // With this switched off, queries that need only Active rows filter
                     // on RecordState themselves, as the UDF, pathogen and attachment queries below
                     // do.
                     repo.Context.RecordStateFilterEnabled = false;
@@ -92,9 +92,9 @@ namespace iSiMAN5.App.ExportImport
                     // subquery, so every child-table query is limited to items of this project on
                     // the mapped levels.
                     var inventoryItemGuids = repo.GetQueryable<InventoryItem>().Where(x => x.ProjectGuid == projectDto.Guid && levels.Contains(x.LevelGuid)).Select(x => x.Guid);
-                    // User-defined field rows are limited to Active or Updated ones before they
+                    // User-defined field rows are limited to Active ones before they
                     // are grouped by item.
-                    List<InventoryItemUdfData> listUdfData = await repo.GetQueryable<InventoryItemUdfData>().Where(x => inventoryItemGuids.Contains(x.InventoryItemGuid) && (x.RecordState == RecordStates.Active || x.RecordState == RecordStates.Updated)).ToListAsync();
+                    List<InventoryItemUdfData> listUdfData = await repo.GetQueryable<InventoryItemUdfData>().Where(x => inventoryItemGuids.Contains(x.InventoryItemGuid) && (x.RecordState == RecordStates.Active)).ToListAsync();
                     // The declared type shows the rows grouped into one list per inventory item
                     // Guid. GetUdfValue receives this dictionary and looks up the item's values
                     // there.
@@ -107,9 +107,9 @@ namespace iSiMAN5.App.ExportImport
                     Dictionary<Guid, List<Work>> works = listWorks.ToDictionary(x => x.InventoryItemGuid);
                     progress.Report(8);
 
-                    // Only Active or Updated pathogen records are kept. GetPathogen later picks
+                    // Only Active pathogen records are kept. GetPathogen later picks
                     // from them by location for the T_NEMECKA columns.
-                    List<TreePathogen> listPathogens = await repo.GetQueryable<TreePathogen>().Where(x => inventoryItemGuids.Contains(x.InventoryItemGuid) && (x.RecordState == RecordStates.Active || x.RecordState == RecordStates.Updated)).ToListAsync();
+                    List<TreePathogen> listPathogens = await repo.GetQueryable<TreePathogen>().Where(x => inventoryItemGuids.Contains(x.InventoryItemGuid) && (x.RecordState == RecordStates.Active)).ToListAsync();
                     Dictionary<Guid, List<TreePathogen>> pathogens = listPathogens.ToDictionary(x => x.InventoryItemGuid);
                     progress.Report(10);
 
@@ -344,25 +344,25 @@ namespace iSiMAN5.App.ExportImport
                                 { "SV_OTEVRENE_DUTINY", (x =>  x.CrownDecay, null)},
                                 { "SV_TRHLINY", (x =>  x.CrownCracks, null)},
                                 { "SV_RUSTOVE_DEFICITY", (x =>  x.CrownGrowthDeficits, null)},
-                                { "SV_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.CrownWounds, x, pathogens), 100)},
+                                { "SV_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.Crown, x, pathogens), 100)},
                                 { "KV_RANY_PO_REZU", (x =>  x.CrownbaseWounds, null)},
                                 { "KV_POSKOZENI_KURY", (x =>  x.CrownbaseBarkDamage, null)},
                                 { "KV_OTEVRENE_DUTINY", (x =>  x.CrownbaseDecay, null)},
                                 { "KV_TRHLINY", (x =>  x.CrownbaseCracks, null)},
                                 { "KV_RUSTOVE_DEFICITY", (x =>  x.CrownbaseGrowthDeficits, null)},
-                                { "KV_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.CrownbaseWounds, x, pathogens), 100)},
+                                { "KV_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.CrownBase, x, pathogens), 100)},
                                 { "KMEN_RANY_PO_REZU", (x =>  x.StemWounds, null)},
                                 { "KMEN_POSKOZENI_KURY", (x =>  x.StemBarkDamage, null)},
                                 { "KMEN_OTEVRENE_DUTINY", (x =>  x.StemDecay, null)},
                                 { "KMEN_TRHLINY", (x =>  x.StemCracks, null)},
                                 { "KMEN_RUSTOVE_DEFICITY", (x =>  x.StemGrowthDeficits, null)},
-                                { "KMEN_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.StemWounds, x, pathogens), 100)},
+                                { "KMEN_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.Stem, x, pathogens), 100)},
                                 { "BK_RANY_PO_REZU", (x =>  x.RootWounds, null)},
                                 { "BK_POSKOZENI_KURY", (x =>  x.RootBarkDamage, null)},
                                 { "BK_OTEVRENE_DUTINY", (x =>  x.RootDecay, null)},
                                 { "BK_TRHLINY", (x =>  x.RootCracks, null)},
                                 { "BK_RUSTOVE_DEFICITY", (x =>  x.RootGrowthDeficits, null)},
-                                { "BK_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.RootWounds, x, pathogens), 100)},
+                                { "BK_SKUDCI", ( x=> GetPathogen(PathogenLocation.ImportLocations.Roots, x, pathogens), 100)},
                                 { "STAT_VYZN_SYMPTOMY", (x =>  x.ReducedStability, null)},
                                 { "PO_OLISTENI", (x=> x.DamageFoliage.HasValue && x.DamageFoliage.Value ? (object)"X": null, null)},
                                 { "PO_JEMNE_VETVE", (x=> x.DamageTwigs.HasValue && x.DamageTwigs.Value ? (object)"X": null, null)},
@@ -622,9 +622,9 @@ namespace iSiMAN5.App.ExportImport
                             // the open transaction, so they are written atomically with the rows.
                             if (exportAttachments)
                             {
-                                // The attachments are limited to Active or Updated records of the
+                                // The attachments are limited to Active records of the
                                 // items selected by the level query.
-                                List<InventoryItemAttachment> listAttachments = await repo.GetQueryable<InventoryItemAttachment>().Where(x => (x.RecordState == RecordStates.Active || x.RecordState == RecordStates.Updated) && inventoryItemGuids.Contains(x.InventoryItemGuid)).ToListAsync();
+                                List<InventoryItemAttachment> listAttachments = await repo.GetQueryable<InventoryItemAttachment>().Where(x => (x.RecordState == RecordStates.Active) && inventoryItemGuids.Contains(x.InventoryItemGuid)).ToListAsync();
 
                                 // Passes tStromData so that ExportAttachments can give each
                                 // attachment the key values of its item.

@@ -336,12 +336,11 @@ namespace iSiMAN5.App.ExportImport
 		{
 			var work = entity as Work;
 
-			// Update always gives "Y". Insert and Delete give "Z" for works and "X" for anything
-			// else. Unchanged works give "X" once they have a DoneDate; all other unchanged
-			// entities give null.
+			// Deleted gives "Z" for works and "X" for anything else. Active works give "X" once
+			// they have a DoneDate; all other active entities give null.
 			switch (entity.RecordState)
 			{
-				case RecordStates.Insert:
+				case RecordStates.Deleted:
 					{
 						if (work != null)
 						{
@@ -350,20 +349,7 @@ namespace iSiMAN5.App.ExportImport
 
 						return "X";
 					}
-				case RecordStates.Update:
-					{
-						return "Y";
-					}
-				case RecordStates.Delete:
-					{
-						if (work != null)
-						{
-							return "Z";
-						}
-
-						return "X";
-					}
-				case RecordStates.Unchanged:
+				case RecordStates.Active:
 				default:
 					{
 						if (work != null)

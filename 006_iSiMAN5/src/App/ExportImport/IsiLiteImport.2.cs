@@ -573,17 +573,17 @@ namespace iSiMAN5.App.ExportImport
             // Without attachments the overall bar jumps straight from 85 to the final 100.
             if (importAttachments)
             {
-                await ImportAttachments(projectToImport, importedProject, timestamp, sourceAttachmentsPath, new Progress<int>(x =>
+                await ImportAttachmentsAsync(timestamp, new Progress<int>(x =>
                 {
                     progress.Report((int)Math.Ceiling((85) + (15 * x) / 100m));
-                }));
+                }), importedProject, projectToImport, sourceAttachmentsPath);
             }
 
             progress.Report(100);
 
             // The history is written after progress reaches 100 and is marked Modified when the
-            // import overwrote an existing project, or New otherwise.
-            await _targetDatabase.Queries.SetImportHistory(importedProject.Guid, timestamp, (projectToImport.Overwrite) ? iSiMAN5.Data.Models.EntityState.Modified : iSiMAN5.Data.Models.EntityState.New);
+            // import overwrote an existing project, or Added otherwise.
+            await _targetDatabase.Queries.SetImportHistory(importedProject.Guid, timestamp, (projectToImport.Overwrite) ? iSiMAN5.Data.Models.EntityState.Modified : iSiMAN5.Data.Models.EntityState.Added);
         }
 
         /// <summary>

@@ -30,7 +30,6 @@ using iSiMAN5.App.Model.Dto;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Repositories;
 using iSiMAN5.Data;
-using Client = iSiMAN5.Data.Models.Client;
 using Project = iSiMAN5.Data.Models.Project;
 using Enum = System.Enum;
 using Color = System.Drawing.Color;

@@ -284,10 +284,10 @@ namespace iSiMAN5.App.ExportImport
 
                 // One call is made per body part: crown, crown base, stem and root base. Each
                 // passes that column's pest text and the matching location.
-                ImportPathogen(svSkudci, isiItem, PathogenLocation.ImportLocations.SV, importedProject, repository, treePathogens);
-                ImportPathogen(kvSkudci, isiItem, PathogenLocation.ImportLocations.KV, importedProject, repository, treePathogens);
+                ImportPathogen(svSkudci, isiItem, PathogenLocation.ImportLocations.Crown, importedProject, repository, treePathogens);
+                ImportPathogen(kvSkudci, isiItem, PathogenLocation.ImportLocations.CrownBase, importedProject, repository, treePathogens);
                 ImportPathogen(kmenSkudci, isiItem, PathogenLocation.ImportLocations.Stem, importedProject, repository, treePathogens);
-                ImportPathogen(bkSkudci, isiItem, PathogenLocation.ImportLocations.RootBase, importedProject, repository, treePathogens);
+                ImportPathogen(bkSkudci, isiItem, PathogenLocation.ImportLocations.Roots, importedProject, repository, treePathogens);
 
                 result = isiItem;
             }

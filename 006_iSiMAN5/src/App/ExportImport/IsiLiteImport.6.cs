@@ -255,7 +255,7 @@ namespace iSiMAN5.App.ExportImport
                     };
                 }
 
-                // With no marker, the state follows the tree: Unchanged when the tree is Unchanged
+                // With no marker, the state follows the tree: Active when the tree is Active
                 // and Deleted for any other tree state.
                 treePathogen.RecordState = GetRecordState(null, tree.RecordState);
 
@@ -419,23 +419,23 @@ namespace iSiMAN5.App.ExportImport
 
 
         /// <summary>
-        /// Maps a deletion marker to a record state. A parent state other than Unchanged forces
-        /// Deleted in every branch except "Y". For example, "x" on a tree record with an Unchanged
-        /// parent gives Added, while the same "x" with a Deleted parent gives Deleted.
+        /// Maps a deletion marker to a record state. A parent state other than Active forces
+        /// Deleted in every branch except "Y". For example, "x" on a tree record with an Active
+        /// parent gives Active, while the same "x" with a Deleted parent gives Deleted.
         /// </summary>
-        private RecordStates GetRecordState(string smazat, RecordStates parentState = RecordStates.Unchanged, bool treeWork = false)
+        private RecordStates GetRecordState(string smazat, RecordStates parentState = RecordStates.Active, bool treeWork = false)
         {
             // A null, empty or whitespace marker means no change of its own, so the result depends
             // only on the parent.
             if (string.IsNullOrWhiteSpace(smazat))
             {
-                if (parentState != RecordStates.Unchanged)
+                if (parentState != RecordStates.Active)
                 {
                     return RecordStates.Deleted;
                 }
                 else
                 {
-                    return RecordStates.Unchanged;
+                    return RecordStates.Active;
                 }
 
             }
@@ -443,32 +443,32 @@ namespace iSiMAN5.App.ExportImport
             // through to the last branch. "X" is honoured only when treeWork is false.
             if (smazat.ToUpper() == "X" && !treeWork)
             {
-                if (parentState != RecordStates.Unchanged)
+                if (parentState != RecordStates.Active)
                 {
                     return RecordStates.Deleted;
                 }
-                return RecordStates.Added;
+                return RecordStates.Active;
             }
             else if (smazat.ToUpper() == "Y" && !treeWork)
             {
-                return RecordStates.Changed;
+                return RecordStates.Active;
             }
             else if (smazat.ToUpper() == "Z" && treeWork)
             {
-                if (parentState != RecordStates.Unchanged)
+                if (parentState != RecordStates.Active)
                 {
                     return RecordStates.Deleted;
                 }
-                return RecordStates.Added;
+                return RecordStates.Active;
             }
             else
             {
                 // An unknown marker is treated like an empty one.
-                if (parentState != RecordStates.Unchanged)
+                if (parentState != RecordStates.Active)
                 {
                     return RecordStates.Deleted;
                 }
-                return RecordStates.Unchanged;
+                return RecordStates.Active;
             }
         }
 

@@ -153,9 +153,9 @@ namespace iSiMAN5.App.ExportImport
 
             List<(Guid Guid, string Tag)> targetItems = null;
 
-            // Item guids and tags are loaded only for DifferentiatedTable storage, because only
+            // Item guids and tags are loaded only for External storage, because only
             // then is a parent tag passed to SaveData.
-            if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.DifferentiatedTable)
+            if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.External)
             {
                 using IRepository targetRepo = _targetDatabase.GetRepository();
                 targetRepo.Context.RecordStateFilterEnabled = false;
@@ -200,7 +200,7 @@ namespace iSiMAN5.App.ExportImport
                     {
                         string parentTag = null;
 
-                        if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.DifferentiatedTable && targetItems != null)
+                        if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.External && targetItems != null)
                         {
                             // Only attachments loaded as InventoryItemAttachment get a tag, looked
                             // up from their parent item's Guid.

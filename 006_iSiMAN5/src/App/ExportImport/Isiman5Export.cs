@@ -590,7 +590,7 @@ namespace iSiMAN5.App.ExportImport
             // Only file-system storage needs inventory item tags. They are read once from the
             // target database with the record-state filter off, and later passed to ImportData for
             // each inventory item attachment.
-            if (_targetDatabase.Multimedia.StorageType == StorageTypes.FileSystem)
+            if (_targetDatabase.Multimedia.StorageType == StorageTypes.External)
             {
                 // get inventory item tags
                 using (var repository = _targetDatabase.GetRepository())
@@ -639,7 +639,7 @@ namespace iSiMAN5.App.ExportImport
                                     // The tag stays null for database storage and for attachments
                                     // that are not InventoryItemAttachment. If the item guid is
                                     // not among the loaded tags, FirstOrDefault also gives null.
-                                    if (_targetDatabase.Multimedia.StorageType == StorageTypes.FileSystem && attachmentInventoryItemTags != null)
+                                    if (_targetDatabase.Multimedia.StorageType == StorageTypes.External && attachmentInventoryItemTags != null)
                                     {
                                         if (targetAttachment is InventoryItemAttachment inventoryItemAttachment)
                                         {

@@ -127,7 +127,7 @@ namespace iSiMAN5.App.ExportImport
                         result.Add(new ProjectImportDto()
                         {
                             OriginalName = project.Name,
-                            IsDeleted = project.RecordState != RecordState.Default,
+                            IsDeleted = project.RecordState != RecordStates.Active,
                             SynchronizationGuid = project.Guid
                         });
                     }
@@ -454,7 +454,7 @@ namespace iSiMAN5.App.ExportImport
                     // Without LastChange, a row is updated only if at least one column differs.
                     // "is not" and "IS DISTINCT FROM" both treat NULL as a comparable value, so
                     // NULL versus 'a' counts as different, where a plain <> would give NULL.
-                    string op = _targetDatabase.Type == DatabaseType.SQLITE ? "is not" : "IS DISTINCT FROM";
+                    string op = _targetDatabase.Type == DatabaseType.SQLite ? "is not" : "IS DISTINCT FROM";
                     where = $"{projectCondition} = '{project.SynchronizationGuid.ToString()}' AND ({string.Join(" OR ", insertMapping.Keys.Select(x => $"\"{tableName}\".\"{x}\" {op} excluded.\"{x}\""))})";
                 }
             }
@@ -462,7 +462,7 @@ namespace iSiMAN5.App.ExportImport
             {
                 // Overwrite uses the same difference test as synchronizing without LastChange,
                 // whatever the LastChange dates are.
-                string op = _targetDatabase.Type == DatabaseType.SQLITE ? "is not" : "IS DISTINCT FROM";
+                string op = _targetDatabase.Type == DatabaseType.SQLite ? "is not" : "IS DISTINCT FROM";
                 where = $"{projectCondition} = '{project.SynchronizationGuid.ToString()}' AND ({string.Join(" OR ", insertMapping.Keys.Select(x => $"\"{tableName}\".\"{x}\" {op} excluded.\"{x}\""))})";
             }
             else
@@ -570,7 +570,7 @@ namespace iSiMAN5.App.ExportImport
                     }
                     else if (project.Overwrite)
                     {
-                        string op = _targetDatabase.Type == DatabaseType.SQLITE ? "is not" : "IS DISTINCT FROM";
+                        string op = _targetDatabase.Type == DatabaseType.SQLite ? "is not" : "IS DISTINCT FROM";
                         where = $"{projectCondition} = '{project.SynchronizationGuid.ToString()}' AND ({string.Join(" OR ", insertMapping.Keys.Select(x => $"\"{tableName}\".\"{x}\" {op} excluded.\"{x}\""))})";
                     }
                     else
@@ -590,7 +590,7 @@ namespace iSiMAN5.App.ExportImport
 
                     // For disk storage, each inventory item's Tag is collected once as the folder
                     // for that item's attachments.
-                    if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.Disk)
+                    if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.External)
                     {
                         using (IRepository repo = _targetDatabase.GetRepository())
                         {
@@ -660,7 +660,7 @@ namespace iSiMAN5.App.ExportImport
                                             // A folder is chosen only for inventory item
                                             // attachments under disk storage; any other attachment
                                             // gets a null folder.
-                                            if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.Disk && folders != null)
+                                            if (_targetDatabase.Multimedia.StorageType == MultimediaStorage.StorageTypes.External && folders != null)
                                             {
                                                 if (attachment != null)
                                                     folder = folders.Where(x => x.Guid == attachment.InventoryItemGuid).Select(x => x.Folder).FirstOrDefault();

@@ -28,7 +28,6 @@ using System.ComponentModel.Design;
 using System.ComponentModel.DataAnnotations;
 using NetTopologySuite.Index.HPRtree;
 using Mapsui;
-using Mapsui.Projections;
 using Mapsui.UI.Wpf;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
@@ -270,7 +269,7 @@ namespace iSiMAN5.ViewModels.Base
 
                 var dialogResult = await ShowDialog(vm);
 
-                if (dialogResult.Type == DialogResultType.Confirmed)
+                if (dialogResult.Type == DialogResultType.Ok)
                 {
                     // Confirmed data that is empty, whitespace-only or not a string clears the
                     // note to null; any other dialog result leaves the note as it was.

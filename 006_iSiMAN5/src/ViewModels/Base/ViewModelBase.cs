@@ -248,7 +248,7 @@ namespace iSiMAN5.ViewModels.Base
         /// <param name="buttons">Jaká tlačítka chce uživatel zobrazit.</param>
         /// <param name="icon">Jakou ikonu chceme u dialogu zobrazit.</param>
         /// <returns>Výsledek dialogu.</returns>
-        public async Task<DialogResult> ShowMessageDialog(string title = null, string message = null, MessageDialogButtons buttons = MessageDialogButtons.Ok, MessageDialogIcons icon = MessageDialogIcons.Info, bool showCustomButton = false, object customButtonContent = null, Action<MessageDialogViewModel> customButtonAction = null, string customButtonTooltip = null)
+        public async Task<DialogResult> ShowMessageDialog(string title = null, string message = null, MessageDialogButtons buttons = MessageDialogButtons.Ok, MessageDialogIcons icon = MessageDialogIcons.Info, bool showCustomButton = false, object customButtonContent = null, Action<MessageDialogViewModel> customButtonAction = null, string customButtonTooltip = null, System.Windows.Controls.Control customIcon = null)
         {
             var viewModel = new MessageDialogViewModel();
             // A null title or message keeps the view model's own default text.
@@ -260,6 +260,7 @@ namespace iSiMAN5.ViewModels.Base
             viewModel.CustomButtonContent = customButtonContent;
             viewModel.CustomButtonAction = customButtonAction;
             viewModel.CustomButtonTooltip = customButtonTooltip;
+            if (customIcon != null) viewModel.IconControl = customIcon;
             var controller = await GetDialogController(viewModel);
             // Waits until the dialog is closed and returns what the user chose.
             return await controller.WaitForResult();

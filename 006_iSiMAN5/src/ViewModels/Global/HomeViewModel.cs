@@ -215,7 +215,7 @@ namespace iSiMAN5.ViewModels.Global
 			// IDatabase opens anything; cancelling keeps the current database.
 			DatabaseViewModel vm = new DatabaseViewModel(Database);
 			DialogResult dialogResult = await MainWindow.ShowDialog(vm);
-			if (dialogResult.Type == DialogResultType.OK)
+			if (dialogResult.Type == DialogResultType.Ok)
 			{
 				if (dialogResult.Data is IDatabase database)
 				{
@@ -237,7 +237,7 @@ namespace iSiMAN5.ViewModels.Global
 			{
 				try
 				{
-					ProgressDialogController pd = await MainWindow.ShowProgressDialog(Title: null, Message: null);
+					ProgressDialogController pd = await MainWindow.ShowProgressDialog(title: null, description: null);
 					// Each progress message is shown above the database description, e.g.
 					// "Loading…" followed by that description on the next line.
 					pd.ReporterDescriptionStringFormat = "{0}" + Environment.NewLine + database.Description;
@@ -306,7 +306,7 @@ namespace iSiMAN5.ViewModels.Global
 
 		private async void QueryManager()
 		{
-			QueryManagerViewModel vm = new QueryManagerViewModel(Database, onlyGuiType: false);
+			QueryManagerViewModel vm = new QueryManagerViewModel(Database, chooserMode: false);
 
 			try
 			{
@@ -369,7 +369,7 @@ namespace iSiMAN5.ViewModels.Global
 				// A Height of NaN lets WPF size the icon automatically, while the width stays
 				// fixed at 18.
 				PackIconFontAwesome okIcon = new PackIconFontAwesome() { Kind = PackIconFontAwesomeKind.CheckSolid, Width = 18, Height = Double.NaN };
-				await ShowMessageDialog(LocalizationHelper.GetLocalized("Messages.Information"), LocalizationHelper.GetLocalized("Messages.BackupFinished", backupPath), MessageDialogButtons.Ok, MessageDialogIcons.Info, customIcon: okIcon, secondButtonHandler: backupDirectory, secondButtonText: LocalizationHelper.GetLocalized("OpenBackupDirectory"));
+				await ShowMessageDialog(LocalizationHelper.GetLocalized("Messages.Information"), LocalizationHelper.GetLocalized("Messages.BackupFinished", backupPath), MessageDialogButtons.Ok, MessageDialogIcons.Info, showCustomButton: true, customButtonContent: LocalizationHelper.GetLocalized("OpenBackupDirectory"), customButtonAction: backupDirectory, customIcon: okIcon);
 			}
 			catch (Exception ex)
 			{

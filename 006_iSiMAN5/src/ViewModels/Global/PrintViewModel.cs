@@ -553,7 +553,7 @@ namespace iSiMAN5.ViewModels.Global
 
                             // Runs one query per inventory item. Only image attachments are
                             // loaded, and their Data is included for the export below.
-                            foreach (var photo in await repo.GetQueryable<Data.Models.InventoryItemAttachment>().Where(x => x.DataType == Data.Models.Attachment.DataTypes.Image && x.InventoryItemGuid == invItemGuid).Include(x => x.Data).ToListAsync())
+                            foreach (var photo in await repo.GetQueryable<Data.Models.InventoryItemAttachment>().Where(x => x.DataType == Data.Models.Attachment.AttachmentDataTypes.Image && x.InventoryItemGuid == invItemGuid).Include(x => x.Data).ToListAsync())
                             {
                                 var tempFile = Io.GetTempFileName(imagesDir, photo.Extension);
 

@@ -137,7 +137,7 @@ namespace iSiMAN5.ViewModels.Global
 				{
 					// Registers .db under a ProgID made from the executable's file name, with icon
 					// index 0 of the executable, in HKEY_CLASSES_ROOT.
-					FileAssociation.CreateAssociation(Path.GetFileNameWithoutExtension(appPath), ".db", "iSiMAN5 database", appPath, $"{appPath},0", FileAssociation.KeyHive.HKEY_CLASSES_ROOT);
+					FileAssociation.CreateAssociation(Path.GetFileNameWithoutExtension(appPath), ".db", "iSiMAN5 database", appPath, $"{appPath},0", FileAssociation.KeyHive.ClassesRoot);
 					await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileAssociationSuccess"));
 				}
 				else

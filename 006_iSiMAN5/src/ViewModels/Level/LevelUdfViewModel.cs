@@ -33,7 +33,7 @@ namespace iSiMAN5.ViewModels.Level
             Title = _udfSettings.Name;
 
             // Only ValuesFromList forbids free text. Every other mode allows a custom value.
-            AllowCustomValue = _udfSettings.Mode != LevelUdfSettings.UdfSettingsModes.ValuesFromList; //POZOR
+            AllowCustomValue = _udfSettings.Mode != LevelUdfSettings.UdfSettingsModes.ChooseFromOptions; //POZOR
 
             //PropertyChanged handler pre zmenu hodnoty explicitne pouzit iba pri Text a SelectedItem lebo by to pocas update rekurzivne volalo db
             PropertyChanged += (o, e) =>
@@ -237,7 +237,7 @@ namespace iSiMAN5.ViewModels.Level
             }
 
             //ak je v ponuke z databazy, tak prida do definícii
-            if (_udfSettings.Mode == LevelUdfSettings.UdfSettingsModes.FixedAndValuesFromList) //fixna a budú z možností definícií
+            if (_udfSettings.Mode == LevelUdfSettings.UdfSettingsModes.OptionOrAddCustom) //fixna a budú z možností definícií
             {
                 //ak je text a nenachadza sa v definiciach, tak ho pridame
                 if(!string.IsNullOrEmpty(newVal) && _udfSettings.UdfOptions.Where(x => x.Value == newVal).Count() == 0)

@@ -191,9 +191,9 @@ namespace iSiMAN5.ViewModels.Udf
       // value. Only these three modes are offered.
       Modes = new Dictionary<UdfSettingsModes, string>
       {
-        { UdfSettingsModes.SingleSelection, LocalizationHelper.GetLocalized("UdfMode.ChooseFromOptions", true) },
-        { UdfSettingsModes.ExtensibleDropDown, LocalizationHelper.GetLocalized("UdfMode.OptionOrEnterCustom", true) },
-        { UdfSettingsModes.EditableDropDown, LocalizationHelper.GetLocalized("UdfMode.OptionOrAddCustom", true) },
+        { UdfSettingsModes.ChooseFromOptions, LocalizationHelper.GetLocalized("UdfMode.ChooseFromOptions", true) },
+        { UdfSettingsModes.OptionOrEnterCustom, LocalizationHelper.GetLocalized("UdfMode.OptionOrEnterCustom", true) },
+        { UdfSettingsModes.OptionOrAddCustom, LocalizationHelper.GetLocalized("UdfMode.OptionOrAddCustom", true) },
       };
 
       UdfSettings.MapTo(this);

@@ -59,8 +59,8 @@ namespace iSiMAN5.App.Model.Charts
 
 			foreach (ColorTheme colorTheme in (ColorTheme[])Enum.GetValues(typeof(ColorTheme)))
 			{
-				// Default gets no entry, so GetBrushes(ColorTheme.Default) returns null.
-				if (colorTheme == ColorTheme.Default)
+				// Custom gets no entry, so GetBrushes(ColorTheme.Custom) returns null.
+				if (colorTheme == ColorTheme.Custom)
 					continue;
 
 				if (_colorsHex.Keys.Contains(colorTheme))

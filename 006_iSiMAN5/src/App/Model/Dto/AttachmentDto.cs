@@ -452,16 +452,16 @@ namespace iSiMAN5.App.Model.Dto
                     return Attachment.AttachmentDataTypes.Video;
                 case "mp3":
                 case "wav":
-                    return Attachment.AttachmentDataTypes.Sound;
+                    return Attachment.AttachmentDataTypes.Audio;
                 case "doc":
                 case "docx":
-                    return Attachment.AttachmentDataTypes.Document;
+                    return Attachment.AttachmentDataTypes.Word;
                 case "xls":
                 case "xlsx":
                 case "csv":
-                    return Attachment.AttachmentDataTypes.Table;
+                    return Attachment.AttachmentDataTypes.Excel;
                 case "pptx":
-                    return Attachment.AttachmentDataTypes.Presentation;
+                    return Attachment.AttachmentDataTypes.PowerPoint;
                 case "pdf":
                     return Attachment.AttachmentDataTypes.Pdf;
                 default:

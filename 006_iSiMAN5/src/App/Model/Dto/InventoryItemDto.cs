@@ -610,10 +610,10 @@ namespace iSiMAN5.App.Model.Dto
                     udfData.MapToModelObject(model);
                 }
 
-                // For lookup-mode fields, any non-empty value not yet among the project's options
+                // For option-or-add fields, any non-empty value not yet among the project's options
                 // is added as a new option. This needs ModelObject.Project and its settings to be
                 // loaded. First throws if the project has no setting with this Guid.
-                if (udfData.UdfSettings.Mode == UdfSettings.UdfSettingsModes.Lookuptable && !string.IsNullOrEmpty(udfData.Value))
+                if (udfData.UdfSettings.Mode == UdfSettings.UdfSettingsModes.OptionOrAddCustom && !string.IsNullOrEmpty(udfData.Value))
                 {
                     ProjectUdfSettings projectUdfSetting = ModelObject.Project.ProjectSettings.UdfSettings.First(x => x.Guid == udfData.UdfSettings.Guid);
                     if (projectUdfSetting.UdfOptions.Count(x => x.Value == udfData.Value) == 0)
@@ -948,7 +948,7 @@ namespace iSiMAN5.App.Model.Dto
                     attachmentsData.Columns.Contains("DataType"))
                 {
                     var relatedRows = row.GetChildRows("Attachment");
-                    dto.HasImage = relatedRows.Any(x => x["DataType"].ConvertDbValue<Data.Models.Attachment.AttachmentDataTypes>() == Data.Models.Attachment.AttachmentDataTypes.Foto);
+                    dto.HasImage = relatedRows.Any(x => x["DataType"].ConvertDbValue<Data.Models.Attachment.AttachmentDataTypes>() == Data.Models.Attachment.AttachmentDataTypes.Image);
                 }
 
                 // Only Guid, DoneDate and priority are filled, which is what

@@ -144,11 +144,11 @@ namespace iSiMAN5.App.Model.Dto
                         return LocalizationHelper.GetLocalized("ShrubGroup");
                     case EntityType.TreePathogen:
                         return LocalizationHelper.GetLocalized("TreePathogen");
-                    case EntityType.GroupSpecies:
+                    case EntityType.InventoryItemGroupSpecies:
                         return LocalizationHelper.GetLocalized("GroupSpecies");
                     case EntityType.Udf:
                         return LocalizationHelper.GetLocalized("Udf");
-                    case EntityType.Note:
+                    case EntityType.InventoryItemNote:
                         return LocalizationHelper.GetLocalized("Note");
                     case EntityType.Work:
                         return LocalizationHelper.GetLocalized("TreeWork");
@@ -348,7 +348,7 @@ namespace iSiMAN5.App.Model.Dto
         {
             // For a Note whose changed property is "PropertyName", the value is itself a property
             // name. Both OldValue and NewValue then show the localized _newValue.
-            if (EntityType == EntityType.Note && PropertyName == "PropertyName")
+            if (EntityType == EntityType.InventoryItemNote && PropertyName == "PropertyName")
             {
                 return LocalizePropertyName(_newValue);
             }

@@ -62,7 +62,7 @@ namespace iSiMAN5.App.Model.Dto
         /// </summary>
         public override string Species => PlantSpeciesDto?.DisplayText;
 
-        public override InventoryItemTypes Type => InventoryItemTypes.TREE;
+        public override InventoryItemTypes Type => InventoryItemTypes.Tree;
 
         /// <summary>
         /// True only when both coordinates are present. For example, latitude 48.2 with longitude
@@ -1237,7 +1237,7 @@ namespace iSiMAN5.App.Model.Dto
                 var dto = pathogenDtos.Where(x => x.Guid == model.Guid).FirstOrDefault();
                 if (dto is null)
                 {
-                    repository.Delete(model, Data.Models.Base.RecordStates.REMOVE);
+                    repository.Delete(model, Data.Models.Base.RecordStates.Deleted);
                 }
                 else
                 {

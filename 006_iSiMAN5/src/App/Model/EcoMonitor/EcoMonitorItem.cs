@@ -440,14 +440,14 @@ namespace iSiMAN5.App.Model.EcoMonitor
 		
 
 		/// <summary>
-		/// Only Normal items with a botanical name are considered. Built-in exclusions come first,
+		/// Only trees with a botanical name are considered. Built-in exclusions come first,
 		/// then the first user setting whose Species prefixes the name may exclude the item.
 		/// Otherwise the mapping table, or a conifer/broadleaf fallback, sets Model and DC, and
 		/// finally a DC from the user setting replaces the chosen one.
 		/// </summary>
 		private void FindModel()
 		{
-			if (Type != InventoryItemTypes.Normal
+			if (Type != InventoryItemTypes.Tree
 				|| PlantSpeciesDto is null
 				|| PlantSpeciesDto.BotanicalName is null || IsExcluded())
 				return;

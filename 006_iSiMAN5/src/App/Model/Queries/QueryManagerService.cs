@@ -233,9 +233,9 @@ namespace iSiMAN5.App.Model.Queries
                     _queryFormats.UseColumnAliases = ColumnAliasesUsage.Always;
                     _queryFormats.SupportRightJoin = false;
 
-                    // Firebird output omits schema names, which also drops the schema set on the
+                    // SQLite output omits schema names, which also drops the schema set on the
                     // level tables in CreateLevelTables from their SQL.
-                    if (_database.Type == DatabaseType.Firebird)
+                    if (_database.Type == DatabaseType.SQLite)
                     {
                         _queryFormats.UseSchema = false;
                     }
@@ -352,7 +352,7 @@ namespace iSiMAN5.App.Model.Queries
             {
                 // Shown before the background work, so the first lazy model build and any
                 // lookup-list loading happen while the progress dialog is visible.
-                pd = await parentViewModel.ShowProgressDialog(progressText: LocalizationHelper.GetLocalized("Messages.RunningQuery"));
+                pd = await parentViewModel.ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.RunningQuery"));
 
                 await Task.Run(async () =>
                 {
@@ -423,8 +423,8 @@ namespace iSiMAN5.App.Model.Queries
                     {
                         pd.CloseDialog();
                         QueryParametersViewModel vm = new(parameters);
-                        MessageDialogResult dlgResult = await parentViewModel.ShowDialog(vm);
-                        if (dlgResult.Type == MessageDialogResultType.Ok)
+                        DialogResult dlgResult = await parentViewModel.ShowDialog(vm);
+                        if (dlgResult.Type == DialogResultType.Ok)
                         {
                             foreach (QueryParameter param in vm.Parameters)
                             {
@@ -433,7 +433,7 @@ namespace iSiMAN5.App.Model.Queries
                                 parameterValues.Add(new(param.QueryParam.Id, param.Value));
                             }
 
-                            pd = await parentViewModel.ShowProgressDialog(progressText: LocalizationHelper.GetLocalized("Messages.RunningQuery"));
+                            pd = await parentViewModel.ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.RunningQuery"));
                         }
                         else
                         {
@@ -463,7 +463,7 @@ namespace iSiMAN5.App.Model.Queries
                             // query returns.
                             if (parentViewModel is global::Caliburn.Micro.IViewAware va)
                             {
-                                if (va.GetView() is MetroWindow window)
+                                if (va.GetView(null) is MetroWindow window)
                                 {
                                     metroWindow = window;
                                     metroWindow.Closed += OnCanceled;
@@ -685,15 +685,15 @@ namespace iSiMAN5.App.Model.Queries
                             {
                                 if (link.Table2.Alias.StartsWith("L_"))
                                 {
-                                    link.LnkType = TableLinkType.Master;
+                                    link.LinkType = TableLinkType.Master;
                                 }
                                 else if (link.Table2.Alias == EntityNames.ENTITY_D_INVENTORY_ITEM)
                                 {
-                                    link.LnkType = TableLinkType.One;
+                                    link.LinkType = TableLinkType.One;
                                 }
                                 else if (link.Table2.Alias == EntityNames.ENTITY_D_WORK_ORDER)
                                 {
-                                    link.LnkType = TableLinkType.Master;
+                                    link.LinkType = TableLinkType.Master;
                                 }
                             }
 
@@ -721,7 +721,7 @@ namespace iSiMAN5.App.Model.Queries
                         {
                             Table1 = table,
                             Table2 = table2,
-                            LnkType = TableLinkType.Master,
+                            LinkType = TableLinkType.Master,
                             QuoteFields = true
                         };
                         tableLink.AddCondition(LinkCondType.Simple, item.field1, item.field2, "=");
@@ -1203,15 +1203,15 @@ namespace iSiMAN5.App.Model.Queries
                                     {
                                         Values =
                                         [
-                                            (LocalizationHelper.GetLocalized("Tree"), ((int)InventoryItemType.Tree).ToString()),
-                                            (LocalizationHelper.GetLocalized("TreeGroup"), ((int)InventoryItemType.TreeGroup).ToString()),
-                                            (LocalizationHelper.GetLocalized("Shrub"), ((int)InventoryItemType.Shrub).ToString()),
-                                            (LocalizationHelper.GetLocalized("ShrubGroup"), ((int)InventoryItemType.ShrubGroup).ToString())
+                                            (LocalizationHelper.GetLocalized("Tree"), ((int)iSiMAN5.Data.Models.InventoryItemTypes.Tree).ToString()),
+                                            (LocalizationHelper.GetLocalized("TreeGroup"), ((int)iSiMAN5.Data.Models.InventoryItemTypes.TreeGroup).ToString()),
+                                            (LocalizationHelper.GetLocalized("Shrub"), ((int)iSiMAN5.Data.Models.InventoryItemTypes.Shrub).ToString()),
+                                            (LocalizationHelper.GetLocalized("ShrubGroup"), ((int)iSiMAN5.Data.Models.InventoryItemTypes.ShrubGroup).ToString())
                                         ]
                                     },
                                     ExcludedOperators = "Between,LessThan,LessOrEqual,GreaterThan,GreaterOrEqual,NotBetween,IsNull,IsNotNull",
                                     DataType = EasyData.DataType.String,
-                                    CustomFunc = $"(CASE {{expr}} WHEN {(int)InventoryItemType.Tree} THEN '{LocalizationHelper.GetLocalized("Tree")}' WHEN {(int)InventoryItemType.TreeGroup} THEN '{LocalizationHelper.GetLocalized("TreeGroup")}' WHEN {(int)InventoryItemType.Shrub} THEN '{LocalizationHelper.GetLocalized("Shrub")}' WHEN {(int)InventoryItemType.ShrubGroup} THEN '{LocalizationHelper.GetLocalized("ShrubGroup")}' ELSE CAST({{expr}} AS TEXT) END)",
+                                    CustomFunc = $"(CASE {{expr}} WHEN {(int)iSiMAN5.Data.Models.InventoryItemTypes.Tree} THEN '{LocalizationHelper.GetLocalized("Tree")}' WHEN {(int)iSiMAN5.Data.Models.InventoryItemTypes.TreeGroup} THEN '{LocalizationHelper.GetLocalized("TreeGroup")}' WHEN {(int)iSiMAN5.Data.Models.InventoryItemTypes.Shrub} THEN '{LocalizationHelper.GetLocalized("Shrub")}' WHEN {(int)iSiMAN5.Data.Models.InventoryItemTypes.ShrubGroup} THEN '{LocalizationHelper.GetLocalized("ShrubGroup")}' ELSE CAST({{expr}} AS TEXT) END)",
                                     Index = 14
                                 },
                                 new ModelAttribute("CrownBase", null, null)
@@ -1828,7 +1828,7 @@ namespace iSiMAN5.App.Model.Queries
                     {
                         Table1 = table,
                         Table2 = inventoryItem,
-                        LnkType = TableLinkType.One,
+                        LinkType = TableLinkType.One,
                         QuoteFields = true
                     };
                     link.AddCondition(LinkCondType.Simple, "LeafGuid", "LevelGuid", "=");

@@ -82,7 +82,7 @@ namespace iSiMAN5.ViewModels.Global.Dialogs
                 // Background priority makes WPF run this after pending higher-priority work such
                 // as layout and rendering, so PdfStream changes only after the view has been set
                 // up.
-                view.pdfViewer.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                view.pdfViewer.Dispatcher.BeginInvoke(DispatcherPriority.Background, new System.Action(() =>
                 {
                     PdfStream = _pdfStream;
                 }));

@@ -16,6 +16,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
 using iSiMAN5.ViewModels.Base;
+using iSiMAN5.Views.Global.Editors;
 
 namespace iSiMAN5.ViewModels.Global.Editors
 {

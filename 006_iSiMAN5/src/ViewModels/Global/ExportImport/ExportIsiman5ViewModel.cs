@@ -351,7 +351,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                             // Index 0 selects database storage; every other index, including the
                             // default 1, selects the filesystem.
                             var multimediaStorageType = MultimediaStorageTypeSelectedIndex == 0 
-                                ? MultimediaStorage.StorageTypes.DataBase : MultimediaStorage.StorageTypes.Filesystem;
+                                ? MultimediaStorage.StorageTypes.Internal : MultimediaStorage.StorageTypes.External;
 
                             await (isiman5Export.Export(_projects, TargetDatabase, CheckedLevels, filter, filteredData,
                                 ExportMultimediaFiles, AttachmentsPath, multimediaStorageType, pd.ProgressReporter));

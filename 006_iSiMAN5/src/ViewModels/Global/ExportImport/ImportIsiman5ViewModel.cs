@@ -263,11 +263,11 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
             // Media stored inside the database hides the path field. Media stored in a project
             // path shows the field and prefills it from the source. Any other storage type leaves
             // both values unchanged.
-            if (storageInfo.StorageType == MultimediaStorage.StorageTypes.WithinDatabase)
+            if (storageInfo.StorageType == MultimediaStorage.StorageTypes.Internal)
             {
                 SourceMultimediaStoragePathVisible = false;
             }
-            else if (storageInfo.StorageType == MultimediaStorage.StorageTypes.InProjectPath)
+            else if (storageInfo.StorageType == MultimediaStorage.StorageTypes.External)
             {
                 SourceMultimediaStoragePathVisible = true;
                 SourceMultimediaStoragePath = storageInfo.Path;

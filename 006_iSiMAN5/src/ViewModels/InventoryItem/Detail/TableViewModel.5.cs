@@ -55,21 +55,19 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             {
                 // All project columns are read-only (AllowEditing = false). Every row shows the
                 // same project's values, so an edit here would not belong to any single inventory
-                // item. The group starts visible, and its visibility is tied to the config
-                // property named GroupProject.
-                var group = new TableColumnGroup("Project", argStartVisible: true, argVisibilityConfigProperty: "GroupProject");
-                // Where a database column name is given, it differs from the value name: Name is
-                // stored as Project, Code as ProjectCode, and so on. Columns without
-                // argDatabaseColumnName, such as State and County, pass nothing for that argument.
-                _ = group.AddItem(new TableColumn(argValueName: "Name", TableColumn.Tables.Project, argIsConfigurable: true, argDatabaseColumnName: "Project") { AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "Code", TableColumn.Tables.Project, argIsConfigurable: true, argDatabaseColumnName: "ProjectCode") { AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "Description", TableColumn.Tables.Project, argIsConfigurable: true, argDatabaseColumnName: "ProjectDescription") { AllowEditing = false });
+                // item. The group title is localized with the key GroupProject.
+                var group = new TableColumnGroup("Project", setTitle: true, titleKey: "GroupProject");
+                // Where a title key is given, it differs from the value name: Name is titled
+                // Project, Code ProjectCode, and so on. State and County use their own names.
+                _ = group.AddItem(new TableColumn(columnName: "Name", TableColumn.Tables.Project, setTitle: true, titleKey: "Project") { AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "Code", TableColumn.Tables.Project, setTitle: true, titleKey: "ProjectCode") { AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "Description", TableColumn.Tables.Project, setTitle: true, titleKey: "ProjectDescription") { AllowEditing = false });
                 // Elevation is the only project column typed as Int. The other project columns set
                 // no ColumnType, so they keep whatever default TableColumn gives them.
-                _ = group.AddItem(new TableColumn(argValueName: "Elevation", TableColumn.Tables.Project, argIsConfigurable: true) { ColumnType = TableColumn.ColumnTypes.Int, AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "Comments", TableColumn.Tables.Project, argIsConfigurable: true, argDatabaseColumnName: "ProjectComments") { AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "State", TableColumn.Tables.Project, argIsConfigurable: true) { AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "County", TableColumn.Tables.Project, argIsConfigurable: true) { AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "Elevation", TableColumn.Tables.Project, setTitle: true) { ColumnType = TableColumn.ColumnTypes.Int, AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "Comments", TableColumn.Tables.Project, setTitle: true, titleKey: "ProjectComments") { AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "State", TableColumn.Tables.Project, setTitle: true) { AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "County", TableColumn.Tables.Project, setTitle: true) { AllowEditing = false });
 
                 groups.Add(group);
             }
@@ -79,7 +77,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // Unlike the other groups, this one has no fixed columns: it gets exactly two
                 // columns per entry in project.LevelSettings. A project with no level settings
                 // yields an empty Levels group, which is still added to the result.
-                var group = new TableColumnGroup("Levels", argStartVisible: true, argVisibilityConfigProperty: "GroupLevels");
+                var group = new TableColumnGroup("Levels", setTitle: true, titleKey: "GroupLevels");
 
                 // The foreach variable is scoped to each iteration, so every SortComparer lambda
                 // below captures its own levelSettings. Each column therefore sorts by its own
@@ -92,7 +90,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     // same entry. The column title is the level's own name, not a localized
                     // string. It is enabled, 150 wide, read-only, keeps a reference to its
                     // LevelSettings, and sets UseBinding.
-                    _ = group.AddItem(new TableColumn(argValueName: $"Name_{levelSettings.Guid}", TableColumn.Tables.Level, argIsConfigurable: false)
+                    _ = group.AddItem(new TableColumn(columnName: $"Name_{levelSettings.Guid}", TableColumn.Tables.Level, setTitle: false)
                     {
                         IsEnabled = true,
                         Title = levelSettings.Name,
@@ -109,7 +107,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     // as an extra argument, so two levels get distinct titles. Like the name
                     // column, it is read-only, not configurable, and sorted with a natural
                     // comparer on the level's comment text.
-                    _ = group.AddItem(new TableColumn(argValueName: $"Comments_{levelSettings.Guid}", TableColumn.Tables.Level, argIsConfigurable: false)
+                    _ = group.AddItem(new TableColumn(columnName: $"Comments_{levelSettings.Guid}", TableColumn.Tables.Level, setTitle: false)
                     {
                         ValueName = $"Levels[{levelSettings.Guid}].Comments",
                         SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.Levels[levelSettings.Guid.ToString()].Comments),
@@ -197,18 +195,16 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // This is the largest group: identity columns, measurements, dates, GPS values,
                 // ratings, Boolean damage flags, lookup drop-downs and then one column per
                 // user-defined field. All its fixed columns use TableColumn.Tables.InventoryItem.
-                var group = new TableColumnGroup("InventoryItem", argStartVisible: true, argVisibilityConfigProperty: "GroupInventoryItem");
-                // The object initializer runs after the constructor, so IsConfigurable = false
-                // here overrides whatever the constructor did with argIsConfigurable: true. The
-                // Guid and LevelGuid columns are therefore fixed, always part of the result, and
-                // read-only, with no database column name.
-                _ = group.AddItem(new TableColumn(argValueName: "Guid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "LevelGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
-                // Number is stored in the database column Nr. It is an Int column but
+                var group = new TableColumnGroup("InventoryItem", setTitle: true, titleKey: "GroupInventoryItem");
+                // The Guid and LevelGuid columns are fixed (not configurable), always part of the
+                // result, and read-only.
+                _ = group.AddItem(new TableColumn(columnName: "Guid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "LevelGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                // Number is titled with the key Nr. It is an Int column but
                 // left-aligned. It is required, in the result by default, and one of the two
                 // default-sort columns. Its validator comes from vm?.ValidateNumber, so with a
                 // null vm the column is still required but has no validation function.
-                _ = group.AddItem(new TableColumn(argValueName: "Number", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Nr")
+                _ = group.AddItem(new TableColumn(columnName: "Number", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Nr")
                 {
                     IsAlwaysInResult = true,
                     IsEnabled = true,
@@ -223,7 +219,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // Tag sorts with a natural comparer on the Tag string and is the second
                 // default-sort column after Number. Its validator follows the same null rule as
                 // Number: no vm means no ValidationFunction.
-                _ = group.AddItem(new TableColumn(argValueName: "Tag", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Tag", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     IsEnabled = true,
                     SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.Tag),
@@ -235,7 +231,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // The Type column shows the localized item-type names through Text and stores
                 // Value. It is read-only and always in the result, so the type of an existing row
                 // cannot be changed from the grid.
-                _ = group.AddItem(new TableColumn(argValueName: "Type", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "InventoryItemType")
+                _ = group.AddItem(new TableColumn(columnName: "Type", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "InventoryItemType")
                 {
                     IsEnabled = true,
                     ColumnType = TableColumn.ColumnTypes.DropDown,
@@ -251,7 +247,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // DisplayText and storing Guid. DropDownItems is the full sorted list, while
                 // DropDownItemsSourceSelector is a separate selector instance built with vm. The
                 // same pattern is repeated for each species and technology column below.
-                _ = group.AddItem(new TableColumn(argValueName: "PlantSpeciesGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "PlantSpecies")
+                _ = group.AddItem(new TableColumn(columnName: "PlantSpeciesGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "PlantSpecies")
                 {
                     IsEnabled = true,
                     ColumnType = TableColumn.ColumnTypes.DropDown,
@@ -264,9 +260,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 });
                 // This column shares the value name PlantSpeciesGuid with the one above, so both
                 // edit the same stored Guid. The explicit Id and the database column name
-                // PlantSpeciesBotanical keep it distinct, and it shows BotanicalName. It is
+                // PlantSpeciesBotanical (title key) keep it distinct, and it shows BotanicalName. It is
                 // required too, but it is not marked IsEnabled.
-                _ = group.AddItem(new TableColumn(argValueName: "PlantSpeciesGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "PlantSpeciesBotanical")
+                _ = group.AddItem(new TableColumn(columnName: "PlantSpeciesGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "PlantSpeciesBotanical")
                 {
                     Id = $"{TableColumn.Tables.InventoryItem}_PlantSpeciesGuidBotanicalName",
                     ColumnType = TableColumn.ColumnTypes.DropDown,
@@ -277,10 +273,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     IsRequired = true,
                 });
                 // This is the third view of the same PlantSpeciesGuid value, showing
-                // LocalizedName. Its Id and database column name PlantSpeciesLocalized separate it
+                // LocalizedName. Its Id and title key PlantSpeciesLocalized separate it
                 // from the other two species columns. Changing the value in any one of the three
                 // changes the value shown by all three.
-                _ = group.AddItem(new TableColumn(argValueName: "PlantSpeciesGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "PlantSpeciesLocalized")
+                _ = group.AddItem(new TableColumn(columnName: "PlantSpeciesGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "PlantSpeciesLocalized")
                 {
                     Id = $"{TableColumn.Tables.InventoryItem}_PlantSpeciesGuidLocalizedName",
                     ColumnType = TableColumn.ColumnTypes.DropDown,
@@ -292,33 +288,33 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 });
                 // Height is the only enabled measurement besides StemDiam1, both 80 wide. The
                 // other Decimal measurement columns below set neither IsEnabled nor Width.
-                _ = group.AddItem(new TableColumn(argValueName: "Height", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Height", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     IsEnabled = true,
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                     Width = 80,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "CrownBase", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "CrownBase", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
 
-                // The three stem-diameter columns are not configurable. Their titles come from the
+                // The three stem-diameter columns get no title from the constructor. Their titles come from the
                 // StemDiam key with "1", "2" or "3" as the extra argument, so one resource string
                 // yields three titles.
-                _ = group.AddItem(new TableColumn(argValueName: "StemDiam1", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "StemDiam1", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     IsEnabled = true,
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                     Width = 80,
                 }.Localize(vm: "StemDiam", viewModelProperty: "Title", "1"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "StemDiam2", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "StemDiam2", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 }.Localize(vm: "StemDiam", viewModelProperty: "Title", "2"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "StemDiam3", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "StemDiam3", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 }.Localize(vm: "StemDiam", viewModelProperty: "Title", "3"));
@@ -328,7 +324,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // StemCirc1. It therefore reads and writes the same stored value as the first
                 // diameter column, under a different title, and is typed Int rather than Decimal.
                 // The same pairing holds for StemCirc2 and StemCirc3.
-                _ = group.AddItem(new TableColumn(argValueName: "StemCirc1", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "StemCirc1", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                     DatabaseColumnName = "StemDiam1",
@@ -336,7 +332,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DisplayName = "StemCirc1",
                 }.Localize(vm: "StemCircumference", viewModelProperty: "Title", "1"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "StemCirc2", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "StemCirc2", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                     DatabaseColumnName = "StemDiam2",
@@ -344,7 +340,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DisplayName = "StemCirc2",
                 }.Localize(vm: "StemCircumference", viewModelProperty: "Title", "2"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "StemCirc3", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "StemCirc3", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                     DatabaseColumnName = "StemDiam3",
@@ -355,66 +351,66 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // The single CrownDiam column uses the same localization key as the numbered ones,
                 // with an empty extra argument. The four numbered crown-diameter columns that
                 // follow pass "1" to "4".
-                _ = group.AddItem(new TableColumn(argValueName: "CrownDiam", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "CrownDiam", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 }.Localize(vm: "CrownDiam", viewModelProperty: "Title", ""));
 
-                _ = group.AddItem(new TableColumn(argValueName: "CrownDiam1", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "CrownDiam1", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 }.Localize(vm: "CrownDiam", viewModelProperty: "Title", "1"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "CrownDiam2", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "CrownDiam2", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 }.Localize(vm: "CrownDiam", viewModelProperty: "Title", "2"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "CrownDiam3", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "CrownDiam3", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 }.Localize(vm: "CrownDiam", viewModelProperty: "Title", "3"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "CrownDiam4", TableColumn.Tables.InventoryItem, argIsConfigurable: false)
+                _ = group.AddItem(new TableColumn(columnName: "CrownDiam4", TableColumn.Tables.InventoryItem, setTitle: false)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 }.Localize(vm: "CrownDiam", viewModelProperty: "Title", "4"));
 
-                _ = group.AddItem(new TableColumn(argValueName: "Age", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Age", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "BarkThickness", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "BarkThickness", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "Cabling", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Cabling", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Bool,
                 });
 
                 // Comments sets no ColumnType, so it takes the TableColumn default. That makes it
                 // the only plain free-text field in this group before the lookup drop-downs.
-                _ = group.AddItem(new TableColumn(argValueName: "Comments", TableColumn.Tables.InventoryItem, argIsConfigurable: true));
+                _ = group.AddItem(new TableColumn(columnName: "Comments", TableColumn.Tables.InventoryItem, setTitle: true));
 
                 // Both inspection dates are DateTime and read-only in the grid, as are
                 // FirstInspector and the GPS values below. Only their display and sorting are
                 // defined here.
-                _ = group.AddItem(new TableColumn(argValueName: "InspectionDate", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "InspectionDate", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.DateTime,
                     AllowEditing = false,
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "FirstInspectionDate", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "FirstInspectionDate", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.DateTime,
                     AllowEditing = false,
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "PlantingYear", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "PlantingYear", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                 });
@@ -422,39 +418,39 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // FellingDate sets no ColumnType but sorts with a natural comparer on its value.
                 // It is ordered the same way as the text columns rather than as a DateTime like
                 // the inspection dates.
-                _ = group.AddItem(new TableColumn(argValueName: "FellingDate", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "FellingDate", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.FellingDate),
                 });
 
                 // Inspector is editable and naturally sorted. FirstInspector next to it sorts the
                 // same way but is read-only.
-                _ = group.AddItem(new TableColumn(argValueName: "Inspector", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Inspector", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.Inspector)
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "FirstInspector", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "FirstInspector", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.FirstInspector),
                     AllowEditing = false,
                 });
 
                 // The three GPS columns are Decimal, read-only, and shown with 6 decimal digits.
-                _ = group.AddItem(new TableColumn(argValueName: "GpsHeight", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "GpsHeight", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                     AllowEditing = false,
                     NumberDecimalDigits = 6,
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "GpsLatitude", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "GpsLatitude", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                     AllowEditing = false,
                     NumberDecimalDigits = 6,
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "GpsLongitude", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "GpsLongitude", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                     AllowEditing = false,
@@ -463,7 +459,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 
                 // GroupGeometry is read-only and, through the initializer, not configurable. Only
                 // its visibility follows the group setting.
-                _ = group.AddItem(new TableColumn(argValueName: "GroupGeometry", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "GroupGeometry", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     AllowEditing = false,
                     IsConfigurable = false,
@@ -522,55 +518,55 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 
                 // Four Boolean damage flags follow. They are plain check columns with no rating
                 // tag, so they take no part in the rating chain above.
-                _ = group.AddItem(new TableColumn(argValueName: "DamageBranches", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "DamageBranches", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Bool,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "DamageFoliage", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "DamageFoliage", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Bool,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "DamageScaffolds", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "DamageScaffolds", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Bool,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "DamageTwigs", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "DamageTwigs", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Bool,
                 });
 
                 // Canopy coverage, length and width are the Decimal measurements for groups. They
                 // are configured the same way as the single-item measurements.
-                _ = group.AddItem(new TableColumn(argValueName: "GroupCanopyCoverage", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "GroupCanopyCoverage", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "GroupLength", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "GroupLength", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "GroupWidth", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "GroupWidth", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "MoneyValue", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "MoneyValue", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "PublicSafety", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "PublicSafety", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Bool,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "SecondaryCrownGrowth", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "SecondaryCrownGrowth", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Bool,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "StemCount", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "StemCount", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "StemHeight", TableColumn.Tables.InventoryItem, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "StemHeight", TableColumn.Tables.InventoryItem, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
@@ -580,7 +576,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // DisplayText and the value stores Guid. Items come straight from a new
                 // GetLookuptableData call, unsorted. Unlike species, these columns have no
                 // ItemsSourceSelector, so every row offers the whole table.
-                _ = group.AddItem(new TableColumn(argValueName: "AbioticDamageGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "AbioticDamage")
+                _ = group.AddItem(new TableColumn(columnName: "AbioticDamageGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "AbioticDamage")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<AbioticDamageDto>(),
@@ -588,7 +584,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "AgeClassGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "AgeClass")
+                _ = group.AddItem(new TableColumn(columnName: "AgeClassGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "AgeClass")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<AgeClassDto>(),
@@ -596,7 +592,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "AmenityValueGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "AmenityValue")
+                _ = group.AddItem(new TableColumn(columnName: "AmenityValueGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "AmenityValue")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<AmenityValueDto>(),
@@ -604,7 +600,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "BarkGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Bark")
+                _ = group.AddItem(new TableColumn(columnName: "BarkGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Bark")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<BarkDto>(),
@@ -612,7 +608,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "BioticDamageGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "BioticDamage")
+                _ = group.AddItem(new TableColumn(columnName: "BioticDamageGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "BioticDamage")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<BioticDamageDto>(),
@@ -620,7 +616,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "BranchesGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Branches")
+                _ = group.AddItem(new TableColumn(columnName: "BranchesGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Branches")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<BranchesDto>(),
@@ -628,7 +624,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "BudQuantityGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "BudQuantity")
+                _ = group.AddItem(new TableColumn(columnName: "BudQuantityGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "BudQuantity")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<BudQuantityDto>(),
@@ -636,7 +632,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "CodominantsDescriptionGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "CodominantsDescription")
+                _ = group.AddItem(new TableColumn(columnName: "CodominantsDescriptionGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "CodominantsDescription")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<CodominantsDescriptionDto>(),
@@ -644,7 +640,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "CompactionGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Compaction")
+                _ = group.AddItem(new TableColumn(columnName: "CompactionGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Compaction")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<CompactionDto>(),
@@ -652,7 +648,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "CrownLevelGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "CrownLevel")
+                _ = group.AddItem(new TableColumn(columnName: "CrownLevelGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "CrownLevel")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<CrownLevelDto>(),
@@ -660,7 +656,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "CrownSectorGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "CrownSector")
+                _ = group.AddItem(new TableColumn(columnName: "CrownSectorGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "CrownSector")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<CrownSectorDto>(),
@@ -668,7 +664,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "CrownShapeGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "CrownShape")
+                _ = group.AddItem(new TableColumn(columnName: "CrownShapeGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "CrownShape")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<CrownShapeDto>(),
@@ -676,7 +672,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "DefoliationGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Defoliation")
+                _ = group.AddItem(new TableColumn(columnName: "DefoliationGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Defoliation")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<DefoliationDto>(),
@@ -686,7 +682,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 
                 // GroupType sits among the other lookups and follows the same Guid-and-DisplayText
                 // pattern. It gets its own fresh copy of the lookup data.
-                _ = group.AddItem(new TableColumn(argValueName: "GroupTypeGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "GroupType")
+                _ = group.AddItem(new TableColumn(columnName: "GroupTypeGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "GroupType")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<GroupTypeDto>(),
@@ -694,7 +690,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "HabitatGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Habitat")
+                _ = group.AddItem(new TableColumn(columnName: "HabitatGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Habitat")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<HabitatDto>(),
@@ -702,7 +698,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "HabitatValueGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "HabitatValue")
+                _ = group.AddItem(new TableColumn(columnName: "HabitatValueGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "HabitatValue")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<HabitatValueDto>(),
@@ -710,7 +706,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "HealthHazardGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "HealthHazard")
+                _ = group.AddItem(new TableColumn(columnName: "HealthHazardGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "HealthHazard")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<HealthHazardDto>(),
@@ -718,7 +714,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "HistoricalValueGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "HistoricalValue")
+                _ = group.AddItem(new TableColumn(columnName: "HistoricalValueGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "HistoricalValue")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<HistoricalValueDto>(),
@@ -726,7 +722,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "InspectionCycleGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "InspectionCycle")
+                _ = group.AddItem(new TableColumn(columnName: "InspectionCycleGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "InspectionCycle")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<InspectionCycleDto>(),
@@ -734,7 +730,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "LocationGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Location")
+                _ = group.AddItem(new TableColumn(columnName: "LocationGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Location")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<LocationDto>(),
@@ -742,7 +738,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "LongevityGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Longevity")
+                _ = group.AddItem(new TableColumn(columnName: "LongevityGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Longevity")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<LongevityDto>(),
@@ -750,7 +746,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "NeighborhoodGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Neighborhood")
+                _ = group.AddItem(new TableColumn(columnName: "NeighborhoodGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Neighborhood")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<NeighborhoodDto>(),
@@ -758,7 +754,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "OwnerGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "Owner")
+                _ = group.AddItem(new TableColumn(columnName: "OwnerGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "Owner")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<OwnerDto>(),
@@ -766,7 +762,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "ProtectionStatusGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "ProtectionStatus")
+                _ = group.AddItem(new TableColumn(columnName: "ProtectionStatusGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "ProtectionStatus")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ProtectionStatusDto>(),
@@ -774,7 +770,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "RootSystemGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "RootSystem")
+                _ = group.AddItem(new TableColumn(columnName: "RootSystemGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "RootSystem")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<RootSystemDto>(),
@@ -782,7 +778,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "SafetyExpectationGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "SafetyExpectation")
+                _ = group.AddItem(new TableColumn(columnName: "SafetyExpectationGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "SafetyExpectation")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<SafetyExpectationDto>(),
@@ -790,7 +786,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "ShootGrowthGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "ShootGrowth")
+                _ = group.AddItem(new TableColumn(columnName: "ShootGrowthGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "ShootGrowth")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ShootGrowthDto>(),
@@ -798,7 +794,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "ShootLengthGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "ShootLength")
+                _ = group.AddItem(new TableColumn(columnName: "ShootLengthGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "ShootLength")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ShootLengthDto>(),
@@ -806,7 +802,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "ShootPatternGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "ShootPattern")
+                _ = group.AddItem(new TableColumn(columnName: "ShootPatternGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "ShootPattern")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ShootPatternDto>(),
@@ -814,7 +810,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "ShrubDamageGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "ShrubDamage")
+                _ = group.AddItem(new TableColumn(columnName: "ShrubDamageGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "ShrubDamage")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ShrubDamageDto>(),
@@ -824,7 +820,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 
                 // The shrub-specific lookups, such as damage, height class and type, are offered
                 // to every row. No selector filters them by item type.
-                _ = group.AddItem(new TableColumn(argValueName: "ShrubHeightClassGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "ShrubHeightClass")
+                _ = group.AddItem(new TableColumn(columnName: "ShrubHeightClassGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "ShrubHeightClass")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ShrubHeightClassDto>(),
@@ -832,7 +828,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "ShrubTypeGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "ShrubType")
+                _ = group.AddItem(new TableColumn(columnName: "ShrubTypeGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "ShrubType")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ShrubTypeDto>(),
@@ -840,7 +836,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "StemFluxGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "StemFlux")
+                _ = group.AddItem(new TableColumn(columnName: "StemFluxGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "StemFlux")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<StemFluxDto>(),
@@ -848,7 +844,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "StemGrowthGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "StemGrowth")
+                _ = group.AddItem(new TableColumn(columnName: "StemGrowthGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "StemGrowth")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<StemGrowthDto>(),
@@ -856,7 +852,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "StemSpreclesGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "StemSprecles")
+                _ = group.AddItem(new TableColumn(columnName: "StemSpreclesGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "StemSprecles")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<StemSpreclesDto>(),
@@ -864,7 +860,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "SurfaceSealingGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "SurfaceSealing")
+                _ = group.AddItem(new TableColumn(columnName: "SurfaceSealingGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "SurfaceSealing")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<SurfaceSealingDto>(),
@@ -872,7 +868,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "TrafficFrequencyGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "TrafficFrequency")
+                _ = group.AddItem(new TableColumn(columnName: "TrafficFrequencyGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "TrafficFrequency")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<TrafficFrequencyDto>(),
@@ -880,7 +876,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "TreeAssociateGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "TreeAssociate")
+                _ = group.AddItem(new TableColumn(columnName: "TreeAssociateGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "TreeAssociate")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<TreeAssociateDto>(),
@@ -888,7 +884,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                 });
 
-                _ = group.AddItem(new TableColumn(argValueName: "TreeSiteGuid", TableColumn.Tables.InventoryItem, argIsConfigurable: true, argDatabaseColumnName: "TreeSite")
+                _ = group.AddItem(new TableColumn(columnName: "TreeSiteGuid", TableColumn.Tables.InventoryItem, setTitle: true, titleKey: "TreeSite")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<TreeSiteDto>(),
@@ -914,7 +910,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     // Guid's default string form, so they match. Both the display member and the
                     // value member are Value, so the stored value is the option text itself, not
                     // an id.
-                    TableColumn column = new TableColumn(argValueName: $"Value_{udfSettings.Guid}", TableColumn.Tables.Udf, argIsConfigurable: false) { Title = udfSettings.Name, ValueName = $"Udf[{udfSettings.Guid}]", SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.Udf[udfSettings.Guid.ToString()]), ProjectUdfSettings = udfSettings, ColumnType = TableColumn.ColumnTypes.DropDown, DropDownItems = sortedOptions, DropDownDisplayMemberPath = "Value", DropDownValueMemberPath = "Value" };
+                    TableColumn column = new TableColumn(columnName: $"Value_{udfSettings.Guid}", TableColumn.Tables.Udf, setTitle: false) { Title = udfSettings.Name, ValueName = $"Udf[{udfSettings.Guid}]", SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.Udf[udfSettings.Guid.ToString()]), ProjectUdfSettings = udfSettings, ColumnType = TableColumn.ColumnTypes.DropDown, DropDownItems = sortedOptions, DropDownDisplayMemberPath = "Value", DropDownValueMemberPath = "Value" };
                     // The mode decides the editor mode and whether a missing value becomes a
                     // temporary or a permanent option. A mode not listed here leaves both
                     // DropDownEditorMode and DropDownAddItemIfMissing unset.
@@ -1010,39 +1006,39 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             {
                 // The tree-work group's key columns, Guid and InventoryItemGuid, follow the same
                 // fixed, always-in-result, read-only pattern as the item's Guid and LevelGuid.
-                var group = new TableColumnGroup("TreeWork", argStartVisible: true, argVisibilityConfigProperty: "GroupTreeWork");
-                _ = group.AddItem(new TableColumn(argValueName: "Guid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "InventoryItemGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
-                // CreatedDate is stored as OrderedDate and is required. DoneDate below is always
+                var group = new TableColumnGroup("TreeWork", setTitle: true, titleKey: "GroupTreeWork");
+                _ = group.AddItem(new TableColumn(columnName: "Guid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "InventoryItemGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                // CreatedDate is titled OrderedDate and is required. DoneDate below is always
                 // in the result, while the acceptance date and acceptor are read-only.
-                _ = group.AddItem(new TableColumn(argValueName: "CreatedDate", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "OrderedDate")
+                _ = group.AddItem(new TableColumn(columnName: "CreatedDate", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "OrderedDate")
                 {
                     ColumnType = TableColumn.ColumnTypes.DateTime,
                     IsRequired = true,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "Author", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Author", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Text,
                     AllowEditing = false,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "DoneDate", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "DoneDate", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.DateTime,
                     IsAlwaysInResult = true,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "AcceptanceDate", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "AcceptanceDate", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.DateTime,
                     AllowEditing = false,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "Acceptor", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Acceptor", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Text,
                     AllowEditing = false,
                 });
                 // Priority is a required lookup drop-down. Among the tree-work lookups, only
                 // Priority is required.
-                _ = group.AddItem(new TableColumn(argValueName: "PriorityGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "Priority")
+                _ = group.AddItem(new TableColumn(columnName: "PriorityGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "Priority")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<PriorityDto>(),
@@ -1054,7 +1050,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // paired with a TechnologyItemsSourceSelector built with vm. The three columns
                 // after it share the same value name TechnologyGuid, so they show other members of
                 // the chosen technology, not separate data.
-                _ = group.AddItem(new TableColumn(argValueName: "TechnologyGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "Technology")
+                _ = group.AddItem(new TableColumn(columnName: "TechnologyGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "Technology")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = allTechnologies,
@@ -1065,7 +1061,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 });
                 // The long description view is read-only. Its explicit Id and database column name
                 // separate it from the main technology column.
-                _ = group.AddItem(new TableColumn(argValueName: "TechnologyGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "TechnologyLongDescription")
+                _ = group.AddItem(new TableColumn(columnName: "TechnologyGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "TechnologyLongDescription")
                 {
                     AllowEditing = false,
                     Id = $"{TableColumn.Tables.TreeWork}_TechnologyLongDescription",
@@ -1078,7 +1074,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // The short description and code views are neither configurable nor given a
                 // database column name. They only show ShortDescription or Code for the technology
                 // already chosen.
-                _ = group.AddItem(new TableColumn(argValueName: "TechnologyGuid", TableColumn.Tables.TreeWork, argIsConfigurable: false, argDatabaseColumnName: null)
+                _ = group.AddItem(new TableColumn(columnName: "TechnologyGuid", TableColumn.Tables.TreeWork, setTitle: false, titleKey: null)
                 {
                     IsConfigurable = false,
                     AllowEditing = false,
@@ -1089,7 +1085,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownDisplayMemberPath = "ShortDescription",
                     DropDownValueMemberPath = "Guid",
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "TechnologyGuid", TableColumn.Tables.TreeWork, argIsConfigurable: false, argDatabaseColumnName: null)
+                _ = group.AddItem(new TableColumn(columnName: "TechnologyGuid", TableColumn.Tables.TreeWork, setTitle: false, titleKey: null)
                 {
                     IsConfigurable = false,
                     AllowEditing = false,
@@ -1100,61 +1096,61 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownDisplayMemberPath = "Code",
                     DropDownValueMemberPath = "Guid",
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "PlannedDate", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "PlannedDate", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.DateTime,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "TimeRequirements", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "TimeRequirements", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
                 // Quantity is a required Decimal. The pathogen group's Quantity, by contrast, is
                 // an Int stored as Specimens.
-                _ = group.AddItem(new TableColumn(argValueName: "Quantity", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Quantity", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                     IsRequired = true,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "Cost", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Cost", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Decimal,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "Account", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Account", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Text,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "Repetition", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Repetition", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                 });
                 // GeoTags is read-only and not configurable.
-                _ = group.AddItem(new TableColumn(argValueName: "GeoTags", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: null)
+                _ = group.AddItem(new TableColumn(columnName: "GeoTags", TableColumn.Tables.TreeWork, setTitle: true, titleKey: null)
                 {
                     AllowEditing = false,
                     IsConfigurable = false,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "ExecutionGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "Execution")
+                _ = group.AddItem(new TableColumn(columnName: "ExecutionGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "Execution")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ExecutionDto>(),
                     DropDownDisplayMemberPath = "DisplayText",
                     DropDownValueMemberPath = "Guid",
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "ToolAdviceGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "ToolAdvice")
+                _ = group.AddItem(new TableColumn(columnName: "ToolAdviceGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "ToolAdvice")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<ToolAdviceDto>(),
                     DropDownDisplayMemberPath = "DisplayText",
                     DropDownValueMemberPath = "Guid",
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "AccessGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "Access")
+                _ = group.AddItem(new TableColumn(columnName: "AccessGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "Access")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<AccessDto>(),
                     DropDownDisplayMemberPath = "DisplayText",
                     DropDownValueMemberPath = "Guid",
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "WorkLimitationsGuid", TableColumn.Tables.TreeWork, argIsConfigurable: true, argDatabaseColumnName: "WorkLimitations")
+                _ = group.AddItem(new TableColumn(columnName: "WorkLimitationsGuid", TableColumn.Tables.TreeWork, setTitle: true, titleKey: "WorkLimitations")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<WorkLimitationsDto>(),
@@ -1163,7 +1159,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 });
                 // Worker stores the name itself, since both the display and value members are
                 // Name. AddCustom lets a user enter a name not yet in the lookup table.
-                _ = group.AddItem(new TableColumn(argValueName: "Worker", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Worker", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<WorkerDto>(),
@@ -1192,7 +1188,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                         return null;
                     },
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "Comments", TableColumn.Tables.TreeWork, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Comments", TableColumn.Tables.TreeWork, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Text,
                 });
@@ -1204,12 +1200,12 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             {
                 // Pathogen rows repeat the key-column pattern: Guid and InventoryItemGuid are
                 // fixed, always in the result, and read-only.
-                var group = new TableColumnGroup("Pathogen", argStartVisible: true, argVisibilityConfigProperty: "GroupPathogen");
-                _ = group.AddItem(new TableColumn(argValueName: "Guid", TableColumn.Tables.Pathogen, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "InventoryItemGuid", TableColumn.Tables.Pathogen, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                var group = new TableColumnGroup("Pathogen", setTitle: true, titleKey: "GroupPathogen");
+                _ = group.AddItem(new TableColumn(columnName: "Guid", TableColumn.Tables.Pathogen, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "InventoryItemGuid", TableColumn.Tables.Pathogen, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
                 // Pathogens are ordered by DisplayText with the same _comparer as species. The
                 // other pathogen lookups keep the order they are loaded in.
-                _ = group.AddItem(new TableColumn(argValueName: "PathogenGuid", TableColumn.Tables.Pathogen, argIsConfigurable: true, argDatabaseColumnName: "Pathogen")
+                _ = group.AddItem(new TableColumn(columnName: "PathogenGuid", TableColumn.Tables.Pathogen, setTitle: true, titleKey: "Pathogen")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<PathogenDto>().OrderBy(x => x.DisplayText, _comparer),
@@ -1219,11 +1215,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 });
                 // Quantity is stored under the database column Specimens as an Int. Location is
                 // required, but direction and impact are not.
-                _ = group.AddItem(new TableColumn(argValueName: "Quantity", TableColumn.Tables.Pathogen, argIsConfigurable: true, argDatabaseColumnName: "Specimens")
+                _ = group.AddItem(new TableColumn(columnName: "Quantity", TableColumn.Tables.Pathogen, setTitle: true, titleKey: "Specimens")
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "PathogenLocationGuid", TableColumn.Tables.Pathogen, argIsConfigurable: true, argDatabaseColumnName: "PathogenLocation")
+                _ = group.AddItem(new TableColumn(columnName: "PathogenLocationGuid", TableColumn.Tables.Pathogen, setTitle: true, titleKey: "PathogenLocation")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<PathogenLocationDto>(),
@@ -1231,14 +1227,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                     IsRequired = true,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "PathogenDirectionGuid", TableColumn.Tables.Pathogen, argIsConfigurable: true, argDatabaseColumnName: "PathogenDirection")
+                _ = group.AddItem(new TableColumn(columnName: "PathogenDirectionGuid", TableColumn.Tables.Pathogen, setTitle: true, titleKey: "PathogenDirection")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<PathogenDirectionDto>(),
                     DropDownDisplayMemberPath = "DisplayText",
                     DropDownValueMemberPath = "Guid",
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "PathogenImpactGuid", TableColumn.Tables.Pathogen, argIsConfigurable: true, argDatabaseColumnName: "PathogenImpact")
+                _ = group.AddItem(new TableColumn(columnName: "PathogenImpactGuid", TableColumn.Tables.Pathogen, setTitle: true, titleKey: "PathogenImpact")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = project.GetLookuptableData<PathogenImpactDto>(),
@@ -1253,12 +1249,12 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             {
                 // Group-species rows repeat the key columns and then the three species views. Each
                 // view shares PlantSpeciesGuid and gets its own Id and database column name.
-                var group = new TableColumnGroup("GroupPlantSpecies", argStartVisible: true, argVisibilityConfigProperty: "GroupGroupPlantSpecies");
-                _ = group.AddItem(new TableColumn(argValueName: "Guid", TableColumn.Tables.GroupPlantSpecies, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
-                _ = group.AddItem(new TableColumn(argValueName: "InventoryItemGuid", TableColumn.Tables.GroupPlantSpecies, argIsConfigurable: true, argDatabaseColumnName: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                var group = new TableColumnGroup("GroupPlantSpecies", setTitle: true, titleKey: "GroupGroupPlantSpecies");
+                _ = group.AddItem(new TableColumn(columnName: "Guid", TableColumn.Tables.GroupPlantSpecies, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
+                _ = group.AddItem(new TableColumn(columnName: "InventoryItemGuid", TableColumn.Tables.GroupPlantSpecies, setTitle: true, titleKey: null) { IsConfigurable = false, IsAlwaysInResult = true, AllowEditing = false });
                 // These columns reuse allSpecies and build a new PlantSpeciesItemsSourceSelector
                 // with the same vm, matching the species columns of the InventoryItem group.
-                _ = group.AddItem(new TableColumn(argValueName: "PlantSpeciesGuid", TableColumn.Tables.GroupPlantSpecies, argIsConfigurable: true, argDatabaseColumnName: "PlantSpecies")
+                _ = group.AddItem(new TableColumn(columnName: "PlantSpeciesGuid", TableColumn.Tables.GroupPlantSpecies, setTitle: true, titleKey: "PlantSpecies")
                 {
                     ColumnType = TableColumn.ColumnTypes.DropDown,
                     DropDownItems = allSpecies,
@@ -1267,7 +1263,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                     IsRequired = true,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "PlantSpeciesGuid", TableColumn.Tables.GroupPlantSpecies, argIsConfigurable: true, argDatabaseColumnName: "PlantSpeciesBotanical")
+                _ = group.AddItem(new TableColumn(columnName: "PlantSpeciesGuid", TableColumn.Tables.GroupPlantSpecies, setTitle: true, titleKey: "PlantSpeciesBotanical")
                 {
                     Id = $"{TableColumn.Tables.GroupPlantSpecies}_PlantSpeciesGuidBotanicalName",
                     ColumnType = TableColumn.ColumnTypes.DropDown,
@@ -1277,7 +1273,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     DropDownValueMemberPath = "Guid",
                     IsRequired = true,
                 });
-                _ = group.AddItem(new TableColumn(argValueName: "PlantSpeciesGuid", TableColumn.Tables.GroupPlantSpecies, argIsConfigurable: true, argDatabaseColumnName: "PlantSpeciesLocalized")
+                _ = group.AddItem(new TableColumn(columnName: "PlantSpeciesGuid", TableColumn.Tables.GroupPlantSpecies, setTitle: true, titleKey: "PlantSpeciesLocalized")
                 {
                     Id = $"{TableColumn.Tables.GroupPlantSpecies}_PlantSpeciesGuidLocalizedName",
                     ColumnType = TableColumn.ColumnTypes.DropDown,
@@ -1288,7 +1284,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     IsRequired = true,
                 });
                 // Count is a required Int.
-                _ = group.AddItem(new TableColumn(argValueName: "Count", TableColumn.Tables.GroupPlantSpecies, argIsConfigurable: true)
+                _ = group.AddItem(new TableColumn(columnName: "Count", TableColumn.Tables.GroupPlantSpecies, setTitle: true)
                 {
                     ColumnType = TableColumn.ColumnTypes.Int,
                     IsRequired = true,

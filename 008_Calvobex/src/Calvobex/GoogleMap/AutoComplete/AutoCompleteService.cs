@@ -63,7 +63,7 @@ namespace Calvobex.GoogleMap.AutoComplete
         {
             get
             {
-                if (!_BridgeSettings.Client.EnsureInitialized)
+                if (!_BridgeSettings.Client.IsInitialized)
                     return _FindAddressEnable;
 
                 return _FindAddressEnable = _BridgeSettings.GetToggle14();
@@ -72,7 +72,7 @@ namespace Calvobex.GoogleMap.AutoComplete
             {
                 _FindAddressEnable = value;
 
-                if (_BridgeSettings.Client.EnsureInitialized)
+                if (_BridgeSettings.Client.IsInitialized)
                     _BridgeSettings.SetToggle14(_FindAddressEnable);
             }
         }
@@ -81,7 +81,7 @@ namespace Calvobex.GoogleMap.AutoComplete
         {
             get
             {
-                if (!_BridgeSettings.Client.EnsureInitialized)
+                if (!_BridgeSettings.Client.IsInitialized)
                     return _DrawFoundAddresEnable;
 
                 return _DrawFoundAddresEnable = _BridgeSettings.GetToggle15();
@@ -90,7 +90,7 @@ namespace Calvobex.GoogleMap.AutoComplete
             {
                 _DrawFoundAddresEnable = value;
 
-                if (_BridgeSettings.Client.EnsureInitialized)
+                if (_BridgeSettings.Client.IsInitialized)
                     _BridgeSettings.SetToggle15(_DrawFoundAddresEnable);
             }
         }
@@ -99,7 +99,7 @@ namespace Calvobex.GoogleMap.AutoComplete
         {
             get
             {
-                if (!_MapBridge.Wrapped.EnsureInitialized)
+                if (!_MapBridge.Wrapped.IsInitialized)
                     return _FoundAddressCount;
 
                 return _FoundAddressCount = _MapBridge.GetPadding();
@@ -110,7 +110,7 @@ namespace Calvobex.GoogleMap.AutoComplete
         {
             get
             {
-                if (!_BridgeSettings.Client.EnsureInitialized)
+                if (!_BridgeSettings.Client.IsInitialized)
                     return _FindRouteEnable;
 
                 return _FindRouteEnable = _BridgeSettings.GetToggle16();
@@ -119,7 +119,7 @@ namespace Calvobex.GoogleMap.AutoComplete
             {
                 _FindRouteEnable = value;
 
-                if (_BridgeSettings.Client.EnsureInitialized)
+                if (_BridgeSettings.Client.IsInitialized)
                     _BridgeSettings.SetToggle16(_FindRouteEnable);
             }
         }
@@ -128,7 +128,7 @@ namespace Calvobex.GoogleMap.AutoComplete
         {
             get
             {
-                if (!_BridgeSettings.Client.EnsureInitialized)
+                if (!_BridgeSettings.Client.IsInitialized)
                     return _DrawFoundRouteEnable;
 
                 return _DrawFoundRouteEnable = _BridgeSettings.GetToggle17();
@@ -137,7 +137,7 @@ namespace Calvobex.GoogleMap.AutoComplete
             {
                 _DrawFoundRouteEnable = value;
 
-                if (_BridgeSettings.Client.EnsureInitialized)
+                if (_BridgeSettings.Client.IsInitialized)
                     _BridgeSettings.SetToggle17(_DrawFoundRouteEnable);
             }
         }
@@ -146,7 +146,7 @@ namespace Calvobex.GoogleMap.AutoComplete
         {
             get
             {
-                if (!_MapBridge.Wrapped.EnsureInitialized)
+                if (!_MapBridge.Wrapped.IsInitialized)
                     return _FoundRouteCount;
 
                 return _FoundRouteCount = _MapBridge.GetRotation();

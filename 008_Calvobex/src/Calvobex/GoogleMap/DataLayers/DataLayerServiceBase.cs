@@ -16,7 +16,7 @@ namespace Calvobex.GoogleMap.DataLayers
 		{
 			get
 			{
-				if(_MapView.Client.EnsureInitialized)
+				if(_MapView.Client.IsInitialized)
 					_TrafficLayerEnable = _MapView.GetToggle18();
 
 				return _TrafficLayerEnable;
@@ -25,7 +25,7 @@ namespace Calvobex.GoogleMap.DataLayers
 			{
 				_TrafficLayerEnable = value;
 
-				if(_MapView.Client.EnsureInitialized)
+				if(_MapView.Client.IsInitialized)
 					_MapView.SetToggle18(_TrafficLayerEnable);
 			}
 		}
@@ -39,7 +39,7 @@ namespace Calvobex.GoogleMap.DataLayers
 		{
 			get
 			{
-				if(_MapView.Client.EnsureInitialized)
+				if(_MapView.Client.IsInitialized)
 					_TransitLayerEnable = _MapView.GetToggle19();
 
 				return _TransitLayerEnable;
@@ -48,7 +48,7 @@ namespace Calvobex.GoogleMap.DataLayers
 			{
 				_TransitLayerEnable = value;
 
-				if(_MapView.Client.EnsureInitialized)
+				if(_MapView.Client.IsInitialized)
 					_MapView.SetToggle19(_TransitLayerEnable);
 			}
 		}
@@ -62,7 +62,7 @@ namespace Calvobex.GoogleMap.DataLayers
 		{
 			get
 			{
-				if(_MapView.Client.EnsureInitialized)
+				if(_MapView.Client.IsInitialized)
 					_BicyclingLayerEnable = _MapView.GetToggle20();
 
 				return _BicyclingLayerEnable;
@@ -71,7 +71,7 @@ namespace Calvobex.GoogleMap.DataLayers
 			{
 				_BicyclingLayerEnable = value;
 
-				if(_MapView.Client.EnsureInitialized)
+				if(_MapView.Client.IsInitialized)
 					_MapView.SetToggle20(value);
 			}
 		}

@@ -30,19 +30,19 @@ namespace Calvobex.GoogleMap.Directions
         
         public bool AutoDisplayRouteEnable { get
         {
-            if (this.controllerAttribute.Dispatch.EnsureInitialized) 
+            if (this.controllerAttribute.Dispatch.IsInitialized) 
             { this.autoDisplayRoute = this.controllerAttribute.ReadFlag(); }
             return (this.autoDisplayRoute);
         } set
         {
             this.autoDisplayRoute = value;
-            if (this.controllerAttribute.Dispatch.EnsureInitialized) 
+            if (this.controllerAttribute.Dispatch.IsInitialized) 
             { this.controllerAttribute.WriteFlag(this.autoDisplayRoute); }
         } }
         
         public Int32 AutoDisplayedRouteCount { get
         {
-            if (this.controllerAttribute.Dispatch.EnsureInitialized) { this.autoDisplayedRouteCount = this.controllerAttribute.ReadCount(); }
+            if (this.controllerAttribute.Dispatch.IsInitialized) { this.autoDisplayedRouteCount = this.controllerAttribute.ReadCount(); }
             return (this.autoDisplayedRouteCount);
         } }
         

@@ -18,9 +18,9 @@ namespace Calvobex.GoogleMap.DisplaySettings
 
             }
         }
-        private System.Drawing.Color textColor;
+        private Color textColor;
         
-        public System.Drawing.Color TextColor
+        public Color TextColor
         {
             get
             {
@@ -34,7 +34,7 @@ namespace Calvobex.GoogleMap.DisplaySettings
         public IconDisplaySettings()
         {
             IconImagePath = "";
-            TextColor = System.Drawing.Color.Blue;
+            TextColor = Color.Blue;
         }
 
         public void CopyFrom(object obj)

@@ -6,8 +6,8 @@ namespace Calvobex.GoogleMap.DisplaySettings
 {
     public class PolygonDisplaySettings : IDisplaySettings
     {
-        private System.Drawing.Color strokeColor;
-        public System.Drawing.Color StrokeColor
+        private Color strokeColor;
+        public Color StrokeColor
         {
             get
             {
@@ -49,8 +49,8 @@ namespace Calvobex.GoogleMap.DisplaySettings
             }
         }
 
-        private System.Drawing.Color fillColor;
-        public System.Drawing.Color FillColor
+        private Color fillColor;
+        public Color FillColor
         {
             get
             {
@@ -83,8 +83,8 @@ namespace Calvobex.GoogleMap.DisplaySettings
 
         public PolygonDisplaySettings()
         {
-            StrokeColor = System.Drawing.Color.Red;
-            FillColor = System.Drawing.Color.Red;
+            StrokeColor = Color.Red;
+            FillColor = Color.Red;
 
             FillOpacity = 0.35;
             StrokeOpacity = 0.8;

@@ -17,7 +17,7 @@ namespace Calvobex.GoogleMap.DisplaySettings
 	{
 		private double strokeOpacity;
 		private int strokeWeight;
-		private System.Drawing.Color strokeColor;
+		private Color strokeColor;
 		private IStyle style;
 
 		/// <summary>

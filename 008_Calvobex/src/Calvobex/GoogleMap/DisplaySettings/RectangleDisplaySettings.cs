@@ -18,8 +18,8 @@ namespace Calvobex.GoogleMap.DisplaySettings
 		private double strokeOpacity;
 		private int strokeWeight;
 		private double fillOpacity;
-		private System.Drawing.Color strokeColor;
-		private System.Drawing.Color fillColor;
+		private Color strokeColor;
+		private Color fillColor;
 
 		/// <summary>
 		/// Gets or sets the color of the rectangle stroke

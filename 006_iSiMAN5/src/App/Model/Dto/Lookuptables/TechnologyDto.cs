@@ -169,8 +169,8 @@ namespace iSiMAN5.App.Model.Dto.Lookuptables
             if (this.ForTree) { types.Add(InventoryItemTypes.Tree); }
             if (this.ForTreeGroup) { types.Add(InventoryItemTypes.TreeGroup); }
             if (this.ForShrub) { types.Add(InventoryItemTypes.Shrub); }
-            // The shrub group flag maps to InventoryItemTypes.ShrubSegment.
-            if (this.ForShrubGroup) { types.Add(InventoryItemTypes.ShrubSegment); }
+            // The shrub group flag maps to InventoryItemTypes.ShrubGroup.
+            if (this.ForShrubGroup) { types.Add(InventoryItemTypes.ShrubGroup); }
             return types;
         }
     }

@@ -10,6 +10,7 @@
  */
 using iSiMAN5.App.Comparers;
 using static iSiMAN5.App.Controls.TableColumn;
+using iSiMAN5.App.Model.Aspects;
 using iSiMAN5.App.Model.Base;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.Data;
@@ -36,6 +37,130 @@ namespace iSiMAN5.App.Model.Dto.TableView
   /// </summary>
   public class InventoryItemTableDto : NotifyPropertyChangedBase, ITableViewDto
   {
+    #region Fields
+
+    private Guid _guid;
+    private RecordStates _recordState;
+    private int? _number;
+    private string _tag;
+    private InventoryItemTypes _type;
+    private decimal? _height;
+    private int? _totalResult;
+    private DateTime? _inspectionDate;
+    private DateTime? _firstInspectionDate;
+    private string _fellingDate;
+    private string _comments;
+    private string _inspector;
+    private string _firstInspector;
+    private int? _vigor;
+    private int? _plantingYear;
+    private int? _age;
+    private int? _ecoValue;
+    private decimal? _moneyValue;
+    private decimal? _gpsLatitude;
+    private decimal? _gpsLongitude;
+    private decimal? _gpsHeight;
+    private string _groupGeometry;
+    private decimal? _stemHeight;
+    private decimal? _crownDiam;
+    private decimal? _crownDiam1;
+    private decimal? _crownDiam2;
+    private decimal? _crownDiam3;
+    private decimal? _crownDiam4;
+    private decimal? _stemDiam1;
+    private decimal? _stemDiam2;
+    private decimal? _stemDiam3;
+    private int? _vitality;
+    private int? _deadwood;
+    private int? _codominants;
+    private int? _damageDegree;
+    private bool _cabling;
+    private bool _publicSafety;
+    private int? _stemCount;
+    private decimal? _barkThickness;
+    private decimal? _crownBase;
+    private int? _crownWounds;
+    private int? _crownBarkDamage;
+    private int? _crownDecay;
+    private int? _crownCracks;
+    private int? _crownGrowthDeficits;
+    private int? _crownbaseWounds;
+    private int? _crownbaseBarkDamage;
+    private int? _crownbaseDecay;
+    private int? _crownbaseCracks;
+    private int? _crownbaseGrowthDeficits;
+    private int? _stemWounds;
+    private int? _stemBarkDamage;
+    private int? _stemDecay;
+    private int? _stemCracks;
+    private int? _stemGrowthDeficits;
+    private int? _rootWounds;
+    private int? _rootBarkDamage;
+    private int? _rootDecay;
+    private int? _rootCracks;
+    private int? _rootGrowthDeficits;
+    private int? _reducedStability;
+    private bool _damageFoliage;
+    private bool _damageTwigs;
+    private bool _damageBranches;
+    private bool _damageScaffolds;
+    private bool _secondaryCrownGrowth;
+    private decimal? _groupCanopyCoverage;
+    private decimal? _groupLength;
+    private decimal? _groupWidth;
+    private ProjectDto _project;
+    private Dictionary<string, LevelDto> _levels;
+    private Dictionary<string, string> _udf;
+    private Guid _levelGuid;
+    private Guid? _amenityValueGuid;
+    private Guid? _habitatGuid;
+    private Guid? _habitatValueGuid;
+    private Guid? _inspectionCycleGuid;
+    private Guid? _plantSpeciesGuid;
+    private Guid? _ageClassGuid;
+    private Guid? _longevityGuid;
+    private Guid? _codominantsDescriptionGuid;
+    private Guid? _compactionGuid;
+    private Guid? _surfaceSealingGuid;
+    private Guid? _treeSiteGuid;
+    private Guid? _safetyExpectationGuid;
+    private Guid? _locationGuid;
+    private Guid? _trafficFrequencyGuid;
+    private Guid? _historicalValueGuid;
+    private Guid? _protectionStatusGuid;
+    private Guid? _ownerGuid;
+    private Guid? _neighborhoodGuid;
+    private Guid? _healthHazardGuid;
+    private Guid? _shootLengthGuid;
+    private Guid? _shootGrowthGuid;
+    private Guid? _stemGrowthGuid;
+    private Guid? _shootPatternGuid;
+    private Guid? _budQuantityGuid;
+    private Guid? _crownSectorGuid;
+    private Guid? _crownLevelGuid;
+    private Guid? _stemFluxGuid;
+    private Guid? _stemSpreclesGuid;
+    private Guid? _defoliationGuid;
+    private Guid? _barkGuid;
+    private Guid? _branchesGuid;
+    private Guid? _crownShapeGuid;
+    private Guid? _rootSystemGuid;
+    private Guid? _bioticDamageGuid;
+    private Guid? _abioticDamageGuid;
+    private Guid? _treeAssociateGuid;
+    private Guid? _groupTypeGuid;
+    private Guid? _shrubHeightClassGuid;
+    private Guid? _shrubDamageGuid;
+    private Guid? _shrubTypeGuid;
+    private WorkTableDto _work;
+    private PathogenTableDto _pathogen;
+    private GroupPlantSpeciesTableDto _groupPlantSpecies;
+    private ObservableCollection<WorkTableDto> _workList;
+    private ObservableCollection<PathogenTableDto> _pathogenList;
+    private ObservableCollection<GroupPlantSpeciesTableDto> _groupPlantSpeciesList;
+
+    #endregion
+
     #region Properties
 
     public Controls.TableColumn.Tables DatabaseTable => Controls.TableColumn.Tables.InventoryItem;
@@ -1167,10 +1292,10 @@ namespace iSiMAN5.App.Model.Dto.TableView
           }
         }
 
-        // In list mode, a non-empty value that is not yet an option is added both to the stored
+        // In option-or-add mode, a non-empty value that is not yet an option is added both to the stored
         // options and to the column's own option list, so it can be picked right away without
         // reloading.
-        if (udfSettings.Mode == UdfSettings.UdfSettingsModes.List && !string.IsNullOrEmpty(udfData.Value) && !udfSettings.UdfOptions.Any(x => x.Value == udfData.Value))
+        if (udfSettings.Mode == UdfSettings.UdfSettingsModes.OptionOrAddCustom && !string.IsNullOrEmpty(udfData.Value) && !udfSettings.UdfOptions.Any(x => x.Value == udfData.Value))
         {
           udfSettings.UdfOptions.Add(new UdfOption { UdfSettingsGuid = udfSettings.Guid, Value = udfData.Value });
           column.ProjectUdfSettings.UdfOptionsList.Add(new UdfOptionDto(null) { Value = udfData.Value });
@@ -1272,6 +1397,18 @@ namespace iSiMAN5.App.Model.Dto.TableView
       }.Max();
     }
 
+
+    private void Set<T>(ref T field, T value, string[] alsoChanged = null, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+    {
+      if (EqualityComparer<T>.Default.Equals(field, value))
+        return;
+
+      field = value;
+      OnPropertyChanged(propertyName);
+      if (alsoChanged != null)
+        foreach (var name in alsoChanged)
+          OnPropertyChanged(name);
+    }
     #endregion
 
     #region Static Methods

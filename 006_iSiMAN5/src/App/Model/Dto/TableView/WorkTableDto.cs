@@ -542,10 +542,10 @@ namespace iSiMAN5.App.Model.Dto.TableView
                     // a separate query.
                     var archive = false;
 
-                    // Auto-archiving applies only to a single tree in the Unchanged state whose
+                    // Auto-archiving applies only to a single tree in the Active state whose
                     // work has a done date and whose technology has AutoArchive set. Trees that
                     // are already archived or in another state are never touched.
-                    if (inventoryItem.IsSingle && inventoryItem.RecordState == Unchanged)
+                    if (inventoryItem.IsSingle && inventoryItem.RecordState == Active)
                     {
                         if (work.DoneDate.HasValue && work.Technology.AutoArchive)
                         {

@@ -209,11 +209,11 @@ namespace Calvobex.GoogleMap.DataLayers.Wpf
             this.map.RaiseEvent(new DataFeatureRoutedEventArgs(dataFeature, DataFeatureRemoveEvent));
         }
 
-        void OnDataFeatureMouseClick(DataFeature dataFeature, int dataFeatureIndex, double x, double y, double lat, double lng)
+        void OnDataFeatureMouseClick(DataFeature dataFeature, int dataFeatureIndex, double x, double y, double lat, double lng, Calvobex.GoogleMap.Events.MouseButtonOption button)
         {
             Point point = new Point((int)x, (int)y);
             LatLng location = new LatLng(lat, lng);
-            this.map.RaiseEvent(new DataFeatureMouseClickRoutedEventArgs(dataFeature, dataFeatureIndex, point, location, (DataFeatureMouseClickEvent)));
+            this.map.RaiseEvent(new DataFeatureMouseClickRoutedEventArgs(dataFeature, dataFeatureIndex, point, location, button, (DataFeatureMouseClickEvent)));
         }
 
         void OnDataFeatureMouseDoubleClick(DataFeature dataFeature, int dataFeatureIndex, double x, double y, double lat, double lng)
@@ -228,6 +228,13 @@ namespace Calvobex.GoogleMap.DataLayers.Wpf
             Point point = new Point((int)x, (int)y);
             LatLng location = new LatLng(lat, lng);
             this.map.RaiseEvent(new DataFeatureMouseRoutedEventArgs(dataFeature, dataFeatureIndex, point, location, (DataFeatureMouseDownEvent)));
+        }
+
+        void OnDataFeatureMouseOut(DataFeature dataFeature, int dataFeatureIndex, double x, double y, double lat, double lng)
+        {
+            Point point = new Point((int)x, (int)y);
+            LatLng location = new LatLng(lat, lng);
+            this.map.RaiseEvent(new DataFeatureMouseRoutedEventArgs(dataFeature, dataFeatureIndex, point, location, (DataFeatureMouseOutEvent)));
         }
 
         void OnDataFeatureMouseOver(DataFeature dataFeature, int dataFeatureIndex, double x, double y, double lat, double lng)

@@ -74,6 +74,13 @@ namespace Calvobex.GoogleMap.Features.Collections
             => this.Entries[index].DisplayMode;
 
         /// <summary>
+        /// 新增多邊形 (with the layer's display settings, in normal mode)
+        /// </summary>
+        /// <param name="polygon">Polygon物件</param>
+        public void Add(Polygon polygon)
+            => this.Add(polygon, DisplayModeOption.Normal, this.Layer.DisplaySettings, this.Layer.HighlightDisplaySettings);
+
+        /// <summary>
         /// 新增多邊形
         /// </summary>
         /// <param name="polygon">Polygon物件</param>

@@ -73,6 +73,13 @@ namespace Calvobex.GoogleMap.Features.Collections
             => this.Entries[index].DisplayMode;
 
         /// <summary>
+        /// 新增線條 (with the layer's display settings, in normal mode)
+        /// </summary>
+        /// <param name="polyline">線條物件</param>
+        public void Add(Polyline polyline)
+            => this.Add(polyline, DisplayModeOption.Normal, this.Layer.DisplaySettings, this.Layer.HighlightDisplaySettings);
+
+        /// <summary>
         /// 新增線條
         /// </summary>
         /// <param name="polyline">線條物件</param>

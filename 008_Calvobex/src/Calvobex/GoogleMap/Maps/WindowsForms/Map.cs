@@ -849,7 +849,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
 
             webBrowserBridge = new MapBridge3(this, DefaultConfig.DefaultOptions);
             eventHandlerMaps = new ActionHandler(EventHandlerMaps);
-            controlPanel.Configure(DefaultConfig.DefaultOptions);
+            controlPanel.Deserialize(DefaultConfig.DefaultOptions);
 
             webpageCallback = new WebpageCallback(this);
             webbrowser.ObjectForScripting = webpageCallback;

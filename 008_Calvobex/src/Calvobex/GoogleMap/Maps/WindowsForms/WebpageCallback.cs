@@ -679,7 +679,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         /// </summary>
         public void RaiseDataLayerAddFeatureEvent(string extendedGeometryJsonStr, string id, string propertiesJsonStr)
         {
-            this.m_map.DataLayerService.DataLayer.OnAddFeature(extendedGeometryJsonStr, id, propertiesJsonStr);
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureLoad(extendedGeometryJsonStr, id, propertiesJsonStr);
         }
 
         /// <summary>
@@ -688,7 +688,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         /// </summary>
         public void RaiseDataLayerRemoveFeatureEvent(string extendedGeometryJsonStr, string id, string propertiesJsonStr)
         {
-            this.m_map.DataLayerService.DataLayer.OnRemoveFeature(extendedGeometryJsonStr, id, propertiesJsonStr);
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureRemove(extendedGeometryJsonStr, id, propertiesJsonStr);
         }
 
         /// <summary>
@@ -698,7 +698,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseDataLayerFeatureMouseClickEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.DataLayerService.DataLayer.OnFeatureMouseClick(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureLoadStyled(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng, (MouseButtonOption)button);
         }
 
@@ -709,28 +709,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseDataLayerFeatureMouseDoubleClickEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.OnFeatureMouseDoubleClick(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureLoadAt(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
         public void RaiseDataLayerFeatureMouseDownEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.OnFeatureMouseDown(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureRemoveAt(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
         public void RaiseDataLayerFeatureMouseOutEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.OnFeatureMouseOut(
+            this.m_map.DataLayerService.DataLayer.ForwardStyleApply(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
         public void RaiseDataLayerFeatureMouseOverEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.OnFeatureMouseOver(
+            this.m_map.DataLayerService.DataLayer.ForwardStyleRevert(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
@@ -740,7 +740,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseDataLayerFeatureMouseUpEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.OnFeatureMouseUp(
+            this.m_map.DataLayerService.DataLayer.ForwardStyleReset(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
     }

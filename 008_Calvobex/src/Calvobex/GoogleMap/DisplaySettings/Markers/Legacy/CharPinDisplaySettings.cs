@@ -56,5 +56,10 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers.Legacy
         }
 
         #endregion
+
+        // Font size suffix and font style of the char pin label; the page's values for them are
+        // among the hidden strings, and the string decryptor yields an empty text for each.
+        internal static readonly string StrokeWeightExtension = string.Empty;
+        internal static readonly string StrokeStyleExtension = string.Empty;
     }
 }

@@ -54,11 +54,11 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins
             // 外徑直徑
             double D = Width - diameter * 2;
 
-            double semiCos60Diameter = D / 2 * Math.Cos(30 * Math.PI / 180);
-            double semiSin60Diameter = D / 2 * Math.Sin(30 * Math.PI / 180);
+            double semiCos60Diameter = D / 2 * System.Math.Cos(30 * System.Math.PI / 180);
+            double semiSin60Diameter = D / 2 * System.Math.Sin(30 * System.Math.PI / 180);
 
-            double semiCos30Diameter = D / 2 * Math.Cos(15 * Math.PI / 180);
-            double semiSin30Diameter = D / 2 * Math.Sin(15 * Math.PI / 180);
+            double semiCos30Diameter = D / 2 * System.Math.Cos(15 * System.Math.PI / 180);
+            double semiSin30Diameter = D / 2 * System.Math.Sin(15 * System.Math.PI / 180);
 
             double constCenterX = Width / 2 - diameter / 2;
             double constCenterY = Height - diameter - diameter / 2;

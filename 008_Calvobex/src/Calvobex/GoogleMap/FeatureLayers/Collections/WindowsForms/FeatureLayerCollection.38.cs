@@ -18,6 +18,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
+        /// <summary>
+        /// The lock shared by the click, double-click, drag-start and drag events below.
+        /// </summary>
+        private readonly object dvb = new object();
+
         public event EventHandler<FeatureMouseEventArgs> ClusterablePin4MouseLeave
         {
             add

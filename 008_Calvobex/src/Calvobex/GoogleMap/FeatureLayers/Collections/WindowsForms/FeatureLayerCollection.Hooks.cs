@@ -312,5 +312,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             GetPolylineLayer(layerId).Collection.SetPath(index, PathExtensions.FromJson(pathJSON));
             featureDragHandler9?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
         }
+
+        private void OnPolylineLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60845), new object[] { layerId });
+        private void OnPolygonLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60845), new object[] { layerId });
+        private void OnHeatmapLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60845), new object[] { layerId });
+        private void OnCircleLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60845), new object[] { layerId });
+        private void OnRectangleLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60845), new object[] { layerId });
+        private void OnCharPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterableCharPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnDotPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterableDotPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnIconPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterableIconPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnTextPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterableTextPinLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnPin1LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterablePin1LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnPin2LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterablePin2LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnPin3LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterablePin3LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnPin4LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterablePin4LayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
+        private void OnIconLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 63578), new object[] { layerId });
+        private void OnClusterableIconLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60749), new object[] { layerId });
     }
 }

@@ -78,7 +78,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 PolygonDragStartEvent)
                 );
 
-            PolygonLayer layer = base.GetPolygonLayer(sender);
+            PolygonLayer layer = this.GetPolygonLayer(sender);
 
             layer.Collection.SetPaths(polygonID, paths);
         }
@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 PolygonDragEvent)
                 );
 
-            PolygonLayer layer = base.GetPolygonLayer(sender);
+            PolygonLayer layer = this.GetPolygonLayer(sender);
 
             layer.Collection.SetPaths(polygonID, paths);
         }
@@ -124,7 +124,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 PolygonDragEndEvent)
                 );
 
-            PolygonLayer layer = base.GetPolygonLayer(sender);
+            PolygonLayer layer = this.GetPolygonLayer(sender);
 
             layer.Collection.SetPaths(polygonID, paths);
         }
@@ -135,7 +135,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         internal override void SetLayerFlagLabel02(string sender, int polygonID, bool isRedo, string pathsString)
         {
             List<Path> paths = pathsString.FromJsonList();
-            base.GetPolygonLayer(sender).Collection.SetPaths(polygonID, paths);
+            this.GetPolygonLayer(sender).Collection.SetPaths(polygonID, paths);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 CircleDragStartEvent)
                 );
 
-            CircleLayer layer = base.GetCircleLayer(sender);
+            CircleLayer layer = this.GetCircleLayer(sender);
                 
             // Center is set before radius, and both come after the event, so drag handlers still
             // see the circle as it was before this call.
@@ -232,7 +232,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 CircleDragEvent)
                 );
                 
-            CircleLayer layer = base.GetCircleLayer(sender);
+            CircleLayer layer = this.GetCircleLayer(sender);
 
             layer.Collection.SetCenter(circleID, w, l);
             layer.Collection.SetRadius(circleID, o);
@@ -254,7 +254,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 CircleDragEndEvent)
                 );
 
-            CircleLayer layer = base.GetCircleLayer(sender);
+            CircleLayer layer = this.GetCircleLayer(sender);
 
             layer.Collection.SetCenter(circleID, w, l);
             layer.Collection.SetRadius(circleID, o);

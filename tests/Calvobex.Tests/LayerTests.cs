@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using Calvobex.GoogleMap.Events;
+using Calvobex.GoogleMap.FeatureLayers;
+using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
+using Xunit;
+using FeatureLayerCollection = Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms.FeatureLayerCollection;
+using MultiPoint = Calvobex.GoogleMap.DataLayers.Geometries.MultiPoint;
+using Point = Calvobex.GoogleMap.DataLayers.Geometries.Point;
+
+namespace Calvobex.Tests
+{
+    // Layers and their collections send every change to the map page through a bridge, which needs
+    // the browser page (or the hidden constant table); the parts below run without one.
+    public class LayerTests
+    {
+        [Fact]
+        public void DataLayerKeepsTheGeometriesThePageReports()
+        {
+            var dataLayer = new Calvobex.GoogleMap.DataLayers.WindowsForms.DataLayer(new DataLayer(null));
+            var added = new List<Calvobex.GoogleMap.DataLayers.DataFeature>();
+            dataLayer.DataFeatureAdd += (s, e) => added.Add(e.DataFeature);
+
+            dataLayer.ForwardFeatureLoad("{\"type\":0,\"coordinates\":{\"lat\":48.5,\"lng\":11.25}}", "a", "[]");
+            dataLayer.ForwardFeatureLoad("{\"type\":1,\"coordinates\":[{\"lat\":1,\"lng\":2},{\"lat\":3,\"lng\":4}]}", "b", "[]");
+            dataLayer.ForwardFeatureLoad("{\"type\":0,\"coordinates\":\"broken\"}", "c", "[]");
+
+            Assert.Equal(2, dataLayer.GetDataFeatureCollectionCount());
+            Assert.Equal(new Point(48.5, 11.25), Assert.IsType<Point>(added[0].Geometry));
+            var multi = Assert.IsType<MultiPoint>(added[1].Geometry);
+            Assert.Equal(new Point(3, 4), multi.GetPoints()[1]);
+            Assert.Equal(multi, multi.CopyToGeometry());
+            Assert.Same(added[1], dataLayer.GetDataFeature(1));
+            Assert.Null(dataLayer.GetDataFeature(2));
+        }
+
+        [Fact]
+        public void ClicksFromThePageReachTheFeatureEventsOfTheirLayerType()
+        {
+            var layers = new FeatureLayerCollection(null);
+            var pinClicks = new List<FeatureMouseClickEventArgs>();
+            var polygonClicks = new List<FeatureMouseClickEventArgs>();
+            layers.Pin2MouseClick += (s, e) => pinClicks.Add(e);
+            layers.PolygonMouseClick += (s, e) => polygonClicks.Add(e);
+
+            layers.AddTypedLayerIndexedNode(EFeatureLayerType.Pin2, "trees", 3, 10.7, 20.2, 48.1, 11.5, (int)MouseButtonOption.Right);
+            layers.AddTypedLayerIndexedNode(EFeatureLayerType.ClusterablePin2, "other", 1, 0, 0, 0, 0, 1);
+            layers.SyncLayerIndexedBounds02("areas", 2, 5, 6, 1, 2, (int)MouseButtonOption.Left);
+
+            var pin = Assert.Single(pinClicks);
+            Assert.Equal("trees", pin.LayerId);
+            Assert.Equal(3, pin.FeatureIndex);
+            Assert.Equal(new System.Drawing.Point(10, 20), pin.Position);
+            Assert.Equal(MouseButtonOption.RightButton, pin.Button);
+            Assert.Equal(48.1, pin.Location.Lat);
+            var polygon = Assert.Single(polygonClicks);
+            Assert.Equal("areas", polygon.LayerId);
+            Assert.Equal(2, polygon.FeatureIndex);
+        }
+    }
+}

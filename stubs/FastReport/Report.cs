@@ -43,6 +43,10 @@ namespace FastReport
 
         public void Save(Stream stream) => stream.Write(_template, 0, _template.Length);
 
+        public void LoadFromString(string template) => _template = System.Text.Encoding.UTF8.GetBytes(template ?? "");
+
+        public string SaveToString() => System.Text.Encoding.UTF8.GetString(_template);
+
         public void SetParameterValue(string complexName, object value) => _parameters[complexName] = value;
 
         public void RegisterData(DataSet data) => _data.Add(data);

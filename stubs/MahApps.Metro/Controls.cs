@@ -3,6 +3,7 @@
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls")]
@@ -29,9 +30,53 @@ namespace MahApps.Metro.Controls
         public object ClickedItem { get; }
     }
 
-    /// <summary>A side menu with a content area. This stand-in shows its content only; the items are held for binding.</summary>
+    /// <summary>A side menu: its items and option items in two plain lists; a click raises ItemClick.</summary>
     public class HamburgerMenu : ContentControl
     {
+        public static readonly DependencyProperty ItemTemplateProperty =
+            DependencyProperty.Register(nameof(ItemTemplate), typeof(DataTemplate), typeof(HamburgerMenu), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty OptionsItemTemplateProperty =
+            DependencyProperty.Register(nameof(OptionsItemTemplate), typeof(DataTemplate), typeof(HamburgerMenu), new PropertyMetadata(null));
+
+        public HamburgerMenu()
+        {
+            var options = MenuList(OptionsItemsSourceProperty, OptionsItemTemplateProperty);
+            var panel = new DockPanel();
+            DockPanel.SetDock(options, Dock.Bottom);
+            panel.Children.Add(options);
+            panel.Children.Add(MenuList(ItemsSourceProperty, ItemTemplateProperty));
+            Content = panel;
+        }
+
+        public DataTemplate ItemTemplate
+        {
+            get => (DataTemplate)GetValue(ItemTemplateProperty);
+            set => SetValue(ItemTemplateProperty, value);
+        }
+
+        public DataTemplate OptionsItemTemplate
+        {
+            get => (DataTemplate)GetValue(OptionsItemTemplateProperty);
+            set => SetValue(OptionsItemTemplateProperty, value);
+        }
+
+        private ListBox MenuList(DependencyProperty items, DependencyProperty template)
+        {
+            var list = new ListBox();
+            list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Source = this, Path = new PropertyPath(items) });
+            list.SetBinding(ItemsControl.ItemTemplateProperty, new Binding { Source = this, Path = new PropertyPath(template) });
+            list.SelectionChanged += (o, e) =>
+            {
+                if (list.SelectedItem == null)
+                    return;
+                var args = new ItemClickEventArgs(list.SelectedItem) { RoutedEvent = ItemClickEvent };
+                list.SelectedItem = null;
+                RaiseEvent(args);
+            };
+            return list;
+        }
+
         public static readonly DependencyProperty ItemsSourceProperty =
             DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(HamburgerMenu), new PropertyMetadata(null));
 

@@ -115,6 +115,13 @@ namespace Mapsui.Geometries
 
         public BoundingBox(Point min, Point max) : this(min.X, min.Y, max.X, max.Y) { }
 
+        public BoundingBox(IEnumerable<Point> points)
+        {
+            var list = points.ToList();
+            Min = new Point(list.Min(p => p.X), list.Min(p => p.Y));
+            Max = new Point(list.Max(p => p.X), list.Max(p => p.Y));
+        }
+
         public BoundingBox(IEnumerable<BoundingBox> boxes)
         {
             BoundingBox joined = null;

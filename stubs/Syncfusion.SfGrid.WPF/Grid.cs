@@ -185,6 +185,7 @@ namespace Syncfusion.UI.Xaml.Grid
     public class CurrentCellManager
     {
         public RowColumnIndex CurrentRowColumnIndex { get; set; } = RowColumnIndex.Empty;
+        public bool EndEdit(bool canCommit = true) => true;
     }
 
     public class SelectionPropertyChangedHandlerArgs
@@ -414,6 +415,7 @@ namespace Syncfusion.UI.Xaml.Grid
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(SfDataGrid),
             new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public static readonly DependencyProperty ColumnsProperty = DependencyProperty.Register(nameof(Columns), typeof(Columns), typeof(SfDataGrid));
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(nameof(SelectedItems), typeof(ObservableCollection<object>), typeof(SfDataGrid));
 
         GridSelectionController _selectionController;
         GridColumnSizer _columnSizer;
@@ -422,6 +424,7 @@ namespace Syncfusion.UI.Xaml.Grid
         {
             FilterRowCellRenderers = new FilterRowCellRenderers(this);
             Columns = new Columns();
+            SelectedItems = new ObservableCollection<object>();
             Columns.CollectionChanged += (s, e) =>
             {
                 foreach (var column in Columns.OfType<GridMultiColumnDropDownList>()) column.InitializeBinding();
@@ -442,7 +445,7 @@ namespace Syncfusion.UI.Xaml.Grid
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public Columns Columns { get => (Columns)GetValue(ColumnsProperty); set => SetValue(ColumnsProperty, value); }
-        public ObservableCollection<object> SelectedItems { get; } = new ObservableCollection<object>();
+        public ObservableCollection<object> SelectedItems { get => (ObservableCollection<object>)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
         public ICollectionViewAdv View { get; private set; }
         public SortColumnDescriptions SortColumnDescriptions { get; } = new SortColumnDescriptions();
         public SortComparers SortComparers { get; } = new SortComparers();

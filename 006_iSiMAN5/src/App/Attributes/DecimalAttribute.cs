@@ -12,7 +12,7 @@ namespace iSiMAN5.App.Attributes
     {
         public override string FormatErrorMessage(string name)
         {
-            return LocalizationHelper.GetLocalized<string>("Messages.EnterValidNumber");
+            return LocalizationHelper.GetLocalized("Messages.EnterValidNumber");
         }
 
         public override bool IsValid(object value)

@@ -15,7 +15,7 @@ namespace iSiMAN5.App.Attributes
 
         public override string FormatErrorMessage(string name)
         {
-            return string.Format(LocalizationHelper.GetLocalized<string>("Messages.MaxLength"), Length);
+            return string.Format(LocalizationHelper.GetLocalized("Messages.MaxLength"), Length);
         }
     }
 }

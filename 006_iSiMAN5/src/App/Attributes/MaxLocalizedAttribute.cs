@@ -44,9 +44,9 @@ namespace iSiMAN5.App.Attributes
         {
             if (_invalidNumber)
             {
-                return LocalizationHelper.GetLocalized<string>("Messages.EnterValidNumber");
+                return LocalizationHelper.GetLocalized("Messages.EnterValidNumber");
             }
-            return string.Format(LocalizationHelper.GetLocalized<string>("Messages.Max"), Maximum);
+            return string.Format(LocalizationHelper.GetLocalized("Messages.Max"), Maximum);
         }
 
         public override bool IsValid(object value)

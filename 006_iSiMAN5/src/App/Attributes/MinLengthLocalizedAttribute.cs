@@ -15,7 +15,7 @@ namespace iSiMAN5.App.Attributes
 
         public override string FormatErrorMessage(string name)
         {
-            return string.Format(LocalizationHelper.GetLocalized<string>("Messages.MinLength"), Length);
+            return string.Format(LocalizationHelper.GetLocalized("Messages.MinLength"), Length);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace iSiMAN5.App.Attributes
 
         public override string FormatErrorMessage(string name)
         {
-            return string.Format(LocalizationHelper.GetLocalized<string>("Messages.Range"), Minimum, Maximum);
+            return string.Format(LocalizationHelper.GetLocalized("Messages.Range"), Minimum, Maximum);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace iSiMAN5.App.Attributes
 
         public override string FormatErrorMessage(string name)
         {
-            return string.Format(LocalizationHelper.GetLocalized<string>(LocalizationKey), name);
+            return string.Format(LocalizationHelper.GetLocalized(LocalizationKey), name);
         }
     }
 }

@@ -386,7 +386,7 @@ namespace iSiMAN5.App.ExportImport {
                 .Select(x => LevelDto.Create(x)).ToList()
                 ;
 
-            using var sourceData = await database.Queries.GetInventoryItemTableData(inventoryItemQuery.Select(x => x.Guid), workFilterQuery?.Select(x => x.Guid), columns: resultColumns.Select(x => x.GetQueryOptions()).ToList());
+            using var sourceData = await database.Queries.GetInventoryItemTableData(inventoryItemQuery.Select(x => x.Guid), workFilterQuery?.Select(x => x.Guid), queryFilter: null, columns: resultColumns.Select(x => x.GetQueryOptions()).ToList());
 
             // After unselected works are removed, items left with no remaining work are removed
             // too. Example: item A has works W1 and W2 and item B has W3; selecting only W1 keeps
@@ -411,7 +411,7 @@ namespace iSiMAN5.App.ExportImport {
 
             // From here the DataSet is built the same way as in GetExportData, always with joined
             // false.
-            var result = InventoryItemTableDto.FromDataSet(sourceData, resultColumns, project, levels);
+            var result = InventoryItemTableDto.FromDataSet(sourceData, resultColumns, project, levels, false);
 
             var ds = new System.Data.DataSet();
 
@@ -1248,8 +1248,8 @@ namespace iSiMAN5.App.ExportImport {
             // percentage. CopyToDataTable returns a new table and throws on an empty sequence,
             // which is why the row count is checked first.
             if (result.Rows.Count > 0) {
-                if (series.SortItem == ChartSeriesSetup.SortItems.PrimartAxisValue) {
-                    if (series.SortDirection == ChartSeriesSetup.SortDirections.Ascending) {
+                if (series.SortItem == ChartSeriesSetup.SortingItem.PrimaryAxis) {
+                    if (series.SortDirection == ChartSeriesSetup.SortingDirection.Ascending) {
                         result = result.AsEnumerable().OrderBy(x => x.Field<string>(primaryCol), _comparer).CopyToDataTable();
                     }
                     else {
@@ -1257,7 +1257,7 @@ namespace iSiMAN5.App.ExportImport {
                     }
                 }
                 else {
-                    if (series.SortDirection == ChartSeriesSetup.SortDirections.Ascending) {
+                    if (series.SortDirection == ChartSeriesSetup.SortingDirection.Ascending) {
                         result = result.AsEnumerable().OrderBy(x => x.Field<decimal>(secondaryCol)).CopyToDataTable();
                     }
                     else {

@@ -456,7 +456,7 @@ namespace iSiMAN5.App.ExportImport
 
                 udfSettingsModel.Name = GetLabel(code, labels, i <= 6 ? LocalizationHelper.GetLocalized("UdfText", i.ToString()) : LocalizationHelper.GetLocalized("UdfNumeric", (i - 6).ToString()));
                 udfSettingsModel.Code = code;
-                udfSettingsModel.Mode = UdfSettings.UdfSettingsModes.Enabled;
+                udfSettingsModel.Mode = UdfSettings.UdfSettingsModes.OptionOrEnterCustom;
                 udfSettingsModel.ForTree = true;
                 udfSettingsModel.ForTreeGroup = true;
                 udfSettingsModel.RecordState = childState;
@@ -513,19 +513,19 @@ namespace iSiMAN5.App.ExportImport
                 // imported.
                 var enabledLookuptables = new List<string>
                 {
-                    nameof(Model.Dto.ProjectDto.SurfaceSealing),
-                    nameof(Model.Dto.ProjectDto.Contractor),
-                    nameof(Model.Dto.ProjectDto.Codominants),
-                    nameof(Model.Dto.ProjectDto.AgeClass),
-                    nameof(Model.Dto.ProjectDto.Longevity),
-                    nameof(Model.Dto.ProjectDto.TreeSite),
-                    nameof(Model.Dto.ProjectDto.Priority),
-                    nameof(Model.Dto.ProjectDto.TotalResult),
-                    nameof(Model.Dto.ProjectDto.Pathogen),
-                    nameof(Model.Dto.ProjectDto.Deadwood),
-                    nameof(Model.Dto.ProjectDto.PlantSpecies),
-                    nameof(Model.Dto.ProjectDto.Technology),
-                    nameof(Model.Dto.ProjectDto.Compaction),
+                    nameof(SurfaceSealing),
+                    nameof(Contractor),
+                    nameof(Codominants),
+                    nameof(AgeClass),
+                    nameof(Longevity),
+                    nameof(TreeSite),
+                    nameof(Priority),
+                    nameof(TotalResult),
+                    nameof(Pathogen),
+                    nameof(Deadwood),
+                    nameof(PlantSpecies),
+                    nameof(Technology),
+                    nameof(Compaction),
                 };
 
                 LookuptableManagerViewModel.ImportLookuptables(lookuptableData, importedProject.GetAllLookuptables(), repo, enabledLookuptables);

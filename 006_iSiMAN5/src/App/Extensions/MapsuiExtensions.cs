@@ -835,6 +835,20 @@ namespace iSiMAN5.App.Extensions
         }
 
         /// <summary>
+        /// True when the segments a1-a2 and b1-b2 cross or touch.
+        /// </summary>
+        private static bool DetectLineIntersection(Point a1, Point a2, Point b1, Point b2)
+        {
+            double Cross(Point o, Point p, Point q) => (p.X - o.X) * (q.Y - o.Y) - (p.Y - o.Y) * (q.X - o.X);
+            bool OnSegment(Point p, Point q, Point r) => Math.Min(p.X, r.X) <= q.X && q.X <= Math.Max(p.X, r.X) && Math.Min(p.Y, r.Y) <= q.Y && q.Y <= Math.Max(p.Y, r.Y);
+            double d1 = Cross(b1, b2, a1), d2 = Cross(b1, b2, a2), d3 = Cross(a1, a2, b1), d4 = Cross(a1, a2, b2);
+            if (((d1 > 0 && d2 < 0) || (d1 < 0 && d2 > 0)) && ((d3 > 0 && d4 < 0) || (d3 < 0 && d4 > 0)))
+                return true;
+            return (d1 == 0 && OnSegment(b1, a1, b2)) || (d2 == 0 && OnSegment(b1, a2, b2))
+                || (d3 == 0 && OnSegment(a1, b1, a2)) || (d4 == 0 && OnSegment(a1, b2, a2));
+        }
+
+        /// <summary>
         /// The point counts as in the ring when NetTopologySuite finds it inside or on the
         /// boundary.
         /// </summary>
@@ -963,9 +977,9 @@ namespace iSiMAN5.App.Extensions
             return result;
         }
 
-        internal static GeometryCollection ToMapsui(this GeoJSON.Net.Geometry.GeometryCollection geometryCollection, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static Mapsui.Geometries.GeometryCollection ToMapsui(this GeoJSON.Net.Geometry.GeometryCollection geometryCollection, int sourceCrs = 3857, int targetCrs = 3857)
         {
-            var result = new GeometryCollection();
+            var result = new Mapsui.Geometries.GeometryCollection();
             foreach (var iGeometry in geometryCollection.Geometries)
             {
                 var geometry = iGeometry.ToMapsui(sourceCrs, targetCrs);

@@ -11,6 +11,7 @@ using iSiMAN5.App.Model.Base;
 using iSiMAN5.App.Model.Queries;
 using iSiMAN5.Data.Models;
 using LinqKit;
+using LinqKit.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

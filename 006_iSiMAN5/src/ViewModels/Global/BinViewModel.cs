@@ -1,7 +1,7 @@
 /*
  * Drives a recycle-bin dialog: it queries projects, levels and inventory items whose record state
  * marks them as deleted, shows them in three linked lists, and lets the user set them back to
- * Normal or erase them for good. Selection flows downward. A single selected project loads its
+ * Active or erase them for good. Selection flows downward. A single selected project loads its
  * level tree. Any change of the selected levels restarts a 200 ms timer, and when it fires the
  * items under the deepest selected levels are loaded. Selecting items highlights the level of the
  * first one. Each action asks for confirmation, runs its database call on a worker task behind a
@@ -446,7 +446,7 @@ namespace iSiMAN5.ViewModels.Global
                     // untouched.
                     if ((await ShowDeleteForeverDialog(message)).Type == DialogResultType.Yes)
                     {
-                        ProgressDialogController pd = await ShowProgressDialog(processingMessage: LocalizationHelper.GetLocalized("Messages.Processing", true));
+                        ProgressDialogController pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing", true));
 
                         // The permanent deletion runs on a worker task so the progress dialog
                         // stays responsive. The selected projects are read inside that task and
@@ -485,7 +485,7 @@ namespace iSiMAN5.ViewModels.Global
         }
 
         /// <summary>
-        /// Same flow as ProjectDelete, except that it sets the selected projects back to Normal and
+        /// Same flow as ProjectDelete, except that it sets the selected projects back to Active and
         /// sets RestoreDone after the reload.
         /// </summary>
         public async void ProjectRestore()
@@ -507,13 +507,13 @@ namespace iSiMAN5.ViewModels.Global
 
                     if ((await ShowRestoreDialog(message)).Type == DialogResultType.Yes)
                     {
-                        ProgressDialogController pd = await ShowProgressDialog(processingMessage: LocalizationHelper.GetLocalized("Messages.Processing", true));
+                        ProgressDialogController pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing", true));
 
                         await Task.Run(async () =>
                         {
                             // A state change is passed only the project guids, while permanent
                             // deletion receives the model objects.
-                            await Database.Queries.ProjectChangeState(SelectedProjects.Cast<ProjectDto>().Select(x => x.Guid).ToList(), RecordStates.Normal);
+                            await Database.Queries.ProjectChangeState(SelectedProjects.Cast<ProjectDto>().Select(x => x.Guid).ToList(), RecordStates.Active);
                         });
 
                         await ReloadData();
@@ -565,7 +565,7 @@ namespace iSiMAN5.ViewModels.Global
 
                     if ((await ShowDeleteForeverDialog(message)).Type == DialogResultType.Yes)
                     {
-                        ProgressDialogController pd = await ShowProgressDialog(processingMessage: LocalizationHelper.GetLocalized("Messages.Processing", true));
+                        ProgressDialogController pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing", true));
 
                         await Task.Run(async () =>
                         {
@@ -590,8 +590,8 @@ namespace iSiMAN5.ViewModels.Global
 
         /// <summary>
         /// Needs a resolvable project and at least one selected level, with every selected level in
-        /// Deleted or DeletedInPreviousSession state. For example, two selected levels, one Deleted
-        /// and one Normal, give false.
+        /// Deleted or ParentRemoved state. For example, two selected levels, one Deleted
+        /// and one Active, give false.
         /// </summary>
         public bool CanLevelDelete
         {
@@ -601,7 +601,7 @@ namespace iSiMAN5.ViewModels.Global
                 {
                     if (SelectedLevelsCount > 0)
                     {
-                        return SelectedLevels.All(x => x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.DeletedInPreviousSession);
+                        return SelectedLevels.All(x => x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.ParentRemoved);
                     }
                 }
 
@@ -610,7 +610,7 @@ namespace iSiMAN5.ViewModels.Global
         }
 
         /// <summary>
-        /// Sets the selected levels back to Normal. Unlike deletion, it passes only level guids and
+        /// Sets the selected levels back to Active. Unlike deletion, it passes only level guids and
         /// no project.
         /// </summary>
         public async void LevelRestore()
@@ -632,11 +632,11 @@ namespace iSiMAN5.ViewModels.Global
 
                     if ((await ShowRestoreDialog(message)).Type == DialogResultType.Yes)
                     {
-                        ProgressDialogController pd = await ShowProgressDialog(processingMessage: LocalizationHelper.GetLocalized("Messages.Processing", true));
+                        ProgressDialogController pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing", true));
 
                         await Task.Run(async () =>
                         {
-                            await Database.Queries.LevelChangeState(SelectedLevels.Select(x => x.Guid).ToList(), RecordStates.Normal);
+                            await Database.Queries.LevelChangeState(SelectedLevels.Select(x => x.Guid).ToList(), RecordStates.Active);
                         });
 
                         await ReloadData();
@@ -655,8 +655,8 @@ namespace iSiMAN5.ViewModels.Global
 
         /// <summary>
         /// Stricter than deletion. Each selected level must be exactly Deleted, so
-        /// DeletedInPreviousSession does not qualify, and its parent, if any, must already be
-        /// Normal. A branch therefore comes back top-down: a child under a deleted parent is
+        /// ParentRemoved does not qualify, and its parent, if any, must already be
+        /// Active. A branch therefore comes back top-down: a child under a deleted parent is
         /// refused until the parent is restored.
         /// </summary>
         public bool CanLevelRestore
@@ -665,7 +665,7 @@ namespace iSiMAN5.ViewModels.Global
             {
                 if (SelectedLevelsCount > 0)
                 {
-                    return SelectedLevels.All(x => x.RecordState == RecordStates.Deleted && (x.ParentItem == null || x.ParentItem.RecordState == RecordStates.Normal));
+                    return SelectedLevels.All(x => x.RecordState == RecordStates.Deleted && (x.ParentItem == null || x.ParentItem.RecordState == RecordStates.Active));
                 }
                 else
                 {
@@ -710,7 +710,7 @@ namespace iSiMAN5.ViewModels.Global
 
                     if ((await ShowDeleteForeverDialog(message)).Type == DialogResultType.Yes)
                     {
-                        ProgressDialogController pd = await ShowProgressDialog(processingMessage: LocalizationHelper.GetLocalized("Messages.Processing", true));
+                        ProgressDialogController pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing", true));
 
                         // The guids are copied on the calling thread before the task starts, so a
                         // later selection change cannot alter which items are erased.
@@ -742,7 +742,7 @@ namespace iSiMAN5.ViewModels.Global
         public bool CanInventoryItemDelete => (Project != null || SelectedProjectsCount == 1) && SelectedInventoryItemsCount > 0;
 
         /// <summary>
-        /// Sets the selected items back to Normal; the list named guidsToDelete holds the guids to
+        /// Sets the selected items back to Active; the list named guidsToDelete holds the guids to
         /// restore.
         /// </summary>
         public async void InventoryItemRestore()
@@ -771,13 +771,13 @@ namespace iSiMAN5.ViewModels.Global
 
                     if ((await ShowRestoreDialog(message)).Type == DialogResultType.Yes)
                     {
-                        ProgressDialogController pd = await ShowProgressDialog(processingMessage: LocalizationHelper.GetLocalized("Messages.Processing", true));
+                        ProgressDialogController pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing", true));
 
                         List<Guid> guidsToDelete = SelectedInventoryItems.Select(x => ((InventoryItemDto) x).Guid).ToList();
 
                         await Task.Run(async () =>
                         {
-                            await Database.Queries.InventoryItemChangeState(guidsToDelete, RecordStates.Normal);
+                            await Database.Queries.InventoryItemChangeState(guidsToDelete, RecordStates.Active);
                         });
 
                         await ReloadData();
@@ -796,8 +796,7 @@ namespace iSiMAN5.ViewModels.Global
 
         /// <summary>
         /// Each selected item must sit on one of the selected levels or their descendants, that
-        /// level must be Normal, and the item must be Deleted or DeletedInPreviousRestore.
-        /// DeletedInPreviousSession items are refused. For example, an item whose level is itself
+        /// level must be Active, and the item must be Deleted or ParentRemoved. For example, an item whose level is itself
         /// Deleted gives false, so its level has to be restored first.
         /// </summary>
         public bool CanInventoryItemRestore
@@ -817,11 +816,11 @@ namespace iSiMAN5.ViewModels.Global
                             LevelDto level = levels.FirstOrDefault(x => x.Guid == item.LevelGuid);
 
                             // Because && binds tighter than ||, the last clause reads as "the item
-                            // is neither Deleted nor DeletedInPreviousRestore". A single failing
+                            // is neither Deleted nor ParentRemoved". A single failing
                             // item rejects the whole selection.
                             if (level == null ||
-                                level.RecordState != RecordStates.Normal ||
-                                item.RecordState != RecordStates.Deleted && item.RecordState != RecordStates.DeletedInPreviousRestore)
+                                level.RecordState != RecordStates.Active ||
+                                item.RecordState != RecordStates.Deleted && item.RecordState != RecordStates.ParentRemoved)
                             {
                                 return false;
                             }
@@ -897,7 +896,7 @@ namespace iSiMAN5.ViewModels.Global
 
                     // Loads the plant species and the project's level settings along with the
                     // project in one query.
-                    Project project = await repo.GetQueryable<Project>()
+                    Data.Models.Project project = await repo.GetQueryable<Data.Models.Project>()
                         .Where(x => x.Guid == Project.Guid)
                         .Include(x => x.PlantSpecies)
                         .Include(x => x.ProjectSettings.LevelSettings)
@@ -975,21 +974,21 @@ namespace iSiMAN5.ViewModels.Global
                     // Projects owning a deleted level, found through the project settings guid of
                     // the level settings; LoadLevels also compares that guid with the project
                     // guid.
-                    IQueryable<Guid> levelsQuery = repo.GetQueryable<Level>()
-                                                       .Where(x => x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.DeletedInPreviousSession)
+                    IQueryable<Guid> levelsQuery = repo.GetQueryable<Data.Models.Level>()
+                                                       .Where(x => x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.ParentRemoved)
                                                        .Select(x => x.LevelSettings.ProjectSettingsGuid);
 
                     // Union of the projects holding deleted items with those holding deleted
-                    // levels. Items also count DeletedInPreviousRestore; levels do not.
-                    IQueryable<Guid> projectGuidsQuery = repo.GetQueryable<InventoryItem>()
-                                                             .Where(x => x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.DeletedInPreviousSession || x.RecordState == RecordStates.DeletedInPreviousRestore)
+                    // levels.
+                    IQueryable<Guid> projectGuidsQuery = repo.GetQueryable<Data.Models.InventoryItem>()
+                                                             .Where(x => x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.ParentRemoved)
                                                              .Select(x => x.ProjectGuid)
                                                              .Union(levelsQuery);
 
                     // A project is listed when it is Deleted itself or contains any deleted level
                     // or item. The sub-queries are left as IQueryable, so Entity Framework
                     // composes them into this one query.
-                    List<Project> projectEntities = await repo.GetQueryable<Project>()
+                    List<Data.Models.Project> projectEntities = await repo.GetQueryable<Data.Models.Project>()
                                                               .Where(x => x.RecordState == RecordStates.Deleted || projectGuidsQuery.Contains(x.Guid))
                                                               .Include(x => x.PlantSpecies)
                                                               .Include(x => x.ProjectSettings.LevelSettings)
@@ -1051,15 +1050,15 @@ namespace iSiMAN5.ViewModels.Global
 
                         // Live levels of this project that hold deleted items. They are shown so
                         // their items can be reached.
-                        var levelsToShow = await repo.GetQueryable<InventoryItem>()
-                            .Where(x => x.ProjectGuid == project.Guid && x.Level.RecordState == RecordStates.Normal && (x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.DeletedInPreviousSession || x.RecordState == RecordStates.DeletedInPreviousRestore))
+                        var levelsToShow = await repo.GetQueryable<Data.Models.InventoryItem>()
+                            .Where(x => x.ProjectGuid == project.Guid && x.Level.RecordState == RecordStates.Active && (x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.ParentRemoved))
                             .Select(x => x.LevelGuid)
                             .Distinct()
                             .ToListAsync();
 
                         // All levels of the project, deepest first, so the loop below visits each
                         // child before its parent.
-                        var levels = await repo.GetQueryable<Level>()
+                        var levels = await repo.GetQueryable<Data.Models.Level>()
                             .Where(x => x.LevelSettings.ProjectSettingsGuid == project.Guid)
                             .Include(x => x.LevelSettings)
                             .OrderByDescending(x => x.LevelSettings.Depth)
@@ -1069,9 +1068,9 @@ namespace iSiMAN5.ViewModels.Global
                         // examined later in the same pass and adds its own parent in turn, so
                         // whole ancestor chains end up in the set. For example, item level L3 adds
                         // its parent L2; when L2 comes up, it is in the set and adds L1.
-                        foreach (Level item in levels)
+                        foreach (Data.Models.Level item in levels)
                         {
-                            if (item.RecordState == RecordStates.Deleted || item.RecordState == RecordStates.DeletedInPreviousSession || levelsToShow.Contains(item.Guid))
+                            if (item.RecordState == RecordStates.Deleted || item.RecordState == RecordStates.ParentRemoved || levelsToShow.Contains(item.Guid))
                             {
                                 if (!levelsToShow.Contains(item.Guid))
                                 {
@@ -1094,7 +1093,7 @@ namespace iSiMAN5.ViewModels.Global
                         // before its children are attached.
                         levels.Reverse();
 
-                        foreach (Level item in levels)
+                        foreach (Data.Models.Level item in levels)
                         {
                             if (levelsToShow.Contains(item.Guid))
                             {
@@ -1206,8 +1205,8 @@ namespace iSiMAN5.ViewModels.Global
                 {
                     // Only the guids of the filtered items are handed on;
                     // GetInventoryItemTableData returns the table data for them.
-                    IQueryable<InventoryItem> qu = Repository.GetQueryable<InventoryItem>()
-                                                             .Where(x => levelsToDisplay.Contains(x.LevelGuid) && (x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.DeletedInPreviousSession || x.RecordState == RecordStates.DeletedInPreviousRestore));
+                    IQueryable<Data.Models.InventoryItem> qu = Repository.GetQueryable<Data.Models.InventoryItem>()
+                                                             .Where(x => levelsToDisplay.Contains(x.LevelGuid) && (x.RecordState == RecordStates.Deleted || x.RecordState == RecordStates.ParentRemoved));
 
                     // Every column is forced into the result with IsAlwaysInResult; removing one
                     // of them breaks the conversion of the table below.
@@ -1222,15 +1221,15 @@ namespace iSiMAN5.ViewModels.Global
                         new TableColumn(nameof(InventoryItemDto.Number), TableColumn.Tables.InventoryItem, false) { IsAlwaysInResult = true },
                         new TableColumn(nameof(InventoryItemDto.Tag), TableColumn.Tables.InventoryItem, false) { IsAlwaysInResult = true },
                         new TableColumn(nameof(InventoryItemDto.Type), TableColumn.Tables.InventoryItem, false) { IsAlwaysInResult = true },
-                        new TableColumn(nameof(InventoryItemDto.PlantSpeciesGuid), TableColumn.Tables.InventoryItem, false) { IsAlwaysInResult = true },
+                        new TableColumn(nameof(Data.Models.Tree.PlantSpeciesGuid), TableColumn.Tables.InventoryItem, false) { IsAlwaysInResult = true },
                         new TableColumn(nameof(InventoryItemDto.TotalResult), TableColumn.Tables.InventoryItem, false) { IsAlwaysInResult = true }
                     };
 
                     // The data set is disposed as soon as the DTOs have been built from its first
                     // table.
                     using (DataSet ds = await Database.Queries.GetInventoryItemTableData(
-                        inventoryItemsQuery: qu.Select(x => x.Guid),
-                        searchColumns: tc.Select(x => x.GetQueryOptions()).ToList()))
+                        inventoryItemQuery: qu.Select(x => x.Guid), workQuery: null, queryFilter: null,
+                        columns: tc.Select(x => x.GetQueryOptions()).ToList(), recordStateFilterEnabled: false))
                     {
                         inventoryItems = InventoryItemDto.FromDataTable(ds.Tables[0], project);
                     }

@@ -115,7 +115,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
 
                 if (dialog.ShowDialog() == true)
                 {
-                    var pd = await ShowProgressDialog(message: LocalizationHelper.GetLocalized("Messages.ExportingData"));
+                    var pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.ExportingData"));
 
                     // The export reads the grid's view on the calling thread and takes cell values
                     // rather than displayed text; only autofitting and saving run in the

@@ -13,6 +13,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
     using Caliburn.Micro;
     using iSiMAN5.App;
     using iSiMAN5.App.Controls;
+    using iSiMAN5.App.Controls.Dialogs;
     using iSiMAN5.App.Exceptions;
     using iSiMAN5.App.Localization;
     using iSiMAN5.App.Model.Dto;
@@ -63,7 +64,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
             // Guids to the parent in selection order, so a later reload can restore them. The null
             // check covers changes after Dispose has cleared Parent, and the cast requires that
             // only InventoryItemDto objects are ever added.
-            SelectedInventoryItems.CollectionChanged += async (o, e) => { await _selectionAggregator.Run(new Action(() => { SelectedInventoryItemsCount = SelectedInventoryItems.Count; if (ProjectDetail != null) { ProjectDetail.SelectedInventoryItems = SelectedInventoryItems.Select(x => ((InventoryItemDto)x).Guid).ToList(); } })); };
+            SelectedInventoryItems.CollectionChanged += async (o, e) => { await _selectionAggregator.Run(new System.Action(() => { SelectedInventoryItemsCount = SelectedInventoryItems.Count; if (ProjectDetail != null) { ProjectDetail.SelectedInventoryItems = SelectedInventoryItems.Select(x => ((InventoryItemDto)x).Guid).ToList(); } })); };
             // Own property changes drive three reactions: a new first selected item, a new grid
             // index and the list becoming visible.
             PropertyChanged += async (o, e) =>
@@ -421,7 +422,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
             var columns = new List<GridColumn>()
             {
                 { new GridCheckBoxSelectorColumn() { MappingName = "SelectorColumn", Width = 32.0 } },
-                { new GridTemplateColumn() { MappingName = nameof(InventoryItemDto.OverallRating), HeaderText = string.Empty, AllowResizing = false, Width = 24.0, CellTemplate = (DataTemplate)Application.Current.FindResource("TotalResultAlertCellTemplate"), UseBindingValue = true, DisplayBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.TotalResultAlert)), SortMode = DataReflectionMode.Value, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("TotalResultHeaderToolTip") } }
+                { new GridTemplateColumn() { MappingName = "OverallRating", HeaderText = string.Empty, AllowResizing = false, Width = 24.0, CellTemplate = (DataTemplate)Application.Current.FindResource("TotalResultAlertCellTemplate"), UseBindingValue = true, DisplayBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.TotalResultAlert)), SortMode = DataReflectionMode.Value, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("TotalResultHeaderToolTip") } }
             };
 
             // Number and Tag fill the last column space when sized automatically. Species takes
@@ -443,15 +444,15 @@ namespace iSiMAN5.ViewModels.InventoryItem
             // All five optional columns start hidden, and OrderColumns shows those whose settings
             // entry has IsHidden false. The same flags decide whether LoadInventoryItems queries
             // their data.
-            columns.Add(new GridTemplateColumn() { MappingName = nameof(InventoryItemDto.Cabling), HeaderText = string.Empty, Width = 24.0, CellStyle = (Style)Application.Current.FindResource("CablingCellStyle"), AllowResizing = false, IsHidden = true, UseBindingValue = true, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("CablingHeaderToolTip") });
-            columns.Add(new GridTemplateColumn() { MappingName = nameof(InventoryItemDto.MapLocation), HeaderText = string.Empty, AllowResizing = false, Width = 24.0, IsHidden = true, CellTemplate = (DataTemplate)Application.Current.FindResource("MapLocationCellTemplate"), UseBindingValue = true, DisplayBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.HasLocation)), SortMode = DataReflectionMode.Value, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("MapLocationHeaderToolTip") });
+            columns.Add(new GridTemplateColumn() { MappingName = "Cabling", HeaderText = string.Empty, Width = 24.0, CellStyle = (Style)Application.Current.FindResource("CablingCellStyle"), AllowResizing = false, IsHidden = true, UseBindingValue = true, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("CablingHeaderToolTip") });
+            columns.Add(new GridTemplateColumn() { MappingName = "MapLocation", HeaderText = string.Empty, AllowResizing = false, Width = 24.0, IsHidden = true, CellTemplate = (DataTemplate)Application.Current.FindResource("MapLocationCellTemplate"), UseBindingValue = true, DisplayBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.HasLocation)), SortMode = DataReflectionMode.Value, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("MapLocationHeaderToolTip") });
             // The tree work cell shows HighestOpenedWorkPriority, not the TreeWork member named by
             // MappingName.
-            columns.Add(new GridTextColumn() { MappingName = nameof(InventoryItemDto.TreeWork), HeaderText = string.Empty, Width = 24.0, CellStyle = (Style)Application.Current.FindResource("TreeWorkCellStyle"), AllowResizing = false, IsHidden = true, TextAlignment = System.Windows.TextAlignment.Center, ValueBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.HighestOpenedWorkPriority)), UseBindingValue = true, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("TreeWorkHeaderToolTip") });
+            columns.Add(new GridTextColumn() { MappingName = "TreeWork", HeaderText = string.Empty, Width = 24.0, CellStyle = (Style)Application.Current.FindResource("TreeWorkCellStyle"), AllowResizing = false, IsHidden = true, TextAlignment = System.Windows.TextAlignment.Center, ValueBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.HighestOpenedWorkPriority)), UseBindingValue = true, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("TreeWorkHeaderToolTip") });
             // Unlike the other columns, the inspection date style and tooltip are looked up in the
             // view's resources, not in the application's.
             columns.Add(new GridTemplateColumn() { MappingName = nameof(InventoryItemDto.InspectionDate), HeaderText = string.Empty, Width = 24.0, CellStyle = (Style)_view.FindResource("InspectionDateCellStyle"), AllowResizing = false, IsHidden = true, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)_view.FindResource("InspectionDateHeaderToolTip") });
-            columns.Add(new GridTemplateColumn() { MappingName = nameof(InventoryItemDto.Photo), HeaderText = string.Empty, Width = 24.0, CellTemplate = (DataTemplate)Application.Current.FindResource("PhotoCellTemplate"), IsHidden = true, UseBindingValue = true, DisplayBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.HasImage)), SortMode = DataReflectionMode.Value, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("PhotoHeaderToolTip") });
+            columns.Add(new GridTemplateColumn() { MappingName = "Photo", HeaderText = string.Empty, Width = 24.0, CellTemplate = (DataTemplate)Application.Current.FindResource("PhotoCellTemplate"), IsHidden = true, UseBindingValue = true, DisplayBinding = new System.Windows.Data.Binding(nameof(InventoryItemDto.HasImage)), SortMode = DataReflectionMode.Value, ShowHeaderToolTip = true, HeaderToolTipTemplate = (DataTemplate)Application.Current.FindResource("PhotoHeaderToolTip") });
 
             // Order and visibility are applied before Columns is assigned, so Columns is published
             // once, already in its final layout.
@@ -462,7 +463,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
             _view.TreesGrid.SortColumnDescriptions.Add(new SortColumnDescription() { ColumnName = nameof(InventoryItemDto.Number), SortDirection = System.ComponentModel.ListSortDirection.Ascending });
             // The Cabling column is sorted with CablingSortComparer instead of the default
             // comparison of its values.
-            _view.TreesGrid.SortComparers.Add(new Syncfusion.Data.SortComparer() { Comparer = new CablingSortComparer(), PropertyName = nameof(InventoryItemDto.Cabling) });
+            _view.TreesGrid.SortComparers.Add(new Syncfusion.Data.SortComparer() { Comparer = new CablingSortComparer(), PropertyName = "Cabling" });
         }
 
         /// <summary>
@@ -478,9 +479,9 @@ namespace iSiMAN5.ViewModels.InventoryItem
 
             if (listItem != null)
             {
-                // Only a record in the Default state stays in the list and takes the new model
+                // Only a record in the Active state stays in the list and takes the new model
                 // data. Any other record state removes the row.
-                if (inventoryItemDto.RecordState == RecordStates.Default)
+                if (inventoryItemDto.RecordState == RecordStates.Active)
                 {
                     listItem.UpdateModel(inventoryItemDto.ModelObject, ProjectDetail.Project);
                 }
@@ -629,11 +630,11 @@ namespace iSiMAN5.ViewModels.InventoryItem
                             // An optional column's data is fetched only when its settings entry
                             // exists and has IsHidden false. A missing entry yields false, because
                             // a null result does not equal false.
-                            bool getCabling = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == nameof(InventoryItemDto.Cabling))?.IsHidden == false;
-                            bool getMapLocation = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == nameof(InventoryItemDto.MapLocation))?.IsHidden == false;
-                            bool getTreeWork = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == nameof(InventoryItemDto.TreeWork))?.IsHidden == false;
+                            bool getCabling = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == "Cabling")?.IsHidden == false;
+                            bool getMapLocation = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == "MapLocation")?.IsHidden == false;
+                            bool getTreeWork = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == "TreeWork")?.IsHidden == false;
                             bool getInspectionDate = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == nameof(InventoryItemDto.InspectionDate))?.IsHidden == false;
-                            bool getPhoto = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == nameof(InventoryItemDto.Photo))?.IsHidden == false;
+                            bool getPhoto = InventoryItemListColumns.FirstOrDefault(x => x.MappingName == "Photo")?.IsHidden == false;
 
                             // The first eight columns are always returned. Each optional group
                             // follows its visibility flag; for example, both GPS coordinates and
@@ -647,19 +648,19 @@ namespace iSiMAN5.ViewModels.InventoryItem
                                 { new TableColumn(nameof(InventoryItem.Number), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = true } },
                                 { new TableColumn(nameof(InventoryItem.Tag), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = true } },
                                 { new TableColumn(nameof(InventoryItem.Type), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = true } },
-                                { new TableColumn(nameof(InventoryItem.PlantSpeciesGuid), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = true } },
+                                { new TableColumn(nameof(Tree.PlantSpeciesGuid), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = true } },
                                 { new TableColumn(nameof(InventoryItem.TotalResult), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = true } },
-                                { new TableColumn(nameof(InventoryItem.Cabling), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = getCabling } },
+                                { new TableColumn(nameof(Tree.Cabling), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = getCabling } },
                                 { new TableColumn(nameof(IInventoryItemSingle.GpsLatitude), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = getMapLocation } },
                                 { new TableColumn(nameof(IInventoryItemSingle.GpsLongitude), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = getMapLocation } },
                                 { new TableColumn(nameof(IInventoryItemGroup.GroupGeometry), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = getMapLocation } },
-                                { new TableColumn(nameof(iSiMAN5.Data.Models.TreeWork.DoneDate), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
-                                { new TableColumn(nameof(iSiMAN5.Data.Models.TreeWork.Guid), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
-                                { new TableColumn(nameof(iSiMAN5.Data.Models.TreeWork.InventoryItemGuid), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
-                                { new TableColumn(nameof(iSiMAN5.Data.Models.TreeWork.PriorityGuid), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
+                                { new TableColumn(nameof(Work.DoneDate), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
+                                { new TableColumn(nameof(Work.Guid), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
+                                { new TableColumn(nameof(Work.InventoryItemGuid), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
+                                { new TableColumn(nameof(Work.PriorityGuid), TableColumn.Tables.TreeWork) { IsAlwaysInResult = getTreeWork } },
                                 { new TableColumn(nameof(InventoryItem.InspectionDate), TableColumn.Tables.InventoryItem) { IsAlwaysInResult = getInspectionDate } },
                                 { new TableColumn(nameof(Attachment.DataType), TableColumn.Tables.Attachment) { IsAlwaysInResult = getPhoto } },
-                                { new TableColumn(nameof(Attachment.InventoryItemGuid), TableColumn.Tables.Attachment) { IsAlwaysInResult = getPhoto } },
+                                { new TableColumn(nameof(InventoryItemAttachment.InventoryItemGuid), TableColumn.Tables.Attachment) { IsAlwaysInResult = getPhoto } },
                             };
 
                             // The filtered Guid query, the parent's query filter and the column
@@ -1215,7 +1216,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
 
                 IsiInspectSettingsViewModel vm = new IsiInspectSettingsViewModel(items, InventoryItemListColumns) { AutoInspectionDate = Parent.AutoInspectionDate, InventoryItemInspectionColumn = InventoryItemInspectionColumn };
                 var result = await ShowDialog(vm);
-                if (result.Type == eDialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     Parent.AutoInspectionDate = vm.AutoInspectionDate;
                     InventoryItemInspectionColumn = vm.InventoryItemInspectionColumn;
@@ -1293,20 +1294,20 @@ namespace iSiMAN5.ViewModels.InventoryItem
         {
             switch (name)
             {
-                case nameof(InventoryItemDto.Cabling):
-                    settings.Add(new IsiInspectColumnSettingsBase() { MappingName = nameof(InventoryItemDto.Cabling), IsHidden = !IsChecked });
+                case "Cabling":
+                    settings.Add(new IsiInspectColumnSettingsBase() { MappingName = "Cabling", IsHidden = !IsChecked });
                     break;
-                case nameof(InventoryItemDto.MapLocation):
-                    settings.Add(new IsiInspectColumnSettingsBase() { MappingName = nameof(InventoryItemDto.MapLocation), IsHidden = !IsChecked });
+                case "MapLocation":
+                    settings.Add(new IsiInspectColumnSettingsBase() { MappingName = "MapLocation", IsHidden = !IsChecked });
                     break;
-                case nameof(InventoryItemDto.TreeWork):
-                    settings.Add(new IsiInspectColumnSettingsBase() { MappingName = nameof(InventoryItemDto.TreeWork), IsHidden = !IsChecked });
+                case "TreeWork":
+                    settings.Add(new IsiInspectColumnSettingsBase() { MappingName = "TreeWork", IsHidden = !IsChecked });
                     break;
                 case nameof(InventoryItemDto.InspectionDate):
                     settings.Add(new InspectionDateColumnSettings() { MappingName = nameof(InventoryItemDto.InspectionDate), IsHidden = !IsChecked });
                     break;
-                case nameof(InventoryItemDto.Photo):
-                    settings.Add(new InspectionDateColumnSettings() { MappingName = nameof(InventoryItemDto.Photo), IsHidden = !IsChecked });
+                case "Photo":
+                    settings.Add(new InspectionDateColumnSettings() { MappingName = "Photo", IsHidden = !IsChecked });
                     break;
                 default:
                     settings.Add(new IsiInspectColumnSettingsBase() { MappingName = name, IsHidden = false });
@@ -1324,7 +1325,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
         {
             // Does nothing while the map location column is hidden, because location data is
             // loaded only when that column is visible.
-            if (InventoryItemListColumns.FirstOrDefault(x => x.MappingName == nameof(InventoryItemDto.MapLocation))?.IsHidden == false)
+            if (InventoryItemListColumns.FirstOrDefault(x => x.MappingName == "MapLocation")?.IsHidden == false)
             {
                 InventoryItemDto inventoryItem = InventoryItems.FirstOrDefault(x => x.Guid == model.Guid);
                 // A single item takes both GPS coordinates and a group item takes its geometry. An

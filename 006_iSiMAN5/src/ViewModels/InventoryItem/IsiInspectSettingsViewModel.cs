@@ -331,7 +331,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
                 if (InventoryItemInspectionColumn == null)
                 {
                     InventoryItemInspectionColumn = new InspectionDateColumnSettings {
-                        MappingName = nameof(IsiSelectAttributeEnum.InspectionDate),
+                        MappingName = "InspectionDate",
                         IsHidden = true
                     };
                     InventoryItemListColumns.Add(InventoryItemInspectionColumn);

@@ -182,8 +182,8 @@ namespace iSiMAN5.ViewModels.Level
                 {
                     // Projects are sorted by name and loaded together with their project and level
                     // settings in one query.
-                    List<Project> models = await Repository.GetQueryable<Project>().Include(x => x.ProjectSettings).Include(x => x.ProjectSettings.LevelSettings).OrderBy(x => x.Name).ToListAsync();
-                    foreach (Project model in models)
+                    List<Data.Models.Project> models = await Repository.GetQueryable<Data.Models.Project>().Include(x => x.ProjectSettings).Include(x => x.ProjectSettings.LevelSettings).OrderBy(x => x.Name).ToListAsync();
+                    foreach (Data.Models.Project model in models)
                     {
                         projects.Add(ProjectDto.Create(model));
                     }
@@ -237,7 +237,7 @@ namespace iSiMAN5.ViewModels.Level
                                 Dictionary<Guid, LevelDto> loaded = new Dictionary<Guid, LevelDto>(); //mapa
                                 // Loads the project's levels up to AllowedDepth, ordered by depth,
                                 // so each parent is in the map before its children.
-                                List<Data.Models.Level> models = await Repository.GetQueryable<Project>().Where(x => x.Guid == SelectedProject.Guid)
+                                List<Data.Models.Level> models = await Repository.GetQueryable<Data.Models.Project>().Where(x => x.Guid == SelectedProject.Guid)
                                     .SelectMany(x => x.ProjectSettings.LevelSettings.SelectMany(y => y.Levels)).Include(x => x.LevelSettings)
                                     .Where(x => x.LevelSettings.Depth <= AllowedDepth).OrderBy(x => x.LevelSettings.Depth).ToListAsync();
 

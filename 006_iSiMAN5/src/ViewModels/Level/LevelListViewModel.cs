@@ -738,7 +738,7 @@ namespace iSiMAN5.ViewModels.Level
                         if (!dictionary[level.Guid].ChildItems.IsEmpty())
                         {
                             dictionary[level.Guid].DisplayCheckmark = dictionary[level.Guid].ChildItems
-                                .Where(x => !x.DisplayCheckmark && x.RecordState == RecordStates.Unchanged)
+                                .Where(x => !x.DisplayCheckmark && x.RecordState == RecordStates.Active)
                                 .IsEmpty();
                         }
                     }
@@ -1164,7 +1164,7 @@ namespace iSiMAN5.ViewModels.Level
 
             // Files are moved only when multimedia is kept in an existing directory. An attachment
             // is included when it belongs to one of the items, or to a work of one of those items.
-            if (Database.Multimedia.StorageType == MultimediaStorage.StorageTypes.Directory && Database.Multimedia.Exists)
+            if (Database.Multimedia.StorageType == MultimediaStorage.StorageTypes.External && Database.Multimedia.Exists)
             {
                 var attachmentConditions = new List<(string Column, object Value)>
                     {

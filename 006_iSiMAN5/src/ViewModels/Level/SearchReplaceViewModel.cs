@@ -152,7 +152,7 @@ namespace iSiMAN5.ViewModels.Level
                 // has to stay open until the user has confirmed.
                 using (IRepository repo = Database.GetRepository())
                 {
-                    ProgressDialogController pd = await ShowProgressDialog(sender: null, message: LocalizationHelper.GetLocalized("Messages.Processing"));
+                    ProgressDialogController pd = await ShowProgressDialog(title: null, description: LocalizationHelper.GetLocalized("Messages.Processing"));
 
                     // Each entry holds the old name and the new name. The list is used only to
                     // build the confirmation message and its count.
@@ -206,12 +206,12 @@ namespace iSiMAN5.ViewModels.Level
                         string message = LocalizationHelper.GetLocalized("Messages.ReplaceMatchesFound", log.Count.ToString()) + Environment.NewLine + Environment.NewLine;
 
                         message += string.Join(Environment.NewLine, log.Select(x => x.Item1 + " -> " + x.Item2));
-                        DialogResult result = await ShowConfirmDialog(question: LocalizationHelper.GetLocalized("Messages.Question"), description: message);
+                        DialogResult result = await ShowConfirmDialog(title: LocalizationHelper.GetLocalized("Messages.Question"), message: message);
                         // Any answer other than Yes leaves this dialog open and never calls
                         // SaveAsync.
                         if (result.Type == DialogResultType.Yes)
                         {
-                            pd = await ShowProgressDialog(sender: null, message: LocalizationHelper.GetLocalized("Messages.Processing"));
+                            pd = await ShowProgressDialog(title: null, description: LocalizationHelper.GetLocalized("Messages.Processing"));
 
                             //save
                             await Task.Run(async () =>

@@ -589,7 +589,7 @@ namespace iSiMAN5.ViewModels.Project
             // RDBMS databases are always listed, and SQLite ones only while their file exists.
             // Because && binds tighter than ||, the file check applies only to the SQLite case, so
             // a SQLite entry whose file was deleted is left out.
-            RecentDatabases = Program.Settings.DatabaseHistory.Where(x => x.Type == DatabaseType.RDBMS
+            RecentDatabases = Program.Settings.DatabaseHistory.Where(x => x.Type == DatabaseType.PostgreSQL
                                                            || x.Type == DatabaseType.SQLite
                                                            && System.IO.File.Exists(((SQLite)x).Path))
                 .ToObservableCollection();

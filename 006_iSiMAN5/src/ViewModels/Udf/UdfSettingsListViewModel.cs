@@ -156,7 +156,7 @@ namespace iSiMAN5.ViewModels.Udf
             if (CanOptions)
             {
                 // The option editor gets the collection returned by ToObservableCollection, and
-                // its UdfOptions is assigned back to the selected item only on Ok, so a cancel
+                // its UdfOptions is copied back into the selected item only on Ok, so a cancel
                 // leaves the item's options list in place.
                 var vm = new UdfOptionListViewModel(SelectedUdfSettings.UdfOptionsList.ToObservableCollection())
                 {
@@ -164,7 +164,11 @@ namespace iSiMAN5.ViewModels.Udf
                 };
                 var result = await DialogHost.ShowDialog(vm);
                 if (result.Type == DialogResultType.Ok)
-                    SelectedUdfSettings.UdfOptionsList = vm.UdfOptions;
+                {
+                    SelectedUdfSettings.UdfOptionsList.Clear();
+                    foreach (var option in vm.UdfOptions)
+                        SelectedUdfSettings.UdfOptionsList.Add(option);
+                }
             }
         }
 

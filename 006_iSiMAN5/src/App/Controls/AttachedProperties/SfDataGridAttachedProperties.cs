@@ -113,7 +113,7 @@ namespace iSiMAN5.App.Controls.AttachedProperties
             {
                 // Installs ColumnSizerExt unless the grid already has one; QueryRowHeight asks
                 // whichever sizer the grid holds for row heights.
-                if (!(sfDataGrid.GridColumnSizer is App.Controls.Syncfusion.ColumnSizerExt))
+                if (!(sfDataGrid.GridColumnSizer is iSiMAN5.App.Controls.Syncfusion.ColumnSizerExt))
                     sfDataGrid.GridColumnSizer = new Controls.Syncfusion.ColumnSizerExt(sfDataGrid);
 
                 // OldValue is a bool and never null, so the handlers are always removed before

@@ -28,7 +28,7 @@ namespace iSiMAN5.App.Controls.Map
 
             // The title is written through the Title property name, so localized text reaches
             // bindings through the normal notification.
-            LocalizationHelper.Localize<EditMode>(target: this, key: titleKey, propertyName: nameof(Title));
+            LocalizationHelper.Localize<EditMode>(target: this, vm: titleKey, viewModelProperty: nameof(Title));
         }
 
         public MapEditMode Mode

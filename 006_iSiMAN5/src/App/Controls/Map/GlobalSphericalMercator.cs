@@ -11,7 +11,6 @@ using BruTile;
 using BruTile.Predefined;
 using Mapsui;
 using Mapsui.Geometries;
-using Mapsui.Projections;
 
 namespace iSiMAN5.App.Controls.Map
 {
@@ -67,7 +66,7 @@ namespace iSiMAN5.App.Controls.Map
             if (point != null && epsg != null)
             {
                 latLong = (Point)Program.Transformation.Transform(fromCRS: epsg, toCRS: "EPSG:4326",
-                    ogcGeometry: point);
+                    geometry: point);
             }
 
             // For example, scale 1000 at dpi 96 gives about 0.265; at latitude 60 the cosine of

@@ -17,7 +17,7 @@ namespace iSiMAN5.App.Model.Charts
 		/// Binds to no entity, so nothing is mapped and ModelObject stays null until a later
 		/// UpdateModel or MapToModelObject call.
 		/// </summary>
-		private ChartDto() : this(null)
+		public ChartDto() : this(null)
 		{
 		}
 

@@ -19,6 +19,7 @@ using iSiMAN5.App.Localization;
 using iSiMAN5.App.Model;
 using iSiMAN5.App.Model.Charts;
 using iSiMAN5.App.Model.Dto;
+using iSiMAN5.App.Model.Dto.TableView;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.App.Model.Queries;
 using static iSiMAN5.App.Program;
@@ -713,7 +714,7 @@ namespace iSiMAN5.ViewModels.Global.Charts {
                 if (series.ColorsPalette == ColorTheme.Custom) {
                     var vm = new ColorDialogViewModel();
                     var pcr = await ShowDialog(vm);
-                    if (pcr.Type == ProcessResult.ResultType.Ok) {
+                    if (pcr.Type == DialogResultType.Ok) {
                         series.ColorsList.Add(vm.Color);
                         series.ColorsSelectedColorIndex = series.ColorsList.Count - 1;
                     }
@@ -735,7 +736,7 @@ namespace iSiMAN5.ViewModels.Global.Charts {
                         Color = series.ColorsList[selectedIndex]
                     };
                     var pcr = await ShowDialog(vm);
-                    if (pcr.Type == ProcessResult.ResultType.Ok) {
+                    if (pcr.Type == DialogResultType.Ok) {
                         series.ColorsList[selectedIndex] = vm.Color;
                     }
 
@@ -1017,7 +1018,7 @@ namespace iSiMAN5.ViewModels.Global.Charts {
         private void InitChartDataItems() {
             // Collects every column group of the project into one flat list sorted by table, then
             // turns each usable column into a primary axis item.
-            var columns = TableViewModel.GetColumnGroups(_project).SelectMany(x => x.Items).OrderBy(x => x.DatabaseTable).ToList();
+            var columns = TableViewModel.GetColumnGroups(_project, null).SelectMany(x => x.Items).OrderBy(x => x.DatabaseTable).ToList();
 
             // Make whole project always available for every graph
             var projectItems = new List<TableColumn.Tables> { TableColumn.Tables.Project };
@@ -1029,25 +1030,25 @@ namespace iSiMAN5.ViewModels.Global.Charts {
                 (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.Number)),
                 (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.Tag)),
                 (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.Comments)),
-                (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.GpsHeight)),
-                (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.GpsLatitude)),
-                (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.GpsLongitude)),
-                (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.GroupGeometry)),
-                (TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.OwnerGuid)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.Guid)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.InventoryItemGuid)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.Comments)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.Cost)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.Account)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.TimeRequirements)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.Repetition)),
-                (TableColumn.Tables.TreeWork, nameof(TreeWorkDto.GeoTags)),
-                (TableColumn.Tables.Pathogen, nameof(PathogenDto.Guid)),
-                (TableColumn.Tables.Pathogen, nameof(PathogenDto.InventoryItemGuid)),
-                (TableColumn.Tables.Pathogen, nameof(PathogenDto.Quantity)),
-                (TableColumn.Tables.GroupPlantSpecies, nameof(GroupPlantSpeciesDto.Guid)),
-                (TableColumn.Tables.GroupPlantSpecies, nameof(GroupPlantSpeciesDto.InventoryItemGuid)),
-                (TableColumn.Tables.GroupPlantSpecies, nameof(GroupPlantSpeciesDto.Count)),
+                (TableColumn.Tables.InventoryItem, nameof(InventoryItemTableDto.GpsHeight)),
+                (TableColumn.Tables.InventoryItem, nameof(InventoryItemTableDto.GpsLatitude)),
+                (TableColumn.Tables.InventoryItem, nameof(InventoryItemTableDto.GpsLongitude)),
+                (TableColumn.Tables.InventoryItem, nameof(InventoryItemTableDto.GroupGeometry)),
+                (TableColumn.Tables.InventoryItem, nameof(InventoryItemTableDto.OwnerGuid)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.Guid)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.InventoryItemGuid)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.Comments)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.Cost)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.Account)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.TimeRequirements)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.Repetition)),
+                (TableColumn.Tables.TreeWork, nameof(WorkTableDto.GeoTags)),
+                (TableColumn.Tables.Pathogen, nameof(PathogenTableDto.Guid)),
+                (TableColumn.Tables.Pathogen, nameof(PathogenTableDto.InventoryItemGuid)),
+                (TableColumn.Tables.Pathogen, nameof(PathogenTableDto.Quantity)),
+                (TableColumn.Tables.GroupPlantSpecies, nameof(GroupPlantSpeciesTableDto.Guid)),
+                (TableColumn.Tables.GroupPlantSpecies, nameof(GroupPlantSpeciesTableDto.InventoryItemGuid)),
+                (TableColumn.Tables.GroupPlantSpecies, nameof(GroupPlantSpeciesTableDto.Count)),
             };
             // Compared with column.Id, which has the form table name, underscore, column, for
             // example "TreeWork_TechnologyCode".
@@ -1097,7 +1098,7 @@ namespace iSiMAN5.ViewModels.Global.Charts {
             // Counts are keyed on the Guid columns, and their labels come from keys such as
             // "InventoryItemCount" and "TreeWorkCount".
             SecondaryAxisItems.Add(new DataItem(TableColumn.Tables.InventoryItem, nameof(InventoryItemDto.Guid), LocalizationHelper.GetLocalized(TableColumn.Tables.InventoryItem + "Count")));
-            SecondaryAxisItems.Add(new DataItem(TableColumn.Tables.TreeWork, nameof(TreeWorkDto.Guid), LocalizationHelper.GetLocalized(TableColumn.Tables.TreeWork + "Count")));
+            SecondaryAxisItems.Add(new DataItem(TableColumn.Tables.TreeWork, nameof(WorkTableDto.Guid), LocalizationHelper.GetLocalized(TableColumn.Tables.TreeWork + "Count")));
         }
 
         private async Task LoadData() {

@@ -17,7 +17,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Calvobex.Infrastructure.Legacy;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Enums;
 using iSiMAN5.App.Exceptions;
@@ -354,7 +353,7 @@ namespace iSiMAN5.ViewModels.Global.Charts
                                     // Whatever author and project the file carries are
                                     // overwritten, so imported charts belong to the current
                                     // inspector and this project.
-                                    chart.Author               = Program.Settings.Inspector;
+                                    chart.Author               = App.Program.Settings.Inspector;
                                     chart.ProjectGuid          = this._project.Guid;
                                     var model = new Chart();
                                     // Copies the DTO's fields onto a fresh entity that the
@@ -609,7 +608,7 @@ namespace iSiMAN5.ViewModels.Global.Charts
 
             // user
             if (this.ShowOnlyMyCharts)
-                filtered = filtered.Where(x => x.Author == Program.Settings.Inspector).ToList();
+                filtered = filtered.Where(x => x.Author == App.Program.Settings.Inspector).ToList();
 
             // filter text
             if (!string.IsNullOrEmpty(this.Search))
@@ -704,7 +703,7 @@ namespace iSiMAN5.ViewModels.Global.Charts
             {
                 // Author and project are overwritten for every chart, including those that update
                 // existing rows.
-                importChart.Author               = Program.Settings.Inspector;
+                importChart.Author               = App.Program.Settings.Inspector;
                 importChart.ProjectGuid          = projectGuid;
                 if (update && actualCharts != null)
                 {
@@ -743,7 +742,7 @@ namespace iSiMAN5.ViewModels.Global.Charts
             {
                 // The lower-cased culture name of the current settings selects a per-language
                 // chart file.
-                var url = $"https://www.charts-provider.example/iSi5/charts/charts_{Program.Settings.CultureName.ToLower()}.xml";
+                var url = $"https://www.charts-provider.example/iSi5/charts/charts_{App.Program.Settings.CultureName.ToLower()}.xml";
                 try
                 {
 
@@ -767,7 +766,7 @@ namespace iSiMAN5.ViewModels.Global.Charts
                         result = reader.ReadToEnd();
                         // The path is remembered in the settings only after the file has been
                         // opened and read.
-                        Program.Settings.LastCustomChartsPath = customPath;
+                        App.Program.Settings.LastCustomChartsPath = customPath;
                     }
                 }
                 else

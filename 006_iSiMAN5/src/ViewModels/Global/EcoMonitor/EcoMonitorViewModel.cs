@@ -35,6 +35,7 @@ using System.Threading.Tasks;
 using Syncfusion.XlsIO;
 using System.Diagnostics;
 using iSiMAN5.App.Model;
+using iSiMAN5.Views.Global.EcoMonitor;
 
 namespace iSiMAN5.ViewModels.Global.EcoMonitor
 {

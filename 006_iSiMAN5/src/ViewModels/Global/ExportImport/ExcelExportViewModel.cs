@@ -255,7 +255,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                         : Options.FirstOrDefault();
                 }
 
-                var fieldGroups = TableViewModel.GetColumnGroups(_project).ToObservableCollection();
+                var fieldGroups = TableViewModel.GetColumnGroups(_project, null).ToObservableCollection();
                 foreach (var g in fieldGroups)
                 {
                     // Each group reports check or order changes here, which keeps
@@ -424,7 +424,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                 _filter,
                 _filteredData,
                 resultColumns.Cast<IDataItem>().ToList(),
-                queryColumns: queryColumns);
+                queryColumns: queryColumns, joined: true);
             var exportData = data.Tables[0];
 
             if (exportData.Rows.Count > 0)

@@ -251,7 +251,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                 var vm = new DeviceChooserViewModel();
                 var result = await Parent.ShowDialog(vm);
 
-                if (result.Type == DialogButtonResult.Ok)
+                if (result.Type == DialogResultType.Ok)
                 {
                     TargetDatabase = vm.FullPath;
                     _externalDevice = vm.SelectedDevice;
@@ -296,7 +296,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                             // temp .db first.
                             if (_externalDevice != null)
                             {
-                                targetPath = Tools.Io.CreateTempFile(Program.TempDir, ".db");
+                                targetPath = CalroNia.Wpf.Tools.Io.CreateTempFile(Program.TempDir, ".db");
                             }
 
                             await exporter.Export(_projects, targetPath, CheckedLevels, filter, filteredData,
@@ -388,7 +388,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                     // Ordering by LevelSettings.Depth puts parents before children, so lookup
                     // already holds a level's parent when the level is reached. A parent that came
                     // later would throw KeyNotFoundException.
-                    var levels = Repository.GetQueryable<Project>()
+                    var levels = Repository.GetQueryable<iSiMAN5.Data.Models.Project>()
                         .Where(x => x.Guid == project.Guid)
                         .SelectMany(x => x.ProjectSettings.LevelSettings.SelectMany(y => y.Levels))
                         .Include(x => x.LevelSettings)

@@ -359,7 +359,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                 // attached to root and stored by Guid, and a depth-1 level then finds it in dict.
                 // A child that arrived first would make the dictionary lookup throw
                 // KeyNotFoundException.
-                var levels = Repository.GetQueryable<Project>().Where(x => x.Guid == _project.Guid)
+                var levels = Repository.GetQueryable<iSiMAN5.Data.Models.Project>().Where(x => x.Guid == _project.Guid)
                     .SelectMany(x => x.ProjectSettings.LevelSettings.SelectMany(y => y.Levels))
                     .Include(x => x.LevelSettings).OrderBy(x => x.LevelSettings.Depth).ToList();
 

@@ -308,7 +308,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                     dialog.SelectedPath = Path.GetDirectoryName(TargetDatabase);
                 }
 
-                if (dialog.ShowDialog() == DialogResult.OK)
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     AttachmentsPath = dialog.SelectedPath;
                 }

@@ -346,7 +346,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
         /// </summary>
         private void InitFields()
         {
-            var groups = TableViewModel.GetColumnGroups(_project).ToObservableCollection();
+            var groups = TableViewModel.GetColumnGroups(_project, null).ToObservableCollection();
 
             // Subscribing here keeps CheckedFieldsCount in step with the user's checkbox changes.
             foreach (var group in groups)
@@ -439,7 +439,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
             var queryFields = GetQueryFields().Cast<IDataItem>().ToList();
 
             var dto = await DataExport.GetExportDto(Database, SelectedOption.Value, _project, _levels, _selectedData, 
-                _filter, _filteredData, resultFields.Cast<IDataItem>().ToList(), queryFields);
+                _filter, _filteredData, resultFields.Cast<IDataItem>().ToList(), queryFields, true);
 
             // The comparison is case-insensitive. Any extension other than .dxf or .shp, including
             // .json or none, produces GeoJSON.
@@ -556,7 +556,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
         {
             if (item.IsSingle && item.GpsLongitude != null && item.GpsLatitude != null)
             {
-                return new MapsuiPoint(item.GpsLongitude.Value, item.GpsLatitude.Value).ToNts(4326, CoordinateSystem.EpsgCode);
+                return new MapsuiPoint((double)item.GpsLongitude.Value, (double)item.GpsLatitude.Value).ToNts(4326, CoordinateSystem.EpsgCode);
             }
 
             if (item.IsGroup && !string.IsNullOrEmpty(item.GroupGeometry))
@@ -638,7 +638,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
             {
                 if (item.IsSingle && item.GpsLongitude != null && item.GpsLatitude != null)
                 {
-                    var coords = Transformation.Transform<MapsuiPoint>(4326, CoordinateSystem.EpsgCode, new MapsuiPoint(item.GpsLongitude.Value, item.GpsLatitude.Value));
+                    var coords = Transformation.Transform<MapsuiPoint>(4326, CoordinateSystem.EpsgCode, new MapsuiPoint((double)item.GpsLongitude.Value, (double)item.GpsLatitude.Value));
                     // GetDistance measures a one-unit step along each axis at this point. Dividing
                     // by that distance makes one block unit equal one measured unit there. For
                     // example, if a step measures 0.5, the scale is 2.
@@ -828,7 +828,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
         private IGeometryObject GetGeojsonGeometry(InventoryItemTableDto item)
         {
             if (item.IsSingle && item.GpsLongitude != null && item.GpsLatitude != null)
-                return new MapsuiPoint(item.GpsLongitude.Value, item.GpsLatitude.Value).ToGeojson(4326, CoordinateSystem.EpsgCode);
+                return new MapsuiPoint((double)item.GpsLongitude.Value, (double)item.GpsLatitude.Value).ToGeojson(4326, CoordinateSystem.EpsgCode);
 
             if (item.IsGroup && !string.IsNullOrEmpty(item.GroupGeometry))
                 return ((MapsuiPolygon) WKB.GeomFromWKB(item.GroupGeometry.ToByteArray())).ToGeojson(4326, CoordinateSystem.EpsgCode);

@@ -30,6 +30,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
+using Query = iSiMAN5.Data.Models.Query;
 
 namespace iSiMAN5.ViewModels.Global.Queries
 {

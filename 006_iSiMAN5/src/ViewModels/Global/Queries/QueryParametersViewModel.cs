@@ -68,7 +68,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
 
         private void ParameterPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(ParameterEditorBase.IsValid))
+            if (e.PropertyName == nameof(EditorBase.IsValid))
             {
                 OnPropertyChanged(nameof(CanOk));
             }

@@ -28,6 +28,7 @@ using iSiMAN5.ViewModels.Project.Detail;
 using Korzh.EasyQuery.Db;
 using Microsoft.Win32;
 using CalroNia.Wpf.Extensions;
+using FastReport;
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Converter;
@@ -277,6 +278,26 @@ namespace iSiMAN5.ViewModels.Global.Queries
 
         public bool CanEditTemplate => Data != null;
 
+        /// <summary>
+        /// A report over a copy of the results, named Data, with the query's stored template when it
+        /// has one.
+        /// </summary>
+        private Report GetReportTemplate()
+        {
+            Report report = new Report();
+            if (!string.IsNullOrEmpty(_query.Report))
+            {
+                report.LoadFromString(_query.Report);
+            }
+
+            DataTable table = Data.Copy();
+            table.TableName = "Data";
+            DataSet dataSet = new DataSet();
+            dataSet.Tables.Add(table);
+            report.RegisterData(dataSet);
+            return report;
+        }
+
         public async void Chart()
         {
             try
@@ -318,7 +339,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
                 {
                     // Navigation works only when the query's project is open as a tab; otherwise
                     // nothing happens.
-                    ProjectDetailViewModel viewModel = MainWindowViewModel.FindProjectTab(_queryManagerService.Project, Database);
+                    ProjectDetailViewModel viewModel = App.Program.MainWindowViewModel.FindProjectTab(_queryManagerService.Project, Database);
                     if (viewModel != null)
                     {
                         // Dynamic rows are read as string-keyed dictionaries; the key column is
@@ -368,7 +389,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
             {
                 try
                 {
-                    ProjectDetailViewModel viewModel = MainWindowViewModel.FindProjectTab(_queryManagerService.Project, Database);
+                    ProjectDetailViewModel viewModel = App.Program.MainWindowViewModel.FindProjectTab(_queryManagerService.Project, Database);
                     if (viewModel != null)
                     {
                         // As with a single item, windows close only when the project view reports

@@ -1433,14 +1433,14 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         await Task.Run(async () =>
                         {
                             //preload levels
-                            await repo.GetQueryable<Level>().Where(x => x.LevelSettings.ProjectSettingsGuid == _project.Guid).ToListAsync();
+                            await repo.GetQueryable<Data.Models.Level>().Where(x => x.LevelSettings.ProjectSettingsGuid == _project.Guid).ToListAsync();
                             // With the repository's own state filter off, the explicit conditions
                             // below alone decide which rows appear. Work must be Active or
-                            // IgnoreCascadeSoftDelete. Its inventory item must be Active or
+                            // ParentRemoved. Its inventory item must be Active or
                             // Archived.
                             repo.Context.RecordStateFilterEnabled = false;
                             var list = await repo.GetQueryable<Work>()
-                                .Include(x => x.InventoryItem).Where(x => x.WorkOrderGuid == SelectedWorkOrder.Guid && (x.RecordState == Data.Models.Base.RecordStates.Active || x.RecordState == Data.Models.Base.RecordStates.IgnoreCascadeSoftDelete) //remove archived records
+                                .Include(x => x.InventoryItem).Where(x => x.WorkOrderGuid == SelectedWorkOrder.Guid && (x.RecordState == Data.Models.Base.RecordStates.Active || x.RecordState == Data.Models.Base.RecordStates.ParentRemoved) //remove archived records
                                                         && (x.InventoryItem.RecordState == Data.Models.Base.RecordStates.Active || x.InventoryItem.RecordState == Data.Models.Base.RecordStates.Archived)) //remove ignored records
                             .ToListAsync();
 

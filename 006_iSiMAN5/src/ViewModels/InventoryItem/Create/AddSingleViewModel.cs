@@ -141,7 +141,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Create
             SelectedSpecies = null;
             SelectedSpeciesText = null;
 
-            if (type == InventoryItemTypes.SingleTree)
+            if (type == InventoryItemTypes.Tree)
             {
                 Species = Parent.Project.GetFavoritePlantSpecies(x => x.ForTree).ToObservableCollection();
             }

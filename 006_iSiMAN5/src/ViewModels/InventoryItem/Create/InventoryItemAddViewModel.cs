@@ -374,9 +374,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Create
             }
 
             // The level is reloaded through the repository; a missing level aborts creation.
-            Level level = await Repository.GetAsync(Level.ModelObject);
+            Data.Models.Level level = await Repository.GetAsync(Level.ModelObject);
             if (level == null) throw new ISiManException(LocalizationHelper.GetLocalized("Messages.LevelNotFound"));
-            Project project = level.LevelSettings.ProjectSettings.Project;
+            Data.Models.Project project = level.LevelSettings.ProjectSettings.Project;
             // Items may only be created on the deepest level of the project. For example, with
             // level depths 0, 1 and 2, a level at depth 1 throws NotLastLevel.
             if (level.LevelSettings.Depth != project.ProjectSettings.LevelSettings.Max(x => x.Depth))

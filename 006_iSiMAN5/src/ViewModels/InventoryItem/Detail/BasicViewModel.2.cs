@@ -171,24 +171,29 @@ using MahApps.Metro.Controls.Dialogs;
             }
         }
 
+        private string _presetName;
+        private string _newPresetName;
+        private SortedObservableCollection<ViewPreset> _presets;
+        private ViewPreset _selectedPreset;
+
         /// <summary>
-        /// Backed by jtf. The ordinal comparison makes a case-only edit count as a change, and
+        /// Backed by _presetName. The ordinal comparison makes a case-only edit count as a change, and
         /// CanSavePreset is raised so the save command enables once the text is non-empty.
         /// </summary>
         public string PresetName
         {
             get
             {
-                return jtf;
+                return _presetName;
             }
             set
             {
-                if (string.Equals(jtf, value, StringComparison.Ordinal))
+                if (string.Equals(_presetName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jtf = value;
+                _presetName = value;
 
                 OnPropertyChanged(nameof(CanSavePreset));
                 OnPropertyChanged(nameof(PresetName));
@@ -196,35 +201,35 @@ using MahApps.Metro.Controls.Dialogs;
         }
         
         /// <summary>
-        /// Backed by jtg; it notifies only itself and no command depends on it here.
+        /// Backed by _newPresetName; it notifies only itself and no command depends on it here.
         /// </summary>
         public string NewPresetName
         {
             get
             {
-                return jtg;
+                return _newPresetName;
             }
             set
             {
-                if (string.Equals(jtg, value, StringComparison.Ordinal))
+                if (string.Equals(_newPresetName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                jtg = value;
+                _newPresetName = value;
 
                 OnPropertyChanged(nameof(NewPresetName));
             }
         }
 
         /// <summary>
-        /// Backed by jth; assigning the same collection instance raises nothing.
+        /// Backed by _presets; assigning the same collection instance raises nothing.
         /// </summary>
         public SortedObservableCollection<ViewPreset> Presets
         {
             get
             {
-                return jth;
+                return _presets;
             }
             set
             {
@@ -233,30 +238,30 @@ using MahApps.Metro.Controls.Dialogs;
                     return;
                 }
 
-                jth = value;
+                _presets = value;
 
                 OnPropertyChanged(nameof(Presets));
             }
         }
 
         /// <summary>
-        /// Backed by jti; a new selection re-evaluates CanLoadPreset and CanDeletePreset, which
+        /// Backed by _selectedPreset; a new selection re-evaluates CanLoadPreset and CanDeletePreset, which
         /// both require a non-null preset.
         /// </summary>
         public ViewPreset SelectedPreset
         {
             get
             {
-                return jti;
+                return _selectedPreset;
             }
             set
             {
-                if (Equals(jti, value))
+                if (Equals(_selectedPreset, value))
                 {
                     return;
                 }
 
-                jti = value;
+                _selectedPreset = value;
 
                 OnPropertyChanged(nameof(CanLoadPreset));
                 OnPropertyChanged(nameof(CanDeletePreset));

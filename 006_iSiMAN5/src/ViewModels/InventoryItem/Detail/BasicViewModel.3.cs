@@ -572,7 +572,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         private void UpdateDiamCircVisibility()
         {
             // Applies only to the basic view and only when tree groups have been built.
-            if (ViewType == InventoryItemViewType.Basic && TreeGroups != null)
+            if (ViewType == InventoryItemViewType.Standard && TreeGroups != null)
             {
                 // Compares the whole culture name in lower case, so "DE" matches but "de-DE" does
                 // not.

@@ -9,7 +9,6 @@
  */
 using AutoMapper;
 using Caliburn.Micro;
-using Calvobex.Data.Adapters;
 using iSiMAN5.App;
 using iSiMAN5.App.Controls;
 using iSiMAN5.App.Controls.Dialogs;
@@ -33,9 +32,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Mapsui.UI.Wpf.Extensions;
-using Calvobex.Helpers;
 using Brushes = System.Windows.Media.Brushes;
-using Calvobex.Localization;
 using System.Windows.Media;
 using Mapsui;
 

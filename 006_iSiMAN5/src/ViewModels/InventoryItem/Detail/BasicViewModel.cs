@@ -36,7 +36,7 @@ using Caliburn.Micro;
 using iSiMAN5.ViewModels.Project;
 using iSiMAN5.ViewModels.Project.Detail;
 using iSiMAN5.Data.Models.Base;
-using Log = CalroNia.Helpers.LogTracker.LogManager;
+using iSiMAN5.App.Controls.DragDropHandlers;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail
 {
@@ -101,7 +101,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         /// </summary>
         public BasicViewModel(IDatabase database, InventoryItemDetailViewModel parent) : base(database, parent)
         {
-            SetupEnabled = Program.Settings.CustomizeStandardView;
+            SetupEnabled = App.Program.Settings.CustomizeStandardView;
 
             Presets = new SortedObservableCollection<ViewPreset>(Comparer<ViewPreset>.Create((x, y) =>
             {
@@ -163,7 +163,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             // Subscriptions to the project detail and the global settings; both objects are owned
             // elsewhere and usually outlive this view model.
             ProjectDetail.PropertyChanged += ProjectDetail_PropertyChanged;
-            Program.Settings.PropertyChanged += Settings_PropertyChanged;
+            App.Program.Settings.PropertyChanged += Settings_PropertyChanged;
         }
 
         /// <summary>
@@ -717,7 +717,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                                 // so they are saved in the same write as the user's edits.
                                 if (Parent.Parent.AutoInspectionDate)
                                 {
-                                    _loadedInventoryItem.Inspector = Program.Settings.Inspector;
+                                    _loadedInventoryItem.Inspector = App.Program.Settings.Inspector;
                                     _loadedInventoryItem.InspectionDate = DateTime.Now;
                                 }
 
@@ -768,8 +768,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                                 // database.
                                 if (autoFellingDate)
                                 {
-                                    await Database.Queries.InventoryItemChangeState(new List<Guid> { _loadedInventoryItem.Guid }, RecordStates.SoftDeleted);
-                                    _loadedInventoryItem.RecordState = RecordStates.SoftDeleted;
+                                    await Database.Queries.InventoryItemChangeState(new List<Guid> { _loadedInventoryItem.Guid }, RecordStates.Archived);
+                                    _loadedInventoryItem.RecordState = RecordStates.Archived;
                                 }
 
                                 // When the tag changed, the multimedia prefix update is run for
@@ -790,7 +790,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                                 if (Parent.Parent.AutoInspectionDate)
                                 {
                                     UpdateInspectionDateName();
-                                    if (Program.Settings.LevelsInspection)
+                                    if (App.Program.Settings.LevelsInspection)
                                     {
                                         await Parent.Parent.LevelsControl.Refresh();
                                     }
@@ -854,7 +854,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     });
 
                     await Parent.Parent.InventoryItemListControl.Refresh();
-                    if (Program.Settings.LevelsInspection)
+                    if (App.Program.Settings.LevelsInspection)
                     {
                         await Parent.Parent.LevelsControl.Refresh();
                     }
@@ -892,22 +892,22 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 switch (InventoryItemType)
                 {
                     case InventoryItemTypes.Tree:
-                        Program.Settings.UserViewTreeSettings = new List<ViewGroupSettings>();
+                        App.Program.Settings.UserViewTreeSettings = new List<ViewGroupSettings>();
                         TreeGroups = this.GetViewGroups<TreeDto>();
                         break;
 
                     case InventoryItemTypes.TreeGroup:
-                        Program.Settings.UserViewTreeGroupSettings = new List<ViewGroupSettings>();
+                        App.Program.Settings.UserViewTreeGroupSettings = new List<ViewGroupSettings>();
                         TreeGroupGroups = this.GetViewGroups<TreeGroupDto>();
                         break;
 
                     case InventoryItemTypes.Shrub:
-                        Program.Settings.UserViewShrubSettings = new List<ViewGroupSettings>();
+                        App.Program.Settings.UserViewShrubSettings = new List<ViewGroupSettings>();
                         ShrubGroups = this.GetViewGroups<ShrubDto>();
                         break;
 
                     case InventoryItemTypes.ShrubGroup:
-                        Program.Settings.UserViewShrubGroupSettings = new List<ViewGroupSettings>();
+                        App.Program.Settings.UserViewShrubGroupSettings = new List<ViewGroupSettings>();
                         ShrubGroupGroups = this.GetViewGroups<ShrubGroupDto>();
                         break;
                 }

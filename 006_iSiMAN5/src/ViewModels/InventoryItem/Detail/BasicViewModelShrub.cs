@@ -33,7 +33,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             var outerGroup = new List<InventoryItemBasicViewGroup>();
 
             var groupA = new InventoryItemBasicViewGroup("A") { ShortTitle = "A", IsEnabled = true };
-            LocalizationHelper.Localize(groupA, nameof(LocalizationSource.BasicData), nameof(groupA.Title));
+            LocalizationHelper.Localize(groupA, "BasicData", nameof(groupA.Title));
 
             // The setter and the validation both cast the item value to int, unlike Age and
             // PlantingYear, which pass val straight through. IsRequired and Min = 1 keep the
@@ -64,7 +64,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             // never appear here. The fixed width of 400 leaves room beside the box for the search
             // button that is attached below.
             var plantSpecies = new ComboboxItemViewModel<ShrubDto, PlantSpeciesDto>(this,
-                    nameof(ShrubDto.PlantSpecies),
+                    "PlantSpecies",
                     Parent.Parent.Project.GetLookuptableData<PlantSpeciesDto>().Where(x => x.ForShrub).ToObservableCollection(),
                     x => x.PlantSpeciesDto,
                     (ii, val) => ii.PlantSpeciesDto = val,
@@ -78,7 +78,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             {
                 var plantSpeciesSearchButton = new Button
                 { Style = (Style)Application.Current.Resources["PlantSpeciesSearchButtonStyle"] };
-                LocalizationHelper.Localize(plantSpeciesSearchButton, nameof(LocalizationSource.PlantSpeciesSearch), nameof(plantSpeciesSearchButton.ToolTip));
+                LocalizationHelper.Localize(plantSpeciesSearchButton, "PlantSpeciesSearch", nameof(plantSpeciesSearchButton.ToolTip));
                 // One search dialog is created per form and reused on every click. It is handed
                 // the species combobox item rather than the DTO.
                 var searchDialog = new SearchSpeciesViewModel<ShrubDto>(plantSpecies);
@@ -184,7 +184,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             groupA.AddItem(groupCanopyCoverage);
 
             var inspectionCycle = new ComboboxItemViewModel<ShrubDto, InspectionCycleDto>(this,
-                nameof(ShrubDto.InspectionCycle),
+                "InspectionCycle",
                 Parent.Parent.Project.GetLookuptableData<InspectionCycleDto>(),
                 x => x.InspectionCycleDto,
                 (ii, val) => ii.InspectionCycleDto = val);
@@ -198,14 +198,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             groupA.AddItem(plantingYear);
 
             var shrubHeightClass = new ComboboxItemViewModel<ShrubDto, ShrubHeightClassDto>(this,
-                nameof(ShrubDto.ShrubHeightClass),
+                "ShrubHeightClass",
                 Parent.Parent.Project.GetLookuptableData<ShrubHeightClassDto>(),
                 x => x.ShrubHeightClassDto,
                 (ii, val) => ii.ShrubHeightClassDto = val);
             groupA.AddItem(shrubHeightClass);
 
             var shrubType = new ComboboxItemViewModel<ShrubDto, ShrubTypeDto>(this,
-                nameof(ShrubDto.ShrubType),
+                "ShrubType",
                 Parent.Parent.Project.GetLookuptableData<ShrubTypeDto>(),
                 x => x.ShrubTypeDto,
                 (ii, val) => ii.ShrubTypeDto = val);
@@ -216,7 +216,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             // B
 
             var groupB = new InventoryItemBasicViewGroup("B") { ShortTitle = "B", IsEnabled = true };
-            LocalizationHelper.Localize(groupB, nameof(LocalizationSource.ResultData), nameof(groupB.Title));
+            LocalizationHelper.Localize(groupB, "ResultData", nameof(groupB.Title));
 
             // A missing vigour shows as rating 0, the same way as EcoValue. The handler that links
             // vigour to the total result is attached further down, once both items exist.
@@ -262,7 +262,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             // C
 
             var groupC = new InventoryItemBasicViewGroup("C") { ShortTitle = "C", IsEnabled = true };
-            LocalizationHelper.Localize(groupC, nameof(LocalizationSource.BasicGroupTreeWork), nameof(groupC.Title));
+            LocalizationHelper.Localize(groupC, "BasicGroupTreeWork", nameof(groupC.Title));
 
             // Section C holds a single work item, which is pinned to this section.
             var workItem = new WorkItemViewModel<ShrubDto>(this) { IsEnabled = true, CanMoveToAnotherGroup = false };
@@ -272,14 +272,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 
             // D
             var groupD = new InventoryItemBasicViewGroup("D") { ShortTitle = "D", IsEnabled = true };
-            LocalizationHelper.Localize(groupD, nameof(LocalizationSource.OtherItems), nameof(groupD.Title));
+            LocalizationHelper.Localize(groupD, "OtherItems", nameof(groupD.Title));
 
             // InitUdf is called before the combobox items are added, so whatever it adds to group
             // D comes ahead of amenity value, habitat and damage.
             InitUdf<ShrubDto>(groupD);
 
             var amenityValue = new ComboboxItemViewModel<ShrubDto, AmenityValueDto>(this,
-                    nameof(ShrubDto.AmenityValue),
+                    "AmenityValue",
                 Parent.Parent.Project.GetLookuptableData<AmenityValueDto>(),
                 x => x.AmenityValueDto,
                 (ii, val) => ii.AmenityValueDto = val)
@@ -288,14 +288,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 
 
             var habitat = new ComboboxItemViewModel<ShrubDto, HabitatDto>(this,
-                nameof(ShrubDto.Habitat),
+                "Habitat",
                 Parent.Parent.Project.GetLookuptableData<HabitatDto>(),
                 x => x.HabitatDto,
                 (ii, val) => ii.HabitatDto = val);
             groupD.AddItem(habitat);
 
             var habitatValue = new ComboboxItemViewModel<ShrubDto, HabitatValueDto>(this,
-                nameof(ShrubDto.HabitatValue),
+                "HabitatValue",
                 Parent.Parent.Project.GetLookuptableData<HabitatValueDto>(),
                 x => x.HabitatValueDto,
                 (ii, val) => ii.HabitatValueDto = val);
@@ -304,7 +304,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             // Despite the variable name, this item binds ShrubDamage and lists ShrubDamageDto
             // lookup entries.
             var treeDamage = new ComboboxItemViewModel<ShrubDto, ShrubDamageDto>(this,
-                nameof(ShrubDto.ShrubDamage),
+                "ShrubDamage",
                 Parent.Parent.Project.GetLookuptableData<ShrubDamageDto>(),
                 x => x.ShrubDamageDto,
                 (ii, val) => ii.ShrubDamageDto = val);

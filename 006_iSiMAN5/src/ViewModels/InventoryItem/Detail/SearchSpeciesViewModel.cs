@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using iSiMAN5.App.Controls.Dialogs;
 using iSiMAN5.App.Localization;
+using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.Lookuptables;
 using static iSiMAN5.App.Program;
 using iSiMAN5.Data.Models.Base;

@@ -5,7 +5,7 @@
  * levels control. When that call reports a change, the action reloads the rows through
  * LoadInventoryItems. Errors are logged and shown in an error dialog. The grid handlers use
  * CanEditCell to decide per cell whether editing is allowed, and they save committed values
- * through ISaveCellData. The view arrives through IViewAware, and _view stays null until then, so
+ * through SaveCellData. The view arrives through IViewAware, and _view stays null until then, so
  * actions that need the view do nothing before it is attached.
  */
 using Caliburn.Micro;
@@ -561,13 +561,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         }
 
         /// <summary>
-        /// Allowed only in the NoFilter display type and when at least one selected row has a work.
+        /// Allowed only in the Single display type and when at least one selected row has a work.
         /// </summary>
         public bool CanAddToWorkOrder
         {
             get
             {
-                if (DisplayType == DisplayTypes.NoFilter && SelectedInventoryItemsCount > 0)
+                if (DisplayType == DisplayTypes.Single && SelectedInventoryItemsCount > 0)
                 {
                     return SelectedInventoryItems.Any(x => ((InventoryItemTableDto)x).Work != null);
                 }
@@ -633,55 +633,55 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         }
 
         /// <summary>
-        /// Backed by jai. An ordinal-equal value raises no notifications. A change also notifies
+        /// Backed by _presetName. An ordinal-equal value raises no notifications. A change also notifies
         /// CanSavePreset, so the save button follows the text.
         /// </summary>
         public string PresetName
         {
             get
             {
-                return jai;
+                return _presetName;
             }
             set
             {
-                if (string.Equals(jai, value, StringComparison.Ordinal))
+                if (string.Equals(_presetName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                jai = value;
+                _presetName = value;
                 OnPropertyChanged("CanSavePreset");
                 OnPropertyChanged("PresetName");
             }
         }
 
         /// <summary>
-        /// Backed by jaj, and notifies only when the value changes by ordinal comparison.
+        /// Backed by _newPresetName, and notifies only when the value changes by ordinal comparison.
         /// </summary>
         public string NewPresetName
         {
             get
             {
-                return jaj;
+                return _newPresetName;
             }
             set
             {
-                if (string.Equals(jaj, value, StringComparison.Ordinal))
+                if (string.Equals(_newPresetName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                jaj = value;
+                _newPresetName = value;
                 OnPropertyChanged("NewPresetName");
             }
         }
 
         /// <summary>
-        /// Backed by jak. Assigning an equal collection raises no change notification.
+        /// Backed by _presets. Assigning an equal collection raises no change notification.
         /// </summary>
         public SortedObservableCollection<ViewPreset> Presets
         {
             get
             {
-                return jak;
+                return _presets;
             }
             set
             {
@@ -689,28 +689,28 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 {
                     return;
                 }
-                jak = value;
+                _presets = value;
                 OnPropertyChanged("Presets");
             }
         }
 
         /// <summary>
-        /// Backed by jal. A change also notifies CanLoadPreset and CanDeletePreset, because both
+        /// Backed by _selectedPreset. A change also notifies CanLoadPreset and CanDeletePreset, because both
         /// guards depend on this value.
         /// </summary>
         public ViewPreset SelectedPreset
         {
             get
             {
-                return jal;
+                return _selectedPreset;
             }
             set
             {
-                if (object.Equals(jal, value))
+                if (object.Equals(_selectedPreset, value))
                 {
                     return;
                 }
-                jal = value;
+                _selectedPreset = value;
                 OnPropertyChanged("CanLoadPreset");
                 OnPropertyChanged("CanDeletePreset");
                 OnPropertyChanged("SelectedPreset");
@@ -904,7 +904,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                         {
                             Task.Run(async () =>
                             {
-                                await ((ISaveCellData)obj).SaveCellData(column, WorkOrder, Database);
+                                await SaveCellData(inventoryItem, new List<TableColumn> { column });
                             });
                         }
                     }
@@ -964,7 +964,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                         {
                             Task.Run(async () =>
                             {
-                                await ((ISaveCellData)dto).SaveCellData(dbColumn, WorkOrder, Database);
+                                await SaveCellData(dto, new List<TableColumn> { dbColumn });
                             });
                         }
                     }

@@ -198,7 +198,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 								// Runs at Background priority so the grid has built its records
 								// for the new InventoryItems before the selection is restored.
 								_view.InventoryItemGrid.Dispatcher.BeginInvoke(DispatcherPriority.Background,
-									new Action(() =>
+									new System.Action(() =>
 									{
 										if (InventoryItems == null || selectedGuids == null)
 										{
@@ -291,7 +291,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
 				{
 					if (repo.GetQueryable<Data.Models.InventoryItem>().Where(x => x.Guid != inventoryItem.Guid && x.LevelGuid == inventoryItem.LevelGuid && x.Number == number.Value).Count() > 0)
 					{
-						var levelName = repo.GetQueryable<Level>().Where(x => x.Guid == inventoryItem.LevelGuid).Select(x => x.Name).FirstOrDefault();
+						var levelName = repo.GetQueryable<Data.Models.Level>().Where(x => x.Guid == inventoryItem.LevelGuid).Select(x => x.Name).FirstOrDefault();
 						return (false, LocalizationHelper.GetLocalized("Messages.NumberUnique", levelName));
 					}
 				}

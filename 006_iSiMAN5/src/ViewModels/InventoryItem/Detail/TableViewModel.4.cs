@@ -129,7 +129,7 @@ partial class TableViewModel : InventoryItemViewBase, IViewAware
   {
     Presets.Clear();
     // A null settings list means there are no presets.
-    if (Program.Settings.TableViewPresets != null) Presets.AddRange(Program.Settings.TableViewPresets);
+    if (App.Program.Settings.TableViewPresets != null) Presets.AddRange(App.Program.Settings.TableViewPresets);
   }
 
   private void SavePresets()
@@ -138,9 +138,9 @@ partial class TableViewModel : InventoryItemViewBase, IViewAware
     // list is stored as null, which LoadPresets treats as no presets.
     _presetsSaving = true;
     if (Presets.Count > 0)
-      Program.Settings.TableViewPresets = [.. Presets];
+      App.Program.Settings.TableViewPresets = [.. Presets];
     else
-      Program.Settings.TableViewPresets = null;
+      App.Program.Settings.TableViewPresets = null;
     _presetsSaving = false;
   }
 
@@ -182,12 +182,12 @@ partial class TableViewModel : InventoryItemViewBase, IViewAware
 
   private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
   {
-    if (e.PropertyName == nameof(Program.Settings.BotanicalNames))
+    if (e.PropertyName == nameof(App.Program.Settings.BotanicalNames))
     {
       // The refresh runs off the UI thread.
       Task.Run(Refresh);
     }
-    else if (e.PropertyName == nameof(Program.Settings.TableViewPresets) && !_presetsSaving)
+    else if (e.PropertyName == nameof(App.Program.Settings.TableViewPresets) && !_presetsSaving)
     {
       // Only preset changes made elsewhere reach this reload.
       LoadPresets();
@@ -265,9 +265,9 @@ partial class TableViewModel : InventoryItemViewBase, IViewAware
       // Distinct is needed because the same item Guid can repeat across rows.
       result.Add("InventoryItem", SelectedInventoryItems.Select(x => ((InventoryItemTableDto)x).Guid).Distinct().ToList());
 
-      // Only in Grid mode does each row carry a single Work, Pathogen and GroupPlantSpecies. In
+      // Only in Single mode does each row carry a single Work, Pathogen and GroupPlantSpecies. In
       // Subtables mode only item Guids are returned.
-      if (DisplayType == DisplayTypes.Grid)
+      if (DisplayType == DisplayTypes.Single)
       {
         // Works
         if (IsTableInQuery(TableColumn.Tables.TreeWork))
@@ -301,11 +301,11 @@ partial class TableViewModel : InventoryItemViewBase, IViewAware
     // result is an empty dictionary.
     if (InventoryItemTableView.Records.Count != InventoryItems.Count)
     {
-      // Reads the DTO from each view record's Data. The keys and Grid-mode rules match
+      // Reads the DTO from each view record's Data. The keys and Single-mode rules match
       // GetSelectedData.
       result.Add("InventoryItem", InventoryItemTableView.Records.Select(x => ((InventoryItemTableDto)x.Data).Guid).Distinct().ToList());
 
-      if (DisplayType == DisplayTypes.Grid)
+      if (DisplayType == DisplayTypes.Single)
       {
         // Works
         if (IsTableInQuery(TableColumn.Tables.TreeWork))

@@ -213,7 +213,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     TextAlignment = TextAlignment.Left,
                     Width = 80,
                     IsRequired = true,
-                    ValidationFunction = vm?.ValidateNumber,
+                    ValidationFunction = vm == null ? null : vm.ValidateNumber,
                 });
 
                 // Tag sorts with a natural comparer on the Tag string and is the second
@@ -225,7 +225,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     SortComparer = new NaturalComparer<InventoryItemTableDto>(x => x.Tag),
                     DefaultSorting = true,
                     Width = 80,
-                    ValidationFunction = vm?.ValidateTag,
+                    ValidationFunction = vm == null ? null : vm.ValidateTag,
                 });
 
                 // The Type column shows the localized item-type names through Text and stores
@@ -916,10 +916,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     // DropDownEditorMode and DropDownAddItemIfMissing unset.
                     switch (udfSettings.Mode)
                     {
-                        // ImportOnly sets no DropDownEditorMode, so the column keeps its default
+                        // ChooseFromOptions sets no DropDownEditorMode, so the column keeps its default
                         // editor mode. It still gets a callback that adds unknown values as
                         // temporary options.
-                        case UdfSettings.UdfSettingsModes.ImportOnly:
+                        case UdfSettings.UdfSettingsModes.ChooseFromOptions:
                             // The callback looks for the given text in the column's list and
                             // returns the matching option, adding it first if absent. For example,
                             // with options "A" and "B", a call with "C" appends a new item marked
@@ -947,9 +947,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                             };
                             break;
 
-                        // SelectOnly switches the editor to EnterCustom. A missing value is added
-                        // the same way as for ImportOnly, as a temporary option.
-                        case UdfSettings.UdfSettingsModes.SelectOnly:
+                        // OptionOrEnterCustom switches the editor to EnterCustom. A missing value is added
+                        // the same way as for ChooseFromOptions, as a temporary option.
+                        case UdfSettings.UdfSettingsModes.OptionOrEnterCustom:
                             column.DropDownEditorMode = GridDropDownColumn.EditorModes.EnterCustom;
                             column.DropDownAddItemIfMissing = (string text, IList list) =>
                             {
@@ -969,9 +969,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                             };
                             break;
 
-                        // ImportAndSelect switches the editor to AddCustom. This is the one mode
+                        // OptionOrAddCustom switches the editor to AddCustom. This is the one mode
                         // whose added options are not marked temporary.
-                        case UdfSettings.UdfSettingsModes.ImportAndSelect:
+                        case UdfSettings.UdfSettingsModes.OptionOrAddCustom:
                             column.DropDownEditorMode = GridDropDownColumn.EditorModes.AddCustom;
                             column.DropDownAddItemIfMissing = (string text, IList list) =>
                             {

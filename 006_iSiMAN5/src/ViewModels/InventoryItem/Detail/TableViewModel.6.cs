@@ -176,7 +176,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         /// Runs one save per visible column rather than one save for the whole item. Each column
         /// succeeds or fails on its own.
         /// </summary>
-        private async Task Delete(InventoryItemTableDto inventoryItem, List<TableColumn> visibleColumns)
+        private async Task SaveCellData(InventoryItemTableDto inventoryItem, List<TableColumn> visibleColumns)
         {
             foreach (var column in visibleColumns)
             {
@@ -186,7 +186,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     // loaded row sharing the item's Guid, so the save can act on all of them
                     // together.
                     List<InventoryItemTableDto> observableWorkChoices = default;
-                    if (DisplayType == WorkTypes.Work)
+                    if (DisplayType == DisplayTypes.Single)
                     {
                         observableWorkChoices = InventoryItems.Where(x => x.Guid == inventoryItem.Guid).ToList();
                     }
@@ -211,13 +211,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 catch (Exception exception)
                 {
                     // The error is logged and the loop continues with the next column, which can
-                    // leave the item only partly deleted.
+                    // leave the item only partly saved.
                     Log.Error(exception);
                 }
             }
         }
 
-        private async Task Delete(ITableViewDto dto, List<TableColumn> visibleColumns)
+        private async Task SaveCellData(ITableViewDto dto, List<TableColumn> visibleColumns)
         {
             foreach (var column in visibleColumns)
             {
@@ -227,7 +227,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     // inventory item or Udf table. Other tables save without the matching item
                     // rows.
                     List<InventoryItemTableDto> observableWorkChoices = default;
-                    if (DisplayType == WorkTypes.Work)
+                    if (DisplayType == DisplayTypes.Single)
                     {
                         if (dto.DatabaseTable == TableColumn.Tables.InventoryItem || dto.DatabaseTable == TableColumn.Tables.Udf)
                         {

@@ -39,8 +39,6 @@ using MaterialDesignThemes.Wpf;
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
 using InventoryItemTableDto = iSiMAN5.App.Model.Dto.TableView.InventoryItemTableDto;
-using MenuItem = iSiMAN5.App.Controls.DataGridControl.MenuItem;
-using WorkOrder=iSiMAN5.App.Model.WorkOrder;
 using Execute = Caliburn.Micro.Execute;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail {
@@ -536,6 +534,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail {
         private SfDataGrid _groupPlantSpeciesGrid;
 
 
+
+        private string _presetName;
 
         private string _newPresetName;
 

@@ -50,7 +50,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             {
                 // A new record starts with today's date (time part cut off), a quantity of 1 and
                 // the inspector from the settings as author.
-                Work = new WorkDto
+                Work = new WorkDto(null, project)
                 {
                     CreatedDate = DateTime.Now.Date,
                     Quantity = quantity,
@@ -187,7 +187,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     list = _edit ? _project.GetLookuptableData<TechnologyDto>().Where(x => x.ForTree) : _project.GetFavoriteTechnologies(x => x.ForTree);
                     break;
 
-                case InventoryItemTypes.Group:
+                case InventoryItemTypes.TreeGroup:
                     list = _edit ? _project.GetLookuptableData<TechnologyDto>().Where(x => x.ForTreeGroup) : _project.GetFavoriteTechnologies(x => x.ForTreeGroup);
                     break;
 
@@ -394,7 +394,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 // value is written back on OK.
                 if (!string.IsNullOrEmpty(val) && !workers.Any(x => x.Name == val))
                 {
-                    workers.Add(new WorkerDto
+                    workers.Add(new WorkerDto(null)
                     {
                         Name = val
                     });

@@ -10,13 +10,13 @@ using iSiMAN5.App.Model.Base;
 using iSiMAN5.App.Model.Dto;
 using iSiMAN5.App.Model.Dto.Lookuptables;
 using iSiMAN5.App.Model.Interfaces;
-using iSiMAN5.App.Settings.Base;
 using iSiMAN5.Data.Databases;
 using iSiMAN5.Data.Models;
 using iSiMAN5.Data.Models.Base;
 using iSiMAN5.Data.Models.Lookuptables;
 using iSiMAN5.Data.Repositories;
 using iSiMAN5.ViewModels.Base;
+using iSiMAN5.Views.Project.Detail;
 using Microsoft.Win32;
 using NaturalSort.Extension;
 using Syncfusion.Data;
@@ -697,8 +697,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
             string data = null;
             if (mode == DefaultDataFetchMode.Default)
             {
-                var webPath = $"https://www.lookuptables-host.example/iSi5/lookuptables/" +
-                    $"lookuptables_{Program.Settings.CultureName.ToLower()}.xml";
+                var webPath = string.Format(Program.Constants.LOOKUPTABLES_URL, Program.Settings.CultureName.ToLower());
 
                 try
                 {

@@ -1,7 +1,9 @@
 /*
- * Code-behind that only loads markup: a chart-action toolbar and search box above a grid.
+ * Chart manager: a chart-action toolbar and search box above a grid. The code-behind hands the
+ * grid's selected rows to the view model.
  */
 using System.Windows.Controls;
+using iSiMAN5.ViewModels.Global.Charts;
 
 namespace iSiMAN5.Views.Global.Charts
 {
@@ -13,6 +15,16 @@ namespace iSiMAN5.Views.Global.Charts
     public ChartManagerView()
     {
       InitializeComponent();
+      ChartsGrid.SelectionChanged += (o, e) =>
+      {
+        if (DataContext is ChartManagerViewModel vm)
+        {
+          foreach (var item in e.RemovedItems)
+            vm.SelectedCharts.Remove(item);
+          foreach (var item in e.AddedItems)
+            vm.SelectedCharts.Add(item);
+        }
+      };
     }
   }
 }

@@ -20,10 +20,12 @@ namespace iSiMAN5.Views.Global.WorkOrders
         public WorkChooserView()
         {
             InitializeComponent();
+            // The view model filters and sorts the works through the grid's view.
+            WorkGrid.ItemsSourceChanged += (s, e) => { if (DataContext is iSiMAN5.ViewModels.Global.WorkOrders.WorkChooserViewModel vm) vm.WorkView = WorkGrid.View; };
 
             // Adds a "MultiSelectExcept" renderer that takes "111" as its all-items identifier and
             // shows the localized CheckAllExceptTechnical text.
-            WorkGrid.FilterRowCellRenderers.Add("MultiSelectExcept", new GridFilterRowMultiSelectExceptRenderer(allItemsIdentificator: "111", checkAllExceptText: GetLocalized(nameof(CheckAllExceptTechnical))));
+            WorkGrid.FilterRowCellRenderers.Add("MultiSelectExcept", new GridFilterRowMultiSelectExceptRenderer(exceptStartsWith: "111", itemLabel: "CheckAllExceptTechnical".GetLocalized()));
             // Removing the existing entry first lets the sorted renderer take over the same key,
             // so filter cells using MultiSelectComboBox get it instead.
             WorkGrid.FilterRowCellRenderers.Remove("MultiSelectComboBox");

@@ -19,6 +19,8 @@ namespace iSiMAN5.Views.Global.WorkOrders
 		public WorkOrderManagerView()
 		{
 			InitializeComponent();
+			// The view model filters and sorts the works through the grid's view.
+			WorkGrid.ItemsSourceChanged += (s, e) => { if (DataContext is iSiMAN5.ViewModels.Global.WorkOrders.WorkOrderManagerViewModel vm) vm.WorkView = WorkGrid.View; };
 			
 		}
 

@@ -776,12 +776,12 @@ namespace iSiMAN5.App.Controls.Map.Drawing
         private string GetDefaultFeatureName(IGeometry geometry)
         {
             if (geometry is MPoint)
-                return LocalizationHelper.GetLocalized(nameof(Labels.Point), true);
+                return LocalizationHelper.GetLocalized("Point", true);
             if (geometry is LineString)
-                return LocalizationHelper.GetLocalized(nameof(Labels.LineString), true);
+                return LocalizationHelper.GetLocalized("LineString", true);
             if (geometry is Circle)
-                return LocalizationHelper.GetLocalized(nameof(Labels.Circle), true);
-            return LocalizationHelper.GetLocalized(nameof(Labels.Polygon), true);
+                return LocalizationHelper.GetLocalized("Circle", true);
+            return LocalizationHelper.GetLocalized("Polygon", true);
         }
 
         /// <summary>

@@ -24,6 +24,8 @@ using Point = Mapsui.Geometries.Point;
 
 namespace iSiMAN5.App.Controls.Map.Editing
 {
+    using Map = Calvobex.GoogleMap.Maps.Wpf.Map;
+
     internal class GoogleEditManager
     {
         private Map _map;

@@ -82,8 +82,8 @@ namespace iSiMAN5.App.Controls.Map.PrintItems
             Padding = 5;
             // Sorts family names with a natural sort under the current culture. Each entry uses
             // the family name both as its value and as its shown text.
-            _availableFonts = SkiaSharp.SKFontManager.Default.FontFamilies.OrderBy(x => x).
-                WithNaturalSort(StringComparer.CurrentCulture).Select(x => new ListBoxTextItem<string>(x, x)).ToObservableCollection();
+            _availableFonts = SkiaSharp.SKFontManager.Default.FontFamilies.OrderBy(x => x,
+                StringComparer.CurrentCulture.WithNaturalSort()).Select(x => new ListBoxTextItem<string>(x, x)).ToObservableCollection();
 
             // Subscribing to its own event means every change path, whether from code or from an
             // auto-updating editor, ends in PropertyChangedHandler.
@@ -369,7 +369,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems
             var li = new List<EditorBase<LabelItem>>
             {
                 new TextEditorViewModel<LabelItem>("LabelItemText", x => x.Text,
-                    (o, val) => o.Text = val, multiline: true)
+                    (o, val) => o.Text = val)
                 {
                     AllowMultiline = true,
                     Height = double.NaN

@@ -136,7 +136,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems
 
             // Clipping before translating keeps the clip in page coordinates; anything drawn
             // outside paddingRect is cut off.
-            canvas.ClipRect(paddingRect, clipOperation: SKClipOperation.Intersect);
+            canvas.ClipRect(paddingRect, operation: SKClipOperation.Intersect);
 
             // Translate to rect top-left corner
             canvas.Translate(paddingRect.Left, paddingRect.Top);

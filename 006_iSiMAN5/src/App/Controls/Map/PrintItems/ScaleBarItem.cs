@@ -99,7 +99,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (Equals(_mapControl, value))
                     return;
                 _mapControl = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(MapControl));
                 // The widget is rebuilt for each new control so that its length and text follow
                 // that control's map; assigning the same control again returns early and keeps the
                 // existing widget.
@@ -113,7 +113,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (Color.Equals(foregroundColor, value))
                     return;
                 foregroundColor = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(ForegroundColor));
             }
         }
         private int fontSize = 14;
@@ -123,7 +123,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (fontSize == value)
                     return;
                 fontSize = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(FontSize));
             }
         }
         /// <summary>
@@ -137,7 +137,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (opacity == value)
                     return;
                 opacity = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Opacity));
             }
         }
         private TextAlignment horizontalAlignment = TextAlignment.Left;
@@ -147,7 +147,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (horizontalAlignment == value)
                     return;
                 horizontalAlignment = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(HorizontalAlignment));
             }
         }
         private VerticalAlignment verticalAlignment = VerticalAlignment.Top;
@@ -157,7 +157,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (verticalAlignment == value)
                     return;
                 verticalAlignment = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(VerticalAlignment));
             }
         }
         private ScaleBarType type = ScaleBarType.Numeric;
@@ -167,7 +167,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (type == value)
                     return;
                 type = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Type));
             }
         }
         /// <summary>
@@ -180,7 +180,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
                 if (roundScale == value)
                     return;
                 roundScale = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(RoundScale));
             }
         }
         /// <summary>

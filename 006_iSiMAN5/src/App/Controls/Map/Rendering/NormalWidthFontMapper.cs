@@ -5,7 +5,6 @@
  */
 using SkiaSharp;
 using Topten.RichTextKit;
-using DropShadowStyle = Topten.RichTextKit.DropShadowStyle;
 using IStyle = Topten.RichTextKit.IStyle;
 using Typeface = SkiaSharp.SKTypeface;
 

@@ -8,6 +8,8 @@ using Mapsui.Styles;
 using Mapsui.Widgets;
 
 namespace iSiMAN5.App.Controls.Map.Rendering {
+    using Map = Mapsui.Map;
+
     internal class ScaleWidget : IWidget {
         public bool Enabled { get; set; } = true;
         public Color Color { get; set; } = new Color(0, 0, 0, 255);

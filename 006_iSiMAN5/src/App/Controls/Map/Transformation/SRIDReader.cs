@@ -16,6 +16,8 @@ using System.Windows;
 
 namespace iSiMAN5.App.Controls.Map.Transformation
 {
+    using CoordinateSystem = ProjNet.CoordinateSystems.CoordinateSystem;
+
     internal class SRIDReader
     {
         private readonly Lazy<CoordinateSystemFactory> _coordinateSystemFactory = new Lazy<CoordinateSystemFactory>(() => { return new CoordinateSystemFactory(); });

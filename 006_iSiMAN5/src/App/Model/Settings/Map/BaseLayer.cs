@@ -13,6 +13,7 @@ using Mapsui.Layers;
 using Mapsui.Styles;
 using Mapsui.Widgets;
 using MapsuiHyperlink = Mapsui.Widgets.Hyperlink;
+using TileLayer = iSiMAN5.App.Controls.Map.Layers.TileLayer;
 using System;
 using System.Threading.Tasks;
 using CalroNia.Wpf.Extensions;

@@ -10,6 +10,8 @@ using iSiMAN5.App.Localization;
 using Mapsui.Layers;
 using Mapsui.Providers;
 using netDxf;
+using netDxf.Header;
+using melreRex.App.Controls.Map.Providers.Dxf;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -43,9 +43,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
             IsEnabled = true;
             IsConfigurable = true;
 
-            // Only List mode restricts input to the options; every other mode lets the user type a
+            // Only ChooseFromOptions mode restricts input to the options; every other mode lets the user type a
             // value.
-            AllowCustomValue = _udfSettings.Mode != UdfSettingsModes.List;
+            AllowCustomValue = _udfSettings.Mode != UdfSettingsModes.ChooseFromOptions;
 
             Items = _udfSettings.UdfOptionsList.Select(x => x.Value).OrderBy(x => x).ToList();
 
@@ -230,11 +230,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
                
 
 
-                // Only in Both mode is a non-empty value that is not already an option added to
+                // Only in OptionOrAddCustom mode is a non-empty value that is not already an option added to
                 // the settings' list, which the settings object keeps and shares.
-                if (_udfSettings.Mode == UdfSettingsModes.Both && !string.IsNullOrEmpty(newVal) && _udfSettings.UdfOptionsList.Count(x => x.Value == newVal) == 0)
+                if (_udfSettings.Mode == UdfSettingsModes.OptionOrAddCustom && !string.IsNullOrEmpty(newVal) && _udfSettings.UdfOptionsList.Count(x => x.Value == newVal) == 0)
                 {
-                    _udfSettings.UdfOptionsList.Add(new UdfOptionDto { Value = newVal });
+                    _udfSettings.UdfOptionsList.Add(new UdfOptionDto(new Data.Models.UdfOption()) { Value = newVal });
                 }
 
                 _originalValue = newVal;

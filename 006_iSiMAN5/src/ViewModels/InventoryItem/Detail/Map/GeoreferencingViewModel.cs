@@ -1410,15 +1410,15 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             WorldFileRasterProvider? provider = null;
             if (ext == ".jpg" || ext == ".jpeg")
             {
-                provider = new JpegProvider();
+                provider = new JpegProvider(new List<string>(), 0);
             }
             else if (ext == ".png")
             {
-                provider = new PngProvider();
+                provider = new PngProvider(new List<string>(), 0);
             }
             else if (ext == ".tif" || ext == ".tiff")
             {
-                provider = new TiffProvider();
+                provider = new TiffProvider(new List<string>(), 0);
             }
             if (provider != null)
             {

@@ -1142,7 +1142,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
             try
             {
-                var pd = await ShowProgressDialog(message: LocalizationHelper.GetLocalized("Messages.Processing"));
+                var pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing"));
                 Stream stream = null;
                 await Task.Run(() =>
                 {
@@ -1176,7 +1176,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 var dialog = new SaveFileDialog {Filter = "PDF (*.pdf)|*.pdf", FileName = "Print.pdf"};
                 if (dialog.ShowDialog() == true)
                 {
-                    var pd = await ShowProgressDialog(message: LocalizationHelper.GetLocalized("Messages.Processing"));
+                    var pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing"));
                     await Task.Run(() =>
                     {
                         using (var stream = CreatePdf())
@@ -1315,6 +1315,18 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         }
 
         /// <summary>
+        /// Sets the designer zoom so the whole page fits the visible area; without allowEnlarge it
+        /// stays at most 100. Nothing changes while the area has not been measured yet.
+        /// </summary>
+        private void FitPage(bool allowEnlarge)
+        {
+            if (ScreenActualWidth <= 0 || ScreenActualHeight <= 0 || DesignerWidth <= 0 || DesignerHeight <= 0)
+                return;
+            var factor = Math.Min(ScreenActualWidth / DesignerWidth, ScreenActualHeight / DesignerHeight) * 100;
+            DesignerScaleFactor = allowEnlarge ? factor : Math.Min(factor, 100);
+        }
+
+        /// <summary>
         /// Follows the same flow as SavePdf, but uses the encoded bitmap from CreateBitmap and
         /// writes it to the chosen file.
         /// </summary>
@@ -1329,7 +1341,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 };
                 if (dialog.ShowDialog() == true)
                 {
-                    var pd = await ShowProgressDialog(message: LocalizationHelper.GetLocalized("Messages.Processing"));
+                    var pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing"));
                     await Task.Run(() =>
                     {
                         using (var stream = CreateBitmap())
@@ -1357,7 +1369,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
             try
             {
-                var pd = await ShowProgressDialog(message: LocalizationHelper.GetLocalized("Messages.Processing"));
+                var pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.Processing"));
                 await Task.Run(() =>
                 {
                     BitmapImage image;
@@ -1390,13 +1402,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
             try
             {
-                var scale = _mapControl.Map.ResolutionToScale(_mapControl.Viewport, 96);
+                var scale = iSiMAN5.App.Controls.Map.GlobalSphericalMercator.ResolutionToScale(_mapControl.Map, _mapControl.Viewport, 96);
                 var vm = new MapScaleViewModel {Value = scale};
                 if ((await ShowDialog(vm)).Type == DialogResultType.Ok)
                 {
                     if (vm.Value.HasValue)
                     {
-                        double resolution = _mapControl.Map.ScaleToResolution(vm.Value.Value,
+                        double resolution = iSiMAN5.App.Controls.Map.GlobalSphericalMercator.ScaleToResolution(vm.Value.Value,
                             ((Mapsui.Geometries.Point)_mapControl.Viewport.Center).Clone(), _mapControl.Map.CRS);
                         _mapControl.Navigator.ZoomTo(resolution, 200);
                     }
@@ -1841,7 +1853,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 var dialog = new OpenFileDialog {Filter = LocalizationHelper.GetLocalized("XmlFile") + "|*.xml"};
                 if (dialog.ShowDialog() == true)
                 {
-                    var pd = await ShowProgressDialog(message: LocalizationHelper.GetLocalized("Messages.ImportingData"));
+                    var pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.ImportingData"));
                     await Task.Run(() =>
                     {
                         string xml = null;
@@ -2042,8 +2054,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                     using (var rep = _parent.Database.GetRepository())
                     {
                         var projectDto = _parent.Parent.Project;
-                        Project project =
-                            rep.GetQueryable<Project>().Where(x => x.Guid == projectDto.Guid)
+                        iSiMAN5.Data.Models.Project project =
+                            rep.GetQueryable<iSiMAN5.Data.Models.Project>().Where(x => x.Guid == projectDto.Guid)
                                 .Include(x => x.ProjectSettings).FirstOrDefault();
                         projectDto.MapSettings.PrintLayouts = Layouts.ToList();
                         projectDto.UpdateMapSettings(project);
@@ -2072,7 +2084,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 };
                 if (dialog.ShowDialog() == true)
                 {
-                    var pd = await ShowProgressDialog(message: LocalizationHelper.GetLocalized("Messages.ExportingData"));
+                    var pd = await ShowProgressDialog(description: LocalizationHelper.GetLocalized("Messages.ExportingData"));
                     await Task.Run(() =>
                     {
                         var layouts = Layouts.ToList();

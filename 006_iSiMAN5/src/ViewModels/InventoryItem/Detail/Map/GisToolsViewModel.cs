@@ -56,6 +56,8 @@ using Point = Mapsui.Geometries.Point;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 {
+    using BaseLayer = iSiMAN5.App.Model.Settings.Map.BaseLayer;
+
   /// <summary>
   /// Child of GisViewModel. Most commands check their matching Can* property again at the start, so
   /// calling one from code while it is disabled does nothing.
@@ -258,7 +260,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
           // Mode None switches the parent out of draw mode. Any other mode turns draw mode on if
           // it is off; if draw mode is already on, the new mode goes straight to DrawManager.
-          if (DrawMode == DrawManager.DrawModes.None)
+          if (DrawMode == DrawManager.DrawModes.Disabled)
           {
             Parent.DrawMode = false;
           }
@@ -1993,45 +1995,45 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
       var excludedItems = new List<(Tables, string)>
       {
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Guid)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.LevelGuid)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Comments)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsHeight)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsLatitude)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsLongitude)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GroupGeometry)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.OwnerGuid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Guid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.InventoryItemGuid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Comments)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.DoneDate)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.GeoTags)),
-        (Tables.Pathogen, nameof(Data.Models.Pathogen.Guid)),
-        (Tables.Pathogen, nameof(Data.Models.Pathogen.InventoryItemGuid)),
-        (Tables.GroupPlantSpecies, nameof(Data.Models.GroupPlantSpecies.Guid)),
-        (Tables.GroupPlantSpecies, nameof(Data.Models.GroupPlantSpecies.InventoryItemGuid))
+        (Tables.InventoryItem, "Guid"),
+        (Tables.InventoryItem, "LevelGuid"),
+        (Tables.InventoryItem, "Comments"),
+        (Tables.InventoryItem, "GpsHeight"),
+        (Tables.InventoryItem, "GpsLatitude"),
+        (Tables.InventoryItem, "GpsLongitude"),
+        (Tables.InventoryItem, "GroupGeometry"),
+        (Tables.InventoryItem, "OwnerGuid"),
+        (Tables.TreeWork, "Guid"),
+        (Tables.TreeWork, "InventoryItemGuid"),
+        (Tables.TreeWork, "Comments"),
+        (Tables.TreeWork, "DoneDate"),
+        (Tables.TreeWork, "GeoTags"),
+        (Tables.Pathogen, "Guid"),
+        (Tables.Pathogen, "InventoryItemGuid"),
+        (Tables.GroupPlantSpecies, "Guid"),
+        (Tables.GroupPlantSpecies, "InventoryItemGuid")
       };
 
       var excludedTreeItems = new List<string>
       {
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyLongDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyShortDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyCode)
+        Tables.TreeWork + "_" + "TechnologyLongDescription",
+        Tables.TreeWork + "_" + "TechnologyShortDescription",
+        Tables.TreeWork + "_" + "TechnologyCode"
       };
 
       var excludedTagItems = new List<(Tables, string)>
       {
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Guid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.InventoryItemGuid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Comments)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.GeoTags))
+        (Tables.TreeWork, "Guid"),
+        (Tables.TreeWork, "InventoryItemGuid"),
+        (Tables.TreeWork, "Comments"),
+        (Tables.TreeWork, "GeoTags")
       };
 
       var excludedTagItems2 = new List<string>
       {
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyLongDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyShortDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyCode)
+        Tables.TreeWork + "_" + "TechnologyLongDescription",
+        Tables.TreeWork + "_" + "TechnologyShortDescription",
+        Tables.TreeWork + "_" + "TechnologyCode"
       };
 
       foreach (var dataItem in Parent.Parent.DataItems)
@@ -2079,7 +2081,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
           new MarkerLabelItem
           {
-            Id = Tables.InventoryItem + "_" + nameof(Data.Models.InventoryItem.Number)
+            Id = Tables.InventoryItem + "_" + "Number"
           }
         };
       }
@@ -2089,7 +2091,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
           new MarkerLabelItem
           {
-            Id = Tables.InventoryItem + "_" + nameof(Data.Models.InventoryItem.Tag)
+            Id = Tables.InventoryItem + "_" + "Tag"
           }
         };
       }
@@ -2111,7 +2113,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
           new MarkerLabelItem
           {
-            Id = Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyGuid),
+            Id = Tables.TreeWork + "_" + "TechnologyGuid",
             LookuptableFormat = LookuptableFormat.Code
           }
         };
@@ -2122,7 +2124,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
           new MarkerLabelItem
           {
-            Id = Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.PriorityGuid),
+            Id = Tables.TreeWork + "_" + "PriorityGuid",
             LookuptableFormat = LookuptableFormat.Code
           }
         };
@@ -2142,12 +2144,12 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
       var treeLabelItems = Program.Settings.MapTreeMarkersLabelItems;
 
       if (treeLabelItems.Count == 1 &&
-          treeLabelItems.First().Id == Tables.InventoryItem + "_" + nameof(Data.Models.InventoryItem.Number))
+          treeLabelItems.First().Id == Tables.InventoryItem + "_" + "Number")
       {
         LabelSelection = 0;
       }
       else if (treeLabelItems.Count == 1 &&
-               treeLabelItems.First().Id == Tables.InventoryItem + "_" + nameof(Data.Models.InventoryItem.Tag))
+               treeLabelItems.First().Id == Tables.InventoryItem + "_" + "Tag")
       {
         LabelSelection = 1;
       }
@@ -2160,7 +2162,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
       if (tagLabelItems.Count == 1)
       {
-        if (tagLabelItems.First().Id == Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyGuid))
+        if (tagLabelItems.First().Id == Tables.TreeWork + "_" + "TechnologyGuid")
         {
           TreeWorkTagLabelSelection = 0;
           return;
@@ -2169,7 +2171,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
       if (tagLabelItems.Count == 1)
       {
-        if (tagLabelItems.First().Id == Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.PriorityGuid))
+        if (tagLabelItems.First().Id == Tables.TreeWork + "_" + "PriorityGuid")
         {
           TreeWorkTagLabelSelection = 1;
           return;
@@ -2193,45 +2195,45 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
       var excludedItems = new List<(Tables, string)>
       {
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Guid)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.LevelGuid)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Comments)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsHeight)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsLatitude)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsLongitude)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GroupGeometry)),
-        (Tables.InventoryItem, nameof(Data.Models.InventoryItem.OwnerGuid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Guid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.InventoryItemGuid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Comments)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.DoneDate)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.GeoTags)),
-        (Tables.Pathogen, nameof(Data.Models.Pathogen.Guid)),
-        (Tables.Pathogen, nameof(Data.Models.Pathogen.InventoryItemGuid)),
-        (Tables.GroupPlantSpecies, nameof(Data.Models.GroupPlantSpecies.Guid)),
-        (Tables.GroupPlantSpecies, nameof(Data.Models.GroupPlantSpecies.InventoryItemGuid))
+        (Tables.InventoryItem, "Guid"),
+        (Tables.InventoryItem, "LevelGuid"),
+        (Tables.InventoryItem, "Comments"),
+        (Tables.InventoryItem, "GpsHeight"),
+        (Tables.InventoryItem, "GpsLatitude"),
+        (Tables.InventoryItem, "GpsLongitude"),
+        (Tables.InventoryItem, "GroupGeometry"),
+        (Tables.InventoryItem, "OwnerGuid"),
+        (Tables.TreeWork, "Guid"),
+        (Tables.TreeWork, "InventoryItemGuid"),
+        (Tables.TreeWork, "Comments"),
+        (Tables.TreeWork, "DoneDate"),
+        (Tables.TreeWork, "GeoTags"),
+        (Tables.Pathogen, "Guid"),
+        (Tables.Pathogen, "InventoryItemGuid"),
+        (Tables.GroupPlantSpecies, "Guid"),
+        (Tables.GroupPlantSpecies, "InventoryItemGuid")
       };
 
       var excludedTreeItems = new List<string>
       {
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyLongDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyShortDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyCode)
+        Tables.TreeWork + "_" + "TechnologyLongDescription",
+        Tables.TreeWork + "_" + "TechnologyShortDescription",
+        Tables.TreeWork + "_" + "TechnologyCode"
       };
 
       var excludedTagItems = new List<(Tables, string)>
       {
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Guid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.InventoryItemGuid)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.Comments)),
-        (Tables.TreeWork, nameof(Data.Models.TreeWork.GeoTags))
+        (Tables.TreeWork, "Guid"),
+        (Tables.TreeWork, "InventoryItemGuid"),
+        (Tables.TreeWork, "Comments"),
+        (Tables.TreeWork, "GeoTags")
       };
 
       var excludedTagItems2 = new List<string>
       {
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyLongDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyShortDescription),
-        Tables.TreeWork + "_" + nameof(Data.Models.TreeWork.TechnologyCode)
+        Tables.TreeWork + "_" + "TechnologyLongDescription",
+        Tables.TreeWork + "_" + "TechnologyShortDescription",
+        Tables.TreeWork + "_" + "TechnologyCode"
       };
 
       foreach (var dataItem in Parent.Parent.DataItems)
@@ -2244,7 +2246,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             {
               if (dataItem.DatabaseTable == Tables.Level)
               {
-                if (!dataItem.Id.Contains("_" + nameof(Data.Models.Level.Name) + "_"))
+                if (!dataItem.Id.Contains("_" + "Name" + "_"))
                 {
                   continue;
                 }

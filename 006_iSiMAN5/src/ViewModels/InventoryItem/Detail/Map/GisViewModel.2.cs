@@ -26,7 +26,6 @@ using iSiMAN5.App.Model.Dto.TableView;
 using iSiMAN5.App.Model.Interfaces;
 using iSiMAN5.App.Model.Settings;
 using Mapsui;
-using Mapsui.Extensions;
 using Mapsui.Geometries;
 using Mapsui.Layers;
 using Mapsui.Projection;
@@ -53,6 +52,8 @@ using Point = System.Windows.Point;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 {
+    using Geometry = Mapsui.Geometries.Geometry;
+
     partial class GisViewModel : MapControlBase, IViewAware
     {
         /// <summary>
@@ -357,17 +358,17 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         public override IList<IDataItem> GetColumnsToLoad()
         {
             var list = new List<IDataItem>() {
-                Parent.GetDataItem(Tables.InventoryItem, nameof(LookuptableExtended.Guid)),
+                Parent.GetDataItem(Tables.InventoryItem, "Guid"),
                 Parent.GetDataItem(Tables.InventoryItem, "LevelGuid"),
-                Parent.GetDataItem(Tables.InventoryItem, nameof(InventoryItemListDto.Type)),
-                Parent.GetDataItem(Tables.InventoryItem, nameof(InventoryItemListDto.GpsLatitude)),
-                Parent.GetDataItem(Tables.InventoryItem, nameof(InventoryItemListDto.GpsLongitude)),
-                Parent.GetDataItem(Tables.InventoryItem, nameof(InventoryItemListDto.GroupGeometry)),
-                Parent.GetDataItem(Tables.InventoryItem, nameof(InventoryItemListDto.CrownDiam)),
-                Parent.GetDataItem(Tables.InventoryItem, nameof(InventoryItemListDto.PlantSpeciesGuid)),
-                Parent.GetDataItem(Tables.TreeWork, nameof(LookuptableExtended.Guid)),
+                Parent.GetDataItem(Tables.InventoryItem, "Type"),
+                Parent.GetDataItem(Tables.InventoryItem, "GpsLatitude"),
+                Parent.GetDataItem(Tables.InventoryItem, "GpsLongitude"),
+                Parent.GetDataItem(Tables.InventoryItem, "GroupGeometry"),
+                Parent.GetDataItem(Tables.InventoryItem, "CrownDiam"),
+                Parent.GetDataItem(Tables.InventoryItem, "PlantSpeciesGuid"),
+                Parent.GetDataItem(Tables.TreeWork, "Guid"),
                 Parent.GetDataItem(Tables.TreeWork, nameof(WorkTableDto.GeoTags)),
-                Parent.GetDataItem(Tables.TreeWork, nameof(InventoryItemTableDto.DoneDate)),
+                Parent.GetDataItem(Tables.TreeWork, "DoneDate"),
                 Parent.GetDataItem(Tables.TreeWork, nameof(WorkTableDto.PriorityGuid))
             };
 
@@ -516,7 +517,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 RotationLock = true
             };
 
-            await LoadLayers(map);
+            await SetMap(map);
 
             _scaleBarWidget = new ScaleBarWidget(map)
             {

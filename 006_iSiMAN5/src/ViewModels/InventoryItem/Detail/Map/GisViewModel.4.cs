@@ -387,11 +387,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
                         // Tag modes need the tags on the map, so a Hidden tag setting is changed
                         // to All. The tree modes leave the setting as it is.
-                        if (App.Program.Settings.MapTreeWorkTagVisibility == eVisibility.Hidden)
+                        if (App.Program.Settings.MapTreeWorkTagVisibility == TagVisibilityMode.Hide)
                         {
                             if (EditMode == MapEditMode.AddWorkTag || EditMode == MapEditMode.EditWorkTag)
                             {
-                                App.Program.Settings.MapTreeWorkTagVisibility = eVisibility.All;
+                                App.Program.Settings.MapTreeWorkTagVisibility = TagVisibilityMode.Show;
                             }
                         }
 

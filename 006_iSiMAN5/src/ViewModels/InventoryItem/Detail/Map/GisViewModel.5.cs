@@ -387,6 +387,29 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         private void AddForwardLog((Point point, double scale) entry) => _forwardLog.Push(entry);
 
         /// <summary>
+        /// A position logged by a new move (clearForwardLog) drops the forward entries, which no
+        /// longer follow it; the Forward button keeps them.
+        /// </summary>
+        private void AddBackLog((Point point, double scale) entry, bool clearForwardLog)
+        {
+            _backLog.Push(entry);
+            if (clearForwardLog)
+                _forwardLog.Clear();
+        }
+
+        /// <summary>
+        /// Home shows all inventory items, or the whole map while there are none.
+        /// </summary>
+        private void OnMapHome(Mapsui.INavigator navigator)
+        {
+            var envelope = _inventoryItemLayer.Envelope;
+            if (envelope != null)
+                navigator.NavigateTo(envelope);
+            else
+                navigator.NavigateToFullEnvelope();
+        }
+
+        /// <summary>
         /// Without add, or with null tags, the selection is replaced. With add, the call toggles:
         /// tags already selected are deselected and removed from the caller's list, which this
         /// mutates, and the rest are added. Example: with {A,B} selected, adding [B,C] leaves {A,C}

@@ -67,7 +67,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 {
                     // The clones are taken before UpdateDtoGeometry writes the new geometry into
                     // the DTOs, so the history entry holds the positions from before the edit.
-                    var oldInventoryItems = inventoryItems.Select(x => x.Item1.Clone()).ToList();
+                    var oldInventoryItems = inventoryItems.Select(x => (object)x.Item1.Clone()).ToList();
 
                     // The return value is compared with 1, so history and save happen only when
                     // exactly one DTO took the new geometry.
@@ -125,10 +125,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                     .ToList();
 
                 var oldTags = tags
-                    .Select(x => x.Item1.Clone())
+                    .Select(x => (object)x.Item1.Clone())
                     .ToList();
 
-                var oldInventoryItems = inventoryItems.Select(x => x.Item1.Clone()).ToList();
+                var oldInventoryItems = inventoryItems.Select(x => (object)x.Item1.Clone()).ToList();
                 // Tree and tag snapshots go into a single history entry, so one undo step restores
                 // both kinds.
                 oldInventoryItems.AddRange(oldTags);
@@ -159,7 +159,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                     .ToList();
 
                 var oldTags = tags
-                    .Select(x => x.Item1.Clone())
+                    .Select(x => (object)x.Item1.Clone())
                     .ToList();
 
                 if (UpdateDtoGeometry(editingItems) > 0)
@@ -204,7 +204,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                             InventoryItemAddViewModel.SetLevel(level);
                             InventoryItemAddViewModel.SetProject(Parent.Project);
 
-                            if ((await ParentWindow.ShowDialog(InventoryItemAddViewModel)).Type != DialogResultType.Success)
+                            if ((await ParentWindow.ShowDialog(InventoryItemAddViewModel)).Type != DialogResultType.Ok)
                             {
                                 // Clearing the level on cancel makes the Level != level test true
                                 // on the next click, so the dialog is shown again.
@@ -339,7 +339,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
                                 var result = await ParentWindow.ShowDialog(vm);
 
-                                if (result.Type == DialogResultType.Success)
+                                if (result.Type == DialogResultType.Ok)
                                 {
                                     Parent.StartLoading();
 

@@ -59,6 +59,8 @@ using SkiaSharp;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 {
+    using BoundingBox = Mapsui.Geometries.BoundingBox;
+
     internal partial class GisViewModel : MapControlBase, IViewAware
     {
         #region Constants
@@ -666,6 +668,20 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             }
         }
 
+        /// <summary>
+        /// Shows the box in the control; a box without extent (a single point) is centred at the
+        /// current resolution.
+        /// </summary>
+        internal static void NavigateTo(Mapsui.UI.Wpf.MapControl mapControl, BoundingBox boundingBox)
+        {
+            if (mapControl?.Map == null || boundingBox == null)
+                return;
+            if (boundingBox.Width <= 0 && boundingBox.Height <= 0)
+                mapControl.Navigator.NavigateTo(boundingBox.Centroid, mapControl.Viewport.Resolution);
+            else
+                mapControl.Navigator.NavigateTo(boundingBox);
+        }
+
         public bool IsInView(BoundingBox boundingBox)
         {
             if (_view != null && Map != null)
@@ -725,7 +741,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                             var result = await ParentWindow.ShowDialog(vm);
                             // Cancelling the dialog leaves the result false, as does an empty
                             // answer or an error.
-                            if (result.Type == WindowDialogResult.DialogResultType.Ok)
+                            if (result.Type == App.Controls.Dialogs.DialogResultType.Ok)
                             {
                                 ShowSearchResponse(vm.SelectedResponse);
                                 ret = true;
@@ -762,7 +778,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 // old one rather than adding to it; RefreshData then asks the control to fetch
                 // data for the new layers.
                 Map.Layers.Clear();
-                await LoadLayers(Map);
+                await SetMap(Map);
                 RefreshData();
             }
         }

@@ -356,9 +356,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             // name, an underscore and the property name, for example TreeWork_TechnologyCode.
             var strings = new List<string>
             {
-                App.Controls.TableColumn.Tables.TreeWork + "_" + nameof(InventoryTreeDetailDto.TechnologyLongDescription),
-                App.Controls.TableColumn.Tables.TreeWork + "_" + nameof(InventoryTreeDetailDto.TechnologyShortDescription),
-                App.Controls.TableColumn.Tables.TreeWork + "_" + nameof(InventoryTreeDetailDto.TechnologyCode),
+                App.Controls.TableColumn.Tables.TreeWork + "_" + "TechnologyLongDescription",
+                App.Controls.TableColumn.Tables.TreeWork + "_" + "TechnologyShortDescription",
+                App.Controls.TableColumn.Tables.TreeWork + "_" + "TechnologyCode",
             };
             // Items that pass all three filters are kept in the order of the parent's data items.
             foreach (var item in Parent.Parent.DataItems)
@@ -387,7 +387,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 {
                     new MarkerLabelItem
                     {
-                        Id = App.Controls.TableColumn.Tables.InventoryItem + "_" + nameof(InventoryTreeDetailDto.Number)
+                        Id = App.Controls.TableColumn.Tables.InventoryItem + "_" + "Number"
                     }
                 };
             }
@@ -397,7 +397,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 {
                     new MarkerLabelItem
                     {
-                        Id = App.Controls.TableColumn.Tables.InventoryItem + "_" + nameof(InventoryTreeDetailDto.Tag)
+                        Id = App.Controls.TableColumn.Tables.InventoryItem + "_" + "Tag"
                     }
                 };
             }
@@ -415,7 +415,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             var items = Program.Settings.GMTreeMarkersLabelItems;
             if (items.Count == 1)
             {
-                if (items.First().Id == App.Controls.TableColumn.Tables.InventoryItem + "_" + nameof(InventoryTreeDetailDto.Number))
+                if (items.First().Id == App.Controls.TableColumn.Tables.InventoryItem + "_" + "Number")
                 {
                     LabelSelection = 0;
                     return;
@@ -423,7 +423,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             }
             if (items.Count == 1)
             {
-                if (items.First().Id == App.Controls.TableColumn.Tables.InventoryItem + "_" + nameof(InventoryTreeDetailDto.Tag))
+                if (items.First().Id == App.Controls.TableColumn.Tables.InventoryItem + "_" + "Tag")
                 {
                     LabelSelection = 1;
                     return;

@@ -145,7 +145,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 		public GoogleViewModel(IDatabase database, MapViewModel parent) : base(database, parent)
 		{
 			Tools = new GoogleToolsViewModel(parent.Project, this);
-			this.Localize(nameof(LocalizationStrings.GoogleToolsSettings), nameof(GoogleToolsViewModel.ToolsTitle));
+			this.Localize("GoogleToolsSettings", nameof(ToolsTitle));
 
 			EditManager.EditFinished += EditManagerEditFinished;
 			EditManager.AddFinished += EditManagerAddFinished;
@@ -497,9 +497,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 		{
 			var columns = new List<IDataItem>()
 			{
-				Parent.GetDataItem(TableColumn.Tables.InventoryItem, nameof(Data.Models.Interfaces.IInventoryItem.Guid)),
-				Parent.GetDataItem(TableColumn.Tables.InventoryItem, nameof(Data.Models.Interfaces.IInventoryItemLocated.LevelGuid)),
-				Parent.GetDataItem(TableColumn.Tables.InventoryItem, nameof(Data.Models.Interfaces.IInventoryItem.Type)),
+				Parent.GetDataItem(TableColumn.Tables.InventoryItem, "Guid"),
+				Parent.GetDataItem(TableColumn.Tables.InventoryItem, "LevelGuid"),
+				Parent.GetDataItem(TableColumn.Tables.InventoryItem, "Type"),
 				Parent.GetDataItem(TableColumn.Tables.InventoryItem, nameof(Data.Models.Interfaces.IInventoryItemSingle.GpsLatitude)),
 				Parent.GetDataItem(TableColumn.Tables.InventoryItem, nameof(Data.Models.Interfaces.IInventoryItemSingle.GpsLongitude)),
 				Parent.GetDataItem(TableColumn.Tables.InventoryItem, nameof(Data.Models.Interfaces.IInventoryItemGroup.GroupGeometry))
@@ -597,9 +597,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 				{
 					var vm = new TextDialogViewModel
 					{
-						Title = LocalizationHelper.GetLocalized(nameof(LocalizationStrings.EnterGoogleKeyTitle)),
-						InputHint = LocalizationHelper.GetLocalized(nameof(LocalizationStrings.GoogleApiKey)),
-						Message = LocalizationHelper.GetLocalized($"Messages.{nameof(LocalizationStrings.Messages.EnterGoogleApiKey)}")
+						Title = LocalizationHelper.GetLocalized("EnterGoogleKeyTitle"),
+						InputHint = LocalizationHelper.GetLocalized("GoogleApiKey"),
+						Message = LocalizationHelper.GetLocalized($"Messages.{"EnterGoogleApiKey"}")
 					};
 					var res = await ParentWindow.ShowDialog(vm);
 					if (res.Type == DialogResultType.Yes)
@@ -775,7 +775,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 			{
 				if (data_item.ColumnType == TableColumn.ColumnTypes.DropDown)
 				{
-					data_item.DropDownDisplayMemberPath = item.LookuptableFormat == LookuptableFormat.Code ? nameof(ILookupTableDto.CodeText) : item.LookuptableFormat == LookuptableFormat.Description ? nameof(ILookupTableDto.DescriptionText) : nameof(ILookupTableDto.DisplayText);
+					data_item.DropDownDisplayMemberPath = item.LookuptableFormat == LookuptableFormat.Code ? "CodeText" : item.LookuptableFormat == LookuptableFormat.Description ? "DescriptionText" : "DisplayText";
 				}
 				return data_item;
 			}
@@ -977,7 +977,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 				Style = (Style)Application.Current.Resources["MapEditModeSelector"],
 				DataContext = this
 			};
-			mode_selector.Localize(nameof(LocalizationStrings.EditMode), nameof(Control.ToolTip));
+			mode_selector.Localize("EditMode", nameof(Control.ToolTip));
 			// While a mode is active, a press on the selector's toggle or icon turns editing off
 			// and is marked handled, so the popup does not open.
 			mode_selector.PreviewMouseDown += (o, e) =>
@@ -1001,7 +1001,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 				Foreground = new SolidColorBrush(Colors.Green),
 				Visibility = Visibility.Collapsed
 			};
-			_gpsLocationButton.Localize(nameof(LocalizationStrings.GpsLocation), nameof(Control.ToolTip));
+			_gpsLocationButton.Localize("GpsLocation", nameof(Control.ToolTip));
 			_gpsLocationButton.Click += GpsLocationButtonClick;
 			ToolbarItems.Add(_gpsLocationButton);
 
@@ -1011,7 +1011,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 				Foreground = (Brush)Application.Current.Resources["HighlightItemBrush"],
 				Visibility = System.Windows.Visibility.Collapsed
 			};
-			_undoEditButton.Localize(nameof(LocalizationStrings.UndoEditStep), nameof(Control.ToolTip));
+			_undoEditButton.Localize("UndoEditStep", nameof(Control.ToolTip));
 			_undoEditButton.Click += UndoEditButtonClick;
 			ToolbarItems.Add(_undoEditButton);
 
@@ -1019,7 +1019,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 			{
 				Content = new MahApps.Metro.IconPacks.PackIconMaterial { Kind = PackIconMaterialKind.Magnify }
 			};
-			zoom_all_button.Localize(nameof(LocalizationStrings.ZoomAllInventoryItems), nameof(Control.ToolTip));
+			zoom_all_button.Localize("ZoomAllInventoryItems", nameof(Control.ToolTip));
 			zoom_all_button.Click += ZoomAllButtonClick;
 			ToolbarItems.Add(zoom_all_button);
 
@@ -1028,7 +1028,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 				Style = (Style)Application.Current.Resources["GpsSwitchStyle"],
 				DataContext = this
 			};
-			gps_toggle_button.Localize(nameof(LocalizationStrings.GpsSwitch), nameof(Control.ToolTip));
+			gps_toggle_button.Localize("GpsSwitch", nameof(Control.ToolTip));
 			ToolbarItems.Add(gps_toggle_button);
 		}
 
@@ -1092,11 +1092,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 		{
 			EditModes = new List<EditMode>()
 			{
-				new EditMode(MapEditMode.Off, nameof(LocalizationStrings.EditModeOff), ISiIconKind.PencilOff),
-				new EditMode(MapEditMode.AddTree, nameof(LocalizationStrings.EditModeAddTree), ISiIconKind.TreeAdd) { IsEnabled = Parent.Parent.Parent.InventoryItemListControl.CanNew },
-				new EditMode(MapEditMode.Add, nameof(LocalizationStrings.EditModeAdd), ISiIconKind.MarkerAdd),
-				new EditMode(MapEditMode.Edit, nameof(LocalizationStrings.EditModeEdit), ISiIconKind.MarkerMove),
-				new EditMode(MapEditMode.Remove, nameof(LocalizationStrings.EditModeRemove), ISiIconKind.MarkerRemove) { IsEnabled = Parent.Parent.Parent.InventoryItemListControl.SelectedInventoryItemsCount > 0 }
+				new EditMode(MapEditMode.Off, "EditModeOff", ISiIconKind.PencilOff),
+				new EditMode(MapEditMode.AddTree, "EditModeAddTree", ISiIconKind.TreeAdd) { IsEnabled = Parent.Parent.Parent.InventoryItemListControl.CanNew },
+				new EditMode(MapEditMode.Add, "EditModeAdd", ISiIconKind.MarkerAdd),
+				new EditMode(MapEditMode.Edit, "EditModeEdit", ISiIconKind.MarkerMove),
+				new EditMode(MapEditMode.Remove, "EditModeRemove", ISiIconKind.MarkerRemove) { IsEnabled = Parent.Parent.Parent.InventoryItemListControl.SelectedInventoryItemsCount > 0 }
 			};
 
 			SelectedEditMode = EditModes.First();
@@ -1210,7 +1210,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 				var inventoryItemGuids = Parent.Parent.Parent.InventoryItemListControl.SelectedInventoryItems.Cast<InventoryItemDto>().Select(x => x.Guid).ToList();
 				if (inventoryItemGuids.Count > 0)
 				{
-					var res = await ParentWindow.ShowConfirmDialog(LocalizationHelper.GetLocalized($"Messages.{nameof(LocalizationStrings.Messages.RemoveGeometriesTitle)}"), $"{LocalizationHelper.GetLocalized($"Messages.{nameof(LocalizationStrings.Messages.RemoveGeometries)}", inventoryItemGuids.Count.ToString())}");
+					var res = await ParentWindow.ShowConfirmDialog(LocalizationHelper.GetLocalized($"Messages.{"RemoveGeometriesTitle"}"), $"{LocalizationHelper.GetLocalized($"Messages.{"RemoveGeometries"}", inventoryItemGuids.Count.ToString())}");
 					if (res.Type == DialogResultType.Yes)
 					{
 						Parent.StartLoading();
@@ -1507,7 +1507,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 					{
 						if (_gpsLayer.MarkerCollection.Count == 0)
 						{
-              _gpsLayer.MarkerCollection.Add(new Calvobex.GoogleMap.Features.Markers.Legacy.DotPin(GpsManager.Latitude.Value, GpsManager.Longitude.Value, LocalizationHelper.GetLocalized(nameof(LocalizationStrings.CurrentGpsLocation))));
+              _gpsLayer.MarkerCollection.Add(new Calvobex.GoogleMap.Features.Markers.Legacy.DotPin(GpsManager.Latitude.Value, GpsManager.Longitude.Value, LocalizationHelper.GetLocalized("CurrentGpsLocation")));
 						}
 						else
 						{
@@ -1932,7 +1932,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 					if (level != null)
 					{
 						int nextNumber = await Parent.Parent.Parent.GetNextNumber(level);
-						string tag = await Parent.Parent.Parent.GetNextTag(level, skipNext: true) ?? nextNumber.ToString();
+						string tag = await Parent.Parent.Parent.GetNextTag(level, true) ?? nextNumber.ToString();
 
 						InventoryItemAddViewModel.ResetRepository();
 						InventoryItemAddViewModel.Number = nextNumber;

@@ -442,9 +442,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 GisMap.Tools.TreeMarkersVisible = true;
             }
 
-            if (Program.Settings.MapTreeWorkTagVisibility == Data.DbEnums.WorkTagVisibilityTypes.NotVisible)
+            if (Program.Settings.MapTreeWorkTagVisibility == App.Controls.Map.TagVisibilityMode.Hide)
             {
-                Program.Settings.MapTreeWorkTagVisibility = Data.DbEnums.WorkTagVisibilityTypes.SelectedOnly;
+                Program.Settings.MapTreeWorkTagVisibility = App.Controls.Map.TagVisibilityMode.ShowSelected;
             }
         }
 
@@ -461,9 +461,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 GisMap.Tools.TreeMarkersVisible = true;
             }
 
-            if (Program.Settings.MapTreeWorkTagVisibility == Data.DbEnums.WorkTagVisibilityTypes.NotVisible)
+            if (Program.Settings.MapTreeWorkTagVisibility == App.Controls.Map.TagVisibilityMode.Hide)
             {
-                Program.Settings.MapTreeWorkTagVisibility = Data.DbEnums.WorkTagVisibilityTypes.SelectedOnly;
+                Program.Settings.MapTreeWorkTagVisibility = App.Controls.Map.TagVisibilityMode.ShowSelected;
             }
         }
 
@@ -525,7 +525,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                                 // The DTOs are built against the project's levels. The map then
                                 // gets the items, the current selection, the filter matches (null
                                 // when no filter is set) and the navigate flag.
-                                List<InventoryItemTableDto> items = InventoryItemTableDto.FromDataSet(res, columnsToLoad, Project, ProjectDetail.LevelsControl.Levels.ToList(), export: false, export2D: false);
+                                List<InventoryItemTableDto> items = InventoryItemTableDto.FromDataSet(res, columnsToLoad, Project, ProjectDetail.LevelsControl.Levels.ToList(), false);
                                 Map.LoadInventoryItems(items, ProjectDetail.SelectedInventoryItems, invGuids, navigate);
                             }
                         });

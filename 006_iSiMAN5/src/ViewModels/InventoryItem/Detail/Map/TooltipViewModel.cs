@@ -109,10 +109,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                     // before.
                     if (columns.Count > 0)
                     {
-                        var ds = await Database.Queries.GetInventoryItemTableData(query.Select(x => x.Guid), queryOptions: columns.Select(x => x.GetQueryOptions()).ToList());
+                        var ds = await Database.Queries.GetInventoryItemTableData(query.Select(x => x.Guid), null, null, columns: columns.Select(x => x.GetQueryOptions()).ToList());
                         try
                         {
-                            var inventoryItems = InventoryItemTableDto.FromDataSet(ds, columns.Cast<IDataItem>().ToList(), _project, levels);
+                            var inventoryItems = InventoryItemTableDto.FromDataSet(ds, columns.Cast<IDataItem>().ToList(), _project, levels, false);
 
                             // Any row count other than one leaves Values unchanged.
                             if (inventoryItems.Count == 1)
@@ -177,38 +177,38 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             // Key, foreign-key, GPS and geometry columns, matched as (table, column) pairs.
             var ignoredColumns = new List<(Tables, string)>()
             {
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Guid)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.LevelGuid)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsHeight)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsLatitude)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GpsLongitude)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.GroupGeometry)),
+                (Tables.InventoryItem, "Guid"),
+                (Tables.InventoryItem, "LevelGuid"),
+                (Tables.InventoryItem, "GpsHeight"),
+                (Tables.InventoryItem, "GpsLatitude"),
+                (Tables.InventoryItem, "GpsLongitude"),
+                (Tables.InventoryItem, "GroupGeometry"),
 
-                (Tables.TreeWork, nameof(Data.Models.TreeWork.Guid)),
-                (Tables.TreeWork, nameof(Data.Models.TreeWork.InventoryItemGuid)),
-                (Tables.TreeWork, nameof(Data.Models.TreeWork.GeoTags)),
+                (Tables.TreeWork, "Guid"),
+                (Tables.TreeWork, "InventoryItemGuid"),
+                (Tables.TreeWork, "GeoTags"),
 
-                (Tables.Pathogen, nameof(Data.Models.Pathogen.Guid)),
-                (Tables.Pathogen, nameof(Data.Models.Pathogen.InventoryItemGuid)),
+                (Tables.Pathogen, "Guid"),
+                (Tables.Pathogen, "InventoryItemGuid"),
 
-                (Tables.GroupPlantSpecies, nameof(Data.Models.GroupPlantSpecies.Guid)),
-                (Tables.GroupPlantSpecies, nameof(Data.Models.GroupPlantSpecies.InventoryItemGuid))
+                (Tables.GroupPlantSpecies, "Guid"),
+                (Tables.GroupPlantSpecies, "InventoryItemGuid")
             };
 
             // These items are matched by their Id, which has the form table_column.
             var ignoredIds = new List<string>()
             {
-                $"{Tables.TreeWork}_{nameof(Data.Models.TreeWork.TechnologyShortDescription)}",
-                $"{Tables.TreeWork}_{nameof(Data.Models.TreeWork.TechnologyCode)}"
+                $"{Tables.TreeWork}_{"TechnologyShortDescription"}",
+                $"{Tables.TreeWork}_{"TechnologyCode"}"
             };
 
             // Fields enabled when nothing is saved: number, tag, species and height.
             var enabledColumns = new List<(Tables, string)>()
             {
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Number)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Tag)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.PlantSpeciesGuid)),
-                (Tables.InventoryItem, nameof(Data.Models.InventoryItem.Height))
+                (Tables.InventoryItem, "Number"),
+                (Tables.InventoryItem, "Tag"),
+                (Tables.InventoryItem, "PlantSpeciesGuid"),
+                (Tables.InventoryItem, "Height")
             };
 
             var items = new List<DataItem>();

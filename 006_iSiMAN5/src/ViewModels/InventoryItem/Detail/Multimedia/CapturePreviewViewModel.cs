@@ -49,7 +49,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
         /// <param name="rotation">Rotation of snapshot image.</param>
         public CapturePreviewViewModel(string filePath, Rotation rotation = Rotation.Rotate0)
         {
-            Title = App.Localization.LocalizationHelper.GetLocalized(nameof(iSiMAN5.App.Localization.Strings.CapturePreview));
+            Title = App.Localization.LocalizationHelper.GetLocalized("CapturePreview");
             FilePath = filePath;
             _imageRotation = rotation;
             FileName = Path.GetFileNameWithoutExtension(FilePath);

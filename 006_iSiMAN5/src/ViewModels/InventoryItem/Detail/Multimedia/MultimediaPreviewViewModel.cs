@@ -398,7 +398,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                                 var dbAttachments = await Repository
                                     .GetQueryable<Data.Models.InventoryItemAttachment>()
                                     .Where(x => x.InventoryItemGuid == inventoryItem.Guid
-                                                && x.DataType == Data.Models.InventoryItemAttachmentDataType.Multimedia)
+                                                && (x.DataType == Data.Models.Attachment.AttachmentDataTypes.Image || x.DataType == Data.Models.Attachment.AttachmentDataTypes.Audio || x.DataType == Data.Models.Attachment.AttachmentDataTypes.Video))
                                     .Include(x => x.Thumbnail)
                                     .ToListAsync();
 

@@ -534,7 +534,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             _detachedViewModel.WindowClosed += DetachedWindowClosed;
             // Creates the detached window view model for this view and closes detached mode again
             // when that window is closed. The window title is localized with the project name.
-            LocalizationHelper.Localize(_detachedViewModel, nameof(Localized.MultimediaWindowTitle), "Title", Project.Name);
+            LocalizationHelper.Localize(_detachedViewModel, "MultimediaWindowTitle", "Title", Project.Name);
 
             // Change events
             PropertyChanged += (o, e) =>
@@ -830,7 +830,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                                 SelectedAttachment != null && 
                                 SelectedAttachmentsCount == 1 && 
                                 SelectedAttachment.DataExists && 
-                                SelectedAttachment.DataType == AttachmentDataTypes.Photo;
+                                SelectedAttachment.DataType == AttachmentDataTypes.Image;
 
         /// <summary>
         /// Export selected MultimediaAttachment.
@@ -943,7 +943,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                         await Parent.Parent.MultimediaPreviewControl.Refresh();
                         // Whether any photo remains decides the photo flag passed for the loaded
                         // item to the inventory item list.
-                        bool hasImageAttachment = Attachments.Any(x => x.DataType == AttachmentDataTypes.Photo);
+                        bool hasImageAttachment = Attachments.Any(x => x.DataType == AttachmentDataTypes.Image);
                         Parent.Parent.InventoryItemListControl.UpdatePhotoData(LoadedInventoryItem, hasImageAttachment, false);
                     }
                 }
@@ -1211,7 +1211,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             // The shared preview control and the inventory list are updated even when nothing was
             // saved. The photo flag reflects only the newly added files.
             await Parent.Parent.MultimediaPreviewControl.Refresh();
-            bool hasImageAttachment = newAttachments.Any(x => x.DataType == AttachmentDataTypes.Photo);
+            bool hasImageAttachment = newAttachments.Any(x => x.DataType == AttachmentDataTypes.Image);
             Parent.Parent.InventoryItemListControl.UpdatePhotoData(inventoryItem, hasImageAttachment, true);
             pd.CloseDialog();
         }
@@ -1267,7 +1267,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
 
             if (!found)
             {
-                var selectedImageAttachment = Attachments.FirstOrDefault(x => x.DataType == AttachmentDataTypes.Photo);
+                var selectedImageAttachment = Attachments.FirstOrDefault(x => x.DataType == AttachmentDataTypes.Image);
                 if (selectedImageAttachment != null)
                     SelectAttachment(selectedImageAttachment.Guid);
             }
@@ -1317,7 +1317,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                 PreviewControl = null;
                 if (attachment != null)
                 {
-                    if (attachment.DataType == AttachmentDataTypes.Photo)
+                    if (attachment.DataType == AttachmentDataTypes.Image)
                     {
                         // Photos get a new image preview built from the loaded image. Its Saving
                         // event routes edits back through ImagePreview_Saving.
@@ -1337,7 +1337,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                             PreviewControl = _pdfPreview;
                         });
                     }
-                    else if (attachment.DataType == AttachmentDataTypes.Document)
+                    else if (attachment.DataType == AttachmentDataTypes.Word)
                     {
                         await Task.Run(() =>
                         {
@@ -1351,7 +1351,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                             }
                         });
                     }
-                    else if (attachment.DataType == AttachmentDataTypes.Sheet)
+                    else if (attachment.DataType == AttachmentDataTypes.Excel)
                     {
                         string tempFileName = null;
                         await Task.Run(() => tempFileName = attachment.LoadDataToTemp(Database.Multimedia, Project.ModelObject));
@@ -1364,7 +1364,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                             PreviewControl = _excelPreview;
                         }
                     }
-                    else if (attachment.DataType == AttachmentDataTypes.Slides)
+                    else if (attachment.DataType == AttachmentDataTypes.PowerPoint)
                     {
                         await Task.Run(() =>
                         {
@@ -1487,7 +1487,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             {
                 // Applies only while a Photo attachment is selected. Other selections leave the
                 // edited stream unused.
-                if (SelectedAttachment != null && SelectedAttachment.DataType == AttachmentDataTypes.Photo)
+                if (SelectedAttachment != null && SelectedAttachment.DataType == AttachmentDataTypes.Image)
                 {
                     var pd = await ParentWindow.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.SavingData", true));
                     SelectedAttachmentLoading = true;

@@ -11,8 +11,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CalroNia.Wpf.Extensions;
+using iSiMAN5.App.Model.Interfaces;
 
-namespace melreRex.App.Controls.AttachedProperties
+namespace iSiMAN5.App.Controls.AttachedProperties
 {
 	public static class ComboBoxAttachedProperties
 	{

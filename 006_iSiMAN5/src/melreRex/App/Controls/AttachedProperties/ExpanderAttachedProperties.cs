@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace melreRex.App.Controls.AttachedProperties
+namespace iSiMAN5.App.Controls.AttachedProperties
 {
 	class ExpanderAttachedProperties
 	{

@@ -13,7 +13,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using CalroNia.Wpf.Tools;
 
-namespace melreRex.App.Controls.AttachedProperties
+namespace iSiMAN5.App.Controls.AttachedProperties
 {
 	public static class ListBoxAttachedProperties
 	{

@@ -7,7 +7,7 @@ using Syncfusion.DocIO.DLS;
 using Syncfusion.Windows.Controls.RichTextBoxAdv;
 using System.Windows;
 
-namespace melreRex.App.Controls.AttachedProperties
+namespace iSiMAN5.App.Controls.AttachedProperties
 {
 	class SfRichTextBoxAdvAttachedProperties
 	{

@@ -15,7 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 
-namespace melreRex.App.Controls.AttachedProperties
+namespace iSiMAN5.App.Controls.AttachedProperties
 {
 	public static class TextBlockAttachedProperties
 	{

@@ -6,7 +6,7 @@ using Caliburn.Micro;
 using Microsoft.Xaml.Behaviors;
 using System.Windows.Controls;
 
-namespace melreRex.App.Controls.Behaviors
+namespace iSiMAN5.App.Controls.Behaviors
 {
     public class ScrollIntoViewForListBox : Behavior<ListBox>
 	{

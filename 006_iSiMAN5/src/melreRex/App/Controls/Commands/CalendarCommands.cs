@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
-namespace melreRex.App.Controls.Commands
+namespace iSiMAN5.App.Controls.Commands
 {
 	public static class CalendarCommands
 	{

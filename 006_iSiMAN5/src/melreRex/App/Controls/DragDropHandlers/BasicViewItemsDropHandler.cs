@@ -4,8 +4,9 @@
  */
 using GongSolutions.Wpf.DragDrop;
 using System.Windows;
+using iSiMAN5.ViewModels.Base;
 
-namespace melreRex.App.Controls.DragDropHandlers
+namespace iSiMAN5.App.Controls.DragDropHandlers
 {
     public class BasicViewItemsDropHandler : DefaultDropHandler
 	{

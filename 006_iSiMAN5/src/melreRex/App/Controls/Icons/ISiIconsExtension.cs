@@ -6,7 +6,7 @@ using MahApps.Metro.IconPacks;
 using System;
 using System.Windows.Markup;
 
-namespace melreRex.App.Controls.Icons
+namespace iSiMAN5.App.Controls.Icons
 {
 	[MarkupExtensionReturnType(typeof(ISiIcon))]
 	public class ISiIconsExtension : BasePackIconExtension

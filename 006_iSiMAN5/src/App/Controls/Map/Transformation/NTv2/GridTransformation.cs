@@ -8,6 +8,8 @@ using System;
 
 namespace iSiMAN5.App.Controls.Map.Transformation.NTv2
 {
+    using CoordinateSystem = ProjNet.CoordinateSystems.CoordinateSystem;
+
     public static class CoordinateTransformationFactoryExtensions
     {
         /// <summary>
@@ -20,7 +22,7 @@ namespace iSiMAN5.App.Controls.Map.Transformation.NTv2
             var first = factory.CreateFromCoordinateSystems(from, inverse ? GeographicCoordinateSystem.WGS84 : gridSource);
             var shift = new GridTransformation(inverse ? GeographicCoordinateSystem.WGS84 : gridSource, inverse ? gridSource : GeographicCoordinateSystem.WGS84, new GridShiftTransform(grid, inverse));
             var last = factory.CreateFromCoordinateSystems(inverse ? gridSource : GeographicCoordinateSystem.WGS84, to);
-            return new GridTransformation(from, to, new ConcatenatedTransform(new ICoordinateTransformationCore[] { first, shift, last }));
+            return new GridTransformation(from, to, new ChainTransform(first.MathTransform, shift.MathTransform, last.MathTransform));
         }
 
         private static GeographicCoordinateSystem Geographic(CoordinateSystem system)
@@ -52,6 +54,42 @@ namespace iSiMAN5.App.Controls.Map.Transformation.NTv2
         public string Name => "NTv2";
         public string Remarks => string.Empty;
         public TransformType TransformType => TransformType.Transformation;
+    }
+
+    internal class ChainTransform : MathTransform
+    {
+        private readonly MathTransform[] _steps;
+
+        public ChainTransform(params MathTransform[] steps)
+        {
+            _steps = steps;
+        }
+
+        public override int DimSource => _steps[0].DimSource;
+        public override int DimTarget => _steps[_steps.Length - 1].DimTarget;
+        public override string WKT => throw new NotSupportedException();
+        public override string XML => throw new NotSupportedException();
+
+        public override MathTransform Inverse()
+        {
+            var steps = new MathTransform[_steps.Length];
+            for (int i = 0; i < steps.Length; i++)
+                steps[i] = _steps[steps.Length - 1 - i].Inverse();
+            return new ChainTransform(steps);
+        }
+
+        public override void Invert()
+        {
+            Array.Reverse(_steps);
+            foreach (var step in _steps)
+                step.Invert();
+        }
+
+        public override void Transform(ref double x, ref double y, ref double z)
+        {
+            foreach (var step in _steps)
+                step.Transform(ref x, ref y, ref z);
+        }
     }
 
     internal class GridShiftTransform : MathTransform

@@ -38,6 +38,8 @@ using CalroNia.Wpf.Tools;
 
 namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
 {
+    using Color = System.Windows.Media.Color;
+
     /// <summary>
     /// One tab of the parent layer editor. The parent is fixed at construction and is used for
     /// error, info and setup dialogs and for saving several layers at once.
@@ -294,7 +296,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
         /// roads.shp. A null result means there is nothing to show.
         /// </summary>
         public string FilesInDatabaseMessage => Layer != null && Layer.IsStoredOnDrive == false
-            ? LocalizationHelper.GetLocalized(nameof(Localized.VectorFilesAreStoredInDatabase), [System.IO.Path.GetFileName(Path)])
+            ? LocalizationHelper.GetLocalized("VectorFilesAreStoredInDatabase", [System.IO.Path.GetFileName(Path)])
             : null;
 
         #endregion
@@ -742,9 +744,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
                 // multi-select is offered only for new layers.
                 var dialog = new OpenFileDialog
                 {
-                    Filter = LocalizationHelper.GetLocalized(nameof(Localized.Shapefiles)) + "|*.shp|"
-                             + LocalizationHelper.GetLocalized(nameof(Localized.GeojsonFile)) + "|*.geojson;*.json|"
-                             + LocalizationHelper.GetLocalized(nameof(Localized.DxfFile)) + "|*.dxf",
+                    Filter = LocalizationHelper.GetLocalized("Shapefiles") + "|*.shp|"
+                             + LocalizationHelper.GetLocalized("GeojsonFile") + "|*.geojson;*.json|"
+                             + LocalizationHelper.GetLocalized("DxfFile") + "|*.dxf",
                     CheckFileExists = true,
                     Multiselect = _new,
                     FileName = filename,
@@ -799,9 +801,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
                 SaveFileDialog dialog = new SaveFileDialog
                 {
                     FileName = System.IO.Path.GetFileName(Layer.Path),
-                    Filter = LocalizationHelper.GetLocalized(nameof(Localized.Shapefiles)) + "|*.shp|"
-                             + LocalizationHelper.GetLocalized(nameof(Localized.GeojsonFile)) + "|*.geojson;*.json|"
-                             + LocalizationHelper.GetLocalized(nameof(Localized.DxfFile)) + "|*.dxf"
+                    Filter = LocalizationHelper.GetLocalized("Shapefiles") + "|*.shp|"
+                             + LocalizationHelper.GetLocalized("GeojsonFile") + "|*.geojson;*.json|"
+                             + LocalizationHelper.GetLocalized("DxfFile") + "|*.dxf"
                 };
                 if (dialog.ShowDialog() == true)
                 {
@@ -878,7 +880,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
 
                 var vm = new PolygonBackgroundSetupViewModel(vals);
                 var res = await Parent.ShowDialog(vm);
-                if (res.Type == DialogResult.Ok)
+                if (res.Type == DialogResultType.Ok)
                 {
                     var data = vm.GetSetup();
                     // Transparent means "no colour": a result of {A: red, B: Transparent} is

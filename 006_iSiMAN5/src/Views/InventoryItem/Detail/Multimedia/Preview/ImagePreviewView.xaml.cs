@@ -39,7 +39,7 @@ public partial class ImagePreviewView : UserControl
                 // inherited DataContext.
                 var bindingOfVisibility = new Binding("ShowSaveButton")
                 {
-                    Converter = new BoolToVisibilityConverter()
+                    Converter = new BooleanToVisibilityConverter()
                 };
                 buttonSave.SetBinding(UIElement.VisibilityProperty, bindingOfVisibility);
                 buttonSave.Click += (o, a) => editor.Save();

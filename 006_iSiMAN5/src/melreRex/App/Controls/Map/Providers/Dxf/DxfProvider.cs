@@ -8,6 +8,7 @@
  * vertices into place.
  */
 
+using iSiMAN5.App.Extensions;
 using log4net;
 
 using Mapsui.Geometries;

@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace iSiMAN5.Views.InventoryItem.Create
+{
+    public partial class AddSingleView : UserControl
+    {
+        public AddSingleView()
+        {
+            InitializeComponent();
+        }
+    }
+}

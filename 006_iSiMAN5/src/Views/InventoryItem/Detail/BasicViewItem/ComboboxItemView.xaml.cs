@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace iSiMAN5.Views.InventoryItem.Detail.BasicViewItem
+{
+    public partial class ComboboxItemView : UserControl
+    {
+        public ComboboxItemView()
+        {
+            InitializeComponent();
+        }
+    }
+}

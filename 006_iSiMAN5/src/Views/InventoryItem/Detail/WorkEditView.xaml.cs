@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace iSiMAN5.Views.InventoryItem.Detail
+{
+    public partial class WorkEditView : UserControl
+    {
+        public WorkEditView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * ProjectEditUdfsView code-behind: the constructor loads the markup.
+ */
+namespace iSiMAN5.Views.Project.Edit
+{
+    public partial class ProjectEditUdfsView : System.Windows.Controls.UserControl
+    {
+        public ProjectEditUdfsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

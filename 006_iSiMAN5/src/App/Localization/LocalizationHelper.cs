@@ -91,10 +91,12 @@ namespace iSiMAN5.App.Localization
             return GetLocalized(key, true);
         }
 
-        /// <summary>The text of the key; when there is none, the key itself or, without returnKey, null.</summary>
-        public static string GetLocalized(this string key, bool returnKey)
+        /// <summary>The text of the key; when there is none, the key itself or, without returnKey, null.
+        /// With firstCharUpper the first letter is made upper case.</summary>
+        public static string GetLocalized(this string key, bool returnKey = true, bool firstCharUpper = false)
         {
-            return Provider?.GetText(key, Culture) ?? (returnKey ? key : null);
+            string text = Provider?.GetText(key, Culture) ?? (returnKey ? key : null);
+            return firstCharUpper && !string.IsNullOrEmpty(text) ? char.ToUpper(text[0], Culture) + text.Substring(1) : text;
         }
 
         /// <summary>The text of the key with the arguments put into its {0}, {1}… places.</summary>

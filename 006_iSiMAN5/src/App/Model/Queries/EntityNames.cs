@@ -4,7 +4,7 @@
  */
 namespace iSiMAN5.App.Model.Queries
 {
-    static class EntityNames
+    public static class EntityNames
     {
         public const string ENTITY_D_PROJECT = "D_Project";
         public const string ENTITY_D_INVENTORY_ITEM = "D_InventoryItem";
@@ -24,7 +24,7 @@ namespace iSiMAN5.App.Model.Queries
     /// Id prefixes of extra attributes; "Udf" is the table part the database's lookup list reads
     /// as a UDF settings Guid.
     /// </summary>
-    static class ExtraAttributeNames
+    public static class ExtraAttributeNames
     {
         public static class Notes
         {

@@ -28,7 +28,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
     
         public ModelSettingsViewModel(QueryManagerService queryManagerService)
         {
-            Title = LocalizationHelper.GetLocalized("ModelSettings", true);
+            Title = LocalizationHelper.GetLocalized("ModelSettings", firstCharUpper: true);
             _queryManagerService = queryManagerService;
 
             // Each new SelectedModelItems collection gets a CollectionChanged handler, so the four

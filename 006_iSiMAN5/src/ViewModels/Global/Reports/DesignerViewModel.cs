@@ -25,7 +25,7 @@ namespace iSiMAN5.ViewModels.Global.Reports
         {
             _report = report;
             ViewAttached += ViewAttachedHandler;
-            Title = LocalizationHelper.GetLocalized("ReportDesigner", true);
+            Title = LocalizationHelper.GetLocalized("ReportDesigner", firstCharUpper: true);
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace iSiMAN5.ViewModels.Global.Reports
         {
             _report = report;
             ViewAttached += ViewAttachedHandler;
-            Title = LocalizationHelper.GetLocalized("ReportPreview", true);
+            Title = LocalizationHelper.GetLocalized("ReportPreview", firstCharUpper: true);
         }
 
         private void ViewAttachedHandler(object sender, ViewAttachedEventArgs e)

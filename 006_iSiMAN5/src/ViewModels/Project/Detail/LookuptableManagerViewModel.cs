@@ -697,7 +697,8 @@ namespace iSiMAN5.ViewModels.Project.Detail
             string data = null;
             if (mode == DefaultDataFetchMode.Default)
             {
-                var webPath = string.Format(Program.Constants.LOOKUPTABLES_URL, Program.Settings.CultureName.ToLower());
+                var webPath = $"https://www.lookuptables-host.example/iSi5/lookuptables/" +
+                    $"lookuptables_{Program.Settings.CultureName.ToLower()}.xml";
 
                 try
                 {

@@ -459,28 +459,6 @@ namespace Mapsui.Projection
     {
         public static IEnumerable<Point> AllVertices(BoundingBox box) => new[] { box.Min, box.Max };
     }
-
-    /// <summary>Spherical (web) mercator, EPSG:3857, to and from longitude/latitude.</summary>
-    public static class SphericalMercator
-    {
-        private const double Radius = 6378137;
-        private const double D2R = Math.PI / 180;
-        private const double HalfPi = Math.PI / 2;
-
-        public static Point FromLonLat(double lon, double lat)
-        {
-            var lonRadians = D2R * lon;
-            var latRadians = D2R * lat;
-            return new Point(Radius * lonRadians, Radius * Math.Log(Math.Tan(Math.PI * 0.25 + latRadians * 0.5)));
-        }
-
-        public static Point ToLonLat(double x, double y)
-        {
-            var ts = Math.Exp(-y / Radius);
-            var latRadians = HalfPi - 2 * Math.Atan(ts);
-            return new Point(x / Radius / D2R, latRadians / D2R);
-        }
-    }
 }
 
 namespace Mapsui.Utilities

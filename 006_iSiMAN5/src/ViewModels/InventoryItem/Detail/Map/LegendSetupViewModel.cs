@@ -141,7 +141,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                     Title = LocalizationHelper.GetLocalized("NewLegendItem")
                 };
                 DialogResult result = await ShowDialog(vm);
-                if (result.Type == DialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     // Cleared so that afterwards exactly the new or recoloured entry is selected.
                     SelectedItems.Clear();
@@ -185,7 +185,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                     Title = LocalizationHelper.GetLocalized("EditLegendItem")
                 };
                 DialogResult result = await ShowDialog(vm);
-                if (result.Type == DialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     foreach (var item in items) {
                         // With several entries, or with a fixed list, only the colour is applied

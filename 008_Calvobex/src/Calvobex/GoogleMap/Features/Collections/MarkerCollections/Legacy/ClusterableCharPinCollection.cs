@@ -167,11 +167,6 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             ClusterablePinExtensions3.UpdateClusterablePin(this, index, Pins[index]);
         }
-        /// <summary>
-        /// The map is told first, while index still names this pin in Pins. After RemoveAt every
-        /// later pin moves down one place, so with three pins, removing 0 makes the old index 1
-        /// become 0 for all later calls.
-        /// </summary>
         public void RemoveAll()
         {
             Layer.Source.EnsureInitialized();
@@ -180,6 +175,11 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins.Clear();
         }
+        /// <summary>
+        /// The map is told first, while index still names this pin in Pins. After RemoveAt every
+        /// later pin moves down one place, so with three pins, removing 0 makes the old index 1
+        /// become 0 for all later calls.
+        /// </summary>
         public void Remove(int index)
         {
             Layer.Source.EnsureInitialized();

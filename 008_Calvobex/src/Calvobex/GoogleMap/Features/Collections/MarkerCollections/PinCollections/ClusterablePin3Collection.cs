@@ -213,9 +213,6 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         }
 
 
-        /// <summary>
-        /// Removes all clusterable 3-point pins
-        /// </summary>
         public void Remove(int index)
         {
             Layer.Owner.EnsureInitialized();
@@ -225,6 +222,9 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             ClusterablePinExtensions.RemoveCluster(this, index);
         }
 
+        /// <summary>
+        /// Removes all clusterable 3-point pins
+        /// </summary>
         public void RemoveAll()
         {
             Layer.Owner.EnsureInitialized();

@@ -177,9 +177,6 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // Notify the map of the new marker
             PinThreeExtensions.UpdatePin3Marker(this, feature);
         }
-        /// <summary>
-        /// Sets a description on a Pin3 feature.
-        /// </summary>
         public void Remove(int index) {
             MarkerLayer.Context.EnsureInitialized();
             Entries.RemoveAt(index);
@@ -199,6 +196,9 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             PinThreeExtensions.UpdatePin3MarkerAt(this, index, Entries[index]);
         }
 
+        /// <summary>
+        /// Sets a description on a Pin3 feature.
+        /// </summary>
         public void SetDescription(int index, string description) {
             // Check thread, throw exception if not
             MarkerLayer.Context.EnsureInitialized();

@@ -412,7 +412,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
         #region New
 
         /// <summary>
-        /// Only available in Active mode. On Yes, the list is reloaded and the new order is
+        /// Only available in Active mode. On Ok, the list is reloaded and the new order is
         /// selected by the Guid carried on the dialog's WorkOrder. Any other result leaves the list
         /// as it is.
         /// </summary>
@@ -428,7 +428,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                 var vm = new WorkOrderEditViewModel(Database, _project);
 
                 var result = await ShowDialog(vm);
-                if (result.Type == DialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     await LoadWorkOrders(vm.WorkOrder.Guid);
                 }
@@ -671,7 +671,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                 };
 
                 var result = await ShowDialog(vm);
-                if (result.Type == DialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
@@ -735,7 +735,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                 };
 
                 var result = await ShowDialog(vm);
-                if (result.Type == DialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
@@ -791,7 +791,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                 };
 
                 var result = await ShowDialog(vm);
-                if (result.Type == DialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
@@ -845,7 +845,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                 using (var vm = new WorkChooserViewModel(Database, _project))
                 {
                     var result = await ShowDialog(vm);
-                    if (result.Type == DialogResultType.Yes)
+                    if (result.Type == DialogResultType.Ok)
                     {
                         //process
                         var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));

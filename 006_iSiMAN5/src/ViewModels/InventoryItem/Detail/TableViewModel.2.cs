@@ -528,7 +528,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     using (WorkOrderChooserViewModel vm = new WorkOrderChooserViewModel(Database, ProjectDetail.Project))
                     {
                         DialogResult dialogResult = await ShowDialog(vm);
-                        if (dialogResult.Type == DialogResultType.Yes)
+                        if (dialogResult.Type == DialogResultType.Ok)
                         {
                             ProgressDialogController pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing", true));
                             // Rows without a Work are skipped. For example, three selected rows

@@ -496,7 +496,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
         }
 
         /// <summary>
-        /// Runs as a menu action. On Yes it reloads this project, then refreshes the project list
+        /// Runs as a menu action. On Ok it reloads this project, then refreshes the project list
         /// on the Home tab if that tab exists and is showing the list, so the renamed or edited
         /// project appears there as well.
         /// </summary>
@@ -504,7 +504,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
         {
             var vm = new ProjectEditViewModel(Database, Project);
             var result = await MainWindow.ShowDialog(vm).ConfigureAwait(true);
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
                 await Reload().ConfigureAwait(true);
                 if (MainWindow.FindTab(x => x is HomeViewModel).FirstOrDefault() is HomeViewModel homeVm &&
@@ -574,7 +574,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
 
         /// <summary>
         /// Proposes a number and an unvalidated tag for the add dialog. If no tag comes back, the
-        /// tag text falls back to the number. After Yes, the created number and tag are cached so
+        /// tag text falls back to the number. After Ok, the created number and tag are cached so
         /// the next New continues from them, the Home tab count is updated, and the new item
         /// becomes the selection.
         /// </summary>
@@ -588,9 +588,9 @@ namespace iSiMAN5.ViewModels.Project.Detail
 
             var result = await ShowDialog(vm).ConfigureAwait(true);
 
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
-                // A Yes result must carry the created InventoryItem in Data. The lines below read
+                // An Ok result must carry the created InventoryItem in Data. The lines below read
                 // it without a null check.
                 var ii = result.Data as Data.Models.InventoryItem;
                 LastCreatedNumber = ii.Number;
@@ -748,7 +748,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
         }
 
         /// <summary>
-        /// Lets the user choose the shift. A Yes result must come with Value set, since it is
+        /// Lets the user choose the shift. An Ok result must come with Value set, since it is
         /// unwrapped without a check.
         /// </summary>
         public async Task<bool> PlusMinus(Guid levelGuid, int startNumber)
@@ -756,7 +756,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
             var vm = new PlusMinusViewModel();
             var result = await ShowDialog(vm).ConfigureAwait(true);
 
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
                 ProgressDialogController pd = await ShowProgressDialog(null, "Messages.Processing".GetLocalized()).ConfigureAwait(true);
                 try
@@ -777,14 +777,14 @@ namespace iSiMAN5.ViewModels.Project.Detail
         /// <summary>
         /// Number and tag resets are independent: either, both or neither may be filled in the
         /// dialog. Numbers are reset before tags. Only a tag reset is followed by updating the
-        /// attachment prefix for the level. Returns true on Yes even if neither value was given.
+        /// attachment prefix for the level. Returns true on Ok even if neither value was given.
         /// </summary>
         public async Task<bool> ResetOrder(Guid levelGuid)
         {
             var vm = new ResetOrderViewModel();
             var result = await ShowDialog(vm).ConfigureAwait(true);
 
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
                 ProgressDialogController pd = await ShowProgressDialog(null, "Messages.Processing".GetLocalized()).ConfigureAwait(true);
                 try
@@ -827,7 +827,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
             };
 
             var result = await ShowDialog(vm).ConfigureAwait(true);
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
                 ProgressDialogController pd = await ShowProgressDialog(null, "Messages.Processing".GetLocalized()).ConfigureAwait(true);
                 try
@@ -854,13 +854,13 @@ namespace iSiMAN5.ViewModels.Project.Detail
         }
 
         /// <summary>
-        /// A Yes result must come with SelectedItem set, since its Guid is read without a check.
+        /// An Ok result must come with SelectedItem set, since its Guid is read without a check.
         /// </summary>
         public async Task<bool> InspectionCycle(List<Guid> inventoryItemGuids)
         {
             var vm = new InspectionCycleViewModel(Project);
             var result = await ShowDialog(vm).ConfigureAwait(true);
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
                 ProgressDialogController pd = await ShowProgressDialog(null, "Messages.Processing".GetLocalized()).ConfigureAwait(true);
                 try
@@ -885,7 +885,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
         {
             var vm = new DiameterCorrectionViewModel();
             var result = await ShowDialog(vm).ConfigureAwait(true);
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
                 ProgressDialogController pd = await ShowProgressDialog(null, "Messages.Processing".GetLocalized()).ConfigureAwait(true);
                 try
@@ -914,7 +914,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
         {
             var vm = new WorkEditViewModel(Project);
             var result = await ShowDialog(vm).ConfigureAwait(true);
-            if (result.Type == DialogResultType.Yes)
+            if (result.Type == DialogResultType.Ok)
             {
                 ProgressDialogController pd = await ShowProgressDialog(null, "Messages.Processing".GetLocalized()).ConfigureAwait(true);
                 try
@@ -1271,14 +1271,14 @@ namespace iSiMAN5.ViewModels.Project.Detail
             try
             {
                 // Nothing opens unless the media storage check passes. Items are reloaded only
-                // when the import dialog returns Yes.
+                // when the import dialog returns Ok.
                 if (await CheckMediaStorage(this).ConfigureAwait(true))
                 {
                     List<Guid> filteredLevels = LevelsToDisplay.Select(x => x.Guid).ToList();
                     using (var vm = new ImportAttachmentsViewModel(Database, Project, filteredLevels, InventoryItemListControl.GetSelectedData()))
                     {
                         DialogResult result = await MainWindow.ShowDialog(vm).ConfigureAwait(true);
-                        if (result.Type == DialogResultType.Yes)
+                        if (result.Type == DialogResultType.Ok)
                         {
                             await ReloadInventoryItems().ConfigureAwait(true);
                         }

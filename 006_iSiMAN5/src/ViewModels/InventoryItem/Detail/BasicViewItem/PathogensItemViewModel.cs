@@ -77,9 +77,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
             {
                 var vm = new PathogenEditViewModel(Database, Parent.Parent.Parent.Project);
                 var res = await ShowDialog(vm);
-                if (res.Type == DialogResultType.Yes)
+                if (res.Type == DialogResultType.Ok)
                 {
-                    // On Yes, the pathogen built by the dialog gets an Index equal to the current
+                    // On Ok, the pathogen built by the dialog gets an Index equal to the current
                     // count. With 3 entries (0, 1, 2), the new one gets 3.
                     var pathogen = vm.TreePathogen;
                     pathogen.Index = Pathogens.Count;
@@ -102,10 +102,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
         {
             if (CanEdit)
             {
-                // The dialog gets the selected entry, so only the change flag is set here on Yes.
+                // The dialog gets the selected entry, so only the change flag is set here on Ok.
                 var vm = new PathogenEditViewModel(Database, SelectedPathogen, Parent.Parent.Parent.Project);
                 var res = await ShowDialog(vm);
-                if (res.Type == DialogResultType.Yes)
+                if (res.Type == DialogResultType.Ok)
                 {
                     ValueChanged = true;
                 }

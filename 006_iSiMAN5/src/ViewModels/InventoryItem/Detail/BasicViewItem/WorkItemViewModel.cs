@@ -88,11 +88,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
         {
             if (CanNew)
             {
-                // Opens the editor without a work. On Yes, the work the dialog holds is appended
+                // Opens the editor without a work. On Ok, the work the dialog holds is appended
                 // and selected.
                 var vm = new WorkEditViewModel(Parent.Parent.Parent.Project, InventoryItem.Type, null);
                 var res = await ShowDialog(vm);
-                if (res.Type == DialogResultType.Yes)
+                if (res.Type == DialogResultType.Ok)
                 {
                     Works.Add(vm.Work);
                     SelectedWork = vm.Work;
@@ -118,7 +118,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
                 // dates.
                 var vm = new WorkEditViewModel(Parent.Parent.Parent.Project, InventoryItem.Type, SelectedWork);
                 var res = await ShowDialog(vm);
-                if (res.Type == DialogResultType.Yes)
+                if (res.Type == DialogResultType.Ok)
                 {
                     ValueChanged = true;
                     OnPropertyChanged(nameof(CanDone));

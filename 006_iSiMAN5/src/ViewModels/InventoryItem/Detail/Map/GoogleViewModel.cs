@@ -602,7 +602,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 						Message = LocalizationHelper.GetLocalized($"Messages.{"EnterGoogleApiKey"}")
 					};
 					var res = await ParentWindow.ShowDialog(vm);
-					if (res.Type == DialogResultType.Yes)
+					if (res.Type == DialogResultType.Ok)
 					{
 						Program.Settings.GMApiKeyOpen  = vm.Text;
 					}
@@ -1944,7 +1944,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 							InventoryItemAddViewModel.SetProject(Parent.Project);
 
 							var res = await ParentWindow.ShowDialog(InventoryItemAddViewModel);
-							if (res.Type != DialogResultType.Yes)
+							if (res.Type != DialogResultType.Ok)
 							{
 								InventoryItemAddViewModel.SetLevel(null);
 								return;

@@ -78,7 +78,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             {
                 LabelEditViewModel vm = new LabelEditViewModel(GetNotUsedLabelItems());
                 DialogResult result = await ShowDialog(vm);
-                if (result.Type == DialogResultType.Yes)
+                if (result.Type == DialogResultType.Ok)
                 {
                     // Stops the same field being listed twice: if the chosen Id is already in
                     // Items, the dialog result is dropped and the selection stays as it was.

@@ -1804,10 +1804,10 @@ namespace Korzh.EasyQuery
                 if (isConditionsLoading)
                     Root.Conditions.Clear();
 
-                // Any other starting token throws BadJsonFormatException carrying the reader
+                // Any other starting token throws BadImageFormatException carrying the reader
                 // path.
                 if (reader.TokenType != Newtonsoft.Json.JsonToken.StartObject)
-                    throw new BadJsonFormatException(reader.Path);
+                    throw new BadImageFormatException(reader.Path);
                 while (await reader.ReadAsync(ct).ConfigureAwait(false) && (reader.TokenType != Newtonsoft.Json.JsonToken.EndObject)) {
                     // After the previous value, the next token is a property name, so Value holds
                     // that name.

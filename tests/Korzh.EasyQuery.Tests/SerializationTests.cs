@@ -54,7 +54,7 @@ namespace Korzh.EasyQuery.Tests
         public void JsonThatIsNoObjectIsRejected()
         {
             var q = new DbQuery(TestModel.Create());
-            Assert.Throws<BadJsonFormatException>(() => q.LoadFromJsonString("[1]"));
+            Assert.Throws<System.BadImageFormatException>(() => q.LoadFromJsonString("[1]"));
         }
     }
 }

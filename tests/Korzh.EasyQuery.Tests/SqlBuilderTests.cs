@@ -19,13 +19,13 @@ namespace Korzh.EasyQuery.Tests
         }
 
         [Fact]
-        public void ParameterizedSqlCarriesTheValuesAsParameters()
+        public void ConditionMarkedAsParameterGivesAParameter()
         {
             var q = TestModel.BigOrdersQuery(TestModel.Create());
+            q.Root.Conditions[0].IsParameterized = true;
             var builder = new SqlQueryBuilder(q);
             builder.Formats.SetDefaultFormats(FormatType.Sqlite);
-            builder.Options.UseParams = true;
-            Assert.True(builder.Build());
+            Assert.True(builder.BuildSQL());
             var p = Assert.Single(builder.Result.Params);
             Assert.Contains("@" + p.Id, builder.Result.SQL);
             Assert.DoesNotContain("100", builder.Result.SQL);

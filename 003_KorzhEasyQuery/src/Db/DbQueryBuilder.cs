@@ -273,10 +273,10 @@ namespace Korzh.EasyQuery.Db
                 }
             }
 
-            // Parameter mode registers a new parameter named after condFieldName; its caption is
-            // the base attribute caption plus the generated suffix, and the SQL text becomes
-            // GetParamExpr of its ID.
-            if (_isParamMode || (exprOptions & ScalarExprOptions.Param) > 0)
+            // Parameter mode, or a condition marked as a parameter, registers a new parameter named
+            // after condFieldName; its caption is the base attribute caption plus the generated
+            // suffix, and the SQL text becomes GetParamExpr of its ID.
+            if (_isParamMode || (exprOptions & ScalarExprOptions.Parameterized) > 0)
             {
                 string suffix = "";
                 string paramId = QueryParams.GenNextParamId(condFieldName.RemoveSymbols('"', '\'', '[', ']', '`'), out suffix);

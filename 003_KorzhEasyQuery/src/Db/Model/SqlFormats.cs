@@ -203,7 +203,7 @@ namespace Korzh.EasyQuery.Db
     [Flags]
     public enum ScalarExprOptions
     {
-        Empty = 0, Quoting = 1, Calculate = 2, Param = 4, LowerCase = 8, CaseInsensitive = 16,
+        Empty = 0, Quoting = 1, Calculate = 2, LowerCase = 8, CaseInsensitive = 16,
         Condition = 32, Parameterized = 64, ProcessMacros = 128
     }
 

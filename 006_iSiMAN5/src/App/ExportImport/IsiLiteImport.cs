@@ -353,9 +353,9 @@ namespace iSiMAN5.App.ExportImport
             repo.Context.RecordStateFilterEnabled = false;
 
             // A deleted source project is stored as Deleted, and its settings and custom fields as
-            // Deleted.
+            // ParentRemoved, so restoring the project brings them back.
             RecordStates projectState = projectToImport.IsDeleted ? RecordStates.Deleted : RecordStates.Active;
-            RecordStates childState = projectToImport.IsDeleted ? RecordStates.Deleted : RecordStates.Active;
+            RecordStates childState = projectToImport.IsDeleted ? RecordStates.ParentRemoved : RecordStates.Active;
 
             Project projectModel;
 

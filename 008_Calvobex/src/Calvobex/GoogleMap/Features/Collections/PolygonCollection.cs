@@ -165,7 +165,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         public bool GetInspectable(int index)
         {
             this.Layer.Context.EnsureInitialized();
-            // Returns the entry's IsOutlined flag, which no method of this class writes.
+            // Returns the entry's IsOutlined flag, which SetInspectable writes.
             return this.Entries[index].IsOutlined;
         }
 
@@ -212,7 +212,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         public bool GetDoubleClickable(int index)
         {
             this.Layer.Context.EnsureInitialized();
-            // Returns the entry's IsClickable flag; this class has no method that sets it.
+            // Returns the entry's IsClickable flag, which SetDoubleClickable writes.
             return this.Entries[index].IsClickable;
         }
 
@@ -231,7 +231,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         public bool GetVisible(int index)
         {
             this.Layer.Context.EnsureInitialized();
-            // Returns the entry's IsDraggable flag, which no method of this class writes.
+            // Returns the entry's IsDraggable flag, which SetVisible writes.
             return this.Entries[index].IsDraggable;
         }
 

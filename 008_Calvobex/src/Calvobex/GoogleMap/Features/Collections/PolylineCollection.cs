@@ -139,7 +139,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         public bool GetInspectable(int index)
         {
             this.Layer.Context.EnsureInitialized();
-            // Returns the entry's IsOutlined flag, which no method of this class writes.
+            // Returns the entry's IsOutlined flag, which SetInspectable writes.
             return this.Entries[index].IsOutlined;
         }
 
@@ -264,7 +264,7 @@ namespace Calvobex.GoogleMap.Features.Collections
         public bool GetDraggable(int index)
         {
             this.Layer.Context.EnsureInitialized();
-            // Returns the entry's IsVisible flag; this class has no method that sets it.
+            // Returns the entry's IsVisible flag, which SetDraggable writes.
             return this.Entries[index].IsVisible;
         }
 

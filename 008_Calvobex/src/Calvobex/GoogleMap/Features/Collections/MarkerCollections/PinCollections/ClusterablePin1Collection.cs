@@ -231,8 +231,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         {
             this.Layer.Host.EnsureInitialized();
 
-            // Inspectable has a getter but no setter here; its value comes from the layer when the
-            // pin is added.
+            // Inspectable starts from the layer when the pin is added; SetInspectable changes it.
             return this.Items[index].IsOutlined;
         }
 

@@ -219,7 +219,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
       this.Layer.Owner.EnsureInitialized();
 
       // Visibility is read from IsDraggable and z-index from Opacity. Add sets both from the
-      // layer, and no method of this class changes them afterwards.
+      // layer, and SetVisible and SetZIndex change them afterwards.
       return this.Entries[index].IsDraggable;
     }
 

@@ -35,6 +35,8 @@ namespace iSiMAN5.Tests
         public void SetTranslation_renames_and_adds_and_survives_save_and_reload()
         {
             var provider = new DataTableLocalizationProvider(WriteTable());
+            // A rename as TranslationViewModel.DataChanged passes it: once per culture, each with the original key.
+            provider.SetTranslation("en", "Ok", "Okay", "Fine");
             provider.SetTranslation("de", "Ok", "Okay", "Prima");
             provider.SetTranslation("fr", null, "New", "Nouveau");
             provider.RemoveTranslation("Messages.Updated");

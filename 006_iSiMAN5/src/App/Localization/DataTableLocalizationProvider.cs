@@ -114,13 +114,16 @@ namespace iSiMAN5.App.Localization
             }
         }
 
-        /// <summary>Sets the text of a key in a culture; the row found under originalKey takes the (new) key.</summary>
+        /// <summary>
+        /// Sets the text of a key in a culture; the row found under originalKey takes the (new) key.
+        /// A rename is passed once per culture, so after the first call the row is found under the new key.
+        /// </summary>
         public void SetTranslation(string culture, string originalKey, string key, string value)
         {
             lock (_lock)
             {
                 AddCulture(_table, culture);
-                DataRow row = _table.Rows.Find(originalKey ?? key);
+                DataRow row = _table.Rows.Find(originalKey ?? key) ?? _table.Rows.Find(key);
                 if (row == null)
                 {
                     row = _table.NewRow();

@@ -23,6 +23,7 @@ using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -114,6 +115,27 @@ namespace iSiMAN5.ViewModels.Global
             {
                 if (_isMenuOpened == value) return;
                 _isMenuOpened = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// The cultures of the translation table, for the status bar's language combo box.
+        /// </summary>
+        public ObservableCollection<CultureInfo> LanguageCombobox => LocalizationHelper.Provider.AvailableCultures;
+
+        /// <summary>
+        /// The UI culture of the settings; choosing another one stores it there, and
+        /// LocalizationHelper follows the change.
+        /// </summary>
+        public CultureInfo SelectedLanguageCombobox
+        {
+            get => Program.Settings.Culture;
+            set
+            {
+                // The combo box passes null while its items are refilled.
+                if (value == null || Equals(Program.Settings.Culture, value)) return;
+                Program.Settings.Culture = value;
                 OnPropertyChanged();
             }
         }

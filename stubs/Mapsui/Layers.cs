@@ -1,5 +1,6 @@
-// Stand-in for package Mapsui 2.x (Mapsui.Layers): layers hand out their provider's or their own features by extent;
-// tile layers fetch nothing (tile fetching is a plain stand-in). The served Mapsui 5 has no net48 build.
+// Stand-in for package Mapsui 2.x (Mapsui.Layers): layers hand out their provider's or their own features by extent
+// (a provider-backed layer projects them into the map's system); tile layers fetch nothing (tile fetching is a plain
+// stand-in). The served Mapsui 5 has no net48 build.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -104,10 +105,28 @@ namespace Mapsui.Layers
 
         public IProvider DataSource { get; set; }
         public Delayer Delayer { get; } = new Delayer();
-        public override BoundingBox Envelope => DataSource?.GetExtents();
 
-        public override IEnumerable<IFeature> GetFeaturesInView(BoundingBox box, double resolution) =>
-            DataSource?.GetFeaturesInView(box, resolution) ?? Enumerable.Empty<IFeature>();
+        /// <summary>The provider's extent, projected into the layer's (the map's) system.</summary>
+        public override BoundingBox Envelope
+        {
+            get
+            {
+                var extent = DataSource?.GetExtents();
+                return extent == null || !Projects ? extent : Transformation.Transform(DataSource.CRS, CRS, extent.Clone());
+            }
+        }
+
+        /// <summary>The box is in the layer's system; the provider's features come back as projected copies.</summary>
+        public override IEnumerable<IFeature> GetFeaturesInView(BoundingBox box, double resolution)
+        {
+            if (DataSource == null) return Enumerable.Empty<IFeature>();
+            if (!Projects) return DataSource.GetFeaturesInView(box, resolution);
+            return DataSource.GetFeaturesInView(Transformation.Transform(CRS, DataSource.CRS, box.Clone()), resolution)
+                .Select(f => (IFeature)new Feature(f) { Geometry = Transformation.Transform(DataSource.CRS, CRS, f.Geometry?.Copy()) }).ToList();
+        }
+
+        /// <summary>True when the provider names a system other than the one the map handed to the layer.</summary>
+        private bool Projects => Transformation != null && !string.IsNullOrEmpty(CRS) && !string.IsNullOrEmpty(DataSource?.CRS) && DataSource.CRS != CRS;
 
         public override void RefreshData(BoundingBox extent, double resolution, ChangeType changeType) =>
             Delayer.ExecuteDelayed(DataHasChanged);

@@ -265,8 +265,11 @@ namespace Mapsui
         public int Count => _layers.Count;
         public ILayer this[int index] => _layers[index];
 
-        public void Add(params ILayer[] layers) { _layers.AddRange(layers.Where(l => l != null)); Changed?.Invoke(this, EventArgs.Empty); }
-        public void Insert(int index, params ILayer[] layers) { _layers.InsertRange(index, layers); Changed?.Invoke(this, EventArgs.Empty); }
+        /// <summary>Raised for each layer added or inserted, before Changed.</summary>
+        public event Action<ILayer> LayerAdded;
+
+        public void Add(params ILayer[] layers) { foreach (var layer in layers.Where(l => l != null)) { _layers.Add(layer); LayerAdded?.Invoke(layer); } Changed?.Invoke(this, EventArgs.Empty); }
+        public void Insert(int index, params ILayer[] layers) { _layers.InsertRange(index, layers); foreach (var layer in layers.Where(l => l != null)) LayerAdded?.Invoke(layer); Changed?.Invoke(this, EventArgs.Empty); }
         public bool Remove(params ILayer[] layers) { var removed = layers.Count(l => _layers.Remove(l)) > 0; Changed?.Invoke(this, EventArgs.Empty); return removed; }
         public void Clear() { _layers.Clear(); Changed?.Invoke(this, EventArgs.Empty); }
         public void Move(int index, ILayer layer) { _layers.Remove(layer); _layers.Insert(Math.Min(index, _layers.Count), layer); Changed?.Invoke(this, EventArgs.Empty); }
@@ -281,6 +284,8 @@ namespace Mapsui
         public Map()
         {
             Layers.Changed += (s, e) => OnPropertyChanged(nameof(Layers));
+            // An added layer works in the map's system: it projects its provider's data with the map's transformation.
+            Layers.LayerAdded += layer => { layer.CRS = CRS; layer.Transformation = Transformation; };
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -69,12 +69,14 @@ namespace NetTopologySuite.IO
         }
 
         public DbaseFileHeader DbaseHeader { get; }
-        public Geometry Geometry => _reader.Geometry;
+        /// <summary>A one-part polygon or line shape comes out as a single Polygon or LineString, not as a multi geometry.</summary>
+        public Geometry Geometry =>
+            (_reader.Geometry is MultiPolygon || _reader.Geometry is MultiLineString) && _reader.Geometry.NumGeometries == 1 ? _reader.Geometry.GetGeometryN(0) : _reader.Geometry;
         public int FieldCount => DbaseHeader.NumFields + 1;
 
         public bool Read() => _reader.Read();
         public string GetName(int i) => i == 0 ? "Geometry" : DbaseHeader.Fields[i - 1].Name;
-        public object GetValue(int i) => i == 0 ? (object)_reader.Geometry : _reader.Fields[i - 1].Value;
+        public object GetValue(int i) => i == 0 ? (object)Geometry : _reader.Fields[i - 1].Value;
 
         public IAttributesTable GetAttributes() => _reader.Fields.ToAttributesTable();
 

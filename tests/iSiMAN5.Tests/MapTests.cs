@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using iSiMAN5.App.Controls.Map.Transformation.NTv2;
 using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Transformations;
@@ -101,6 +103,76 @@ namespace iSiMAN5.Tests
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        // Program.Transformation, the one the map gets. Its SRID reader opens SRID.csv as a WPF resource, which Mono
+        // lacks, so the file's lines (copied beside the tests) go into the reader's cache first.
+        private static Mapsui.Projection.ITransformation ProgramTransformation()
+        {
+            var transformation = typeof(GridFile).Assembly.GetType("iSiMAN5.App.Program").GetProperty("Transformation").GetValue(null);
+            var reader = transformation.GetType().GetField("_sRIDReader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(transformation);
+            var cache = (ConcurrentDictionary<int, string>)reader.GetType().GetField("_wktCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+            foreach (var line in File.ReadLines(Path.Combine(Path.GetDirectoryName(typeof(MapTests).Assembly.Location), "SRID.csv")).Where(x => x.Contains(";")))
+                cache.TryAdd(int.Parse(line.Substring(0, line.IndexOf(';'))), line.Substring(line.IndexOf(';') + 1));
+            return (Mapsui.Projection.ITransformation)transformation;
+        }
+
+        [Fact]
+        public void File_layer_is_projected_into_the_maps_system()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".geojson");
+            File.WriteAllText(path, @"{""type"":""FeatureCollection"",""features"":[
+{""type"":""Feature"",""properties"":{""name"":""Oak""},""geometry"":{""type"":""Point"",""coordinates"":[10,50]}},
+{""type"":""Feature"",""properties"":{""name"":""Lime""},""geometry"":{""type"":""Point"",""coordinates"":[10.001,50.001]}}]}");
+            try
+            {
+                // The map as GisViewModel builds it, the layer as GeojsonLayer builds it over its provider in EPSG:4326.
+                var map = new Mapsui.Map { CRS = "EPSG:3857", Transformation = ProgramTransformation() };
+                var type = typeof(GridFile).Assembly.GetType("iSiMAN5.App.Controls.Map.Providers.Geojson.GeojsonProvider");
+                var provider = (Mapsui.Providers.IProvider)Activator.CreateInstance(type, path);
+                provider.CRS = "EPSG:4326";
+                var layer = new Mapsui.Layers.Layer { DataSource = provider };
+                map.Layers.Add(layer);
+
+                Assert.Equal("EPSG:3857", layer.CRS);
+                Assert.Equal(1113194.9, layer.Envelope.MinX, 1);
+                Assert.Equal(layer.Envelope, layer.Envelope);
+                var features = layer.GetFeaturesInView(new Mapsui.Geometries.BoundingBox(1113000, 6446000, 1113500, 6446500), 1).ToList();
+                Assert.Equal(2, features.Count);
+                Assert.Equal(6446275.8, ((Mapsui.Geometries.Point)features.Single(x => (string)x["name"] == "Oak").Geometry).Y, 1);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void One_part_polygon_shapefile_is_imported_as_one_drawing()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var polygon = new NetTopologySuite.Geometries.GeometryFactory().CreatePolygon(new[]
+            {
+                new NetTopologySuite.Geometries.Coordinate(500000, 5540000), new NetTopologySuite.Geometries.Coordinate(500010, 5540000),
+                new NetTopologySuite.Geometries.Coordinate(500010, 5540010), new NetTopologySuite.Geometries.Coordinate(500000, 5540000)
+            });
+            var feature = new NetTopologySuite.Features.Feature(polygon, new NetTopologySuite.Features.AttributesTable { { "Name", "Bed" } });
+            // Written as the group export writes its shapefile; the import dialog starts on EPSG:25832.
+            new NetTopologySuite.IO.ShapefileDataWriter(path) { Header = NetTopologySuite.IO.ShapefileDataWriter.GetHeader(feature, 1) }.Write(new[] { feature });
+            try
+            {
+                var type = typeof(GridFile).Assembly.GetType("iSiMAN5.ViewModels.InventoryItem.Detail.Map.ImportDrawingViewModel");
+                ProgramTransformation();
+                var features = (System.Collections.IList)type.GetMethod("ImportShp", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(Activator.CreateInstance(type, true), new object[] { path + ".shp" });
+                var drawing = Assert.Single(features.Cast<Mapsui.Providers.IFeature>());
+                Assert.IsType<Mapsui.Geometries.Polygon>(drawing.Geometry);
+                Assert.Equal("Bed", drawing.GetType().GetProperty("Name").GetValue(drawing));
+            }
+            finally
+            {
+                foreach (var file in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path) + ".*")) File.Delete(file);
             }
         }
     }

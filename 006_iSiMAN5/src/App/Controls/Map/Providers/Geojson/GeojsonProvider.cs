@@ -2,8 +2,8 @@
  * Serves a GeoJSON feature collection as map features indexed in an HPRtree. The constructor reads
  * only the first feature to set the attribute columns; the first extent, view or value request
  * then streams every feature, keeps those with non-empty geometry, copies only the known columns
- * and joins their bounds into the layer extent. Coordinates are taken as web mercator and not
- * reprojected.
+ * and joins their bounds into the layer extent. Coordinates are served as stored, in the CRS
+ * set on the provider; the map layer projects them into the map's system.
  */
 using iSiMAN5.App.Extensions;
 using Mapsui.Geometries;

@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion.SfGrid.WPF (package not served: paid licence). Plain stand-in: SfDataGrid
 // keeps its columns, source, view, selection and handlers with the members the app uses and draws no
-// cells; its view (Syncfusion.Data.CollectionViewAdv) holds the records the Excel export writes.
+// cells; its view (Syncfusion.Data.CollectionViewAdv) holds the records the Excel export writes, taken
+// from a list source (a DataTable) through its list.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -487,7 +488,7 @@ namespace Syncfusion.UI.Xaml.Grid
         void OnItemsSourceChanged(object oldSource, object newSource)
         {
             var oldView = View;
-            View = newSource is IEnumerable items ? new CollectionViewAdv(items) : null;
+            View = (newSource is IListSource listSource ? listSource.GetList() : newSource) is IEnumerable items ? new CollectionViewAdv(items) : null;
             if (View != null)
             {
                 foreach (var comparer in SortComparers) View.SortComparers.Add(comparer);

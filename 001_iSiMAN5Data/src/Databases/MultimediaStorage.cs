@@ -324,7 +324,7 @@ namespace iSiMAN5.Data.Databases
         /// </summary>
         public void UpdateData(Attachment attachment, byte[] data, Project project)
         {
-            byte[] newData = null;
+            byte[] newData = data;
             byte[] thumbnail = null;
 
             if (attachment.DataType == Attachment.AttachmentDataTypes.Image)
@@ -336,9 +336,16 @@ namespace iSiMAN5.Data.Databases
                     // assigned before PrepareImage so that the orientation entry is still removed
                     // from the result.
                     byte[] oldData = GetData(attachment, project);
-                    using (ImageFactory oldImageFactory = new ImageFactory(false).Load(oldData))
+                    if (oldData != null)
                     {
-                        newImageFactory.ExifPropertyItems = oldImageFactory.ExifPropertyItems;
+                        using (ImageFactory oldImageFactory = new ImageFactory(false).Load(oldData))
+                        {
+                            newImageFactory.ExifPropertyItems = oldImageFactory.ExifPropertyItems;
+                            PrepareImage(newImageFactory, project.ProjectSettings.AttachmentImageQuality, attachment, out newData, out thumbnail);
+                        }
+                    }
+                    else
+                    {
                         PrepareImage(newImageFactory, project.ProjectSettings.AttachmentImageQuality, attachment, out newData, out thumbnail);
                     }
                 }

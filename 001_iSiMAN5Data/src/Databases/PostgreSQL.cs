@@ -302,9 +302,9 @@ namespace iSiMAN5.Data.Databases
             {
                 await TestConnection();
 
-                // GetContext() connects to DatabaseName rather than to the default database, so
-                // the listing also ends up empty when the configured database does not exist.
-                using (var ctx = GetContext())
+                // Connects to the default database, so the listing works even when the configured
+                // database does not exist.
+                using (var ctx = GetContext(true))
                 {
                     return await Task.Run(() =>
                     {
@@ -504,7 +504,7 @@ namespace iSiMAN5.Data.Databases
                     // True only when exactly one schema named isiman exists; a missing schema or a
                     // query error both lead Open to reject the database as not an iSiMan 5
                     // database.
-                    if ((await ctx.Database.SqlQuery<int>("SELECT COUNT(schema_name) FROM information_schema.schemata WHERE schema_name = 'isiman'").FirstOrDefaultAsync()) == 1)
+                    if ((await ctx.Database.SqlQuery<long>("SELECT COUNT(schema_name) FROM information_schema.schemata WHERE schema_name = 'isiman'").FirstOrDefaultAsync()) == 1)
                     {
                         return true;
                     }
@@ -655,8 +655,8 @@ namespace iSiMAN5.Data.Databases
                 Password = OpenPassword,
             };
 
-            // Only TestConnection and Create ask for the default database; every other caller uses
-            // DatabaseName.
+            // Only TestConnection, Create and GetDatabases ask for the default database; every
+            // other caller uses DatabaseName.
             if (ignoreDatabase)
             {
                 // Use Default database.

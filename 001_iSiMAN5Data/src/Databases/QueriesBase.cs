@@ -517,6 +517,11 @@ WHERE ""{Attachment.DEF_DiskStorageFileName}"" IS NOT NULL AND ({query})
       // No parameters are passed, because all condition values were inlined by CreateCondition.
       var dt = await QueryDataAsync(sql);
       List<(Guid guid, string fileName)> list = new List<(Guid guid, string fileName)>();
+      if (dt == null)
+      {
+        return list;
+      }
+
       foreach (DataRow row in dt.Rows)
       {
         // Columns are read by their DEF_ names, which the SELECT list uses unaliased.

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -96,6 +97,30 @@ namespace iSiMAN5.Data.Tests
             }
             using (var c = Db.Sqlite(copy, ""))
                 Assert.Equal("B", Db.Rows(c, $"SELECT \"Name\" FROM \"D_Level\" WHERE \"Guid\" = '{Db.LevelB}'").Single()[0]);
+        }
+
+        [Fact]
+        public void BackupDatabase_NamesAnAfternoonBackupWithItsTimeOfDay()
+        {
+            // The local zone is set so that the clock reads about 15:00.
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            int offset = (15 - DateTime.UtcNow.Hour + 24) % 24;
+            if (offset > 14)
+                offset -= 24;
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var db = SeededDatabase();
+                var name = Path.GetFileNameWithoutExtension(db.BackupDatabase(Path.Combine(Path.GetTempPath(), "isiman-backup-" + Guid.NewGuid().ToString("N"))));
+                var taken = DateTime.ParseExact(name.Substring(name.Length - 19), "yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture);
+                Assert.InRange(DateTime.Now - taken, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

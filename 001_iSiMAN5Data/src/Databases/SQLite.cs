@@ -338,7 +338,7 @@ namespace iSiMAN5.Data.Databases
         {
             Directory.CreateDirectory(path);
 
-            var now = DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss");
+            var now = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
             var name = System.IO.Path.GetFileNameWithoutExtension(Path) + "-" + now;
             var destination = System.IO.Path.Combine(path, name);
             var destinationFile = destination + ".db";

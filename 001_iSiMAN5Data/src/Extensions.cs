@@ -20,18 +20,23 @@ namespace iSiMAN5.Data
                 query = (query.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.Name.Equals("_inner")).FirstOrDefault().GetValue(query) as IQueryable<T>);
             }
             // There are two hops: _internalQuery on the query, then _objectQuery on that object.
-            // If a field is missing, FirstOrDefault returns null and GetValue throws
+            // If a field is missing, FindPrivateField returns null and GetValue throws
             // NullReferenceException. A value of another type makes the as cast return null.
-            var internalQuery = query.GetType()
-                .GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-                .Where(f => f.Name.Equals("_internalQuery"))
-                .FirstOrDefault()
+            var internalQuery = FindPrivateField(query.GetType(), "_internalQuery")
                 .GetValue(query);
-            return internalQuery.GetType()
-                .GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-                .Where(f => f.Name.Equals("_objectQuery"))
-                .FirstOrDefault()
+            return FindPrivateField(internalQuery.GetType(), "_objectQuery")
                 .GetValue(internalQuery) as ObjectQuery<T>;
+        }
+
+        private static FieldInfo FindPrivateField(System.Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var field = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                if (field != null)
+                    return field;
+            }
+            return null;
         }
     }
 

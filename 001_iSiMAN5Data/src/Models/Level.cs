@@ -72,7 +72,7 @@ namespace iSiMAN5.Data.Models
                 // Self-reference: each child points to its parent through ParentGuid. A level with
                 // children cannot be deleted in the database while they remain.
                 HasMany(e => e.ChildLevels)
-                    .WithRequired(e => e.ParentLevel)
+                    .WithOptional(e => e.ParentLevel)
                     .HasForeignKey(e => e.ParentGuid)
                     .WillCascadeOnDelete(false);
 

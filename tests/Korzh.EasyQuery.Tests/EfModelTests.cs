@@ -72,5 +72,18 @@ namespace Korzh.EasyQuery.Tests
             builder.BuildSQL();
             Assert.Equal(new[] { "Bob", "Bob", "Cid" }, TestModel.Rows(conn, builder.Result.SQL));
         }
+
+        [Fact]
+        public void ModelLoadsWhenAReferencedEntityIsFilteredOut()
+        {
+            using var conn = TestModel.OpenDb();
+            using var ctx = new ShopContext(conn);
+            var options = new DbContextModelExtractorOptions();
+            options.AddFilter(map => map.Type != typeof(Customer));
+            var model = new Korzh.EasyQuery.Db.DbModel();
+            model.LoadFromDbContext(ctx, options);
+
+            Assert.Equal(new[] { "Order" }, model.EntityRoot.SubEntities.Select(e => e.Id));
+        }
     }
 }

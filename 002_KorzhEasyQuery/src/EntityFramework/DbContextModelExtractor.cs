@@ -232,7 +232,8 @@ namespace Korzh.EasyQuery.EntityFramework
             //Init other member structures
             foreach (DbTable table in _dbModel.Tables.OrderBy(t => (t as DbTable).Name))
             {
-                foreach(var entity in _tableEntities[table.Name])
+                List<Entity> entitiesOfTable;
+                foreach(var entity in _tableEntities.TryGetValue(table.Name, out entitiesOfTable) ? entitiesOfTable : new List<Entity>())
                 {
                     //We don't treat first table specially
                     if (table.Name == prevTableName)

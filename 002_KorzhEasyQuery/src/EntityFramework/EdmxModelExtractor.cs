@@ -131,9 +131,11 @@ namespace Korzh.EasyQuery.EntityFramework
 				entity.Id = storageName;
 				entity.DbSetName = name;
 
-				// Indexed by the conceptual set name, so this expects a storage entity set of the
-				// same name; the dictionary indexer throws otherwise.
-				tableEntity[entitySetTableName[name]] = entity;
+				// Indexed by the storage entity set that this conceptual set is mapped to, falling back
+				// to the conceptual set name; the dictionary indexer throws when no storage set matches.
+				string storeSet = doc.Descendants().Where(e => e.Name.LocalName == "EntitySetMapping" && e.Attribute("Name")?.Value == name)
+					.SelectMany(e => e.DescendantsAndSelf()).Select(e => e.Attribute("StoreEntitySet")?.Value).FirstOrDefault(s => s != null) ?? name;
+				tableEntity[entitySetTableName[storeSet]] = entity;
 
 				// Both exact and IsTypeOf mappings of the type are read from anywhere in the
 				// document, so a property can arrive twice; ProcessScalarProperty drops repeats by
@@ -342,6 +344,7 @@ namespace Korzh.EasyQuery.EntityFramework
 			if (conceptualProperty != null) {
 				string type = conceptualProperty.Attribute("Type").Value;
 				attr.DataType = type.EdmxTypeToDataType();
+				attr.IsNullable = bool.Parse(conceptualProperty.Attribute("Nullable")?.Value ?? "True");
 			}
 
 			attr.FillOperatorsWithDefaults(dbModel);

@@ -50,9 +50,9 @@ namespace Korzh.EasyQuery.Db
 
         public void Link()
         {
-            // Scales progress to a percentage. The arithmetic is integer, so with 4 tables (1 + 4)
-            // / 2 gives 2, and 2 * 4 gives 8.
-            int maxPos = (1 + _model.Tables.Count) / 2 * _model.Tables.Count;
+            // Scales progress to a percentage. The maximum is the number of unordered pairs, so
+            // with 4 tables 4 * 3 / 2 gives 6.
+            int maxPos = _model.Tables.Count * (_model.Tables.Count - 1) / 2;
 
             int curPos = 0;
 

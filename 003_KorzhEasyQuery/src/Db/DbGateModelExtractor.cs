@@ -5,7 +5,7 @@
  * the foreign keys into TableLinks, optionally splitting tables into aliases. Finally it creates
  * one entity per model table, with an attribute per filtered field and a SQL list editor for
  * fields that reference another table. Field lists are fetched through GetDbTableFields and cached
- * by bare table name, so each table is read from the database once per Extract call.
+ * by schema and table name, so each table is read from the database once per Extract call.
  */
 using EasyData;
 using System;
@@ -112,7 +112,7 @@ namespace Korzh.EasyQuery.Db
                     // still added, but a fourth is not.
                     if(_model.Links.FindByTables(t1, t2).Count() <= 2 || _options.SplitTablesOnMultiReference)
                     {
-                        var table = GetDbTableFields(_dbGate.Connection.Database, string.Empty, link.Table1Name);
+                        var table = GetDbTableFields(_dbGate.Connection.Database, t1.SchemaName, link.Table1Name);
                         var fieldInfo = table.FirstOrDefault(f => f.Name == link.Field1Name);
                         bool isOutJoin = fieldInfo.IsNullable;
 
@@ -145,7 +145,7 @@ namespace Korzh.EasyQuery.Db
                 // Each model table must have a table info with the same name and schema; First
                 // throws otherwise.
                 var tableInfo = tableInfoList.First(t => t.Name == modelTable.Name && t.SchemaName == schemaName);
-                var fieldsOfTable = _tableFieldsCache[tableInfo.Name];
+                var fieldsOfTable = GetDbTableFields(tableInfo.DBName, tableInfo.SchemaName, tableInfo.Name);
 
                 Entity entity = _model.CreateEntity(null);
 
@@ -266,12 +266,13 @@ namespace Korzh.EasyQuery.Db
 
         private DbFieldInfoList GetDbTableFields(string dbName, string schemaName, string tableName)
         {
-            // The first request for a table name hits the database; later ones reuse the stored
-            // list, whatever database or schema is passed.
-            if(!_tableFieldsCache.TryGetValue(tableName, out DbFieldInfoList fieldList))
+            // The first request for a schema and table name hits the database; later ones reuse
+            // the stored list, whatever database is passed.
+            var cacheKey = schemaName + "." + tableName;
+            if(!_tableFieldsCache.TryGetValue(cacheKey, out DbFieldInfoList fieldList))
             {
                 fieldList = _dbGate.GetFields(dbName, schemaName, tableName);
-                _tableFieldsCache[tableName] = fieldList;
+                _tableFieldsCache[cacheKey] = fieldList;
             }
             return fieldList;
         }

@@ -34,6 +34,22 @@ namespace Korzh.EasyQuery.Tests
         }
 
         [Fact]
+        public void OperatorWithTwoMappedFunctionsGivesWorkingSql()
+        {
+            var m = TestModel.Create();
+            m.Operators.FindById("Equal").Expr = "{fn:LOWER({expr1})} = {fn:LOWER({expr2})}";
+            var q = new DbQuery(m);
+            q.AddSimpleColumn("Order.Id");
+            q.Root.Conditions.Add(q.CreateSimpleCondition("Customer.Name", "Equal", "bob"));
+            var builder = new SqlQueryBuilder(q);
+            builder.Formats.SetDefaultFormats(FormatType.Sqlite);
+            builder.Formats.SqlFunctions["LOWER"] = "lower($1)";
+            builder.BuildSQL();
+            using var conn = TestModel.OpenDb();
+            Assert.Equal(new[] { "2", "3" }, TestModel.Rows(conn, builder.Result.SQL).OrderBy(n => n));
+        }
+
+        [Fact]
         public void OptionalLinkIsBuiltAsOuterJoin()
         {
             var m = TestModel.Create();

@@ -125,8 +125,10 @@ namespace Korzh.EasyQuery.Db
             // Group 1 is the function name and group 2 its comma-separated argument text.
             var matches = Utils.FunctionRegex.Matches(sb.ToString());
 
-            foreach (Match match in matches)
+            // Matches are handled from last to first, so earlier indices stay valid after each edit.
+            for (int m = matches.Count - 1; m >= 0; m--)
             {
+                Match match = matches[m];
                 string funcName = match.Groups[1].Value;
                 // Only names found in Formats.SqlFunctions are rewritten; others are left in the
                 // text.

@@ -34,6 +34,18 @@ namespace Korzh.EasyQuery.Tests
         }
 
         [Fact]
+        public void ExtraColumnsFollowHiddenColumnsWithoutAStrayComma()
+        {
+            var q = TestModel.BigOrdersQuery(TestModel.Create());
+            q.Columns[0].IsHidden = true;
+            var builder = new SqlQueryBuilder(q);
+            builder.Formats.SetDefaultFormats(FormatType.Sqlite);
+            builder.BuildSQLEx("Customers.Name");
+            using var conn = TestModel.OpenDb();
+            Assert.Equal(new[] { "Bob", "Bob", "Cid" }, TestModel.Rows(conn, builder.Result.SQL).OrderBy(n => n));
+        }
+
+        [Fact]
         public void OperatorWithTwoMappedFunctionsGivesWorkingSql()
         {
             var m = TestModel.Create();

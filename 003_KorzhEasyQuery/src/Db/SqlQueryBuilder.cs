@@ -994,7 +994,7 @@ namespace Korzh.EasyQuery.Db
 
         /// <summary>
         /// Lists every result attribute of every used entity, each followed by ", ", and then cuts
-        /// the final two characters off.
+        /// the final two characters off; with no such attribute it gives *.
         /// </summary>
         protected virtual string GetDefaultSelectStatement()
         {
@@ -1008,6 +1008,8 @@ namespace Korzh.EasyQuery.Db
                             sb.Append(attr.GetSqlExpr(Formats) + ", ");
                     }
             }
+            if (sb.Length == 0)
+                return "*";
             sb.Remove(sb.Length - 2, 2);
             return sb.ToString();
         }
@@ -1246,7 +1248,7 @@ namespace Korzh.EasyQuery.Db
                 }
                 if (!string.IsNullOrEmpty(Query.ExtraColumns))
                 {
-                    if (Query.Columns.Count > 0)
+                    if (!first)
                         selectClause.Append(", ");
                     selectClause.Append(Query.ExtraColumns);
                 }
@@ -1303,7 +1305,7 @@ namespace Korzh.EasyQuery.Db
                     }
                     else
                     {
-                        orderClause = (Query.GetUsedEntities().First(e => e.UseInResult)?.FindAttribute(a => a.UseInResult) as DbEntityAttr)?.GetSqlExpr(Formats) ?? "(SELECT NULL)";
+                        orderClause = (Query.GetUsedEntities().FirstOrDefault(e => e.UseInResult)?.FindAttribute(a => a.UseInResult) as DbEntityAttr)?.GetSqlExpr(Formats) ?? "(SELECT NULL)";
                     }
                 }
                 string RowHeighterFunc = Extras.SelectDistinct ? "DENSE_RANK()" : "ROW_NUMBER()";
@@ -1344,13 +1346,17 @@ namespace Korzh.EasyQuery.Db
                 if (strJoin.Length > 0)
                     strJoin.Append(" AND ");
 
+                bool firstLink = true;
                 foreach (TableLink link in node.LinksToParents)
                 {
+                    if (!firstLink)
+                        strJoin.Append("AND ");
                     strJoin.Append("    " + link.GetSqlExpr(Formats) + strEol);
-                    string childJoin = AddSql1LinkConditions(node);
-                    if (childJoin != "")
-                        strJoin.Append("AND " + childJoin + strEol);
+                    firstLink = false;
                 }
+                string childJoin = AddSql1LinkConditions(node);
+                if (childJoin != "")
+                    strJoin.Append("AND " + childJoin + strEol);
             }
 
             return strJoin.ToString();

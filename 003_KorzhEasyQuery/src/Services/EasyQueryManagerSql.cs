@@ -113,13 +113,13 @@ namespace Korzh.EasyQuery.Services
                 SqlQueryBuilder.Formats.CopyFrom(Formats);
             }
 
-            // These two flags are set on the builder's current Options object, so they are lost
-            // when a caller passes its own options just below.
-            builder.Options.UseTimezoneOffset = Options.UseTimezoneOffset;
-            builder.Options.UseParams = Options.BuildWithParameters;
-
             if (options != null)
                 builder.Options = options;
+
+            // These two flags are set on the builder's final Options object, so they also apply
+            // when a caller passes its own options.
+            builder.Options.UseTimezoneOffset = Options.UseTimezoneOffset;
+            builder.Options.UseParams = Options.BuildWithParameters;
 
             // Runs after the options are settled, so a subclass override of TuneBuilder sees the
             // final options.
@@ -189,6 +189,8 @@ namespace Korzh.EasyQuery.Services
             }
             if (_connection != null)
             {
+                if (_connection.State == ConnectionState.Broken)
+                    _connection.Close();
                 if (_connection.State != ConnectionState.Open)
                     _connection.Open();
 

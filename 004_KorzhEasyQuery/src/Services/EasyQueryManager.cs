@@ -925,17 +925,15 @@ public abstract class EasyQueryManager : IDisposable
         // between calls.
         var builder = QueryBuilder;
 
-        // The manager's two flags are copied onto the builder's current options object. If options
-        // is passed, the assignment below replaces that whole object, so the flags then come only
-        // from the caller. Example: BuildWithParameters true with passed options whose UseParams
-        // is false builds without parameters.
-        builder.Options.UseTimezoneOffset = Options.UseTimezoneOffset;
-        builder.Options.UseParams = Options.BuildWithParameters;
-
         if (options != null)
         {
             builder.Options = options;
         }
+
+        // The manager's two flags are copied onto the builder's final options object, so they
+        // also apply when a caller passes its own options.
+        builder.Options.UseTimezoneOffset = Options.UseTimezoneOffset;
+        builder.Options.UseParams = Options.BuildWithParameters;
 
         // Tuners run after the options are final and before Build, so they can still change the
         // builder through QueryBuilder.

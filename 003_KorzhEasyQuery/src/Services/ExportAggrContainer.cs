@@ -273,6 +273,9 @@ namespace Korzh.EasyQuery.Services {
                 level.Count++;
                 foreach (var dataAggregate in _aggrSettings.Aggregates) {
                     _ = _dataCols[_colIdIndex[dataAggregate.ColId]];
+                    if (!level.Values.ContainsKey(dataAggregate.ColId)) {
+                        continue;
+                    }
                     // Convert.ToDecimal turns a null cell into 0 and throws on text that is not
                     // numeric.
                     var colValue = row[_colIdIndex[dataAggregate.ColId]];

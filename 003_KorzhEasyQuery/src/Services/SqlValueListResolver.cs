@@ -128,14 +128,18 @@ namespace Korzh.EasyQuery.Services {
 
                 }));
                 // The first "WHERE" found anywhere in the text is used, and the new conditions are
-                // inserted right after it, followed by AND before the existing predicate. Without
+                // inserted right after it, followed by AND before the existing predicate, which is
+                // wrapped in parentheses up to GROUP BY, ORDER BY or the end. Without
                 // a WHERE, the clause goes before GROUP BY, or else before ORDER BY, or else at
                 // the end.
                 string upSQL = sql.ToUpperInvariant();
                 int whereIndex = upSQL.IndexOf("WHERE", StringComparison.InvariantCultureIgnoreCase);
                 if (whereIndex >= 0) {
                     //WHERE exists
-                    sql = sql.Insert(whereIndex + "WHERE".Length, " " + aliasConditions + " AND ");
+                    int predicateEnd = upSQL.IndexOf("GROUP BY", whereIndex, StringComparison.InvariantCultureIgnoreCase);
+                    if (predicateEnd < 0) predicateEnd = upSQL.IndexOf("ORDER BY", whereIndex, StringComparison.InvariantCultureIgnoreCase);
+                    if (predicateEnd < 0) predicateEnd = sql.Length;
+                    sql = sql.Insert(predicateEnd, ") ").Insert(whereIndex + "WHERE".Length, " " + aliasConditions + " AND (");
                 }
                 else {
                     //trying to find "GROUP BY" or "ORDER BY" clauses
@@ -168,6 +172,8 @@ namespace Korzh.EasyQuery.Services {
             }
             finally {
                 Thread.CurrentThread.CurrentCulture = ci;
+                reader.Dispose();
+                command.Dispose();
             }
             return res;
         }

@@ -17,6 +17,8 @@ namespace Korzh.EasyQuery.Tests
         {
             public async Task<bool> LoadModelAsync(DataModel model, string modelId, CancellationToken ct = default)
             {
+                if (modelId != "shop")
+                    return false;
                 await model.LoadFromJsonStringAsync(await TestModel.Create().SaveToJsonStringAsync(ct), ct);
                 return true;
             }
@@ -51,6 +53,17 @@ namespace Korzh.EasyQuery.Tests
                 SQLiteConnection.ClearAllPools();
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public async Task AModelThatFailedToLoadIsNotServedFromTheEarlierOne()
+        {
+            var options = new EasyQueryOptions();
+            options.UseModelLoader(_ => new JsonModelLoader());
+            using var manager = new EasyQueryManagerSql(options);
+            await manager.GetModelAsync("shop");
+            await Assert.ThrowsAsync<ModelNotFoundException>(() => manager.GetModelAsync("stock"));
+            await Assert.ThrowsAsync<ModelNotFoundException>(() => manager.GetModelAsync("stock"));
         }
     }
 }

@@ -605,6 +605,7 @@ public abstract class EasyQueryManager : IDisposable
 
         // A null or empty ID leaves Model.Id as it is. The cache lookup below then returns false,
         // and the loader receives the ID as given.
+        ModelIsLoaded = false;
         if (!string.IsNullOrEmpty(modelId))
         {
             Model.Id = modelId;

@@ -23,8 +23,7 @@ namespace CalroNia.Wpf.Tests
 
             Assert.Equal(new[] { 2, 3 }, list);
             Assert.Equal(2, events.Count);
-            Assert.Equal(NotifyCollectionChangedAction.Add, events[0].Action);
-            Assert.Equal(1, events[0].NewStartingIndex);
+            Assert.Equal(NotifyCollectionChangedAction.Reset, events[0].Action);
             Assert.Equal(NotifyCollectionChangedAction.Reset, events[1].Action);
         }
 

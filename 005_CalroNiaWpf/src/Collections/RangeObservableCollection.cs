@@ -54,8 +54,8 @@ namespace CalroNia.Wpf.Collections
             }
 
             _suppressNotification = true;
-            // Start index for the Add event: with 3 existing items and 2 added, the event reports
-            // them at index 3.
+            // Start index for a single-item Add event: with 3 existing items and 1 added, the event
+            // reports it at index 3. Several items raise a Reset.
             var previousCount = this.Count;
             foreach (var i in data) this.Add(i);
             _suppressNotification = false;
@@ -63,7 +63,9 @@ namespace CalroNia.Wpf.Collections
             //notify of change
             this.OnPropertyChanged(new PropertyChangedEventArgs(CountString));
             this.OnPropertyChanged(new PropertyChangedEventArgs(IndexerName));
-            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, data, previousCount));
+            this.OnCollectionChanged(data.Count == 1
+                ? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, data[0], previousCount)
+                : new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void Replace(IEnumerable<T> items)

@@ -83,8 +83,8 @@ namespace CalroNia.Wpf.Controls
                         continue;
                     }
 
-                    // The casts truncate, so an item 99.7 pixels wide counts as 99 plus Spacing.
-                    var size = new int[] { (int)e.ActualWidth + Spacing, (int)e.ActualHeight + Spacing };      // because max width already = constraint width
+                    // Sizes round up, so an item 99.7 pixels wide counts as 100 plus Spacing.
+                    var size = new int[] { (int)Math.Ceiling(e.ActualWidth) + Spacing, (int)Math.Ceiling(e.ActualHeight) + Spacing };      // because max width already = constraint width
 
                     // Ends as the widest padded item and becomes MinWidth, so the control can't
                     // get narrower than one item.
@@ -315,12 +315,12 @@ namespace CalroNia.Wpf.Controls
         /// </summary>
         private int MatrixSortDepth(int[] a, int[] b)
         {
-            return a[2] != b[2] ? a[2] < b[2] ? -1 : 1 : a[0] <= b[0] ? -1 : 1;                 // lowest depth, then leftmost x
+            return a[2] != b[2] ? a[2] < b[2] ? -1 : 1 : a[0].CompareTo(b[0]);                 // lowest depth, then leftmost x
         }
 
         private int MatrixSortX(int[] a, int[] b)
         {
-            return a[0] <= b[0] ? -1 : 1;                                                       // sort lowest x first
+            return a[0].CompareTo(b[0]);                                                        // sort lowest x first
         }
 
         /// <summary>

@@ -169,7 +169,14 @@ namespace CalroNia.Wpf.Data
 		/// </summary>
 		public DbTransaction BeginTransaction()
 		{
-			return _connection.BeginTransaction();
+			lock (lockConn)
+			{
+				if (_connection.State != ConnectionState.Open)
+				{
+					_connection.Open();
+				}
+				return _connection.BeginTransaction();
+			}
 		}
 
 		public DataTable Query(string commandText)
@@ -211,13 +218,12 @@ namespace CalroNia.Wpf.Data
 				dbReader = cmd.ExecuteReader(CommandBehavior.KeyInfo);
 
 				var reader = new DataTable();
-				// An exception raised by Load is caught, and the table is returned with whatever
-				// Load produced before the exception.
+				// An exception raised by Load closes the data reader and is passed on to the caller.
 				try
 				{
 					reader.Load(dbReader);
 				}
-				catch (Exception) { }
+				catch (Exception) { dbReader.Dispose(); throw; }
 
 				// With CloseConnection false the connection stays open between calls.
 				if (CloseConnection && _connection.State == ConnectionState.Open)
@@ -345,7 +351,11 @@ namespace CalroNia.Wpf.Data
 				}
 				dbReader = cmd.ExecuteReader();
 				reader = new DataTable();
-				reader.Load(dbReader);
+				try
+				{
+					reader.Load(dbReader);
+				}
+				catch (Exception) { dbReader.Dispose(); throw; }
 				if (CloseConnection && _connection.State == ConnectionState.Open)
 				{
 					_connection.Close();
@@ -371,7 +381,10 @@ namespace CalroNia.Wpf.Data
 				{
 					_connection.Open();
 				}
-				data = cmd.ExecuteReader(CommandBehavior.KeyInfo).GetSchemaTable();
+				using (var schemaReader = cmd.ExecuteReader(CommandBehavior.KeyInfo))
+				{
+					data = schemaReader.GetSchemaTable();
+				}
 				if (CloseConnection && _connection.State == ConnectionState.Open)
 				{
 					_connection.Close();
@@ -567,10 +580,13 @@ namespace CalroNia.Wpf.Data
 			try
 			{
 				selCommand.Connection.Open();
-				reader = selCommand.ExecuteReader(CommandBehavior.KeyInfo);
-				if (CloseConnection && _connection.State == ConnectionState.Open)
+				reader = selCommand.ExecuteReader(CommandBehavior.KeyInfo | CommandBehavior.CloseConnection);
+				lock (lockConn)
 				{
-					_connection.Close();
+					if (CloseConnection && _connection.State == ConnectionState.Open)
+					{
+						_connection.Close();
+					}
 				}
 			}
 			catch (Exception)
@@ -824,9 +840,10 @@ namespace CalroNia.Wpf.Data
 				File.Delete(path);
 			}
 			string connStr = "Data Source=\"" + path + "\";";
-			var engine = new SqlCeEngine(connStr);
-			engine.CreateDatabase();
-			engine.Dispose();
+			using (var engine = new SqlCeEngine(connStr))
+			{
+				engine.CreateDatabase();
+			}
 			return new DAL(connStr);
 		}
 

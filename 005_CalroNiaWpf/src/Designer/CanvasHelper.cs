@@ -65,11 +65,11 @@ namespace CalroNia.Wpf.Designer
 			double h = a * a + d * d;
 			double i = b * b + e * e;
 			// g, h and i are the squared lengths p1-p2, p0-p1 and p0-p2. For p0=(0,0), p1=(1,0),
-			// p2=(3,0): g=4, h=1, i=9, and (16+1-81)*4 < 0 gives false; p0=(2,0) gives g=4, h=i=1
+			// p2=(3,0): g=4, h=1, i=9, and (4+1-9)*4 < 0 gives false; p0=(2,0) gives g=4, h=i=1
 			// and passes both tests.
-			if ((g * g + h * h - i * i) * g * h < 0)
+			if ((g + h - i) * g * h < 0)
 				return false;
-			if ((g * g + i * i - h * h) * g * i < 0)
+			if ((g + i - h) * g * i < 0)
 				return false;
 			return true;
 		}

@@ -122,7 +122,7 @@ namespace CalroNia.Wpf.Extensions
 
             var toDelete = destination.Except(source).ToList();
             foreach (var deleteItem in toDelete)
-                destination.Remove(deleteItem);
+                while (destination.Remove(deleteItem)) { }
         }
     }
 }

@@ -35,6 +35,7 @@ namespace CalroNia.Wpf.Tests
             Assert.Null("abc".TryConvertToInvariantDecimal());
             Assert.Null(DBNull.Value.ConvertDbValue(typeof(string)));
             Assert.False((bool)DBNull.Value.ConvertDbValue(typeof(bool)));
+            Assert.Equal(0, DBNull.Value.ConvertDbValue<int>());
             Assert.Equal(Color.Green, "Green".ConvertDbValue<Color>());
             Assert.Null("not-a-guid".ConvertDbValue(typeof(Guid?)));
         }

@@ -191,14 +191,16 @@ namespace CalroNia.Wpf.Extensions
 
         public static object ConvertDbValue(this object dbValue, PropertyInfo targetProperty)
         {
-            // Unwraps a nullable property type first, so an int? property is handled like int.
-            Type targetType = Nullable.GetUnderlyingType(targetProperty.PropertyType) ?? targetProperty.PropertyType;
+            // Unwraps a nullable property type first, so an int? property is handled like int; a
+            // bool? property stays bool?, so a null stays null instead of becoming false.
+            Type targetType = targetProperty.PropertyType == typeof(bool?) ? typeof(bool?) : Nullable.GetUnderlyingType(targetProperty.PropertyType) ?? targetProperty.PropertyType;
             return dbValue.ConvertDbValue(targetType);
         }
 
         public static T ConvertDbValue<T>(this object dbValue)
         {
-            return (T)dbValue.ConvertDbValue(typeof(T));
+            object converted = dbValue.ConvertDbValue(typeof(T));
+            return converted == null ? default(T) : (T)converted;
         }
 
         public static object ConvertDbValue(this object dbValue, Type targetType)

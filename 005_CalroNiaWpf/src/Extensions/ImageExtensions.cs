@@ -99,7 +99,7 @@ namespace CalroNia.Wpf.Extensions
         {
             // FileMode.Open throws if the file is missing. With OnLoad caching, the file is read
             // fully at EndInit and released when the using block ends.
-            using (var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open))
+            using (var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
             {
                 var image = new BitmapImage();
                 image.BeginInit();
@@ -147,7 +147,10 @@ namespace CalroNia.Wpf.Extensions
         {
             // Chains BitmapImage to PNG bytes, then to a factory, back to PNG bytes and finally to
             // a GDI+ Image.
-            return image.ToImageFactory().ToByteArray().ToImage();
+            using (var imageFactory = image.ToImageFactory())
+            {
+                return imageFactory.ToByteArray().ToImage();
+            }
         }
 
         public static ISupportedImageFormat GetImageFormat(this string path, int quality = 90)
@@ -194,7 +197,10 @@ namespace CalroNia.Wpf.Extensions
         public static void SaveImage(this Stream stream, string path)
         {
             // Uses the default quality of 90.
-            stream.ToImageFactory().SaveImage(path);
+            using (var imageFactory = stream.ToImageFactory())
+            {
+                imageFactory.SaveImage(path);
+            }
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace CalroNia.Wpf.Extensions
                 throw new ArgumentOutOfRangeException("nearest", "Must round to a positive multiple of 10");
 
             // With nearest 10, 47 becomes (47 + 5) / 10 * 10 = 50.
-            return (i + 5 * nearest / 10) / nearest * nearest;
+            return (int)Math.Floor((i + 5 * nearest / 10) / (double)nearest) * nearest;
         }
     }
 }

@@ -45,17 +45,18 @@ namespace CalroNia.Wpf.Tools {
                 if (icon != null) {
                     // ExpandString lets environment variables in the icon path be expanded when
                     // the value is read.
-                    ProgID_key.CreateSubKey("DefaultIcon").SetValue("", icon, RegistryValueKind.ExpandString);
-                    ProgID_key.CreateSubKey(@"Shell\Open").SetValue("icon", icon, RegistryValueKind.ExpandString);
+                    using (RegistryKey iconKey = ProgID_key.CreateSubKey("DefaultIcon")) iconKey.SetValue("", icon, RegistryValueKind.ExpandString);
+                    using (RegistryKey openKey = ProgID_key.CreateSubKey(@"Shell\Open")) openKey.SetValue("icon", icon, RegistryValueKind.ExpandString);
                 }
                 if (application != null) {
                     // Quoting both the program path and %1 keeps paths with spaces intact; the
                     // shell puts the chosen file's path in place of %1.
-                    ProgID_key.CreateSubKey(@"Shell\Open\command").SetValue("", "\"" + application + "\" \"%1\"", RegistryValueKind.ExpandString);
+                    using (RegistryKey commandKey = ProgID_key.CreateSubKey(@"Shell\Open\command")) commandKey.SetValue("", "\"" + application + "\" \"%1\"", RegistryValueKind.ExpandString);
                 }
             }
             ProgID_key.Flush();
             ProgID_key.Close();
+            Key.Close();
 
             const int SHCNE_ASSOCCHANGED = 0x08000000;
 

@@ -117,7 +117,11 @@ namespace CalroNia.Wpf.Tools {
             request.Timeout = timeout;
             request.AllowAutoRedirect = false;
             try {
-                response = (HttpWebResponse)await request.GetResponseAsync();
+                var responseTask = request.GetResponseAsync();
+                if (await Task.WhenAny(responseTask, Task.Delay(timeout)) != responseTask) {
+                    request.Abort();
+                }
+                response = (HttpWebResponse)await responseTask;
                 result = response.StatusCode == HttpStatusCode.OK;
             }
             catch {

@@ -18,8 +18,9 @@ namespace CalroNia.Wpf.Tools {
         private static extern bool IsIconic(nint handle);
 
         public static void FocusProcess(string procName, Process skipProcess = null) {
-            Process runningProcess = Process.GetProcessesByName(procName)
-                .Where(x => skipProcess == null || x != skipProcess).FirstOrDefault();
+            Process[] processes = Process.GetProcessesByName(procName);
+            Process runningProcess = processes
+                .Where(x => skipProcess == null || x.Id != skipProcess.Id).FirstOrDefault();
             // Only the first matching process is used, and nothing happens when none is found.
             // IsIconic is true for a minimized window, which SetForegroundWindow alone would leave
             // minimized.
@@ -29,6 +30,9 @@ namespace CalroNia.Wpf.Tools {
                     _ = ShowWindow(mainHandle, SW_RESTORE);
                 }
                 _ = SetForegroundWindow(mainHandle);
+            }
+            foreach (Process process in processes) {
+                process.Dispose();
             }
         }
     }

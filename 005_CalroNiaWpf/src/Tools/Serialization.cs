@@ -50,6 +50,7 @@ namespace CalroNia.Wpf.Tools {
         public static T DCDeserialize<T>(string serialized) {
             var knownTypes = new List<Type>();
             knownTypes.Add(typeof(List<string>));
+            knownTypes.Add(typeof(Dictionary<string, string>));
             DataContractSerializer dcs = new DataContractSerializer(typeof(T), knownTypes);
             using (StringReader textReader = new StringReader(serialized)) {
                 // With no resolver, external references in the document, such as external DTDs,

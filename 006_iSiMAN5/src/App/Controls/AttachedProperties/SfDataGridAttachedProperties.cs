@@ -82,6 +82,7 @@ namespace iSiMAN5.App.Controls.AttachedProperties
         /// </summary>
         private static void Resize(SfDataGrid sfDataGrid)
         {
+            if (!GetAutoResize(sfDataGrid)) return;
            sfDataGrid.GridColumnSizer.ResetAutoCalculationforAllColumns();
             sfDataGrid.GridColumnSizer.Refresh();
         }
@@ -183,11 +184,19 @@ namespace iSiMAN5.App.Controls.AttachedProperties
             return (ObservableCollection<GridColumn>)element.GetValue(BindableColumnsProperty);
         }
 
+        private static readonly DependencyProperty BindableColumnsHandlerProperty =
+            DependencyProperty.RegisterAttached("BindableColumnsHandler", typeof(NotifyCollectionChangedEventHandler), typeof(SfDataGridAttachedProperties));
+
         private static void BindableColumnsChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {
             if (d is SfDataGrid grid)
             {
-                NotifyCollectionChangedEventHandler handler = (o, a) => UpdateCollection(grid, o as ObservableCollection<GridColumn>);
+                var handler = (NotifyCollectionChangedEventHandler)grid.GetValue(BindableColumnsHandlerProperty);
+                if (handler == null)
+                {
+                    handler = (o, a) => UpdateCollection(grid, o as ObservableCollection<GridColumn>);
+                    grid.SetValue(BindableColumnsHandlerProperty, handler);
+                }
 
                 if (args.OldValue != null)
                     ((INotifyCollectionChanged)args.OldValue).CollectionChanged -= handler;

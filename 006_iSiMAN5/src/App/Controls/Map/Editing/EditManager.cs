@@ -217,6 +217,8 @@ namespace iSiMAN5.App.Controls.Map.Editing
             else
             {
                 _editingItems = null;
+                HideHints();
+                _vertexLayer.Hide();
             }
         }
 

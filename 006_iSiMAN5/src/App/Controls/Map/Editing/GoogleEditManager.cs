@@ -5,7 +5,8 @@
  * a click reports a lon/lat point. In Set mode a click places one item that has no location yet: a
  * single tree at once, and a group as an outline built click by click and closed by a right click.
  * In Edit mode a click moves the selected items, and a selected group's polygon becomes editable
- * until editing stops. Results leave through the EditFinished and AddFinished events.
+ * until editing stops, the mode changes or the group leaves the selection. Results leave through
+ * the EditFinished and AddFinished events.
  */
 using System;
 using System.Linq;
@@ -106,6 +107,11 @@ namespace iSiMAN5.App.Controls.Map.Editing
             if (mode == EditModes.Off)
                 throw new InvalidOperationException("Invalid edit operation");
 
+            // Leaving Edit mode, or a selection without the edited group, commits its polygon; a
+            // restart on the same group (as after an undo) takes the caller's new features, so an
+            // undone edit is not saved again.
+            if (EditMode == EditModes.Edit && _editedPolygon != null && (mode != EditModes.Edit || selectedItems == null || !selectedItems.Any(x => x.InventoryItem.Guid == _editedPolygon.InventoryItem.Guid)))
+                StopEditPolygon();
             // The handler is attached only when leaving Off, so switching between modes never
             // subscribes it twice.
             if (EditMode == EditModes.Off)
@@ -182,6 +188,11 @@ namespace iSiMAN5.App.Controls.Map.Editing
         {
             if (EditMode == EditModes.Set || EditMode == EditModes.Edit)
             {
+                // Only a group that leaves the list has its polygon committed here: the
+                // EditFinished handler passes the same items back in new features, and
+                // committing then would raise EditFinished again, without end.
+                if (EditMode == EditModes.Edit && _editedPolygon != null && (editingItems == null || !editingItems.Any(x => x.InventoryItem.Guid == _editedPolygon.InventoryItem.Guid)))
+                    StopEditPolygon();
                 _editingItems = editingItems;
 
                 if (EditMode == EditModes.Edit && editingItems != null && editingItems.Count == 1 && editingItems.First().IsGroup)

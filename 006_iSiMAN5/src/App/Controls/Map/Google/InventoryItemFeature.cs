@@ -60,10 +60,10 @@ namespace iSiMAN5.App.Controls.Map.Google
             {
                 if (IsGroup)
                 {
-                    var paths = Polygon.GetPaths();
+                    var paths = Polygon?.GetPaths();
                     // A group uses the box around its first path's points and falls back to its
                     // pin's point when the polygon has no paths.
-                    if (paths.Count > 0)
+                    if (paths != null && paths.Count > 0)
                         return new BoundingBox(paths.First().LatLngs.Select(x => new Mapsui.Geometries.Point(x.Lng, x.Lat)));
                 }
                 return new BoundingBox(Pin.Lng, Pin.Lat, Pin.Lng, Pin.Lat);
@@ -100,7 +100,7 @@ namespace iSiMAN5.App.Controls.Map.Google
             {
                 // The polygon's own first path is used only until a pending path exists, and its
                 // points are shifted in place.
-                var path = Polygon.GetPaths()?.FirstOrDefault();
+                var path = Polygon?.GetPaths()?.FirstOrDefault();
                 if (HasNewLocation)
                 {
                     path = NewPath;

@@ -444,9 +444,9 @@ namespace iSiMAN5.App.Controls.Map.Gps
                         _externalPort.Open();
                         _externalDevice = new SerialPortGpsDevice(_externalPort);
                         _externalDevice.MessageReceived += NmeaMessageReceived;
-                        // OpenAsync is started without awaiting its task, so this method returns
+                        // OpenAsync is awaited in a separate helper, so this method returns
                         // before the device has finished opening.
-                        _externalDevice.OpenAsync();
+                        OpenExternalDevice(_externalDevice);
                     }
                     catch (Exception ex)
                     {
@@ -455,6 +455,22 @@ namespace iSiMAN5.App.Controls.Map.Gps
                         _log.Error(ex);
                         Parent.ShowErrorDialog(LocalizationHelper.GetLocalized("Messages.GpsDeviceError"));
                     }
+                }
+            }
+        }
+
+        private async void OpenExternalDevice(NmeaDevice device)
+        {
+            try
+            {
+                await device.OpenAsync();
+            }
+            catch (Exception ex)
+            {
+                _log.Error(ex);
+                if (device == _externalDevice)
+                {
+                    Parent.ShowErrorDialog(LocalizationHelper.GetLocalized("Messages.GpsDeviceError"));
                 }
             }
         }

@@ -547,7 +547,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems
             var scaleX = paddingRect.Width / side;
             var scaleY = paddingRect.Height / side;
 
-            var scale = Math.Min(scaleX, scaleY);
+            var scale = Math.Max(0f, Math.Min(scaleX, scaleY));
 
             // From here on, the origin is the padded area's top-left corner, and the alignment
             // offsets below are in layout units.

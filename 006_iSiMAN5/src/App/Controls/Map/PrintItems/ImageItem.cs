@@ -517,7 +517,10 @@ internal class ImageItem : SkElementItemBase
 
         using SKBitmap scaled = Bitmap.Resize(new SKSizeI((int)Math.Ceiling(imageWidth), (int)Math.Ceiling(imageHeight)), SKFilterQuality.High);
         // The resized copy is disposed by its using declaration once it has been drawn.
-        DrawBitmap(scaled, canvas, paddedRect);
+        if (scaled != null)
+        {
+          DrawBitmap(scaled, canvas, paddedRect);
+        }
       }
       else if (ScalingMode == ImageScalingMode.Fill)
       {

@@ -19,10 +19,12 @@ namespace iSiMAN5.App.Controls.Map.Providers.Raster
 
         protected override Stream GetRasterStream(string path)
         {
-            var image = Image.FromFile(path);
-            var memoryStream = new MemoryStream();
-            image.Save(memoryStream, ImageFormat.Bmp);
-            return memoryStream;
+            using (var image = Image.FromFile(path))
+            {
+                var memoryStream = new MemoryStream();
+                image.Save(memoryStream, ImageFormat.Bmp);
+                return memoryStream;
+            }
         }
     }
 }

@@ -52,7 +52,7 @@ namespace iSiMAN5.App.Controls.Map.Providers.Raster
         /// <summary>
         /// The footprint uses PixelSizeX, or with rotation the length of the vector (PixelSizeX,
         /// RotationAroundYAxis), for both axes, so PixelSizeY is not read. With X 1000, Y 2000,
-        /// size 2 and a 100 by 50 image: minX 999, maxX 1200, maxY 2001, minY 1900.
+        /// size 2 and a 100 by 50 image: minX 999, maxX 1199, maxY 2001, minY 1901.
         /// </summary>
         public Polygon GetExtent(int width, int height)
         {
@@ -69,9 +69,9 @@ namespace iSiMAN5.App.Controls.Map.Providers.Raster
             }
 
             var minX = XCenterOfUpperLeftPixel - rasterResolution * 0.5;
-            var maxX = minX + rasterResolution * width + rasterResolution * 0.5;
+            var maxX = minX + rasterResolution * width;
             var maxY = YCenterOfUpperLeftPixel + rasterResolution * 0.5;
-            var minY = maxY - rasterResolution * height - rasterResolution * 0.5;
+            var minY = maxY - rasterResolution * height;
             // The box is turned by the negative angle about its upper-left corner (minX, maxY).
             return MapsuiExtensions.ToPolygon(new BoundingBox(minX, minY, maxX, maxY)).Rotate(-rotationDegree, new Point(minX, maxY));
         }

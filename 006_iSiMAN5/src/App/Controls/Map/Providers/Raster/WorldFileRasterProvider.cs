@@ -131,8 +131,13 @@ namespace iSiMAN5.App.Controls.Map.Providers.Raster
                             {
                                 // Image data validation is off, so reading the header is enough to
                                 // learn width and height.
-                                var image = Image.FromStream(fileStream,false,false);
-                                var polygon = worldFile.GetExtent(image.Width, image.Height);
+                                int width, height;
+                                using (var image = Image.FromStream(fileStream,false,false))
+                                {
+                                    width = image.Width;
+                                    height = image.Height;
+                                }
+                                var polygon = worldFile.GetExtent(width, height);
                                 var transformed = Program.Transformation.Transform<Polygon>(_crs, 3857, polygon);
                                 var bbox = transformed.BoundingBox;
                                 if (_extent == null)

@@ -45,6 +45,8 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
             // Subtracting textRect.Left and Top moves the measured glyph bounds to the padded
             // corner; Top is negative for glyphs above the baseline, so the baseline moves down.
             canvas.DrawText(hyperlink.Text, offsetX - textRect.Left + hyperlink.PaddingX, offsetY - textRect.Top + hyperlink.PaddingY, paint);
+            paint.Dispose();
+            paint2.Dispose();
         }
         private static float GetOffsetX(float width, float offsetX, HorizontalAlignment horizontalAlignment, double screenWidth) {
             if (horizontalAlignment == HorizontalAlignment.Left)

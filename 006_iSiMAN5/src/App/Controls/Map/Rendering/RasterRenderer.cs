@@ -65,6 +65,8 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
                             }
                         }
                     }
+                    if (paint != DefaultPaint)
+                        paint.Dispose();
                     return true;
                 }
             }

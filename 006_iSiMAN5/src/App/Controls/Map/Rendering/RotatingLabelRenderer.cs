@@ -46,6 +46,8 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
                         return true;
                     }
                 }
+                if (feature?.Geometry == null)
+                    return false;
                 Point point = viewport.WorldToScreen(feature.Geometry.BoundingBox.Centroid);                
                 LabelRenderer.Draw(canvas, labelStyle, feature, point, (float)layer.Opacity);
                 return true;                

@@ -179,6 +179,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
             lblBounds.Offset((float)x, (float)y);
             // LabelRotation turns the canvas about the label box's centre before any line is
             // drawn.
+            canvas.Save();
             canvas.RotateDegrees((float)tagMarkerStyle.LabelRotation, lblBounds.MidX, lblBounds.MidY);
             float drawY = 0;
 
@@ -209,6 +210,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
                 _labelPaint.Style = SKPaintStyle.Fill;
                 canvas.DrawText(line, drawX, drawYText, _labelPaint);
             }
+            canvas.Restore();
 
         }
         /// <summary>

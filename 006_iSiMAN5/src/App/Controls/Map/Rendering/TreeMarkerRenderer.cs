@@ -315,6 +315,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering
             linesSize.Offset(x, y);
 
             // Rotation pivots on the centre of the placed block, so all lines turn together.
+            canvas.Save();
             canvas.RotateDegrees((float)treeMarkerStyle.LabelRotation, linesSize.MidX, linesSize.MidY);
 
             float posY = 0;
@@ -355,6 +356,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering
                 canvas.DrawText(line, posX, posY2, _labelPaint);
                 posY += textBounds.Height + LINE_SPACE;
             }
+            canvas.Restore();
         }
 
         private SKRect GetLinesSize(string[] lines, SKPaint paint)

@@ -175,5 +175,35 @@ namespace iSiMAN5.Tests
                 foreach (var file in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path) + ".*")) File.Delete(file);
             }
         }
+        [Fact]
+        public void Raster_layer_whose_image_cannot_be_read_any_more_draws_nothing()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            using (var bitmap = new System.Drawing.Bitmap(100, 50)) bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            File.WriteAllLines(Path.ChangeExtension(path, ".pgw"), new[] { "2", "0", "0", "-2", "1000", "2000" });
+            try
+            {
+                ProgramTransformation();
+                var layer = new iSiMAN5.App.Model.Settings.Map.RasterLayer { Files = { path }, Crs = 3857, IsEnabled = true, Opacity = 100 }.GetMapsuiLayer().Result;
+                Assert.NotNull(layer.Envelope);
+                // The image goes (moved or deleted) after the layer has placed it, before it is drawn.
+                File.Delete(path);
+
+                // The renderer as GisViewModel sets it up for raster styles.
+                var renderer = new Mapsui.Rendering.Skia.MapRenderer();
+                var assembly = typeof(GridFile).Assembly;
+                renderer.StyleRenderers[assembly.GetType("iSiMAN5.App.Controls.Map.Styles.RasterStyle")] =
+                    (Mapsui.Rendering.IStyleRenderer)Activator.CreateInstance(assembly.GetType("iSiMAN5.App.Controls.Map.Rendering.RasterRenderer"));
+                var viewport = new Mapsui.Viewport { Center = new Mapsui.Geometries.Point(1100, 1950), Resolution = 1, Width = 400, Height = 200 };
+                using (var bitmap = new SkiaSharp.SKBitmap(400, 200))
+                using (var canvas = new SkiaSharp.SKCanvas(bitmap))
+                    renderer.Render(canvas, viewport, new[] { layer }, null);
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(Path.ChangeExtension(path, ".pgw"));
+            }
+        }
     }
 }

@@ -28,6 +28,9 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
         public bool Draw(SKCanvas canvas, IReadOnlyViewport viewport, ILayer layer, IFeature feature, IStyle style, ISymbolCache symbolCache) {
             if (style is RasterStyle rasterStyle) {
                 if (feature.Geometry is Polygon polygon) {
+                    // An image that failed to load leaves nothing to draw.
+                    if (rasterStyle.BitmapInfo?.Bitmap == null)
+                        return true;
                     Polygon wPolygon = polygon.WorldToScreen(viewport);
                     var points = wPolygon.MainVertices();
                     // The polygon is rotated by the first-edge angle about its box centre to give

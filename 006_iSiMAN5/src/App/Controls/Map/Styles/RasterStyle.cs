@@ -43,7 +43,7 @@ namespace iSiMAN5.App.Controls.Map.Styles {
         }
         public SKImage Thumbnail {
             get {
-                if (_thumbnail == null) {
+                if (_thumbnail == null && BitmapInfo != null) {
                     // Stretches the whole image into a square, whatever its aspect ratio.
                     _thumbnail = Resize(BitmapInfo.Bitmap, TILE_SIZE, TILE_SIZE);
                 }
@@ -52,7 +52,7 @@ namespace iSiMAN5.App.Controls.Map.Styles {
         }
         public SKImage[,] Tiles {
             get {
-                if (_tiles == null) {
+                if (_tiles == null && BitmapInfo != null) {
                     _tiles = CreateTiles();
                 }
                 return _tiles;

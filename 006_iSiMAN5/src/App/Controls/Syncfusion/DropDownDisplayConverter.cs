@@ -138,7 +138,7 @@ namespace iSiMAN5.App.Controls.Syncfusion
                     else
                     {
                         var propertyValue = enumerator.Current.GetPropertyValue(valueMember);
-                        if (propertyValue!.Equals(value))
+                        if (propertyValue != null && propertyValue.Equals(value))
                         {
                             if (!string.IsNullOrEmpty(displayMember))
                             {

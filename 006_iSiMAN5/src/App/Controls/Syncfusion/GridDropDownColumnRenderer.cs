@@ -21,6 +21,8 @@ internal class GridDropDownColumnRenderer : GridCellMultiColumnDropDownRenderer
     {
     }
 
+    private bool _isStylingCell;
+
     /// <summary>
     /// Finds the column of the current cell by mapping the cell's column index to the grid's
     /// visible column index.
@@ -61,7 +63,15 @@ internal class GridDropDownColumnRenderer : GridCellMultiColumnDropDownRenderer
         if (dataColumn.GridColumn is not GridDropDownColumn column)
             return;
 
-        InitCurrentValue(column, record);
+        _isStylingCell = true;
+        try
+        {
+            InitCurrentValue(column, record);
+        }
+        finally
+        {
+            _isStylingCell = false;
+        }
     }
 
     private object? AddItemIfNeeded(string? text, GridDropDownColumn column)
@@ -75,9 +85,9 @@ internal class GridDropDownColumnRenderer : GridCellMultiColumnDropDownRenderer
                 item = column.AddItemIfMissing(text, list);
                 if (item != null)
                 {
-                    // The new item is selected only when a current cell exists and its editor is a
-                    // GridDropDownControl.
-                    if (HasCurrentCellState)
+                    // The new item is selected only when a current cell exists, its editor is a
+                    // GridDropDownControl, and the call does not come from cell styling.
+                    if (HasCurrentCellState && !_isStylingCell)
                     {
                         if (CurrentCellRendererElement is GridDropDownControl editor)
                         {

@@ -38,7 +38,7 @@ namespace iSiMAN5.App.Controls.Syncfusion
                 {
                     var rows = lastVisibleNonEmptyLineIndex - scrollLineIndex;
                     var scrolledRowIndex = rowIndex + rows - 1;
-                    var scrolled = scrolledRowIndex <= scroll.LineCount ? scrolledRowIndex : scroll.LineCount - 1;
+                    var scrolled = scrolledRowIndex < scroll.LineCount ? scrolledRowIndex : scroll.LineCount - 1;
                     if (scrolled < 0)
                         scrolled = 0;
                     DataGrid.ScrollInView(new RowColumnIndex(scrolled, 0));

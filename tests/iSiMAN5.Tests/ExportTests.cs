@@ -40,5 +40,23 @@ namespace iSiMAN5.Tests
             Assert.Null(Marker(new Work()));
             Assert.Null(Marker(new Tree()));
         }
+
+        [Fact]
+        public void IsiLite_export_without_attachments_finishes()
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString());
+            try
+            {
+                // As IsiLiteExport.Export calls it when no selected tree has an attachment.
+                var task = (System.Threading.Tasks.Task)typeof(IsiLiteExport).GetMethod("ExportAttachments", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(new IsiLiteExport(null), new object[] { null, new System.Collections.Generic.List<InventoryItemAttachment>(), path,
+                        new System.Collections.Generic.Dictionary<InventoryItem, (int, int, int, int)>(), null, new Progress<int>() });
+                task.GetAwaiter().GetResult();
+            }
+            finally
+            {
+                System.IO.Directory.Delete(path, true);
+            }
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace iSiMAN5.App.ExportImport
             // 53 and 70 are reported. With 30 attachments, one step of 70 comes at the thirtieth.
             int intervalCount = System.Math.Min(50, attachments.Count);
 
-            decimal intervalSize = 70M / (attachments.Count / intervalCount);
+            decimal intervalSize = intervalCount == 0 ? 0 : 70M / (attachments.Count / intervalCount);
             decimal nextProgress = 0;
             int prevProgress = 0;
 

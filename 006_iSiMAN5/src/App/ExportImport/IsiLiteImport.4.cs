@@ -104,13 +104,15 @@ namespace iSiMAN5.App.ExportImport
 																	 .Where(x => x.Tree.ProjectGuid == importedProject.Guid)
 																	 .AsNoTracking()
 																	 .ToListAsync())
-																	 .ToDictionary(x => x.InventoryItemGuid);
+																	 .GroupBy(x => x.InventoryItemGuid)
+																	 .ToDictionary(g => g.Key, g => g.ToList());
 
 						inventoryItemUdfDatas = (await repository.GetQueryable<InventoryItemUdfData>()
 																		.Where(x => x.InventoryItem.ProjectGuid == importedProject.Guid)
 																		.AsNoTracking()
 																		.ToListAsync())
-																		.ToDictionary(x => x.InventoryItemGuid);
+																		.GroupBy(x => x.InventoryItemGuid)
+																		.ToDictionary(g => g.Key, g => g.ToList());
 					}
 
 					// Conversion fills the band from 6 to 40. A report is considered once every

@@ -214,8 +214,9 @@ namespace iSiMAN5.App.ExportImport
             if (File.Exists(fileName))
             {
                 File.Delete(fileName);
-                // The cached template is dropped rather than reloaded here; the next Report read
+                // The cached template is released rather than reloaded here; the next Report read
                 // falls back to the embedded resource because the DataDir file is gone.
+                _report?.Dispose();
                 _report = null;
                 OnPropertyChanged("IsCustomized");
                 OnPropertyChanged("Report");
@@ -257,6 +258,7 @@ namespace iSiMAN5.App.ExportImport
                 File.Copy(path, fileName, true);
                 // Clearing the cache makes the next Report read load the copied file and apply the
                 // logo and label parameters to it again.
+                _report?.Dispose();
                 _report = null;
                 OnPropertyChanged("IsCustomized");
                 OnPropertyChanged("Report");
@@ -598,7 +600,10 @@ namespace iSiMAN5.App.ExportImport
             }
             else
             {
-                report.Load(Application.GetResourceStream(new Uri(packUri)).Stream);
+                using (var stream = Application.GetResourceStream(new Uri(packUri)).Stream)
+                {
+                    report.Load(stream);
+                }
             }
 
             // When the project has no report logo, the null-conditional call passes null as the

@@ -386,7 +386,10 @@ namespace iSiMAN5.App.Model.Dto
 
                     string reportFileName = @"pack://application:,,,/iSiMAN5;component/Resources/Reports/attachment.frx";
                     // The report template is read from an application resource through a pack URI.
-                    report.Load(System.Windows.Application.GetResourceStream(new Uri(reportFileName)).Stream);
+                    using (var stream = System.Windows.Application.GetResourceStream(new Uri(reportFileName)).Stream)
+                    {
+                        report.Load(stream);
+                    }
 
                     // These parameter names must match the ones the attachment.frx template uses.
                     // The image is handed over by its temporary file path, not as bytes.

@@ -260,9 +260,9 @@ namespace iSiMAN5.App.Extensions
             result.ExteriorRing.Vertices.Add(new Point(boundingBox.Max.X, boundingBox.Min.Y));
             result.ExteriorRing.Vertices.Add(boundingBox.Max.Clone());
             result.ExteriorRing.Vertices.Add(new Point(boundingBox.Min.X, boundingBox.Max.Y));
-            // Closes the ring with the StartPoint object itself rather than a clone, so the first
-            // and last entries are the same Point instance and changing one changes the other.
-            result.ExteriorRing.Vertices.Add(result.ExteriorRing.StartPoint);
+            // Closes the ring with a clone of the StartPoint, so the first and last entries are
+            // separate Point instances with the same coordinates.
+            result.ExteriorRing.Vertices.Add(result.ExteriorRing.StartPoint.Clone());
             return result;
         }
 

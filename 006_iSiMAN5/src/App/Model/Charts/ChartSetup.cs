@@ -1314,7 +1314,10 @@ namespace iSiMAN5.App.Model.Charts
         public void RemoveSeries(ChartSeriesSetup chartSeriesSetup)
         {
             if (SeriesSetup.Contains(chartSeriesSetup))
+            {
+                chartSeriesSetup.PropertyChanged -= ChartSeriesSetupPropertyChanged;
                 SeriesSetup.Remove(chartSeriesSetup);
+            }
         }
 
         /// <summary>

@@ -57,6 +57,8 @@ namespace iSiMAN5.App.Model
             ValuePropertyInfo = dataItem.ValuePropertyInfo;
             DisplayPropertyInfo = dataItem.DisplayPropertyInfo;
             IsRatingColumn = dataItem.IsRatingColumn;
+            Id = dataItem._id;
+            DatabaseAlias = dataItem._databaseAlias;
         }
 
         /// <summary>

@@ -289,9 +289,8 @@ namespace iSiMAN5.App.Model.Dto
 
                 if (File.Exists(tempPath))
                 {
-                    // The copy is marked read-only. UpdateData does not clear
-                    // AttachmentDataTempPath, so the copy made first is the one returned from then
-                    // on.
+                    // The copy is marked read-only. UpdateData clears AttachmentDataTempPath, so a
+                    // new copy is made after the content changes.
                     File.SetAttributes(tempPath, FileAttributes.ReadOnly);
 
                     AttachmentDataTempPath = tempPath;
@@ -336,6 +335,7 @@ namespace iSiMAN5.App.Model.Dto
             storage.UpdateData(ModelObject, data, project);
 
             AttachmentData = null;
+            AttachmentDataTempPath = null;
             await Init(storage, project);
             LoadData(storage, project);
         }

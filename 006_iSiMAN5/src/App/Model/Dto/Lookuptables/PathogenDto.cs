@@ -2,8 +2,8 @@
  * Wraps a Pathogen model as an editable, bindable combobox entry whose shown text follows the
  * global BotanicalNames setting. The constructor maps from the model, which also builds a nested
  * PathogenTypeDto. It then subscribes to Program.Settings, so a later switch of that setting
- * re-notifies DisplayText. Both name setters raise change events for DisplayText, CodeText and
- * DescriptionText, since all three resolve to one of the two names.
+ * re-notifies DisplayText, CodeText and DescriptionText. Both name setters raise change events for
+ * all three too, since all three resolve to one of the two names.
  */
 using iSiMAN5.App.Attributes;
 using iSiMAN5.App.Model.Base;
@@ -179,11 +179,13 @@ namespace iSiMAN5.App.Model.Dto.Lookuptables
 
         private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only DisplayText is raised here, because the setting changes which name it returns
+            // The derived texts are raised here, because the setting changes which name they return
             // without changing either stored name.
             if (e.PropertyName == nameof(Program.Settings.BotanicalNames))
             {
                 OnPropertyChanged(nameof(DisplayText));
+                OnPropertyChanged(nameof(CodeText));
+                OnPropertyChanged(nameof(DescriptionText));
             }
         }
 

@@ -143,6 +143,8 @@ namespace iSiMAN5.App.Model.Dto.Lookuptables
             // chosen name.
             if(e.PropertyName != "BotanicalNames") { return; }
             this.OnPropertyChanged("DisplayText");
+            this.OnPropertyChanged("CodeText");
+            this.OnPropertyChanged("DescriptionText");
         }
     }
 }

@@ -1223,7 +1223,8 @@ namespace iSiMAN5.App.Model.Dto.TableView
 
             if (column.AutoUpdateField != RatingUpdateFields.None)
             {
-              dupItem.UpdateRatingFields(inventoryItem, column.AutoUpdateField);
+              dupItem.DamageDegree = DamageDegree;
+              dupItem.TotalResult = TotalResult;
             }
           }
         }

@@ -159,10 +159,10 @@ namespace iSiMAN5.App.Model.Dto.TableView
             var item = await repository.GetAsync<InventoryItem>(InventoryItemGuid);
             var value = await repository.GetAsync<InventoryItemGroupSpecies>(Guid);
 
-            // The write happens only when both records exist and the entity still belongs to the
-            // item shown in the row, compared through InventoryItem.Guid. Otherwise the method
-            // returns without saving.
-            if (item != null && value != null && InventoryItem.Guid == value.InventoryItemGuid)
+            // The write happens only when both records exist and the entity and the loaded item
+            // are the item shown in the row, compared through InventoryItem.Guid. Otherwise the
+            // method returns without saving.
+            if (item != null && value != null && InventoryItem.Guid == value.InventoryItemGuid && item.Guid == InventoryItem.Guid)
             {
                 // Update the model
                 var dtoProperty = GetType().GetPropertyInfo(column.DatabaseColumnName);

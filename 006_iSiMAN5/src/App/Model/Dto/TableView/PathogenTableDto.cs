@@ -220,10 +220,10 @@ namespace iSiMAN5.App.Model.Dto.TableView
             var item = await repository.GetAsync<InventoryItem>(InventoryItemGuid);
             var value = await repository.GetAsync<TreePathogen>(Guid);
 
-            // If either record is missing, or the pathogen now belongs to a different item than
-            // the row's InventoryItem, the method returns without saving. InventoryItem is
+            // If either record is missing, or the pathogen or the loaded item is not the row's
+            // InventoryItem, the method returns without saving. InventoryItem is
             // dereferenced once both records are found.
-            if (item != null && value != null && InventoryItem.Guid == value.InventoryItemGuid)
+            if (item != null && value != null && InventoryItem.Guid == value.InventoryItemGuid && item.Guid == InventoryItem.Guid)
             {
                 // Update the model
                 var dtoProperty = GetType().GetPropertyInfo(column.DatabaseColumnName);

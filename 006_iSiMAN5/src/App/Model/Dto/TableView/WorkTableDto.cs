@@ -497,7 +497,7 @@ namespace iSiMAN5.App.Model.Dto.TableView
             var inventoryItem = await repository.GetAsync<Data.Models.InventoryItem>(InventoryItemGuid);
             var work = await repository.GetAsync<Data.Models.Work>(Guid);
 
-            if (inventoryItem != null && work != null && InventoryItem.Guid == work.InventoryItemGuid)
+            if (inventoryItem != null && work != null && inventoryItem.Guid == work.InventoryItemGuid && InventoryItem.Guid == inventoryItem.Guid)
             {
                 // The property is looked up on both sides by the column's database name. If the
                 // DTO has no readable property or the entity has no writable one with that name,

@@ -63,13 +63,14 @@ namespace iSiMAN5.App.Model.Dto
         {
             base.MapToModelObject();
 
-            // The attachment is copied back only when both arrays exist and their bytes differ.
+            // The attachment is copied back when exactly one array is null or their bytes differ.
             // With the model holding {1,2,3}, a DTO array of {1,2,3} leaves the model untouched,
-            // while {1,2,4} replaces it. A null on either side leaves the model's attachment as it
-            // was.
-            if (ModelObject?.Attachment != null
-                && Attachment != null
-                && !ModelObject.Attachment.SequenceEqual(Attachment))
+            // while {1,2,4} replaces it. A null on one side only replaces the model's attachment
+            // with the DTO's value.
+            if (ModelObject != null
+                && (ModelObject.Attachment != null || Attachment != null)
+                && (ModelObject.Attachment == null || Attachment == null
+                    || !ModelObject.Attachment.SequenceEqual(Attachment)))
             {
                 ModelObject.Attachment = Attachment;
             }

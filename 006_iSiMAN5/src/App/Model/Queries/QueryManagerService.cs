@@ -481,15 +481,20 @@ namespace iSiMAN5.App.Model.Queries
 
                             // Executes the query on a thread-pool task so the UI keeps responding
                             // and the progress dialog stays live while waiting.
-                            await Task.Run(async () =>
+                            try
                             {
-                                data = await _database.Queries.QueryDataAsync(sql, parameterValues);
-
+                                await Task.Run(async () =>
+                                {
+                                    data = await _database.Queries.QueryDataAsync(sql, parameterValues);
+                                });
+                            }
+                            finally
+                            {
                                 if (metroWindow != null)
                                 {
                                     metroWindow.Closed -= OnCanceled;
                                 }
-                            });
+                            }
                         }
 
                         // A query that was cancelled but still returned normally ends with success

@@ -29,13 +29,15 @@ namespace iSiMAN5.App.Model.Settings
         public void Add(IDatabase item)
         {
             // Contains and IndexOf use the database's Equals. An equal entry is moved to index 0,
-            // and the event reports this as a Replace of old by item.
+            // and the events report this as a Remove of old at its index, then an Add of item at 0.
             if (Contains(item))
             {
-                var old = _list[_list.IndexOf(item)];
-                _list.Remove(old);
+                var index = _list.IndexOf(item);
+                var old = _list[index];
+                _list.RemoveAt(index);
+                RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, old, index));
                 _list.Insert(0, item);
-                var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, old);
+                var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, 0);
                 RaiseCollectionChanged(args);
                 return;
             }

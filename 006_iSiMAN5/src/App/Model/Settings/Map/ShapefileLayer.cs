@@ -32,6 +32,8 @@ namespace iSiMAN5.App.Model.Settings.Map
         // cannot be serialized due to thread locking issues during xml serialization it causes the inventory to stop loading
         private ShapefileProvider _provider;
 
+        private readonly object _providerLock = new object();
+
         /// <summary>
         /// Checks the file again on every read: a missing file clears the cached provider, and an
         /// existing file either reuses it or opens a new one.
@@ -41,44 +43,47 @@ namespace iSiMAN5.App.Model.Settings.Map
         {
             get
             {
-                if (!File.Exists(FilePath))
+                lock (_providerLock)
                 {
-                    _provider = null;
-                }
-                else if (_provider == null)
-                {
-                    // The CRS is the EPSG code as text, e.g. a Crs of 3857 gives "EPSG:3857".
-                    _provider = new ShapefileProvider(FilePath, false) { CRS = "EPSG:" + Crs.ToString() };
-
-                    // All three flags are cleared first so that the switch below leaves exactly
-                    // one of them set.
-                    ContainsLine = ContainsPolygon = ContainsPoint = false;
-
-                    switch (_provider.ShapeType)
+                    if (!File.Exists(FilePath))
                     {
-                        case ShapeType.PolyLine:
-                        case ShapeType.PolyLineZ:
-                        case ShapeType.PolyLineM:
-                            ContainsLine = true;
-                            break;
-                        case ShapeType.Polygon:
-                        case ShapeType.PolygonZ:
-                        case ShapeType.PolygonM:
-                            ContainsPolygon = true;
-                            break;
-                        case ShapeType.Point:
-                        case ShapeType.PointZ:
-                        case ShapeType.PointM:
-                        case ShapeType.Multipoint:
-                        case ShapeType.MultiPointZ:
-                        // Point shapes, MultiPointZ, Multipoint and any shape type not matched
-                        // above all count as points.
-                        default:
-                            ContainsPoint = true;
-                            break;
+                        _provider = null;
                     }
+                    else if (_provider == null)
+                    {
+                        // The CRS is the EPSG code as text, e.g. a Crs of 3857 gives "EPSG:3857".
+                        _provider = new ShapefileProvider(FilePath, false) { CRS = "EPSG:" + Crs.ToString() };
+
+                        // All three flags are cleared first so that the switch below leaves exactly
+                        // one of them set.
+                        ContainsLine = ContainsPolygon = ContainsPoint = false;
+
+                        switch (_provider.ShapeType)
+                        {
+                            case ShapeType.PolyLine:
+                            case ShapeType.PolyLineZ:
+                            case ShapeType.PolyLineM:
+                                ContainsLine = true;
+                                break;
+                            case ShapeType.Polygon:
+                            case ShapeType.PolygonZ:
+                            case ShapeType.PolygonM:
+                                ContainsPolygon = true;
+                                break;
+                            case ShapeType.Point:
+                            case ShapeType.PointZ:
+                            case ShapeType.PointM:
+                            case ShapeType.Multipoint:
+                            case ShapeType.MultiPointZ:
+                            // Point shapes, MultiPointZ, Multipoint and any shape type not matched
+                            // above all count as points.
+                            default:
+                                ContainsPoint = true;
+                                break;
+                        }
+                    }
+                    return _provider;
                 }
-                return _provider;
             }
         }
 
@@ -132,7 +137,10 @@ namespace iSiMAN5.App.Model.Settings.Map
                 if (e.PropertyName == nameof(Path) ||
                     e.PropertyName == nameof(Crs))
                 {
-                    _provider = null;
+                    lock (_providerLock)
+                    {
+                        _provider = null;
+                    }
                     _dataColumns = null;
                     OnPropertyChanged(nameof(Provider));
                 }
@@ -158,7 +166,10 @@ namespace iSiMAN5.App.Model.Settings.Map
             {
                 // Dropping the provider makes CreateMapsuiLayer open the file afresh on the worker
                 // thread. Later calls return the cached layer without doing so.
-                _provider = null;
+                lock (_providerLock)
+                {
+                    _provider = null;
+                }
                 MapsuiLayer = await Task.Run(() =>
                 {
                     return CreateMapsuiLayer();
@@ -169,11 +180,12 @@ namespace iSiMAN5.App.Model.Settings.Map
 
         private ILayer CreateMapsuiLayer()
         {
-            if (Provider != null)
+            var provider = Provider;
+            if (provider != null)
             {
                 // The centroid of the extents is the reference point for turning map scales into
                 // resolutions at 96 DPI.
-                var extent = Provider.GetExtents().Centroid.Clone();
+                var extent = provider.GetExtents().Centroid.Clone();
 
                 // Opacity is a percentage, e.g. 75 becomes 0.75. A missing MinScale gives a lower
                 // bound of 0 and a missing MaxScale gives an upper bound of double.MaxValue, so no
@@ -181,12 +193,12 @@ namespace iSiMAN5.App.Model.Settings.Map
                 var layer = new Layer
                 {
                     Name = Name,
-                    DataSource = Provider,
+                    DataSource = provider,
                     Enabled = IsEnabled,
                     Opacity = Opacity / 100.0,
-                    MinVisible = MinScale == null ? 0 : GlobalSphericalMercator.ScaleToResolution(MinScale.Value, extent, Provider.CRS, 96),
-                    MaxVisible = MaxScale == null ? double.MaxValue : GlobalSphericalMercator.ScaleToResolution(MaxScale.Value, extent, Provider.CRS, 96),
-                    Style = CreateStyle(extent, Provider.CRS)
+                    MinVisible = MinScale == null ? 0 : GlobalSphericalMercator.ScaleToResolution(MinScale.Value, extent, provider.CRS, 96),
+                    MaxVisible = MaxScale == null ? double.MaxValue : GlobalSphericalMercator.ScaleToResolution(MaxScale.Value, extent, provider.CRS, 96),
+                    Style = CreateStyle(extent, provider.CRS)
                 };
                 // StartWithDelay makes even the first start of the layer's Delayer wait the 100
                 // ms.

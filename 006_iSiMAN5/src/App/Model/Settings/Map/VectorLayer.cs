@@ -158,6 +158,7 @@ public abstract class VectorLayer : BaseLayer
 			// still raises the notifications.
 			if (Equals(VectorFile, value)) return;
 			vectorFile = value;
+			_tempPath = null;
 			// IsStoredOnDrive and FilePath are derived from VectorFile, so bindings to them are
 			// refreshed here.
 			OnPropertyChanged(nameof(IsStoredOnDrive));

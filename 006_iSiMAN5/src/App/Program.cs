@@ -375,7 +375,7 @@ namespace iSiMAN5.App
                 string archDesc = Environment.Is64BitProcess ? "x64" : "x86";
                 foreach (var file in NATIVE_LIBS)
                 {
-                    string sourceFile = Path.Combine(archDesc, file);
+                    string sourceFile = Path.Combine(executingDir, archDesc, file);
                     string destFile = Path.Combine(executingDir, file);
                     if (!File.Exists(destFile) && File.Exists(sourceFile))
                     {

@@ -257,7 +257,7 @@ namespace iSiMAN5.App
 
         /// <summary>
         /// The field starts false. The parameterless constructor overwrites it with the result of
-        /// probing tablet devices, while the file-bound constructor leaves it false.
+        /// probing tablet devices, and the file-bound constructor does the same by chaining to it.
         /// </summary>
         private bool _touchScreen = false;
         public bool TouchScreen
@@ -2397,11 +2397,10 @@ namespace iSiMAN5.App
         }
 
         /// <summary>
-        /// Builds a default instance bound to a file. It does not chain to the parameterless
-        /// constructor, so the tablet probe is skipped and TouchScreen keeps its field default of
-        /// false.
+        /// Builds a default instance bound to a file. It chains to the parameterless constructor,
+        /// so the tablet probe sets TouchScreen before autosave is attached.
         /// </summary>
-        public Settings(string fileName, string path)
+        public Settings(string fileName, string path) : this()
         {
             // Init attaches the autosave handlers, so every later change writes this instance to
             // that path and replaces whatever the file held before.

@@ -239,6 +239,8 @@ namespace iSiMAN5.ViewModels.Admin
                 if (result == true)
                 {
                     var pd = await this.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
+                    try
+                    {
                     await Task.Run(() =>
                     {
                         // The lower-cased extension chooses the format, so FILE.XLSX also goes to
@@ -269,6 +271,7 @@ namespace iSiMAN5.ViewModels.Admin
                                     });
 
 
+                                    using (engine)
                                     if (engine != null)
                                     {
                                         if (engine.Excel.Workbooks.Count > 0)
@@ -300,7 +303,11 @@ namespace iSiMAN5.ViewModels.Admin
                                 break;
                         }
                     });
-                    pd.CloseDialog(null);
+                    }
+                    finally
+                    {
+                        pd.CloseDialog(null);
+                    }
                 }
             }
             catch (System.Exception exc)
@@ -320,6 +327,8 @@ namespace iSiMAN5.ViewModels.Admin
                 if (result == true)
                 {
                     var pd = await this.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ImportingData"));
+                    try
+                    {
                     await Task.Run(() =>
                     {
                         if (System.IO.File.Exists(dialog.FileName))
@@ -337,7 +346,11 @@ namespace iSiMAN5.ViewModels.Admin
                             Program.MainWindowViewModel.Notify(LocalizationHelper.GetLocalized("Messages.ImportSuccessfull"));
                         }
                     });
-                    pd.CloseDialog(null);
+                    }
+                    finally
+                    {
+                        pd.CloseDialog(null);
+                    }
                 }
             }
             catch (System.Exception exc)

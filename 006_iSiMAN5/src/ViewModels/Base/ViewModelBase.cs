@@ -386,7 +386,7 @@ namespace iSiMAN5.ViewModels.Base
                         // Runs when the Show task ends. A normal end stores the host's result on
                         // the controller. A fault releases the signal, so the waiting caller is
                         // not left blocked if the opened handler never ran.
-                        _currentDialog = null;
+                        if (ReferenceEquals(_currentDialog, viewModel)) _currentDialog = null;
                         if (!result.IsFaulted)
                         {
                             viewModel.Controller.Result = result.Result;

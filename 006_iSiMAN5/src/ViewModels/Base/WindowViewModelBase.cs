@@ -186,6 +186,7 @@ namespace iSiMAN5.ViewModels.Base
         public async Task<DialogResult> ShowDialogWindow()
         {
             // Completes when the modal window closes, then returns the result left by Close.
+            _dialogResult = new DialogResult { Type = DialogResultType.Cancel };
             await Program.WindowManager.ShowDialogAsync(this);
             return _dialogResult;
         }

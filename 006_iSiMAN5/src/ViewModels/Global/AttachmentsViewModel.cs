@@ -528,13 +528,19 @@ namespace iSiMAN5.ViewModels.Global
                 {
                     ProgressDialogController pd = await this.ShowProgressDialog(title: LocalizationHelper.GetLocalized("Messages.Processing"));
                     report = null;
+                    try
+                    {
                     await Task.Run(() =>
                     {
                         // Reads the stored PDF from Database.Multimedia; a null result means no
                         // preview is shown.
                         report = this.SelectedAttachment.GetReport(Database.Multimedia, this.Project.ModelObject);
                     });
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
 
                     if (report != null)
                     {
@@ -586,13 +592,19 @@ namespace iSiMAN5.ViewModels.Global
                     if (dialog.ShowDialog() == true)
                     {
                         ProgressDialogController pd = await this.Parent.ShowProgressDialog(title: LocalizationHelper.GetLocalized("Messages.SavingData"));
+                        try
+                        {
                         await Task.Run(() =>
                         {
                            // Writes straight to the path chosen by the user, on a worker thread
                            // behind a progress dialog shown through Parent.
                            this.SelectedAttachment.SaveData(dialog.FileName, Database.Multimedia, this.Project.ModelObject);
                         });
-                        pd.CloseDialog();
+                        }
+                        finally
+                        {
+                            pd.CloseDialog();
+                        }
 
                         // Whether the target file exists afterwards decides between the error and
                         // the confirmation, so a write that produces no file still gets reported.
@@ -678,6 +690,8 @@ namespace iSiMAN5.ViewModels.Global
                         ProgressDialogController pd = await this.Parent.ShowProgressDialog(title: LocalizationHelper.GetLocalized("Messages.Processing"));
                         // Each item removes its own data through Database.Multimedia, then a
                         // single SaveAsync commits all deletions together.
+                        try
+                        {
                         await Task.Run(async () =>
                         {
                             foreach (AttachmentDto item in attachments)
@@ -685,7 +699,11 @@ namespace iSiMAN5.ViewModels.Global
 
                             await Repository.SaveAsync();
                         });
-                        pd.CloseDialog();
+                        }
+                        finally
+                        {
+                            pd.CloseDialog();
+                        }
 
                         // The rows leave the list only after the worker has finished; if anything
                         // throws, the list is left as it was.
@@ -717,6 +735,8 @@ namespace iSiMAN5.ViewModels.Global
                 if (this.CanSaveInfo)
                 {
                     ProgressDialogController pd = await this.Parent.ShowProgressDialog(title: LocalizationHelper.GetLocalized("Messages.Processing"));
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         // Runs on a worker thread and writes to the DTO that is currently
@@ -731,7 +751,11 @@ namespace iSiMAN5.ViewModels.Global
                     // Raising InfoChanged here also makes the bound save state re-read
                     // CanSaveInfo, which simply returns InfoChanged.
                     this.OnPropertyChanged(nameof(this.InfoChanged));
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                 }
             }
             catch (Exception e)
@@ -849,6 +873,8 @@ namespace iSiMAN5.ViewModels.Global
             int cnt = files.Count;
             int i = 0;
             List<AttachmentDto> newAttachments = [];
+            try
+            {
             await Task.Run(async () =>
             {
                 foreach (string file in files)
@@ -904,8 +930,11 @@ namespace iSiMAN5.ViewModels.Global
                     this.SelectedAttachment = lastAttachment;
                 }
             });
-
-            pd.CloseDialog();
+            }
+            finally
+            {
+                pd.CloseDialog();
+            }
         }
 
         /// <summary>
@@ -1043,12 +1072,17 @@ namespace iSiMAN5.ViewModels.Global
             string fileName = null;
             ProgressDialogController pd = await Parent.ShowProgressDialog(title: LocalizationHelper.GetLocalized("Messages.MultimediaPreparingFile"));
 
+            try
+            {
             await Task.Run(() =>
             {
                 fileName = attachment.LoadDataToTemp(Database.Multimedia, this.Project.ModelObject);
             });
-
-            pd.CloseDialog();
+            }
+            finally
+            {
+                pd.CloseDialog();
+            }
 
             return fileName;
         }

@@ -640,6 +640,7 @@ namespace iSiMAN5.ViewModels.Global.Charts {
                         using var stream = new MemoryStream();
                         DisableZoomingToolbar = true;
                         view.ChartGridWrapper.SaveAsImage(stream, new PngBitmapEncoder());
+                        stream.Position = 0;
 
                         var bitmapImage = new BitmapImage();
                         bitmapImage.BeginInit();
@@ -801,6 +802,7 @@ namespace iSiMAN5.ViewModels.Global.Charts {
                         Query.Chart = ChartSetup.Serialize();
                     } else {
                         var pc = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.SavingData"));
+                        try {
                         using (var repo = Database.GetRepository()) {
                             // Copies this view model's values onto the record before the project
                             // and the serialized setup are added.
@@ -826,7 +828,9 @@ namespace iSiMAN5.ViewModels.Global.Charts {
                             ChartDto.MapToModelObject(chart);
                             await repo.SaveAsync();
                         }
-                        pc.CloseDialog();
+                        } finally {
+                            pc.CloseDialog();
+                        }
                     }
 
                     // Set in both modes.

@@ -262,6 +262,8 @@ namespace iSiMAN5.ViewModels.Global.Charts
                     if (result.Type == DialogResultType.Yes)
                     {
                         var pd = await this.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
+                        try
+                        {
                         using (var repo = this.GetRepository())
                         {
                             await Task.Run(async () =>
@@ -277,7 +279,11 @@ namespace iSiMAN5.ViewModels.Global.Charts
                                 await repo.SaveAsync();
                             });
                         }
-                        pd.CloseDialog();
+                        }
+                        finally
+                        {
+                            pd.CloseDialog();
+                        }
                         // Reloads with no chart to select, since the selected rows no longer
                         // exist.
                         await this.LoadCharts();
@@ -328,6 +334,8 @@ namespace iSiMAN5.ViewModels.Global.Charts
                     // The progress dialog stays open while the file is read and saved on a worker
                     // thread.
                     var pd = await this.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ImportingData"));
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         string data = null;
@@ -366,7 +374,11 @@ namespace iSiMAN5.ViewModels.Global.Charts
                             }
                         }
                     });
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                     // Reloads while keeping the first selected chart selected, if it still passes
                     // the filter.
                     await this.Refresh();
@@ -422,6 +434,8 @@ namespace iSiMAN5.ViewModels.Global.Charts
                 if (dialog.ShowDialog() == true)
                 {
                     var pd = await this.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         List<Chart> charts;
@@ -470,7 +484,11 @@ namespace iSiMAN5.ViewModels.Global.Charts
                             writer.Write(xml);
                         }
                     });
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                     // The confirmation message includes the chosen file path.
                     await this.ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
                 }
@@ -504,6 +522,8 @@ namespace iSiMAN5.ViewModels.Global.Charts
                 // dialog.
                 var pd = await this.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.UpdatingCharts"));
                 // need this to do in background thread, so we force it
+                try
+                {
                 await Task.Run(async () =>
                 {
                     // get data
@@ -521,7 +541,11 @@ namespace iSiMAN5.ViewModels.Global.Charts
                         }
                     }
                 });
-                pd.CloseDialog();
+                }
+                finally
+                {
+                    pd.CloseDialog();
+                }
                 await this.Refresh();
                 await this.ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FinishedSuccessfully"));
             }

@@ -149,6 +149,7 @@ internal class DatabaseViewModel : DialogViewModelBase
         catch (Exception e)
         {
             Log.Error(e);
+            pd.CloseDialog();
             await ShowErrorDialog(e.Message);
             return;
         }

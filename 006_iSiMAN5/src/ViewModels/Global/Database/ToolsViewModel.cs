@@ -203,12 +203,20 @@ internal class ToolsViewModel : ViewModelBase, IChild<DatabaseViewModel>
                 // browser changes nothing.
                 var pd = await Parent.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
                     
-                await Task.Run(async () =>
+                try
                 {
-                    // SetPath runs on a pool thread so the UI thread is not blocked while it
-                    // works.
-                    await Database.Multimedia.SetPath(dialog.SelectedPath, false);
-                });
+                    await Task.Run(async () =>
+                    {
+                        // SetPath runs on a pool thread so the UI thread is not blocked while it
+                        // works.
+                        await Database.Multimedia.SetPath(dialog.SelectedPath, false);
+                    });
+                }
+                catch
+                {
+                    pd.CloseDialog();
+                    throw;
+                }
                     
                 // Read back from the database rather than taken from the picked folder, so the
                 // page shows what SetPath actually stored.
@@ -235,10 +243,18 @@ internal class ToolsViewModel : ViewModelBase, IChild<DatabaseViewModel>
             var pd = await Parent.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
                 
             // Vacuum runs off the UI thread while the progress dialog is shown.
-            await Task.Run(async () =>
+            try
             {
-                await Database.Queries.Vacuum();
-            });
+                await Task.Run(async () =>
+                {
+                    await Database.Queries.Vacuum();
+                });
+            }
+            catch
+            {
+                pd.CloseDialog();
+                throw;
+            }
                 
             pd.CloseDialog();
                 

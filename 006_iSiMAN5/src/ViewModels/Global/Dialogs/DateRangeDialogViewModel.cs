@@ -231,11 +231,11 @@ namespace iSiMAN5.ViewModels.Global.Dialogs
             var instance = context.ObjectInstance as DateRangeDialogViewModel;
             if (instance != null)
             {
-                // Fails only when both dates are empty. For example, with RequireBoth on, an empty
-                // start and a set end pass this check.
+                // Fails when either date is empty. For example, with RequireBoth on, an empty
+                // start and a set end fail this check.
                 if (instance.RequireBoth
-                    && !instance.StartDate.HasValue
-                    && !instance.EndDate.HasValue)
+                    && (!instance.StartDate.HasValue
+                    || !instance.EndDate.HasValue))
                 {
                     return new ValidationResult(LocalizationHelper.GetLocalized("Messages.Required"), new List<string>
                         {

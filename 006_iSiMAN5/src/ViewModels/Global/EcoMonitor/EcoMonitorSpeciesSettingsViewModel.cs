@@ -241,6 +241,8 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
                 if (dialog.ShowDialog() == true)
                 {
                     ProgressDialogController pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData", true));
+                    try
+                    {
 
                     // Serialization and writing run on a worker thread while the progress dialog
                     // is shown. StreamWriter opens the chosen path for overwriting, not appending.
@@ -252,7 +254,11 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
                         }
                     });
 
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
 
                     await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
                 }
@@ -273,6 +279,8 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
                 if (dialog.ShowDialog() == true)
                 {
                     ProgressDialogController pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ImportingData", true));
+                    try
+                    {
 
                     await Task.Run(() =>
                     {
@@ -297,7 +305,11 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
                         }
                     });
 
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
 
                     await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.ImportSuccessfull", true));
                 }

@@ -333,6 +333,7 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
             // Does nothing while Results is null.
             if (CanExcelExport)
             {
+                Action closeProgress = null;
                 try
                 {
                     SaveFileDialog dialog = new SaveFileDialog
@@ -344,6 +345,7 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
                     if (dialog.ShowDialog() == true)
                     {
                         var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
+                        closeProgress = () => pd.CloseDialog();
 
                         ExcelExportingOptions options = new ExcelExportingOptions();
                         // Leaves the checkbox selection column out of the exported sheet.
@@ -351,7 +353,7 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
 
                         // The export engine is built from the grid and the current ResultsView
                         // here; only the sizing and saving are moved to the background task.
-                        var excelEngine = View.ResultsGrid.ExportToExcel(ResultsView, options);
+                        using (var excelEngine = View.ResultsGrid.ExportToExcel(ResultsView, options))
                         await Task.Run(() =>
                         {
                             // When the engine produced no workbook or no worksheet, nothing is
@@ -378,6 +380,7 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
 
                         // The progress dialog is closed before the information dialog is shown.
                         pd.CloseDialog();
+                        closeProgress = null;
                         await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
                         if (File.Exists(dialog.FileName))
                         {
@@ -390,6 +393,7 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
                 catch (Exception e)
                 {
                     // Export failures are logged and shown, and the window stays open.
+                    closeProgress?.Invoke();
                     Log.Error(e);
                     await ShowErrorDialog(e.Message);
                 }
@@ -459,9 +463,11 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
         /// </summary>
         public async Task LoadData()
         {
+            Action closeProgress = null;
             try
             {
                 var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.EcoMonitorLoading"));
+                closeProgress = () => pd.CloseDialog();
 
                 // The task below reassigns this captured variable, and it is read only after the
                 // await has completed.
@@ -504,6 +510,7 @@ namespace iSiMAN5.ViewModels.Global.EcoMonitor
             }
             catch (Exception e)
             {
+                closeProgress?.Invoke();
                 Log.Error(e);
                 await ShowErrorDialog(e.Message);
             }

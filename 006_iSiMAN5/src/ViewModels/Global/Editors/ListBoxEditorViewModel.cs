@@ -191,7 +191,7 @@ namespace iSiMAN5.ViewModels.Global.Editors
                     // may call Update. Update returns at once because _loading is set, and
                     // HasChanges is reset below.
                     _view.ListBox.SelectedItems.Clear();
-                    _originalValue.ForEach(x => _view.ListBox.SelectedItems.Add(x));
+                    _originalValue?.ForEach(x => _view.ListBox.SelectedItems.Add(x));
                 }
                 
             }
@@ -231,8 +231,7 @@ namespace iSiMAN5.ViewModels.Global.Editors
             var newValues = new List<ListBoxItem>();
             
             // The selection is read from the view only when the value is valid, changed and a view
-            // is attached. Otherwise newValues stays an empty list, and that empty list is what
-            // gets passed below.
+            // is attached. Otherwise nothing is written to the object.
             if(IsValid && HasChanges && _view != null)
             {
                 _updating = true;
@@ -249,10 +248,10 @@ namespace iSiMAN5.ViewModels.Global.Editors
                         newValues = new List<ListBoxItem> { _view.ListBox.SelectedItem as ListBoxItem };
                     }
                 }
+                SetValueFunc.Invoke(LoadedObject, newValues);
+                _originalValue = newValues;
             }
 
-            SetValueFunc.Invoke(LoadedObject, newValues);
-            _originalValue = newValues;
             HasChanges = false;
             _updating = false;
         }

@@ -91,12 +91,15 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
             {
                 // Removing the device name leaves the path relative to the device, for example
                 // "\Internal\iSiDroid\x.db".
-                string path = FullPath.Replace(SelectedDevice.FriendlyName, "");
+                string path = FullPath.Substring(SelectedDevice.FriendlyName.Length);
                 SelectedDevice.Connect();
                 if (SelectedDevice.FileExists(path))
                 {
                     if ((await ShowConfirmDialog(LocalizationHelper.GetLocalized("Messages.Question"), LocalizationHelper.GetLocalized("Messages.FileExists"))).Type != DialogResultType.Yes)
+                    {
+                        SelectedDevice.Disconnect();
                         return;
+                    }
                 }
 
                 SelectedDevice.Disconnect();

@@ -307,9 +307,8 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                                 // Example: TargetDatabase "Phone\Internal
                                 // storage\iSiMan\iSiMan.db" with FriendlyName "Phone" gives
                                 // "\Internal storage\iSiMan\iSiMan.db" and the directory
-                                // "\Internal storage\iSiMan". Replace removes every occurrence of
-                                // the name, not only the leading one.
-                                var targetPathWithoutRoot = TargetDatabase.Replace(_externalDevice.FriendlyName, "");
+                                // "\Internal storage\iSiMan". Only the leading name is removed.
+                                var targetPathWithoutRoot = TargetDatabase.Substring(_externalDevice.FriendlyName.Length);
                                 var targetDirectoryPath = System.IO.Path.GetDirectoryName(targetPathWithoutRoot);
                                 
                                 _externalDevice.Connect();

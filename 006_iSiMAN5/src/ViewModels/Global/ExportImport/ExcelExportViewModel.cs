@@ -176,11 +176,17 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                     if (dialog.ShowDialog() == true)
                     {
                         var pd = await Parent.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
-                        // The workbook is built off the UI thread so that the progress dialog
-                        // stays responsive; any exception from DoExport comes back through this
-                        // await into the catch below.
-                        await Task.Run(async () => await DoExport(dialog.FileName));
-                        pd.CloseDialog(null);
+                        try
+                        {
+                            // The workbook is built off the UI thread so that the progress dialog
+                            // stays responsive; any exception from DoExport comes back through this
+                            // await into the catch below.
+                            await Task.Run(async () => await DoExport(dialog.FileName));
+                        }
+                        finally
+                        {
+                            pd.CloseDialog(null);
+                        }
 
                         await Parent.ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
                         // Process.Start on a file path opens it in the application registered for

@@ -291,6 +291,8 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                 {
                     // Runs the export off the UI thread; pd.ProgressReporter carries progress back
                     // to the dialog.
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         Filter filter = null;
@@ -307,6 +309,12 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                         await exporter.Export(_project, TargetDatabase, CheckedLevels, CoordinateSystem, filter, filteredIds,
                             ExportMultimediaFiles, AttachmentsPath, pd.ProgressReporter);
                     });
+                    }
+                    catch
+                    {
+                        pd.CloseDialog();
+                        throw;
+                    }
 
                     pd.CloseDialog();
 

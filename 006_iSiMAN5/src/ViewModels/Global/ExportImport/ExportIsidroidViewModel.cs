@@ -269,9 +269,10 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
             // When validation fails, this returns false without showing any dialog.
             if (CanExport)
             {
+                ProgressDialogController pd = null;
                 try
                 {
-                    var pd = await Parent.ShowProgressDialog();
+                    pd = await Parent.ShowProgressDialog();
                     
                     pd.Width = 500;
 
@@ -348,6 +349,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                 catch (Exception e)
                 {
                     Log.Error(e);
+                    pd?.CloseDialog();
                     await Parent.ShowErrorDialog(e.Message);
                 }
             }

@@ -325,9 +325,10 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
 
             if (CanExport)
             {
+                ProgressDialogController pd = null;
                 try
                 {
-                    ProgressDialogController pd = await Parent.ShowProgressDialog();
+                    pd = await Parent.ShowProgressDialog();
                     pd.Width = 500;
 
                     using (Isiman5Export isiman5Export = new Isiman5Export(Database))
@@ -357,6 +358,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                                 ExportMultimediaFiles, AttachmentsPath, multimediaStorageType, pd.ProgressReporter));
                         });
                         pd.CloseDialog();
+                        pd = null;
 
                         // A non-empty log is shown as a warning and result stays false, even
                         // though the export ran to the end.
@@ -379,6 +381,7 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                     // Any failure from the dialog, export or log display is logged and shown as
                     // its message, and false is returned.
                     Log.Error(ex);
+                    pd?.CloseDialog();
                     await Parent.ShowErrorDialog(ex.Message);
                 }
             }

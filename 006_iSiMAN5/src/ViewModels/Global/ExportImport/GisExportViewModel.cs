@@ -236,9 +236,15 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                         // The whole load and write runs off the UI thread. DoExport still reads
                         // view-model properties such as ExportTags and CoordinateSystem from
                         // there.
-                        var result = await Task.Run(async () => await DoExport(dialog.FileName));
-
-                        progressDialog.CloseDialog();
+                        bool result;
+                        try
+                        {
+                            result = await Task.Run(async () => await DoExport(dialog.FileName));
+                        }
+                        finally
+                        {
+                            progressDialog.CloseDialog();
+                        }
 
                         // A false result means no item had usable geometry, so no file was
                         // written.
@@ -715,10 +721,9 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                                         item.WorkList.Clear();
                                         item.Work = work;
 
-                                        // The prefix is prepended to the running text on each
-                                        // tagged work entry, so later entries carry all earlier
-                                        // prefixes too.
-                                        text = LocalizationHelper.GetLocalized("GeoTag", true) + "\\P" + text;
+                                        // The prefix is prepended to the text built with only
+                                        // this work entry set on the item.
+                                        text = LocalizationHelper.GetLocalized("GeoTag", true) + "\\P" + GetDxfText(item, checkedColumns);
                                         foreach (var mapsuiPoint in smultiPoint.Points)
                                         {
                                             entities.Add(new MText(text, new Vector2(mapsuiPoint.X, mapsuiPoint.Y), 1));

@@ -156,10 +156,14 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
 			int cnt = files.Count;
 			int i = 0;
 			int imported = 0;
+			try
+			{
 			await Task.Run(async () =>
 			{
 
 				IRepository repository = Database.GetRepository();
+				try
+				{
 
 				// Preberi šifre in GUID-e iz baze.
 				IQueryable<Data.Models.InventoryItem> query = repository.GetQueryable<Data.Models.InventoryItem>()
@@ -233,9 +237,17 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
 				}
 
 				await repository.SaveAsync();
-				repository.Dispose();
+				}
+				finally
+				{
+					repository.Dispose();
+				}
 			});
-			pd.CloseDialog();
+			}
+			finally
+			{
+				pd.CloseDialog();
+			}
 			await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.ImportAttachmentsFinished", imported.ToString()));
 			Controller.CloseDialog(new DialogResult { Type = DialogResultType.Ok });
 		}

@@ -100,6 +100,8 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                     return;
 
                 _databaseVM = value;
+                if (value != null)
+                    this.IsValid = value.IsValid;
                 OnPropertyChanged(nameof(DatabaseVM));
             }
         }
@@ -138,12 +140,19 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
 
                     // The child's import runs off the UI thread. Its results are copied into
                     // locals and read only after the await.
-                    await Task.Run(async () =>
+                    try
                     {
-                        var res = await this.DatabaseVM.Import(pd.ProgressReporter);
-                        importLog = res.importLog;
-                        importedProjects = res.importedProjects;
-                    });
+                        await Task.Run(async () =>
+                        {
+                            var res = await this.DatabaseVM.Import(pd.ProgressReporter);
+                            importLog = res.importLog;
+                            importedProjects = res.importedProjects;
+                        });
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
 
                     // A non-empty log is shown as a warning instead of the success note. The
                     // dialog closes in either case.
@@ -182,6 +191,8 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                 {
                     var pd = await this.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.DatabaseOpening", true));
 
+                    try
+                    {
                     await Task.Run(() =>
                     {
                         // The extension is lowercased, so a file ending in ".SDF" still matches.
@@ -200,8 +211,11 @@ namespace iSiMAN5.ViewModels.Global.ExportImport
                             DatabaseOpened = true;
                         }
                     });
-
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                 }
                 catch (Exception ex)
                 {

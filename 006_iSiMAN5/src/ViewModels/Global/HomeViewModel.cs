@@ -253,6 +253,7 @@ namespace iSiMAN5.ViewModels.Global
 						// After a failed init the database is cleared and the setup dialog opens
 						// again, which can call back into OpenDatabase until an open succeeds or
 						// the user cancels.
+						pd.CloseDialog();
 						Log.Error(ex);
 						Database = null;
 						await MainWindow.ShowErrorDialog(ex.Message);

@@ -421,6 +421,8 @@ namespace iSiMAN5.ViewModels.Global
 
             // The data gathering runs on a worker thread; the report is assigned inside the task
             // and used after it completes.
+            try
+            {
             await Task.Run(async () =>
             {
                 DataSet dataSet;
@@ -588,6 +590,16 @@ namespace iSiMAN5.ViewModels.Global
                 // and Images tables added above.
                 report.RegisterData(dataSet);
             });
+            }
+            catch
+            {
+                pd.CloseDialog();
+                if (Directory.Exists(imagesDir))
+                {
+                    Io.DeleteDir(imagesDir);
+                }
+                throw;
+            }
 
             // Closed only after the background task has finished and report is assigned.
             pd.CloseDialog();

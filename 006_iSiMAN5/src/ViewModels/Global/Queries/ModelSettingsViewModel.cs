@@ -333,7 +333,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
             {
                 var lastEntityIndex = collection.IndexOf(lastEntity);
 
-                var attributes = collection.Take(lastEntityIndex).Where(x => x.IsAttribute).Reverse().ToList();
+                var attributes = collection.Take(lastEntityIndex).Where(x => x.IsAttribute).ToList();
 
                 foreach (var attr in attributes)
                 {

@@ -566,6 +566,8 @@ namespace iSiMAN5.ViewModels.Global.Queries
                     //get db object again to be sure
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.SavingData"));
                     Query dbObj;
+                    try
+                    {
                     using (var repo = Database.GetRepository())
                     {
                         this.MapTo(QueryDto);
@@ -589,7 +591,11 @@ namespace iSiMAN5.ViewModels.Global.Queries
                         QueryDto.MapToModelObject(dbObj);
                         await repo.SaveAsync();
                     }
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                     // Marks the query as stored, which turns later saves into updates.
                     Saved = true;
                     if (close)

@@ -332,7 +332,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
                         using (var queryResultViewModel = new QueryResultViewModel(Database, query, _queryManagerService))
                         {
                             queryResultViewModel.SetResults(result);
-                            queryResultViewModel.ShowDialogWindow();
+                            await queryResultViewModel.ShowDialogWindow();
                             QueryDto.Report = query.Report;
                             QueryDto.Chart = query.Chart;
                         }

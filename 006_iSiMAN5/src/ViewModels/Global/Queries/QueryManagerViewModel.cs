@@ -459,7 +459,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
                         using (var vm = new QueryResultViewModel(Database, query, _queryManagerService))
                         {
                             vm.SetResults(result);
-                            vm.ShowDialogWindow();
+                            await vm.ShowDialogWindow();
                         }
                     }
                 }
@@ -508,28 +508,33 @@ namespace iSiMAN5.ViewModels.Global.Queries
                 {
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ImportingData"));
 
-                    await Task.Run(async () =>
+                    try
                     {
-                        string data = null;
-
-                        using (StreamReader reader = new StreamReader(dialog.FileName))
+                        await Task.Run(async () =>
                         {
-                            data = reader.ReadToEnd();
-                        }
+                            string data = null;
 
-                        if (!string.IsNullOrEmpty(data))
-                        {
-                            using (var repo = GetRepository())
+                            using (StreamReader reader = new StreamReader(dialog.FileName))
                             {
-                                // With update left false, every entry is inserted as a new row,
-                                // even if a query with the same name already exists.
-                                ImportQueries(data, repo, _project?.Guid);
-                                await repo.SaveAsync();
+                                data = reader.ReadToEnd();
                             }
-                        }
-                    });
 
-                    pd.CloseDialog();
+                            if (!string.IsNullOrEmpty(data))
+                            {
+                                using (var repo = GetRepository())
+                                {
+                                    // With update left false, every entry is inserted as a new row,
+                                    // even if a query with the same name already exists.
+                                    ImportQueries(data, repo, _project?.Guid);
+                                    await repo.SaveAsync();
+                                }
+                            }
+                        });
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                     await Refresh();
                     await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.ImportSuccessfull"));
                 }
@@ -602,20 +607,25 @@ namespace iSiMAN5.ViewModels.Global.Queries
                 if (IsProjectQueryManager)
                 {
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.UpdatingQueries"));
-                    await Task.Run(async () =>
+                    try
                     {
-                        var data = GetQueriesData(DefaultDataFetchMode.Default);
-                        if (!string.IsNullOrEmpty(data))
+                        await Task.Run(async () =>
                         {
-                            using (var repo = GetRepository())
+                            var data = GetQueriesData(DefaultDataFetchMode.Default);
+                            if (!string.IsNullOrEmpty(data))
                             {
-                                QueryManagerViewModel.ImportQueries(data, repo, _project.Guid, true);
-                                await repo.SaveAsync();
+                                using (var repo = GetRepository())
+                                {
+                                    QueryManagerViewModel.ImportQueries(data, repo, _project.Guid, true);
+                                    await repo.SaveAsync();
+                                }
                             }
-                        }
-                    });
-
-                    pd.CloseDialog();
+                        });
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                     await Refresh();
                     await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FinishedSuccessfully"));
                 }

@@ -97,7 +97,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
         /// </summary>
         private DataTable                      Data           { get => data;           set { if (Equals(data, value)) return; data = value; OnPropertyChanged(nameof(EmptyResult)); OnPropertyChanged(nameof(CanExport)); OnPropertyChanged(nameof(CanCopySql)); OnPropertyChanged(nameof(CanPrint)); OnPropertyChanged(nameof(CanEditTemplate)); OnPropertyChanged(nameof(CanChart)); OnPropertyChanged(nameof(Data)); } }
         /// <summary>
-        /// Set once a result carried the inventory-item key column; both navigation commands depend
+        /// Set while the current result carries the inventory-item key column; both navigation commands depend
         /// on it.
         /// </summary>
         private bool                           HasInventoryItemGuid { get => hasInventoryItemGuid; set { if (hasInventoryItemGuid == value) return; hasInventoryItemGuid = value; OnPropertyChanged(nameof(CanShowInventoryItem)); OnPropertyChanged(nameof(CanShowMap)); OnPropertyChanged(nameof(HasInventoryItemGuid)); } }
@@ -125,13 +125,16 @@ namespace iSiMAN5.ViewModels.Global.Queries
                     if (dialog.ShowDialog() == true)
                     {
                         var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
+                        ExcelEngine excelEngine = null;
+                        try
+                        {
                         // ExportMode.Value writes the underlying cell values rather than their
                         // displayed text.
                         ExcelExportingOptions options = new ExcelExportingOptions { ExportMode = ExportMode.Value };
 
                         // The workbook is built on the calling thread because it reads the grid;
                         // only saving runs on the worker thread below.
-                        ExcelEngine excelEngine = selected ? grid.ExportToExcel(grid.SelectedItems, options) : grid.ExportToExcel(grid.View, options);
+                        excelEngine = selected ? grid.ExportToExcel(grid.SelectedItems, options) : grid.ExportToExcel(grid.View, options);
 
                         await Task.Run(() =>
                         {
@@ -159,8 +162,12 @@ namespace iSiMAN5.ViewModels.Global.Queries
                                 }
                             }
                         });
-
-                        pd.CloseDialog();
+                        }
+                        finally
+                        {
+                            excelEngine?.Dispose();
+                            pd.CloseDialog();
+                        }
 
                         await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
                         // Opens the saved file with the program associated with its extension.
@@ -413,6 +420,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
         public void SetResults(QueryResult result)
         {
             _queryResult = result;
+            HasInventoryItemGuid = false;
             if (result.Success)
             {
                 DataTable results = _queryResult.Data;

@@ -1087,6 +1087,9 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     if (result == true)
                     {
                         var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
+                        Syncfusion.XlsIO.ExcelEngine excelEngine = null;
+                        try
+                        {
                         var options = new ExcelExportingOptions()
                         {
                             ExportMode = Syncfusion.UI.Xaml.Grid.Converter.ExportMode.Value,
@@ -1095,7 +1098,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         // The export engine is built from the grid on the calling thread, because
                         // the grid is a WPF element. Only the workbook formatting and saving move
                         // to the worker thread.
-                        var excelEngine = selected ? grid.ExportToExcel(grid.SelectedItems, options) : grid.ExportToExcel(grid.View, options);
+                        excelEngine = selected ? grid.ExportToExcel(grid.SelectedItems, options) : grid.ExportToExcel(grid.View, options);
 
                         await Task.Run(() =>
                         {
@@ -1121,7 +1124,12 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                                 }
                             }
                         });
-                        pd.CloseDialog();
+                        }
+                        finally
+                        {
+                            excelEngine?.Dispose();
+                            pd.CloseDialog();
+                        }
 
                         await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
 

@@ -277,6 +277,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
             {
                 // Errors are logged and reported in an error dialog instead of propagating out of
                 // Init.
+                Loading = false;
                 Log.Error(e);
                 await ShowErrorDialog(e.Message);
             }

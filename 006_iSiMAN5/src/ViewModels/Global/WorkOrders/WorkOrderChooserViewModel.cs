@@ -162,6 +162,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
             }
             catch (Exception e)
             {
+                Loading = false;
                 Log.Error(e);
                 await ShowErrorDialog(e.Message);
             }

@@ -325,9 +325,11 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
         {
             if (CanSave)
             {
+                Action closeProgress = null;
                 try
                 {
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.SavingData", true));
+                    closeProgress = () => pd.CloseDialog(null);
 
                     // Copies the edited values onto WorkOrder, so the date and contractor
                     // adjustments below work on the DTO.
@@ -385,6 +387,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         });
                     }
 
+                    closeProgress = null;
                     pd.CloseDialog(null);
                     // Hands the updated WorkOrder to the caller as the dialog's data.
                     Controller.CloseDialog(new DialogResult { Type = DialogResultType.Ok, Data = WorkOrder });
@@ -392,6 +395,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                 catch (Exception e)
                 {
                     Log.Error(e);
+                    closeProgress?.Invoke();
                     await ShowErrorDialog(e.Message);
                 }
             }

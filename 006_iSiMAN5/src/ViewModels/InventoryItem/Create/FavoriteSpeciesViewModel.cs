@@ -95,6 +95,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Create
                     {
                         var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
 
+                        try
+                        {
                         await Task.Run(() =>
                         {
                             using (var sw = new StreamWriter(dialog.FileName))
@@ -123,8 +125,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Create
                                 sw.Write(Serialization.ExtendedXMLSerialize(new System.Collections.Generic.List<ILookuptable> { export }, container));
                             }
                         });
-
-                        pd.CloseDialog();
+                        }
+                        finally
+                        {
+                            pd.CloseDialog();
+                        }
 
                         await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
                     }
@@ -151,6 +156,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Create
                     {
                         var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ImportingData"));
 
+                        try
+                        {
                         await Task.Run(() =>
                         {
                             string content = null;
@@ -183,8 +190,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Create
                                 }
                             }
                         });
-
-                        pd.CloseDialog();
+                        }
+                        finally
+                        {
+                            pd.CloseDialog();
+                        }
 
                         await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.ImportSuccessfull"));
                     }

@@ -234,9 +234,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Create
                     catch (Exception e)
                     {
                         // Any failure, including a species or level rule thrown as
-                        // ISiManException, is logged and shown; the method returns without closing
-                        // the dialog, so the user can correct the input and save again.
+                        // ISiManException, is logged and shown after the progress dialog closes; the
+                        // method returns without closing this dialog, so the user can correct the
+                        // input and save again.
                         Log.Error(e);
+                        pd.CloseDialog(null);
                         await ShowErrorDialog(e.Message);
                         return;
                     }

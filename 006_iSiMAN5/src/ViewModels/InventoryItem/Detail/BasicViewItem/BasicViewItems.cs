@@ -219,11 +219,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
                     throw new InvalidOperationException("GetValueFunc wasn't specified");
 
                 InventoryItem = inventoryItem;
-                // The original is stored before Value is assigned so the change handler, firing
+                // The original is stored before ValueString is assigned so the change handler, firing
                 // during the assignment, already compares against the new original; ValueChanged
                 // is then cleared explicitly in any case.
                 _originalValue = GetValueFunc(inventoryItem);
-                Value = _originalValue;
+                ValueString = _originalValue?.ToString();
                 ValueChanged = false;
 
                 // Validating on load flags a missing required value or an out-of-range stored

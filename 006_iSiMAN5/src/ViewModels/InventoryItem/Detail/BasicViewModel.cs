@@ -254,6 +254,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                     return;
                 }
                 _inventoryItemType = value;
+                _searchedColumns = null;
                 OnPropertyChanged(nameof(TypeGroup));
                 OnPropertyChanged(nameof(ActiveGroups));
                 OnPropertyChanged(nameof(SearchedColumns));

@@ -559,18 +559,22 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         /// </summary>
         private void ViewportChanged(object? sender, System.Timers.ElapsedEventArgs e)
         {
-            if (View != null)
+            Mapsui.UI.Wpf.MapControl? control = MapControl;
+            control?.Dispatcher.InvokeAsync(() =>
             {
-                Point wgsPosition = Program.Transformation.SmToWgs((Point)MapControl!.Viewport.Center);
-                if (!double.IsNaN(wgsPosition.X) && !double.IsNaN(wgsPosition.Y))
+                if (View != null)
                 {
-                    Longitude = (decimal)wgsPosition.X;
-                    Latitude = (decimal)wgsPosition.Y;
-                    // Coordinates taken from the viewport already match the map, so Go To is
-                    // disabled again.
-                    LocationChanged = false;
+                    Point wgsPosition = Program.Transformation.SmToWgs((Point)MapControl!.Viewport.Center);
+                    if (!double.IsNaN(wgsPosition.X) && !double.IsNaN(wgsPosition.Y))
+                    {
+                        Longitude = (decimal)wgsPosition.X;
+                        Latitude = (decimal)wgsPosition.Y;
+                        // Coordinates taken from the viewport already match the map, so Go To is
+                        // disabled again.
+                        LocationChanged = false;
+                    }
                 }
-            }
+            });
         }
 
         /// <summary>

@@ -283,22 +283,25 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
         /// <summary>
         /// Timer handler that publishes the viewport centre to Tools as WGS84 decimals and then
-        /// resets Tools.LocationChanged. If the transform yields NaN for either coordinate, Tools
-        /// keeps its previous values.
+        /// resets Tools.LocationChanged, on the UI thread. If the transform yields NaN for either
+        /// coordinate, Tools keeps its previous values.
         /// </summary>
         private void ViewportChangedElapsed(object sender, ElapsedEventArgs e)
         {
-            if (_view != null)
+            Execute.BeginOnUIThread(() =>
             {
-                Point center = MapControl.Viewport.Center;
-                var centerWgs84 = Program.Transformation.SmToWgs<Point>(center);
-                if (!double.IsNaN(centerWgs84.X) && !double.IsNaN(centerWgs84.Y))
+                if (_view != null)
                 {
-                    Tools.Longitude = (decimal)centerWgs84.X;
-                    Tools.Latitude = (decimal)centerWgs84.Y;
-                    Tools.LocationChanged = false;
+                    Point center = MapControl.Viewport.Center;
+                    var centerWgs84 = Program.Transformation.SmToWgs<Point>(center);
+                    if (!double.IsNaN(centerWgs84.X) && !double.IsNaN(centerWgs84.Y))
+                    {
+                        Tools.Longitude = (decimal)centerWgs84.X;
+                        Tools.Latitude = (decimal)centerWgs84.Y;
+                        Tools.LocationChanged = false;
+                    }
                 }
-            }
+            });
         }
 
         /// <summary>

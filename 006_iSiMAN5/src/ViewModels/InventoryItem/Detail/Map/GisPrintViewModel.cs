@@ -955,10 +955,15 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             // from Layers reversed, so Layers[0] ends up drawn last.
             Layers.CollectionChanged += (o, e) =>
             {
+                var labelLayer = map.Layers.OfType<LabelLayer>().FirstOrDefault();
                 map.Layers.Clear();
                 foreach (var item in Layers.Reverse())
                 {
                     map.Layers.Add(item);
+                    if (item == _inventoryItemLayer && labelLayer != null)
+                    {
+                        map.Layers.Add(labelLayer);
+                    }
                 }
             };
             // SetMapZoomLimits receives no control here because this map is being built inside
@@ -1933,6 +1938,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         {
             var width = DesignerContentWidth;
             var height = DesignerContentHeight;
+            if (width <= 0 || height <= 0)
+            {
+                return;
+            }
+
             if (_lastContentHeight.HasValue && _lastContentWidth.HasValue)
             {
                 var adjustWidth = width / _lastContentWidth.Value;
@@ -1981,8 +1991,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         /// <summary>
         /// Items are cleared first and added last, so the rescaling set off by the size and margin
         /// setters finds nothing to move, and each item keeps its saved geometry. The view moves
-        /// only when both a location and a resolution were saved. PaperSize is set before the
-        /// custom width and height, and orientation after them.
+        /// only when both a location and a resolution were saved. PaperSize and orientation are
+        /// set before the custom width and height.
         /// </summary>
         private void LoadLayout(PrintLayout layout)
         {
@@ -1998,13 +2008,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             IgnoreInventoryItemSelection = layout.IgnoreInventoryItemSelection;
             MapRotation = layout.MapRotation;
             PaperSize = layout.PaperSize;
+            PaperOrientation = layout.PaperOrientation;
             if (layout.PaperSize == PaperSize.Custom)
             {
                 PageWidth = layout.PageWidth;
                 PageHeight = layout.PageHeight;
             }
 
-            PaperOrientation = layout.PaperOrientation;
             LeftMargin = layout.LeftMargin;
             TopMargin = layout.TopMargin;
             RightMargin = layout.RightMargin;
@@ -2061,7 +2071,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                         projectDto.UpdateMapSettings(project);
                         rep.Save();
                     }
-                });
+                }).ContinueWith(t => Log.Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {

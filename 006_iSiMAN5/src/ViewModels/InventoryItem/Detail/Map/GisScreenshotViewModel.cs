@@ -604,13 +604,20 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
          // Label layers are left out, and the list is reversed so that the topmost map layer
          // appears first. On every change, the handler below refills map.Layers from this list in
          // reverse.
+         var labelLayers = map.Layers.OfType<LabelLayer>().ToList();
          this.Layers = map.Layers.Where(x => !(x is LabelLayer)).Reverse().ToObservableCollection();
          this.Layers.CollectionChanged += (o, e) =>
          {
             map.Layers.Clear();
 
             foreach (var l in this.Layers.Reverse())
+            {
                map.Layers.Add(l);
+
+               if (l == this._inventoryItemLayer)
+                  foreach (var label in labelLayers)
+                     map.Layers.Add(label);
+            }
          };
 
          // Reuses GisViewModel's static helpers for attribution placement and zoom limits on the

@@ -139,6 +139,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
     private string _treeWorkTagLegendItem;
     private bool _layersExpanded = true;
     private ObservableCollection<BaseLayer> _layers;
+    private readonly object _saveMapSettingsLock = new object();
     private ObservableCollection<BaseLayer> _selectedLayers = new ObservableCollection<BaseLayer>();
     private int _selectedLayersCount;
     private ObservableCollection<DrawFeature> _drawingFeatures = new ObservableCollection<DrawFeature>();
@@ -1928,29 +1929,39 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
     }
 
     /// <summary>
-    /// Starts a thread-pool task and returns at once. The task loads the project row with its
-    /// ProjectSettings, copies the current Layers into Project.MapSettings, lets the DTO write them
-    /// into the row, and saves.
+    /// Copies the current Layers into Project.MapSettings, then starts a thread-pool task and
+    /// returns at once. The task loads the project row with its ProjectSettings, lets the DTO write
+    /// the layers into the row, and saves.
     /// </summary>
     private void SaveMapSettings()
     {
       try
       {
+        // Copied on the calling thread, so the saved list is the state when the task was queued.
+        Project.MapSettings.Layers = Layers.ToList();
+
         Task.Run(() =>
         {
-          using (var repository = Parent.Database.GetRepository())
+          try
           {
-            var dbProject = repository.GetQueryable<Data.Models.Project>()
-              .Where(x => x.Guid == Project.Guid)
-              .Include(x => x.ProjectSettings)
-              .FirstOrDefault();
+            lock (_saveMapSettingsLock)
+            {
+              using (var repository = Parent.Database.GetRepository())
+              {
+                var dbProject = repository.GetQueryable<Data.Models.Project>()
+                  .Where(x => x.Guid == Project.Guid)
+                  .Include(x => x.ProjectSettings)
+                  .FirstOrDefault();
 
-            // Copied inside the task, so the saved list is the state when the task runs, not when
-            // it was queued.
-            Project.MapSettings.Layers = Layers.ToList();
-            Project.UpdateMapSettings(dbProject);
+                Project.UpdateMapSettings(dbProject);
 
-            repository.Save();
+                repository.Save();
+              }
+            }
+          }
+          catch (Exception ex)
+          {
+            Log.Error(ex);
           }
         });
       }

@@ -113,7 +113,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map {
                 var memoryProvider = (MemoryProvider)_inventoryItemLayer.DataSource;
                 var features = memoryProvider.Features.ToList();
                 //Already existing tags (for instance after database reload)
-                foreach (var tagFeature in _loadedTags.Where(x => x.Geometry == feature.Geometry).ToList())
+                foreach (var tagFeature in _loadedTags.Where(x => feature != null && x.Geometry == feature.Geometry).ToList())
                 {
                     features.Remove(tagFeature);
                     _loadedTags.Remove(tagFeature);
@@ -275,7 +275,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map {
             }
 
             var tagIconPath = Tools.GetSelectedTagMarkerIconPath();
-            if (treeMarkerIconCollection != null)
+            if (tagIconPath != null)
             {
                 _tagMarkerStyle.Opacity = Program.Settings.MapTreeWorkTagOpacity / 100f;
                 _tagMarkerStyle.Visibility = Program.Settings.MapTreeWorkTagVisibility;

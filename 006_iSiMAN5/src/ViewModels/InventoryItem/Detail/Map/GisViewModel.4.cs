@@ -87,7 +87,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                                 // chosen colour does not depend on the order the values were
                                 // stored in.
                                 key = values.Select(x => new { Key = (x == null) ? null : x.ToString(), Display = DataExport.GetDisplayValue(legendItem, x) })
-                                    .Where(x => (x != null) && App.Program.Settings.MapTreeMarkersLegendColors.ContainsKey(x.Key))
+                                    .Where(x => (x.Key != null) && App.Program.Settings.MapTreeMarkersLegendColors.ContainsKey(x.Key))
                                     .OrderBy(x => x.Display, _comparer)
                                     .Select(x => x.Key)
                                     .FirstOrDefault();
@@ -156,7 +156,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                         if (values.Count > 0)
                         {
                             key = values.Select(x => new { Key = (x == null) ? null : x.ToString(), Display = DataExport.GetDisplayValue(legendItem, x) })
-                                .Where(x => App.Program.Settings.MapTreeWorkTagLegendColors.ContainsKey(x.Key))
+                                .Where(x => (x.Key != null) && App.Program.Settings.MapTreeWorkTagLegendColors.ContainsKey(x.Key))
                                 .OrderBy(x => x.Display, _comparer)
                                 .Select(x => x.Key)
                                 .FirstOrDefault();

@@ -370,7 +370,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                                         }
                                     });
 
-                                    Parent.Parent.Parent.InventoryItemListControl.Refresh();
+                                    await Parent.Parent.Parent.InventoryItemListControl.Refresh();
 
                                     // Loading is stopped before the confirm dialog so the question
                                     // is not shown under the loading state; the finally block

@@ -132,10 +132,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                                     // Looks up the DTO the map has loaded for this entity. If it
                                     // is null, only the database row is cleared, and neither the
                                     // list control nor the map feature is refreshed.
-                                    var inventoryItem = _loadedInventoryItems
+                                    InventoryItemTableDto inventoryItem = null;
+                                    Execute.OnUIThread(() => inventoryItem = _loadedInventoryItems
                                         .Where(x => x.Key.Guid == entity.Guid)
                                         .Select(x => x.Key)
-                                        .FirstOrDefault();
+                                        .FirstOrDefault());
 
                                     // A point counts as present if either coordinate is set.
                                     // Entities that already have no location are skipped entirely
@@ -150,11 +151,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                                             // Copies the now-null values into the loaded DTO so
                                             // UpdateInventoryItemFeature redraws the item without
                                             // a location.
-                                            inventoryItem.GpsLongitude = single.GpsLongitude;
-                                            inventoryItem.GpsLatitude = single.GpsLatitude;
+                                            Execute.OnUIThread(() =>
+                                            {
+                                                inventoryItem.GpsLongitude = single.GpsLongitude;
+                                                inventoryItem.GpsLatitude = single.GpsLatitude;
 
-                                            Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(entity);
-                                            UpdateInventoryItemFeature(inventoryItem);
+                                                Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(entity);
+                                                UpdateInventoryItemFeature(inventoryItem);
+                                            });
                                         }
                                     }
                                     else if (entity is Data.Models.Interfaces.IInventoryItemGroup group && group.GroupGeometry != null)
@@ -163,10 +167,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
                                         if (inventoryItem != null)
                                         {
-                                            inventoryItem.GroupGeometry = group.GroupGeometry;
+                                            Execute.OnUIThread(() =>
+                                            {
+                                                inventoryItem.GroupGeometry = group.GroupGeometry;
 
-                                            Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(entity);
-                                            UpdateInventoryItemFeature(inventoryItem);
+                                                Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(entity);
+                                                UpdateInventoryItemFeature(inventoryItem);
+                                            });
                                         }
                                     }
                                 }
@@ -475,8 +482,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 else if (_selectedInventoryItems.Count == 1 && _selectedInventoryItems[0].IsGroup)
                 {
                     // A null value here means the selected group has no map geometry to place a
-                    // tag in.
-                    if (_loadedInventoryItems[_selectedInventoryItems[0]] == null)
+                    // tag in; a group filtered out of the map is not loaded and has none either.
+                    _loadedInventoryItems.TryGetValue(_selectedInventoryItems[0], out var groupFeature);
+                    if (groupFeature == null)
                     {
                         await ParentWindow.ShowWarningDialog(LocalizationHelper.GetLocalized("Messages.NoGroupGeometry", true));
                     }

@@ -382,6 +382,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             if (_editHistory.Count > 0)
             {
                 List<object> objects = _editHistory.Pop();
+                await _editSave;
 
                 List<InventoryItemTableDto> inventoryItems = new List<InventoryItemTableDto>();
                 List<WorkTableDto> works = new List<WorkTableDto>();

@@ -77,7 +77,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
                         // This save is awaited, so the feature updates below run after the
                         // location has been stored.
-                        await SaveEditedLocation(inventoryItems);
+                        _editSave = SaveEditedLocation(inventoryItems);
+                        await _editSave;
 
                         foreach (var item in inventoryItems)
                         {
@@ -137,14 +138,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 {
                     _editHistory.Push(oldInventoryItems);
 
-                    if (tags.Count > 0)
-                    {
-                        // These saves are started without awaiting, so DataHasChanged runs right
-                        // away with the DTOs already updated.
-                        _= SaveEditedLocation(tags);
-                    }
-
-                    _= SaveEditedLocation(inventoryItems);
+                    // These saves are started without awaiting, so DataHasChanged runs right
+                    // away with the DTOs already updated.
+                    var tagSave = tags.Count > 0 ? SaveEditedLocation(tags) : Task.CompletedTask;
+                    _editSave = Task.WhenAll(tagSave, SaveEditedLocation(inventoryItems));
 
                     _inventoryItemLayer.DataHasChanged();
                 }
@@ -168,7 +165,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                     // mode.
                     _editHistory.Push(oldTags);
 
-                    _= SaveEditedLocation(tags);
+                    _editSave = SaveEditedLocation(tags);
 
                     _inventoryItemLayer.DataHasChanged();
                 }

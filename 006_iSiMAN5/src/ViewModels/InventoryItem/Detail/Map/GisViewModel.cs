@@ -172,6 +172,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         /// </summary>
         private readonly ObservableStack<List<object>> _editHistory = new ObservableStack<List<object>> { MaxSize = 50 };
         /// <summary>
+        /// The latest save of an edit pushed onto _editHistory; undo waits for it before it saves.
+        /// </summary>
+        private Task _editSave = Task.CompletedTask;
+        /// <summary>
         /// Null until a position is stored; the back and forward stacks hold the same
         /// point-and-number pairs.
         /// </summary>

@@ -100,6 +100,10 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 		/// them. Its Count decides whether the undo button is shown.
 		/// </summary>
 		private readonly ObservableStack<List<InventoryItemTableDto>> _editHistory = new ObservableStack<List<InventoryItemTableDto>>() { MaxSize = 50 };
+		/// <summary>
+		/// The latest save of an edit pushed onto _editHistory; undo waits for it before it saves.
+		/// </summary>
+		private Task _editSave = Task.CompletedTask;
 
 		private Button _undoEditButton;
         private Button _gpsLocationButton;
@@ -531,7 +535,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 			{
 				foreach (var item in _selectedInventoryItems)
 				{
-					var feature = _loadedInventoryItems[item];
+					_loadedInventoryItems.TryGetValue(item, out var feature);
 					if (feature != null)
 					{
             if (feature.PinIndex.HasValue)
@@ -558,7 +562,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 					{
 						_selectedInventoryItems.Add(item);
 						var feature = _loadedInventoryItems[item];
-						if (feature != null)
+						if (feature != null && _inventoryItemLayer != null && _polygonLayer != null)
 						{
               if (feature.PinIndex.HasValue)
               {
@@ -1222,7 +1226,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 								var inventoryItems = await repo.GetQueryable<Data.Models.InventoryItem>().Where(x => inventoryItemGuids.Contains(x.Guid)).ToListAsync();
 								foreach (var inventoryItem in inventoryItems)
 								{
-									var inventoryItemDto = _loadedInventoryItems.Where(x => x.Key.Guid == inventoryItem.Guid).Select(x => x.Key).FirstOrDefault();
+									InventoryItemTableDto inventoryItemDto = null;
+									Execute.OnUIThread(() => inventoryItemDto = _loadedInventoryItems.Where(x => x.Key.Guid == inventoryItem.Guid).Select(x => x.Key).FirstOrDefault());
 
 									// Single items lose both coordinates, and groups lose their
 									// geometry; the DTO and its feature are updated only when the
@@ -1239,11 +1244,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
 										if (inventoryItemDto != null)
 										{
-											inventoryItemDto.GpsLongitude = single.GpsLongitude;
-											inventoryItemDto.GpsLatitude = single.GpsLatitude;
+											Execute.OnUIThread(() =>
+											{
+												inventoryItemDto.GpsLongitude = single.GpsLongitude;
+												inventoryItemDto.GpsLatitude = single.GpsLatitude;
 
-											Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(inventoryItem);
-											UpdateInventoryItemFeature(inventoryItemDto);
+												Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(inventoryItem);
+												UpdateInventoryItemFeature(inventoryItemDto);
+											});
 										}
 									}
 									else if (inventoryItem is IInventoryItemGroup group)
@@ -1256,9 +1264,12 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 										group.GroupGeometry = null;
 										if (inventoryItemDto != null)
 										{
-											inventoryItemDto.GroupGeometry = group.GroupGeometry;
-											Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(inventoryItem);
-											UpdateInventoryItemFeature(inventoryItemDto);
+											Execute.OnUIThread(() =>
+											{
+												inventoryItemDto.GroupGeometry = group.GroupGeometry;
+												Parent.Parent.Parent.InventoryItemListControl.UpdateLocationData(inventoryItem);
+												UpdateInventoryItemFeature(inventoryItemDto);
+											});
 										}
 									}
 								}
@@ -1718,6 +1729,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 			{
 				var items = _editHistory.Pop();
 				var inventoryItems = new List<InventoryItemTableDto>();
+				await _editSave;
 
 				foreach (var item in items)
 				{
@@ -1845,7 +1857,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 					if (UpdateDtoGeometry(editingItems) == 1)
 					{
 						_editHistory.Push(dtoItems);
-						await SaveEditedLocation(editingItems);
+						_editSave = SaveEditedLocation(editingItems);
+						await _editSave;
 
 						foreach (var item in editingItems)
 						{
@@ -1892,7 +1905,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 						_editHistory.Push(itemsToSave);
 					}
 
-					SaveEditedLocation(itemsOriginal);
+					_editSave = SaveEditedLocation(itemsOriginal);
+					await _editSave;
 
 					foreach (var item in editingItems)
 					{

@@ -290,6 +290,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
             // Clearing Layer first makes the setter always fire, even when the same instance is
             // loaded again.
             Layer = null;
+            MBTiles = false;
 
             if (layer is RasterLayer raster)
             {

@@ -665,12 +665,12 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
                 var layer = clone ? Layer.GetType().GetNew<VectorLayer>() : Layer;
                 // MapTo runs from this editor to the layer; Init runs it the other way round.
                 this.MapTo(layer);
-                // The files are stored through the loaded Layer. The flag is then reset, so a
-                // later Save does not store them again.
+                // The files are stored through the returned layer. The flag is then reset, so a
+                // later Save does not store them again; a copy leaves it set for the loaded Layer.
                 if (SaveToDatabase)
                 {
-                    Layer.SaveVectorFilesToDatabase();
-                    SaveToDatabase = false;
+                    layer.SaveVectorFilesToDatabase();
+                    if (!clone) SaveToDatabase = false;
                 }
 
                 return layer;
@@ -812,6 +812,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData"));
                     // The file writing and extraction run on a worker thread so the UI thread is
                     // not blocked.
+                    try
+                    {
                     await Task.Run(() =>
                     {
                         // A fresh temp folder per export keeps the archive copy apart from the
@@ -830,7 +832,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
                             entry.ExtractToFile(file);
                         }
                     });
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                     await Parent.ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", [dialog.FileName]));
                 }
             }

@@ -54,6 +54,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
         /// which makes Loaded false and keeps property changes from counting as user edits.
         /// </summary>
         WmsLayer _layer;
+        int _loadVersion;
 
         #region Properties
 
@@ -166,10 +167,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
         /// <summary>
         /// Clears the list and error first, so a stale list never stays next to a new URL. Any
         /// failure, such as an unreachable server or bad credentials, ends up in Error as its
-        /// message, and Loading is always reset.
+        /// message, and the latest load resets Loading; an earlier load's answer is dropped.
         /// </summary>
         private async Task LoadWMSCapabilities(string url, string username, string password)
         {
+            var version = ++_loadVersion;
             Loading = true;
             WmsLayers = null;
             Error = null;
@@ -182,6 +184,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
                     await Task.Run(() =>
                     {
                         var capabilities = GetWmsCapabilities(url, username, password);
+                        // A later load has started meanwhile; its answer is the one shown.
+                        if (version != _loadVersion)
+                            return;
 
                         // Walks the whole layer tree from the root, parents before children, so
                         // nested layers can be chosen too.
@@ -204,11 +209,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
             }
             catch (Exception ex)
             {
-                Error = ex.Message;
+                if (version == _loadVersion)
+                    Error = ex.Message;
             }
             finally
             {
-                Loading = false;
+                if (version == _loadVersion)
+                    Loading = false;
             }
         }      
     }

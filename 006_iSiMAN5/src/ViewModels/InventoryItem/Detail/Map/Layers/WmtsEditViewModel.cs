@@ -39,6 +39,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
 		private List<HttpTileSource> wmtsSources;
 		private HttpTileSource wmtsSource;
 		private string error;
+		private int loadVersion;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="WmtsEditViewModel"/> class.
@@ -312,6 +313,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
 
 		private async Task LoadWMTSCapabilities(string url)
 		{
+			var version = ++this.loadVersion;
 			this.Loading = true;
 			// Each load starts by clearing the old sources and error, so a failed load or an empty
 			// URL leaves WmtsSources null.
@@ -326,6 +328,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
 					{
 						using (var stream = await client.GetStreamAsync(url))
 						{
+							if (version != this.loadVersion)
+							{
+								return;
+							}
+
 							var sources = WmtsParser.Parse(stream, BoundingBoxAxisOrderInterpretation.Natural);
 
 							// Keeps only sources whose SRS authority is EPSG, compared in upper
@@ -346,12 +353,18 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map.Layers
 			{
 				// A failure in fetching or parsing ends the load with its message in Error and
 				// WmtsSources still null.
-				this.Error = e.Message;
+				if (version == this.loadVersion)
+				{
+					this.Error = e.Message;
+				}
 			}
 			finally
 			{
-				// Loading is reset whether the load succeeds or fails.
-				this.Loading = false;
+				// Loading is reset by the latest load whether it succeeds or fails.
+				if (version == this.loadVersion)
+				{
+					this.Loading = false;
+				}
 			}
 		}
 	}

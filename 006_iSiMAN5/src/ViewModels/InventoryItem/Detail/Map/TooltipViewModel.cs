@@ -43,6 +43,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         /// null after a failed load.
         /// </summary>
         private List<ListBoxTextItem<string>> _values;
+        private int _loadVersion;
 
         #region Constructors
 
@@ -95,15 +96,17 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 _inventoryItemGuid = inventoryItemGuid;
                 _levels = levels;
 
+                var version = ++_loadVersion;
+                var columns = DataItems.Where(x => x.IsEnabled).ToList();
+
                 // The query and the data set conversion run on a thread-pool thread, and Values is
-                // assigned from there.
-                await Task.Run(async () =>
+                // assigned afterwards on the calling thread.
+                var values = await Task.Run(async () =>
                 {
+                    List<ListBoxTextItem<string>> result = null;
                     // Only the guids of this query are passed on, which limits the table data to
                     // the one stored item.
-                    var query = Repository.GetQueryable<Data.Models.InventoryItem>().Where(x => x.Guid == _inventoryItemGuid);
-
-                    var columns = DataItems.Where(x => x.IsEnabled).ToList();
+                    var query = Repository.GetQueryable<Data.Models.InventoryItem>().Where(x => x.Guid == inventoryItemGuid);
 
                     // With no enabled fields no query runs, and Values keeps whatever it held
                     // before.
@@ -120,7 +123,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                                 var inventoryItem = inventoryItems.First();
                                 // Each enabled column becomes one row holding its title and its
                                 // display value, in DataItems order.
-                                Values = columns.Select(x => new ListBoxTextItem<string>(x.Title, DataExport.GetDisplayValue(x, inventoryItem))).ToList();
+                                result = columns.Select(x => new ListBoxTextItem<string>(x.Title, DataExport.GetDisplayValue(x, inventoryItem))).ToList();
                             }
                         }
                         finally
@@ -128,7 +131,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                             ds?.Dispose();
                         }
                     }
+                    return result;
                 });
+
+                if (values != null && version == _loadVersion)
+                {
+                    Values = values;
+                }
             }
             catch (Exception e)
             {

@@ -38,10 +38,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
         /// </summary>
         private readonly Stopwatch _recordingStopwatch = new Stopwatch();
         /// <summary>
-        /// Set only after MediaCapture initializes. It stops Init from running twice and mutes the
-        /// device-change handler while SetDevices assigns the first selection.
+        /// Set only after MediaCapture initializes. It stops Init from running twice.
         /// </summary>
         private bool _inited;
+        /// <summary>
+        /// True while SetDevices runs inside Init; it mutes the device-change handler while
+        /// SetDevices assigns the selection.
+        /// </summary>
+        private bool _settingDevices;
         /// <summary>
         /// Holds the MP3 data from StartRecording until StopRecording saves it; Dispose releases it
         /// if still held.
@@ -67,11 +71,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                 Caliburn.Micro.Execute.OnUIThread(() => { UpdateRecordingTime(); });
             };
 
-            // While Init runs, _inited is false, so the selection made by SetDevices does not
-            // rebuild the capture it is about to build.
+            // While SetDevices runs, _settingDevices is true, so the selection it makes does not
+            // rebuild the capture Init is about to build.
             PropertyChanged += async (o, e) =>
             {
-                if (_inited && e.PropertyName == nameof(SelectedAudioDevice))
+                if (!_settingDevices && e.PropertyName == nameof(SelectedAudioDevice))
                 {
                     await ApplyConfiguration();
                 }
@@ -155,6 +159,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
 
             if (disposing)
             {
+                _recordingTimer.Stop();
+                _recordingTimer.Dispose();
                 _mediaCapture.Dispose();
 
                 if (_audioStream != null)
@@ -175,7 +181,15 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                 {
                     _mediaCapture?.Dispose();
                     _mediaCapture = new Windows.Media.Capture.MediaCapture();
-                    await SetDevices();
+                    _settingDevices = true;
+                    try
+                    {
+                        await SetDevices();
+                    }
+                    finally
+                    {
+                        _settingDevices = false;
+                    }
 
                     // With no capture device, Init returns here with State still Initializing and
                     // _inited false, so recording stays disabled.
@@ -227,6 +241,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             }
             catch (Exception ex)
             {
+                _recordingTimer.Stop();
+                _recordingStopwatch.Reset();
+                _audioStream?.Dispose();
+                _audioStream = null;
+                State = States.Ready;
                 Log.Error(ex);
                 await ShowErrorDialog(ex.Message);
             }

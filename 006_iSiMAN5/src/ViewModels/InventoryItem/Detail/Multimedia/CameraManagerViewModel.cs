@@ -247,6 +247,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             base.Dispose(disposing);
             if (disposing)
             {
+                _recordingTimer.Stop();
+                _recordingTimer.Dispose();
                 _mediaCapture?.Dispose();
                 if (_videoStream != null)
                 {
@@ -348,6 +350,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             }
             catch (Exception ex)
             {
+                _recordingTimer.Stop();
+                _recordingStopwatch.Reset();
+                _videoStream?.Dispose();
+                _videoStream = null;
+                State = States.Ready;
                 Log.Error(ex);
                 await ShowErrorDialog(ex.Message);
             }

@@ -188,15 +188,25 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             string oldPath = FilePath;
             // Keeps the source directory and extension and swaps only the name: a source of
             // D:\cap\img.jpg with FileName "front" gives D:\cap\front.jpg.
-            string newPath = Path.Combine(Path.GetDirectoryName(oldPath), $"{FileName}.{Extension}");
-
-            // Save changes to a new file
-            if (oldPath != newPath)
+            string newPath;
+            try
             {
-                // The copy is made only when the name differs, and the source file stays in place.
-                // File.Copy without the overwrite flag throws if newPath already exists, and the
-                // dialog then stays open because the close below is never reached.
-                File.Copy(oldPath, newPath);
+                newPath = Path.Combine(Path.GetDirectoryName(oldPath), FileName + Path.GetExtension(oldPath));
+
+                // Save changes to a new file
+                if (oldPath != newPath)
+                {
+                    // The copy is made only when the name differs, and the source file stays in place.
+                    // File.Copy without the overwrite flag throws if newPath already exists, and the
+                    // dialog then stays open because the close below is never reached.
+                    File.Copy(oldPath, newPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+                await ShowErrorDialog(ex.Message);
+                return;
             }
 
             // After this, FilePath names the saved file, which is the unchanged source path when

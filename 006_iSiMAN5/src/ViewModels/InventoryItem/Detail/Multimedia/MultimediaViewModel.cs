@@ -1155,6 +1155,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             // the total. Files for which AttachmentDto.FromFile returns null are skipped but still
             // counted.
             var pd = await parentWindow.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.MultimediaProcessingFiles", true));
+            try
+            {
             var cnt = files.Count;
             int i = 0;
             var newAttachments = new System.Collections.Generic.List<AttachmentDto>();
@@ -1213,7 +1215,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             await Parent.Parent.MultimediaPreviewControl.Refresh();
             bool hasImageAttachment = newAttachments.Any(x => x.DataType == AttachmentDataTypes.Image);
             Parent.Parent.InventoryItemListControl.UpdatePhotoData(inventoryItem, hasImageAttachment, true);
-            pd.CloseDialog();
+            }
+            finally
+            {
+                pd.CloseDialog();
+            }
         }
 
         /// <summary>
@@ -1322,6 +1328,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                         // Photos get a new image preview built from the loaded image. Its Saving
                         // event routes edits back through ImagePreview_Saving.
                         await Task.Run(() => attachment.LoadData(Database.Multimedia, Project.ModelObject));
+                        if (attachment != SelectedAttachment)
+                            return;
                         var imagePreviewViewModel = new ImagePreviewViewModel { ImageSource = attachment.AttachmentImage };
                         imagePreviewViewModel.Saving += ImagePreview_Saving;
                         PreviewControl = imagePreviewViewModel;
@@ -1333,8 +1341,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                         await Task.Run(() =>
                         {
                             var tempFileName = attachment.LoadDataToTemp(Database.Multimedia, Project.ModelObject);
-                            _pdfPreview.PdfPath = tempFileName;
-                            PreviewControl = _pdfPreview;
+                            if (tempFileName != null && attachment == SelectedAttachment)
+                            {
+                                _pdfPreview.PdfPath = tempFileName;
+                                PreviewControl = _pdfPreview;
+                            }
                         });
                     }
                     else if (attachment.DataType == AttachmentDataTypes.Word)
@@ -1342,7 +1353,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                         await Task.Run(() =>
                         {
                             var tempFileName = attachment.LoadDataToTemp(Database.Multimedia, Project.ModelObject);
-                            if (tempFileName != null)
+                            if (tempFileName != null && attachment == SelectedAttachment)
                             {
                                 // Documents are opened from their temporary copy as a Syncfusion
                                 // Word document. No preview is set when the temp path is null.
@@ -1355,7 +1366,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                     {
                         string tempFileName = null;
                         await Task.Run(() => tempFileName = attachment.LoadDataToTemp(Database.Multimedia, Project.ModelObject));
-                        if (tempFileName != null)
+                        if (tempFileName != null && attachment == SelectedAttachment)
                         {
                             // The spreadsheet is opened by awaiting the preview's Open outside the
                             // background task. Only the temp file extraction runs on a background
@@ -1387,6 +1398,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                                         }
                                     }
                                 }
+                                if (attachment != SelectedAttachment)
+                                    return;
                                 _pdfPreview.PdfPath = pdfFileName;
                                 PreviewControl = _pdfPreview;
                             }
@@ -1398,11 +1411,19 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                         await Task.Run(() =>
                         {
                             var tempFileName = attachment.LoadDataToTemp(Database.Multimedia, Project.ModelObject);
-                            _multimediaPreview.MultimediaPath = tempFileName;
-                            PreviewControl = _multimediaPreview;
+                            if (tempFileName != null && attachment == SelectedAttachment)
+                            {
+                                _multimediaPreview.MultimediaPath = tempFileName;
+                                PreviewControl = _multimediaPreview;
+                            }
                         });
                     }
                     
+                    // A load overtaken by a newer selection leaves the preview and info fields to
+                    // that newer load.
+                    if (attachment != SelectedAttachment)
+                        return;
+
                     // Any data type without a matching branch, or whose temp file was null, leaves
                     // PreviewControl null and marks the preview as unsupported.
                     PreviewNotSupported = PreviewControl == null;

@@ -64,7 +64,9 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia.Preview
                 // spreadsheet has loaded.
                 if (_filePath != null)
                 {
-                    Open(_filePath);
+                    Open(_filePath).ContinueWith(
+                        t => Log.Error(t.Exception),
+                        TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
         }

@@ -169,6 +169,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia.Preview
                     await _savedSignal.WaitAsync();
                     // The true argument overwrites the existing original file.
                     System.IO.File.Copy(tmpPath, ImagePath, true);
+                    System.IO.File.Delete(tmpPath);
                 }
             }
         }

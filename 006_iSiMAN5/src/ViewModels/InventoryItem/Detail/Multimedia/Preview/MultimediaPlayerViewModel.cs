@@ -458,6 +458,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia.Preview
             IsControlPanelVisibleTemp = true;
             // When the timer elapses, its handler clears the flag and hides the panel again during
             // video playback.
+            _controlPanelTempTimer.Stop();
             _controlPanelTempTimer.Start();
         }
 
@@ -505,10 +506,6 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia.Preview
         /// </summary>
         private void UpdatePosition()
         {
-            // Seek returns early while this flag is true, so the SeekPosition written during this
-            // update is not treated as a user seek.
-            _updatingPosition = true;
-
             if (_view != null)
             {
                 Execute.OnUIThread(() =>
@@ -525,7 +522,17 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia.Preview
 
                             // Example: a 200,000 ms file at 50,000 ms gives a ratio of 0.25, so
                             // SeekPosition is 25.
-                            SeekPosition = 100 * ratio;
+                            // Seek returns early while this flag is true, so the SeekPosition
+                            // written during this update is not treated as a user seek.
+                            _updatingPosition = true;
+                            try
+                            {
+                                SeekPosition = 100 * ratio;
+                            }
+                            finally
+                            {
+                                _updatingPosition = false;
+                            }
 
                             // The texts use an hh:mm:ss format: at 50 s into a 200 s file,
                             // ElapsedTime is "00:00:50" and RemainingTime is "00:02:30".
@@ -534,8 +541,6 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia.Preview
                         }
                     });
             }
-
-            _updatingPosition = false;
         }
 
         /// <summary>

@@ -38,6 +38,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         /// TechnologyUsed is called and whether the technology editor takes focus.
         /// </summary>
         private readonly bool _edit;
+        private bool _loading;
 
 
         public WorkEditViewModel(ProjectDto project, InventoryItemTypes? inventoryItemType = null, WorkDto work = null)
@@ -154,6 +155,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             EditorBase<WorkDto>.LoadSettings(items, iSiMAN5.App.Program.Settings.TreeWorkEditorsSettings);
 
             Items = items.ToObservableCollection();
+            _loading = true;
             Items.ForEach(x =>
             {
                 x.PropertyChanged += (o, e) =>
@@ -165,9 +167,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 };
                 x.SetupChanged += (o, e) => SaveSetup();
                 // Load runs after the handlers are attached, so validity and the cross-wired
-                // handlers in GetItems already react to the loaded values.
+                // handlers in GetItems already react to the loaded values. The planned date is
+                // not recomputed while loading, so the stored value is kept.
                 x.Load(Work);
             });
+            _loading = false;
 
             Items.CollectionChanged += (o, e) => SaveSetup();
         }
@@ -215,7 +219,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         /// </summary>
         private void SetPlannedDate(PriorityDto priority, DateTime? createdDate, DateTimeEditorViewModel<WorkDto> plannedDateEditor)
         {
-            if (priority != null && createdDate != null)
+            if (!_loading && priority != null && createdDate != null)
             {
                 var m = (int)Math.Floor(priority.Months);
                 var d = (int)Math.Ceiling((priority.Months - m) * 30);

@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
@@ -118,11 +119,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
                     CalcPercentages();
                     // Adds and removes revalidate the non-empty rule and redistribute shares;
                     // HasChanges is set separately by the methods that change the list.
-                    GroupSpecies.CollectionChanged += (co, ce) =>
-                    {
-                        Validate(nameof(SortedGroupSpecies));
-                        CalcPercentages();
-                    };
+                    GroupSpecies.CollectionChanged += OnGroupSpeciesCollectionChanged;
                 }
             };
 
@@ -142,6 +139,11 @@ namespace iSiMAN5.ViewModels.InventoryItem
                 if (Equals(GroupSpecies, value))
                 {
                     return;
+                }
+
+                if (_groupSpecies != null)
+                {
+                    _groupSpecies.CollectionChanged -= OnGroupSpeciesCollectionChanged;
                 }
 
                 _groupSpecies = value;
@@ -303,6 +305,15 @@ namespace iSiMAN5.ViewModels.InventoryItem
         public void ClearChanges()
         {
             HasChanges = false;
+        }
+
+        /// <summary>
+        /// Revalidates and recomputes shares when the current collection changes.
+        /// </summary>
+        private void OnGroupSpeciesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Validate(nameof(SortedGroupSpecies));
+            CalcPercentages();
         }
 
         /// <summary>

@@ -120,7 +120,10 @@ namespace iSiMAN5.ViewModels.InventoryItem
                     // The export reads the grid's view on the calling thread and takes cell values
                     // rather than displayed text; only autofitting and saving run in the
                     // background.
-                    ExcelEngine excelEngine = grid.ExportToExcel(grid.View, new ExcelExportingOptions { ExportMode = ExportMode.Value });
+                    try
+                    {
+                    using (ExcelEngine excelEngine = grid.ExportToExcel(grid.View, new ExcelExportingOptions { ExportMode = ExportMode.Value }))
+                    {
                     await Task.Run(() =>
                         {
                             // Nothing is written if the export produced no workbook or sheet; the
@@ -144,7 +147,12 @@ namespace iSiMAN5.ViewModels.InventoryItem
                                 }
                             }
                         });
-                    pd.CloseDialog();
+                    }
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
 
                     await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
 

@@ -115,7 +115,7 @@ namespace iSiMAN5.ViewModels.InventoryItem
             _allViews.Add(multimedia);
 
             // Views starts with all four views in the order basic, table, map, multimedia.
-            // Views.First() in RemoveView therefore gives basic unless it was removed.
+            // RemoveView therefore picks basic unless it was removed or is the view being removed.
             Views = _allViews.ToObservableCollection();
         }
         #endregion
@@ -215,11 +215,11 @@ namespace iSiMAN5.ViewModels.InventoryItem
         {
             if (Views.Contains(view))
             {
-                // Before the active view is removed, the first view in Views becomes active, and
-                // that runs the ActiveView handler.
+                // Before the active view is removed, the first other view in Views becomes active,
+                // and that runs the ActiveView handler.
                 if (ActiveView == view)
                 {
-                    ActiveView = Views.First();
+                    ActiveView = Views.FirstOrDefault(x => x != view);
                 }
 
                 Views.Remove(view);

@@ -117,6 +117,7 @@ namespace iSiMAN5.ViewModels.Level
                         Level.ParentLevel = await Repository.GetAsync<Data.Models.Level>(Level.ParentLevel.Guid);
                         if (Level.ParentLevel == null)
                         {
+                            pd.CloseDialog();
                             await ShowErrorDialog(LocalizationHelper.GetLocalized("Messages.ParentLevelNotFound", true));
                             return;
                         }
@@ -125,6 +126,7 @@ namespace iSiMAN5.ViewModels.Level
                     Level.LevelSettings = await Repository.GetAsync<LevelSettings>(Level.LevelSettings.Guid);
                     if (Level.LevelSettings == null)
                     {
+                        pd.CloseDialog();
                         await ShowErrorDialog(LocalizationHelper.GetLocalized("Messages.LevelSettingsNotFound", true));
                         return;
                     }
@@ -140,6 +142,7 @@ namespace iSiMAN5.ViewModels.Level
             {
                 // A failure is logged and shown, and the dialog stays open.
                 Log.Error(ex);
+                pd.CloseDialog();
                 await ShowErrorDialog(ex.Message);
                 return;
             }

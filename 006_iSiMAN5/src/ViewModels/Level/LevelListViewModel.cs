@@ -263,7 +263,8 @@ namespace iSiMAN5.ViewModels.Level
         /// lower case. Example: with Search "park" and names "Park North", "Oak" and "City Park",
         /// substring mode gives ["Park North", "City Park"] in tree order, and whole-name mode
         /// gives none. An empty search gives an empty list. The result stays cached until Init's
-        /// handler clears it, so changes to the tree do not alter an existing result.
+        /// handler or LoadLevels clears it, so other changes to the tree do not alter an existing
+        /// result.
         /// OnPropertyChanged is raised for it even though it is private.
         /// </summary>
         private List<LevelDto> SearchedLevels
@@ -286,8 +287,8 @@ namespace iSiMAN5.ViewModels.Level
         /// <summary>
         /// Registers a handler on this view model's own PropertyChanged. When Search or
         /// EqualsSearch changes, it clears IsSearched on the previous matches, drops the cache,
-        /// recomputes it and flags the new matches. Without this call the cache is never cleared
-        /// and the first search result stays forever. Calling it twice registers the handler twice.
+        /// recomputes it and flags the new matches. Without this call the cache is cleared only
+        /// when the tree is reloaded. Calling it twice registers the handler twice.
         /// </summary>
         public void Init()
         {
@@ -671,7 +672,7 @@ namespace iSiMAN5.ViewModels.Level
             PropertyChangedEventManager.AddHandler(root, LevelPropertyChanged, string.Empty);
 
 
-            await Task.Run(async () =>
+            Task loadTask = Task.Run(async () =>
             {
                 HashSet<Guid> dates = null;
                 // The inspection query runs only when the filter is on and at least one date is
@@ -760,6 +761,16 @@ namespace iSiMAN5.ViewModels.Level
                 else root.IsExpanded = true;
             });
 
+            try
+            {
+                await loadTask;
+            }
+            catch
+            {
+                Loading = false;
+                throw;
+            }
+
             // The tree control is bound to Levels, so the swap happens on the UI thread; Clear and
             // then Add leaves the root as the only item.
             Execute.OnUIThread(() =>
@@ -767,6 +778,9 @@ namespace iSiMAN5.ViewModels.Level
                 Levels.Clear();
                 Levels.Add(root);
             });
+
+            _searchedLevels = null;
+            SearchedLevels.ForEach(x => x.IsSearched = true);
 
             // Loading is switched off before the lists are rebuilt. The rebuilds are needed
             // because the flags restored above raised no handler calls while Loading was on.

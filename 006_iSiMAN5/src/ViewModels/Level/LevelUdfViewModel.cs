@@ -213,14 +213,15 @@ namespace iSiMAN5.ViewModels.Level
 
             LevelUdfData found = level.UdfData.Where(x => x.UdfSettingsGuid == _udfSettings.Guid).FirstOrDefault(); //najdi premennu
             //Kontrola či existuje definičná užívateľská premenná
-            _udfSettings = level.LevelSettings.UdfSettings.Where(x => x.Guid == _udfSettings.Guid).FirstOrDefault(); //definičná užívateľská premenná
+            LevelUdfSettings levelUdfSettings = level.LevelSettings.UdfSettings.Where(x => x.Guid == _udfSettings.Guid).FirstOrDefault(); //definičná užívateľská premenná
             // If the level's settings no longer hold this definition, only a warning is logged and
             // the level is left unchanged.
-            if(_udfSettings == null)
+            if(levelUdfSettings == null)
             {
                 Log.Warn("UDF settings was not found.");
                 return;
             }
+            _udfSettings = levelUdfSettings;
 
             //DB
             if (found != null && found.Value != newVal) //udf premenna uz existuje - zmena

@@ -268,6 +268,8 @@ namespace iSiMAN5.ViewModels.Project.Detail
                 if (dialog.ShowDialog() == true)
                 {
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ImportingData", true));
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         string data = null;
@@ -283,7 +285,11 @@ namespace iSiMAN5.ViewModels.Project.Detail
                                 ChangesMade = true;
                         }
                     });
-                    pd.CloseDialog(null);
+                    }
+                    finally
+                    {
+                        pd.CloseDialog(null);
+                    }
                     await LoadLookuptables();
                     await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.ImportSuccessfull", true));
                 }
@@ -393,6 +399,7 @@ namespace iSiMAN5.ViewModels.Project.Detail
                             catch (Exception)
                             {
                                 /* error while saving, undo the delete */
+                                pd.CloseDialog(null);
                                 Repository.Attach(selectedItem.GetModelObject());
                                 await ShowErrorDialog(LocalizationHelper.GetLocalized("Messages.CouldNotDeleteLookuptableItem", (selectedItem as IComboboxItem)?.DisplayText));
                                 return;
@@ -547,6 +554,10 @@ namespace iSiMAN5.ViewModels.Project.Detail
                 Log.Error(ex);
                 await ShowErrorDialog(ex.Message);
             }
+            finally
+            {
+                Loading = false;
+            }
 
         }
         #endregion LoadLookuptables
@@ -623,6 +634,8 @@ namespace iSiMAN5.ViewModels.Project.Detail
 
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.ExportingData", true));
 
+                    try
+                    {
                     await Task.Run(() =>
                     {
                         using (var writer = new StreamWriter(dialog.FileName))
@@ -637,24 +650,27 @@ namespace iSiMAN5.ViewModels.Project.Detail
                                 .Member(x => x.RecordState).Ignore()
                                 .Member(x => x.ToDelete).Ignore();
                             writer.Write(lookuptablesToExport.ExtendedXMLSerialize(c, nameof(DoExport)));
-
-                            if (favoriteOnly)
+                        }
+                    });
+                    }
+                    finally
+                    {
+                        pd.CloseDialog(null);
+                        if (favoriteOnly)
+                        {
+                            foreach (var sp in ltSpeciesTechnology)
                             {
-                                foreach (var sp in ltSpeciesTechnology)
+                                if (sp is Lookuptable<PlantSpeciesDto> speciesLt)
                                 {
-                                    if (sp is Lookuptable<PlantSpeciesDto> speciesLt)
-                                    {
-                                        speciesLt.ModelsFilter = null;
-                                    }
-                                    else if (sp is Lookuptable<TechnologyDto> techLt)
-                                    {
-                                        techLt.ModelsFilter = null;
-                                    }
+                                    speciesLt.ModelsFilter = null;
+                                }
+                                else if (sp is Lookuptable<TechnologyDto> techLt)
+                                {
+                                    techLt.ModelsFilter = null;
                                 }
                             }
                         }
-                    });
-                    pd.CloseDialog(null);
+                    }
                     await ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FileSaved", dialog.FileName));
                 }
             }

@@ -982,6 +982,8 @@ namespace iSiMAN5.ViewModels.Project.Detail
                             await ReloadInventoryItems().ConfigureAwait(true);
                             return true;
                         }
+
+                        InventoryItemLoadingSuspended = false;
                     }
                     catch (Exception)
                     {

@@ -252,12 +252,17 @@ namespace iSiMAN5.ViewModels.Project.Edit
 						await Parent.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
 					// Deletion runs on a thread-pool thread so the UI thread stays free to show
 					// the progress dialog.
-					await Task.Run(async () =>
+					try
 					{
-						await Database.Multimedia.DeleteAll(Parent.ProjectDto.ModelObject);
-					});
-
-					pd.CloseDialog(null);
+						await Task.Run(async () =>
+						{
+							await Database.Multimedia.DeleteAll(Parent.ProjectDto.ModelObject);
+						});
+					}
+					finally
+					{
+						pd.CloseDialog(null);
+					}
 					await Parent.ShowInfoDialog(LocalizationHelper.GetLocalized("Messages.FinishedSuccessfully"));
 
 					// Once the attachments are gone, the whole edit dialog closes with Ok instead

@@ -175,6 +175,8 @@ namespace iSiMAN5.ViewModels.Project.Edit
                 catch (Exception e)
                 {
                     Log.Error(e);
+                    // Close busy indicator
+                    pd.CloseDialog();
                     await ShowErrorDialog(e.Message);
                     // Allow to edit project again
                     return;

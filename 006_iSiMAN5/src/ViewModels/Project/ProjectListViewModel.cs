@@ -336,18 +336,23 @@ namespace iSiMAN5.ViewModels.Project
                             Parent.MainWindow.CloseTab(projectTab);
                         }
 
-                        await Task.Run(async () =>
+                        try
                         {
-                            // Projects are not removed. Their state is set to RecordStates.Deleted
-                            // in one query covering all selected Guids, run on a worker thread.
-                            await Database.Queries.ProjectChangeState(projects.Select(x => x.Guid).ToList(), RecordStates.Deleted);
-                        });
+                            await Task.Run(async () =>
+                            {
+                                // Projects are not removed. Their state is set to RecordStates.Deleted
+                                // in one query covering all selected Guids, run on a worker thread.
+                                await Database.Queries.ProjectChangeState(projects.Select(x => x.Guid).ToList(), RecordStates.Deleted);
+                            });
 
-                        // The reload gets no project to select again, so the first remaining
-                        // project in name order is selected, if any remain.
-                        await LoadProjects();
-
-                        pd.CloseDialog();
+                            // The reload gets no project to select again, so the first remaining
+                            // project in name order is selected, if any remain.
+                            await LoadProjects();
+                        }
+                        finally
+                        {
+                            pd.CloseDialog();
+                        }
                     }
                 }
             }
@@ -428,12 +433,17 @@ namespace iSiMAN5.ViewModels.Project
                     var pd = await Parent.MainWindow.ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Searching",true));
                     DataTable data = null;
 
-                    await Task.Run(async () =>
+                    try
                     {
-                        data = await Database.Queries.SearchData(SearchText, EqualsSearch);
-                    });
-
-                    pd.CloseDialog();
+                        await Task.Run(async () =>
+                        {
+                            data = await Database.Queries.SearchData(SearchText, EqualsSearch);
+                        });
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
 
                     if (data != null)
                     {
@@ -513,12 +523,16 @@ namespace iSiMAN5.ViewModels.Project
             // The count query uses a repository from GetRepository that is disposed when the
             // worker task ends, apart from the shared Repository. With no selection the count is
             // 0.
+            var project = SelectedProject;
+            var count = 0;
             await Task.Run(async () =>
             {
                 //vytvoření a uložení repozitáře
                 using var repo = GetRepository();
-                SelectedProjectInventoryItemsCount = (SelectedProject != null) ? await SelectedProject.GetItemsCount(repo) : 0;
+                count = (project != null) ? await project.GetItemsCount(repo) : 0;
             });
+            if (Equals(project, SelectedProject))
+                SelectedProjectInventoryItemsCount = count;
         }
 
         public async Task LoadProjects(ProjectDto selectedProject = null)
@@ -609,13 +623,18 @@ namespace iSiMAN5.ViewModels.Project
                 var inventoryItemGuid = searchResult["InventoryItemGuid"].ConvertDbValue<Guid?>();
                 var levelGuid = searchResult["LevelGuid"].ConvertDbValue<Guid?>();
                 var projectGuid = searchResult["ProjectGuid"].ConvertDbValue<Guid?>();
-                if (projectGuid != null)
-                    await OpenProject(projectGuid.Value);
+                if (projectGuid == null)
+                    return;
+                await OpenProject(projectGuid.Value);
+                if (SelectedProject?.Guid != projectGuid)
+                    return;
 
                 // The tab is looked up for SelectedProject, which OpenProject has just set. The
                 // loop checks Initialized every 300 ms so that the item or level is shown only
                 // after the detail view has finished loading.
                 var pdvm = Program.MainWindowViewModel.FindProjectTab(SelectedProject,Database);
+                if (pdvm == null)
+                    return;
                 //počkat až se načte pdvm
                 while (!pdvm.Initialized)
                 {

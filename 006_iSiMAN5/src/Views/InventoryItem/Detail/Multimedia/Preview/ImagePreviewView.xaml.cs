@@ -17,6 +17,8 @@ public partial class ImagePreviewView : UserControl
 {
     public ImagePreviewView() => InitializeComponent();
 
+    private Button? saveButtonWithHandler;
+
     /// <summary>
     /// Visibility of toolbar items regards to current settings.
     /// </summary>
@@ -42,7 +44,11 @@ public partial class ImagePreviewView : UserControl
                     Converter = new BooleanToVisibilityConverter()
                 };
                 buttonSave.SetBinding(UIElement.VisibilityProperty, bindingOfVisibility);
-                buttonSave.Click += (o, a) => editor.Save();
+                if (!ReferenceEquals(saveButtonWithHandler, buttonSave))
+                {
+                    buttonSave.Click += (o, a) => editor.Save();
+                    saveButtonWithHandler = buttonSave;
+                }
             }
         }
     }

@@ -207,10 +207,10 @@ namespace iSiMAN5.App.Controls.AttachedProperties
 					{
 						if (GetContainsFilterStartsWith(comboBox))
 						{
-							if (GetDisplayText(o).StartsWith(currentText, StringComparison.OrdinalIgnoreCase))
+							if ((GetDisplayText(o) ?? String.Empty).StartsWith(currentText, StringComparison.OrdinalIgnoreCase))
 								return true;
 						}
-						else if (GetDisplayText(o).Contains(currentText, StringComparison.OrdinalIgnoreCase))
+						else if ((GetDisplayText(o) ?? String.Empty).Contains(currentText, StringComparison.OrdinalIgnoreCase))
 							return true;
 						return false;
 					});

@@ -203,7 +203,7 @@ namespace iSiMAN5.App.Controls.AttachedProperties
 
 			//Find starting tag  
 			startIndex = value.IndexOf("<");
-			int intEnd = value.IndexOf(">");
+			int intEnd = startIndex < 0 ? -1 : value.IndexOf(">", startIndex);
 
 			if (startIndex < 0)
 				return false;
@@ -215,7 +215,7 @@ namespace iSiMAN5.App.Controls.AttachedProperties
 			token = value.Substring(startIndex, intEnd - startIndex + 1);
 
 			//Check if this is a self-closing tags e.g. BR / IMG  
-			if (token.EndsWith("/>"))
+			if (token.EndsWith("/>") || token.ToUpper() == "<BR>")
 			{
 				//Single tag - i.e. no contents (such as an <IMG> tag)  
 				endIndex = startIndex + token.Length;

@@ -83,6 +83,33 @@ namespace iSiMAN5.Tests
             }
         }
         [Fact]
+        public void Dxf_block_insert_is_scaled_then_rotated_and_stays_closed()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dxf");
+            var block = new netDxf.Blocks.Block("Bed");
+            block.Entities.Add(new netDxf.Entities.Polyline(new[] { new netDxf.Vector3(0, 0, 0), new netDxf.Vector3(1, 0, 0), new netDxf.Vector3(1, 1, 0), new netDxf.Vector3(0, 1, 0) }, true));
+            var doc = new netDxf.DxfDocument();
+            doc.AddEntity(new netDxf.Entities.Insert(block, new netDxf.Vector3(10, 0, 0)) { Scale = new netDxf.Vector3(2, 1, 1), Rotation = 90 });
+            doc.Save(path);
+            try
+            {
+                var type = typeof(GridFile).Assembly.GetType("melreRex.App.Controls.Map.Providers.Dxf.DxfProvider");
+                var provider = (Mapsui.Providers.IProvider)Activator.CreateInstance(type, path);
+                var extent = provider.GetExtents();
+                // The 1 x 1 square stretched to 2 x 1 and turned by a quarter: 1 wide and 2 high.
+                Assert.Equal(1, extent.Width, 8);
+                Assert.Equal(2, extent.Height, 8);
+                var line = (Mapsui.Geometries.LineString)provider.GetFeaturesInView(extent, 1).Single().Geometry;
+                Assert.Equal(5, line.Vertices.Count);
+                Assert.Equal(new[] { 10.0, 0 }, new[] { Math.Round(line.StartPoint.X, 8), Math.Round(line.StartPoint.Y, 8) });
+                Assert.Equal(new[] { 10.0, 0 }, new[] { Math.Round(line.EndPoint.X, 8), Math.Round(line.EndPoint.Y, 8) });
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+        [Fact]
         public void Geojson_drawing_is_imported_with_the_first_features_fields()
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".geojson");

@@ -64,6 +64,8 @@ namespace iSiMAN5.App.Controls.Map.Providers.Geojson
             }
 
             var result = new List<string>();
+            if (_extent == null)
+                return result;
             var features = _features.Query(_extent.ToEnvelope());
             foreach (var feature in features)
             {

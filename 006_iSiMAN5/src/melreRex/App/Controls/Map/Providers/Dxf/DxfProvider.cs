@@ -92,6 +92,8 @@ namespace melreRex.App.Controls.Map.Providers.Dxf
             // Queries the tree with the whole extent to reach every feature, then keeps each
             // distinct value once, in order of first appearance.
             var returnValue = new List<string>();
+            if (_extent == null)
+                return returnValue;
             foreach (var item in _features.Query(_extent.ToEnvelope()))
             {
                 // A missing or null attribute counts as an empty string, so features without the
@@ -173,6 +175,8 @@ namespace melreRex.App.Controls.Map.Providers.Dxf
 
             features.AddRange(GetFeatures(dxf.Arcs));
 
+            features.AddRange(GetFeatures(dxf.Ellipses));
+
             features.AddRange(GetFeatures(dxf.Inserts));
 
             features.AddRange(GetFeatures(dxf.Solids));
@@ -234,7 +238,7 @@ namespace melreRex.App.Controls.Map.Providers.Dxf
                             // whose last point repeats the first.
                             var flat = new LineString(polyline.Vertexes.Select(x => new double[] { x.Position.X, x.Position.Y }));
                             if (!flat.IsClosed)
-                                flat.Vertices.Add(flat.StartPoint);
+                                flat.Vertices.Add(new Point(flat.StartPoint.X, flat.StartPoint.Y));
 
                             geometry = flat;
                         }
@@ -374,7 +378,18 @@ namespace melreRex.App.Controls.Map.Providers.Dxf
                         var polygon = new Point(ellipse.Center.X, ellipse.Center.Y);
                         var feature = new Feature
                         {
-                            Geometry = new LineString(polygon.ToCircle(ellipse.MajorAxis))
+                            Geometry = new LineString(polygon.ToCircle(ellipse.MajorAxis / 2))
+                        };
+                        feature[FIELD_TEXT] = string.Empty;
+                        ret.Add(feature);
+                    }
+                    else if (item is netDxf.Entities.Solid solid)
+                    {
+                        // The corners are joined in the order 1, 2, 4, 3 in which the drawing
+                        // fills them, and the ring ends on the first corner again.
+                        var feature = new Feature
+                        {
+                            Geometry = new Polygon(new LinearRing(new[] { solid.FirstVertex, solid.SecondVertex, solid.FourthVertex, solid.ThirdVertex, solid.FirstVertex }.Select(x => new double[] { x.X, x.Y })))
                         };
                         feature[FIELD_TEXT] = string.Empty;
                         ret.Add(feature);
@@ -388,10 +403,12 @@ namespace melreRex.App.Controls.Map.Providers.Dxf
 
                         foreach (var feature in features)
                         {
-                            // Rotation is applied before scaling and moving, so the angle acts on
-                            // block coordinates around the block origin.
+                            // Scaling is applied before rotation and moving, so the angle acts on
+                            // scaled block coordinates around the block origin.
                             foreach (var vertex in feature.Geometry.MainVertices())
                             {
+                                vertex.X = origin.X + ((vertex.X - origin.X) * insert.Scale.X);
+                                vertex.Y = origin.Y + ((vertex.Y - origin.Y) * insert.Scale.Y);
                                 if (insert.Rotation != 0)
                                 {
                                     // The angle is negated before the vertex is rotated about the
@@ -401,12 +418,12 @@ namespace melreRex.App.Controls.Map.Providers.Dxf
                                     vertex.X = rotatedVertex.X;
                                     vertex.Y = rotatedVertex.Y;
                                 }
-                                // Moves each vertex relative to the block origin, scales it per
-                                // axis, then shifts it to the insert position; example: vertex
+                                // Scales each vertex per axis about the block origin, rotates it,
+                                // then shifts it to the insert position; example: vertex
                                 // (3,4), origin (1,1), scale (2,2) and position (10,0) give
                                 // (14,6).
-                                vertex.X = ((vertex.X - origin.X) * insert.Scale.X) + insert.Position.X;
-                                vertex.Y = ((vertex.Y - origin.Y) * insert.Scale.Y) + insert.Position.Y;
+                                vertex.X = (vertex.X - origin.X) + insert.Position.X;
+                                vertex.Y = (vertex.Y - origin.Y) + insert.Position.Y;
                             }
                         }
                         // The transformed block features are added to the same list as ordinary

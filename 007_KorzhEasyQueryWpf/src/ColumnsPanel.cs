@@ -58,6 +58,12 @@ namespace Korzh.EasyQuery.Wpf
         
         private EventHandler _modelChangedHandler;
 
+        private ColumnsChangedEventHandler _layoutColumnsChangedHandler;
+
+        private ColumnsChangedEventHandler _queryColumnsChangedHandler;
+
+        private bool _queryErrorRowAdded;
+
         /// <summary>
         /// Edit restriction levels from All to None; the rows' and column buttons' handlers decide
         /// which operations each level permits.
@@ -73,8 +79,9 @@ namespace Korzh.EasyQuery.Wpf
             // one red error row.
             Loaded += (obj, args) =>
             {
-                if (!DesignerProperties.GetIsInDesignMode(this) && Query == null)
+                if (!DesignerProperties.GetIsInDesignMode(this) && Query == null && !_queryErrorRowAdded)
                 {
+                    _queryErrorRowAdded = true;
                     IsAddRowVisible = false;
                     XRow nxr = new XRow(this);
                     XElement nxe = new XElement();
@@ -189,16 +196,15 @@ namespace Korzh.EasyQuery.Wpf
         /// Change callback for Query, which runs however the value is set, including through
         /// bindings. It refills the add-column menu and moves the stored ColumnsChanged and
         /// ModelChanged handlers from the old query to the new one. It then rebuilds the rows. A
-        /// null new value returns before any of this.
+        /// null new value only detaches the old handlers.
         /// </summary>
         private static void QueryChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             var panel = o as ColumnsPanel;
-            if (panel == null || panel.Query == null)
+            if (panel == null)
             {
                 return;
             }
-            panel.RefreshMenuItems();
 
             //DetachOldHandlers
             var oldQuery = e.OldValue as Query;
@@ -206,7 +212,14 @@ namespace Korzh.EasyQuery.Wpf
             {
                 oldQuery.ColumnsChanged -= panel._columnsChangedHandler;
                 oldQuery.ModelChanged -= panel._modelChangedHandler;
+                oldQuery.ColumnsChanged -= panel._layoutColumnsChangedHandler;
             }
+
+            if (panel.Query == null)
+            {
+                return;
+            }
+            panel.RefreshMenuItems();
 
             panel._columnsChangedHandler = new ColumnsChangedEventHandler((obj, args) => panel.Refresh());                
             panel.Query.ColumnsChanged += panel._columnsChangedHandler;
@@ -239,7 +252,7 @@ namespace Korzh.EasyQuery.Wpf
 
         private void RefreshMenuItems()
         {
-            if (_newRowTextBlock == null || Query == null)
+            if (_newRowTextBlock == null || Query == null || Query.Model == null)
             {
                 return;
             }
@@ -360,7 +373,8 @@ namespace Korzh.EasyQuery.Wpf
                     {
                         // Subscribed only when Query is already set at the time the template is
                         // applied.
-                        this.Query.ColumnsChanged += (o, e) =>
+                        this.Query.ColumnsChanged -= _layoutColumnsChangedHandler;
+                        _layoutColumnsChangedHandler = (o, e) =>
                         {
                             //After new colums was added in ListBox try to detect if its height is more than the panel
                             //and rearrange panel's rows to make ListBox scrollable
@@ -374,6 +388,7 @@ namespace Korzh.EasyQuery.Wpf
                             }
                             this.UpdateLayout();
                         };
+                        this.Query.ColumnsChanged += _layoutColumnsChangedHandler;
                     }
                 }
             }
@@ -500,14 +515,15 @@ namespace Korzh.EasyQuery.Wpf
             {
                 if (this.Query != null)
                 {
-                    this.Query.ColumnsChanged -= (o, e) => Refresh();
+                    this.Query.ColumnsChanged -= _queryColumnsChangedHandler;
                 }
 
                 SetValue(QueryProperty, value);
 
                 if (value != null)
                 {
-                    this.Query.ColumnsChanged += (o, e) => Refresh();
+                    _queryColumnsChangedHandler = _queryColumnsChangedHandler ?? new ColumnsChangedEventHandler((o, e) => Refresh());
+                    this.Query.ColumnsChanged += _queryColumnsChangedHandler;
                     Refresh();
                 }
             }

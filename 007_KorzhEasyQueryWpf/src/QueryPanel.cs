@@ -39,6 +39,7 @@ namespace Korzh.EasyQuery.Wpf
         private ListBox _panelListBox;
         private TextBlock _textBlockAddCondition;
         private Hyperlink _hyperlinkAddCondition;
+        private bool _queryErrorRowAdded;
 
         /// <summary>
         /// Loaded once by the static constructor and used for the error row text; the public Texts
@@ -108,10 +109,11 @@ namespace Korzh.EasyQuery.Wpf
             // one red error row instead of conditions. Drag-and-drop is registered on every
             // Loaded, after the template has supplied PART_Grid.
             Loaded += (obj, args) => {
-                if (!DesignerProperties.GetIsInDesignMode(this) && Query == null)
+                if (!DesignerProperties.GetIsInDesignMode(this) && Query == null && !_queryErrorRowAdded)
                 {
                     // Hiding the line also gives grid row 0 a star height, so the error row gets
                     // the free space.
+                    _queryErrorRowAdded = true;
                     this.IsAddRowVisible = false;
                     XRow row = new XRow(this);
                     XElement el = new XElement();
@@ -385,12 +387,12 @@ namespace Korzh.EasyQuery.Wpf
         }
 
         /// <summary>
-        /// Clears and refills the menu from the model's root entity. Both the template part and a
-        /// Query are required.
+        /// Clears and refills the menu from the model's root entity. The template part, a Query and
+        /// its Model are required.
         /// </summary>
         private void RefreshMenuItems()
         {
-            if (_textBlockAddCondition == null || Query == null)
+            if (_textBlockAddCondition == null || Query == null || Query.Model == null)
                 return;
 
             _textBlockAddCondition.ContextMenu.Items.Clear();

@@ -57,6 +57,7 @@ namespace Korzh.EasyQuery.Wpf
         /// Unloaded so a reloaded panel attaches them again.
         /// </summary>
         bool _isDragDropHandlersRegistered;
+        bool _queryErrorRowAdded;
         DragEventHandler _dragEnterHandler;
         DragEventHandler _dropEventHandler;
 
@@ -77,8 +78,9 @@ namespace Korzh.EasyQuery.Wpf
             {
                 // At runtime, with no query set, the add link is hidden and a single red row shows
                 // the localized "errQueryNotSet" text instead of any sort columns.
-                if (!DesignerProperties.GetIsInDesignMode(this) && this.Query == null)
+                if (!DesignerProperties.GetIsInDesignMode(this) && this.Query == null && !_queryErrorRowAdded)
                 {
+                    _queryErrorRowAdded = true;
                     IsAddRowVisible = false;
                     var row = new XRow(this);
                     var label = new XElement();
@@ -320,12 +322,12 @@ namespace Korzh.EasyQuery.Wpf
         }
         
         /// <summary>
-        /// Needs the text block, the hyperlink and Query; Query.Model is read without a check, so a
-        /// query without a model would fail here.
+        /// Needs the text block, the hyperlink, Query and its Model; without any of them it does
+        /// nothing.
         /// </summary>
         private void RefreshMenuItems()
         {
-            if (textBlockAddCondition == null || hyperlinkAddCondition == null || Query == null)
+            if (textBlockAddCondition == null || hyperlinkAddCondition == null || Query == null || Query.Model == null)
             {
                 return;
             }

@@ -122,7 +122,7 @@ namespace Korzh.EasyQuery.Wpf
                 Text = datePicker.SelectedDate.Value.ToShortDateString();
                 // Value uses a fixed four-digit-year, month, day pattern regardless of display
                 // format, while Text follows the current culture's short date.
-                Value = datePicker.SelectedDate.Value.ToString("yyyy-MM-dd");
+                Value = datePicker.SelectedDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             }
         }
 

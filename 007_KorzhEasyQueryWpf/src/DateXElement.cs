@@ -68,7 +68,7 @@ namespace Korzh.EasyQuery.Wpf
             // The popup closes before Text and Value are set.
             popup.IsOpen = false;
             Text = calendar.SelectedDate.Value.ToShortDateString();
-            Value = calendar.SelectedDate.Value.ToString("yyyy-MM-dd");
+            Value = calendar.SelectedDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         void hyperlink_Click(object sender, RoutedEventArgs e)

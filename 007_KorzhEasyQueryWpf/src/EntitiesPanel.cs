@@ -47,19 +47,27 @@ namespace Korzh.EasyQuery.Wpf
         private static void QueryChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             EntitiesPanel queryPanel = o as EntitiesPanel;
-            // A null Query returns here without clearing the tree; the CLR setter clears it
-            // through RefreshEntityTree.
-            if (queryPanel == null || queryPanel.Query == null)
+            if (queryPanel == null)
                 return;
 
-            queryPanel.RefreshEntityTree();
+            Query oldQuery = e.OldValue as Query;
+            if (oldQuery != null)
+                oldQuery.ModelChanged -= queryPanel.OnQueryModelChanged;
 
-            // A handler is added each time a new Query value arrives, so any later model change on
+            // A null Query clears the tree through RefreshEntityTree and returns here.
+            queryPanel.RefreshEntityTree();
+            if (queryPanel.Query == null)
+                return;
+
+            // The handler is moved to each new Query value, so any later model change on
             // that query rebuilds the tree.
-            queryPanel.Query.ModelChanged += (obj, args) =>
-            {
-                queryPanel.RefreshEntityTree();
-            };
+            queryPanel.Query.ModelChanged -= queryPanel.OnQueryModelChanged;
+            queryPanel.Query.ModelChanged += queryPanel.OnQueryModelChanged;
+        }
+
+        private void OnQueryModelChanged(object sender, EventArgs args)
+        {
+            RefreshEntityTree();
         }
 
         /// <summary>
@@ -379,6 +387,8 @@ namespace Korzh.EasyQuery.Wpf
                 {
                     // Groups the additions into one update; the finally block runs EndUpdate even
                     // if adding a column throws.
+                    if (Query == null)
+                        return;
                     Query.Columns.BeginUpdate();
                     try
                     {
@@ -404,6 +414,8 @@ namespace Korzh.EasyQuery.Wpf
                 addConditions.Click += (o, e) =>
                 {
                     // Same batching for conditions, with EndUpdate guaranteed by finally.
+                    if (Query == null)
+                        return;
                     Query.Root.BeginUpdate();
                     try
                     {

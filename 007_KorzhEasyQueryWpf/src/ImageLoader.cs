@@ -8,11 +8,11 @@ using System.Windows.Media.Imaging;
 namespace Korzh.EasyQuery.Wpf {
     public class ImageLoader {
         /// <summary>
-        /// Builds an absolute pack URI from the assembly's full name and Resources/{name}.png; for
+        /// Builds an absolute pack URI from the assembly's short name and Resources/{name}.png; for
         /// example, "ImgSelectAll" maps to Resources/ImgSelectAll.png. Every property read creates
         /// a new BitmapImage.
         /// </summary>
-        private static BitmapImage GetImage(string name) => new BitmapImage(new Uri(string.Format("pack://application:,,,/{0};component/Resources/{1}.png", typeof(ImageLoader).Assembly.FullName, name), UriKind.Absolute));
+        private static BitmapImage GetImage(string name) => new BitmapImage(new Uri(string.Format("pack://application:,,,/{0};component/Resources/{1}.png", typeof(ImageLoader).Assembly.GetName().Name, name), UriKind.Absolute));
         /// <summary>
         /// Gets the image resource containing a plus sign. Uses for indicating Column section in query panel interface.
         /// </summary>

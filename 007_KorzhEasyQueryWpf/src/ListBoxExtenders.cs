@@ -17,6 +17,12 @@ namespace Korzh.EasyQuery.Wpf
                                                 typeof (ListBoxExtenders),
                                                 new UIPropertyMetadata(false, OnAutoScrollToLastItemChanged));
 
+        private static readonly DependencyProperty ScrollHandlerProperty =
+            DependencyProperty.RegisterAttached("ScrollHandler",
+                                                typeof (System.Collections.Specialized.NotifyCollectionChangedEventHandler),
+                                                typeof (ListBoxExtenders),
+                                                new PropertyMetadata(null));
+
         public static bool GetAutoScrollToLasttItem(DependencyObject obj)
         {
             return (bool) obj.GetValue(AutoScrollToLastItemProperty);
@@ -49,9 +55,15 @@ namespace Korzh.EasyQuery.Wpf
                                OnAutoScrollToLastItem(listBox, xRows);
                        });
                     if (enabled)
+                    {
                         xRows.CollectionChanged += changed;
+                        listBox.SetValue(ScrollHandlerProperty, changed);
+                    }
                     else
-                        xRows.CollectionChanged -= changed;
+                    {
+                        xRows.CollectionChanged -= (System.Collections.Specialized.NotifyCollectionChangedEventHandler)listBox.GetValue(ScrollHandlerProperty);
+                        listBox.ClearValue(ScrollHandlerProperty);
+                    }
                 }
             }
         }

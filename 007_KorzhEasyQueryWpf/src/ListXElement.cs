@@ -135,31 +135,9 @@ namespace Korzh.EasyQuery.Wpf
                     hyperlink.Click += new RoutedEventHandler((o, ev) =>
                     {
                         var selectedItems = new List<string>();
-                        // Splitting on quotes separates quoted entries from plain ones. For
-                        // example, x,"a,b",y yields "x,", "a,b" and ",y"; bare "," pieces between
-                        // two quoted entries are dropped next.
-                        var values = Value.Split('"').ToList();
-                        values.RemoveAll(x => x == ",");
-                        if (values.Count > 1)
-                        {
-                            foreach (var val in values)
-                            {
-                                // Pieces with a leading or trailing comma hold unquoted values and
-                                // are split again. Pieces without one are quoted values and are
-                                // kept whole, so the example gives x, a,b and y.
-                                if (val.StartsWith(",") || val.EndsWith(","))
-                                {
-                                    var s = val.Trim(',');
-                                    selectedItems.AddRange(s.Split(','));
-                                }
-                                else if (!string.IsNullOrEmpty(val))
-                                {
-                                    selectedItems.Add(val);
-                                }
-                            }
-                        }
-                        else
-                            selectedItems = values[0].Split(',').ToList();
+                        // Quoted entries are kept whole with their doubled quotes undone, so
+                        // x,"a,b",y gives x, a,b and y.
+                        selectedItems = SplitValue(Value);
 
                         // The checkboxes are rebuilt on every click from the current Items and
                         // Value. Apply relies on each Tag holding the item value and each Content
@@ -252,6 +230,38 @@ namespace Korzh.EasyQuery.Wpf
             this.Text = sbTexts.ToString();
             this.Value = sbValues.ToString();
             popup.IsOpen = false;
+        }
+
+        private static List<string> SplitValue(string value)
+        {
+            var result = new List<string>();
+            var sb = new System.Text.StringBuilder();
+            int i = 0;
+            while (true)
+            {
+                sb.Length = 0;
+                if (i < value.Length && value[i] == '"')
+                {
+                    i++;
+                    while (i < value.Length)
+                    {
+                        if (value[i] == '"')
+                        {
+                            if (i + 1 < value.Length && value[i + 1] == '"') { sb.Append('"'); i += 2; }
+                            else { i++; break; }
+                        }
+                        else
+                            sb.Append(value[i++]);
+                    }
+                }
+                while (i < value.Length && value[i] != ',')
+                    sb.Append(value[i++]);
+                result.Add(sb.ToString());
+                if (i >= value.Length)
+                    break;
+                i++;
+            }
+            return result;
         }
 
         public ValueItemList Items

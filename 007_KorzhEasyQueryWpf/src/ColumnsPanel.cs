@@ -113,7 +113,7 @@ namespace Korzh.EasyQuery.Wpf
             {
                 _dragEnterHandler = _dragEnterHandler ?? ((object o, DragEventArgs e) =>
                 {
-                    if (!(e.Data is EntityTreeNode))
+                    if (!(e.Data.GetData("myFormat") is EntityTreeNode))
                     {
                         e.Effects = DragDropEffects.None;
                     }
@@ -231,6 +231,8 @@ namespace Korzh.EasyQuery.Wpf
                 panel.Refresh();
             });                
             panel.Query.ModelChanged += panel._modelChangedHandler;
+            if (panel._layoutColumnsChangedHandler != null)
+                panel.Query.ColumnsChanged += panel._layoutColumnsChangedHandler;
 
             panel.Refresh();
         }
@@ -371,8 +373,8 @@ namespace Korzh.EasyQuery.Wpf
                     _panelListBox = GetTemplateChild("PART_ListBox") as ListBox;
                     if ((_panelListBox != null) && (this.Query != null))
                     {
-                        // Subscribed only when Query is already set at the time the template is
-                        // applied.
+                        // Created only when Query is already set at the time the template is
+                        // applied; QueryChanged then moves it to each new query.
                         this.Query.ColumnsChanged -= _layoutColumnsChangedHandler;
                         _layoutColumnsChangedHandler = (o, e) =>
                         {

@@ -64,6 +64,8 @@ namespace Korzh.EasyQuery.Wpf
         /// </summary>
         private ConditionsChangedEventHandler _conditionsChangedHandler;
         private EventHandler _modelChangedHandler;
+        private ConditionsChangedEventHandler _layoutChangedHandler;
+        private ConditionsChangedEventHandler _setterRefreshHandler;
 
         public static readonly DependencyProperty QueryProperty;
 
@@ -144,9 +146,9 @@ namespace Korzh.EasyQuery.Wpf
                 _dragEnterHandler = new DragEventHandler(
                     (o, e) =>
                     {
-                        // Sets Effects to None whenever the data object itself is not an
-                        // EntityTreeNode.
-                        if (!(e.Data is EntityTreeNode))
+                        // Sets Effects to None whenever the drag carries no EntityTreeNode
+                        // under the "myFormat" format.
+                        if (!(e.Data.GetData("myFormat") is EntityTreeNode))
                             e.Effects = DragDropEffects.None;
                     });
                 _panelGrid.DragEnter += _dragEnterHandler;
@@ -227,13 +229,13 @@ namespace Korzh.EasyQuery.Wpf
         }
 
         /// <summary>
-        /// Returns when the new value is null; otherwise refills the menu, moves the stored
+        /// Only detaches the stored handlers when the new value is null; otherwise refills the menu, moves the stored
         /// handlers to the new query and rebuilds the rows.
         /// </summary>
         private static void QueryPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             QueryPanel panel = o as QueryPanel;
-            if ((panel == null) || (panel.Query == null))
+            if (panel == null)
                 return;
 
             panel.RefreshMenuItems();
@@ -244,7 +246,11 @@ namespace Korzh.EasyQuery.Wpf
             {
                 ((Query)e.OldValue).ConditionsChanged -= panel._conditionsChangedHandler;
                 ((Query)e.OldValue).ModelChanged -= panel._modelChangedHandler;
+                ((Query)e.OldValue).ConditionsChanged -= panel._layoutChangedHandler;
             }
+
+            if (panel.Query == null)
+                return;
 
             // Both handlers do the same work: rebuild the attribute menu, because a model change
             // alters the available attributes, then rebuild the rows.
@@ -260,6 +266,8 @@ namespace Korzh.EasyQuery.Wpf
                 panel.Refresh();
             };
             panel.Query.ModelChanged += panel._modelChangedHandler;
+            if (panel._layoutChangedHandler != null)
+                panel.Query.ConditionsChanged += panel._layoutChangedHandler;
 
             panel.Refresh();
         }
@@ -368,7 +376,8 @@ namespace Korzh.EasyQuery.Wpf
                     _panelListBox = this.GetTemplateChild("PART_ListBox") as ListBox;
                     if (_panelListBox != null && Query != null)
                     {
-                        this.Query.ConditionsChanged += (o, e) =>
+                        this.Query.ConditionsChanged -= _layoutChangedHandler;
+                        _layoutChangedHandler = (o, e) =>
                         {
                             if (_panelListBox.DesiredSize.Height + _textBlockAddCondition.ActualHeight >= _panelGrid.ActualHeight)
                             {
@@ -381,6 +390,7 @@ namespace Korzh.EasyQuery.Wpf
 
                             this.UpdateLayout();
                         };
+                        this.Query.ConditionsChanged += _layoutChangedHandler;
                     }
                 }
             }
@@ -572,7 +582,7 @@ namespace Korzh.EasyQuery.Wpf
             {
                 if (Query != null)
                 {
-                    Query.ConditionsChanged -= (o, e) => { Refresh(); };
+                    Query.ConditionsChanged -= _setterRefreshHandler;
                 }
 
                 // SetValue raises QueryPropertyChanged, which rebinds the stored handlers and
@@ -581,7 +591,9 @@ namespace Korzh.EasyQuery.Wpf
 
                 if (value != null)
                 {
-                    Query.ConditionsChanged += (o, e) => { Refresh(); };
+                    if (_setterRefreshHandler == null)
+                        _setterRefreshHandler = (o, e) => { Refresh(); };
+                    Query.ConditionsChanged += _setterRefreshHandler;
                     Refresh();
                 }
             }

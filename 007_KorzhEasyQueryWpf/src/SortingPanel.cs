@@ -71,6 +71,12 @@ namespace Korzh.EasyQuery.Wpf
 
         EventHandler _modelChangedHandler;
 
+        ColumnsChangedEventHandler _layoutColumnsChangedHandler;
+
+        ColumnsChangedEventHandler _setterColumnsChangedHandler;
+
+        SortOrderChangedEventHandler _setterSortOrderChangedHandler;
+
         public SortingPanel() : base()
         {
             this.AddHandler(XElement.ValueChangedEvent, new RoutedEventHandler(OnXElementValueChanged));
@@ -125,8 +131,8 @@ namespace Korzh.EasyQuery.Wpf
             {
                 _dragEnterHandler = (o, e) =>
                 {
-                    // A drag whose data is not an EntityTreeNode is marked with no drop effect.
-                    if (!(e.Data is EntityTreeNode))
+                    // A drag that carries no data in the "myFormat" format is marked with no drop effect.
+                    if (!e.Data.GetDataPresent("myFormat"))
                     {
                         e.Effects = DragDropEffects.None;
                     }
@@ -155,9 +161,8 @@ namespace Korzh.EasyQuery.Wpf
         static void QueryPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             SortingPanel panel = o as SortingPanel;
-            // A null new value returns before any handler is moved, so the old query keeps its
-            // handlers in that case.
-            if (panel == null || panel.Query == null)
+            // A null new value returns after the handlers are removed from the old query.
+            if (panel == null)
                 return;
 
             panel.RefreshMenuItems();
@@ -166,7 +171,10 @@ namespace Korzh.EasyQuery.Wpf
                 oldQuery.ColumnsChanged -= panel._columnsChangedHandler;
                 oldQuery.SortOrderChanged -= panel._sortOrderChangedHandler;
                 oldQuery.ModelChanged -= panel._modelChangedHandler;
+                oldQuery.ColumnsChanged -= panel._layoutColumnsChangedHandler;
             }
+            if (panel.Query == null)
+                return;
 
             // Column, model and sort-order changes all rebuild the add menu and the rows the same
             // way.
@@ -191,6 +199,8 @@ namespace Korzh.EasyQuery.Wpf
             panel.Query.ColumnsChanged += panel._columnsChangedHandler;
             panel.Query.SortOrderChanged += panel._sortOrderChangedHandler;
             panel.Query.ModelChanged += panel._modelChangedHandler;
+            if (panel._layoutColumnsChangedHandler != null)
+                panel.Query.ColumnsChanged += panel._layoutColumnsChangedHandler;
 
             panel.Refresh();
         }
@@ -304,7 +314,8 @@ namespace Korzh.EasyQuery.Wpf
                     {
                         // Only row 0 is resized here, using the same height comparison as
                         // UpdatePanelLayout, followed by a layout pass.
-                        this.Query.ColumnsChanged += (object o, QueryColumnsChangeEventArgs e) =>
+                        this.Query.ColumnsChanged -= _layoutColumnsChangedHandler;
+                        _layoutColumnsChangedHandler = (object o, QueryColumnsChangeEventArgs e) =>
                         {
                             if (_listBox.DesiredSize.Height + textBlockAddCondition.ActualHeight >= _grid.ActualHeight)
                             {
@@ -316,6 +327,7 @@ namespace Korzh.EasyQuery.Wpf
                             }
                             this.UpdateLayout();
                         };
+                        this.Query.ColumnsChanged += _layoutColumnsChangedHandler;
                     }
                 }
             }
@@ -517,15 +529,17 @@ namespace Korzh.EasyQuery.Wpf
                 // those changes reach QueryPropertyChanged only.
                 if (this.Query != null)
                 {
-                    this.Query.ColumnsChanged -= (object o, QueryColumnsChangeEventArgs e) => { this.Refresh(); };
-                    this.Query.SortOrderChanged -= (object o, SortOrderChangedEventArgs e) => { this.Refresh(); };
+                    this.Query.ColumnsChanged -= _setterColumnsChangedHandler;
+                    this.Query.SortOrderChanged -= _setterSortOrderChangedHandler;
                 }
 
                 SetValue(QueryProperty, value);
                 if (value != null)
                 {
-                    this.Query.SortOrderChanged += (object o, SortOrderChangedEventArgs e) => { this.Refresh(); };
-                    this.Query.ColumnsChanged += (object o, QueryColumnsChangeEventArgs e) => { this.Refresh(); };
+                    _setterSortOrderChangedHandler = (object o, SortOrderChangedEventArgs e) => { this.Refresh(); };
+                    _setterColumnsChangedHandler = (object o, QueryColumnsChangeEventArgs e) => { this.Refresh(); };
+                    this.Query.SortOrderChanged += _setterSortOrderChangedHandler;
+                    this.Query.ColumnsChanged += _setterColumnsChangedHandler;
                     this.Refresh();
                 }
             }

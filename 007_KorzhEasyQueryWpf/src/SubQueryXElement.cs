@@ -196,6 +196,9 @@ namespace Korzh.EasyQuery.Wpf {
                     if (_query.Columns.Count > 0) {
                         var qcol = _query.Columns[0];
                         var attr = qcol.BaseAttr;
+                        if (_selectAggrHyperLink != null) {
+                            _selectAggrHyperLink.IsEnabled = true;
+                        }
                         _columnSelectorCaption.Text = attr.GetFullCaption();
                         if (qcol.Expr is AggrFuncExpr aggrExpr) {
                             _aggrSelectorCaption.Text = aggrExpr.Function.Caption;
@@ -248,6 +251,9 @@ namespace Korzh.EasyQuery.Wpf {
                 buttonClear.Click += (o, e) => {
                     // Clears only the working query; Value is untouched until OK is pressed.
                     _query.Clear();
+                    if (_selectAggrHyperLink != null) {
+                        _selectAggrHyperLink.IsEnabled = false;
+                    }
                 };
             }
         }
@@ -270,6 +276,7 @@ namespace Korzh.EasyQuery.Wpf {
                 _columnSelectorCaption.Text = qattr.GetFullCaption();
                 if (_selectAggrHyperLink != null) {
                     _selectAggrHyperLink.IsEnabled = true;
+                    _aggrSelectorCaption.Text = QueryPanel.Texts.Get("SubQueryEmptyAggrText");
                 }
             }
         }

@@ -207,7 +207,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
             }
             set
             {
-                if (sZIndex < 0)
+                if (sZIndex == value)
                 {
                     return;
                 }

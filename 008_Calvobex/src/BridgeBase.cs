@@ -28,7 +28,7 @@ internal abstract class BridgeBase
           original = current;
           combined = (System.EventHandler)System.Delegate.Combine( original, value );
           current = System.Threading.Interlocked.CompareExchange( ref connectivityChanged, combined, original );
-        } while (original != current);
+        } while ((object)original != (object)current);
       }
       remove
       {
@@ -38,7 +38,7 @@ internal abstract class BridgeBase
           original = current;
           combined = (System.EventHandler)System.Delegate.Remove( original, value );
           current = System.Threading.Interlocked.CompareExchange( ref connectivityChanged, combined, original );
-        } while (original != current);
+        } while ((object)original != (object)current);
       }
     }
 

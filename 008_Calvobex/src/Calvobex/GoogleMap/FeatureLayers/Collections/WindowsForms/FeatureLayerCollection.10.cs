@@ -52,7 +52,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					// A+C, which differs from A, so the loop repeats from A+C and stores A+C+B.
 					current = Interlocked.CompareExchange(ref featureDragHandler16, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			// Removes the handler with the same retry loop as add. If the handler is not in the
 			// list, Remove returns the list unchanged and the swap stores the same value. If the
@@ -69,7 +69,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref featureDragHandler16, removed, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 		/// <summary>
@@ -89,7 +89,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref featureDragHandler17, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			remove
 			{
@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref featureDragHandler17, removed, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 		/// <summary>
@@ -120,7 +120,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref featureDragHandler18, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			remove
 			{
@@ -132,7 +132,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref featureDragHandler18, removed, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 		/// <summary>
@@ -152,7 +152,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref charPinMouseOverHandler, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			// Retries the removal until the field matches the value the new list was built from,
 			// so a concurrent add is kept rather than overwritten.
@@ -166,7 +166,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureMouseEventArgs> removed = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref charPinMouseOverHandler, removed, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 		
@@ -186,7 +186,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref charPinMouseLeaveHandler, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			// Removal for the leave event. As with the others, unsubscribing a handler that was
 			// never added leaves the field unchanged.
@@ -200,7 +200,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureMouseEventArgs> removed = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref charPinMouseLeaveHandler, removed, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 	}

@@ -43,7 +43,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // A+C+B.
                     current = Interlocked.CompareExchange(ref charPinMouseClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Mirrors the add accessor, building a reduced list instead of a combined one.
             remove
@@ -59,7 +59,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> reduced = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref charPinMouseClickHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref charPinMouseDoubleClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -91,7 +91,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> reduced = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref charPinMouseDoubleClickHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -111,7 +111,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref charPinDragStartHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -123,7 +123,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref charPinDragStartHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -143,7 +143,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref charPinDragHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -155,7 +155,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref charPinDragHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref charPinDragEndHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -189,7 +189,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // becomes the snapshot for the next attempt.
                     current = Interlocked.CompareExchange(ref charPinDragEndHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
     }

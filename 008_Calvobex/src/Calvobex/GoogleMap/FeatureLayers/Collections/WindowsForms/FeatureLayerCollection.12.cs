@@ -41,7 +41,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // means another thread subscribed or unsubscribed in between, so the loop
                     // retries on that newer list rather than overwriting it.
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringBeginHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
 
             remove
@@ -58,7 +58,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // snapshots [A] to remove A while another thread adds B, the exchange fails
                     // and returns [A, B], and the second pass produces B.
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringBeginHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
         }
 
@@ -78,7 +78,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // twice in the list and is called twice per invocation.
                     EventHandler<FeatureClusteringEventArgs> newHandler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(handler, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringEndHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
 
             remove
@@ -92,7 +92,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // and the exchange writes back the same reference.
                     EventHandler<FeatureClusteringEventArgs> newHandler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(handler, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringEndHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
         }
 
@@ -112,7 +112,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // The loop ends only when the exchange succeeds; under contention each extra
                     // pass rebuilds the list from the latest snapshot.
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
 
             remove
@@ -126,7 +126,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // added twice must be removed twice.
                     EventHandler<FeatureClusterMouseClickEventArgs> newHandler = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(handler, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // stays as it was.
                     EventHandler<FeatureClusterMouseEventArgs> newHandler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(handler, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
 
             remove
@@ -158,7 +158,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     handler = oldHandler;
                     EventHandler<FeatureClusterMouseEventArgs> newHandler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(handler, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler2, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
         }
 
@@ -178,7 +178,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     handler = oldHandler;
                     EventHandler<FeatureClusterMouseEventArgs> newHandler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(handler, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
 
             remove
@@ -192,7 +192,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // on the same object that was added; otherwise nothing is removed.
                     EventHandler<FeatureClusterMouseEventArgs> newHandler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(handler, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler, newHandler, handler);
-                } while (oldHandler != handler);
+                } while ((object)oldHandler != (object)handler);
             }
         }
         #endregion

@@ -49,7 +49,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // thread got in first and the loop retries.
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseOverHandler, combined, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
             // Removal uses the same retry loop, so a concurrent add and remove cannot overwrite
             // each other.
@@ -68,7 +68,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // writes back the same list.
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseOverHandler, reduced, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
         }
 
@@ -89,7 +89,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseLeaveHandler, combined, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
             // Removal follows the mouse-over rules: last match removed, unknown handlers ignored,
             // empty list becomes null.
@@ -103,7 +103,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseLeaveHandler, reduced, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
         }
 
@@ -124,7 +124,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
             // Detaching a click handler swaps only the click field, leaving double-click handlers
             // untouched.
@@ -138,7 +138,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> reduced = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseClickHandler, reduced, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
         }
 
@@ -159,7 +159,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseDoubleClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
             // A handler added twice must be removed twice before it leaves the list.
             remove
@@ -172,7 +172,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> reduced = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinMouseDoubleClickHandler, reduced, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
         }
 
@@ -192,7 +192,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinDragStartHandler, combined, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
             // Removing the last drag-start handler swaps null into the field; a racing subscriber
             // then retries against null and becomes the only handler.
@@ -206,7 +206,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinDragStartHandler, reduced, previous);
                 }
-                while (current != previous);
+                while (!ReferenceEquals(current, previous));
             }
         }
     }

@@ -43,7 +43,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Thread 2 compares against A but gets A+B back, so it loops and stores A+B+C.
                     current = Interlocked.CompareExchange(ref clusterableCharPinDragHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -61,7 +61,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinDragHandler, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -81,7 +81,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinDragEndHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -93,7 +93,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterableCharPinDragEndHandler, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -113,7 +113,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref dotPinMouseOverHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -125,7 +125,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> removed = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref dotPinMouseOverHandler, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -145,7 +145,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref dotPinMouseLeaveHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -157,7 +157,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> removed = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref dotPinMouseLeaveHandler, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -177,7 +177,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref dotPinMouseClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -191,7 +191,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // another thread changed the field between the read and the exchange.
                     current = Interlocked.CompareExchange(ref dotPinMouseClickHandler, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // differs from handler2, so the loop retries and builds A+C+B.
                     _dotPinMouseDoubleClick = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.dotPinMouseDoubleClickHandler, handler3, handler2);
                 }
-                while (_dotPinMouseDoubleClick != handler2);
+                while ((object)_dotPinMouseDoubleClick != (object)handler2);
             }
             // Mirrors add, but builds the chain without the given handler.
             remove
@@ -67,7 +67,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // handler3 was actually written; any interleaved change forces another pass.
                     _dotPinMouseDoubleClick = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.dotPinMouseDoubleClickHandler, handler3, handler2);
                 }
-                while (_dotPinMouseDoubleClick != handler2);
+                while ((object)_dotPinMouseDoubleClick != (object)handler2);
             }
         }
 
@@ -90,7 +90,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Combine(handler2, value);
                     _dotPinDragStart = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragStartHandler, handler3, handler2);
                 }
-                while (_dotPinDragStart != handler2);
+                while ((object)_dotPinDragStart != (object)handler2);
             }
             remove
             {
@@ -104,7 +104,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // added concurrently by another thread is kept.
                     _dotPinDragStart = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragStartHandler, handler3, handler2);
                 }
-                while (_dotPinDragStart != handler2);
+                while ((object)_dotPinDragStart != (object)handler2);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // contents but a different object still counts as a change and forces a retry.
                     _dotPinDrag = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragHandler, handler3, handler2);
                 }
-                while (_dotPinDrag != handler2);
+                while ((object)_dotPinDrag != (object)handler2);
             }
             remove
             {
@@ -137,7 +137,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(handler2, value);
                     _dotPinDrag = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragHandler, handler3, handler2);
                 }
-                while (_dotPinDrag != handler2);
+                while ((object)_dotPinDrag != (object)handler2);
             }
         }
 
@@ -159,7 +159,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // ever reads a half-built chain from dotPinDragEndHandler.
                     _dotPinDragEnd = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragEndHandler, handler3, handler2);
                 }
-                while (_dotPinDragEnd != handler2);
+                while ((object)_dotPinDragEnd != (object)handler2);
             }
             remove
             {
@@ -171,7 +171,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(handler2, value);
                     _dotPinDragEnd = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragEndHandler, handler3, handler2);
                 }
-                while (_dotPinDragEnd != handler2);
+                while ((object)_dotPinDragEnd != (object)handler2);
             }
         }
 
@@ -197,7 +197,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     global::System.EventHandler<FeatureClusteringEventArgs> handler3 = (global::System.EventHandler<FeatureClusteringEventArgs>)global::System.Delegate.Combine(handler2, value);
                     _clusterableDotPinClusteringBegin = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureClusteringEventArgs>>(ref this.clusterableDotPinClusteringBeginHandler, handler3, handler2);
                 }
-                while (_clusterableDotPinClusteringBegin != handler2);
+                while ((object)_clusterableDotPinClusteringBegin != (object)handler2);
             }
             remove
             {
@@ -211,7 +211,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     global::System.EventHandler<FeatureClusteringEventArgs> handler3 = (global::System.EventHandler<FeatureClusteringEventArgs>)global::System.Delegate.Remove(handler2, value);
                     _clusterableDotPinClusteringBegin = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureClusteringEventArgs>>(ref this.clusterableDotPinClusteringBeginHandler, handler3, handler2);
                 }
-                while (_clusterableDotPinClusteringBegin != handler2);
+                while ((object)_clusterableDotPinClusteringBegin != (object)handler2);
             }
         }
 

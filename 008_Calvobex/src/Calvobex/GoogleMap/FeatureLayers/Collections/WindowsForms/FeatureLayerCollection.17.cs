@@ -42,7 +42,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // combines H1+H2 with H3, so neither handler is lost.
                     current = Interlocked.CompareExchange(ref featureMouseHandler20, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Removal uses the same compare-and-swap loop, so it cannot overwrite a concurrent
             // add.
@@ -59,7 +59,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseHandler20, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -81,7 +81,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // The loop repeats until this swap sees the same delegate it combined from.
                     current = Interlocked.CompareExchange(ref featureMouseClickHandler10, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -93,7 +93,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseClickHandler10, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -114,7 +114,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler10, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -126,7 +126,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler10, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -149,7 +149,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // independent.
                     current = Interlocked.CompareExchange(ref dragStartHandler2, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -161,7 +161,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref dragStartHandler2, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -182,7 +182,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref dragHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -195,7 +195,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref dragHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
     }

@@ -41,7 +41,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // followed by value, and h2 is not lost.
                     current = Interlocked.CompareExchange(ref clusterableDotPinDragEndHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -59,7 +59,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // against the newer list and keeps that thread's change.
                     current = Interlocked.CompareExchange(ref clusterableDotPinDragEndHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -81,7 +81,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // read and the write.
                     current = Interlocked.CompareExchange(ref featureMouseHandler21, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -95,7 +95,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseHandler21, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -117,7 +117,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // The exchange only succeeds against the value read in this pass of the loop.
                     current = Interlocked.CompareExchange(ref featureMouseHandler22, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -130,7 +130,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // A null result here means no leave handlers remain.
                     current = Interlocked.CompareExchange(ref featureMouseHandler22, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -153,7 +153,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // loop retry.
                     current = Interlocked.CompareExchange(ref featureMouseClickHandler11, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -167,7 +167,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // event stays there.
                     current = Interlocked.CompareExchange(ref featureMouseClickHandler11, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -189,7 +189,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // pass.
                     current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler11, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -203,7 +203,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // list.
                     current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler11, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
     }

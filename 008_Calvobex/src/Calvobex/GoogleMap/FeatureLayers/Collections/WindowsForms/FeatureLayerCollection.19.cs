@@ -50,7 +50,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // again and stores A+B+C.
                     current = Interlocked.CompareExchange(ref featureDragHandler31, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Removes the handler with the same swap loop. If the handler was never added, Remove
             // returns original, and the loop writes it back and ends.
@@ -66,7 +66,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler31, removed, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(original, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler32, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Removes from the drag-move list only. The other events keep their handlers.
             remove
@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler32, removed, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // combines with it instead of the stale copy.
                     current = Interlocked.CompareExchange(ref featureDragHandler33, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Removal from the drag-end list ends after one pass unless another thread changed featureDragHandler33
             // in the meantime.
@@ -139,7 +139,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler33, removed, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -167,7 +167,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // when the event is raised.
                     current = Interlocked.CompareExchange(ref clusterableIconPinClusteringBeginHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Removing from the clustering-begin list does not touch the clustering-end list,
             // which has its own field.
@@ -181,7 +181,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusteringEventArgs> removed = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref clusterableIconPinClusteringBeginHandler, removed, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -203,7 +203,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusteringEventArgs> combined = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(original, value);
                     current = Interlocked.CompareExchange(ref clusterableIconPinClusteringEndHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Ends the same way as the other removers. The loop repeats only while another thread
             // keeps replacing clusterableIconPinClusteringEndHandler between the read and the
@@ -218,7 +218,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusteringEventArgs> removed = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref clusterableIconPinClusteringEndHandler, removed, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 

@@ -51,7 +51,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // A back, which differs from null, so it retries and installs A+B.
                     current = Interlocked.CompareExchange(ref featureMouseClickHandler12, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Removing a handler that was never added leaves the list as it was, and removing the
             // last handler sets the field to null.
@@ -69,7 +69,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // the retry removes from that newer list so its change is kept.
                     current = Interlocked.CompareExchange(ref featureMouseClickHandler12, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -89,7 +89,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler12, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Unsubscribes from the double-click list with the same retry-until-unchanged loop.
             remove
@@ -102,7 +102,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> removed = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler12, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -122,7 +122,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref dragStartHandler3, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Removes from dragStartHandler3 only; a handler also attached to the drag or drag-end
             // events stays attached there.
@@ -136,7 +136,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref dragStartHandler3, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -156,7 +156,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref dragHandler2, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Removes from dragHandler2 with the same loop, leaving the field null once its last
             // handler is gone.
@@ -170,7 +170,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref dragHandler2, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -190,7 +190,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref dragEndHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Removes from dragEndHandler; the loop exits only after its own CompareExchange has
             // succeeded.
@@ -204,7 +204,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref dragEndHandler, removed, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
     }

@@ -45,7 +45,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // differs from [X], so A loops and publishes [X, B, A] instead of dropping B.
                     current = Interlocked.CompareExchange(ref featureDragHandler38, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Removal mirrors the add loop, so an add or remove racing on the same event is
             // retried rather than lost.
@@ -62,7 +62,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler38, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(original, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler39, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Removing a drag-end handler never touches featureDragHandler38, so drag subscribers
             // are unaffected.
@@ -100,7 +100,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler39, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -123,7 +123,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(original, value);
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusteringBeginHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Unsubscribing from clustering begin changes only
             // clusterableTextPinClusteringBeginHandler; a handler also attached to clustering end
@@ -138,7 +138,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusteringBeginHandler, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -161,7 +161,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(original, value);
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusteringEndHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Removal retries until the swap succeeds against the list it read, so a handler added
             // meanwhile by another thread survives the removal.
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusteringEndHandler, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -198,7 +198,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(original, value);
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusterMouseClickHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             remove
             {
@@ -212,7 +212,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // stays subscribed until it is removed a second time.
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusterMouseClickHandler, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // to store H+A+B.
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusterMouseOverHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -64,7 +64,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusterMouseEventArgs> updated = previous - value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusterMouseOverHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -84,7 +84,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusterMouseEventArgs> updated = previous + value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusterMouseLeaveHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -96,7 +96,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusterMouseEventArgs> updated = previous - value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinClusterMouseLeaveHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -118,7 +118,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> updated = previous + value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseOverHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -130,7 +130,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> updated = previous - value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseOverHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -149,7 +149,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> updated = previous + value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseLeaveHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -161,7 +161,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> updated = previous - value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseLeaveHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -182,7 +182,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // differs from previous and the loop recomputes from it.
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseClickHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Unsubscribing runs the same retry loop, so it can be called from any thread while
             // other threads subscribe.
@@ -198,7 +198,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> updated = previous - value;
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseClickHandler, updated, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 

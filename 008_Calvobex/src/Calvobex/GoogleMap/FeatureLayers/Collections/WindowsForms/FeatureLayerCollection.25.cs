@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // neither subscription is lost.
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseDoubleClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -61,7 +61,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // recomputed against the newer list.
                     current = Interlocked.CompareExchange(ref clusterableTextPinMouseDoubleClickHandler, remaining, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -84,7 +84,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // thread replaced it since the read; otherwise it retries.
                     current = Interlocked.CompareExchange(ref clusterableTextPinDragStartHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -98,7 +98,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // A failed exchange returns the newer list, which becomes the next previous.
                     current = Interlocked.CompareExchange(ref clusterableTextPinDragStartHandler, remaining, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -116,7 +116,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Same compare-and-swap publish, against clusterableTextPinDragHandler.
                     current = Interlocked.CompareExchange(ref clusterableTextPinDragHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -130,7 +130,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Retries until the removal is applied to the list that is actually stored.
                     current = Interlocked.CompareExchange(ref clusterableTextPinDragHandler, remaining, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -148,7 +148,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Same compare-and-swap publish, against clusterableTextPinDragEndHandler.
                     current = Interlocked.CompareExchange(ref clusterableTextPinDragEndHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -162,7 +162,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Retries until the removal is applied to the list that is actually stored.
                     current = Interlocked.CompareExchange(ref clusterableTextPinDragEndHandler, remaining, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -185,7 +185,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // concurrent change makes the loop rebuild from the returned value.
                     current = Interlocked.CompareExchange(ref featureMouseHandler29, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -199,7 +199,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Removing a handler that was never added leaves the stored list as it was.
                     current = Interlocked.CompareExchange(ref featureMouseHandler29, remaining, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 

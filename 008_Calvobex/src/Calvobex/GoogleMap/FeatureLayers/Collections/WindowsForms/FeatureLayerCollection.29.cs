@@ -38,7 +38,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // snapshot to decide whether to retry.
                     current = Interlocked.CompareExchange(ref featureMouseHandler33, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             // Uses the same retry loop as add, but it shrinks the list rather than growing it.
             remove
@@ -54,7 +54,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref featureMouseHandler33, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -75,7 +75,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(original, value);
                     current = Interlocked.CompareExchange(ref featureMouseHandler34, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             remove
             {
@@ -87,7 +87,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref featureMouseHandler34, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -108,7 +108,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // retries combining with it.
                     current = Interlocked.CompareExchange(ref clusterablePin1DragStartHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             remove
             {
@@ -121,7 +121,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Removing a handler that was never added leaves clusterablePin1DragStartHandler unchanged.
                     current = Interlocked.CompareExchange(ref clusterablePin1DragStartHandler, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -143,7 +143,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // otherwise retries.
                     current = Interlocked.CompareExchange(ref clusterablePin1DragHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             remove
             {
@@ -156,7 +156,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // When the last handler is removed the field becomes null.
                     current = Interlocked.CompareExchange(ref clusterablePin1DragHandler, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
 
@@ -176,7 +176,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Retries until the snapshot matches the field at the moment of the swap.
                     current = Interlocked.CompareExchange(ref clusterablePin1DragEndHandler, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             remove
             {
@@ -189,7 +189,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Removal follows the same retry rule as the other events.
                     current = Interlocked.CompareExchange(ref clusterablePin1DragEndHandler, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
     }

@@ -35,7 +35,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					// previous, so the loop reruns and yields A+C+B.
 					current = Interlocked.CompareExchange(ref clusterMouseClickHandler6, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			remove
 			{
@@ -52,7 +52,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					// concurrent subscription is overwritten.
 					current = Interlocked.CompareExchange(ref clusterMouseClickHandler6, reduced, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureClusterMouseEventArgs> combined = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref clusterMouseLeaveHandler4, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			remove
 			{
@@ -83,7 +83,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureClusterMouseEventArgs> reduced = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref clusterMouseLeaveHandler4, reduced, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 
@@ -103,7 +103,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureClusterMouseEventArgs> combined = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref clusterMouseDown, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			remove
 			{
@@ -115,7 +115,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureClusterMouseEventArgs> reduced = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref clusterMouseDown, reduced, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref featureMouseHandler39, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			remove
 			{
@@ -147,7 +147,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref featureMouseHandler39, reduced, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureClusteringEventArgs> combined = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(previous, value);
 					current = Interlocked.CompareExchange(ref clusteringEndHandler4, combined, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 			// Unsubscribing while another thread subscribes is safe to repeat, because each pass
 			// recomputes the removal from the latest list.
@@ -181,7 +181,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureClusteringEventArgs> reduced = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(previous, value);
 					current = Interlocked.CompareExchange(ref clusteringEndHandler4, reduced, previous);
 				}
-				while (current != previous);
+				while ((object)current != (object)previous);
 			}
 		}
 	}

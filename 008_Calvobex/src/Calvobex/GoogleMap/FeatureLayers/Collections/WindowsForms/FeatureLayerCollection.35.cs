@@ -45,7 +45,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // B], so neither subscription is lost.
                     current = Interlocked.CompareExchange(ref clusterablePin3MouseLeaveHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             // Mirrors add, so a removal racing with an add on another thread cannot overwrite it
             // and both changes end up in the field.
@@ -63,7 +63,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3MouseLeaveHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -83,7 +83,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3MouseClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -95,7 +95,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3MouseClickHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -115,7 +115,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3MouseDoubleClickHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -127,7 +127,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3MouseDoubleClickHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -148,7 +148,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3DragStartHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -160,7 +160,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3DragStartHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -181,7 +181,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3DragHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -193,7 +193,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (System.EventHandler<Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref clusterablePin3DragHandler, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
     }

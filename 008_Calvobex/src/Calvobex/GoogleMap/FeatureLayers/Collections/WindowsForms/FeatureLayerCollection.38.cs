@@ -41,7 +41,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // returns H1+H2, and the retry combines onto it so H2 survives.
                     current = Interlocked.CompareExchange(ref this.featureMouseHandler44, combined, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
             remove
             {
@@ -56,7 +56,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(original, value);
                     current = Interlocked.CompareExchange(ref this.featureMouseHandler44, reduced, original);
                 }
-                while (current != original);
+                while ((object)current != (object)original);
             }
         }
         public event EventHandler<FeatureMouseClickEventArgs> ClusterablePin4MouseClick

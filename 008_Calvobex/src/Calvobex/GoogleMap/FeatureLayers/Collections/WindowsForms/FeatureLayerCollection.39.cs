@@ -36,7 +36,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                     // changed it meanwhile, that value differs from previous, the swap is skipped,
                     // and the loop retries with the newer chain.
                     current = Interlocked.CompareExchange(ref featureDragHandler66, combined, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
             // Same retry loop as add, so a concurrent add or remove is never lost.
             remove {
@@ -47,7 +47,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                     // returns previous unchanged, and removing the only handler yields null.
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler66, reduced, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
         }
         /// <summary>

@@ -46,7 +46,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // onto B.
                     current = Interlocked.CompareExchange(ref featureDragHandler9, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -64,7 +64,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // redone against the value now stored.
                     current = Interlocked.CompareExchange(ref featureDragHandler9, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // the moment of the swap.
                     current = Interlocked.CompareExchange(ref featureMouseEnter, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -98,7 +98,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseEnter, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -117,7 +117,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseHandler8, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -131,7 +131,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // takes out just one occurrence.
                     current = Interlocked.CompareExchange(ref featureMouseHandler8, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -151,7 +151,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseButtonClick, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -164,7 +164,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Loops until the reduced list is stored over an unchanged snapshot.
                     current = Interlocked.CompareExchange(ref featureMouseButtonClick, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -184,7 +184,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref featureMouseButtonDoubleClick, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -198,7 +198,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // remain.
                     current = Interlocked.CompareExchange(ref featureMouseButtonDoubleClick, reduced, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 

@@ -46,7 +46,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // and returns null, which ends that loop. The second returns A, which differs
                     // from its null, so it retries and stores A followed by B.
                     current = Interlocked.CompareExchange(ref featureDragHandler11, combined, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
             remove
             {
@@ -59,7 +59,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // handler is removed.
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler11, reduced, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -77,7 +77,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     previous = current;
                     var combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler10, combined, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
             remove
             {
@@ -87,7 +87,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     previous = current;
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureDragHandler10, reduced, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -104,7 +104,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     previous = current;
                     var combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref featureDragEnd, combined, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
             remove
             {
@@ -114,7 +114,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     previous = current;
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref featureDragEnd, reduced, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
         }
 
@@ -136,7 +136,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     previous = current;
                     var combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref circleMouseLeaveHandler, combined, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
             remove
             {
@@ -146,7 +146,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     previous = current;
                     var reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref circleMouseLeaveHandler, reduced, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -163,7 +163,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     previous = current;
                     var combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref circleMouseMoveHandler, combined, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
             remove
             {
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // recomputed from the newer list, so that add is not lost.
                     var reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref circleMouseMoveHandler, reduced, previous);
-                } while (current != previous);
+                } while ((object)current != (object)previous);
             }
         }
 

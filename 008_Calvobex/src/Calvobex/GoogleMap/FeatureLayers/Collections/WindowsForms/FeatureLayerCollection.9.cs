@@ -36,7 +36,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // unchanged.
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
             // Remove drops the last occurrence of value. If value is not subscribed, the same list
             // is written back unchanged. Removing the only handler leaves the field null.
@@ -51,7 +51,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // this removal.
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
         }
         /// <summary>
@@ -68,7 +68,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     eventHandler2 = eventHandler;
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
             remove
             {
@@ -79,7 +79,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     eventHandler2 = eventHandler;
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
         }
         /// <summary>
@@ -99,7 +99,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // means the write took effect.
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
             remove
             {
@@ -110,7 +110,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     eventHandler2 = eventHandler;
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
         }
         /// <summary>
@@ -128,7 +128,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     eventHandler2 = eventHandler;
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
             remove
             {
@@ -139,7 +139,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     eventHandler2 = eventHandler;
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
                 }
-                while (eventHandler != eventHandler2);
+                while ((object)eventHandler != (object)eventHandler2);
             }
         }
     }

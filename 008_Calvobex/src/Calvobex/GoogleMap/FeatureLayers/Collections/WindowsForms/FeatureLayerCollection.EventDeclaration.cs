@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // A+B.
                     compared = Interlocked.CompareExchange(ref featureDragHandler2, withValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
             remove {
                 EventHandler<FeatureDragEventArgs> handler;
@@ -55,7 +55,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // redone on the newer list, so that thread's change is not lost.
                     compared = Interlocked.CompareExchange(ref featureDragHandler2, withoutValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
         }
         #endregion
@@ -70,7 +70,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withValue = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
                     compared = Interlocked.CompareExchange(ref featureDragHandler3, withValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
             remove {
                 EventHandler<FeatureDragEventArgs> handler;
@@ -80,7 +80,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withoutValue = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
                     compared = Interlocked.CompareExchange(ref featureDragHandler3, withoutValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
         }
         #endregion
@@ -99,7 +99,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withValue = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(handler, value);
                     compared = Interlocked.CompareExchange(ref clusteringBeginHandler, withValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
             remove {
                 EventHandler<FeatureClusteringEventArgs> handler;
@@ -109,7 +109,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withoutValue = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(handler, value);
                     compared = Interlocked.CompareExchange(ref clusteringBeginHandler, withoutValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
         }
 
@@ -126,7 +126,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withValue = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(handler, value);
                     compared = Interlocked.CompareExchange(ref clusteringEndHandler, withValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
             remove {
                 EventHandler<FeatureClusteringEventArgs> handler;
@@ -136,7 +136,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withoutValue = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(handler, value);
                     compared = Interlocked.CompareExchange(ref clusteringEndHandler, withoutValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
         }
 
@@ -153,7 +153,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withValue = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(handler, value);
                     compared = Interlocked.CompareExchange(ref clusterMouseClickHandler, withValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
             remove {
                 EventHandler<FeatureClusterMouseClickEventArgs> handler;
@@ -165,7 +165,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withoutValue = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(handler, value);
                     compared = Interlocked.CompareExchange(ref clusterMouseClickHandler, withoutValue, handler);
                 }
-                while (compared != handler);
+                while ((object)compared != (object)handler);
             }
         }
         #endregion

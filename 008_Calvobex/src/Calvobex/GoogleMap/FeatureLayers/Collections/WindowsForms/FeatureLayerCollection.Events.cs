@@ -44,7 +44,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // exchange then returns A+B, the loop repeats, and A+B+C is stored, so neither
                     // subscription is lost.
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
 
             // Unsubscribing uses the same retry loop, with Delegate.Remove in place of Combine.
@@ -62,7 +62,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Removing the only subscriber publishes null, which returns the field to its
                     // empty state.
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
         }
         #endregion
@@ -86,7 +86,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // rebuilds from the delegate that was returned, so concurrent double-click
                     // subscriptions all survive.
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
 
             remove
@@ -100,7 +100,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // exchange stores the same reference it found.
                     EventHandler<FeatureMouseDoubleClickEventArgs> newEvent = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(handler, value);
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
         }
         #endregion
@@ -124,7 +124,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Publishes into dragStartHandler7 only after confirming that no other thread
                     // replaced it since the snapshot.
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
 
             remove
@@ -136,7 +136,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     handler = onCountryChangeHandler;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
         }
         #endregion
@@ -160,7 +160,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // When two threads subscribe at once, one exchange succeeds and the other
                     // retries against the list that already contains the first handler.
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
 
             remove
@@ -173,7 +173,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Removal leaves other subscribers in order. Example: A+B+C minus B gives A+C.
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
         }
         #endregion
@@ -196,7 +196,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // The exchange is retried until it is made against the current list, so no add
                     // is overwritten by a stale snapshot.
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
 
             remove
@@ -210,7 +210,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Unsubscribing from drag end does not touch the drag start or drag lists, so
                     // a handler attached to several drag events must be removed from each.
                     onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
-                } while (onCountryChangeHandler != handler);
+                } while ((object)onCountryChangeHandler != (object)handler);
             }
         }
         #endregion

@@ -31,7 +31,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // handler twice subscribes it twice, and adding null leaves the list
                     // unchanged.
                     handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
             remove {
                 EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterMouseClickHandler4;
@@ -43,7 +43,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // temp and the field is rewritten unchanged. Removing the only handler leaves
                     // the field null.
                     handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
         }
         /// <summary>
@@ -57,7 +57,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
             remove {
                 EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseOverHandler3;
@@ -65,7 +65,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
         }
         /// <summary>
@@ -79,7 +79,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
             remove {
                 EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseLeaveHandler2;
@@ -87,7 +87,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
         }
         /// <summary>
@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
             remove {
                 EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler23;
@@ -109,7 +109,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
         }
         /// <summary>
@@ -123,7 +123,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
             remove {
                 EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler24;
@@ -131,7 +131,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 do {
                     temp = handler;
                     handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (handler != temp);
+                } while (!object.ReferenceEquals(handler, temp));
             }
         }
     }

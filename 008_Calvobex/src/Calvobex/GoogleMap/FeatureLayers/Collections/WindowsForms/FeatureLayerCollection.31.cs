@@ -41,7 +41,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // added, giving A+B; if another thread stored A+C meanwhile, CompareExchange
                     // returns A+C, which is not A, so the loop runs again and stores A+C+B.
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusteringBeginHandler3, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringBeginHandler3, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -55,7 +55,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // null. The swap retries as in add, so a remove never discards a concurrent
                     // add.
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusteringBeginHandler3, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringBeginHandler3, handler, comparand) != (object)comparand);
             }
         }
 
@@ -73,7 +73,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     comparand = clusteringEndHandler3;
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusteringEndHandler3, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringEndHandler3, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -83,7 +83,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     comparand = clusteringEndHandler3;
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusteringEndHandler3, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringEndHandler3, handler, comparand) != (object)comparand);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     comparand = clusterMouseClickHandler5;
                     handler = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusterMouseClickHandler5, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseClickHandler5, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -111,7 +111,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     comparand = clusterMouseClickHandler5;
                     handler = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusterMouseClickHandler5, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseClickHandler5, handler, comparand) != (object)comparand);
             }
         }
 
@@ -129,7 +129,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     comparand = clusterMouseOverHandler4;
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusterMouseOverHandler4, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseOverHandler4, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -139,7 +139,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     comparand = clusterMouseOverHandler4;
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusterMouseOverHandler4, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseOverHandler4, handler, comparand) != (object)comparand);
             }
         }
 
@@ -156,7 +156,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     comparand = clusterMouseLeaveHandler3;
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusterMouseLeaveHandler3, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseLeaveHandler3, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -168,7 +168,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // If value was never added, Remove hands back the snapshot itself, so an
                     // uncontended pass writes the same delegate back and the loop ends at once.
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(comparand, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref clusterMouseLeaveHandler3, handler, comparand) != comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseLeaveHandler3, handler, comparand) != (object)comparand);
             }
         }
     }

@@ -56,5 +56,16 @@ namespace Calvobex.Tests
             Assert.Equal("areas", polygon.LayerId);
             Assert.Equal(2, polygon.FeatureIndex);
         }
+
+        [Fact]
+        public void ANegativeZIndexIsStoredAsZeroAndTheNextValueIsKept()
+        {
+            var layer = new IconLayer(null, "trees");
+
+            layer.ZIndex = -3;
+            Assert.Equal(0, layer.ZIndex);
+            layer.ZIndex = 5;
+            Assert.Equal(5, layer.ZIndex);
+        }
     }
 }

@@ -266,8 +266,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
                 {
                     return;
                 }
-                int previousZIndex = sZIndex;
-                if (previousZIndex < 0)
+                if (value < 0)
                 {
                     sZIndex = 0;
                 }

@@ -280,7 +280,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.Legacy
 			set
 			{
 				if(zIndex == value) return;
-				int minZIndex = zIndex;
+				int minZIndex = value;
 				if(minZIndex >= 0) zIndex = value; // Set ZIndex
 				else zIndex = 0;
 

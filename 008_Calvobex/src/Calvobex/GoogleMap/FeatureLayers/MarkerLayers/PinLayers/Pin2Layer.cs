@@ -225,7 +225,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 if (_zIndex == value)
                     return;
 
-                if (_zIndex >= 0)
+                if (value >= 0)
                     _zIndex = value;
                 else
                     _zIndex = 0;

@@ -289,8 +289,8 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             ClusterablePinExtensions3.SetClusterablePinZIndex(this, index, zIndex);
         }
         /// <summary>
-        /// Gives every pin the same z-index value in Opacity, then makes one map call with that
-        /// value.
+        /// Gives every pin the same z-index value in Opacity, then passes that value to the map
+        /// for each pin.
         /// </summary>
         internal void SetAllZIndex(int zIndex)
         {
@@ -300,7 +300,10 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             {
                 clusterableCharPin.Opacity = zIndex;
             }
-            ClusterablePinExtensions3.RemoveClusterablePin(this, zIndex);
+            for (int i = 0; i < Pins.Count; i++)
+            {
+                ClusterablePinExtensions3.SetClusterablePinZIndex(this, i, zIndex);
+            }
         }
         /// <summary>
         /// Draggable is kept in IsVisible.

@@ -67,5 +67,13 @@ namespace Calvobex.Tests
             layer.ZIndex = 5;
             Assert.Equal(5, layer.ZIndex);
         }
+
+        [Fact]
+        public void AKmlLayerAddedWithOptionsHasNoStatusUntilThePageReportsOne()
+        {
+            var kml = new Calvobex.GoogleMap.Kml.KmlLayer(null, "k", "http://localhost/a.kml", new Calvobex.GoogleMap.Kml.Data.KmlLayerOptions());
+
+            Assert.Equal(Calvobex.GoogleMap.Kml.Data.KmlLayerStatusOption.Unknown, kml.Status);
+        }
     }
 }

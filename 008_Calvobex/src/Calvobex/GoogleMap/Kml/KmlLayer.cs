@@ -61,6 +61,7 @@ namespace Calvobex.GoogleMap.Kml
             // A new options object is built from the given one, so the caller's reference is not
             // the one the layer stores.
             this.Options = new KmlLayerOptions(options);
+            this.Status = KmlLayerStatusOption.Unknown;
             this.LayerId = layerId;
             this.Url = url;
         }

@@ -5,6 +5,7 @@
 internal static class Counter
 {
     private static readonly SynchronizedBox<uint> _cacheCount;
+    private static readonly object _countLock = new object();
 
     static Counter()
     {
@@ -15,14 +16,20 @@ internal static class Counter
 
     internal static void Increment()
     {
-        _cacheCount.Value += (uint)ResourceTable.GetInt(1);
+        lock (_countLock)
+        {
+            _cacheCount.Value += (uint)ResourceTable.GetInt(1);
+        }
     }
 
     internal static void Decrement()
     {
-        if (_cacheCount.Value > (uint)ResourceTable.GetInt(0))
+        lock (_countLock)
         {
-            _cacheCount.Value -= (uint)ResourceTable.GetInt(1);
+            if (_cacheCount.Value > (uint)ResourceTable.GetInt(0))
+            {
+                _cacheCount.Value -= (uint)ResourceTable.GetInt(1);
+            }
         }
     }
 }

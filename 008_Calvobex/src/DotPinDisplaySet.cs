@@ -105,8 +105,8 @@ internal class DotPinDisplaySet : PinDisplayBase
     /// </returns>
     public override int GetHashCode()
     {
-        // Combines the base hash, the dot pin's hash and the array's hash by XOR; DotPinFeature
-        // must be non-null here as well.
-        return base.GetHashCode() ^ this.DotPinFeature.GetHashCode() ^ this.displaySettings.GetHashCode();
+        // Combines the base hash, the dot pin's hash and each settings object's hash by XOR;
+        // DotPinFeature must be non-null here as well.
+        return base.GetHashCode() ^ this.DotPinFeature.GetHashCode() ^ this.displaySettings[(int)DisplayModeOption.Normal].GetHashCode() ^ (this.displaySettings[(int)DisplayModeOption.Highlight].GetHashCode() * 31);
     }
 }

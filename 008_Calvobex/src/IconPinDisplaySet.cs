@@ -105,8 +105,8 @@ internal class IconPinDisplaySet : PinDisplayBase
     /// </returns>
     public override int GetHashCode()
     {
-        // XOR of the base hash, the icon pin's hash and the array's hash; IconPinFeature must be
+        // XOR of the base hash, the icon pin's hash and the hashes of both settings elements; IconPinFeature must be
         // non-null here too.
-        return base.GetHashCode() ^ this.IconPinFeature.GetHashCode() ^ this.displaySettings.GetHashCode();
+        return base.GetHashCode() ^ this.IconPinFeature.GetHashCode() ^ (this.displaySettings[(int)DisplayModeOption.Normal].GetHashCode() * 31) ^ this.displaySettings[(int)DisplayModeOption.Highlight].GetHashCode();
     }
 }

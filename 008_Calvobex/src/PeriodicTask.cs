@@ -61,6 +61,7 @@ System.Threading.Thread.Sleep(ResourceTable.GetInt(10));
 }
 }
 catch {
+lastRun = System.DateTime.Now;
 }
 }
 }

@@ -54,6 +54,10 @@ internal class Pin1MarkerState : PinDisplayBase {
         return ResourceTable.GetInt(0) != 0;
     }
     public override int GetHashCode() {
-        return base.GetHashCode() ^ Feature.GetHashCode() ^ displaySettings.GetHashCode();
+        int hash = base.GetHashCode() ^ Feature.GetHashCode();
+        foreach (Calvobex.GoogleMap.DisplaySettings.Markers.Pins.Pin1DisplaySettings slot in displaySettings) {
+            hash ^= slot == null ? 0 : slot.GetHashCode();
+        }
+        return hash;
     }
 }

@@ -53,6 +53,6 @@ internal class Pin2MarkerState : PinDisplayBase {
         return ResourceTable.GetInt(0) != 0;
     }
     public override int GetHashCode() {
-        return base.GetHashCode() ^ Feature.GetHashCode() ^ displaySettings.GetHashCode();
+        return base.GetHashCode() ^ Feature.GetHashCode() ^ System.Linq.Enumerable.Aggregate(displaySettings, 17, (hash, slot) => unchecked(hash * 31 + (slot == null ? 0 : slot.GetHashCode())));
     }
 }

@@ -52,6 +52,6 @@ internal class Pin3MarkerState : PinDisplayBase {
         return ResourceTable.GetInt(0) != 0;
     }
     public override int GetHashCode() {
-        return base.GetHashCode() ^ Feature.GetHashCode() ^ displaySettings.GetHashCode();
+        return base.GetHashCode() ^ Feature.GetHashCode() ^ System.Linq.Enumerable.Aggregate(displaySettings, 0, (h, s) => h * 31 + (s == null ? 0 : s.GetHashCode()));
     }
 }

@@ -103,8 +103,10 @@ internal class PolylineDisplaySet : FeatureDisplayBase
     /// </returns>
     public override int GetHashCode()
     {
-        // Combines the base hash, the feature hash and the array's hash with XOR; PolylineFeature
-        // must be non-null here too.
-        return base.GetHashCode() ^ this.PolylineFeature.GetHashCode() ^ this.displaySettings.GetHashCode();
+        // Combines the base hash, the feature hash and the hashes of both settings with XOR;
+        // PolylineFeature must be non-null here too.
+        return base.GetHashCode() ^ this.PolylineFeature.GetHashCode()
+            ^ this.displaySettings[(int)DisplayModeOption.Normal].GetHashCode()
+            ^ (this.displaySettings[(int)DisplayModeOption.Highlight].GetHashCode() * 31);
     }
 }

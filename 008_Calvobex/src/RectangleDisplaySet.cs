@@ -103,8 +103,8 @@ internal class RectangleDisplaySet : FeatureDisplayBase
     /// </returns>
     public override int GetHashCode()
     {
-        // XOR of the base hash, the rectangle's hash and the array's hash; RectangleFeature must
-        // be non-null here as well.
-        return base.GetHashCode() ^ this.RectangleFeature.GetHashCode() ^ this.displaySettings.GetHashCode();
+        // XOR of the base hash, the rectangle's hash and a hash combined in order from the settings
+        // elements; RectangleFeature must be non-null here as well.
+        return base.GetHashCode() ^ this.RectangleFeature.GetHashCode() ^ this.displaySettings.Aggregate(17, (h, s) => unchecked(h * 31 + s.GetHashCode()));
     }
 }

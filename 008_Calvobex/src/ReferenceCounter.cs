@@ -18,12 +18,15 @@ internal static class ReferenceCounter
 
     internal static void Increment()
     {
-        unchecked { _barCount.Value += 1; }
+        lock (_barCount) { unchecked { _barCount.Value += 1; } }
     }
 
     internal static void Decrement()
     {
-        if (_barCount.Value > 0)
-            unchecked { _barCount.Value -= 1; }
+        lock (_barCount)
+        {
+            if (_barCount.Value > 0)
+                unchecked { _barCount.Value -= 1; }
+        }
     }
 }

@@ -105,8 +105,10 @@ internal class TextPinDisplaySet : PinDisplayBase
     /// </returns>
     public override int GetHashCode()
     {
-        // Combines the base hash, the text pin's hash and the array's hash with XOR;
+        // Combines the base hash, the text pin's hash and each settings object's hash with XOR;
         // TextPinFeature must be non-null here as well.
-        return base.GetHashCode() ^ this.TextPinFeature.GetHashCode() ^ this.displaySettings.GetHashCode();
+        return base.GetHashCode() ^ this.TextPinFeature.GetHashCode()
+            ^ (this.displaySettings[(int)DisplayModeOption.Normal].GetHashCode() * 31)
+            ^ this.displaySettings[(int)DisplayModeOption.Highlight].GetHashCode();
     }
 }

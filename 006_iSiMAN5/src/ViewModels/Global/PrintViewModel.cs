@@ -355,13 +355,13 @@ namespace iSiMAN5.ViewModels.Global
                 {
                     // The file dialog filter uses the "label|pattern" format, limiting the choice
                     // to .frx files.
-                    var o = new OpenFileDialog { Filter = LocalizationHelper.GetLocalized("ReportTemplateFile", true) + @"|*.frx" };
+                    var dialog = new OpenFileDialog { Filter = LocalizationHelper.GetLocalized("ReportTemplateFile", true) + @"|*.frx" };
 
                     // ShowDialog returns a nullable bool, so both cancel (false) and no result
                     // (null) skip the import.
-                    if (o.ShowDialog() == true)
+                    if (dialog.ShowDialog() == true)
                     {
-                        SelectedReport.Import(o.FileName);
+                        SelectedReport.Import(dialog.FileName);
                     }
                 }
             }
@@ -378,15 +378,15 @@ namespace iSiMAN5.ViewModels.Global
             {
                 if (SelectedReport != null)
                 {
-                    var o = new SaveFileDialog
+                    var dialog = new SaveFileDialog
                     {
                         Filter = LocalizationHelper.GetLocalized("ReportTemplateFile", true) + @"|*.frx",
                         FileName = SelectedReport.GetReportFileName()
                     };
 
-                    if (o.ShowDialog() == true)
+                    if (dialog.ShowDialog() == true)
                     {
-                        SelectedReport.Export(o.FileName);
+                        SelectedReport.Export(dialog.FileName);
                     }
                 }
             }

@@ -197,12 +197,12 @@ namespace iSiMAN5.ViewModels.Level
 
             var general = new LevelEditGeneralViewModel(this, Database);
             // Only the General category gets a Save delegate; the Attachments category has none.
-            var vm1 = new Category("General")
+            var generalCategory = new Category("General")
             {
                 Content = general,
                 Save = general.Save
             };
-            CategoriesVM.Categories.Add(vm1);
+            CategoriesVM.Categories.Add(generalCategory);
 
             // The attachments page is keyed by the level's Guid and is added only when an existing
             // level is edited.

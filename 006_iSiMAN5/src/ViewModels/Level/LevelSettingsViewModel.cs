@@ -156,8 +156,8 @@ namespace iSiMAN5.ViewModels.Level
         {
             // The validator is static, so it takes the view model from the validation context; the
             // validated value o is ignored.
-            var vm1 = (LevelSettingsViewModel) context.ObjectInstance;
-            if (vm1.LevelSettings == null || vm1.LevelSettings.Count == 0)
+            var vm = (LevelSettingsViewModel) context.ObjectInstance;
+            if (vm.LevelSettings == null || vm.LevelSettings.Count == 0)
             {
                 return new ValidationResult(LocalizationHelper.GetLocalized("Messages.LevelRequired", true), new List<string> { nameof(ValidateSelectedLevelSettings) });
             }

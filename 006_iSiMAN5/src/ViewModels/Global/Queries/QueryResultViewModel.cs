@@ -258,10 +258,10 @@ namespace iSiMAN5.ViewModels.Global.Queries
                             {
                                 using (var repo = Database.GetRepository())
                                 {
-                                    var tmp = await repo.GetAsync<Data.Models.Query>(_query.Guid);
-                                    tmp.Report = report.SaveToString();
+                                    var storedQuery = await repo.GetAsync<Data.Models.Query>(_query.Guid);
+                                    storedQuery.Report = report.SaveToString();
                                     await repo.SaveAsync();
-                                    _query.UpdateModel(tmp);
+                                    _query.UpdateModel(storedQuery);
                                 }
                             }
                             else
@@ -320,10 +320,10 @@ namespace iSiMAN5.ViewModels.Global.Queries
                         {
                             using (var repo = Database.GetRepository())
                             {
-                                var tmp = await repo.GetAsync<Data.Models.Query>(_query.Guid);
-                                tmp.Chart = _query.Chart;
+                                var storedQuery = await repo.GetAsync<Data.Models.Query>(_query.Guid);
+                                storedQuery.Chart = _query.Chart;
                                 await repo.SaveAsync();
-                                _query.UpdateModel(tmp);
+                                _query.UpdateModel(storedQuery);
                             }
                         }
                     }

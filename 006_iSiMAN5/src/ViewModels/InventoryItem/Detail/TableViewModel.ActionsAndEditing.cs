@@ -951,11 +951,11 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                 if (!GridIndexResolver.IsFilterRowIndex(grid, e.RowColumnIndex.RowIndex))
                 {
                     _saving = true;
-                    object obj = GetGridRecord(grid, e.RowColumnIndex);
+                    object record = GetGridRecord(grid, e.RowColumnIndex);
                     // RowColumnIndex also counts layout columns such as the row header, so it is
                     // converted before it is used to index grid.Columns.
                     GridColumn column = grid.Columns[GridIndexResolver.ResolveToGridVisibleColumnIndex(grid, e.RowColumnIndex.ColumnIndex)];
-                    if (obj is ITableViewDto dto && column != null)
+                    if (record is ITableViewDto dto && column != null)
                     {
                         // The lookup uses the row's own DatabaseTable, so the same grid column can
                         // map to a different TableColumn on rows of a different type.

@@ -2040,7 +2040,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         (Tables.TreeWork, "GeoTags")
       };
 
-      var excludedTagItems2 = new List<string>
+      var excludedTagItemIds = new List<string>
       {
         Tables.TreeWork + "_" + "TechnologyLongDescription",
         Tables.TreeWork + "_" + "TechnologyShortDescription",
@@ -2062,7 +2062,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
         if (dataItem.DatabaseTable == Tables.TreeWork)
         {
-          if (!excludedTagItems2.Contains(dataItem.Id))
+          if (!excludedTagItemIds.Contains(dataItem.Id))
           {
             if (!excludedTagItems.Contains((dataItem.DatabaseTable, dataItem.DatabaseColumnName)))
             {
@@ -2240,7 +2240,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         (Tables.TreeWork, "GeoTags")
       };
 
-      var excludedTagItems2 = new List<string>
+      var excludedTagItemIds = new List<string>
       {
         Tables.TreeWork + "_" + "TechnologyLongDescription",
         Tables.TreeWork + "_" + "TechnologyShortDescription",
@@ -2270,7 +2270,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
         if (dataItem.DatabaseTable == Tables.TreeWork)
         {
-          if (!excludedTagItems2.Contains(dataItem.Id))
+          if (!excludedTagItemIds.Contains(dataItem.Id))
           {
             if (!excludedTagItems.Contains((dataItem.DatabaseTable, dataItem.DatabaseColumnName)))
             {
@@ -2331,17 +2331,17 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         foreach (var layer in selectedLayers)
         {
           var index = Layers.IndexOf(layer);
-          var index2 = selectedLayers.IndexOf(layer);
+          var selectionIndex = selectedLayers.IndexOf(layer);
 
           // Up example: with the selection at indexes 0 and 2, the layer at 0 stays, because 0 is
           // not greater than its position 0, and the layer at 2 (position 1) moves to 1. Down
           // example: with 5 layers and the selection at 3 and 4, the layer at 4 is last and stays,
           // and the layer at 3 has the limit 5 - 1 - 1 = 3, so it stays too.
-          if (up && index > 0 && index > index2)
+          if (up && index > 0 && index > selectionIndex)
           {
             Layers.Move(index, index - 1);
           }
-          else if (!up && index < Layers.Count - 1 && index < Layers.Count - index2 - 1)
+          else if (!up && index < Layers.Count - 1 && index < Layers.Count - selectionIndex - 1)
           {
             Layers.Move(index, index + 1);
           }
@@ -2371,13 +2371,13 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         foreach (var feature in selectedFeatures)
         {
           var index = DrawingFeatures.IndexOf(feature);
-          var index2 = selectedFeatures.IndexOf(feature);
+          var selectionIndex = selectedFeatures.IndexOf(feature);
 
-          if (up && index > 0 && index > index2)
+          if (up && index > 0 && index > selectionIndex)
           {
             DrawingFeatures.Move(index, index - 1);
           }
-          else if (!up && index < DrawingFeatures.Count - 1 && index < DrawingFeatures.Count - index2 - 1)
+          else if (!up && index < DrawingFeatures.Count - 1 && index < DrawingFeatures.Count - selectionIndex - 1)
           {
             DrawingFeatures.Move(index, index + 1);
           }

@@ -313,14 +313,14 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         public Dictionary<string, Color> GetSetup()
         {
             if (Items != null && Items.Count > 0) {
-                Dictionary<string, Color> list = new Dictionary<string, Color>();
+                Dictionary<string, Color> setup = new Dictionary<string, Color>();
                 foreach (var item in Items) {
-                    if (list.ContainsKey(item.KeyValue) == false) {
+                    if (setup.ContainsKey(item.KeyValue) == false) {
                         if (item.Color.HasValue)
-                            list.Add(item.KeyValue, item.Color.Value);
+                            setup.Add(item.KeyValue, item.Color.Value);
                     }
                 }
-                return list;
+                return setup;
             }
             return null;
         }
@@ -339,7 +339,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
         /// </summary>
         public static List<ColorItem> GetLegendItems(IDataItem legendItem, Dictionary<string, Color> currentSetup, ProjectDto project, bool isFixed)
         {
-            List<ColorItem> array = new List<ColorItem>();
+            List<ColorItem> legendItems = new List<ColorItem>();
             if (legendItem.ColumnType == TableColumn.ColumnTypes.DropDown) {
                 if (legendItem.DropDownItems != null) {
                     // Fetched once per field and used only for int-valued options, to add a
@@ -384,17 +384,17 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 
                         // Options without text are skipped, so they get no entry and no colour.
                         if (string.IsNullOrEmpty(text) == false) {
-                            Color? color2 = null;
+                            Color? color = null;
                             if (currentSetup != null) {
                                 if (currentSetup.ContainsKey(value ?? text)) {
-                                    color2 = currentSetup[value ?? text];
+                                    color = currentSetup[value ?? text];
                                 }
                             }
 
-                            var ci = new ColorItem(text, value, color2);
+                            var ci = new ColorItem(text, value, color);
                             // When two options share a key, only the first is kept.
-                            if (array.All(x => x.KeyValue != ci.KeyValue)) {
-                                array.Add(ci);
+                            if (legendItems.All(x => x.KeyValue != ci.KeyValue)) {
+                                legendItems.Add(ci);
                             }
                         }
 
@@ -406,20 +406,20 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                 // If that is not a valid Guid string, the Guid constructor throws, and nothing
                 // here catches it.
                 Guid projectGuid = new Guid(legendItem.Id.Tail("_"));
-                List<LevelDto> list = project.GetLevels(projectGuid);
-                foreach (LevelDto l in list) {
+                List<LevelDto> levels = project.GetLevels(projectGuid);
+                foreach (LevelDto l in levels) {
                     string text = l.Name;
                     string value = l.Guid.ToString();
 
                     if (string.IsNullOrEmpty(text) == false) {
-                        Color? color2 = null;
+                        Color? color = null;
                         if (currentSetup != null) {
                             if (currentSetup.ContainsKey(value ?? text)) {
-                                color2 = currentSetup[value ?? text];
+                                color = currentSetup[value ?? text];
                             }
                         }
 
-                        array.Add(new ColorItem(text, value, color2));
+                        legendItems.Add(new ColorItem(text, value, color));
                     }
                 }
             }
@@ -428,12 +428,12 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
             // so it is missing from the next GetSetup.
             if (currentSetup != null && isFixed == false) {
                 foreach (var item in currentSetup) {
-                    if (array.Any(x => x.KeyValue == item.Key) == false) {
-                        array.Add(new ColorItem(item.Key, item.Value));
+                    if (legendItems.Any(x => x.KeyValue == item.Key) == false) {
+                        legendItems.Add(new ColorItem(item.Key, item.Value));
                     }
                 }
             }
-            return array;
+            return legendItems;
         }
 
     }

@@ -91,8 +91,7 @@ namespace iSiMAN5.ViewModels.Udf
         // The row item is not yet updated when this event fires, so the new text is read from the
         // editing TextBox.
         string newValue = ((TextBox)e.EditingElement).Text;
-        object o = e.Row.Item;
-        if (o is UdfOptionDto option)
+        if (e.Row.Item is UdfOptionDto option)
         {
           // Blank text is reset to the option's current value, so the commit keeps the old value.
           if (string.IsNullOrWhiteSpace(newValue))

@@ -414,8 +414,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
             {
                 if (SelectedInventoryItemsCount == 1)
                 {
-                    object o = SelectedInventoryItems[0];
-                    if (o is InventoryItemTableDto selectedItem)
+                    if (SelectedInventoryItems[0] is InventoryItemTableDto selectedItem)
                     {
                         if (GpsManager != null)
                         {
@@ -893,8 +892,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
         {
             if (e.Column is GridCheckBoxColumn)
             {
-                object obj = e.Record;
-                if (obj is InventoryItemTableDto inventoryItem)
+                if (e.Record is InventoryItemTableDto inventoryItem)
                 {
                     _saving = true;
                     if (CanEditCell(e.Column, inventoryItem))

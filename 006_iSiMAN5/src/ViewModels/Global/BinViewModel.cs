@@ -144,7 +144,7 @@ namespace iSiMAN5.ViewModels.Global
 
                 if (SelectedProjects.Count == 1)
                 {
-                    await LoadLevels((ProjectDto) SelectedProjects.Cast<ProjectDto>().First());
+                    await LoadLevels(SelectedProjects.Cast<ProjectDto>().First());
                 }
                 else
                 {
@@ -435,7 +435,7 @@ namespace iSiMAN5.ViewModels.Global
                     // count. For example, three selected projects produce the count text with "3".
                     if (SelectedProjectsCount == 1)
                     {
-                        message = LocalizationHelper.GetLocalized("ProjectPlusName", ((ProjectDto) SelectedProjects.Cast<ProjectDto>().First()).Name);
+                        message = LocalizationHelper.GetLocalized("ProjectPlusName", SelectedProjects.Cast<ProjectDto>().First().Name);
                     }
                     else
                     {
@@ -498,7 +498,7 @@ namespace iSiMAN5.ViewModels.Global
 
                     if (SelectedProjectsCount == 1)
                     {
-                        message = LocalizationHelper.GetLocalized("ProjectPlusName", ((ProjectDto) SelectedProjects.Cast<ProjectDto>().First()).Name);
+                        message = LocalizationHelper.GetLocalized("ProjectPlusName", SelectedProjects.Cast<ProjectDto>().First().Name);
                     }
                     else
                     {
@@ -571,7 +571,7 @@ namespace iSiMAN5.ViewModels.Global
                         {
                             // The project is resolved inside the task, just before the query that
                             // needs its model object.
-                            ProjectDto p = Project ?? (ProjectDto) SelectedProjects.Cast<ProjectDto>().First();
+                            ProjectDto p = Project ?? SelectedProjects.Cast<ProjectDto>().First();
                             await Database.Queries.LevelDeleteForever(p.ModelObject, SelectedLevels.Select(x => x.Guid).ToList());
                         });
 
@@ -718,7 +718,7 @@ namespace iSiMAN5.ViewModels.Global
 
                         await Task.Run(async () =>
                         {
-                            ProjectDto p = Project ?? (ProjectDto) SelectedProjects.Cast<ProjectDto>().First();
+                            ProjectDto p = Project ?? SelectedProjects.Cast<ProjectDto>().First();
                             await Database.Queries.InventoryItemDeleteForever(p.ModelObject, guidsToDelete);
                         });
 
@@ -1177,7 +1177,7 @@ namespace iSiMAN5.ViewModels.Global
         {
             // Same project rule as the delete actions, except that it yields null instead of
             // failing when none or several projects are selected.
-            ProjectDto project = Project ?? (SelectedProjects.Count == 1 ? (ProjectDto) SelectedProjects.Cast<ProjectDto>().First() : null);
+            ProjectDto project = Project ?? (SelectedProjects.Count == 1 ? SelectedProjects.Cast<ProjectDto>().First() : null);
 
             if (project == null)
             {

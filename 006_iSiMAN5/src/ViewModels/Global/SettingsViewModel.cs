@@ -66,12 +66,12 @@ namespace iSiMAN5.ViewModels.Global
 			PrimaryColors = swatches.Select(x => x.ExemplarHue.Color).ToList();
 			// Converted to System.Drawing.Color to use GetHue (0–360°), so the palette runs in hue
 			// order: e.g. red near 0 comes before blue near 240.
-			PrimaryColors.Sort((c1, c2) => ((System.Drawing.Color)c1.Convert()).GetHue().CompareTo(((System.Drawing.Color)c2.Convert()).GetHue()));
+			PrimaryColors.Sort((c1, c2) => c1.Convert().GetHue().CompareTo(c2.Convert().GetHue()));
 
 			// Only swatches with at least two accent hues take part, and each one contributes its
 			// second hue, so this list can be shorter than the primary list.
 			AccentColors = swatches.Where(x => x.IsAccented && x.AccentHues.Count > 1).Select(x => x.AccentHues[1].Color).ToList();
-			AccentColors.Sort((c1, c2) => ((System.Drawing.Color)c1.Convert()).GetHue().CompareTo(((System.Drawing.Color)c2.Convert()).GetHue()));
+			AccentColors.Sort((c1, c2) => c1.Convert().GetHue().CompareTo(c2.Convert().GetHue()));
 		}
 
 		public void PenSettings()

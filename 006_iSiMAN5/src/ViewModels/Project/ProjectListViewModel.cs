@@ -89,7 +89,7 @@ namespace iSiMAN5.ViewModels.Project
                 // stay enabled.
                 SelectedProjectsCount = SelectedProjects.Count;
                 if (SelectedProjects.Count == 1)
-                    SelectedProject = (ProjectDto)SelectedProjects.Cast<ProjectDto>().First();
+                    SelectedProject = SelectedProjects.Cast<ProjectDto>().First();
                 else
                     SelectedProject = null;
             };

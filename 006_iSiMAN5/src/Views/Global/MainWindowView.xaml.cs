@@ -23,7 +23,7 @@ namespace iSiMAN5.Views.Global
         public MainWindowView()
         {
             InitializeComponent();
-            Loaded += new RoutedEventHandler(MainWindowView_Loaded);
+            Loaded += MainWindowView_Loaded;
         }
 
         private async void MainWindowView_Loaded(object sender, RoutedEventArgs e)

@@ -395,7 +395,7 @@ namespace iSiMAN5.ViewModels.Global.Queries
                     string questionText;
 
                     if (SelectedQueries.Count == 1)
-                        questionText = LocalizationHelper.GetLocalized("QueryPlusName", ((QueryDto)SelectedQueries.Cast<QueryDto>().First()).Name);
+                        questionText = LocalizationHelper.GetLocalized("QueryPlusName", SelectedQueries.Cast<QueryDto>().First().Name);
                     else
                         questionText = LocalizationHelper.GetLocalized("SelectedQueriesPlusCount", SelectedQueries.Count.ToString());
 

@@ -891,7 +891,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
           BorderColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersColor),
           FillColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersColor),
           TextColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersLabelColor),
-          TextPosition = Program.Settings.GMTreeMarkersLabelPosition == (int)MarkerLabelPosition.Top ? Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Top : Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Bottom,
+          TextPosition = Program.Settings.GMTreeMarkersLabelPosition == MarkerLabelPosition.Top ? Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Top : Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Bottom,
           Size = GetMarkerSize()
         };		
 				_inventoryItemLayer.MarkerHighlightDisplaySettings = new Pin2DisplaySettings
@@ -899,7 +899,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 					BorderColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersSelectedColor),
 					FillColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersSelectedColor),
 					TextColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersLabelColor),
-          TextPosition = Program.Settings.GMTreeMarkersLabelPosition == (int)MarkerLabelPosition.Top ? Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Top : Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Bottom,
+          TextPosition = Program.Settings.GMTreeMarkersLabelPosition == MarkerLabelPosition.Top ? Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Top : Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Bottom,
           Size = GetMarkerSize()
 				};
 			}
@@ -932,7 +932,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
 					BorderColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersFilteredColor),
 					FillColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersFilteredColor),
 					TextColor = Calvobex.GoogleMap.DisplaySettings.Color.ConvertFrom(Program.Settings.GMTreeMarkersLabelColor),
-					TextPosition = Program.Settings.GMTreeMarkersLabelPosition == (int)MarkerLabelPosition.Top ? Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Top : Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Bottom,
+					TextPosition = Program.Settings.GMTreeMarkersLabelPosition == MarkerLabelPosition.Top ? Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Top : Calvobex.GoogleMap.DisplaySettings.Markers.EMarkerTextPosition.Bottom,
 					Size = GetMarkerSize()
 				};
 				_filteredPolygonSettings = new PolygonDisplaySettings()

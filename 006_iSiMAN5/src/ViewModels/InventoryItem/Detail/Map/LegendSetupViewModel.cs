@@ -360,23 +360,23 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Map
                             text = uoi.Value;
                             value = null;
                         }
-                        else if (item is ListBoxTextItem<InventoryItemTypes> pt2) {
-                            text = pt2.Text;
-                            value = pt2.Value.ToString();
+                        else if (item is ListBoxTextItem<InventoryItemTypes> typeOption) {
+                            text = typeOption.Text;
+                            value = typeOption.Value.ToString();
                         }
-                        else if (item is ListBoxTextItem<int> pt3) {
-                            text = pt3.Text;
-                            int vv = pt3.Value;
-                            value = vv.ToString();
+                        else if (item is ListBoxTextItem<int> intOption) {
+                            text = intOption.Text;
+                            int code = intOption.Value;
+                            value = code.ToString();
 
                             // Example: an option with Value 3 whose lookup row has Code 3 and
                             // description Steel is shown as "3 - Steel", while its value stays
                             // "3".
                             if (lookuptable != null) {
                                 foreach (var l in lookuptable.Data) {
-                                    if (l is IIntCodedLookuptableDto n && n.Code == pt3.Value) {
-                                        vv = n.Code;
-                                        text = vv.ToString() + " - " + n.Description;
+                                    if (l is IIntCodedLookuptableDto n && n.Code == intOption.Value) {
+                                        code = n.Code;
+                                        text = code.ToString() + " - " + n.Description;
                                     }
                                 }
                             }

@@ -378,19 +378,19 @@ namespace Korzh.EasyQuery.Db
 
         private void BuildJoins()
         {
-            var DbModel = Model;
+            var model = Model;
 
             //Take into account primary table settings
-            if (!string.IsNullOrEmpty(DbModel.PrimaryTableName))
+            if (!string.IsNullOrEmpty(model.PrimaryTableName))
             {
-                var primaryTable = DbModel.Tables.FindByName(DbModel.PrimaryTableName);
+                var primaryTable = model.Tables.FindByName(model.PrimaryTableName);
                 if (primaryTable == null)
                 {
                     // The name is tried first, then the alias; if neither matches the build stops
                     // with an error.
-                    primaryTable = DbModel.Tables.FindByAlias(DbModel.PrimaryTableName);
+                    primaryTable = model.Tables.FindByAlias(model.PrimaryTableName);
                     if (primaryTable == null)
-                        throw new QueryBuilderError("Can't find main table: " + DbModel.PrimaryTableName);
+                        throw new QueryBuilderError("Can't find main table: " + model.PrimaryTableName);
                 }
 
                 _usedTables.Insert(0, primaryTable);
@@ -710,7 +710,7 @@ namespace Korzh.EasyQuery.Db
             // in-join condition attaches to.
             var tbl = new TableList();
 
-            string tmpStr;
+            string openBracket;
             string groupOp;
             bool needGroupBracket = false;
             var subGroupLinking = group.Linking;
@@ -747,18 +747,18 @@ namespace Korzh.EasyQuery.Db
                         // A condition that goes into a join opens no WHERE bracket, so the next
                         // condition bound for WHERE opens it instead.
                         if (group.Linking == Condition.LinkType.OrNot || group.Linking == Condition.LinkType.AndNot)
-                            tmpStr = "NOT (";
+                            openBracket = "NOT (";
                         else
-                            tmpStr = "(";
+                            openBracket = "(";
 
                         if (processHavingRows)
                         {
-                            Result.AddToHavingClause(tmpStr);
+                            Result.AddToHavingClause(openBracket);
                             needGroupBracket = true;
                         }
                         else if (!cond.IsInJoin || _usedTables.Count == 1)
                         {
-                            Result.AddToWhereClause(tmpStr);
+                            Result.AddToWhereClause(openBracket);
                             needGroupBracket = true;
                         }
                     }
@@ -915,10 +915,10 @@ namespace Korzh.EasyQuery.Db
                     // items, each passed through CalcScalarExpr, and value becomes the two results
                     // joined by a comma.
                     string delimiters = ",;";
-                    StringTokenizer str = new StringTokenizer(new StringBuilder(value), delimiters, "");
+                    StringTokenizer tokenizer = new StringTokenizer(new StringBuilder(value), delimiters, "");
                     StringBuilder valueListBuilder = new StringBuilder(value.Length);
 
-                    string tToken = str.FirstToken();
+                    string tToken = tokenizer.FirstToken();
                     while (tToken != null)
                     {
                         // The tokenizer also returns the separators as tokens; these are skipped.
@@ -932,7 +932,7 @@ namespace Korzh.EasyQuery.Db
                             valueListBuilder.Append(valEx);
                         }
 
-                        tToken = str.NextToken();
+                        tToken = tokenizer.NextToken();
                     }
                     value = valueListBuilder.ToString();
                 }
@@ -1042,7 +1042,7 @@ namespace Korzh.EasyQuery.Db
             // With BracketJoins, each non-lazy child adds ")" after its ON and "(" to the shared
             // buffer, and the root inserts that buffer at its start. Example: A with children B
             // and C gives ((A INNER JOIN B ON x) INNER JOIN C ON y).
-            StringBuilder leftBrackets2 =
+            StringBuilder childLeftBrackets =
                 Extras.LazyJoins || !hasParentLinks ?
                     new StringBuilder(20) :
                     leftBrackets;
@@ -1051,8 +1051,8 @@ namespace Korzh.EasyQuery.Db
             {
                 // The first parent link sets the join kind; cross joins and CROSS APPLY take no
                 // ON.
-                TableLinkType ttype = linksToParents.First().LinkType;
-                if (ttype != TableLinkType.Cross && ttype != TableLinkType.CrossApply)
+                TableLinkType parentLinkType = linksToParents.First().LinkType;
+                if (parentLinkType != TableLinkType.Cross && parentLinkType != TableLinkType.CrossApply)
                 {
                     strJoin.Append(" ON ");
                     for (int i = 0; i < linksToParents.Count; i++)
@@ -1069,14 +1069,14 @@ namespace Korzh.EasyQuery.Db
                 }
             }
 
-            foreach (ResultTableNode node2 in node.ChildNodes)
+            foreach (ResultTableNode childNode in node.ChildNodes)
             {
                 if (!useSql9)
                 {
                     strJoin.Append(", " + strEol);
                     // The comma branch passes nulls, so children render with no ON and no
                     // brackets; their predicates go to WHERE later.
-                    strJoin.Append("     " + GenerateTableJoins(node2, null, null));
+                    strJoin.Append("     " + GenerateTableJoins(childNode, null, null));
                     _hasSQL1Joins |= true;
                 }
                 else
@@ -1089,7 +1089,7 @@ namespace Korzh.EasyQuery.Db
                     // it is RIGHT OUTER JOIN, or INNER JOIN when the dialect lacks right joins. A
                     // hash hint is inserted only when both the link and the dialect allow it, for
                     // example LEFT OUTER HASH JOIN.
-                    TableLink linkToParent = node2.LinksToParents.First();
+                    TableLink linkToParent = childNode.LinksToParents.First();
                     string sqlHash = linkToParent.UseHash && Formats.SupportHashJoin ? " HASH " : " ";
                     var linkType = linkToParent.LinkType;
                     switch (linkType)
@@ -1126,7 +1126,7 @@ namespace Korzh.EasyQuery.Db
                             break;
                     }
 
-                    string subJoin = GenerateTableJoins(node2, node2.LinksToParents, leftBrackets2);
+                    string subJoin = GenerateTableJoins(childNode, childNode.LinksToParents, childLeftBrackets);
                     strJoin.Append(strEol);
                     strJoin.Append($"     {joinType} ");
                     strJoin.Append(subJoin);
@@ -1152,8 +1152,8 @@ namespace Korzh.EasyQuery.Db
             //fix for MS Access
             if (Extras.LazyJoins || !hasParentLinks)
             {
-                if (Formats.BracketJoins && leftBrackets2 != null)
-                    strJoin.Insert(0, leftBrackets2.ToString());
+                if (Formats.BracketJoins && childLeftBrackets != null)
+                    strJoin.Insert(0, childLeftBrackets.ToString());
             }
 
             return strJoin.ToString();
@@ -1308,8 +1308,8 @@ namespace Korzh.EasyQuery.Db
                         orderClause = (Query.GetUsedEntities().FirstOrDefault(e => e.UseInResult)?.FindAttribute(a => a.UseInResult) as DbEntityAttr)?.GetSqlExpr(Formats) ?? "(SELECT NULL)";
                     }
                 }
-                string RowHeighterFunc = Extras.SelectDistinct ? "DENSE_RANK()" : "ROW_NUMBER()";
-                selectClause.Append(", " + RowHeighterFunc + " OVER(ORDER BY " + orderClause + ") AS " + Formats.RowNumberAlias);
+                string rowNumberFunc = Extras.SelectDistinct ? "DENSE_RANK()" : "ROW_NUMBER()";
+                selectClause.Append(", " + rowNumberFunc + " OVER(ORDER BY " + orderClause + ") AS " + Formats.RowNumberAlias);
             }
 
             return selectClause.ToString();

@@ -78,13 +78,13 @@ namespace Korzh.EasyQuery.EntityFramework
 
 			foreach (XElement ce in conceptualSchema.ElementsLocal("EntityType"))
 			{
-				string et = ce.Attribute("Name").Value;
+				string entityTypeName = ce.Attribute("Name").Value;
 				XAttribute baseTypeAttribute = ce.Attribute("BaseType");
 				if (baseTypeAttribute != null)
 				{
 					// Keeps only the text after the last dot, e.g. "Model.Person" gives "Person".
-					string bt = baseTypeAttribute.Value.Split('.').Last();
-					baseType[et] = bt;
+					string baseTypeName = baseTypeAttribute.Value.Split('.').Last();
+					baseType[entityTypeName] = baseTypeName;
 				}
 
 				var keyElement = ce.ElementLocal("Key");
@@ -92,7 +92,7 @@ namespace Korzh.EasyQuery.EntityFramework
 				if (keyElement != null)
 				{
 					keys = keyElement.ElementsLocal("PropertyRef").Select(c => c.Attribute("Name").Value);
-					primaryKeys[et] = keys;
+					primaryKeys[entityTypeName] = keys;
 				}
 			}
 
@@ -101,11 +101,11 @@ namespace Korzh.EasyQuery.EntityFramework
 				string name = es.Attribute("Name").Value;
 				var tableName = es.Attribute("Table") != null ? es.Attribute("Table").Value : name;
 				string storageName = es.Attribute("EntityType").Value.Split('.').Last();
-				var schyemaName = es.Attribute("Schema") != null ? es.Attribute("Schema").Value : "";
+				var schemaName = es.Attribute("Schema") != null ? es.Attribute("Schema").Value : "";
 
 				// Alias is the storage entity type's short name; later lookups by StoreEntitySet
 				// and by association role find tables through it.
-				DbTable table = new DbTable() { Name = tableName, SchemaName = schyemaName, Alias = storageName };
+				DbTable table = new DbTable() { Name = tableName, SchemaName = schemaName, Alias = storageName };
 				dbModel.Tables.Add(table);
 
 				entitySetTableName[name] = tableName;
@@ -115,9 +115,9 @@ namespace Korzh.EasyQuery.EntityFramework
 			{
 				// The alias prefix is swapped for the namespace so the full type name is in one
 				// form before it is compared with mapping TypeName values.
-				string et = ces.Attribute("EntityType").Value.Replace(conceptualSchemaAlias + ".", conceptualSchemaNamespace + ".");
+				string entityTypeName = ces.Attribute("EntityType").Value.Replace(conceptualSchemaAlias + ".", conceptualSchemaNamespace + ".");
 
-				string storageName = et.Split('.').Last();
+				string storageName = entityTypeName.Split('.').Last();
 
 				string name = ces.Attribute("Name").Value;
 
@@ -140,7 +140,7 @@ namespace Korzh.EasyQuery.EntityFramework
 				// Both exact and IsTypeOf mappings of the type are read from anywhere in the
 				// document, so a property can arrive twice; ProcessScalarProperty drops repeats by
 				// Id.
-				foreach (XElement ese in doc.Descendants().Where(e => e.Name.LocalName == "EntityTypeMapping" && (e.Attribute("TypeName").Value == et || e.Attribute("TypeName").Value == $"IsTypeOf({et})")).Elements())
+				foreach (XElement ese in doc.Descendants().Where(e => e.Name.LocalName == "EntityTypeMapping" && (e.Attribute("TypeName").Value == entityTypeName || e.Attribute("TypeName").Value == $"IsTypeOf({entityTypeName})")).Elements())
 				{
 					if (ese != null)
 					{

@@ -79,19 +79,19 @@ namespace Korzh.EasyQuery.Wpf
                 hyperlink = new Hyperlink();
                 hyperlink.Click += OnHyperlinkClick;
 
-                var textBlock2 = new TextBlock();
+                var hyperlinkTextBlock = new TextBlock();
            
                 // StringFormat is copied from DateFormat when the binding is created, not read
                 // later.
                 var btextBinding = new System.Windows.Data.Binding("Text") { Source = this, StringFormat = DateFormat };
 
-                textBlock2.SetBinding(TextBlock.TextProperty, btextBinding);
+                hyperlinkTextBlock.SetBinding(TextBlock.TextProperty, btextBinding);
 
                 var enableBinding = new System.Windows.Data.Binding("IsEnabled") { Source = this };
 
                 hyperlink.SetBinding(IsEnabledProperty, enableBinding);
 
-                hyperlink.Inlines.Add(textBlock2);
+                hyperlink.Inlines.Add(hyperlinkTextBlock);
 
                 // Popup and link become inlines of the template's TextBlock, and the popup is
                 // placed relative to that block.

@@ -61,15 +61,15 @@ namespace Korzh.EasyQuery.Wpf
                 hyperlink = new Hyperlink();
                 hyperlink.Click += OnHyperlinkClick;
 
-                var textBlock2 = new TextBlock();
+                var hyperlinkTextBlock = new TextBlock();
                 
                 var textBinding = new System.Windows.Data.Binding("Text") {Source = this};
-                textBlock2.SetBinding(TextBlock.TextProperty, textBinding);
+                hyperlinkTextBlock.SetBinding(TextBlock.TextProperty, textBinding);
 
                 var enableBinding = new System.Windows.Data.Binding("IsEnabled") { Source = this };
                 hyperlink.SetBinding(IsEnabledProperty, enableBinding);
 
-                hyperlink.Inlines.Add(textBlock2);
+                hyperlink.Inlines.Add(hyperlinkTextBlock);
                 
                 textBlock.Inlines.Add(popup);
                 textBlock.Inlines.Add(hyperlink);

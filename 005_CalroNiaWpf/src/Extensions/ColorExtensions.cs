@@ -34,10 +34,10 @@ namespace CalroNia.Wpf.Extensions
 			// The same amount is added to every channel, capped so the brightest one reaches at
 			// most 255 and no channel overflows. E.g. (100,50,0) at 0.5: ceil(77.5) = 78, giving
 			// (178,128,78).
-			var num = (int)Math.Ceiling((255 - max) * ratio);
+			var increment = (int)Math.Ceiling((255 - max) * ratio);
 
 			// Alpha is always set to 255, dropping any transparency of the input.
-			return new Color { A = 255, R = (byte)(color.R + num), G = (byte)(color.G + num), B = (byte)(color.B + num) };
+			return new Color { A = 255, R = (byte)(color.R + increment), G = (byte)(color.G + increment), B = (byte)(color.B + increment) };
 		}
 
 		public static Color GetContrastingTextColor(this Color color)

@@ -694,8 +694,7 @@ namespace iSiMAN5.Data.Databases
         internal ISiManContext GetContext(bool ignoreDatabase)
         {
             var conn = GetConnection(ignoreDatabase);
-            var ctx = new ISiManContext(conn);
-            return ctx;
+            return new ISiManContext(conn);
         }
 
         #endregion

@@ -2007,8 +2007,7 @@ FROM ""D_InventoryItem"" {( joins.Count > 0 ? Environment.NewLine + string.Join(
 WHERE ""D_InventoryItem"".""Guid"" IN ({inventoryItemSql})
 ;";
 
-      var ret = await QueryDataAsync(sql, inventoryItemParams.ToArray());
-      return ret;
+      return await QueryDataAsync(sql, inventoryItemParams.ToArray());
     }
 
     /// <summary>
@@ -2072,8 +2071,7 @@ SELECT * FROM (
 ) as t
 ; ";
 
-      var ret = await QueryDataAsync(sql, new NpgsqlParameter("SearchText", searchTextWithPercent));
-      return ret;
+      return await QueryDataAsync(sql, new NpgsqlParameter("SearchText", searchTextWithPercent));
     }
 
     /// <summary>

@@ -44,8 +44,7 @@ namespace Korzh.EasyQuery
 
         protected virtual Entity CreateRootEntity()
         {
-            var root = new Entity(this, null) { Name = "Root" };
-            return root;
+            return new Entity(this, null) { Name = "Root" };
         }
 
         public virtual Entity CreateEntity(Entity parent = null)

@@ -58,8 +58,7 @@ namespace CalroNia.Wpf.Tools {
             // above 100, such as start 10 with the last item at 100, is rejected by the setter.
             decimal progressValue = start + (item * dInc) + (dInc * (itemProgressValue/100));
 
-            ProgressState result = new ProgressState(progressValue);
-            return result;
+            return new ProgressState(progressValue);
         }
 
         /// <summary>Create a new instance of the ProgressState class.</summary>

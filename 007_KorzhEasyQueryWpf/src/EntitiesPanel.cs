@@ -443,7 +443,7 @@ namespace Korzh.EasyQuery.Wpf
             if (ce.Data is EntityAttr && ce.IsChecked)
             {
                 Condition condition = Query.CreateSimpleCondition();
-                condition.BaseExpr = (EqExpression)Query.CreateEntityAttrExpr((EntityAttr)ce.Data);
+                condition.BaseExpr = Query.CreateEntityAttrExpr((EntityAttr)ce.Data);
                 this.Query.Root.Conditions.Add(condition);
                 return;
             }
@@ -454,7 +454,7 @@ namespace Korzh.EasyQuery.Wpf
                 EntityAttr attr = subce.Data as EntityAttr;
                 if (attr != null && attr.UseInConditions)
                 {
-                    condition.BaseExpr = (EqExpression)Query.CreateEntityAttrExpr(attr);
+                    condition.BaseExpr = Query.CreateEntityAttrExpr(attr);
                     this.Query.Root.Conditions.Add(condition);
                 }
 

@@ -36,12 +36,12 @@ namespace iSiMAN5.Data.Models.Lookuptables
         {
             public Configuration()
             {
-                Map((Action<EntityMappingConfiguration<CrownLevel>>)(m =>
+                Map(m =>
                 {
                     // MapInheritedProperties puts the columns inherited from LookuptableBase into
                     // L_CrownLevel itself, beside Code and Description.
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: CrownLevel [M] <--> [1] Project
                 //---------------------------

@@ -38,10 +38,10 @@ namespace iSiMAN5.Data.Models.Lookuptables
         {
             public Configuration()
             {
-                Map((Action<EntityMappingConfiguration<CrownSector>>)(m =>
+                Map(m =>
                 {
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: CrownSector [M] <--> [1] Project
                 //---------------------------

@@ -41,10 +41,10 @@ namespace iSiMAN5.Data.Models.Lookuptables
         {
             public Configuration()
             {
-                Map((Action<EntityMappingConfiguration<CrownShape>>)(m =>
+                Map(m =>
                 {
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: CrownShape [M] <--> [1] Project
                 //---------------------------

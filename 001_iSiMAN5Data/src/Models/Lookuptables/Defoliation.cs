@@ -35,10 +35,10 @@ namespace iSiMAN5.Data.Models.Lookuptables
             {
                 // Calling Map with MapInheritedProperties keeps the inherited columns in
                 // L_Defoliation, so one row holds a whole entry.
-                Map((Action<EntityMappingConfiguration<Defoliation>>)(m =>
+                Map(m =>
                 {
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: Defoliation [M] <--> [1] Project
                 //---------------------------

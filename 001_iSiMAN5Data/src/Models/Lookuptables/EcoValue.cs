@@ -38,10 +38,10 @@ namespace iSiMAN5.Data.Models.Lookuptables
         {
             public Configuration()
             {
-                Map((Action<EntityMappingConfiguration<EcoValue>>)(m =>
+                Map(m =>
                 {
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: EcoValue [M] <--> [1] Project
                 //---------------------------

@@ -38,10 +38,10 @@ namespace iSiMAN5.Data.Models.Lookuptables
         {
             public Configuration()
             {
-                Map((Action<EntityMappingConfiguration<Execution>>)(m =>
+                Map(m =>
                 {
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: Execution [M] <--> [1] Project
                 //---------------------------

@@ -33,12 +33,12 @@ namespace iSiMAN5.Data.Models.Lookuptables
         {
             public Configuration()
             {
-                Map((Action<EntityMappingConfiguration<HistoricalValue>>)(m =>
+                Map(m =>
                 {
                     // MapInheritedProperties makes L_HistoricalValue hold the inherited base
                     // columns beside Code and Description, so a single row is a complete entry.
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: HistoricalValue [M] <--> [1] Project
                 //---------------------------

@@ -37,10 +37,10 @@ namespace iSiMAN5.Data.Models.Lookuptables
             /// </summary>
             public Configuration()
             {
-                Map((Action<EntityMappingConfiguration<Neighborhood>>)(m =>
+                Map(m =>
                 {
                     m.MapInheritedProperties();
-                }));
+                });
 
                 //Relationship: Neighborhood [M] <--> [1] Project
                 //---------------------------

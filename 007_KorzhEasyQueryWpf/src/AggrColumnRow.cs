@@ -53,7 +53,7 @@ namespace Korzh.EasyQuery.Wpf
             aggrFunctions = column.Model.AggrFunctions;
             
             // Indents the row by 12 units per Level and keeps the other margins.
-            this.Margin = new Thickness(this.Margin.Left + Level * 12, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
+            this.Margin = new Thickness(this.Margin.Left + Level * XPanel.VisualOffsetPerLevel, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
 
             FillElementByEntityTree();
 

@@ -44,7 +44,7 @@ namespace Korzh.EasyQuery.Wpf
             if (predicate != predicate.Query.Root)
             {
                 checkBox.Margin = new Thickness(7, 0, 0, 0);
-                this.Margin = new Thickness(this.Margin.Left + Level*12, 
+                this.Margin = new Thickness(this.Margin.Left + Level*XPanel.VisualOffsetPerLevel, 
                     this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
             }
             else

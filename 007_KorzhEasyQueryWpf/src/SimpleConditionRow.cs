@@ -86,7 +86,7 @@ namespace Korzh.EasyQuery.Wpf
         {
             _queryPanel = panel;
             this.Condition = condition;
-            this.Margin = new Thickness(this.Margin.Left + Level * 12, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
+            this.Margin = new Thickness(this.Margin.Left + Level * XPanel.VisualOffsetPerLevel, this.Margin.Top, this.Margin.Right, this.Margin.Bottom);
 
             var conditionButton = new ConditionButton(panel, condition);
             conditionButton.Text = condition.FullNum;

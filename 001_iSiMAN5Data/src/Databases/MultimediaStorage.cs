@@ -120,8 +120,8 @@ namespace iSiMAN5.Data.Databases
             {
                 using (IRepository repo = _database.GetRepository())
                 {
-                    DbSettings typeSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == "MultimediaStorageType")).FirstOrDefault();
-                    DbSettings pathSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == "MultimediaPath")).FirstOrDefault();
+                    DbSettings typeSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == DbSettings.MULTIMEDIA_STORAGE_TYPE)).FirstOrDefault();
+                    DbSettings pathSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == DbSettings.MULTIMEDIA_PATH)).FirstOrDefault();
 
                     // Seeds the settings only on a fresh database, meaning SetStorage chose a type
                     // and neither key is stored yet. An existing row is never overwritten here.
@@ -129,7 +129,7 @@ namespace iSiMAN5.Data.Databases
                     {
                         typeSettings = new DbSettings()
                         {
-                            Key = "MultimediaStorageType",
+                            Key = DbSettings.MULTIMEDIA_STORAGE_TYPE,
                             Value = ((int)_initType).ToString()
                         };
                         repo.Insert(typeSettings);
@@ -138,7 +138,7 @@ namespace iSiMAN5.Data.Databases
                         {
                             pathSettings = new DbSettings()
                             {
-                                Key = "MultimediaPath",
+                                Key = DbSettings.MULTIMEDIA_PATH,
                                 Value = _initPath
                             };
                             repo.Insert(pathSettings);
@@ -217,23 +217,23 @@ namespace iSiMAN5.Data.Databases
                 {
                     using (var repo = _database.GetRepository())
                     {
-                        var typeSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == "MultimediaStorageType")).FirstOrDefault();
+                        var typeSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == DbSettings.MULTIMEDIA_STORAGE_TYPE)).FirstOrDefault();
                         if (typeSettings == null)
                         {
                             typeSettings = new DbSettings
                             {
-                                Key = "MultimediaStorageType",
+                                Key = DbSettings.MULTIMEDIA_STORAGE_TYPE,
                                 Value = ((int)StorageTypes.External).ToString()
                             };
                             repo.Insert(typeSettings);
                         }
 
-                        var pathSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == "MultimediaPath")).FirstOrDefault();
+                        var pathSettings = (await repo.FindAllAsync<DbSettings>(x => x.Key == DbSettings.MULTIMEDIA_PATH)).FirstOrDefault();
                         if (pathSettings == null)
                         {
                             pathSettings = new DbSettings
                             {
-                                Key = "MultimediaPath",
+                                Key = DbSettings.MULTIMEDIA_PATH,
                                 Value = path
                             };
                             repo.Insert(pathSettings);

@@ -105,13 +105,13 @@ namespace Korzh.EasyQuery.Wpf
         {
             entityElement.Items.Clear();
 
-            var limitype = expression.Argument.DataType;
+            var argumentType = expression.Argument.DataType;
 
             foreach (AggrFunction func in this.aggrFunctions)
             {
                 if ((func.Id == "SUM") || (func.Id == "AVG"))
                 {
-                    if (TypeIsInList(limitype, new DataType[] { DataType.Autoinc, DataType.Byte, DataType.Currency, DataType.Float, DataType.Int32, DataType.Int64, DataType.Word }))
+                    if (TypeIsInList(argumentType, new DataType[] { DataType.Autoinc, DataType.Byte, DataType.Currency, DataType.Float, DataType.Int32, DataType.Int64, DataType.Word }))
                     {
                         entityElement.Items.Add(func.Caption, func.Id);
 
@@ -120,7 +120,7 @@ namespace Korzh.EasyQuery.Wpf
                 }
                 else if ((func.Id == "MIN") || (func.Id == "MAX"))
                 {
-                    if (TypeIsInList(limitype, new DataType[] { DataType.Autoinc, DataType.BCD, DataType.Byte, DataType.Currency, DataType.Date, DataType.DateTime, DataType.Float, DataType.Int32, DataType.Int64, DataType.Time, DataType.Word }))
+                    if (TypeIsInList(argumentType, new DataType[] { DataType.Autoinc, DataType.BCD, DataType.Byte, DataType.Currency, DataType.Date, DataType.DateTime, DataType.Float, DataType.Int32, DataType.Int64, DataType.Time, DataType.Word }))
                     {
                         entityElement.Items.Add(func.Caption, func.Id);
 

@@ -326,40 +326,40 @@ namespace Korzh.EasyQuery.Db
 
         internal string AddWildSymbols(Operator op, string s)
         {
-            string _WildcardAny = this.Formats.WildcardAny.ToString();
-            string _WildcardSingle = this.Formats.WildcardSingle.ToString();
-            bool Escaped = false;
+            string wildcardAny = this.Formats.WildcardAny.ToString();
+            string wildcardSingle = this.Formats.WildcardSingle.ToString();
+            bool escaped = false;
 
             // If the client will do it we will skip this part.
 
             if (!_isParamMode && !string.IsNullOrEmpty(Formats.EscapeSymbol) && op.ConstValueFormat.IndexOf("{ws}") >=0)
             {
-                if (s.IndexOf(_WildcardAny) >= 0)
+                if (s.IndexOf(wildcardAny) >= 0)
                 {
                     // The escape symbol is doubled first, so escape characters already in the
                     // value are not read as escaping the wildcard.
                     s = s.Replace(Formats.EscapeSymbol, Formats.EscapeSymbol + Formats.EscapeSymbol);
-                    s = s.Replace(_WildcardAny, Formats.EscapeSymbol + _WildcardAny);
-                    Escaped = true;
+                    s = s.Replace(wildcardAny, Formats.EscapeSymbol + wildcardAny);
+                    escaped = true;
                 }
 
-                if (s.IndexOf(_WildcardSingle) >= 0)
+                if (s.IndexOf(wildcardSingle) >= 0)
                 {
                     // The guard keeps escape symbols from being doubled twice when both wildcard
                     // kinds occur.
-                    if (!Escaped)
+                    if (!escaped)
                     {
                         s = s.Replace(Formats.EscapeSymbol, Formats.EscapeSymbol + Formats.EscapeSymbol);
                     }
-                    s = s.Replace(_WildcardSingle, Formats.EscapeSymbol + _WildcardSingle);
-                    Escaped = true;
+                    s = s.Replace(wildcardSingle, Formats.EscapeSymbol + wildcardSingle);
+                    escaped = true;
                 }
             }
 
             // With format {ws}{const}{ws}, escape symbol \ and input 50%, the result is %50\%%.
-            string result = op.ConstValueFormat.Replace("{const}", s).Replace("{ws}", _WildcardAny);
+            string result = op.ConstValueFormat.Replace("{const}", s).Replace("{ws}", wildcardAny);
 
-            if (Escaped)
+            if (escaped)
             {
                 // Set only when something was escaped, so the ESCAPE clause goes with escaped
                 // values.

@@ -63,10 +63,10 @@ namespace iSiMAN5.App.Attributes
                 return true;
             }
 
-            object val = null;
+            object convertedValue = null;
             try
             {
-                val = Conversion.Invoke(value.ToString());
+                convertedValue = Conversion.Invoke(value.ToString());
             }
             catch (Exception)
             {
@@ -76,7 +76,7 @@ namespace iSiMAN5.App.Attributes
             // The converted value has the same type as Maximum, so CompareTo works. For example,
             // with Maximum 100, the input "120" gives -1 and fails, while "100" gives 0 and
             // passes.
-            return ((IComparable)this.Maximum).CompareTo(val) >= 0;
+            return ((IComparable)this.Maximum).CompareTo(convertedValue) >= 0;
         }
 
         private void SetupConversion()

@@ -63,10 +63,10 @@ namespace iSiMAN5.App.Attributes
                 return true;
             }
 
-            object val = null;
+            object convertedValue = null;
             try
             {
-                val = Conversion.Invoke(value.ToString());
+                convertedValue = Conversion.Invoke(value.ToString());
             }
             catch (Exception)
             {
@@ -75,7 +75,7 @@ namespace iSiMAN5.App.Attributes
             }
             // For example, with Minimum 0, the input "-3" makes CompareTo return 1 and fails,
             // while "0" returns 0 and passes.
-            return ((IComparable)this.Minimum).CompareTo(val) <= 0;
+            return ((IComparable)this.Minimum).CompareTo(convertedValue) <= 0;
         }
 
         private void SetupConversion()

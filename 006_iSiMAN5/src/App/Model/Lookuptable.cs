@@ -480,9 +480,9 @@ namespace iSiMAN5.App.Model
                             // A new entry starts empty. Its model object is created now so it can
                             // be inserted before the copy rule fills it.
                             item = (T)GetNew();
-                            var obj = item.CreateModelObject();
+                            var modelObject = item.CreateModelObject();
                             news.Add(item);
-                            if (obj is LookuptableBase lub)
+                            if (modelObject is LookuptableBase lub)
                             {
                                 // Stamps the new model object with this project before inserting
                                 // it, so it belongs to the target project and not the source one.
@@ -532,8 +532,8 @@ namespace iSiMAN5.App.Model
                 if (item == null)
                 {
                     item = (T)GetNew();
-                    var obj = item.CreateModelObject();
-                    if (obj is LookuptableBase lub)
+                    var modelObject = item.CreateModelObject();
+                    if (modelObject is LookuptableBase lub)
                     {
                         lub.ProjectGuid = _project.Guid;
                         repo.Insert((object)lub);

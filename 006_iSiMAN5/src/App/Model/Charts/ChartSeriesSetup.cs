@@ -859,23 +859,23 @@ namespace iSiMAN5.App.Model.Charts
             if (chartSeries != null)
             {
                 ((ChartSeriesBase)chartSeries).Palette = ChartColorPalette.Custom;
-                Binding binding = new Binding("Title")
+                Binding titleBinding = new Binding("Title")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.LabelProperty, binding);
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.LabelProperty, titleBinding);
                 // The source is the ChartSetup held at build time, so assigning another ChartSetup
                 // later does not rebind this series.
-                Binding binding2 = new Binding("EnableAnimations")
+                Binding enableAnimationsBinding = new Binding("EnableAnimations")
                 {
                     Source = ChartSetup
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.EnableAnimationProperty, binding2);
-                Binding binding3 = new Binding("ShowValueToolTip")
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.EnableAnimationProperty, enableAnimationsBinding);
+                Binding showValueToolTipBinding = new Binding("ShowValueToolTip")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ShowTooltipProperty, binding3);
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ShowTooltipProperty, showValueToolTipBinding);
                 // EnableSmartLabels lets circular series such as pie and doughnut place their
                 // labels so they avoid overlapping.
                 if (chartSeries is CircularSeriesBase)
@@ -893,30 +893,30 @@ namespace iSiMAN5.App.Model.Charts
                         LabelPosition = AdornmentsLabelPosition.Auto,
                         UseSeriesPalette = true
                     };
-                    Binding binding4 = new Binding("ValueLabelVisible")
+                    Binding valueLabelVisibleBinding = new Binding("ValueLabelVisible")
                     {
                         Source = this
                     };
-                    BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ShowLabelProperty, binding4);
-                    Binding binding5 = new Binding("ValueLabelFontSize")
+                    BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ShowLabelProperty, valueLabelVisibleBinding);
+                    Binding valueLabelFontSizeBinding = new Binding("ValueLabelFontSize")
                     {
                         Source = this
                     };
-                    BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.FontSizeProperty, binding5);
-                    Binding binding6 = new Binding("ValueLabelForegroundBrush")
+                    BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.FontSizeProperty, valueLabelFontSizeBinding);
+                    Binding valueLabelForegroundBrushBinding = new Binding("ValueLabelForegroundBrush")
                     {
                         Source = this
                     };
-                    BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ForegroundProperty, binding6);
+                    BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ForegroundProperty, valueLabelForegroundBrushBinding);
                     ((AdornmentSeries)chartSeries).AdornmentsInfo = chartAdornmentInfo;
                 }
                 // Bound to ColorsModel, which SetColorsModel replaces whenever the palette or the
                 // colour list changes.
-                Binding binding7 = new Binding("ColorsModel")
+                Binding colorsModelBinding = new Binding("ColorsModel")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ColorModelProperty, binding7);
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ColorModelProperty, colorsModelBinding);
             }
             // Assigned even when null, so a null Type clears the previous 2D series.
             ChartSeries = chartSeries;
@@ -973,21 +973,21 @@ namespace iSiMAN5.App.Model.Charts
             if (chartSeries != null)
             {
                 ((ChartSeriesBase)chartSeries).Palette = ChartColorPalette.Custom;
-                Binding binding = new Binding("Title")
+                Binding titleBinding = new Binding("Title")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.LabelProperty, binding);
-                Binding binding2 = new Binding("EnableAnimations")
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.LabelProperty, titleBinding);
+                Binding enableAnimationsBinding = new Binding("EnableAnimations")
                 {
                     Source = ChartSetup
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.EnableAnimationProperty, binding2);
-                Binding binding3 = new Binding("ShowValueToolTip")
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.EnableAnimationProperty, enableAnimationsBinding);
+                Binding showValueToolTipBinding = new Binding("ShowValueToolTip")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ShowTooltipProperty, binding3);
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ShowTooltipProperty, showValueToolTipBinding);
                 if (chartSeries is CircularSeriesBase3D)
                 {
                     ((CircularSeriesBase3D)chartSeries).EnableSmartLabels = true;
@@ -1000,27 +1000,27 @@ namespace iSiMAN5.App.Model.Charts
                     LabelPosition = AdornmentsLabelPosition.Auto,
                     UseSeriesPalette = true
                 };
-                Binding binding4 = new Binding("ValueLabelVisible")
+                Binding valueLabelVisibleBinding = new Binding("ValueLabelVisible")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ShowLabelProperty, binding4);
-                Binding binding5 = new Binding("ValueLabelFontSize")
+                BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ShowLabelProperty, valueLabelVisibleBinding);
+                Binding valueLabelFontSizeBinding = new Binding("ValueLabelFontSize")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.FontSizeProperty, binding5);
-                Binding binding6 = new Binding("ValueLabelForegroundBrush")
+                BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.FontSizeProperty, valueLabelFontSizeBinding);
+                Binding valueLabelForegroundBrushBinding = new Binding("ValueLabelForegroundBrush")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ForegroundProperty, binding6);
+                BindingOperations.SetBinding(chartAdornmentInfo, ChartAdornmentInfoBase.ForegroundProperty, valueLabelForegroundBrushBinding);
                 chartSeries.AdornmentsInfo = chartAdornmentInfo;
-                Binding binding7 = new Binding("ColorsModel")
+                Binding colorsModelBinding = new Binding("ColorsModel")
                 {
                     Source = this
                 };
-                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ColorModelProperty, binding7);
+                BindingOperations.SetBinding(chartSeries, ChartSeriesBase.ColorModelProperty, colorsModelBinding);
             }
             // As in the 2D method, a null result clears ChartSeries3D.
             ChartSeries3D = chartSeries;

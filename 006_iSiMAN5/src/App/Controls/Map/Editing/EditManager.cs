@@ -301,12 +301,12 @@ namespace iSiMAN5.App.Controls.Map.Editing
                 EnsureTagsInside(x.feature);
             });
             ResetGroupArea(editingItems.Select(x => x.feature));
-            List<(object item, IFeature feature)> list = editingItems.ToList();
+            List<(object item, IFeature feature)> editedItems = editingItems.ToList();
             // Collects every tag of each edited tree and pairs it with the tag's Work object, so
             // that listeners receive the tags as separately edited items.
-            list.AddRange(from x in editingItems.Where((x) => x.feature is TreeFeature ep && ep.Tags != null).Select((x) => (TreeFeature)x.feature).SelectMany((x) => x.Tags).Select((TagFeature x) => ((object)x.Work, (IFeature)x))
+            editedItems.AddRange(from x in editingItems.Where((x) => x.feature is TreeFeature ep && ep.Tags != null).Select((x) => (TreeFeature)x.feature).SelectMany((x) => x.Tags).Select((TagFeature x) => ((object)x.Work, (IFeature)x))
                           select x);
-            this.EditFinished?.Invoke(list, _drawingPolygon != null);
+            this.EditFinished?.Invoke(editedItems, _drawingPolygon != null);
         }
 
         public event AddFinishedEventHandler AddFinished;
@@ -479,24 +479,24 @@ namespace iSiMAN5.App.Controls.Map.Editing
             }
             if (_drawingPolygon != null)
             {
-                IList<Point> list = _drawingPolygon.MainVertices();
+                IList<Point> vertices = _drawingPolygon.MainVertices();
                 // The new corner is adjusted by the tool locks relative to the last placed corner,
                 // and also to the corner before it when there is one. For [A, A'] the reference is
                 // A with no second point; after the insert the ring is [A, P, A'].
-                point = _tools.ApplyLocks(list[list.Count - 2], point, (list.Count > 2) ? list[list.Count - 3] : null);
-                list.Insert(list.Count - 1, point);
+                point = _tools.ApplyLocks(vertices[vertices.Count - 2], point, (vertices.Count > 2) ? vertices[vertices.Count - 3] : null);
+                vertices.Insert(vertices.Count - 1, point);
                 _vertexLayer.CreateVertices(_editingItems.Select((x) => x.feature));
                 UpdateHints(position);
             }
             else
             {
-                (object item, IFeature feature) valueTuple = _editingItems.Where((x) => x.feature != null).FirstOrDefault();
-                var item = valueTuple.item;
-                var feature = valueTuple.Item2;
+                (object item, IFeature feature) firstEditingItem = _editingItems.Where((x) => x.feature != null).FirstOrDefault();
+                var item = firstEditingItem.item;
+                var feature = firstEditingItem.Item2;
                 if (item != null || feature != null)
                 {
-                    Point point2 = valueTuple.Item2.Geometry.BoundingBox.Centroid;
-                    Point vector = point - point2;
+                    Point centroid = firstEditingItem.Item2.Geometry.BoundingBox.Centroid;
+                    Point vector = point - centroid;
                     MoveEditingItems(vector);
                 }
             }
@@ -759,23 +759,23 @@ namespace iSiMAN5.App.Controls.Map.Editing
         {
             // Only group trees that are in view and are being edited are candidates for a new
             // vertex.
-            List<Polygon> list = (from x in _layer.GetFeaturesInView(_mapControl.Viewport.Extent, _mapControl.Viewport.Resolution).OfType<TreeFeature>().Where((TreeFeature x) => x.IsGroup && _editingItems.Any((y) => y.feature == x))
+            List<Polygon> groupPolygons = (from x in _layer.GetFeaturesInView(_mapControl.Viewport.Extent, _mapControl.Viewport.Resolution).OfType<TreeFeature>().Where((TreeFeature x) => x.IsGroup && _editingItems.Any((y) => y.feature == x))
                                   select x.Geometry as Polygon).ToList();
-            if (list.Count > 0)
+            if (groupPolygons.Count > 0)
             {
                 Point position = _mapControl.Viewport.ScreenToWorld(screenPosition);
-                foreach (Polygon item2 in list)
+                foreach (Polygon polygon in groupPolygons)
                 {
-                    IList<Point> points = item2.MainVertices();
-                    var (num, item) = Algorithms.GetDistanceAndSegmentIndex(position, points);
+                    IList<Point> points = polygon.MainVertices();
+                    var (distance, segmentIndex) = Algorithms.GetDistanceAndSegmentIndex(position, points);
                     // The tolerance is 20 screen pixels in world units: at a resolution of 0.5
                     // units per pixel a click within 10 units of an edge counts. The first polygon
                     // that matches gets the vertex.
-                    if (num <= _mapControl.Viewport.Resolution * 20.0)
+                    if (distance <= _mapControl.Viewport.Resolution * 20.0)
                     {
                         // Inserting after the segment's start index puts the new point between the
                         // segment's two endpoints.
-                        points.Insert(item + 1, position.Clone());
+                        points.Insert(segmentIndex + 1, position.Clone());
                         return true;
                     }
                 }
@@ -868,23 +868,23 @@ namespace iSiMAN5.App.Controls.Map.Editing
             {
                 return;
             }
-            Point point = null;
+            Point previous = null;
             if (points.Count > 2)
             {
-                point = points[points.Count - 3];
+                previous = points[points.Count - 3];
             }
-            Point point2 = _mapControl.Viewport.WorldToScreen(start);
-            Point point3 = _mapControl.Viewport.ScreenToWorld(screenEnd);
-            point3 = _tools.ApplyLocks(start, point3, point);
-            screenEnd = _mapControl.Viewport.WorldToScreen(point3);
-            _drawHintLine.X1 = point2.X;
-            _drawHintLine.Y1 = point2.Y;
+            Point screenStart = _mapControl.Viewport.WorldToScreen(start);
+            Point end = _mapControl.Viewport.ScreenToWorld(screenEnd);
+            end = _tools.ApplyLocks(start, end, previous);
+            screenEnd = _mapControl.Viewport.WorldToScreen(end);
+            _drawHintLine.X1 = screenStart.X;
+            _drawHintLine.Y1 = screenStart.Y;
             _drawHintLine.X2 = screenEnd.X;
             _drawHintLine.Y2 = screenEnd.Y;
             // The label is shown only when the line is longer than 2 px on screen.
-            if (point2.Distance(screenEnd) > 2.0)
+            if (screenStart.Distance(screenEnd) > 2.0)
             {
-                double angle = point2.GetAngle(screenEnd);
+                double angle = screenStart.GetAngle(screenEnd);
                 // The angle is folded into −90..90 so the text is never upside down; for example,
                 // 135 becomes −45 and −120 becomes 60.
                 if (angle > 90.0)
@@ -895,15 +895,15 @@ namespace iSiMAN5.App.Controls.Map.Editing
                 {
                     angle += 180.0;
                 }
-                Point midPoint = point2.GetMidPoint(screenEnd);
+                Point midPoint = screenStart.GetMidPoint(screenEnd);
                 // The text gives the world distance of the segment, followed by the angle at the
                 // last corner between the previous corner and the pointer when there is a previous
                 // corner.
-                string text = start.GetDistance(point3).ToDistanceString();
-                if (point != null)
+                string text = start.GetDistance(end).ToDistanceString();
+                if (previous != null)
                 {
-                    double num = point.GetAngle(start, point3);
-                    text = text + "/" + Math.Round(num, 0) + "°";
+                    double cornerAngle = previous.GetAngle(start, end);
+                    text = text + "/" + Math.Round(cornerAngle, 0) + "°";
                 }
                 _drawHintLabel.Content = text;
                 // The layout is updated first so that ActualWidth and ActualHeight fit the new

@@ -22,7 +22,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
                 IsAntialias = true,
                 TextSize = 9
             };
-            var paint2 = new SKPaint {
+            var backgroundPaint = new SKPaint {
                 Color = hyperlink.BackColor.ToSkia(layerOpacity)
             };
             var textRect = new SKRect();
@@ -40,13 +40,13 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
 
             box.Offset(offsetX, offsetY);
 
-            canvas.DrawRoundRect(box, hyperlink.CornerRadius, hyperlink.CornerRadius, paint2);
+            canvas.DrawRoundRect(box, hyperlink.CornerRadius, hyperlink.CornerRadius, backgroundPaint);
             widget.Envelope = box.ToMapsui();
             // Subtracting textRect.Left and Top moves the measured glyph bounds to the padded
             // corner; Top is negative for glyphs above the baseline, so the baseline moves down.
             canvas.DrawText(hyperlink.Text, offsetX - textRect.Left + hyperlink.PaddingX, offsetY - textRect.Top + hyperlink.PaddingY, paint);
             paint.Dispose();
-            paint2.Dispose();
+            backgroundPaint.Dispose();
         }
         private static float GetOffsetX(float width, float offsetX, HorizontalAlignment horizontalAlignment, double screenWidth) {
             if (horizontalAlignment == HorizontalAlignment.Left)

@@ -415,12 +415,12 @@ namespace iSiMAN5.App.ExportImport
                                             // is then projected back to EPSG:4326, so the stored
                                             // value is in the same degrees as the trees' GPS
                                             // values.
-                                            var transformPolygon = Program.Transformation.Transform<Polygon>(4326, 3857, polygon);
+                                            var transformPolygon = Program.Transformation.Transform<Polygon>(CoordinateSystem.WGS84, CoordinateSystem.SPHERICAL_MERCATOR, polygon);
                                             Point point = transformPolygon.GetPolyLabelPoint();
                                             // GPS_A takes the Y coordinate of the point in
                                             // EPSG:4326, matching the trees, where GPS_A holds the
                                             // latitude.
-                                            return Program.Transformation.Transform<Point>(3857, 4326, point).Y.ToInvariantString();
+                                            return Program.Transformation.Transform<Point>(CoordinateSystem.SPHERICAL_MERCATOR, CoordinateSystem.WGS84, point).Y.ToInvariantString();
                                         }
                                     }
                                     // Outlines that parse to anything other than a polygon also
@@ -437,11 +437,11 @@ namespace iSiMAN5.App.ExportImport
 
                                         if (geom is Polygon polygon)
                                         {
-                                            var transformPolygon = Program.Transformation.Transform<Polygon>(4326, 3857, polygon);
+                                            var transformPolygon = Program.Transformation.Transform<Polygon>(CoordinateSystem.WGS84, CoordinateSystem.SPHERICAL_MERCATOR, polygon);
                                             Point point = transformPolygon.GetPolyLabelPoint();
                                             // GPS_B takes the X coordinate of the point, matching
                                             // the trees' longitude column.
-                                            return Program.Transformation.Transform<Point>(3857, 4326, point).X.ToInvariantString();
+                                            return Program.Transformation.Transform<Point>(CoordinateSystem.SPHERICAL_MERCATOR, CoordinateSystem.WGS84, point).X.ToInvariantString();
                                         }
                                     }
                                     return null;
@@ -517,7 +517,7 @@ namespace iSiMAN5.App.ExportImport
                                             // Unlike the GPS columns, the geometry is stored in
                                             // the export's target coordinate system, projected
                                             // from EPSG:4326 to coordinateSystem.EpsgCode.
-                                            var transformedPolygon = Program.Transformation.Transform<Polygon>(4326, coordinateSystem.EpsgCode, polygon);
+                                            var transformedPolygon = Program.Transformation.Transform<Polygon>(CoordinateSystem.WGS84, coordinateSystem.EpsgCode, polygon);
                                             // The projected polygon is written as a hexadecimal
                                             // string of its well-known-binary form.
                                             return transformedPolygon.AsBinary().ToHexString();

@@ -361,7 +361,7 @@ namespace iSiMAN5.App.ExportImport
                         {
                             // The outline is reprojected from the project's EPSG code to 4326,
                             // which is WGS 84 latitude/longitude.
-                            Mapsui.Geometries.Polygon transformedPolygon = Program.Transformation.Transform<Mapsui.Geometries.Polygon>(coordinateSystem.EpsgCode, 4326, polygon);
+                            Mapsui.Geometries.Polygon transformedPolygon = Program.Transformation.Transform<Mapsui.Geometries.Polygon>(coordinateSystem.EpsgCode, Controls.Map.CoordinateSystem.WGS84, polygon);
 
                             // The stored geometry is the reprojected polygon written back as WKB
                             // and kept as a hex string.

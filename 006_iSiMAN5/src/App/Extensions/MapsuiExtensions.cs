@@ -31,6 +31,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media;
 using CoordinateNts = NetTopologySuite.Geometries.Coordinate;
+using CoordinateSystem = iSiMAN5.App.Controls.Map.CoordinateSystem;
 using EnvelopeNts = NetTopologySuite.Geometries.Envelope;
 using GeoJointLineString = GeoJSON.Net.Geometry.LineString;
 using GeoJointMultiLineString = GeoJSON.Net.Geometry.MultiLineString;
@@ -281,7 +282,7 @@ namespace iSiMAN5.App.Extensions
         /// repeats to close the ring. Size 100 puts corners about 70.71 from the centre. The crs
         /// defaults to 4326 here, unlike GetEndPoint's 3857.
         /// </summary>
-        internal static Polygon CreateSquare(this Point point, double size, int crs = 4326)
+        internal static Polygon CreateSquare(this Point point, double size, int crs = CoordinateSystem.WGS84)
         {
             var length = size * Math.Sqrt(2) / 2;
             return new Polygon(new LinearRing(new[]
@@ -416,10 +417,10 @@ namespace iSiMAN5.App.Extensions
         /// Converts both points to 4326 and hands them to the private overload, which the call
         /// resolves to because it needs no default argument.
         /// </summary>
-        internal static double GetDistance(this Point start, Point end, int sourceCrs = 3857)
+        internal static double GetDistance(this Point start, Point end, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
-            var startPoint = Program.Transformation.Transform(sourceCrs, 4326, start);
-            var endPoint = Program.Transformation.Transform(sourceCrs, 4326, end);
+            var startPoint = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, start);
+            var endPoint = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, end);
             return GetDistance(startPoint, endPoint);
         }
 
@@ -427,16 +428,16 @@ namespace iSiMAN5.App.Extensions
         /// Perimeter along the exterior ring, including the closing edge when the ring repeats its
         /// first vertex; interior rings are ignored.
         /// </summary>
-        internal static double GetDistance(this Polygon polygon, int sourceCrs = 3857)
+        internal static double GetDistance(this Polygon polygon, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
-            var line = Program.Transformation.Transform(sourceCrs, 4326, polygon);
+            var line = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, polygon);
             var vertices = line.MainVertices();
             return ComputeDistance(vertices);
         }
 
-        internal static double GetDistance(this LineString line, int sourceCrs = 3857)
+        internal static double GetDistance(this LineString line, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
-            var lineT = Program.Transformation.Transform(sourceCrs, 4326, line);
+            var lineT = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, line);
             var vertices = lineT.MainVertices();
             return ComputeDistance(vertices);
         }
@@ -446,9 +447,9 @@ namespace iSiMAN5.App.Extensions
         /// bearing in degrees clockwise from north; the start is converted to 4326 and the result
         /// converted back to crs.
         /// </summary>
-        internal static Point GetEndPoint(this Point startPoint, double distance, double bearing, int crs = 3857)
+        internal static Point GetEndPoint(this Point startPoint, double distance, double bearing, int crs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
-            startPoint = Program.Transformation.Transform(crs, 4326, startPoint);
+            startPoint = Program.Transformation.Transform(crs, CoordinateSystem.WGS84, startPoint);
             var lat1 = startPoint.Y * Math.PI / 180.0;
             var lon1 = startPoint.X * Math.PI / 180.0;
             var b = bearing * Math.PI / 180.0;
@@ -461,15 +462,15 @@ namespace iSiMAN5.App.Extensions
                 Math.Cos(distance / EARTH_RADIUS) - Math.Sin(lat1) * Math.Sin(endLatRad));
 
             var endPoint = new Point(endLonRad * (180 / Math.PI), endLatRad * (180 / Math.PI));
-            return Program.Transformation.Transform(4326, crs, endPoint);
+            return Program.Transformation.Transform(CoordinateSystem.WGS84, crs, endPoint);
         }
 
         /// <summary>
         /// Spherical area of the exterior ring after conversion to 4326; holes are not subtracted.
         /// </summary>
-        internal static double GetArea(this Polygon polygon, int sourceCrs = 3857)
+        internal static double GetArea(this Polygon polygon, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
-            var pol = Program.Transformation.Transform(sourceCrs, 4326, polygon);
+            var pol = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, polygon);
             var vertices = pol.MainVertices();
             return ComputeArea(vertices);
         }
@@ -478,9 +479,9 @@ namespace iSiMAN5.App.Extensions
         /// The line's vertices are treated as a closed ring, because ComputeSignedArea wraps from
         /// the last point back to the first.
         /// </summary>
-        internal static double GetArea(this LineString line, int sourceCrs = 3857)
+        internal static double GetArea(this LineString line, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
-            var lineT = Program.Transformation.Transform(sourceCrs, 4326, line);
+            var lineT = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, line);
             var vertices = lineT.MainVertices();
             return ComputeArea(vertices);
         }
@@ -789,10 +790,10 @@ namespace iSiMAN5.App.Extensions
         /// go to 4326; y holds the second atan2 argument and x the angle in radians. Due east along
         /// the equator gives 90.
         /// </summary>
-        internal static double GetBearing(this Point start, Point end, int sourceCrs = 3857)
+        internal static double GetBearing(this Point start, Point end, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
-            var p1 = Program.Transformation.Transform(sourceCrs, 4326, start);
-            var p2 = Program.Transformation.Transform(sourceCrs, 4326, end);
+            var p1 = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, start);
+            var p2 = Program.Transformation.Transform(sourceCrs, CoordinateSystem.WGS84, end);
             var y = Math.Cos(DegreesToRadians(p1.Y)) * Math.Sin(DegreesToRadians(p2.Y)) -
                     Math.Sin(DegreesToRadians(p1.Y)) * Math.Cos(DegreesToRadians(p2.Y)) *
                     Math.Cos(DegreesToRadians(p2.X - p1.X));
@@ -863,7 +864,7 @@ namespace iSiMAN5.App.Extensions
         /// Dispatches on the runtime GeoJSON type; any other type gives null, which the
         /// GeometryCollection conversion drops.
         /// </summary>
-        internal static Mapsui.Geometries.Geometry ToMapsui(this GeoJSON.Net.Geometry.IGeometryObject geometry, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static Mapsui.Geometries.Geometry ToMapsui(this GeoJSON.Net.Geometry.IGeometryObject geometry, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             if (geometry is GeoJointPoint point)
                 return point.ToMapsui(sourceCrs, targetCrs);
@@ -882,32 +883,32 @@ namespace iSiMAN5.App.Extensions
             return null;
         }
 
-        internal static GeoJointPoint ToGeojson(this Point point, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static GeoJointPoint ToGeojson(this Point point, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             point = Program.Transformation.Transform(sourceCrs, targetCrs, point);
             // GeoJSON positions take latitude first, so Y is passed before X.
             return new GeoJointPoint(new GeoPosition(point.Y, point.X));
         }
 
-        internal static Point ToMapsui(this GeoJointPoint point, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static Point ToMapsui(this GeoJointPoint point, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             return Program.Transformation.Transform(sourceCrs, targetCrs, new Point(point.Coordinates.Longitude, point.Coordinates.Latitude)); ;
         }
 
-        internal static GeoJointMultiPoint ToGeojson(this MultiPoint multiPoint, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static GeoJointMultiPoint ToGeojson(this MultiPoint multiPoint, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
 
             return new GeoJointMultiPoint(multiPoint.Points.Select(x => x.ToGeojson(sourceCrs, targetCrs)));
         }
 
-        internal static MultiPoint ToMapsui(this GeoJointMultiPoint multiPoint, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static MultiPoint ToMapsui(this GeoJointMultiPoint multiPoint, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             // Each position becomes an [x, y] pair with longitude first, then one Transform call
             // converts the whole MultiPoint.
             return Program.Transformation.Transform(sourceCrs, targetCrs, new MultiPoint(multiPoint.Coordinates.Select(x => new[] { x.Coordinates.Longitude, x.Coordinates.Latitude })));
         }
 
-        internal static GeoJointLineString ToGeojson(this LineString line, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static GeoJointLineString ToGeojson(this LineString line, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             line = Program.Transformation.Transform(sourceCrs, targetCrs, line);
             var vertices = line.MainVertices();
@@ -923,12 +924,12 @@ namespace iSiMAN5.App.Extensions
             return new GeoJointLineString(coords);
         }
 
-        internal static LineString ToMapsui(this GeoJointLineString line, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static LineString ToMapsui(this GeoJointLineString line, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             return Program.Transformation.Transform(sourceCrs, targetCrs, new LineString(line.Coordinates.Select(x => new Point(x.Longitude, x.Latitude))));
         }
 
-        internal static MultiLineString ToMapsui(this GeoJointMultiLineString multiLine, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static MultiLineString ToMapsui(this GeoJointMultiLineString multiLine, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             var multiLineString = new MultiLineString();
             foreach (var iLine in multiLine.Coordinates)
@@ -938,7 +939,7 @@ namespace iSiMAN5.App.Extensions
             return multiLineString;
         }
 
-        internal static GeoJointPolygon ToGeojson(this Polygon polygon, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static GeoJointPolygon ToGeojson(this Polygon polygon, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             polygon = Program.Transformation.Transform(sourceCrs, targetCrs, polygon);
             var vertices = polygon.MainVertices();
@@ -954,7 +955,7 @@ namespace iSiMAN5.App.Extensions
             return new GeoJointPolygon(new GeoJointLineString[] { new GeoJointLineString(coords) });
         }
 
-        internal static Mapsui.Geometries.Polygon ToMapsui(this GeoJointPolygon polygon, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static Mapsui.Geometries.Polygon ToMapsui(this GeoJointPolygon polygon, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             // The first GeoJSON ring becomes the exterior and the rest interior rings, with
             // longitude as X.
@@ -967,7 +968,7 @@ namespace iSiMAN5.App.Extensions
             return Program.Transformation.Transform(sourceCrs, targetCrs, new Polygon(exterior, interiors));
         }
 
-        internal static MultiPolygon ToMapsui(this GeoJSON.Net.Geometry.MultiPolygon multiPolygon, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static MultiPolygon ToMapsui(this GeoJSON.Net.Geometry.MultiPolygon multiPolygon, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             var result = new MultiPolygon();
             foreach (var polygon in multiPolygon.Coordinates)
@@ -977,7 +978,7 @@ namespace iSiMAN5.App.Extensions
             return result;
         }
 
-        internal static Mapsui.Geometries.GeometryCollection ToMapsui(this GeoJSON.Net.Geometry.GeometryCollection geometryCollection, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static Mapsui.Geometries.GeometryCollection ToMapsui(this GeoJSON.Net.Geometry.GeometryCollection geometryCollection, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             var result = new Mapsui.Geometries.GeometryCollection();
             foreach (var iGeometry in geometryCollection.Geometries)
@@ -989,7 +990,7 @@ namespace iSiMAN5.App.Extensions
             return result;
         }
 
-        internal static PointNts ToNts(this Point point, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static PointNts ToNts(this Point point, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             point = Program.Transformation.Transform(sourceCrs, targetCrs, point);
             return new PointNts(point.X, point.Y);
@@ -1003,17 +1004,17 @@ namespace iSiMAN5.App.Extensions
             return new CoordinateNts(point.X, point.Y);
         }
 
-        internal static Point ToMapsui(this PointNts point, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static Point ToMapsui(this PointNts point, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             return Program.Transformation.Transform(sourceCrs, targetCrs, new Point(point.X, point.Y)); ;
         }
 
-        internal static NetTopologySuite.Geometries.MultiPoint ToNts(this MultiPoint multiPoint, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static NetTopologySuite.Geometries.MultiPoint ToNts(this MultiPoint multiPoint, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             return new NetTopologySuite.Geometries.MultiPoint(multiPoint.Points.Select(x => x.ToNts(sourceCrs, targetCrs)).ToArray());
         }
 
-        internal static LineStringNts ToNts(this LineString line, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static LineStringNts ToNts(this LineString line, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             line = Program.Transformation.Transform(sourceCrs, targetCrs, line);
             var vertices = line.MainVertices();
@@ -1028,12 +1029,12 @@ namespace iSiMAN5.App.Extensions
             return new LineStringNts(coords.ToArray());
         }
 
-        internal static LineString ToMapsui(this LineStringNts line, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static LineString ToMapsui(this LineStringNts line, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             return Program.Transformation.Transform(sourceCrs, targetCrs, new LineString(line.Coordinates.Select(x => new Point(x.X, x.Y))));
         }
 
-        internal static NetTopologySuite.Geometries.Polygon ToNts(this Polygon polygon, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static NetTopologySuite.Geometries.Polygon ToNts(this Polygon polygon, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             polygon = Program.Transformation.Transform(sourceCrs, targetCrs, polygon);
             var vertices = polygon.MainVertices();
@@ -1050,7 +1051,7 @@ namespace iSiMAN5.App.Extensions
             return new NetTopologySuite.Geometries.Polygon(new NetTopologySuite.Geometries.LinearRing(coords.ToArray()));
         }
 
-        internal static Polygon ToMapsui(this NetTopologySuite.Geometries.Polygon polygon, int sourceCrs = 3857, int targetCrs = 3857)
+        internal static Polygon ToMapsui(this NetTopologySuite.Geometries.Polygon polygon, int sourceCrs = CoordinateSystem.SPHERICAL_MERCATOR, int targetCrs = CoordinateSystem.SPHERICAL_MERCATOR)
         {
             // Only the shell is converted, so holes are dropped.
             return Program.Transformation.Transform(sourceCrs, targetCrs, new Polygon(new LinearRing(polygon.Shell.Coordinates.Select(x => new Point(x.X, x.Y)))));

@@ -996,7 +996,7 @@ namespace iSiMAN5.App.Controls.Map.Drawing
                         // The text is the segment length with 2 decimals; when there is a previous
                         // vertex, the angle at the start vertex is added in whole degrees after a
                         // slash.
-                        string text = worldStart.GetDistance(worldEnd, 3857).ToDistanceString(2);
+                        string text = worldStart.GetDistance(worldEnd, CoordinateSystem.SPHERICAL_MERCATOR).ToDistanceString(2);
                         if (worldBefore != null)
                         {
                             double attAngle = worldBefore.GetAngle(worldStart, worldEnd);

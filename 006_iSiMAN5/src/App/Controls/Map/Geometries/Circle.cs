@@ -47,7 +47,7 @@ namespace iSiMAN5.App.Controls.Map.Geometries
         public double GetRealRadius()
         {
             // Measured to the ring's first vertex, so the value depends on how the ring was built.
-            return Center.GetDistance(ExteriorRing.StartPoint, 3857);            
+            return Center.GetDistance(ExteriorRing.StartPoint, CoordinateSystem.SPHERICAL_MERCATOR);            
         }
 
         public double GetArea()

@@ -386,7 +386,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering
                     // it is computed again on each call.
                     if (treeFeature.GroupArea is null)
                     {
-                        var area = geometry.GetArea(3857);
+                        var area = geometry.GetArea(CoordinateSystem.SPHERICAL_MERCATOR);
                         string areaStr = null;
                         if (area > 0)
                         {

@@ -150,14 +150,14 @@ namespace iSiMAN5.App.Controls.Map.Transformation
         public T SmToWgs<T>(T geometry) where T : Mapsui.Geometries.IGeometry
         {
             T result = (T)geometry.Copy();
-            Transform(3857, 4326, Mapsui.Projection.GeometryIterator.AllVertices(result));
+            Transform(CoordinateSystem.SPHERICAL_MERCATOR, CoordinateSystem.WGS84, Mapsui.Projection.GeometryIterator.AllVertices(result));
             return result;
         }
 
         public T WgsToSm<T>(T geometry) where T : Mapsui.Geometries.IGeometry
         {
             T result = (T)geometry.Copy();
-            Transform(4326, 3857, Mapsui.Projection.GeometryIterator.AllVertices(result));
+            Transform(CoordinateSystem.WGS84, CoordinateSystem.SPHERICAL_MERCATOR, Mapsui.Projection.GeometryIterator.AllVertices(result));
             return result;
         }
 
@@ -187,9 +187,9 @@ namespace iSiMAN5.App.Controls.Map.Transformation
 
                 // When either side is 314682, the factory overload taking the BETA2007 grid is
                 // used, and the last argument is true only when 314682 is the target.
-                if(fromCRS == 314682 || toCRS == 314682)
+                if(fromCRS == CoordinateSystem.GK4BAYERN || toCRS == CoordinateSystem.GK4BAYERN)
                 {
-                    _coordinateTransformationCache[(fromCRS, toCRS)] = _coordinateTransformationFactory.Value.CreateFromCoordinateSystems(fromCoordinateSystem, toCoordinateSystem, BETA2007, toCRS == 314682);
+                    _coordinateTransformationCache[(fromCRS, toCRS)] = _coordinateTransformationFactory.Value.CreateFromCoordinateSystems(fromCoordinateSystem, toCoordinateSystem, BETA2007, toCRS == CoordinateSystem.GK4BAYERN);
                 }
                 else
                 {

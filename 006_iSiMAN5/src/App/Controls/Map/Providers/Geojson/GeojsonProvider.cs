@@ -124,7 +124,7 @@ namespace iSiMAN5.App.Controls.Map.Providers.Geojson
                         {
                             var feature = serializer.Deserialize<GeoJSON.Net.Feature.Feature>(reader);
                             // Source and target are both 3857, so no reprojection is asked for.
-                            var geometry = feature.Geometry.ToMapsui(3857, 3857);
+                            var geometry = feature.Geometry.ToMapsui(CoordinateSystem.SPHERICAL_MERCATOR, CoordinateSystem.SPHERICAL_MERCATOR);
                             if (geometry != null && !geometry.IsEmpty())
                             {
                                 var mapsuiFeature = new Feature { Geometry = geometry };

@@ -138,7 +138,7 @@ namespace iSiMAN5.App.Controls.Map.Providers.Raster
                                     height = image.Height;
                                 }
                                 var polygon = worldFile.GetExtent(width, height);
-                                var transformed = Program.Transformation.Transform<Polygon>(_crs, 3857, polygon);
+                                var transformed = Program.Transformation.Transform<Polygon>(_crs, CoordinateSystem.SPHERICAL_MERCATOR, polygon);
                                 var bbox = transformed.BoundingBox;
                                 if (_extent == null)
                                 {

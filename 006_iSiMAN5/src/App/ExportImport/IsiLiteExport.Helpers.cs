@@ -263,7 +263,7 @@ namespace iSiMAN5.App.ExportImport
 
 				try
 				{
-					result = (T)input.Convert<T>();
+					result = input.Convert<T>();
 				}
 				catch (Exception)
 				{

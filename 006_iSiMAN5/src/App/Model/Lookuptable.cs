@@ -498,9 +498,9 @@ namespace iSiMAN5.App.Model
                         // has no project yet. Such a type is stamped and inserted here, so the
                         // imported pathogen does not refer to a type that was never inserted.
                         // Types that already belong to a project are skipped.
-                        if (item is PathogenDto ptd && ptd.PathogenTypeDto != null && ((LookuptableBase)ptd.PathogenTypeDto.ModelObject).Project == null)
+                        if (item is PathogenDto ptd && ptd.PathogenTypeDto != null && ptd.PathogenTypeDto.ModelObject.Project == null)
                         {
-                            ((LookuptableBase)ptd.PathogenTypeDto.ModelObject).ProjectGuid = _project.Guid;
+                            ptd.PathogenTypeDto.ModelObject.ProjectGuid = _project.Guid;
                             repo.Insert(ptd.PathogenTypeDto.ModelObject);
                         }
 
@@ -544,9 +544,9 @@ namespace iSiMAN5.App.Model
 
                     // Same pathogen type handling as in ImportData: a type created by the copy
                     // rule without a project is stamped with this project and inserted.
-                    if (item is PathogenDto ptd && ptd.PathogenTypeDto != null && ((LookuptableBase)ptd.PathogenTypeDto.ModelObject).Project == null)
+                    if (item is PathogenDto ptd && ptd.PathogenTypeDto != null && ptd.PathogenTypeDto.ModelObject.Project == null)
                     {
-                        ((LookuptableBase)ptd.PathogenTypeDto.ModelObject).ProjectGuid = _project.Guid;
+                        ptd.PathogenTypeDto.ModelObject.ProjectGuid = _project.Guid;
                         repo.Insert(ptd.PathogenTypeDto.ModelObject);
                     }
 

@@ -336,7 +336,7 @@ namespace iSiMAN5.App.Controls.Map.PrintItems {
         /// by 4 and the content by 7, which leaves 186 by 36.
         /// </summary>
         protected override void DrawImpl(SKCanvas canvas, SKRect rect) {
-            var halfBorderSize = (float)BorderSize / 2.0f;
+            var halfBorderSize = BorderSize / 2.0f;
             var borderRect = new SKRect(rect.Left + halfBorderSize, rect.Top + halfBorderSize,
                 rect.Right - halfBorderSize, rect.Bottom - halfBorderSize);
             var clipRect = new SKRect(rect.Left + BorderSize, rect.Top + BorderSize, rect.Right - BorderSize,

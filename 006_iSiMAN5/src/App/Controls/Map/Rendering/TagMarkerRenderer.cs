@@ -111,7 +111,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
             return false;
         }
         private void DrawLabel(SKCanvas canvas, string text, TagMarkerStyle tagMarkerStyle, Mapsui.Geometries.Point point, float scale, SKRect bounds, float layerOpacity) {
-            _labelPaint.TextSize = (float)tagMarkerStyle.LabelFontSize;
+            _labelPaint.TextSize = tagMarkerStyle.LabelFontSize;
             _labelPaint.StrokeWidth = tagMarkerStyle.LabelFontSize / 10f;
 
             // Lines are split on the platform newline and empty entries are dropped, so blank
@@ -180,7 +180,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering {
             // LabelRotation turns the canvas about the label box's centre before any line is
             // drawn.
             canvas.Save();
-            canvas.RotateDegrees((float)tagMarkerStyle.LabelRotation, lblBounds.MidX, lblBounds.MidY);
+            canvas.RotateDegrees(tagMarkerStyle.LabelRotation, lblBounds.MidX, lblBounds.MidY);
             float drawY = 0;
 
             foreach (var line in lines) {

@@ -265,7 +265,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering
         /// </summary>
         private void DrawLabel(SKCanvas canvas, string text, TreeMarkerStyle treeMarkerStyle, Point point, float scale, SKRect bounds, Offset offset, float layerOpacity)
         {
-            _labelPaint.TextSize = (float)treeMarkerStyle.LabelFontSize;
+            _labelPaint.TextSize = treeMarkerStyle.LabelFontSize;
             var lines = text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             var linesSize = GetLinesSize(lines, _labelPaint);
 
@@ -288,26 +288,26 @@ namespace iSiMAN5.App.Controls.Map.Rendering
             // fall back to Bottom.
             switch(treeMarkerStyle.LabelPosition)
             {
-                case (int)TreeLabelPosition.Left:
+                case TreeLabelPosition.Left:
                     float width = treeMarkerStyle.LabelDistanceEdge ? linesSize.Width : linesSize.Width * 0.5f;
-                    x = (float)point.X - width - (float)treeMarkerStyle.LabelDistance - distanceToEdgeX;
+                    x = (float)point.X - width - treeMarkerStyle.LabelDistance - distanceToEdgeX;
                     y = (float)point.Y - linesSize.Height * 0.5f;
                     break;
-                case (int)TreeLabelPosition.Top:
+                case TreeLabelPosition.Top:
                     float height = treeMarkerStyle.LabelDistanceEdge ? linesSize.Height : linesSize.Height * 0.5f;
                     x = (float)point.X - linesSize.Width * 0.5f;
-                    y = (float)point.Y - height - (float)treeMarkerStyle.LabelDistance - distanceToEdgeY;
+                    y = (float)point.Y - height - treeMarkerStyle.LabelDistance - distanceToEdgeY;
                     break;
-                case (int)TreeLabelPosition.Right:
+                case TreeLabelPosition.Right:
                     float xOffset = treeMarkerStyle.LabelDistanceEdge ? 0 : -linesSize.Width * 0.5f;
-                    x = (float)point.X + xOffset + (float)treeMarkerStyle.LabelDistance + distanceToEdgeX;
+                    x = (float)point.X + xOffset + treeMarkerStyle.LabelDistance + distanceToEdgeX;
                     y = (float)point.Y - linesSize.Height * 0.5f;
                     break;
-                case (int)TreeLabelPosition.Bottom:
+                case TreeLabelPosition.Bottom:
                 default:
                     float yOffset = treeMarkerStyle.LabelDistanceEdge ? 0 : -linesSize.Height * 0.5f;
                     x = (float)point.X - linesSize.Width * 0.5f;
-                    y = (float)point.Y + yOffset + (float)treeMarkerStyle.LabelDistance + distanceToEdgeY;
+                    y = (float)point.Y + yOffset + treeMarkerStyle.LabelDistance + distanceToEdgeY;
                     break;
             }
 
@@ -316,7 +316,7 @@ namespace iSiMAN5.App.Controls.Map.Rendering
 
             // Rotation pivots on the centre of the placed block, so all lines turn together.
             canvas.Save();
-            canvas.RotateDegrees((float)treeMarkerStyle.LabelRotation, linesSize.MidX, linesSize.MidY);
+            canvas.RotateDegrees(treeMarkerStyle.LabelRotation, linesSize.MidX, linesSize.MidY);
 
             float posY = 0;
             foreach(var line in lines)
@@ -328,10 +328,10 @@ namespace iSiMAN5.App.Controls.Map.Rendering
                 // left, left-aligned when it is on the right, and centred above or below.
                 switch(treeMarkerStyle.LabelPosition)
                 {
-                    case (int)TreeLabelPosition.Left:
+                    case TreeLabelPosition.Left:
                         posX = linesSize.Right - textBounds.Width;
                         break;
-                    case (int)TreeLabelPosition.Right:
+                    case TreeLabelPosition.Right:
                         posX = linesSize.Left;
                         break;
                     default:

@@ -31,7 +31,7 @@ namespace iSiMAN5.App.Model.Dto.Lookuptables
             // PropertyChangedEventManager is a WPF weak event manager, so the settings object does
             // not keep this entry alive through the subscription. The subscription starts after
             // mapping, so only later changes to Settings reach the handler.
-            PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)Program.Settings, this.Settings_PropertyChanged, string.Empty);
+            PropertyChangedEventManager.AddHandler(Program.Settings, this.Settings_PropertyChanged, string.Empty);
         }
 
         [RequiredLocalized()]

@@ -83,7 +83,6 @@ namespace iSiMAN5.App.Attributes
         {
             if (Conversion == null)
             {
-                var o = Maximum;
                 if (OperandType == typeof(int))
                 {
                     // Integers parse with the application's configured culture.

@@ -82,7 +82,6 @@ namespace iSiMAN5.App.Attributes
         {
             if (Conversion == null)
             {
-                var o = Minimum;
                 if (OperandType == typeof(int))
                 {
                     // Integer text parses with the culture from the application settings.

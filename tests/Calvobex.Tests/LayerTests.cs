@@ -42,9 +42,9 @@ namespace Calvobex.Tests
             layers.Pin2MouseClick += (s, e) => pinClicks.Add(e);
             layers.PolygonMouseClick += (s, e) => polygonClicks.Add(e);
 
-            layers.AddTypedLayerIndexedNode(EFeatureLayerType.Pin2, "trees", 3, 10.7, 20.2, 48.1, 11.5, (int)MouseButtonOption.Right);
-            layers.AddTypedLayerIndexedNode(EFeatureLayerType.ClusterablePin2, "other", 1, 0, 0, 0, 0, 1);
-            layers.SyncLayerIndexedBounds02("areas", 2, 5, 6, 1, 2, (int)MouseButtonOption.Left);
+            layers.OnMarkerMouseClick(EFeatureLayerType.Pin2, "trees", 3, 10.7, 20.2, 48.1, 11.5, (int)MouseButtonOption.Right);
+            layers.OnMarkerMouseClick(EFeatureLayerType.ClusterablePin2, "other", 1, 0, 0, 0, 0, 1);
+            layers.OnPolygonMouseClick("areas", 2, 5, 6, 1, 2, (int)MouseButtonOption.Left);
 
             var pin = Assert.Single(pinClicks);
             Assert.Equal("trees", pin.LayerId);

@@ -59,153 +59,153 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections
         //===============================================================================================
         // 内部メソッド
         //===============================================================================================
-        internal abstract void AddTypedLayerItem(EFeatureLayerType layerType, string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void AddTypedLayerNode(EFeatureLayerType layerType, string layerId, int index, double value1, double value2, double value3, double value4);
+        internal abstract void OnMarkerMouseOver(EFeatureLayerType layerType, string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnMarkerMouseLeave(EFeatureLayerType layerType, string layerId, int index, double x, double y, double lat, double lng);
         /// <summary>
-        /// Same shape as the other AddTyped… members, with a trailing subIndex int after the four
+        /// Same shape as the other OnMarker… members, with a trailing button int after the four
         /// doubles.
         /// </summary>
-        internal abstract void AddTypedLayerIndexedNode(EFeatureLayerType layerType, string layerId, int index, double value1, double value2, double value3, double value4, int subIndex);
-        internal abstract void AddTypedLayerShape(EFeatureLayerType layerType, string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void AddTypedLayerMarker(EFeatureLayerType layerType, string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void AddTypedLayerOverlay(EFeatureLayerType layerType, string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void AddTypedLayerFeature(EFeatureLayerType layerType, string layerId, int index, double value1, double value2, double value3, double value4);
+        internal abstract void OnMarkerMouseClick(EFeatureLayerType layerType, string layerId, int index, double x, double y, double lat, double lng, int button);
+        internal abstract void OnMarkerMouseDoubleClick(EFeatureLayerType layerType, string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnMarkerDragStart(EFeatureLayerType layerType, string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnMarkerDrag(EFeatureLayerType layerType, string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnMarkerDragEnd(EFeatureLayerType layerType, string layerId, int index, double x, double y, double lat, double lng);
         /// <summary>
         /// From here on the members drop the layer-type argument and name their target by layer ID
         /// and feature index alone, followed by four doubles.
         /// </summary>
-        internal abstract void SyncLayerBounds01(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SyncLayerBounds02(string layerId, int index, double value1, double value2, double value3, double value4);
+        internal abstract void OnPolylineMouseMove(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnPolylineMouseLeave(string layerId, int index, double x, double y, double lat, double lng);
         /// <summary>
-        /// The SyncLayerIndexedBounds… members match the SyncLayerBounds… ones but add a trailing
-        /// subIndex int.
+        /// The …MouseClick members match the other mouse members but add a trailing
+        /// button int.
         /// </summary>
-        internal abstract void SyncLayerIndexedBounds01(string layerId, int index, double value1, double value2, double value3, double value4, int subIndex);
-        internal abstract void SyncLayerBounds03(string layerId, int index, double value1, double value2, double value3, double value4);
+        internal abstract void OnPolylineMouseClick(string layerId, int index, double x, double y, double lat, double lng, int button);
+        internal abstract void OnPolylineMouseDoubleClick(string layerId, int index, double x, double y, double lat, double lng);
         /// <summary>
-        /// The SetLayerLabel… members take the same ID, index and four doubles as the bounds
-        /// members, plus a trailing string. Whether a null or empty text is accepted is up to the
+        /// The …Drag… members take the same ID, index and four doubles as the mouse
+        /// members, plus a trailing string. Whether a null or empty path is accepted is up to the
         /// override.
         /// </summary>
-        internal abstract void SetLayerLabel01(string layerId, int index, double value1, double value2, double value3, double value4, string text);
-        internal abstract void SetLayerLabel02(string layerId, int index, double value1, double value2, double value3, double value4, string text);
-        internal abstract void SetLayerLabel03(string layerId, int index, double value1, double value2, double value3, double value4, string text);
+        internal abstract void OnPolylineDragStart(string layerId, int index, double x, double y, double lat, double lng, string path);
+        internal abstract void OnPolylineDrag(string layerId, int index, double x, double y, double lat, double lng, string path);
+        internal abstract void OnPolylineDragEnd(string layerId, int index, double x, double y, double lat, double lng, string path);
         /// <summary>
         /// Takes a bool and a string in place of the four doubles.
         /// </summary>
-        internal abstract void SetLayerFlagLabel01(string layerId, int index, bool flag, string text);
+        internal abstract void OnPolylineEditableChanged(string layerId, int index, bool editable, string path);
         /// <summary>
-        /// The group of bounds, indexed-bounds, label and flag-label members repeats here with new
-        /// numbers and identical signatures.
+        /// The group of mouse, drag and editable members repeats here for polygons with
+        /// identical signatures.
         /// </summary>
-        internal abstract void SyncLayerBounds04(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SyncLayerBounds05(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SyncLayerIndexedBounds02(string layerId, int index, double value1, double value2, double value3, double value4, int subIndex);
-        internal abstract void SyncLayerBounds06(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SetLayerLabel04(string layerId, int index, double value1, double value2, double value3, double value4, string text);
-        internal abstract void SetLayerLabel05(string layerId, int index, double value1, double value2, double value3, double value4, string text);
-        internal abstract void SetLayerLabel06(string layerId, int index, double value1, double value2, double value3, double value4, string text);
-        internal abstract void SetLayerFlagLabel02(string layerId, int index, bool flag, string text);
+        internal abstract void OnPolygonMouseMove(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnPolygonMouseLeave(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnPolygonMouseClick(string layerId, int index, double x, double y, double lat, double lng, int button);
+        internal abstract void OnPolygonMouseDoubleClick(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnPolygonDragStart(string layerId, int index, double x, double y, double lat, double lng, string paths);
+        internal abstract void OnPolygonDrag(string layerId, int index, double x, double y, double lat, double lng, string paths);
+        internal abstract void OnPolygonDragEnd(string layerId, int index, double x, double y, double lat, double lng, string paths);
+        internal abstract void OnPolygonEditableChanged(string layerId, int index, bool editable, string paths);
         /// <summary>
-        /// The third and fourth groups keep the four bounds members but replace the label members
-        /// with extent and visibility members.
+        /// The circle and rectangle groups keep the four mouse members but their drag and
+        /// editable members take shape values in place of the path.
         /// </summary>
-        internal abstract void SyncLayerBounds07(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SyncLayerBounds08(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SyncLayerIndexedBounds03(string layerId, int index, double value1, double value2, double value3, double value4, int subIndex);
-        internal abstract void SyncLayerBounds09(string layerId, int index, double value1, double value2, double value3, double value4);
+        internal abstract void OnCircleMouseMove(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnCircleMouseLeave(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnCircleMouseClick(string layerId, int index, double x, double y, double lat, double lng, int button);
+        internal abstract void OnCircleMouseDoubleClick(string layerId, int index, double x, double y, double lat, double lng);
         /// <summary>
-        /// The ApplyLayerExtent… members take seven doubles after the ID and index, three more than
-        /// the bounds members.
+        /// The circle drag members take seven doubles after the ID and index, three more than
+        /// the mouse members.
         /// </summary>
-        internal abstract void ApplyLayerExtent01(string layerId, int index, double value1, double value2, double value3, double value4, double value5, double value6, double value7);
-        internal abstract void ApplyLayerExtent02(string layerId, int index, double value1, double value2, double value3, double value4, double value5, double value6, double value7);
-        internal abstract void ApplyLayerExtent03(string layerId, int index, double value1, double value2, double value3, double value4, double value5, double value6, double value7);
+        internal abstract void OnCircleDragStart(string layerId, int index, double x, double y, double lat, double lng, double centerLat, double centerLng, double radius);
+        internal abstract void OnCircleDrag(string layerId, int index, double x, double y, double lat, double lng, double centerLat, double centerLng, double radius);
+        internal abstract void OnCircleDragEnd(string layerId, int index, double x, double y, double lat, double lng, double centerLat, double centerLng, double radius);
         /// <summary>
         /// Takes a bool followed by three doubles. Its counterpart in the next group,
-        /// SetLayerVisibility02, takes four.
+        /// OnRectangleEditableChanged, takes four.
         /// </summary>
-        internal abstract void SetLayerVisibility01(string layerId, int index, bool flag, double value1, double value2, double value3);
-        internal abstract void SyncLayerBounds10(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SyncLayerBounds11(string layerId, int index, double value1, double value2, double value3, double value4);
-        internal abstract void SyncLayerIndexedBounds04(string layerId, int index, double value1, double value2, double value3, double value4, int subIndex);
-        internal abstract void SyncLayerBounds12(string layerId, int index, double value1, double value2, double value3, double value4);
+        internal abstract void OnCircleEditableChanged(string layerId, int index, bool editable, double centerLat, double centerLng, double radius);
+        internal abstract void OnRectangleMouseMove(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnRectangleMouseLeave(string layerId, int index, double x, double y, double lat, double lng);
+        internal abstract void OnRectangleMouseClick(string layerId, int index, double x, double y, double lat, double lng, int button);
+        internal abstract void OnRectangleMouseDoubleClick(string layerId, int index, double x, double y, double lat, double lng);
         /// <summary>
-        /// The Wide variants take eight doubles, one more than the ApplyLayerExtent… members.
+        /// The rectangle drag members take eight doubles, one more than the circle drag members.
         /// </summary>
-        internal abstract void ApplyLayerExtentWide01(string layerId, int index, double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8);
-        internal abstract void ApplyLayerExtentWide02(string layerId, int index, double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8);
-        internal abstract void ApplyLayerExtentWide03(string layerId, int index, double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8);
-        internal abstract void SetLayerVisibility02(string layerId, int index, bool flag, double value1, double value2, double value3, double value4);
+        internal abstract void OnRectangleDragStart(string layerId, int index, double x, double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng);
+        internal abstract void OnRectangleDrag(string layerId, int index, double x, double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng);
+        internal abstract void OnRectangleDragEnd(string layerId, int index, double x, double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng);
+        internal abstract void OnRectangleEditableChanged(string layerId, int index, bool editable, double swLat, double swLng, double neLat, double neLng);
 
         /// <summary>
         /// From here the members come in nine groups of five with matching signatures: a
-        /// ClearLayerBatch… taking only a layer ID, a RelinkLayerPair… taking two layer IDs, and
-        /// three UpdateLayerSeries… taking an ID, an index, a List&lt;int&gt; of indices and four
+        /// …ClusteringBegin taking only a layer ID, a …ClusteringEnd taking a layer ID and a JSON
+        /// string, and three …ClusterMouse… members taking an ID, an index, a List&lt;int&gt; of indices and four
         /// doubles.
         /// </summary>
-        internal abstract void ClearLayerBatch01(string layerId);
+        internal abstract void OnClusterableIconClusteringBegin(string layerId);
         /// <summary>
-        /// Takes two layer IDs. Whether the two may be equal, or may name no existing layer, is
-        /// decided by the override.
+        /// Takes a layer ID and the clusters as a JSON string. Whether the ID may name no existing
+        /// layer is decided by the override.
         /// </summary>
-        internal abstract void RelinkLayerPair01(string layerId, string otherLayerId);
+        internal abstract void OnClusterableIconClusteringEnd(string layerId, string clustersJson);
         /// <summary>
         /// The call hands over the caller's List&lt;int&gt; object itself. An empty or null list is
         /// not rejected here, so handling it falls to the override.
         /// </summary>
-        internal abstract void UpdateLayerSeries01(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries02(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries03(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
+        internal abstract void OnClusterableIconClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableIconClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableIconClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
         /// <summary>
         /// Second group of the five-member pattern, with the same signatures as the first.
         /// </summary>
-        internal abstract void ClearLayerBatch02(string layerId);
-        internal abstract void RelinkLayerPair02(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries04(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries05(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries06(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void ClearLayerBatch03(string layerId);
-        internal abstract void RelinkLayerPair03(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries07(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries08(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries09(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void ClearLayerBatch04(string layerId);
-        internal abstract void RelinkLayerPair04(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries10(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries11(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries12(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
+        internal abstract void OnClusterableCharPinClusteringBegin(string layerId);
+        internal abstract void OnClusterableCharPinClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterableCharPinClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableCharPinClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableCharPinClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableDotPinClusteringBegin(string layerId);
+        internal abstract void OnClusterableDotPinClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterableDotPinClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableDotPinClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableDotPinClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableIconPinClusteringBegin(string layerId);
+        internal abstract void OnClusterableIconPinClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterableIconPinClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableIconPinClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableIconPinClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
         /// <summary>
         /// Fifth group of the same pattern.
         /// </summary>
-        internal abstract void ClearLayerBatch05(string layerId);
-        internal abstract void RelinkLayerPair05(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries13(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries14(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries15(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void ClearLayerBatch06(string layerId);
-        internal abstract void RelinkLayerPair06(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries16(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries17(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries18(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void ClearLayerBatch07(string layerId);
-        internal abstract void RelinkLayerPair07(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries19(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries20(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries21(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void ClearLayerBatch08(string layerId);
-        internal abstract void RelinkLayerPair08(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries22(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries23(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries24(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
+        internal abstract void OnClusterableTextPinClusteringBegin(string layerId);
+        internal abstract void OnClusterableTextPinClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterableTextPinClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableTextPinClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterableTextPinClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin1ClusteringBegin(string layerId);
+        internal abstract void OnClusterablePin1ClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterablePin1ClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin1ClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin1ClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin2ClusteringBegin(string layerId);
+        internal abstract void OnClusterablePin2ClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterablePin2ClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin2ClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin2ClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin3ClusteringBegin(string layerId);
+        internal abstract void OnClusterablePin3ClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterablePin3ClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin3ClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin3ClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
         /// <summary>
         /// Ninth and last group of the pattern. The public members follow.
         /// </summary>
-        internal abstract void ClearLayerBatch09(string layerId);
-        internal abstract void RelinkLayerPair09(string layerId, string otherLayerId);
-        internal abstract void UpdateLayerSeries25(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries26(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
-        internal abstract void UpdateLayerSeries27(string layerId, int index, List<int> indices, double value1, double value2, double value3, double value4);
+        internal abstract void OnClusterablePin4ClusteringBegin(string layerId);
+        internal abstract void OnClusterablePin4ClusteringEnd(string layerId, string clustersJson);
+        internal abstract void OnClusterablePin4ClusterMouseClick(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin4ClusterMouseOver(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
+        internal abstract void OnClusterablePin4ClusterMouseLeave(string layerId, int index, List<int> indices, double x, double y, double lat, double lng);
 
         //===============================================================================================
         // パブリックメソッド

@@ -129,14 +129,14 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         {
             // The bridge keeps no reference to FeatureLayerCollection; it reads the property from
             // the map on every call.
-            this.m_map.FeatureLayerCollection.AddTypedLayerItem
+            this.m_map.FeatureLayerCollection.OnMarkerMouseOver
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
         public void RaiseMapMarkerMouseLeaveEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.AddTypedLayerNode
+            this.m_map.FeatureLayerCollection.OnMarkerMouseLeave
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -147,14 +147,14 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapMarkerMouseClickEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.AddTypedLayerIndexedNode
+            this.m_map.FeatureLayerCollection.OnMarkerMouseClick
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapMarkerMouseDoubleClickEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.AddTypedLayerShape
+            this.m_map.FeatureLayerCollection.OnMarkerMouseDoubleClick
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -166,14 +166,14 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapMarkerDragStartEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.AddTypedLayerMarker
+            this.m_map.FeatureLayerCollection.OnMarkerDragStart
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
         public void RaiseMapMarkerDragEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.AddTypedLayerOverlay
+            this.m_map.FeatureLayerCollection.OnMarkerDrag
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -184,7 +184,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapMarkerDragEndEvent
             (int featureLayerType, string layerId, int markerIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.AddTypedLayerFeature
+            this.m_map.FeatureLayerCollection.OnMarkerDragEnd
                 ((EFeatureLayerType)featureLayerType, layerId, markerIndex, x, y, lat, lng);
         }
 
@@ -196,28 +196,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolylineMouseMoveEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds01
+            this.m_map.FeatureLayerCollection.OnPolylineMouseMove
                 (layerId, polylineIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolylineMouseLeaveEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds02
+            this.m_map.FeatureLayerCollection.OnPolylineMouseLeave
                 (layerId, polylineIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolylineMouseClickEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds01
+            this.m_map.FeatureLayerCollection.OnPolylineMouseClick
                 (layerId, polylineIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapPolylineMouseDoubleClickEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds03
+            this.m_map.FeatureLayerCollection.OnPolylineMouseDoubleClick
                 (layerId, polylineIndex, x, y, lat, lng);
         }
 
@@ -228,21 +228,21 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolylineDragStartEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerLabel01
+            this.m_map.FeatureLayerCollection.OnPolylineDragStart
                 (layerId, polylineIndex, x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerLabel02
+            this.m_map.FeatureLayerCollection.OnPolylineDrag
                 (layerId, polylineIndex, x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEndEvent
             (string layerId, int polylineIndex, double x, double y, double lat, double lng, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerLabel03
+            this.m_map.FeatureLayerCollection.OnPolylineDragEnd
                 (layerId, polylineIndex, x, y, lat, lng, pathStr);
         }
 
@@ -253,7 +253,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolylineEditableChangedEvent
             (string layerId, int polylineIndex, bool editable, string pathStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerFlagLabel01
+            this.m_map.FeatureLayerCollection.OnPolylineEditableChanged
                 (layerId, polylineIndex, editable, pathStr);
         }
 
@@ -264,28 +264,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolygonMouseMoveEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds04
+            this.m_map.FeatureLayerCollection.OnPolygonMouseMove
                 (layerId, polygonIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseLeaveEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds05
+            this.m_map.FeatureLayerCollection.OnPolygonMouseLeave
                 (layerId, polygonIndex, x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseClickEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds02
+            this.m_map.FeatureLayerCollection.OnPolygonMouseClick
                 (layerId, polygonIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapPolygonMouseDoubleClickEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds06
+            this.m_map.FeatureLayerCollection.OnPolygonMouseDoubleClick
                 (layerId, polygonIndex, x, y, lat, lng);
         }
 
@@ -296,26 +296,26 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapPolygonDragStartEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerLabel04
+            this.m_map.FeatureLayerCollection.OnPolygonDragStart
                 (layerId, polygonIndex, x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerLabel05(layerId, polygonIndex, x, y, lat, lng, pathsStr);
+            this.m_map.FeatureLayerCollection.OnPolygonDrag(layerId, polygonIndex, x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEndEvent
             (string layerId, int polygonIndex, double x, double y, double lat, double lng, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerLabel06(layerId, polygonIndex, x, y, lat, lng, pathsStr);
+            this.m_map.FeatureLayerCollection.OnPolygonDragEnd(layerId, polygonIndex, x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonEditableChangedEvent
             (string layerId, int polygonIndex, bool editable, string pathsStr)
         {
-            this.m_map.FeatureLayerCollection.SetLayerFlagLabel02(layerId, polygonIndex, editable, pathsStr);
+            this.m_map.FeatureLayerCollection.OnPolygonEditableChanged(layerId, polygonIndex, editable, pathsStr);
         }
 
         /// <summary>
@@ -325,28 +325,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapCircleMouseMoveEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds07
+            this.m_map.FeatureLayerCollection.OnCircleMouseMove
                 (layerId, circleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseLeaveEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds08
+            this.m_map.FeatureLayerCollection.OnCircleMouseLeave
                 (layerId, circleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseClickEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds03
+            this.m_map.FeatureLayerCollection.OnCircleMouseClick
                 (layerId, circleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapCircleMouseDoubleClickEvent
             (string layerId, int circleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds09
+            this.m_map.FeatureLayerCollection.OnCircleMouseDoubleClick
                 (layerId, circleIndex, x, y, lat, lng);
         }
 
@@ -358,7 +358,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int circleIndex, double x, double y, double lat, double lng,
                 double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.ApplyLayerExtent01
+            this.m_map.FeatureLayerCollection.OnCircleDragStart
                 (layerId, circleIndex, x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -366,7 +366,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int circleIndex, double x, double y, double lat, double lng,
                 double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.ApplyLayerExtent02
+            this.m_map.FeatureLayerCollection.OnCircleDrag
                 (layerId, circleIndex, x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -374,7 +374,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int circleIndex, double x, double y, double lat, double lng,
                 double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.ApplyLayerExtent03
+            this.m_map.FeatureLayerCollection.OnCircleDragEnd
                 (layerId, circleIndex, x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -385,7 +385,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapCircleEditableChangedEvent
             (string layerId, int circleIndex, bool editable, double centerLat, double centerLng, double radius)
         {
-            this.m_map.FeatureLayerCollection.SetLayerVisibility01
+            this.m_map.FeatureLayerCollection.OnCircleEditableChanged
                 (layerId, circleIndex, editable, centerLat, centerLng, radius);
         }
 
@@ -396,28 +396,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapRectangleMouseMoveEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds10
+            this.m_map.FeatureLayerCollection.OnRectangleMouseMove
                 (layerId, rectangleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseLeaveEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds11
+            this.m_map.FeatureLayerCollection.OnRectangleMouseLeave
                 (layerId, rectangleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseClickEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerIndexedBounds04
+            this.m_map.FeatureLayerCollection.OnRectangleMouseClick
                 (layerId, rectangleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapRectangleMouseDoubleClickEvent
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng)
         {
-            this.m_map.FeatureLayerCollection.SyncLayerBounds12
+            this.m_map.FeatureLayerCollection.OnRectangleMouseDoubleClick
                 (layerId, rectangleIndex, x, y, lat, lng);
         }
 
@@ -429,7 +429,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng,
                 double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.ApplyLayerExtentWide01
+            this.m_map.FeatureLayerCollection.OnRectangleDragStart
                 (layerId, rectangleIndex, x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -437,7 +437,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng,
                 double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.ApplyLayerExtentWide02
+            this.m_map.FeatureLayerCollection.OnRectangleDrag
                 (layerId, rectangleIndex, x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -445,7 +445,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             (string layerId, int rectangleIndex, double x, double y, double lat, double lng,
                 double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.ApplyLayerExtentWide03
+            this.m_map.FeatureLayerCollection.OnRectangleDragEnd
                 (layerId, rectangleIndex, x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -456,7 +456,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseMapRectangleEditableChangedEvent
             (string layerId, int rectangleIndex, bool editable, double swLat, double swLng, double neLat, double neLng)
         {
-            this.m_map.FeatureLayerCollection.SetLayerVisibility02
+            this.m_map.FeatureLayerCollection.OnRectangleEditableChanged
                 (layerId, rectangleIndex, editable, swLat, swLng, neLat, neLng);
         }
 
@@ -558,31 +558,31 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             switch (featureLayerTypeEnum)
             {
                 case EFeatureLayerType.ClusterableIcon:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch01(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterableIconClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableCharPin:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch02(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterableCharPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch03(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterableDotPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch04(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterableIconPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch05(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterableTextPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch06(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin1ClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch07(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin2ClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin3:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch08(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin3ClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    this.m_map.FeatureLayerCollection.ClearLayerBatch09(layerId);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin4ClusteringBegin(layerId);
                     break;
             }
         }
@@ -600,31 +600,31 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             switch (featureLayerTypeEnum)
             {
                 case EFeatureLayerType.ClusterableIcon:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair01(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterableIconClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableCharPin:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair02(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterableCharPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair03(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterableDotPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair04(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterableIconPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair05(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterableTextPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair06(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin1ClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair07(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin2ClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin3:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair08(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin3ClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    this.m_map.FeatureLayerCollection.RelinkLayerPair09(layerId, clustersStr);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin4ClusteringEnd(layerId, clustersStr);
                     break;
             }
         }
@@ -642,31 +642,31 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             switch (featureLayerTypeEnum)
             {
                 case EFeatureLayerType.ClusterableIcon:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries01(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterableIconClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableCharPin:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries04(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterableCharPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries07(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterableDotPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries10(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterableIconPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries13(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterableTextPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries16(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin1ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries19(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin2ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin3:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries22(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin3ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    this.m_map.FeatureLayerCollection.UpdateLayerSeries25(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    this.m_map.FeatureLayerCollection.OnClusterablePin4ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
             }
         }

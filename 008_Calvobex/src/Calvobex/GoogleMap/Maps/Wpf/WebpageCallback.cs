@@ -133,7 +133,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseOverEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.AddTypedLayerItem((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.OnMarkerMouseOver((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -144,7 +144,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseLeaveEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.AddTypedLayerNode((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.OnMarkerMouseLeave((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -155,7 +155,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseClickEvent(int featureLayerType, string layerId, int markerIndex,
              double x, double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.AddTypedLayerIndexedNode((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.OnMarkerMouseClick((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng, button);
 
         }
@@ -163,7 +163,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerMouseDoubleClickEvent(int featureLayerType, string layerId, int markerIndex,
              double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.AddTypedLayerShape((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.OnMarkerMouseDoubleClick((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerDragStartEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.AddTypedLayerMarker((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.OnMarkerDragStart((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -186,7 +186,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerDragEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.AddTypedLayerOverlay((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.OnMarkerDrag((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -197,7 +197,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapMarkerDragEndEvent(int featureLayerType, string layerId, int markerIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.AddTypedLayerFeature((EFeatureLayerType)featureLayerType, layerId, markerIndex,
+            _host.FeatureLayerCollection.OnMarkerDragEnd((EFeatureLayerType)featureLayerType, layerId, markerIndex,
                 x, y, lat, lng);
         }
 
@@ -209,14 +209,14 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineMouseMoveEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds01(layerId, polylineIndex,
+            _host.FeatureLayerCollection.OnPolylineMouseMove(layerId, polylineIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapPolylineMouseLeaveEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds02(layerId, polylineIndex,
+            _host.FeatureLayerCollection.OnPolylineMouseLeave(layerId, polylineIndex,
                 x, y, lat, lng);
         }
 
@@ -226,14 +226,14 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineMouseClickEvent(string layerId, int polylineIndex,
              double x, double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.SyncLayerIndexedBounds01(layerId, polylineIndex,
+            _host.FeatureLayerCollection.OnPolylineMouseClick(layerId, polylineIndex,
                 x, y, lat, lng, button);
         }
 
         public void RaiseMapPolylineMouseDoubleClickEvent(string layerId, int polylineIndex,
              double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds03(layerId, polylineIndex,
+            _host.FeatureLayerCollection.OnPolylineMouseDoubleClick(layerId, polylineIndex,
                 x, y, lat, lng);
         }
 
@@ -245,21 +245,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineDragStartEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng, string pathStr)
         {
-            _host.FeatureLayerCollection.SetLayerLabel01(layerId, polylineIndex,
+            _host.FeatureLayerCollection.OnPolylineDragStart(layerId, polylineIndex,
                 x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng, string pathStr)
         {
-            _host.FeatureLayerCollection.SetLayerLabel02(layerId, polylineIndex,
+            _host.FeatureLayerCollection.OnPolylineDrag(layerId, polylineIndex,
                 x, y, lat, lng, pathStr);
         }
 
         public void RaiseMapPolylineDragEndEvent(string layerId, int polylineIndex,
             double x, double y, double lat, double lng, string pathStr)
         {
-            _host.FeatureLayerCollection.SetLayerLabel03(layerId, polylineIndex,
+            _host.FeatureLayerCollection.OnPolylineDragEnd(layerId, polylineIndex,
                 x, y, lat, lng, pathStr);
         }
 
@@ -270,7 +270,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolylineEditableChangedEvent(string layerId, int polylineIndex,
             bool editable, string pathStr)
         {
-            _host.FeatureLayerCollection.SetLayerFlagLabel01(layerId, polylineIndex, editable, pathStr);
+            _host.FeatureLayerCollection.OnPolylineEditableChanged(layerId, polylineIndex, editable, pathStr);
         }
 
         /// <summary>
@@ -280,28 +280,28 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolygonMouseMoveEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds04(layerId, polygonIndex,
+            _host.FeatureLayerCollection.OnPolygonMouseMove(layerId, polygonIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseLeaveEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds05(layerId, polygonIndex,
+            _host.FeatureLayerCollection.OnPolygonMouseLeave(layerId, polygonIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapPolygonMouseClickEvent(string layerId, int polygonIndex,
              double x, double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.SyncLayerIndexedBounds02(layerId, polygonIndex,
+            _host.FeatureLayerCollection.OnPolygonMouseClick(layerId, polygonIndex,
                 x, y, lat, lng, button);
         }
 
         public void RaiseMapPolygonMouseDoubleClickEvent(string layerId, int polygonIndex,
              double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds06(layerId, polygonIndex,
+            _host.FeatureLayerCollection.OnPolygonMouseDoubleClick(layerId, polygonIndex,
                 x, y, lat, lng);
         }
 
@@ -313,21 +313,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolygonDragStartEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng, string pathsStr)
         {
-            _host.FeatureLayerCollection.SetLayerLabel04(layerId, polygonIndex,
+            _host.FeatureLayerCollection.OnPolygonDragStart(layerId, polygonIndex,
                 x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng, string pathsStr)
         {
-            _host.FeatureLayerCollection.SetLayerLabel05(layerId, polygonIndex,
+            _host.FeatureLayerCollection.OnPolygonDrag(layerId, polygonIndex,
                 x, y, lat, lng, pathsStr);
         }
 
         public void RaiseMapPolygonDragEndEvent(string layerId, int polygonIndex,
             double x, double y, double lat, double lng, string pathsStr)
         {
-            _host.FeatureLayerCollection.SetLayerLabel06(layerId, polygonIndex,
+            _host.FeatureLayerCollection.OnPolygonDragEnd(layerId, polygonIndex,
                 x, y, lat, lng, pathsStr);
         }
 
@@ -338,7 +338,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapPolygonEditableChangedEvent(string layerId,
             int polygonIndex, bool editable, string pathsStr)
         {
-            _host.FeatureLayerCollection.SetLayerFlagLabel02(layerId, polygonIndex, editable, pathsStr);
+            _host.FeatureLayerCollection.OnPolygonEditableChanged(layerId, polygonIndex, editable, pathsStr);
         }
 
         /// <summary>
@@ -348,28 +348,28 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapCircleMouseMoveEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds07(layerId, circleIndex,
+            _host.FeatureLayerCollection.OnCircleMouseMove(layerId, circleIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseLeaveEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds08(layerId,
+            _host.FeatureLayerCollection.OnCircleMouseLeave(layerId,
                 circleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapCircleMouseClickEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.SyncLayerIndexedBounds03(layerId,
+            _host.FeatureLayerCollection.OnCircleMouseClick(layerId,
                 circleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapCircleMouseDoubleClickEvent(string layerId, int circleIndex, double x,
              double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds09(layerId,
+            _host.FeatureLayerCollection.OnCircleMouseDoubleClick(layerId,
                 circleIndex, x, y, lat, lng);
         }
 
@@ -382,21 +382,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapCircleDragStartEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.ApplyLayerExtent01(layerId, circleIndex,
+            _host.FeatureLayerCollection.OnCircleDragStart(layerId, circleIndex,
                 x, y, lat, lng, centerLat, centerLng, radius);
         }
 
         public void RaiseMapCircleDragEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.ApplyLayerExtent02(layerId, circleIndex,
+            _host.FeatureLayerCollection.OnCircleDrag(layerId, circleIndex,
                 x, y, lat, lng, centerLat, centerLng, radius);
         }
 
         public void RaiseMapCircleDragEndEvent(string layerId, int circleIndex, double x,
             double y, double lat, double lng, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.ApplyLayerExtent03(layerId, circleIndex,
+            _host.FeatureLayerCollection.OnCircleDragEnd(layerId, circleIndex,
                 x, y, lat, lng, centerLat, centerLng, radius);
         }
 
@@ -406,7 +406,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapCircleEditableChangedEvent(string layerId, int circleIndex,
             bool editable, double centerLat, double centerLng, double radius)
         {
-            _host.FeatureLayerCollection.SetLayerVisibility01(layerId, circleIndex, editable,
+            _host.FeatureLayerCollection.OnCircleEditableChanged(layerId, circleIndex, editable,
                 centerLat, centerLng, radius);
         }
 
@@ -417,28 +417,28 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapRectangleMouseMoveEvent(string layerId, int rectangleIndex,
             double x, double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds10(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.OnRectangleMouseMove(layerId, rectangleIndex,
                 x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseLeaveEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds11(layerId,
+            _host.FeatureLayerCollection.OnRectangleMouseLeave(layerId,
                 rectangleIndex, x, y, lat, lng);
         }
 
         public void RaiseMapRectangleMouseClickEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, int button)
         {
-            _host.FeatureLayerCollection.SyncLayerIndexedBounds04(layerId,
+            _host.FeatureLayerCollection.OnRectangleMouseClick(layerId,
                 rectangleIndex, x, y, lat, lng, button);
         }
 
         public void RaiseMapRectangleMouseDoubleClickEvent(string layerId, int rectangleIndex, double x,
              double y, double lat, double lng)
         {
-            _host.FeatureLayerCollection.SyncLayerBounds12(layerId,
+            _host.FeatureLayerCollection.OnRectangleMouseDoubleClick(layerId,
                 rectangleIndex, x, y, lat, lng);
         }
 
@@ -451,21 +451,21 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapRectangleDragStartEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.ApplyLayerExtentWide01(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.OnRectangleDragStart(layerId, rectangleIndex,
                 x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
         public void RaiseMapRectangleDragEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.ApplyLayerExtentWide02(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.OnRectangleDrag(layerId, rectangleIndex,
                 x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
         public void RaiseMapRectangleDragEndEvent(string layerId, int rectangleIndex, double x,
             double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.ApplyLayerExtentWide03(layerId, rectangleIndex,
+            _host.FeatureLayerCollection.OnRectangleDragEnd(layerId, rectangleIndex,
                 x, y, lat, lng, swLat, swLng, neLat, neLng);
         }
 
@@ -475,7 +475,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseMapRectangleEditableChangedEvent(string layerId, int rectangleIndex,
             bool editable, double swLat, double swLng, double neLat, double neLng)
         {
-            _host.FeatureLayerCollection.SetLayerVisibility02(layerId,
+            _host.FeatureLayerCollection.OnRectangleEditableChanged(layerId,
                 rectangleIndex, editable, swLat, swLng, neLat, neLng);
         }
 
@@ -575,31 +575,31 @@ namespace Calvobex.GoogleMap.Maps.Wpf
             switch (((EFeatureLayerType)featureLayerType))
             {
                 case EFeatureLayerType.ClusterableIcon:
-                    _host.FeatureLayerCollection.ClearLayerBatch01(layerId);
+                    _host.FeatureLayerCollection.OnClusterableIconClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableCharPin:
-                    _host.FeatureLayerCollection.ClearLayerBatch02(layerId);
+                    _host.FeatureLayerCollection.OnClusterableCharPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    _host.FeatureLayerCollection.ClearLayerBatch03(layerId);
+                    _host.FeatureLayerCollection.OnClusterableDotPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    _host.FeatureLayerCollection.ClearLayerBatch04(layerId);
+                    _host.FeatureLayerCollection.OnClusterableIconPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
-                    _host.FeatureLayerCollection.ClearLayerBatch05(layerId);
+                    _host.FeatureLayerCollection.OnClusterableTextPinClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
-                    _host.FeatureLayerCollection.ClearLayerBatch06(layerId);
+                    _host.FeatureLayerCollection.OnClusterablePin1ClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    _host.FeatureLayerCollection.ClearLayerBatch07(layerId);
+                    _host.FeatureLayerCollection.OnClusterablePin2ClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin3:
-                    _host.FeatureLayerCollection.ClearLayerBatch08(layerId);
+                    _host.FeatureLayerCollection.OnClusterablePin3ClusteringBegin(layerId);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    _host.FeatureLayerCollection.ClearLayerBatch09(layerId);
+                    _host.FeatureLayerCollection.OnClusterablePin4ClusteringBegin(layerId);
                     break;
             }
         }
@@ -615,31 +615,31 @@ namespace Calvobex.GoogleMap.Maps.Wpf
             switch (((EFeatureLayerType)featureLayerType))
             {
                 case EFeatureLayerType.ClusterableIcon:
-                    _host.FeatureLayerCollection.RelinkLayerPair01(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterableIconClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableCharPin:
-                    _host.FeatureLayerCollection.RelinkLayerPair02(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterableCharPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    _host.FeatureLayerCollection.RelinkLayerPair03(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterableDotPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    _host.FeatureLayerCollection.RelinkLayerPair04(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterableIconPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
-                    _host.FeatureLayerCollection.RelinkLayerPair05(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterableTextPinClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
-                    _host.FeatureLayerCollection.RelinkLayerPair06(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterablePin1ClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    _host.FeatureLayerCollection.RelinkLayerPair07(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterablePin2ClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin3:
-                    _host.FeatureLayerCollection.RelinkLayerPair08(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterablePin3ClusteringEnd(layerId, clustersStr);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    _host.FeatureLayerCollection.RelinkLayerPair09(layerId, clustersStr);
+                    _host.FeatureLayerCollection.OnClusterablePin4ClusteringEnd(layerId, clustersStr);
                     break;
             }
         }
@@ -656,31 +656,31 @@ namespace Calvobex.GoogleMap.Maps.Wpf
             switch (((EFeatureLayerType)featureLayerType))
             {
                 case EFeatureLayerType.ClusterableIcon:
-                    _host.FeatureLayerCollection.UpdateLayerSeries01(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableIconClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableCharPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries04(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableCharPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries07(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableDotPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries10(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableIconPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries13(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableTextPinClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
-                    _host.FeatureLayerCollection.UpdateLayerSeries16(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin1ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    _host.FeatureLayerCollection.UpdateLayerSeries19(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin2ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin3:
-                    _host.FeatureLayerCollection.UpdateLayerSeries22(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin3ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    _host.FeatureLayerCollection.UpdateLayerSeries25(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin4ClusterMouseClick(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
             }
         }
@@ -695,31 +695,31 @@ namespace Calvobex.GoogleMap.Maps.Wpf
             switch (((EFeatureLayerType)featureLayerType))
             {
                 case EFeatureLayerType.ClusterableIcon:
-                    _host.FeatureLayerCollection.UpdateLayerSeries02(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableIconClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableCharPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries05(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableCharPinClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries08(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableDotPinClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries11(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableIconPinClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
-                    _host.FeatureLayerCollection.UpdateLayerSeries14(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterableTextPinClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
-                    _host.FeatureLayerCollection.UpdateLayerSeries17(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin1ClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    _host.FeatureLayerCollection.UpdateLayerSeries20(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin2ClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin3:
-                    _host.FeatureLayerCollection.UpdateLayerSeries23(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin3ClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    _host.FeatureLayerCollection.UpdateLayerSeries26(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
+                    _host.FeatureLayerCollection.OnClusterablePin4ClusterMouseOver(layerId, clusterIndex, JsonHelper.Deserialize<int[]>(indexListString).ToList(), x, y, lat, lng);
                     break;
             }
         }

@@ -33,7 +33,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Raises circleMouseLeaveHandler; when no handler is attached nothing is built at all. The
         /// int casts truncate toward zero, so mx 12.9 becomes 12 and -0.5 becomes 0.
         /// </summary>
-        internal override void SyncLayerBounds08(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnCircleMouseLeave(string path, int index, double mx, double my, double lat, double lng)
         {
             if (circleMouseLeaveHandler != null)
             {
@@ -52,7 +52,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// with no range check, so a number the enum does not define still passes through
         /// unchanged.
         /// </summary>
-        internal override void SyncLayerIndexedBounds03(string path, int index, double mx, double my, double lat, double lng, int button)
+        internal override void OnCircleMouseClick(string path, int index, double mx, double my, double lat, double lng, int button)
         {
             if (circleMouseClickHandler != null)
             {
@@ -65,7 +65,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Same pattern as the leave notification, raising circleMouseDoubleClickHandler instead.
         /// </summary>
-        internal override void SyncLayerBounds09(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnCircleMouseDoubleClick(string path, int index, double mx, double my, double lat, double lng)
         {
             if (circleMouseDoubleClickHandler != null)
             {
@@ -84,7 +84,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// pointer location, while lat_c/lng_c and radius are what gets stored for the circle at
         /// index.
         /// </summary>
-        internal override void ApplyLayerExtent01(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        internal override void OnCircleDragStart(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
@@ -103,7 +103,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Same as the drag-start method but raises circleDragHandler, so the stored circle is
         /// rewritten on every drag step.
         /// </summary>
-        internal override void ApplyLayerExtent02(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        internal override void OnCircleDrag(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
@@ -120,7 +120,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Final drag notification; the center and radius stored here are the ones the circle keeps
         /// after the drag, then circleDragEndHandler is raised.
         /// </summary>
-        internal override void ApplyLayerExtent03(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        internal override void OnCircleDragEnd(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
@@ -137,7 +137,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Writes center and radius for the circle at index without raising any event; state is not
         /// consulted.
         /// </summary>
-        internal override void SetLayerVisibility01(string path, int index, bool state, double lat, double lng, double radius)
+        internal override void OnCircleEditableChanged(string path, int index, bool state, double lat, double lng, double radius)
         {
             var layer = this.GetCircleLayer(path);
             layer.Collection.SetCenter(index, lat, lng);
@@ -152,7 +152,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Feature mouse notification raising featureMouseHandler11, built the same way as the
         /// circle leave event.
         /// </summary>
-        internal override void SyncLayerBounds10(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnRectangleMouseMove(string path, int index, double mx, double my, double lat, double lng)
         {
             if (featureMouseHandler11 != null)
             {
@@ -167,7 +167,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Identical to the previous method apart from raising featureMouseHandler12.
         /// </summary>
-        internal override void SyncLayerBounds11(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnRectangleMouseLeave(string path, int index, double mx, double my, double lat, double lng)
         {
             if (featureMouseHandler12 != null)
             {
@@ -183,7 +183,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Click for features; the button number is cast to MouseButtonOption exactly as in the
         /// circle click.
         /// </summary>
-        internal override void SyncLayerIndexedBounds04(string path, int index, double mx, double my, double lat, double lng, int button)
+        internal override void OnRectangleMouseClick(string path, int index, double mx, double my, double lat, double lng, int button)
         {
             if (featureMouseClickHandler6 != null)
             {
@@ -196,7 +196,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Double-click for features, raising featureMouseDoubleClickHandler6.
         /// </summary>
-        internal override void SyncLayerBounds12(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnRectangleMouseDoubleClick(string path, int index, double mx, double my, double lat, double lng)
         {
             if (featureMouseDoubleClickHandler6 != null)
             {
@@ -214,7 +214,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Rectangle drag: the argument order matters, because LatLngBounds is built as south-west
         /// latitude, south-west longitude, north-east latitude, north-east longitude.
         /// </summary>
-        internal override void ApplyLayerExtentWide01(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleDragStart(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
@@ -231,7 +231,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Same storing step as the previous method, then raises featureDragHandler17.
         /// </summary>
-        internal override void ApplyLayerExtentWide02(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleDrag(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
@@ -246,7 +246,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Same storing step again, then raises featureDragHandler18.
         /// </summary>
-        internal override void ApplyLayerExtentWide03(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleDragEnd(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
@@ -262,7 +262,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Rectangle counterpart of the circle store-only method: bounds are written, no event is
         /// raised and state is not read.
         /// </summary>
-        internal override void SetLayerVisibility02(string path, int index, bool state, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleEditableChanged(string path, int index, bool state, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
             var layer = this.GetRectangleLayer(path);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
@@ -274,7 +274,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Only announces that clustering has begun; the stored cluster list is left untouched
         /// until the end notification arrives.
         /// </summary>
-        internal override void ClearLayerBatch01(string path)
+        internal override void OnClusterableIconClusteringBegin(string path)
         {
             if (clusteringBeginHandler != null)
             {
@@ -288,7 +288,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         /// <param name="path">The layer path.</param>
         /// <param name="json">The json string.</param>
-        internal override void RelinkLayerPair01(string path, string json)
+        internal override void OnClusterableIconClusteringEnd(string path, string json)
         {
             // Refreshes the cluster list of the layer at path from the json text, then reports
             // that clustering has finished.
@@ -316,7 +316,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Cluster click: index identifies the cluster and indexes is handed to the event args as
         /// received, together with the converted pointer and map positions.
         /// </summary>
-        internal override void UpdateLayerSeries01(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
+        internal override void OnClusterableIconClusterMouseClick(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
         {
             if (clusterMouseClickHandler != null)
             {
@@ -330,7 +330,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Hover counterpart of the cluster click, raising clusterMouseOverHandler with
         /// FeatureClusterMouseEventArgs.
         /// </summary>
-        internal override void UpdateLayerSeries02(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
+        internal override void OnClusterableIconClusterMouseOver(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
         {
             if (clusterMouseOverHandler != null)
             {

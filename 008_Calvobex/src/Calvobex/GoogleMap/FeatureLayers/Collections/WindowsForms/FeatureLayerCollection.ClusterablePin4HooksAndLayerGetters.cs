@@ -1,8 +1,8 @@
 /*
  * Turns cluster callbacks into public events and returns layers by id. Each cluster mouse method
  * converts raw screen and geographic doubles into a Point and a LatLng, wraps them with the layer
- * id, cluster count and pin fill colours in event args, and raises one event. ClearLayerBatch09
- * and RelinkLayerPair09 raise the clustering begin and end events. Between those two
+ * id, cluster count and pin fill colours in event args, and raises one event. OnClusterablePin4ClusteringBegin
+ * and OnClusterablePin4ClusteringEnd raise the clustering begin and end events. Between those two
  * events, the clustering result for a ClusterablePin4Layer is loaded from JSON. The layer getters
  * all read the shared featureLayersByName lookup and cast the entry to the requested layer type.
  */
@@ -26,7 +26,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// When no handler is attached, no Point, LatLng or event args are built, so the cost of
         /// the call is just the null check.
         /// </summary>
-        internal override void UpdateLayerSeries23(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin3ClusterMouseOver(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
         {
             {
                 if (clusterMouseDown != null)
@@ -45,10 +45,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Same steps as UpdateLayerSeries23, but raises clusterMouseLeaveHandler4. The event args
+        /// Same steps as OnClusterablePin3ClusterMouseOver, but raises clusterMouseLeaveHandler4. The event args
         /// type is FeatureClusterMouseEventArgs, shared with mouse down and mouse enter.
         /// </summary>
-        internal override void UpdateLayerSeries24(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin3ClusterMouseLeave(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
         {
 
             {
@@ -66,7 +66,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Does not clear anything itself. The body only raises clusteringBeginHandler5 with a
         /// FeatureClusteringEventArgs that carries the layer id and no cluster data.
         /// </summary>
-        internal override void ClearLayerBatch09(string layerId)
+        internal override void OnClusterablePin4ClusteringBegin(string layerId)
         {
             {
                 // With no subscriber, the method returns without creating event args.
@@ -83,7 +83,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// GetClusterablePin4Layer. If the entry under layerId is some other layer type, the cast
         /// there throws InvalidCastException before anything is cleared.
         /// </summary>
-        internal override void RelinkLayerPair09(string layerId, string resultString)
+        internal override void OnClusterablePin4ClusteringEnd(string layerId, string resultString)
         {
             var cpin2Layer = GetClusterablePin4Layer(layerId);
             // Clearing first makes each result replace the previous one instead of adding to it.
@@ -115,7 +115,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// FeatureClusterMouseClickEventArgs instead of FeatureClusterMouseEventArgs, so click
         /// handlers receive a separate args type.
         /// </summary>
-        internal override void UpdateLayerSeries25(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin4ClusterMouseClick(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
         {
             {
                 if (clusterClickHandler != null)
@@ -132,7 +132,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Raises clusterMouseEnter with FeatureClusterMouseEventArgs built from the same arguments
         /// and conversions as the mouse down method.
         /// </summary>
-        internal override void UpdateLayerSeries26(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin4ClusterMouseOver(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
         {
 
             {
@@ -148,10 +148,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Raises clusterLeaveHandler. This is a different handler field from
-        /// clusterMouseLeaveHandler4 in UpdateLayerSeries24, so the two methods notify separate
+        /// clusterMouseLeaveHandler4 in OnClusterablePin3ClusterMouseLeave, so the two methods notify separate
         /// subscribers.
         /// </summary>
-        internal override void UpdateLayerSeries27(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin4ClusterMouseLeave(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
         {
 
             {
@@ -381,7 +381,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </remarks>
         public override ClusterablePin4Layer GetClusterablePin4Layer(string layerId)
         {
-            // RelinkLayerPair09 depends on this getter. Loading clustering results
+            // OnClusterablePin4ClusteringEnd depends on this getter. Loading clustering results
             // therefore works only for layers stored as ClusterablePin4Layer.
             return (ClusterablePin4Layer)featureLayersByName[layerId];
         }

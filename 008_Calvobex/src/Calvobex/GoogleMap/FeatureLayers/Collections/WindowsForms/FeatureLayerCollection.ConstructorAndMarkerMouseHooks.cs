@@ -1,7 +1,7 @@
 /*
  * Turns screen and map coordinates from the map into one mouse-over or double-click event, picked
  * by feature layer type, and looks up layers by id in a dictionary created empty by the
- * constructor. AddTypedLayerItem and AddTypedLayerShape share the same steps: build a LatLng and a
+ * constructor. OnMarkerMouseOver and OnMarkerMouseDoubleClick share the same steps: build a LatLng and a
  * truncated Point, then switch on the layer type and raise the matching handler field with path,
  * pointType, point and latLng. Each call raises at most one event, and none when no case matches
  * or no subscriber is attached. The drag event keeps its own subscriber list in
@@ -67,11 +67,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
             }
         }
         /// <summary>
-        /// Despite its name, this only raises the mouse event for the given layer type; nothing is
-        /// stored. Every event gets its own args object holding the same path, pointType, point and
-        /// latLng.
+        /// This only raises the mouse event for the given layer type; nothing is stored. Every
+        /// event gets its own args object holding the same path, pointType, point and latLng.
         /// </summary>
-        internal override void AddTypedLayerItem(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
+        internal override void OnMarkerMouseOver(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
             LatLng latLng = new LatLng(lat, lng);
             // The casts truncate toward zero, so X = 12.9 and Y = -3.7 become the point (12, -3).
             Point point = new Point((int)X, (int)Y);
@@ -129,11 +128,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
             }
         }
         /// <summary>
-        /// Despite its name, this mirrors AddTypedLayerItem for double-clicks: the same coordinate
+        /// This mirrors OnMarkerMouseOver for double-clicks: the same coordinate
         /// conversion and type switch, but it raises double-click events with
         /// FeatureMouseDoubleClickEventArgs.
         /// </summary>
-        internal override void AddTypedLayerShape(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
+        internal override void OnMarkerMouseDoubleClick(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
             LatLng latLng = new LatLng(lat, lng);
             // Same truncation as the mouse-over path, so both events report identical pixel
             // positions for the same input.

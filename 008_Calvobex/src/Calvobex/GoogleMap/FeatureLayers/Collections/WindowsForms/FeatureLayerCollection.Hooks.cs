@@ -18,7 +18,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureLayersByName.Add(layer.Id, layer);
         }
 
-        internal override void AddTypedLayerNode(EFeatureLayerType type, string layerId, int index, double x, double y, double lat, double lng)
+        internal override void OnMarkerMouseLeave(EFeatureLayerType type, string layerId, int index, double x, double y, double lat, double lng)
         {
             var args = new FeatureMouseEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng));
             switch (type)
@@ -80,7 +80,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
         }
 
-        internal override void AddTypedLayerIndexedNode(EFeatureLayerType type, string layerId, int index, double x, double y, double lat, double lng, int button)
+        internal override void OnMarkerMouseClick(EFeatureLayerType type, string layerId, int index, double x, double y, double lat, double lng, int button)
         {
             var args = new FeatureMouseClickEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng), (MouseButtonOption)button);
             switch (type)
@@ -142,7 +142,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
         }
 
-        internal override void AddTypedLayerFeature(EFeatureLayerType type, string layerId, int index, double x, double y, double lat, double lng)
+        internal override void OnMarkerDragEnd(EFeatureLayerType type, string layerId, int index, double x, double y, double lat, double lng)
         {
             var point = new Point((int)x, (int)y);
             var latLng = new LatLng(lat, lng);
@@ -295,19 +295,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
         }
 
-        internal override void SetLayerLabel01(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
+        internal override void OnPolylineDragStart(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
         {
             GetPolylineLayer(layerId).Collection.SetPath(index, PathExtensions.FromJson(pathJSON));
             featureDragHandler7?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
         }
 
-        internal override void SetLayerLabel02(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
+        internal override void OnPolylineDrag(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
         {
             GetPolylineLayer(layerId).Collection.SetPath(index, PathExtensions.FromJson(pathJSON));
             featureDragHandler8?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
         }
 
-        internal override void SetLayerLabel03(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
+        internal override void OnPolylineDragEnd(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
         {
             GetPolylineLayer(layerId).Collection.SetPath(index, PathExtensions.FromJson(pathJSON));
             featureDragHandler9?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));

@@ -23,7 +23,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// deserialization, so if deserialization throws, the layer is left with no clusters and no
 		/// end event is raised.
 		/// </summary>
-		internal override void RelinkLayerPair02(string layerId, string clusterArrayJson)
+		internal override void OnClusterableCharPinClusteringEnd(string layerId, string clusterArrayJson)
 		{
 			ClusterableCharPinLayer clusterableCharPinLayer = GetClusterableCharPinLayer(layerId);
 			clusterableCharPinLayer.ClusterCollection.Clusters.Clear();
@@ -39,7 +39,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// Same replace-then-notify steps for the dot pin layer, but the event raised afterwards is
 		/// the reload handler.
 		/// </summary>
-		internal override void RelinkLayerPair03(string layerId, string clusterArrayJson)
+		internal override void OnClusterableDotPinClusteringEnd(string layerId, string clusterArrayJson)
 		{
 			ClusterableDotPinLayer clusterableDotPinLayer = GetClusterableDotPinLayer(layerId);
 			clusterableDotPinLayer.ClusterCollection.Clusters.Clear();
@@ -50,7 +50,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// <summary>
 		/// Same replace-then-notify steps for the icon pin layer, with its own end handler.
 		/// </summary>
-		internal override void RelinkLayerPair04(string layerId, string clusterArrayJson)
+		internal override void OnClusterableIconPinClusteringEnd(string layerId, string clusterArrayJson)
 		{
 			ClusterableIconPinLayer clusterableIconPinLayer = GetClusterableIconPinLayer(layerId);
 			clusterableIconPinLayer.ClusterCollection.Clusters.Clear();
@@ -60,20 +60,20 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
 		/// <summary>
 		/// Raises the begin event only and leaves the cluster list untouched. For the char, dot and
-		/// icon pin layers, the list keeps its old clusters until the matching RelinkLayerPair call
+		/// icon pin layers, the list keeps its old clusters until the matching …ClusteringEnd call
 		/// replaces them.
 		/// </summary>
-		internal override void ClearLayerBatch02(string layerId)
+		internal override void OnClusterableCharPinClusteringBegin(string layerId)
 		{
 			clusteringBeginHandler2?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
 
-		internal override void ClearLayerBatch03(string layerId)
+		internal override void OnClusterableDotPinClusteringBegin(string layerId)
 		{
 			clusterableDotPinClusteringBeginHandler?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
 
-		internal override void ClearLayerBatch04(string layerId)
+		internal override void OnClusterableIconPinClusteringBegin(string layerId)
 		{
 			clusterableIconPinClusteringBeginHandler?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
@@ -81,18 +81,18 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// <summary>
 		/// Text pin variant of the begin notification, again with no change to any cluster list.
 		/// </summary>
-		internal override void ClearLayerBatch05(string layerId)
+		internal override void OnClusterableTextPinClusteringBegin(string layerId)
 		{
 			clusterableTextPinClusteringBeginHandler?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
 
 		/// <summary>
-		/// All UpdateLayerSeries methods share this pattern with a different handler. The outer
+		/// All …ClusterMouse… methods share this pattern with a different handler. The outer
 		/// null check avoids building the Point and LatLng when there are no subscribers. The ?.
 		/// re-reads the field, so the call is still skipped if the handler becomes null after the
 		/// check.
 		/// </summary>
-		internal override void UpdateLayerSeries03(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableIconClusterMouseLeave(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseAtHandler != null)
 			{
@@ -110,7 +110,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// Click variants build FeatureClusterMouseClickEventArgs, and the others build
 		/// FeatureClusterMouseEventArgs from the same five values.
 		/// </summary>
-		internal override void UpdateLayerSeries04(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableCharPinClusterMouseClick(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseClickHandler2 != null)
 			{
@@ -120,7 +120,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			}
 		}
 
-		internal override void UpdateLayerSeries05(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableCharPinClusterMouseOver(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseOverHandler2 != null)
 			{
@@ -130,7 +130,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			}
 		}
 
-		internal override void UpdateLayerSeries06(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableCharPinClusterMouseLeave(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseLeaveHandler != null)
 			{
@@ -143,7 +143,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// <summary>
 		/// A second click notification with its own handler, using the same click event args.
 		/// </summary>
-		internal override void UpdateLayerSeries07(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableDotPinClusterMouseClick(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseClickHandler3 != null)
 			{
@@ -153,7 +153,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			}
 		}
 
-		internal override void UpdateLayerSeries08(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableDotPinClusterMouseOver(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseDragHandler != null)
 			{
@@ -163,7 +163,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			}
 		}
 
-		internal override void UpdateLayerSeries09(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableDotPinClusterMouseLeave(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseHoverHandler != null)
 			{
@@ -177,7 +177,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// A third click notification, again converting the coordinates only when a handler is
 		/// attached.
 		/// </summary>
-		internal override void UpdateLayerSeries10(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableIconPinClusterMouseClick(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseClickHandler4 != null)
 			{
@@ -187,7 +187,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			}
 		}
 
-		internal override void UpdateLayerSeries11(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableIconPinClusterMouseOver(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseOverHandler3 != null)
 			{
@@ -201,7 +201,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// The last leave notification, with the same null check, truncation and LatLng argument
 		/// order as the others.
 		/// </summary>
-		internal override void UpdateLayerSeries12(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
+		internal override void OnClusterableIconPinClusterMouseLeave(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
 			if (clusterMouseLeaveHandler2 != null)
 			{

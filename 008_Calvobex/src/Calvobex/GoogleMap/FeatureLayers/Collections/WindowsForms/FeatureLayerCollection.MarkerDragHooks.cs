@@ -24,7 +24,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// update marker 3 of the Pin2 layer named "roads" and pass the point (120, 45) along with
         /// the new LatLng. A type with no case leaves every layer unchanged and raises nothing.
         /// </summary>
-        internal override void AddTypedLayerMarker(EFeatureLayerType featureType, string layerName, int index, double mouseX, double mouseY, double latitude, double longitude)
+        internal override void OnMarkerDragStart(EFeatureLayerType featureType, string layerName, int index, double mouseX, double mouseY, double latitude, double longitude)
         {
             // Built once before the switch and handed to whichever event fires. It is built even
             // when featureType matches no case.
@@ -36,7 +36,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The case label alone selects both the getter and the handler field. Adding a new
                 // feature type therefore needs a case in this method and a matching case in
-                // AddTypedLayerOverlay.
+                // OnMarkerDrag.
                 case EFeatureLayerType.Icon:
                     {
                         // The two icon types read IconCollection, while every other type reads
@@ -65,7 +65,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         icon.Lat = latitude;
                         icon.Lng = longitude;
                         // Changing the field named here changes which subscribers hear about this
-                        // type. The same type in AddTypedLayerOverlay raises a different field, so
+                        // type. The same type in OnMarkerDrag raises a different field, so
                         // the two must be edited separately.
                         this.featureDragHandler4?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
@@ -209,12 +209,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Uses the same lookup and write as AddTypedLayerMarker for the same eighteen types, but
+        /// Uses the same lookup and write as OnMarkerDragStart for the same eighteen types, but
         /// each type raises a field from a second set. A subscriber attached to one set never
         /// receives calls made through the other method. Each call writes its own latitude and
         /// longitude into the marker, so the most recent call decides the stored position.
         /// </summary>
-        internal override void AddTypedLayerOverlay(EFeatureLayerType featureType, string layerName, int index, double mouseX, double mouseY, double latitude, double longitude)
+        internal override void OnMarkerDrag(EFeatureLayerType featureType, string layerName, int index, double mouseX, double mouseY, double latitude, double longitude)
         {
             // As above, the LatLng is created before the switch, whether or not a case matches.
             var latLng = new LatLng(latitude, longitude);
@@ -275,7 +275,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     }
                     break;
                 // The pairs of icon pin and text pin types raise fields different from those used
-                // for the same types in AddTypedLayerMarker. Swapping a field here would send
+                // for the same types in OnMarkerDragStart. Swapping a field here would send
                 // overlay calls to the other method's subscribers.
                 case EFeatureLayerType.IconPin:
                     {
@@ -360,7 +360,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     }
                     break;
                 // Pin4 and ClusterablePin4 raise different fields from each other and from their
-                // counterparts in AddTypedLayerMarker.
+                // counterparts in OnMarkerDragStart.
                 case EFeatureLayerType.Pin4:
                     {
                         var pin = this.GetPin4Layer(layerName).MarkerCollection[index];
@@ -388,7 +388,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// index keeps whatever position is already stored. The point uses the same truncating
         /// casts, so mouseX 99.9 becomes 99.
         /// </summary>
-        internal override void SyncLayerBounds01(string layerName, int index, double mouseX, double mouseY, double latitude, double longitude)
+        internal override void OnPolylineMouseMove(string layerName, int index, double mouseX, double mouseY, double latitude, double longitude)
         {
             // With no subscriber, the call does nothing at all. With subscribers, the same layer
             // name, index, point and LatLng are passed that a drag call would pass.

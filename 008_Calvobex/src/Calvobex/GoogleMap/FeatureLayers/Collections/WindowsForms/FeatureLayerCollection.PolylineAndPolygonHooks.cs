@@ -19,7 +19,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
-        internal override void SyncLayerBounds02(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnPolylineMouseLeave(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
         {
             // Checking the handler first means no Point or LatLng is allocated when nothing is
             // subscribed.
@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureMouseHandler6(this, new FeatureMouseEventArgs(layerName, markerSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SyncLayerIndexedBounds01(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng, int _button)
+        internal override void OnPolylineMouseClick(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng, int _button)
         {
             if (featureMouseClick == null)
                 return;
@@ -58,7 +58,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureMouseClick(this, new FeatureMouseClickEventArgs(layerName, markerSeq, pointEvent, latlngEvent, (MouseButtonOption)_button));
         }
 
-        internal override void SyncLayerBounds03(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnPolylineMouseDoubleClick(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
         {
             if (featureMouseDoubleClick == null)
                 return;
@@ -74,7 +74,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureMouseDoubleClick(this, new FeatureMouseDoubleClickEventArgs(layerName, markerSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SetLayerFlagLabel01(string layerName, int polylineSeq, bool plus, string path)
+        internal override void OnPolylineEditableChanged(string layerName, int polylineSeq, bool plus, string path)
         {
             // Parsing runs before the layer lookup, so if FromJson throws, no layer is fetched or
             // changed.
@@ -87,9 +87,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             layer.Collection.SetPath(polylineSeq, newPath);
         }
 
-        internal override void SyncLayerBounds04(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnPolygonMouseMove(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
         {
-            // This relay and SyncLayerBounds05 differ only in which handler field they check and
+            // This relay and OnPolygonMouseLeave differ only in which handler field they check and
             // invoke.
             if (featureMouseEnter == null)
                 return;
@@ -106,7 +106,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureMouseEnter(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SyncLayerBounds05(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnPolygonMouseLeave(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
         {
             if (featureMouseHandler8 == null)
                 return;
@@ -121,7 +121,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureMouseHandler8(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SyncLayerIndexedBounds02(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, int _button)
+        internal override void OnPolygonMouseClick(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, int _button)
         {
             if (featureMouseButtonClick == null)
                 return;
@@ -133,11 +133,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             latlngEvent = new LatLng(lat, lng);
 
 
-            // As with SyncLayerIndexedBounds01, the raw _button int is cast without validation.
+            // As with OnPolylineMouseClick, the raw _button int is cast without validation.
             featureMouseButtonClick(this, new FeatureMouseClickEventArgs(layerName, polygonSeq, pointEvent, latlngEvent, (MouseButtonOption)_button));
         }
 
-        internal override void SyncLayerBounds06(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnPolygonMouseDoubleClick(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
         {
             if (featureMouseButtonDoubleClick == null)
                 return;
@@ -152,7 +152,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureMouseButtonDoubleClick(this, new FeatureMouseDoubleClickEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SetLayerLabel04(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
+        internal override void OnPolygonDragStart(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
         {
             // The Point and LatLng are built before the layer update but are used only for the
             // drag event at the end.
@@ -176,7 +176,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureDragHandler10(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SetLayerLabel05(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
+        internal override void OnPolygonDrag(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
         {
             Point pointEvent = new Point((int)mapX, (int)mapY);
 
@@ -188,7 +188,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
             var newPaths = PathExtensions.FromJsonList(path);
 
-            // Same store-then-notify order as SetLayerLabel04, with featureDragHandler11 as the
+            // Same store-then-notify order as OnPolygonDragStart, with featureDragHandler11 as the
             // only difference.
             layer.Collection.SetPaths(polygonSeq, newPaths);
 
@@ -198,7 +198,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureDragHandler11(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SetLayerLabel06(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
+        internal override void OnPolygonDragEnd(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
         {
             Point pointEvent = new Point((int)mapX, (int)mapY);
 
@@ -220,9 +220,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureDragEnd(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void SetLayerFlagLabel02(string layerName, int polygonSeq, bool plus, string selectedPaths)
+        internal override void OnPolygonEditableChanged(string layerName, int polygonSeq, bool plus, string selectedPaths)
         {
-            // Unlike SetLayerFlagLabel01, polygon outlines come as a multi-path string parsed with
+            // Unlike OnPolylineEditableChanged, polygon outlines come as a multi-path string parsed with
             // FromPaths_V3 and are stored with SetPaths rather than SetPath.
             var paths = PathExtensions.FromJsonList(selectedPaths);
 
@@ -231,7 +231,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             layer.Collection.SetPaths(polygonSeq, paths);
         }
 
-        internal override void SyncLayerBounds07(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnCircleMouseMove(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng)
         {
             // This relay invokes circleMouseMoveHandler, and its sequence parameter is named
             // polylineSeq; the code builds the same FeatureMouseEventArgs as the other mouse

@@ -1,8 +1,8 @@
 /*
  * Bridges clustering callbacks from the embedded map into .NET events on this collection. The
- * three ClearLayerBatch overrides raise the clustering-begin event for a feature collection id.
- * The four RelinkLayerPair overrides then empty one layer's cluster list, refill it from a JSON
- * array of ve records, and raise the matching clustering-end event. The UpdateLayerSeries
+ * three …ClusteringBegin overrides raise the clustering-begin event for a feature collection id.
+ * The four …ClusteringEnd overrides then empty one layer's cluster list, refill it from a JSON
+ * array of ve records, and raise the matching clustering-end event. The …ClusterMouse…
  * overrides turn raw screen coordinates and latitude/longitude into a Point and a LatLng and raise
  * click, hover or leave events for a cluster. Every event is skipped when it has no subscribers,
  * so nothing is built in that case.
@@ -20,9 +20,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Raises the clustering-begin event held in clusteringBeginHandler4, passing only the
         /// feature collection id. No layer is looked up or changed here; the layer's clusters are
-        /// replaced later, in RelinkLayerPair08.
+        /// replaced later, in OnClusterablePin3ClusteringEnd.
         /// </summary>
-        internal override void ClearLayerBatch08(string FeatureCollectionId)
+        internal override void OnClusterablePin3ClusteringBegin(string FeatureCollectionId)
         {
             if (!(this.clusteringBeginHandler4 == null))
             {
@@ -31,10 +31,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Same as ClearLayerBatch08, but for clusteringBeginHandler3, whose matching refill is
-        /// RelinkLayerPair07.
+        /// Same as OnClusterablePin3ClusteringBegin, but for clusteringBeginHandler3, whose matching refill is
+        /// OnClusterablePin2ClusteringEnd.
         /// </summary>
-        internal override void ClearLayerBatch07(string FeatureCollectionId2)
+        internal override void OnClusterablePin2ClusteringBegin(string FeatureCollectionId2)
         {
             if (!(this.clusteringBeginHandler3 == null))
             {
@@ -44,9 +44,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Same begin notification for clusterablePin1ClusteringBegin, whose matching refill is
-        /// RelinkLayerPair06.
+        /// OnClusterablePin1ClusteringEnd.
         /// </summary>
-        internal override void ClearLayerBatch06(string FeatureCollectionId3)
+        internal override void OnClusterablePin1ClusteringBegin(string FeatureCollectionId3)
         {
             if (!(this.clusterablePin1ClusteringBegin == null))
             {
@@ -59,7 +59,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// raises clusteringEndHandler4. Subscribers to the end event therefore always see the new
         /// list, never the old one.
         /// </summary>
-        internal override void RelinkLayerPair08(string FeatureCollectionId4, string ClusterInformationJsonString)
+        internal override void OnClusterablePin3ClusteringEnd(string FeatureCollectionId4, string ClusterInformationJsonString)
         {
             var pinLayer = this.GetClusterablePin3Layer(FeatureCollectionId4);
             // The list is cleared before the JSON is parsed. If Deserialize throws, the layer is
@@ -80,10 +80,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Same replace-then-notify steps as RelinkLayerPair08, using GetClusterablePin2Layer, the
+        /// Same replace-then-notify steps as OnClusterablePin3ClusteringEnd, using GetClusterablePin2Layer, the
         /// eta list and clusteringEndHandler3.
         /// </summary>
-        internal override void RelinkLayerPair07(string FeatureCollectionId5, string ClusterInformationJsonString)
+        internal override void OnClusterablePin2ClusteringEnd(string FeatureCollectionId5, string ClusterInformationJsonString)
         {
             var pinLayer = this.GetClusterablePin2Layer(FeatureCollectionId5);
             pinLayer.ClusterCollection.Clusters.Clear();
@@ -102,7 +102,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Same steps again, using GetClusterablePin1Layer, the esy list and
         /// clusterablePin1ClusteringEnd.
         /// </summary>
-        internal override void RelinkLayerPair06(string FeatureCollectionId6, string ClusterInformationJsonString)
+        internal override void OnClusterablePin1ClusteringEnd(string FeatureCollectionId6, string ClusterInformationJsonString)
         {
             var pinLayer = this.GetClusterablePin1Layer(FeatureCollectionId6);
             pinLayer.ClusterCollection.Clusters.Clear();
@@ -121,7 +121,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Same steps for the text pin layer from GetClusterableTextPinLayer, refilling its etm
         /// list and raising clusterableTextPinClusteringEndHandler.
         /// </summary>
-        internal override void RelinkLayerPair05(string FeatureCollectionId7, string ClusterInformationJsonString)
+        internal override void OnClusterableTextPinClusteringEnd(string FeatureCollectionId7, string ClusterInformationJsonString)
         {
             var textPinLayer = this.GetClusterableTextPinLayer(FeatureCollectionId7);
             textPinLayer.ClusterCollection.Clusters.Clear();
@@ -140,7 +140,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Raises the text-pin cluster click event. UniqueIdentifier and FeatureArrayId are passed
         /// through unchanged, so subscribers receive the same list instance.
         /// </summary>
-        internal override void UpdateLayerSeries13(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterableTextPinClusterMouseClick(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterableTextPinClusterMouseClickHandler == null)
             {
@@ -159,7 +159,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Text-pin cluster hover. Unlike the click methods, it builds FeatureClusterMouseEventArgs
         /// rather than FeatureClusterMouseClickEventArgs, with the same conversions.
         /// </summary>
-        internal override void UpdateLayerSeries14(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterableTextPinClusterMouseOver(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterableTextPinClusterMouseOverHandler == null)
             {
@@ -173,7 +173,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Text-pin cluster leave, built the same way as the hover event.
         /// </summary>
-        internal override void UpdateLayerSeries15(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterableTextPinClusterMouseLeave(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterableTextPinClusterMouseLeaveHandler == null)
             {
@@ -187,7 +187,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Click event for clusterablePin1 clusters, using the click-specific argument type.
         /// </summary>
-        internal override void UpdateLayerSeries16(string FeatureCollectionId11, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin1ClusterMouseClick(string FeatureCollectionId11, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterablePin1ClusterMouseClick == null)
             {
@@ -201,7 +201,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Hover event for clusterablePin1 clusters, using the same truncating point conversion.
         /// </summary>
-        internal override void UpdateLayerSeries17(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin1ClusterMouseOver(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterablePin1ClusterMouseOver == null)
             {
@@ -216,7 +216,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Leave event for clusterablePin1 clusters, raised through
         /// clusterablePin1ClusterMouseLeaveDelegate.
         /// </summary>
-        internal override void UpdateLayerSeries18(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin1ClusterMouseLeave(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterablePin1ClusterMouseLeaveDelegate == null)
             {
@@ -231,7 +231,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Click event raised through clusterMouseClickHandler5, with the same argument building as
         /// the other click methods.
         /// </summary>
-        internal override void UpdateLayerSeries19(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin2ClusterMouseClick(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseClickHandler5 == null)
             {
@@ -245,7 +245,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Hover event raised through clusterMouseOverHandler4.
         /// </summary>
-        internal override void UpdateLayerSeries20(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin2ClusterMouseOver(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseOverHandler4 == null)
             {
@@ -259,7 +259,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Leave event raised through clusterMouseLeaveHandler3.
         /// </summary>
-        internal override void UpdateLayerSeries21(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin2ClusterMouseLeave(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseLeaveHandler3 == null)
             {
@@ -272,9 +272,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Click event raised through clusterMouseClickHandler6, built the same way as
-        /// UpdateLayerSeries19 but on a separate event field.
+        /// OnClusterablePin2ClusterMouseClick but on a separate event field.
         /// </summary>
-        internal override void UpdateLayerSeries22(string FeatureCollectionId16, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin3ClusterMouseClick(string FeatureCollectionId16, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseClickHandler6 == null)
             {

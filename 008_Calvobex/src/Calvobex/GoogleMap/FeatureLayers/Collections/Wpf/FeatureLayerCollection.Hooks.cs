@@ -12,7 +12,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 {
     public sealed partial class FeatureLayerCollection
     {
-        internal override void AddTypedLayerNode(EFeatureLayerType type, string layerId, int featureId, double screenX, double screenY, double lat, double lon)
+        internal override void OnMarkerMouseLeave(EFeatureLayerType type, string layerId, int featureId, double screenX, double screenY, double lat, double lon)
         {
             RoutedEvent routedEvent;
             switch (type)
@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
             map.RaiseEvent(new FeatureMouseRoutedEventArgs(layerId, featureId, new Point((int)screenX, (int)screenY), new LatLng(lat, lon), routedEvent));
         }
 
-        internal override void AddTypedLayerIndexedNode(EFeatureLayerType type, string layerId, int featureId, double screenX, double screenY, double lat, double lon, int button)
+        internal override void OnMarkerMouseClick(EFeatureLayerType type, string layerId, int featureId, double screenX, double screenY, double lat, double lon, int button)
         {
             RoutedEvent routedEvent;
             switch (type)
@@ -68,7 +68,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
             map.RaiseEvent(new FeatureMouseClickRoutedEventArgs(layerId, featureId, new Point((int)screenX, (int)screenY), new LatLng(lat, lon), (Calvobex.GoogleMap.Events.MouseButtonOption)button, routedEvent));
         }
 
-        internal override void AddTypedLayerShape(EFeatureLayerType type, string layerId, int featureId, double screenX, double screenY, double lat, double lon)
+        internal override void OnMarkerMouseDoubleClick(EFeatureLayerType type, string layerId, int featureId, double screenX, double screenY, double lat, double lon)
         {
             RoutedEvent routedEvent;
             switch (type)
@@ -96,78 +96,78 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
             map.RaiseEvent(new FeatureMouseDoubleClickRoutedEventArgs(layerId, featureId, new Point((int)screenX, (int)screenY), new LatLng(lat, lon), routedEvent));
         }
 
-        internal override void SyncLayerIndexedBounds02(string layerId, int featureIndex, double x, double y, double lat, double lng, int mouseButtonOption)
+        internal override void OnPolygonMouseClick(string layerId, int featureIndex, double x, double y, double lat, double lng, int mouseButtonOption)
         {
             map.RaiseEvent(new FeatureMouseClickRoutedEventArgs(layerId, featureIndex, new Point((int)x, (int)y), new LatLng(lat, lng), (Calvobex.GoogleMap.Events.MouseButtonOption)mouseButtonOption, PolygonMouseClickEvent));
         }
 
-        internal override void SyncLayerBounds09(string layerId, int featureIndex, double x, double y, double lat, double lng)
+        internal override void OnCircleMouseDoubleClick(string layerId, int featureIndex, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureMouseDoubleClickRoutedEventArgs(layerId, featureIndex, new Point((int)x, (int)y), new LatLng(lat, lng), CircleMouseDoubleClickEvent));
         }
 
-        internal override void SyncLayerBounds10(string layerId, int featureIndex, double x, double y, double lat, double lng)
+        internal override void OnRectangleMouseMove(string layerId, int featureIndex, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureMouseRoutedEventArgs(layerId, featureIndex, new Point((int)x, (int)y), new LatLng(lat, lng), RectangleMouseMoveEvent));
         }
 
-        internal override void SyncLayerIndexedBounds04(string layerId, int featureIndex, double x, double y, double lat, double lng, int mouseButtonOption)
+        internal override void OnRectangleMouseClick(string layerId, int featureIndex, double x, double y, double lat, double lng, int mouseButtonOption)
         {
             map.RaiseEvent(new FeatureMouseClickRoutedEventArgs(layerId, featureIndex, new Point((int)x, (int)y), new LatLng(lat, lng), (Calvobex.GoogleMap.Events.MouseButtonOption)mouseButtonOption, RectangleMouseClickEvent));
         }
 
-        internal override void ApplyLayerExtentWide01(string layerId, int featureIndex, double x, double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
+        internal override void OnRectangleDragStart(string layerId, int featureIndex, double x, double y, double lat, double lng, double swLat, double swLng, double neLat, double neLng)
         {
             GetRectangleLayer(layerId).Collection.SetBounds(featureIndex, new LatLngBounds(swLat, swLng, neLat, neLng));
             map.RaiseEvent(new FeatureDragRoutedEventArgs(layerId, featureIndex, new Point((int)x, (int)y), new LatLng(lat, lng), RectangleDragStartEvent));
         }
 
-        internal override void UpdateLayerSeries01(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterableIconClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseClickRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterableIconClusterMouseClickEvent));
         }
 
-        internal override void UpdateLayerSeries04(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterableCharPinClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseClickRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterableCharPinClusterMouseClickEvent));
         }
 
-        internal override void UpdateLayerSeries08(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterableDotPinClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterableDotPinClusterMouseOverEvent));
         }
 
-        internal override void UpdateLayerSeries09(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterableDotPinClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterableDotPinClusterMouseLeaveEvent));
         }
 
-        internal override void UpdateLayerSeries14(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterableTextPinClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterableTextPinClusterMouseOverEvent));
         }
 
-        internal override void UpdateLayerSeries15(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterableTextPinClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterableTextPinClusterMouseLeaveEvent));
         }
 
-        internal override void UpdateLayerSeries17(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterablePin1ClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterablePin1ClusterMouseOverEvent));
         }
 
-        internal override void UpdateLayerSeries21(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterablePin2ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterablePin2ClusterMouseLeaveEvent));
         }
 
-        internal override void UpdateLayerSeries23(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterablePin3ClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterablePin3ClusterMouseOverEvent));
         }
 
-        internal override void UpdateLayerSeries27(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
+        internal override void OnClusterablePin4ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lng)
         {
             map.RaiseEvent(new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, markerIndexes, new Point((int)x, (int)y), new LatLng(lat, lng), ClusterablePin4ClusterMouseLeaveEvent));
         }

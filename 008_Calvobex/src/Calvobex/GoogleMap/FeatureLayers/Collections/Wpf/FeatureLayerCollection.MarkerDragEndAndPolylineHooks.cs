@@ -33,7 +33,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// then raises the event. The same layerId and featureIndex go into the event arguments, so
 		/// handlers can find the same feature again.
 		/// </summary>
-		internal override void AddTypedLayerFeature(EFeatureLayerType fType, string layerId, int featureIndex, double x, double y, double lat, double lng)
+		internal override void OnMarkerDragEnd(EFeatureLayerType fType, string layerId, int featureIndex, double x, double y, double lat, double lng)
 		{
 			// The int casts drop the fraction toward zero before the Point is built, so x = 120.9
 			// and y = -3.7 give the point (120, -3).
@@ -219,7 +219,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// <summary>
 		/// Raises the polyline mouse-move event with the pointer position. No stored state changes.
 		/// </summary>
-		internal override void SyncLayerBounds01(string layerId, int featureIndex, double x, double y, double lat, double lng)
+		internal override void OnPolylineMouseMove(string layerId, int featureIndex, double x, double y, double lat, double lng)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);
@@ -230,7 +230,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Raises the polyline mouse-leave event in the same way, with the position at which the
 		/// pointer left.
 		/// </summary>
-		internal override void SyncLayerBounds02(string layerId, int featureIndex, double x, double y, double lat, double lng)
+		internal override void OnPolylineMouseLeave(string layerId, int featureIndex, double x, double y, double lat, double lng)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);
@@ -241,7 +241,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Reports a click on a polyline. mouseButtonOption arrives as a plain integer and is
 		/// passed on as the event's button value.
 		/// </summary>
-		internal override void SyncLayerIndexedBounds01(string layerId, int featureIndex, double x, double y, double lat, double lng, int mouseButtonOption)
+		internal override void OnPolylineMouseClick(string layerId, int featureIndex, double x, double y, double lat, double lng, int mouseButtonOption)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);
@@ -254,7 +254,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Raises the polyline double-click event. Unlike the single click, it carries no button
 		/// value.
 		/// </summary>
-		internal override void SyncLayerBounds03(string layerId, int featureIndex, double x, double y, double lat, double lng)
+		internal override void OnPolylineMouseDoubleClick(string layerId, int featureIndex, double x, double y, double lat, double lng)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);
@@ -265,7 +265,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Handles the start of a polyline drag. The full path is sent along with the event, and it
 		/// is stored before the drag-start event is raised.
 		/// </summary>
-		internal override void SetLayerLabel01(string layerId, int featureIndex, double x, double y, double lat, double lng, string pathJSON)
+		internal override void OnPolylineDragStart(string layerId, int featureIndex, double x, double y, double lat, double lng, string pathJSON)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);
@@ -284,7 +284,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Handles each step of a polyline drag. The path is parsed and stored on every step, so
 		/// the stored line follows the drag as it goes.
 		/// </summary>
-		internal override void SetLayerLabel02(string layerId, int featureIndex, double x, double y, double lat, double lng, string pathJSON)
+		internal override void OnPolylineDrag(string layerId, int featureIndex, double x, double y, double lat, double lng, string pathJSON)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);
@@ -298,7 +298,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Handles the end of a polyline drag. The final path is stored before the drag-end event,
 		/// so handlers see the line's final shape.
 		/// </summary>
-		internal override void SetLayerLabel03(string layerId, int featureIndex, double x, double y, double lat, double lng, string pathJSON)
+		internal override void OnPolylineDragEnd(string layerId, int featureIndex, double x, double y, double lat, double lng, string pathJSON)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);
@@ -311,7 +311,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Replaces a polyline's path from JSON without raising any event. Unlike the three drag
 		/// handlers, it takes no position or screen point.
 		/// </summary>
-		internal override void SetLayerFlagLabel01(string layerId, int featureIndex, bool preserveViewport, string pathJSON)
+		internal override void OnPolylineEditableChanged(string layerId, int featureIndex, bool preserveViewport, string pathJSON)
 		{
 			Calvobex.GoogleMap.GeoData.Path path = PathExtensions.FromJson(pathJSON);
 			GetPolylineLayer(layerId).Collection.SetPath(featureIndex, path);
@@ -321,7 +321,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// Raises the polygon mouse-move event. It works the same way as the polyline mouse-move
 		/// handler, but with the polygon event.
 		/// </summary>
-		internal override void SyncLayerBounds04(string layerId, int featureIndex, double x, double y, double lat, double lng)
+		internal override void OnPolygonMouseMove(string layerId, int featureIndex, double x, double y, double lat, double lng)
 		{
 			System.Windows.Point coordinates = new System.Windows.Point((int)x, (int)y);
 			Calvobex.GoogleMap.GeoData.LatLng featureLocation = new Calvobex.GoogleMap.GeoData.LatLng(lat, lng);

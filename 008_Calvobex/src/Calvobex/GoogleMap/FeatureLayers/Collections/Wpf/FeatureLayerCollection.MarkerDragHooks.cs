@@ -26,7 +26,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// within it, and neither is checked here. The lookup comes first, so if it throws, no
 		/// coordinates are written and no event is raised.
 		/// </summary>
-		internal override void AddTypedLayerMarker(EFeatureLayerType type, string layerTag, int layerItemIndex, double x, double y, double lat, double lng)
+		internal override void OnMarkerDragStart(EFeatureLayerType type, string layerTag, int layerItemIndex, double x, double y, double lat, double lng)
 		{
 			// Built once and shared by every branch. The same lat and lng are also written
 			// straight onto the item, so the event payload and the stored item always agree.
@@ -214,7 +214,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 		/// so handlers can tell a move from a start by the routed event alone. Because the item is
 		/// overwritten on every call, it holds the position from the latest call.
 		/// </summary>
-		internal override void AddTypedLayerOverlay(EFeatureLayerType type, string layerTag, int layerItemIndex, double x, double y, double lat, double lng)
+		internal override void OnMarkerDrag(EFeatureLayerType type, string layerTag, int layerItemIndex, double x, double y, double lat, double lng)
 		{
 			LatLng position = new LatLng(lat, lng);
 			// Uses the same truncation as the start handler, so start and move events report

@@ -1,7 +1,7 @@
 /*
  * Turns marker input into routed WPF events raised on the owning map, and looks up feature layers
  * by id. Each public event accessor stores its handler on the map itself, keyed by a routed event
- * field, so the collection keeps no handler list of its own. AddTypedLayerItem takes a layer type,
+ * field, so the collection keeps no handler list of its own. OnMarkerMouseOver takes a layer type,
  * ids and pointer coordinates, and chooses one mouse-over routed event to match that type. It then
  * raises that event on the same map, so the handlers attached through these accessors receive it.
  * The map reference and the empty layer dictionary are set once, in the constructor.
@@ -60,7 +60,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         }
 
         /// <summary>
-        /// This is one of the events that AddTypedLayerItem raises in this class, for the
+        /// This is one of the events that OnMarkerMouseOver raises in this class, for the
         /// ClusterablePin2 layer type, with a FeatureMouseRoutedEventArgs argument that a handler
         /// can cast to read the layer id, feature id and positions.
         /// </summary>
@@ -111,7 +111,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         }
 
         /// <summary>
-        /// AddTypedLayerItem raises this event for layers of type Pin3, so handlers attached here
+        /// OnMarkerMouseOver raises this event for layers of type Pin3, so handlers attached here
         /// receive the mouse-over for plain Pin3 markers.
         /// </summary>
         public event RoutedEventHandler Pin3MouseOver
@@ -191,7 +191,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         }
 
         /// <summary>
-        /// AddTypedLayerItem raises this event when the layer type is ClusterablePin3.
+        /// OnMarkerMouseOver raises this event when the layer type is ClusterablePin3.
         /// </summary>
         public event RoutedEventHandler ClusterablePin3MouseOver
         {
@@ -236,7 +236,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         }
 
         /// <summary>
-        /// The Pin4 accessors repeat the Pin3 layout. Pin4MouseOver is raised by AddTypedLayerItem
+        /// The Pin4 accessors repeat the Pin3 layout. Pin4MouseOver is raised by OnMarkerMouseOver
         /// for the Pin4 type.
         /// </summary>
         public event RoutedEventHandler Pin4MouseOver
@@ -312,7 +312,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         }
 
         /// <summary>
-        /// AddTypedLayerItem raises this event when the layer type is ClusterablePin4.
+        /// OnMarkerMouseOver raises this event when the layer type is ClusterablePin4.
         /// </summary>
         public event RoutedEventHandler ClusterablePin4MouseOver
         {
@@ -370,7 +370,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
             BridgeBase bridge )
             : base(bridge)
         {
-            // Every event accessor and every branch of AddTypedLayerItem dereferences this field,
+            // Every event accessor and every branch of OnMarkerMouseOver dereferences this field,
             // so a null owner would make each of them throw NullReferenceException.
             map           = owner;
             // The dictionary uses the default string comparer, which is ordinal and
@@ -404,7 +404,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// identity changes between branches. The arguments are built once here and passed
         /// unchanged into every FeatureMouseRoutedEventArgs.
         /// </summary>
-        internal override void AddTypedLayerItem(
+        internal override void OnMarkerMouseOver(
             EFeatureLayerType type,
             string            layerId,
             int               featureId,

@@ -10,7 +10,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 {
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
-        internal override void RelinkLayerPair05(string elementId, string chars0)
+        internal override void OnClusterableTextPinClusteringEnd(string elementId, string chars0)
         {
             var layer = GetClusterableTextPinLayer(elementId);
             layer.ClusterCollection.Clusters.Clear();
@@ -19,7 +19,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterableTextPinClusteringEndEvent));
         }
 
-        internal override void UpdateLayerSeries13(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterableTextPinClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -27,12 +27,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterableTextPinClusterMouseClickEvent));
         }
 
-        internal override void ClearLayerBatch06(string elementId)
+        internal override void OnClusterablePin1ClusteringBegin(string elementId)
         {
             map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringBeginEvent));
         }
 
-        internal override void RelinkLayerPair06(string elementId, string chars0)
+        internal override void OnClusterablePin1ClusteringEnd(string elementId, string chars0)
         {
             var layer = GetClusterablePin1Layer(elementId);
             layer.ClusterCollection.Clusters.Clear();
@@ -42,7 +42,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringEndEvent));
         }
 
-        internal override void UpdateLayerSeries16(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin1ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -50,7 +50,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseClickEvent));
         }
 
-        internal override void UpdateLayerSeries18(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin1ClusterMouseLeave(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -58,12 +58,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseLeaveEvent));
         }
 
-        internal override void ClearLayerBatch07(string elementId)
+        internal override void OnClusterablePin2ClusteringBegin(string elementId)
         {
             map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringBeginEvent));
         }
 
-        internal override void RelinkLayerPair07(string elementId, string chars0)
+        internal override void OnClusterablePin2ClusteringEnd(string elementId, string chars0)
         {
             var layer = GetClusterablePin2Layer(elementId);
             layer.ClusterCollection.Clusters.Clear();
@@ -73,7 +73,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringEndEvent));
         }
 
-        internal override void UpdateLayerSeries19(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin2ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -81,7 +81,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseClickEvent));
         }
 
-        internal override void UpdateLayerSeries20(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin2ClusterMouseOver(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -89,12 +89,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseOverEvent));
         }
 
-        internal override void ClearLayerBatch08(string elementId)
+        internal override void OnClusterablePin3ClusteringBegin(string elementId)
         {
             map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin3ClusteringBeginEvent));
         }
 
-        internal override void RelinkLayerPair08(string elementId, string chars0)
+        internal override void OnClusterablePin3ClusteringEnd(string elementId, string chars0)
         {
             var layer = GetClusterablePin3Layer(elementId);
             layer.ClusterCollection.Clusters.Clear();
@@ -104,7 +104,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin3ClusteringEndEvent));
         }
 
-        internal override void UpdateLayerSeries22(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin3ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -112,7 +112,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseClickEvent));
         }
 
-        internal override void UpdateLayerSeries24(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin3ClusterMouseLeave(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -120,12 +120,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseLeaveEvent));
         }
 
-        internal override void ClearLayerBatch09(string elementId)
+        internal override void OnClusterablePin4ClusteringBegin(string elementId)
         {
             map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringBeginEvent));
         }
 
-        internal override void RelinkLayerPair09(string elementId, string chars0)
+        internal override void OnClusterablePin4ClusteringEnd(string elementId, string chars0)
         {
             var layer = GetClusterablePin4Layer(elementId);
             layer.ClusterCollection.Clusters.Clear();
@@ -135,7 +135,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringEndEvent));
         }
 
-        internal override void UpdateLayerSeries25(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin4ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
@@ -143,7 +143,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
                 new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin4ClusterMouseClickEvent));
         }
 
-        internal override void UpdateLayerSeries26(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin4ClusterMouseOver(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);

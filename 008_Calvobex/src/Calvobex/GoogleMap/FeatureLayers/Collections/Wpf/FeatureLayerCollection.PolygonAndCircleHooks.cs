@@ -22,7 +22,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises PolygonMouseLeaveEvent for polygonID and changes no stored geometry.
         /// </summary>
-        internal override void SyncLayerBounds05(string sender, int polygonID, double x, double y, double lat, double lng)
+        internal override void OnPolygonMouseLeave(string sender, int polygonID, double x, double y, double lat, double lng)
         {
             LatLng latLng = new LatLng(lat, lng);
             // The casts truncate toward zero, so x = 12.7, y = -3.9 gives Point(12, -3). Every
@@ -42,7 +42,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// Same as the leave handler, but wraps the data in FeatureMouseDoubleClickRoutedEventArgs
         /// with PolygonMouseDoubleClickEvent.
         /// </summary>
-        internal override void SyncLayerBounds06(string sender, int polygonID, double x, double y, double lat, double lng)
+        internal override void OnPolygonMouseDoubleClick(string sender, int polygonID, double x, double y, double lat, double lng)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -60,7 +60,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// Start of a polygon drag: raises PolygonDragStartEvent, then replaces the polygon's
         /// stored paths with those parsed from pathsString.
         /// </summary>
-        internal override void SetLayerLabel04(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
+        internal override void OnPolygonDragStart(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
         {                                                                  
             LatLng latLng = new LatLng(lat, lng);
             // pathsString is parsed before the event is raised, so if faw throws, no event is
@@ -87,7 +87,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// Raises PolygonDragEvent during the drag, so each intermediate position overwrites the
         /// stored paths in turn.
         /// </summary>
-        internal override void SetLayerLabel05(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
+        internal override void OnPolygonDrag(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
         {
             LatLng latLng = new LatLng(lat, lng);
             List<Path> paths = pathsString.FromJsonList();
@@ -110,7 +110,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// Raises PolygonDragEndEvent; once this returns, the stored paths hold the final dragged
         /// shape.
         /// </summary>
-        internal override void SetLayerLabel06(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
+        internal override void OnPolygonDragEnd(string sender, int polygonID, double x, double y, double lat, double lng, string pathsString)
         {
             LatLng latLng = new LatLng(lat, lng);
             List<Path> paths = pathsString.FromJsonList();
@@ -132,7 +132,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Stores the parsed paths for polygonID without raising any routed event.
         /// </summary>
-        internal override void SetLayerFlagLabel02(string sender, int polygonID, bool isRedo, string pathsString)
+        internal override void OnPolygonEditableChanged(string sender, int polygonID, bool isRedo, string pathsString)
         {
             List<Path> paths = pathsString.FromJsonList();
             this.GetPolygonLayer(sender).Collection.SetPaths(polygonID, paths);
@@ -141,7 +141,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises CircleMouseMoveEvent for circleID; no geometry is stored.
         /// </summary>
-        internal override void SyncLayerBounds07(string sender, int circleID, double x, double y, double lat, double lng)
+        internal override void OnCircleMouseMove(string sender, int circleID, double x, double y, double lat, double lng)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -158,7 +158,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises CircleMouseLeaveEvent for circleID; no geometry is stored.
         /// </summary>
-        internal override void SyncLayerBounds08(string sender, int circleID, double x, double y, double lat, double lng)
+        internal override void OnCircleMouseLeave(string sender, int circleID, double x, double y, double lat, double lng)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -176,7 +176,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// Raises CircleMouseClickEvent. type is cast straight to MouseButtonOption, and an int
         /// outside the enum's named members still converts, so handlers receive it unchanged.
         /// </summary>
-        internal override void SyncLayerIndexedBounds03(string sender, int circleID, double x, double y, double lat, double lng, int type)
+        internal override void OnCircleMouseClick(string sender, int circleID, double x, double y, double lat, double lng, int type)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -195,7 +195,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// Start of a circle drag: raises CircleDragStartEvent, then stores w and l as the circle's
         /// center and o as its radius.
         /// </summary>
-        internal override void ApplyLayerExtent01(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
+        internal override void OnCircleDragStart(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -219,7 +219,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises CircleDragEvent during the drag; center and radius are overwritten on every call.
         /// </summary>
-        internal override void ApplyLayerExtent02(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
+        internal override void OnCircleDrag(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -241,7 +241,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises CircleDragEndEvent, then stores the final center and radius.
         /// </summary>
-        internal override void ApplyLayerExtent03(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
+        internal override void OnCircleDragEnd(string sender, int circleID, double x, double y, double lat, double lng, double w, double l, double o)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);
@@ -263,7 +263,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Stores the center and radius for circleID without raising any routed event.
         /// </summary>
-        internal override void SetLayerVisibility01(string sender, int circleID, bool isRedo, double w, double l, double o)
+        internal override void OnCircleEditableChanged(string sender, int circleID, bool isRedo, double w, double l, double o)
         {
             CircleLayer layer = GetCircleLayer(sender);
 
@@ -274,7 +274,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
         /// <summary>
         /// Raises RectangleMouseLeaveEvent for rectangleID; no rectangle geometry is stored here.
         /// </summary>
-        internal override void SyncLayerBounds11(string sender, int rectangleID, double x, double y, double lat, double lng)
+        internal override void OnRectangleMouseLeave(string sender, int rectangleID, double x, double y, double lat, double lng)
         {
             LatLng latLng = new LatLng(lat, lng);
             Point point = new Point((int)x, (int)y);

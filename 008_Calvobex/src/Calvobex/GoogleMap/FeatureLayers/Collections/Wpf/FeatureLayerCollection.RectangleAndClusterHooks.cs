@@ -24,7 +24,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Raises the rectangle double-click event. It carries only the pointer's screen and map
     /// position and leaves the rectangle's stored bounds as they are.
     /// </summary>
-    internal override void SyncLayerBounds12(string layername, int markerIndex, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnRectangleMouseDoubleClick(string layername, int markerIndex, double screenX, double screenY, double positionLat, double positionLng)
     {
       // The int casts truncate toward zero before Point stores doubles again, so screenX 12.9
       // becomes 12 and -0.5 becomes 0.
@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Handles a rectangle drag that is still in progress: the moved rectangle's corners are stored
     /// first, and then the drag event is raised with the pointer position.
     /// </summary>
-    internal override void ApplyLayerExtentWide02(string layername, int markerIndex, double screenX, double screenY, double positionLat, double positionLng, double swLat, double swLng, double neLat, double neLng)
+    internal override void OnRectangleDrag(string layername, int markerIndex, double screenX, double screenY, double positionLat, double positionLng, double swLat, double swLng, double neLat, double neLng)
     {
       Point position = new Point((int)screenX, (int)screenY);
       LatLng latlng = default(LatLng);
@@ -59,7 +59,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// here are the rectangle's final position. Both drag events use FeatureDragRoutedEventArgs,
     /// and handlers can tell them apart only by the routed event they listen to.
     /// </summary>
-    internal override void ApplyLayerExtentWide03(string layername, int markerIndex, double screenX, double screenY, double positionLat, double positionLng, double swLat, double swLng, double neLat, double neLng)
+    internal override void OnRectangleDragEnd(string layername, int markerIndex, double screenX, double screenY, double positionLat, double positionLng, double swLat, double swLng, double neLat, double neLng)
     {
       Point position = new Point((int)screenX, (int)screenY);
       LatLng latlng = default(LatLng);
@@ -73,7 +73,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Only stores the given corners for the rectangle at markerIndex and raises no event.
     /// </summary>
-    internal override void SetLayerVisibility02(string layername, int markerIndex, bool visible, double swLat, double swLng, double neLat, double neLng)
+    internal override void OnRectangleEditableChanged(string layername, int markerIndex, bool visible, double swLat, double swLng, double neLat, double neLng)
     {
       GetRectangleLayer(layername).Collection.SetBounds(markerIndex, new LatLngBounds(swLat, swLng, neLat, neLng));
     }
@@ -82,7 +82,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Marks the start of clustering for a clusterable icon layer. Nothing is stored, and the
     /// cluster list stays as it was until the matching end step.
     /// </summary>
-    internal override void ClearLayerBatch01(string layername)
+    internal override void OnClusterableIconClusteringBegin(string layername)
     {
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableIconClusteringBeginEvent));
     }
@@ -90,7 +90,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Ends icon-layer clustering by swapping the stored clusters for the ones in the JSON array.
     /// </summary>
-    internal override void RelinkLayerPair01(string layername, string jsonClusters)
+    internal override void OnClusterableIconClusteringEnd(string layername, string jsonClusters)
     {
       ClusterableIconLayer layer = GetClusterableIconLayer(layername);
       // Clearing before AddRange means the list is replaced, not merged, so a JSON "[]" leaves it
@@ -108,7 +108,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Pointer entered an icon-layer cluster. clusterIndex and markerIndexes are passed on
     /// unchanged, with the screen position truncated as in the rectangle handlers.
     /// </summary>
-    internal override void UpdateLayerSeries02(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableIconClusterMouseOver(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -121,7 +121,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Pointer left an icon-layer cluster and carries the same data as the mouse-over event.
     /// </summary>
-    internal override void UpdateLayerSeries03(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableIconClusterMouseLeave(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -136,7 +136,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Start of clustering for a char-pin layer, following the same begin and end pattern as the
     /// icon layer.
     /// </summary>
-    internal override void ClearLayerBatch02(string layername)
+    internal override void OnClusterableCharPinClusteringBegin(string layername)
     {
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableCharPinClusteringBeginEvent));
     }
@@ -145,7 +145,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Replaces the char-pin layer's clusters from JSON, with the same clear-then-add order and
     /// failure behaviour as the icon-layer version.
     /// </summary>
-    internal override void RelinkLayerPair02(string layername, string jsonClusters)
+    internal override void OnClusterableCharPinClusteringEnd(string layername, string jsonClusters)
     {
       ClusterableCharPinLayer layer = GetClusterableCharPinLayer(layername);
       layer.ClusterCollection.Clusters.Clear();
@@ -157,7 +157,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Mouse-over on a char-pin cluster.
     /// </summary>
-    internal override void UpdateLayerSeries05(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableCharPinClusterMouseOver(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -169,7 +169,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Mouse-leave on a char-pin cluster.
     /// </summary>
-    internal override void UpdateLayerSeries06(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableCharPinClusterMouseLeave(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -183,7 +183,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Start of clustering for a dot-pin layer.
     /// </summary>
-    internal override void ClearLayerBatch03(string layername)
+    internal override void OnClusterableDotPinClusteringBegin(string layername)
     {
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableDotPinClusteringBeginEvent));
     }
@@ -191,7 +191,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Replaces the dot-pin layer's stored clusters, then raises the dot-pin end event.
     /// </summary>
-    internal override void RelinkLayerPair03(string layername, string jsonClusters)
+    internal override void OnClusterableDotPinClusteringEnd(string layername, string jsonClusters)
     {
       ClusterableDotPinLayer layer = GetClusterableDotPinLayer(layername);
       layer.ClusterCollection.Clusters.Clear();
@@ -204,7 +204,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// Click on a dot-pin cluster. It uses FeatureClusterMouseClickRoutedEventArgs, not the
     /// mouse-over and mouse-leave argument type, so click handlers must expect that class.
     /// </summary>
-    internal override void UpdateLayerSeries07(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableDotPinClusterMouseClick(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -218,7 +218,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Start of clustering for an icon-pin layer.
     /// </summary>
-    internal override void ClearLayerBatch04(string layername)
+    internal override void OnClusterableIconPinClusteringBegin(string layername)
     {
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableIconPinClusteringBeginEvent));
     }
@@ -226,7 +226,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Replaces the icon-pin layer's stored clusters, then raises the icon-pin end event.
     /// </summary>
-    internal override void RelinkLayerPair04(string layername, string jsonClusters)
+    internal override void OnClusterableIconPinClusteringEnd(string layername, string jsonClusters)
     {
       ClusterableIconPinLayer layer = GetClusterableIconPinLayer(layername);
       layer.ClusterCollection.Clusters.Clear();
@@ -239,7 +239,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Click on an icon-pin cluster, built the same way as the dot-pin click.
     /// </summary>
-    internal override void UpdateLayerSeries10(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableIconPinClusterMouseClick(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -253,7 +253,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Mouse-over on an icon-pin cluster.
     /// </summary>
-    internal override void UpdateLayerSeries11(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableIconPinClusterMouseOver(string layername, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -267,7 +267,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Mouse-leave on an icon-pin cluster.
     /// </summary>
-    internal override void UpdateLayerSeries12(string layername, int clusterIndex, List<int> marker_indexes, double screenX, double screenY, double positionLat, double positionLng)
+    internal override void OnClusterableIconPinClusterMouseLeave(string layername, int clusterIndex, List<int> marker_indexes, double screenX, double screenY, double positionLat, double positionLng)
     {
       Point screenPosition = new Point((int)screenX, (int)screenY);
       LatLng position = default(LatLng);
@@ -279,7 +279,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
     /// <summary>
     /// Start of clustering for a text-pin layer. It only raises the begin event and stores nothing.
     /// </summary>
-    internal override void ClearLayerBatch05(string layername)
+    internal override void OnClusterableTextPinClusteringBegin(string layername)
     {
       map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layername, ClusterableTextPinClusteringBeginEvent));
     }

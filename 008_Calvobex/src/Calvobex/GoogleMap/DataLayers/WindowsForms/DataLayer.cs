@@ -1,322 +1,482 @@
-using System.Web;
-using System.Windows.Forms;
-using Calvobex.GoogleMap;
-using System.Drawing;
-using System.Xml.Serialization;
+/*
+ * Wraps a map data-layer manager object and turns its raw callbacks into standard .NET events. The
+ * constructor hands the manager a set of private On… methods as callbacks. Each one converts the
+ * manager's double image coordinates into a truncated Point and its latitude/longitude pair into a
+ * LatLng, packs them with the feature and record index into an event-args object, and raises one
+ * public event if anyone is subscribed. Subscribers attach through public events whose add/remove
+ * accessors update private backing events with a compare-and-swap retry loop, so concurrent
+ * subscription changes do not overwrite each other's handlers.
+ */
 using System;
-using Calvobex.GoogleMap.DataLayers;
-using Calvobex.GoogleMap.Maps;
-using Calvobex.GoogleMap.GeoData;
-using Calvobex.GoogleMap.Features.Collections;
-using Calvobex.GoogleMap.Features;
+using System.Collections.Generic;
+using System.Drawing;
 using Calvobex.GoogleMap.Events;
-
+using Calvobex.GoogleMap.GeoData;
 
 namespace Calvobex.GoogleMap.DataLayers.WindowsForms
 {
     /// <summary>
-    /// 数据要素事件参数。
+    /// Exposes eight public events, each paired with a private backing event that holds the actual
+    /// delegate chain. Handlers run synchronously on whatever thread the manager calls its callback
+    /// on.
     /// </summary>
-    public class DataFeatureEventArgs : EventArgs
+    public class DataLayer:DataLayerBase
     {
-        DataFeature dataFeature;
+        /// <summary>
+        /// The manager type sits in the global namespace and shares this class's simple name, so
+        /// global:: is required; inside this namespace a plain DataLayer would resolve to this
+        /// class. The same reference is also passed to the base constructor.
+        /// </summary>
+        private readonly global::DataLayer _dataLayerManager;
 
         /// <summary>
-        /// 获取或设置数据要素。
+        /// Backing chain for DataFeatureAdd: null while no handler is attached, otherwise a
+        /// multicast delegate. Only the accessors below write it, and only OnDataFeatureAdd reads
+        /// it to raise the event.
         /// </summary>
-        public DataFeature DataFeature
+        private event EventHandler<DataFeatureEventArgs> DataFeatureAddInside;
+
+        public event EventHandler<DataFeatureEventArgs> DataFeatureAdd
         {
-            get
+            add
             {
-                return this.dataFeature;
+                EventHandler<DataFeatureEventArgs> num1;
+                // Take a snapshot of the current chain. If another thread changes the field before
+                // the swap, CompareExchange returns that newer value, and the next pass retries
+                // with it.
+                EventHandler<DataFeatureEventArgs> num = DataFeatureAddInside;
+                // The exit test casts to object to compare references, which is how
+                // CompareExchange compares. The delegate == operator compares invocation lists
+                // instead, so a distinct but equal chain could end the loop even though the store
+                // never happened.
+                do
+                {
+                    num1 = num;
+                    // The combined chain is stored only if the field still holds num1, and the
+                    // call always returns what the field held, so the swap succeeded exactly when
+                    // the returned value is num1. Delegate.Combine(null, h) returns h, so the
+                    // first subscriber simply becomes the chain.
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureAddInside,
+                        (EventHandler<DataFeatureEventArgs>)Delegate.Combine(num1, value), num);
+                } while ((object) num != (object) num1);
             }
-            set
+            remove
             {
-                this.dataFeature = value;
+                EventHandler<DataFeatureEventArgs> num1;
+                EventHandler<DataFeatureEventArgs> num = DataFeatureAddInside;
+                do
+                {
+                    num1 = num;
+                    // Delegate.Remove drops the last matching occurrence. Removing a handler that
+                    // is not attached leaves the chain unchanged, and removing the only one yields
+                    // null, which the raise methods treat as no subscribers.
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureAddInside,
+                        (EventHandler<DataFeatureEventArgs>)Delegate.Remove(num1, value), num);
+                } while ((object)num != (object)num1);
             }
         }
 
         /// <summary>
-        /// 初始化类的新实例。
+        /// Backing chain for DataFeatureRemove, read only by OnDataFeatureRemove.
         /// </summary>
-        /// <param name="dataFeature">数据要素。</param>
-        public DataFeatureEventArgs(DataFeature dataFeature)
-        {
-            this.DataFeature = dataFeature;
-        }
-    }
-
-    /// <summary>
-    /// 数据要素鼠标点击事件参数。
-    /// </summary>
-    public class DataFeatureMouseClickEventArgs : EventArgs
-    {
-        DataFeature dataFeature;
-        int dataFeatureIndex;
-        Point position;
-        LatLng location;
-        MouseButtonOption button;
+        private event EventHandler<DataFeatureEventArgs> DataFeatureRemoveInside;
 
         /// <summary>
-        /// 获取或设置数据要素。
+        /// Subscribing the same handler twice puts it in the chain twice, so it is then called
+        /// twice per notice and needs two removals to detach completely.
         /// </summary>
-        public DataFeature DataFeature
+        public event EventHandler<DataFeatureEventArgs> DataFeatureRemove
         {
-            get
+            add
             {
-                return this.dataFeature;
+                EventHandler<DataFeatureEventArgs> num1;
+                EventHandler<DataFeatureEventArgs> num = DataFeatureRemoveInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureRemoveInside,
+                        (EventHandler<DataFeatureEventArgs>)
+                            Delegate.Combine(num1, value), num);
+                } while ((object) num != (object) num1);
             }
-            set
+            remove
             {
-                this.dataFeature = value;
-            }
-        }
-
-        /// <summary>
-        /// 数据要素索引。
-        /// </summary>
-        public int DataFeatureIndex
-        {
-            get
-            {
-                return this.dataFeatureIndex;
-            }
-            set
-            {
-                this.dataFeatureIndex = value;
+                EventHandler<DataFeatureEventArgs> num1;
+                EventHandler<DataFeatureEventArgs> num = DataFeatureRemoveInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureRemoveInside,
+                        (EventHandler<DataFeatureEventArgs>)
+                            Delegate.Remove(num1, value), num);
+                } while ((object)num != (object)num1);
             }
         }
 
-        /// <summary>
-        /// 获取或设置点击时鼠标指针的位置。该位置与 System.Windows.Forms.Control.Left、System.Windows.Forms.Control.Top 坐标有关。
-        /// </summary>
-        public Point Position
+        private event EventHandler<DataFeatureMouseClickEventArgs> DataFeatureMouseClickInside;
+
+        public event EventHandler<DataFeatureMouseClickEventArgs> DataFeatureMouseClick
         {
-            get
+            add
             {
-                return this.position;
+                EventHandler<DataFeatureMouseClickEventArgs> num1;
+                EventHandler<DataFeatureMouseClickEventArgs> num = DataFeatureMouseClickInside;
+                do
+                {
+                    num1 = num;
+                    // Combine with a null value returns the existing chain, so subscribing null
+                    // leaves the chain as it was.
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseClickEventArgs>>(ref DataFeatureMouseClickInside,
+                        (EventHandler<DataFeatureMouseClickEventArgs>)
+                            Delegate.Combine(num1, value), num);
+                } while ((object) num != (object) num1);
             }
-            set
+            remove
             {
-                this.position = value;
-            }
-        }
-        /// <summary>
-        /// 获取或设置点击时鼠标指针的地理位置。
-        /// </summary>
-        public LatLng Location
-        {
-            get
-            {
-                return this.location;
-            }
-            set
-            {
-                this.location = value;
-            }
-        }
-        /// <summary>
-        /// 获取或设置点击鼠标所使用的按钮。
-        /// </summary>
-        public MouseButtonOption Button
-        {
-            get
-            {
-                return this.button;
-            }
-            set
-            {
-                this.button = value;
+                EventHandler<DataFeatureMouseClickEventArgs> num1;
+                EventHandler<DataFeatureMouseClickEventArgs> num = DataFeatureMouseClickInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseClickEventArgs>>(ref DataFeatureMouseClickInside,
+                        (EventHandler<DataFeatureMouseClickEventArgs>)
+                            Delegate.Remove(num1, value), num);
+                } while ((object)num != (object)num1);
             }
         }
 
         /// <summary>
-        /// 初始化类的新实例。
+        /// Backing chain for the double-click event, whose args type differs from the plain mouse
+        /// events.
         /// </summary>
-        /// <param name="dataFeature">数据要素。</param>
-        /// <param name="dataFeatureIndex">数据要素索引。</param>
-        /// <param name="position">点击鼠标时鼠标指针的位置。</param>
-        /// <param name="location">点击鼠标时鼠标指针的地理位置。</param>
-        /// <param name="button">点击鼠标所使用的按钮。</param>
-        public DataFeatureMouseClickEventArgs(DataFeature dataFeature, int dataFeatureIndex, Point position, LatLng location, MouseButtonOption button)
-        {
-            this.DataFeature = dataFeature;
-            this.DataFeatureIndex = dataFeatureIndex;
-            this.Position = position;
-            this.Location = location;
-            this.Button = button;
-        }
-    }
+        private event EventHandler<DataFeatureMouseDoubleClickEventArgs> DataFeatureMouseDoubleClickInside;
 
-    /// <summary>
-    /// 数据要素鼠标双击事件参数。
-    /// </summary>
-    public class DataFeatureMouseDoubleClickEventArgs : EventArgs
-    {
-        DataFeature dataFeature;
-        int dataFeatureIndex;
-        Point position;
-        LatLng location;
-
-        /// <summary>
-        /// 获取或设置数据要素。
-        /// </summary>
-        public DataFeature DataFeature
+        public event EventHandler<DataFeatureMouseDoubleClickEventArgs> DataFeatureMouseDoubleClick
         {
-            get
+            add
             {
-                return this.dataFeature;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> num1;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> num = DataFeatureMouseDoubleClickInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseDoubleClickEventArgs>>(ref DataFeatureMouseDoubleClickInside,
+                        (EventHandler<DataFeatureMouseDoubleClickEventArgs>)
+                            Delegate.Combine(num1, value), num);
+                } while ((object) num != (object) num1);
             }
-            set
+            remove
             {
-                this.dataFeature = value;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> num1;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> num = DataFeatureMouseDoubleClickInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseDoubleClickEventArgs>>(ref DataFeatureMouseDoubleClickInside,
+                        (EventHandler<DataFeatureMouseDoubleClickEventArgs>)
+                            Delegate.Remove(num1, value), num);
+                } while ((object) num != (object) num1);
             }
         }
 
-        /// <summary>
-        /// 数据要素索引。
-        /// </summary>
-        public int DataFeatureIndex
+        private event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseDownInside;
+
+        public event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseDown
         {
-            get
+            add
             {
-                return this.dataFeatureIndex;
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseDownInside;
+                do
+                {
+                    num1 = num;
+                    // Delegates are immutable, so each pass builds a new chain from the latest
+                    // snapshot. A raise method already holding an older chain keeps invoking that
+                    // older one.
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseDownInside,
+                        (EventHandler<DataFeatureMouseEventArgs>)
+                            Delegate.Combine(num1, value), num);
+                } while ((object) num != (object) num1);
             }
-            set
+            remove
             {
-                this.dataFeatureIndex = value;
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num =
+                    DataFeatureMouseDownInside;
+                do
+                {
+                    num1 = num;
+                    num =
+                        System.Threading.Interlocked.CompareExchange
+                            <EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseDownInside,
+                                (EventHandler<DataFeatureMouseEventArgs>)
+                                    Delegate.Remove(num1, value), num);
+                } while ((object) num != (object) num1);
             }
         }
 
-        /// <summary>
-        /// 获取或设置双击时鼠标指针的位置。该位置与 System.Windows.Forms.Control.Left、System.Windows.Forms.Control.Top 坐标有关。
-        /// </summary>
-        public Point Position
-        {
-            get
-            {
-                return this.position;
-            }
-            set
-            {
-                this.position = value;
-            }
-        }
+        private event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseOutInside;
 
-        /// <summary>
-        /// 获取或设置双击时鼠标指针的地理位置。
-        /// </summary>
-        public LatLng Location
+        public event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseOut
         {
-            get
+            add
             {
-                return this.location;
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOutInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOutInside,
+                        (EventHandler<DataFeatureMouseEventArgs>)
+                            Delegate.Combine(num1, value), num);
+                } while ((object)num != (object)num1);
             }
-            set
+            remove
             {
-                this.location = value;
-            }
-        }
-
-        /// <summary>
-        /// 初始化类的新实例。
-        /// </summary>
-        /// <param name="dataFeature">数据要素。</param>
-        /// <param name="dataFeatureIndex">数据要素索引。</param>
-        /// <param name="position">双击鼠标时鼠标指针的位置。</param>
-        /// <param name="location">双击鼠标时鼠标指针的地理位置。</param>
-        public DataFeatureMouseDoubleClickEventArgs(DataFeature dataFeature, int dataFeatureIndex, Point position, LatLng location)
-        {
-            this.DataFeature = dataFeature;
-            this.DataFeatureIndex = dataFeatureIndex;
-            this.Position = position;
-            this.Location = location;
-        }
-    }
-
-    /// <summary>
-    /// 数据要素鼠标事件参数。
-    /// </summary>
-    public class DataFeatureMouseEventArgs : EventArgs
-    {
-        DataFeature dataFeature;
-        int dataFeatureIndex;
-        Point position;
-        LatLng location;
-
-        /// <summary>
-        /// 获取或设置数据要素。
-        /// </summary>
-        public DataFeature DataFeature
-        {
-            get
-            {
-                return this.dataFeature;
-            }
-            set
-            {
-                this.dataFeature = value;
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOutInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOutInside,
+                        (EventHandler<DataFeatureMouseEventArgs>)
+                            Delegate.Remove(num1, value), num);
+                } while ((object)num != (object)num1);
             }
         }
 
         /// <summary>
-        /// 数据要素索引。
+        /// Backing chain for DataFeatureMouseOver, read only by OnDataFeatureMouseOver.
         /// </summary>
-        public int DataFeatureIndex
+        private event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseOverInside;
+
+        public event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseOver
         {
-            get
+            add
             {
-                return this.dataFeatureIndex;
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOverInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOverInside,
+                        (EventHandler<DataFeatureMouseEventArgs>)
+                            Delegate.Combine(num1, value), num);
+                } while ((object) num != (object) num1);
             }
-            set
+            remove
             {
-                this.dataFeatureIndex = value;
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOverInside;
+                do
+                {
+                    num1 = num;
+                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOverInside,
+                        (EventHandler<DataFeatureMouseEventArgs>)
+                            Delegate.Remove(num1, value), num);
+                } while ((object)num != (object)num1);
             }
         }
 
         /// <summary>
-        /// 获取或设置鼠标指针的位置。该位置与 System.Windows.Forms.Control.Left、System.Windows.Forms.Control.Top 坐标有关。
+        /// Backing chain for DataFeatureMouseUp, the last of the eight pairs.
         /// </summary>
-        public Point Position
+        private event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseUpInside;
+
+        public event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseUp
         {
-            get
-            {
-                return this.position;
+            add {
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num =
+                    DataFeatureMouseUpInside;
+                do
+                {
+                    num1 = num;
+                    num =
+                        System.Threading.Interlocked.CompareExchange
+                            <EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseUpInside,
+                                (EventHandler<DataFeatureMouseEventArgs>)
+                                    Delegate.Combine(
+                                        num1, value), num);
+                } while ((object) num != (object) num1);
             }
-            set
+            remove
             {
-                this.position = value;
+                EventHandler<DataFeatureMouseEventArgs> num1;
+                EventHandler<DataFeatureMouseEventArgs> num =
+                    DataFeatureMouseUpInside;
+                do
+                {
+                    num1 = num;
+                    num =
+                        System.Threading.Interlocked.CompareExchange
+                            <EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseUpInside,
+                                (EventHandler<DataFeatureMouseEventArgs>)
+                                    Delegate.Remove(
+                                        num1, value), num);
+                } while ((object) num != (object) num1);
             }
         }
 
         /// <summary>
-        /// 获取或设置鼠标指针的地理位置。
+        /// Internal, so only code in this assembly can wrap a manager.
         /// </summary>
-        public LatLng Location
+        internal DataLayer(global::DataLayer dataLayerManager)
+            : base(dataLayerManager)
         {
-            get
+            // The field must be set before the callback assignments below, because they go through
+            // it; in the reverse order they would dereference null.
+            _dataLayerManager = dataLayerManager;
+
+            // Each private method is stored in a manager callback slot. The method-group
+            // conversion only compiles if each method's parameters fit that slot's delegate type.
+            _dataLayerManager.FeatureAdded = OnDataFeatureAdd;
+
+            _dataLayerManager.FeatureCreated = OnDataFeatureRemove;
+
+            _dataLayerManager.FeatureClick = OnDataFeatureMouseClick;
+
+            _dataLayerManager.FeatureMouseOut = OnDataFeatureMouseDoubleClick;
+
+            _dataLayerManager.FeatureMouseMove = OnDataFeatureMouseDown;
+
+            _dataLayerManager.FeatureMouseEnter = OnDataFeatureMouseOut;
+
+            _dataLayerManager.FeatureDoubleClick = OnDataFeatureMouseOver;
+
+            _dataLayerManager.FeatureRightClick = OnDataFeatureMouseUp;
+        }
+
+        /// <summary>
+        /// Raises DataFeatureAdd with an args object wrapping only the feature. With no subscribers
+        /// the notice is dropped and no args object is created.
+        /// </summary>
+        private void OnDataFeatureAdd(DataFeature dataFeature)
+        {
+            if (!(DataFeatureAddInside != null))
             {
-                return this.location;
+                return;
             }
-            set
+            DataFeatureAddInside((object) this, new DataFeatureEventArgs(dataFeature));
+        }
+
+        /// <summary>
+        /// Raises DataFeatureRemove with the feature alone. The conditional yields 0 only when the
+        /// chain is non-null, so the body runs only when someone is subscribed.
+        /// </summary>
+        private void OnDataFeatureRemove(DataFeature dataFeature)
+        {
+            if ((DataFeatureRemoveInside != null ? 0 : 1) == 0)
             {
-                this.location = value;
+                DataFeatureRemoveInside((object)
+                    this, new DataFeatureEventArgs(dataFeature));
             }
         }
 
         /// <summary>
-        /// 初始化类的新实例。
+        /// Only this path forwards a MouseButtonOption, passed unchanged into
+        /// DataFeatureMouseClickEventArgs. recordIndex is forwarded without any range check.
         /// </summary>
-        /// <param name="dataFeature">数据要素。</param>
-        /// <param name="dataFeatureIndex">数据要素索引。</param>
-        /// <param name="position">鼠标位置。</param>
-        /// <param name="location">鼠标地理位置。</param>
-        public DataFeatureMouseEventArgs(DataFeature dataFeature, int dataFeatureIndex, Point position, LatLng location)
+        private void OnDataFeatureMouseClick(DataFeature dataFeature, int recordIndex, double imageLeft, double imageTop, double lat, double lng, MouseButtonOption option)
         {
-            this.DataFeature = dataFeature;
-            this.DataFeatureIndex = dataFeatureIndex;
-            this.Position = position;
-            this.Location = location;
+            // The casts truncate toward zero rather than round: imageLeft 120.8 and imageTop -4.6
+            // give Point(120, -4).
+            Point point = new Point((int) imageLeft, (int) imageTop);
+            // lat goes in as the first constructor argument and lng as the second, and both stay
+            // doubles. Point and LatLng are built even when nobody is subscribed.
+            LatLng latLng = new LatLng(lat, lng);
+            if ((DataFeatureMouseClickInside != null ? 0 : 1) == 0)
+            {
+                DataFeatureMouseClickInside((object) this,
+                    new DataFeatureMouseClickEventArgs(dataFeature, recordIndex,
+                        point, latLng, option));
+            }
+        }
+
+        /// <summary>
+        /// Builds double-click args, which carry no MouseButtonOption, from the same six values the
+        /// other mouse callbacks receive.
+        /// </summary>
+        private void OnDataFeatureMouseDoubleClick(DataFeature dataFeature, int recordIndex, double imageLeft, double imageTop,
+            double lat, double lng)
+        {
+            Point p = new Point((int) imageLeft, (int) imageTop);
+            LatLng lLng = new LatLng(lat, lng);
+            // An ordinary null test, equivalent to the conditional form used in the two methods
+            // above.
+            if (DataFeatureMouseDoubleClickInside != null)
+            {
+                DataFeatureMouseDoubleClickInside((object) this,
+                    new DataFeatureMouseDoubleClickEventArgs(dataFeature,
+                        recordIndex, p, lLng));
+            }
+        }
+
+        /// <summary>
+        /// This and the three methods after it share one shape and the DataFeatureMouseEventArgs
+        /// type. Only the backing event they raise differs, so handlers tell them apart only by
+        /// which public event they subscribed to.
+        /// </summary>
+        private void OnDataFeatureMouseDown(DataFeature dataFeature, int recordIndex, double imageLeft, double imageTop,
+            double lat, double lng)
+        {
+            Point p = new Point((int) imageLeft, (int) imageTop);
+            LatLng lLng = new LatLng(lat, lng);
+            if (DataFeatureMouseDownInside != null)
+            {
+                DataFeatureMouseDownInside((object) this,
+                    new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
+                        lLng));
+            }
+        }
+
+        /// <summary>
+        /// Same conversion as above, raising DataFeatureMouseOut.
+        /// </summary>
+        private void OnDataFeatureMouseOut(DataFeature dataFeature, int recordIndex, double imageLeft, double imageTop,
+            double lat, double lng)
+        {
+            Point p = new Point((int) imageLeft, (int) imageTop);
+            LatLng lLng = new LatLng(lat, lng);
+            if (DataFeatureMouseOutInside != null)
+            {
+                DataFeatureMouseOutInside((object) this,
+                    new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
+                        lLng));
+            }
+        }
+
+        /// <summary>
+        /// Same conversion as above, raising DataFeatureMouseOver.
+        /// </summary>
+        private void OnDataFeatureMouseOver(DataFeature dataFeature, int recordIndex, double imageLeft, double imageTop,
+            double lat, double lng)
+        {
+            Point p = new Point((int) imageLeft, (int) imageTop);
+            LatLng lLng = new LatLng(lat, lng);
+            if (DataFeatureMouseOverInside != null)
+            {
+                DataFeatureMouseOverInside((object) this,
+                    new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
+                        lLng));
+            }
+        }
+
+        /// <summary>
+        /// Last raise method. As with the others, an exception thrown by a handler propagates back
+        /// into the manager's callback, and later handlers in the chain are not called.
+        /// </summary>
+        private void OnDataFeatureMouseUp(DataFeature dataFeature, int recordIndex, double imageLeft, double imageTop,
+            double lat, double lng)
+        {
+            Point p = new Point((int) imageLeft, (int) imageTop);
+            LatLng lLng = new LatLng(lat, lng);
+            if (DataFeatureMouseUpInside != null)
+            {
+                DataFeatureMouseUpInside((object) this,
+                    new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
+                        lLng));
+            }
         }
     }
 }

@@ -40,39 +40,39 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             add
             {
-                EventHandler<DataFeatureEventArgs> num1;
+                EventHandler<DataFeatureEventArgs> previous;
                 // Take a snapshot of the current chain. If another thread changes the field before
                 // the swap, CompareExchange returns that newer value, and the next pass retries
                 // with it.
-                EventHandler<DataFeatureEventArgs> num = DataFeatureAddInside;
+                EventHandler<DataFeatureEventArgs> current = DataFeatureAddInside;
                 // The exit test casts to object to compare references, which is how
                 // CompareExchange compares. The delegate == operator compares invocation lists
                 // instead, so a distinct but equal chain could end the loop even though the store
                 // never happened.
                 do
                 {
-                    num1 = num;
-                    // The combined chain is stored only if the field still holds num1, and the
+                    previous = current;
+                    // The combined chain is stored only if the field still holds previous, and the
                     // call always returns what the field held, so the swap succeeded exactly when
-                    // the returned value is num1. Delegate.Combine(null, h) returns h, so the
+                    // the returned value is previous. Delegate.Combine(null, h) returns h, so the
                     // first subscriber simply becomes the chain.
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureAddInside,
-                        (EventHandler<DataFeatureEventArgs>)Delegate.Combine(num1, value), num);
-                } while ((object) num != (object) num1);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureAddInside,
+                        (EventHandler<DataFeatureEventArgs>)Delegate.Combine(previous, value), current);
+                } while ((object) current != (object) previous);
             }
             remove
             {
-                EventHandler<DataFeatureEventArgs> num1;
-                EventHandler<DataFeatureEventArgs> num = DataFeatureAddInside;
+                EventHandler<DataFeatureEventArgs> previous;
+                EventHandler<DataFeatureEventArgs> current = DataFeatureAddInside;
                 do
                 {
-                    num1 = num;
+                    previous = current;
                     // Delegate.Remove drops the last matching occurrence. Removing a handler that
                     // is not attached leaves the chain unchanged, and removing the only one yields
                     // null, which the raise methods treat as no subscribers.
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureAddInside,
-                        (EventHandler<DataFeatureEventArgs>)Delegate.Remove(num1, value), num);
-                } while ((object)num != (object)num1);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureAddInside,
+                        (EventHandler<DataFeatureEventArgs>)Delegate.Remove(previous, value), current);
+                } while ((object)current != (object)previous);
             }
         }
 
@@ -89,27 +89,27 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             add
             {
-                EventHandler<DataFeatureEventArgs> num1;
-                EventHandler<DataFeatureEventArgs> num = DataFeatureRemoveInside;
+                EventHandler<DataFeatureEventArgs> previous;
+                EventHandler<DataFeatureEventArgs> current = DataFeatureRemoveInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureRemoveInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureRemoveInside,
                         (EventHandler<DataFeatureEventArgs>)
-                            Delegate.Combine(num1, value), num);
-                } while ((object) num != (object) num1);
+                            Delegate.Combine(previous, value), current);
+                } while ((object) current != (object) previous);
             }
             remove
             {
-                EventHandler<DataFeatureEventArgs> num1;
-                EventHandler<DataFeatureEventArgs> num = DataFeatureRemoveInside;
+                EventHandler<DataFeatureEventArgs> previous;
+                EventHandler<DataFeatureEventArgs> current = DataFeatureRemoveInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureRemoveInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureEventArgs>>(ref DataFeatureRemoveInside,
                         (EventHandler<DataFeatureEventArgs>)
-                            Delegate.Remove(num1, value), num);
-                } while ((object)num != (object)num1);
+                            Delegate.Remove(previous, value), current);
+                } while ((object)current != (object)previous);
             }
         }
 
@@ -119,29 +119,29 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             add
             {
-                EventHandler<DataFeatureMouseClickEventArgs> num1;
-                EventHandler<DataFeatureMouseClickEventArgs> num = DataFeatureMouseClickInside;
+                EventHandler<DataFeatureMouseClickEventArgs> previous;
+                EventHandler<DataFeatureMouseClickEventArgs> current = DataFeatureMouseClickInside;
                 do
                 {
-                    num1 = num;
+                    previous = current;
                     // Combine with a null value returns the existing chain, so subscribing null
                     // leaves the chain as it was.
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseClickEventArgs>>(ref DataFeatureMouseClickInside,
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseClickEventArgs>>(ref DataFeatureMouseClickInside,
                         (EventHandler<DataFeatureMouseClickEventArgs>)
-                            Delegate.Combine(num1, value), num);
-                } while ((object) num != (object) num1);
+                            Delegate.Combine(previous, value), current);
+                } while ((object) current != (object) previous);
             }
             remove
             {
-                EventHandler<DataFeatureMouseClickEventArgs> num1;
-                EventHandler<DataFeatureMouseClickEventArgs> num = DataFeatureMouseClickInside;
+                EventHandler<DataFeatureMouseClickEventArgs> previous;
+                EventHandler<DataFeatureMouseClickEventArgs> current = DataFeatureMouseClickInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseClickEventArgs>>(ref DataFeatureMouseClickInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseClickEventArgs>>(ref DataFeatureMouseClickInside,
                         (EventHandler<DataFeatureMouseClickEventArgs>)
-                            Delegate.Remove(num1, value), num);
-                } while ((object)num != (object)num1);
+                            Delegate.Remove(previous, value), current);
+                } while ((object)current != (object)previous);
             }
         }
 
@@ -155,27 +155,27 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             add
             {
-                EventHandler<DataFeatureMouseDoubleClickEventArgs> num1;
-                EventHandler<DataFeatureMouseDoubleClickEventArgs> num = DataFeatureMouseDoubleClickInside;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> previous;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> current = DataFeatureMouseDoubleClickInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseDoubleClickEventArgs>>(ref DataFeatureMouseDoubleClickInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseDoubleClickEventArgs>>(ref DataFeatureMouseDoubleClickInside,
                         (EventHandler<DataFeatureMouseDoubleClickEventArgs>)
-                            Delegate.Combine(num1, value), num);
-                } while ((object) num != (object) num1);
+                            Delegate.Combine(previous, value), current);
+                } while ((object) current != (object) previous);
             }
             remove
             {
-                EventHandler<DataFeatureMouseDoubleClickEventArgs> num1;
-                EventHandler<DataFeatureMouseDoubleClickEventArgs> num = DataFeatureMouseDoubleClickInside;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> previous;
+                EventHandler<DataFeatureMouseDoubleClickEventArgs> current = DataFeatureMouseDoubleClickInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseDoubleClickEventArgs>>(ref DataFeatureMouseDoubleClickInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseDoubleClickEventArgs>>(ref DataFeatureMouseDoubleClickInside,
                         (EventHandler<DataFeatureMouseDoubleClickEventArgs>)
-                            Delegate.Remove(num1, value), num);
-                } while ((object) num != (object) num1);
+                            Delegate.Remove(previous, value), current);
+                } while ((object) current != (object) previous);
             }
         }
 
@@ -185,33 +185,33 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             add
             {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseDownInside;
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current = DataFeatureMouseDownInside;
                 do
                 {
-                    num1 = num;
+                    previous = current;
                     // Delegates are immutable, so each pass builds a new chain from the latest
                     // snapshot. A raise method already holding an older chain keeps invoking that
                     // older one.
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseDownInside,
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseDownInside,
                         (EventHandler<DataFeatureMouseEventArgs>)
-                            Delegate.Combine(num1, value), num);
-                } while ((object) num != (object) num1);
+                            Delegate.Combine(previous, value), current);
+                } while ((object) current != (object) previous);
             }
             remove
             {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num =
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current =
                     DataFeatureMouseDownInside;
                 do
                 {
-                    num1 = num;
-                    num =
+                    previous = current;
+                    current =
                         System.Threading.Interlocked.CompareExchange
                             <EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseDownInside,
                                 (EventHandler<DataFeatureMouseEventArgs>)
-                                    Delegate.Remove(num1, value), num);
-                } while ((object) num != (object) num1);
+                                    Delegate.Remove(previous, value), current);
+                } while ((object) current != (object) previous);
             }
         }
 
@@ -221,27 +221,27 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             add
             {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOutInside;
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current = DataFeatureMouseOutInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOutInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOutInside,
                         (EventHandler<DataFeatureMouseEventArgs>)
-                            Delegate.Combine(num1, value), num);
-                } while ((object)num != (object)num1);
+                            Delegate.Combine(previous, value), current);
+                } while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOutInside;
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current = DataFeatureMouseOutInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOutInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOutInside,
                         (EventHandler<DataFeatureMouseEventArgs>)
-                            Delegate.Remove(num1, value), num);
-                } while ((object)num != (object)num1);
+                            Delegate.Remove(previous, value), current);
+                } while ((object)current != (object)previous);
             }
         }
 
@@ -254,27 +254,27 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             add
             {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOverInside;
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current = DataFeatureMouseOverInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOverInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOverInside,
                         (EventHandler<DataFeatureMouseEventArgs>)
-                            Delegate.Combine(num1, value), num);
-                } while ((object) num != (object) num1);
+                            Delegate.Combine(previous, value), current);
+                } while ((object) current != (object) previous);
             }
             remove
             {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num = DataFeatureMouseOverInside;
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current = DataFeatureMouseOverInside;
                 do
                 {
-                    num1 = num;
-                    num = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOverInside,
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseOverInside,
                         (EventHandler<DataFeatureMouseEventArgs>)
-                            Delegate.Remove(num1, value), num);
-                } while ((object)num != (object)num1);
+                            Delegate.Remove(previous, value), current);
+                } while ((object)current != (object)previous);
             }
         }
 
@@ -286,35 +286,35 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         public event EventHandler<DataFeatureMouseEventArgs> DataFeatureMouseUp
         {
             add {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num =
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current =
                     DataFeatureMouseUpInside;
                 do
                 {
-                    num1 = num;
-                    num =
+                    previous = current;
+                    current =
                         System.Threading.Interlocked.CompareExchange
                             <EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseUpInside,
                                 (EventHandler<DataFeatureMouseEventArgs>)
                                     Delegate.Combine(
-                                        num1, value), num);
-                } while ((object) num != (object) num1);
+                                        previous, value), current);
+                } while ((object) current != (object) previous);
             }
             remove
             {
-                EventHandler<DataFeatureMouseEventArgs> num1;
-                EventHandler<DataFeatureMouseEventArgs> num =
+                EventHandler<DataFeatureMouseEventArgs> previous;
+                EventHandler<DataFeatureMouseEventArgs> current =
                     DataFeatureMouseUpInside;
                 do
                 {
-                    num1 = num;
-                    num =
+                    previous = current;
+                    current =
                         System.Threading.Interlocked.CompareExchange
                             <EventHandler<DataFeatureMouseEventArgs>>(ref DataFeatureMouseUpInside,
                                 (EventHandler<DataFeatureMouseEventArgs>)
                                     Delegate.Remove(
-                                        num1, value), num);
-                } while ((object) num != (object) num1);
+                                        previous, value), current);
+                } while ((object) current != (object) previous);
             }
         }
 
@@ -401,14 +401,14 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             double lat, double lng)
         {
             Point p = new Point((int) imageLeft, (int) imageTop);
-            LatLng lLng = new LatLng(lat, lng);
+            LatLng latLng = new LatLng(lat, lng);
             // An ordinary null test, equivalent to the conditional form used in the two methods
             // above.
             if (DataFeatureMouseDoubleClickInside != null)
             {
                 DataFeatureMouseDoubleClickInside((object) this,
                     new DataFeatureMouseDoubleClickEventArgs(dataFeature,
-                        recordIndex, p, lLng));
+                        recordIndex, p, latLng));
             }
         }
 
@@ -421,12 +421,12 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             double lat, double lng)
         {
             Point p = new Point((int) imageLeft, (int) imageTop);
-            LatLng lLng = new LatLng(lat, lng);
+            LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseDownInside != null)
             {
                 DataFeatureMouseDownInside((object) this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
-                        lLng));
+                        latLng));
             }
         }
 
@@ -437,12 +437,12 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             double lat, double lng)
         {
             Point p = new Point((int) imageLeft, (int) imageTop);
-            LatLng lLng = new LatLng(lat, lng);
+            LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseOutInside != null)
             {
                 DataFeatureMouseOutInside((object) this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
-                        lLng));
+                        latLng));
             }
         }
 
@@ -453,12 +453,12 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             double lat, double lng)
         {
             Point p = new Point((int) imageLeft, (int) imageTop);
-            LatLng lLng = new LatLng(lat, lng);
+            LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseOverInside != null)
             {
                 DataFeatureMouseOverInside((object) this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
-                        lLng));
+                        latLng));
             }
         }
 
@@ -470,12 +470,12 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             double lat, double lng)
         {
             Point p = new Point((int) imageLeft, (int) imageTop);
-            LatLng lLng = new LatLng(lat, lng);
+            LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseUpInside != null)
             {
                 DataFeatureMouseUpInside((object) this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
-                        lLng));
+                        latLng));
             }
         }
     }

@@ -357,7 +357,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             {
                 return;
             }
-            DataFeatureAddInside((object) this, new DataFeatureEventArgs(dataFeature));
+            DataFeatureAddInside(this, new DataFeatureEventArgs(dataFeature));
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
         {
             if ((DataFeatureRemoveInside != null ? 0 : 1) == 0)
             {
-                DataFeatureRemoveInside((object)
+                DataFeatureRemoveInside(
                     this, new DataFeatureEventArgs(dataFeature));
             }
         }
@@ -387,7 +387,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             LatLng latLng = new LatLng(lat, lng);
             if ((DataFeatureMouseClickInside != null ? 0 : 1) == 0)
             {
-                DataFeatureMouseClickInside((object) this,
+                DataFeatureMouseClickInside(this,
                     new DataFeatureMouseClickEventArgs(dataFeature, recordIndex,
                         point, latLng, option));
             }
@@ -406,7 +406,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             // above.
             if (DataFeatureMouseDoubleClickInside != null)
             {
-                DataFeatureMouseDoubleClickInside((object) this,
+                DataFeatureMouseDoubleClickInside(this,
                     new DataFeatureMouseDoubleClickEventArgs(dataFeature,
                         recordIndex, p, latLng));
             }
@@ -424,7 +424,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseDownInside != null)
             {
-                DataFeatureMouseDownInside((object) this,
+                DataFeatureMouseDownInside(this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
                         latLng));
             }
@@ -440,7 +440,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseOutInside != null)
             {
-                DataFeatureMouseOutInside((object) this,
+                DataFeatureMouseOutInside(this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
                         latLng));
             }
@@ -456,7 +456,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseOverInside != null)
             {
-                DataFeatureMouseOverInside((object) this,
+                DataFeatureMouseOverInside(this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
                         latLng));
             }
@@ -473,7 +473,7 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             LatLng latLng = new LatLng(lat, lng);
             if (DataFeatureMouseUpInside != null)
             {
-                DataFeatureMouseUpInside((object) this,
+                DataFeatureMouseUpInside(this,
                     new DataFeatureMouseEventArgs(dataFeature, recordIndex, p,
                         latLng));
             }

@@ -24,36 +24,36 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The field is read once, and that snapshot is the value the swap expects to find
                 // still in place.
-                EventHandler<FeatureClusteringEventArgs> eventHandler = clusteringDotReloadHandler;
-                EventHandler<FeatureClusteringEventArgs> eventHandler2;
+                EventHandler<FeatureClusteringEventArgs> current = clusteringDotReloadHandler;
+                EventHandler<FeatureClusteringEventArgs> previous;
                 do
                 {
                     // Each pass keeps the snapshot it is about to build from, so the loop can
                     // later tell whether the swap took.
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // CompareExchange writes the combined list only if the field still holds the
                     // snapshot, and it always returns what it found. For example, thread A reads
                     // null while thread B stores handler B. A's swap then finds B, returns B, and
                     // A retries with B to store B+A. Combining with a null value leaves the list
                     // unchanged.
-                    eventHandler = Interlocked.CompareExchange(ref clusteringDotReloadHandler, (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    current = Interlocked.CompareExchange(ref clusteringDotReloadHandler, (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
             // Removal uses the same retry loop, so an unsubscribe running at the same time as an
             // add cannot undo it.
             remove
             {
-                EventHandler<FeatureClusteringEventArgs> eventHandler = clusteringDotReloadHandler;
-                EventHandler<FeatureClusteringEventArgs> eventHandler2;
+                EventHandler<FeatureClusteringEventArgs> current = clusteringDotReloadHandler;
+                EventHandler<FeatureClusteringEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // Delegate.Remove takes out the last matching occurrence and returns the list
                     // unchanged if the handler is absent. Removing the only handler leaves null.
-                    eventHandler = Interlocked.CompareExchange(ref clusteringDotReloadHandler, (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    current = Interlocked.CompareExchange(ref clusteringDotReloadHandler, (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
         }
         /// <summary>
@@ -64,27 +64,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureClusterMouseClickEventArgs> eventHandler = clusterMouseClickHandler3;
-                EventHandler<FeatureClusterMouseClickEventArgs> eventHandler2;
+                EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler3;
+                EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // The loop exits once the returned field value is the same reference as the
                     // snapshot, meaning the write landed.
-                    eventHandler = Interlocked.CompareExchange(ref clusterMouseClickHandler3, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    current = Interlocked.CompareExchange(ref clusterMouseClickHandler3, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
             remove
             {
-                EventHandler<FeatureClusterMouseClickEventArgs> eventHandler = clusterMouseClickHandler3;
-                EventHandler<FeatureClusterMouseClickEventArgs> eventHandler2;
+                EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler3;
+                EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange(ref clusterMouseClickHandler3, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    previous = current;
+                    current = Interlocked.CompareExchange(ref clusterMouseClickHandler3, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
         }
         /// <summary>
@@ -94,27 +94,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler = clusterMouseDragHandler;
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseDragHandler;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // A new delegate is built on every attempt because the list it extends may
                     // have changed since the previous pass.
-                    eventHandler = Interlocked.CompareExchange(ref clusterMouseDragHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    current = Interlocked.CompareExchange(ref clusterMouseDragHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
             remove
             {
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler = clusterMouseDragHandler;
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseDragHandler;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange(ref clusterMouseDragHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    previous = current;
+                    current = Interlocked.CompareExchange(ref clusterMouseDragHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
         }
         /// <summary>
@@ -124,27 +124,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler = clusterMouseHoverHandler;
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseHoverHandler;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // The reference comparison in the while test is intentional: a list that
                     // merely compares equal but is a different object must not end the loop.
-                    eventHandler = Interlocked.CompareExchange(ref clusterMouseHoverHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    current = Interlocked.CompareExchange(ref clusterMouseHoverHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
             remove
             {
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler = clusterMouseHoverHandler;
-                EventHandler<FeatureClusterMouseEventArgs> eventHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseHoverHandler;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange(ref clusterMouseHoverHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    previous = current;
+                    current = Interlocked.CompareExchange(ref clusterMouseHoverHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
         }
         /// <summary>
@@ -155,27 +155,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> eventHandler = featureMouseHandler19;
-                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler19;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange(ref featureMouseHandler19, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    previous = current;
+                    current = Interlocked.CompareExchange(ref featureMouseHandler19, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> eventHandler = featureMouseHandler19;
-                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler19;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // If two threads remove the same handler at once, the loser retries against
                     // the updated list, so each call removes at most one occurrence.
-                    eventHandler = Interlocked.CompareExchange(ref featureMouseHandler19, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove((Delegate)eventHandler2, (Delegate)value), eventHandler);
+                    current = Interlocked.CompareExchange(ref featureMouseHandler19, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != previous);
             }
         }
    }

@@ -21,29 +21,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 // Snapshot of the current subscribers; the loop keeps refreshing it until no other
                 // thread has changed the field between the read and the swap.
                 EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterMouseClickHandler4;
-                EventHandler<FeatureClusterMouseClickEventArgs> temp;
+                EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do {
-                    temp = handler;
+                    previous = handler;
                     // CompareExchange stores the combined delegate only if the field still equals
-                    // temp, and it returns what the field held. For example, this thread reads A
+                    // previous, and it returns what the field held. For example, this thread reads A
                     // and builds A+B, but another thread has meanwhile stored A+C. The exchange
                     // returns A+C, writes nothing, and the next pass builds A+C+B. Adding the same
                     // handler twice subscribes it twice, and adding null leaves the list
                     // unchanged.
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
                 EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterMouseClickHandler4;
-                EventHandler<FeatureClusterMouseClickEventArgs> temp;
+                EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do {
-                    temp = handler;
+                    previous = handler;
                     // Delegate.Remove drops the last occurrence of value, so a twice-added handler
                     // needs two removals. If value is null or not subscribed, the result equals
-                    // temp and the field is rewritten unchanged. Removing the only handler leaves
+                    // previous and the field is rewritten unchanged. Removing the only handler leaves
                     // the field null.
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
@@ -53,19 +53,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         public event EventHandler<FeatureClusterMouseEventArgs> ClusterableIconPinClusterMouseOver {
             add {
                 EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseOverHandler3;
-                EventHandler<FeatureClusterMouseEventArgs> temp;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
                 EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseOverHandler3;
-                EventHandler<FeatureClusterMouseEventArgs> temp;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
@@ -75,19 +75,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         public event EventHandler<FeatureClusterMouseEventArgs> ClusterableIconPinClusterMouseLeave {
             add {
                 EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseLeaveHandler2;
-                EventHandler<FeatureClusterMouseEventArgs> temp;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
                 EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseLeaveHandler2;
-                EventHandler<FeatureClusterMouseEventArgs> temp;
+                EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
@@ -97,19 +97,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconPinMouseOver {
             add {
                 EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler23;
-                EventHandler<FeatureMouseEventArgs> temp;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
                 EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler23;
-                EventHandler<FeatureMouseEventArgs> temp;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
@@ -119,19 +119,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconPinMouseLeave {
             add {
                 EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler24;
-                EventHandler<FeatureMouseEventArgs> temp;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
                 EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler24;
-                EventHandler<FeatureMouseEventArgs> temp;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do {
-                    temp = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(temp, value), temp);
-                } while (!object.ReferenceEquals(handler, temp));
+                    previous = handler;
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                } while (!object.ReferenceEquals(handler, previous));
             }
         }
     }

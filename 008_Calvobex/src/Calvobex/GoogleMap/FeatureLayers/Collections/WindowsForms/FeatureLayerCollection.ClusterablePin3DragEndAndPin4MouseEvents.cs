@@ -26,53 +26,53 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Holds the candidate delegate built on each pass; its initial null is never
                 // published.
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventarguments = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> updated = null;
                 // The first snapshot of the field. After a failed exchange it is replaced by the
                 // value CompareExchange found there, so the retry starts from the latest list
                 // without another read.
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventhandler = this.dragEndHandler4;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> current = this.dragEndHandler4;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> previous;
                 do
                 {
-                    // obvalue is the value the exchange expects to find, and the new delegate is
+                    // previous is the value the exchange expects to find, and the new delegate is
                     // computed from it, so the write is valid only if nothing changed the field in
                     // between.
-                    obvalue = eventhandler;
-                    // Delegate.Combine returns a new delegate and leaves obvalue untouched. With
-                    // an empty field the result is value itself, and a null value returns obvalue
+                    previous = current;
+                    // Delegate.Combine returns a new delegate and leaves previous untouched. With
+                    // an empty field the result is value itself, and a null value returns previous
                     // unchanged. Adding the same handler twice puts it in the list twice, so it
                     // runs twice per event.
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Combine(obvalue, value);
-                    // Writes eventarguments only if the field still equals obvalue, and returns
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Combine(previous, value);
+                    // Writes updated only if the field still equals previous, and returns
                     // what the field held before the call. The loop condition casts to object so
                     // that it compares references, just as CompareExchange does. The delegate ==
                     // operator compares invocation lists by content, so it could end the loop
                     // after a failed exchange if another thread had stored an equal but different
                     // list.
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, eventarguments, obvalue);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
             // Unsubscribing uses the same loop with Delegate.Remove, so a concurrent add or remove
             // on this event is never overwritten.
             remove
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> eventhandler = this.dragEndHandler4;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> current = this.dragEndHandler4;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
+                    previous = current;
                     // Delegate.Remove drops the last occurrence of value, so a handler added twice
                     // must be removed twice. Removing a handler that is not subscribed returns
-                    // obvalue itself. Removing the only handler gives null, which leaves the event
+                    // previous itself. Removing the only handler gives null, which leaves the event
                     // with no subscribers.
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(obvalue, value);
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     // When the handler was absent, this exchange writes back the same reference,
                     // succeeds at once and ends the loop.
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, eventarguments, obvalue);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -84,29 +84,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler41;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler41;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler41;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler41;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -119,29 +119,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler42;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler42;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> eventhandler = this.featureMouseHandler42;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler42;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -153,29 +153,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventhandler = this.featureMouseClickHandler21;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> current = this.featureMouseClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Combine(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> eventhandler = this.featureMouseClickHandler21;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> current = this.featureMouseClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Remove(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -187,31 +187,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventhandler = this.featureMouseDoubleClickHandler21;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
             // As in every remove accessor here, a null value leaves the list as it is, and removal
             // does not throw when the handler is missing.
             remove
             {
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventarguments = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> eventhandler = this.featureMouseDoubleClickHandler21;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> obvalue;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> updated = null;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
-                    obvalue = eventhandler;
-                    eventarguments = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(obvalue, value);
-                    eventhandler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, eventarguments, obvalue);
+                    previous = current;
+                    updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, updated, previous);
                 }
-                while ((object)eventhandler != (object)obvalue);
+                while ((object)current != (object)previous);
             }
         }
     }

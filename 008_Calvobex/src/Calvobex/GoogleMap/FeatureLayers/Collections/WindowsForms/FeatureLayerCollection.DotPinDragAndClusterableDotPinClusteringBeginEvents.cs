@@ -29,45 +29,45 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Holds the snapshot this pass of the loop is based on; the exchange succeeds only
                 // if the field still equals it.
-                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> handler2;
+                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 // Initial read of the field; later passes reuse the value CompareExchange returned
                 // instead of reading the field again.
-                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> _dotPinMouseDoubleClick = this.dotPinMouseDoubleClickHandler;
+                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> current = this.dotPinMouseDoubleClickHandler;
                 do
                 {
-                    handler2 = _dotPinMouseDoubleClick;
+                    previous = current;
                     // Delegates are immutable, so Combine returns a new multicast delegate and
-                    // leaves handler2 untouched. Combine(null, value) returns value itself, and a
-                    // null value returns handler2 unchanged. Subscribing the same handler twice
+                    // leaves previous untouched. Combine(null, value) returns value itself, and a
+                    // null value returns previous unchanged. Subscribing the same handler twice
                     // puts it in the chain twice.
-                    global::System.EventHandler<FeatureMouseDoubleClickEventArgs> handler3 = (global::System.EventHandler<FeatureMouseDoubleClickEventArgs>)global::System.Delegate.Combine(handler2, value);
-                    // Stores handler3 only if the field still holds handler2, and returns what the
+                    global::System.EventHandler<FeatureMouseDoubleClickEventArgs> updated = (global::System.EventHandler<FeatureMouseDoubleClickEventArgs>)global::System.Delegate.Combine(previous, value);
+                    // Stores updated only if the field still holds previous, and returns what the
                     // field held either way. For example, the field holds A and this thread builds
                     // A+B, while another thread stores A+C first. The call then returns A+C, which
-                    // differs from handler2, so the loop retries and builds A+C+B.
-                    _dotPinMouseDoubleClick = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.dotPinMouseDoubleClickHandler, handler3, handler2);
+                    // differs from previous, so the loop retries and builds A+C+B.
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.dotPinMouseDoubleClickHandler, updated, previous);
                 }
-                while ((object)_dotPinMouseDoubleClick != (object)handler2);
+                while ((object)current != (object)previous);
             }
             // Mirrors add, but builds the chain without the given handler.
             remove
             {
-                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> handler2;
-                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> _dotPinMouseDoubleClick = this.dotPinMouseDoubleClickHandler;
+                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> previous;
+                global::System.EventHandler<FeatureMouseDoubleClickEventArgs> current = this.dotPinMouseDoubleClickHandler;
                 do
                 {
-                    handler2 = _dotPinMouseDoubleClick;
+                    previous = current;
                     // Remove takes out the last occurrence of value, so one of two duplicate
                     // subscriptions survives a single unsubscribe. Removing a handler that is not
-                    // in the chain returns handler2 unchanged, and the exchange then rewrites the
+                    // in the chain returns previous unchanged, and the exchange then rewrites the
                     // same value. Removing the only handler yields null, which leaves the event
                     // with no subscribers.
-                    global::System.EventHandler<FeatureMouseDoubleClickEventArgs> handler3 = (global::System.EventHandler<FeatureMouseDoubleClickEventArgs>)global::System.Delegate.Remove(handler2, value);
+                    global::System.EventHandler<FeatureMouseDoubleClickEventArgs> updated = (global::System.EventHandler<FeatureMouseDoubleClickEventArgs>)global::System.Delegate.Remove(previous, value);
                     // The loop ends only when the returned value equals the snapshot, meaning
-                    // handler3 was actually written; any interleaved change forces another pass.
-                    _dotPinMouseDoubleClick = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.dotPinMouseDoubleClickHandler, handler3, handler2);
+                    // updated was actually written; any interleaved change forces another pass.
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.dotPinMouseDoubleClickHandler, updated, previous);
                 }
-                while ((object)_dotPinMouseDoubleClick != (object)handler2);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -80,31 +80,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                global::System.EventHandler<FeatureDragEventArgs> handler2;
-                global::System.EventHandler<FeatureDragEventArgs> _dotPinDragStart = this.dotPinDragStartHandler;
+                global::System.EventHandler<FeatureDragEventArgs> previous;
+                global::System.EventHandler<FeatureDragEventArgs> current = this.dotPinDragStartHandler;
                 do
                 {
-                    handler2 = _dotPinDragStart;
+                    previous = current;
                     // Same Combine step as the double-click event, applied to
                     // dotPinDragStartHandler.
-                    global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Combine(handler2, value);
-                    _dotPinDragStart = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragStartHandler, handler3, handler2);
+                    global::System.EventHandler<FeatureDragEventArgs> updated = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Combine(previous, value);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragStartHandler, updated, previous);
                 }
-                while ((object)_dotPinDragStart != (object)handler2);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                global::System.EventHandler<FeatureDragEventArgs> handler2;
-                global::System.EventHandler<FeatureDragEventArgs> _dotPinDragStart = this.dotPinDragStartHandler;
+                global::System.EventHandler<FeatureDragEventArgs> previous;
+                global::System.EventHandler<FeatureDragEventArgs> current = this.dotPinDragStartHandler;
                 do
                 {
-                    handler2 = _dotPinDragStart;
-                    global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(handler2, value);
+                    previous = current;
+                    global::System.EventHandler<FeatureDragEventArgs> updated = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(previous, value);
                     // A lost race here repeats the Remove against the newer chain, so a handler
                     // added concurrently by another thread is kept.
-                    _dotPinDragStart = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragStartHandler, handler3, handler2);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragStartHandler, updated, previous);
                 }
-                while ((object)_dotPinDragStart != (object)handler2);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -115,29 +115,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                global::System.EventHandler<FeatureDragEventArgs> handler2;
-                global::System.EventHandler<FeatureDragEventArgs> _dotPinDrag = this.dotPinDragHandler;
+                global::System.EventHandler<FeatureDragEventArgs> previous;
+                global::System.EventHandler<FeatureDragEventArgs> current = this.dotPinDragHandler;
                 do
                 {
-                    handler2 = _dotPinDrag;
-                    global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Combine(handler2, value);
+                    previous = current;
+                    global::System.EventHandler<FeatureDragEventArgs> updated = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Combine(previous, value);
                     // Generic CompareExchange compares by reference, so a chain with equal
                     // contents but a different object still counts as a change and forces a retry.
-                    _dotPinDrag = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragHandler, handler3, handler2);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragHandler, updated, previous);
                 }
-                while ((object)_dotPinDrag != (object)handler2);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                global::System.EventHandler<FeatureDragEventArgs> handler2;
-                global::System.EventHandler<FeatureDragEventArgs> _dotPinDrag = this.dotPinDragHandler;
+                global::System.EventHandler<FeatureDragEventArgs> previous;
+                global::System.EventHandler<FeatureDragEventArgs> current = this.dotPinDragHandler;
                 do
                 {
-                    handler2 = _dotPinDrag;
-                    global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(handler2, value);
-                    _dotPinDrag = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragHandler, handler3, handler2);
+                    previous = current;
+                    global::System.EventHandler<FeatureDragEventArgs> updated = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(previous, value);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragHandler, updated, previous);
                 }
-                while ((object)_dotPinDrag != (object)handler2);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -149,29 +149,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                global::System.EventHandler<FeatureDragEventArgs> handler2;
-                global::System.EventHandler<FeatureDragEventArgs> _dotPinDragEnd = this.dotPinDragEndHandler;
+                global::System.EventHandler<FeatureDragEventArgs> previous;
+                global::System.EventHandler<FeatureDragEventArgs> current = this.dotPinDragEndHandler;
                 do
                 {
-                    handler2 = _dotPinDragEnd;
-                    global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Combine(handler2, value);
+                    previous = current;
+                    global::System.EventHandler<FeatureDragEventArgs> updated = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Combine(previous, value);
                     // Publishing the finished delegate in one atomic write means no other thread
                     // ever reads a half-built chain from dotPinDragEndHandler.
-                    _dotPinDragEnd = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragEndHandler, handler3, handler2);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragEndHandler, updated, previous);
                 }
-                while ((object)_dotPinDragEnd != (object)handler2);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                global::System.EventHandler<FeatureDragEventArgs> handler2;
-                global::System.EventHandler<FeatureDragEventArgs> _dotPinDragEnd = this.dotPinDragEndHandler;
+                global::System.EventHandler<FeatureDragEventArgs> previous;
+                global::System.EventHandler<FeatureDragEventArgs> current = this.dotPinDragEndHandler;
                 do
                 {
-                    handler2 = _dotPinDragEnd;
-                    global::System.EventHandler<FeatureDragEventArgs> handler3 = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(handler2, value);
-                    _dotPinDragEnd = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragEndHandler, handler3, handler2);
+                    previous = current;
+                    global::System.EventHandler<FeatureDragEventArgs> updated = (global::System.EventHandler<FeatureDragEventArgs>)global::System.Delegate.Remove(previous, value);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureDragEventArgs>>(ref this.dotPinDragEndHandler, updated, previous);
                 }
-                while ((object)_dotPinDragEnd != (object)handler2);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -187,31 +187,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                global::System.EventHandler<FeatureClusteringEventArgs> handler2;
-                global::System.EventHandler<FeatureClusteringEventArgs> _clusterableDotPinClusteringBegin = this.clusterableDotPinClusteringBeginHandler;
+                global::System.EventHandler<FeatureClusteringEventArgs> previous;
+                global::System.EventHandler<FeatureClusteringEventArgs> current = this.clusterableDotPinClusteringBeginHandler;
                 do
                 {
-                    handler2 = _clusterableDotPinClusteringBegin;
-                    // A null value leaves handler3 equal to handler2, so the exchange stores the
+                    previous = current;
+                    // A null value leaves updated equal to previous, so the exchange stores the
                     // same chain and the loop exits on its first pass.
-                    global::System.EventHandler<FeatureClusteringEventArgs> handler3 = (global::System.EventHandler<FeatureClusteringEventArgs>)global::System.Delegate.Combine(handler2, value);
-                    _clusterableDotPinClusteringBegin = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureClusteringEventArgs>>(ref this.clusterableDotPinClusteringBeginHandler, handler3, handler2);
+                    global::System.EventHandler<FeatureClusteringEventArgs> updated = (global::System.EventHandler<FeatureClusteringEventArgs>)global::System.Delegate.Combine(previous, value);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureClusteringEventArgs>>(ref this.clusterableDotPinClusteringBeginHandler, updated, previous);
                 }
-                while ((object)_clusterableDotPinClusteringBegin != (object)handler2);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                global::System.EventHandler<FeatureClusteringEventArgs> handler2;
-                global::System.EventHandler<FeatureClusteringEventArgs> _clusterableDotPinClusteringBegin = this.clusterableDotPinClusteringBeginHandler;
+                global::System.EventHandler<FeatureClusteringEventArgs> previous;
+                global::System.EventHandler<FeatureClusteringEventArgs> current = this.clusterableDotPinClusteringBeginHandler;
                 do
                 {
-                    handler2 = _clusterableDotPinClusteringBegin;
+                    previous = current;
                     // Unsubscribing when no handler is attached passes null to Remove, which
                     // returns null, so the field stays null.
-                    global::System.EventHandler<FeatureClusteringEventArgs> handler3 = (global::System.EventHandler<FeatureClusteringEventArgs>)global::System.Delegate.Remove(handler2, value);
-                    _clusterableDotPinClusteringBegin = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureClusteringEventArgs>>(ref this.clusterableDotPinClusteringBeginHandler, handler3, handler2);
+                    global::System.EventHandler<FeatureClusteringEventArgs> updated = (global::System.EventHandler<FeatureClusteringEventArgs>)global::System.Delegate.Remove(previous, value);
+                    current = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler<FeatureClusteringEventArgs>>(ref this.clusterableDotPinClusteringBeginHandler, updated, previous);
                 }
-                while ((object)_clusterableDotPinClusteringBegin != (object)handler2);
+                while ((object)current != (object)previous);
             }
         }
 

@@ -30,10 +30,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusteringEventArgs> handler;
                 // The field is read once before the loop. On each retry the snapshot is replaced
                 // by the value CompareExchange found, not by a fresh read.
-                EventHandler<FeatureClusteringEventArgs> onCountryChangeHandler = this.clusteringBeginHandler4;
+                EventHandler<FeatureClusteringEventArgs> current = this.clusteringBeginHandler4;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     // Delegate.Combine returns a new delegate and leaves the snapshot untouched. A
                     // null snapshot yields value alone, and a null value leaves the list as it
                     // was.
@@ -43,26 +43,26 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // and this thread reads A, but another thread publishes A+B first. The
                     // exchange then returns A+B, the loop repeats, and A+B+C is stored, so neither
                     // subscription is lost.
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
 
             // Unsubscribing uses the same retry loop, with Delegate.Remove in place of Combine.
             remove
             {
                 EventHandler<FeatureClusteringEventArgs> handler;
-                EventHandler<FeatureClusteringEventArgs> onCountryChangeHandler = this.clusteringBeginHandler4;
+                EventHandler<FeatureClusteringEventArgs> current = this.clusteringBeginHandler4;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     // Delegate.Remove drops the last occurrence of value. If value was never
                     // added, or the field is null, the snapshot comes back unchanged. Example:
                     // A+B+A minus A gives A+B.
                     EventHandler<FeatureClusteringEventArgs> newEvent = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(handler, value);
                     // Removing the only subscriber publishes null, which returns the field to its
                     // empty state.
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
         }
         #endregion
@@ -77,30 +77,30 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureMouseDoubleClickEventArgs> handler;
-                EventHandler<FeatureMouseDoubleClickEventArgs> onCountryChangeHandler = this.featureMouseDoubleClickHandler19;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler19;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     EventHandler<FeatureMouseDoubleClickEventArgs> newEvent = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(handler, value);
                     // A failed exchange means another thread changed the list first. The loop
                     // rebuilds from the delegate that was returned, so concurrent double-click
                     // subscriptions all survive.
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureMouseDoubleClickEventArgs> handler;
-                EventHandler<FeatureMouseDoubleClickEventArgs> onCountryChangeHandler = this.featureMouseDoubleClickHandler19;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler19;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     // Removing a handler that is not subscribed leaves the list as it was, so the
                     // exchange stores the same reference it found.
                     EventHandler<FeatureMouseDoubleClickEventArgs> newEvent = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(handler, value);
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
         }
         #endregion
@@ -116,27 +116,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> onCountryChangeHandler = this.dragStartHandler7;
+                EventHandler<FeatureDragEventArgs> current = this.dragStartHandler7;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
                     // Publishes into dragStartHandler7 only after confirming that no other thread
                     // replaced it since the snapshot.
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> onCountryChangeHandler = this.dragStartHandler7;
+                EventHandler<FeatureDragEventArgs> current = this.dragStartHandler7;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
         }
         #endregion
@@ -152,28 +152,28 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> onCountryChangeHandler = this.dragHandler5;
+                EventHandler<FeatureDragEventArgs> current = this.dragHandler5;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
                     // When two threads subscribe at once, one exchange succeeds and the other
                     // retries against the list that already contains the first handler.
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> onCountryChangeHandler = this.dragHandler5;
+                EventHandler<FeatureDragEventArgs> current = this.dragHandler5;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     // Removal leaves other subscribers in order. Example: A+B+C minus B gives A+C.
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
         }
         #endregion
@@ -188,29 +188,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> onCountryChangeHandler = this.dragEndHandler3;
+                EventHandler<FeatureDragEventArgs> current = this.dragEndHandler3;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
                     // The exchange is retried until it is made against the current list, so no add
                     // is overwritten by a stale snapshot.
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> onCountryChangeHandler = this.dragEndHandler3;
+                EventHandler<FeatureDragEventArgs> current = this.dragEndHandler3;
                 do
                 {
-                    handler = onCountryChangeHandler;
+                    handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
                     // Unsubscribing from drag end does not touch the drag start or drag lists, so
                     // a handler attached to several drag events must be removed from each.
-                    onCountryChangeHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
-                } while ((object)onCountryChangeHandler != (object)handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
+                } while ((object)current != (object)handler);
             }
         }
         #endregion

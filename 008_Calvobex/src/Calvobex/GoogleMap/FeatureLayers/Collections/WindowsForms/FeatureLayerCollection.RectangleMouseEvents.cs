@@ -24,34 +24,34 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // This is a snapshot of the current list. The loop starts from it and refreshes it
                 // whenever another thread changed the field first.
-                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler11;
-                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                EventHandler<FeatureMouseEventArgs> current = this.featureMouseHandler11;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // CompareExchange writes Combine(snapshot, value) only if the field still
-                    // equals eventHandler2, and it always returns the field's prior value. For
+                    // equals previous, and it always returns the field's prior value. For
                     // example, if another thread added B after the snapshot {A}, it returns {A,B},
                     // so the loop retries and stores {A,B,value}. A null value leaves the list
                     // unchanged.
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
             // Remove drops the last occurrence of value. If value is not subscribed, the same list
             // is written back unchanged. Removing the only handler leaves the field null.
             remove
             {
-                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler11;
-                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                EventHandler<FeatureMouseEventArgs> current = this.featureMouseHandler11;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // This retries exactly like the add loop, so a concurrent add is not lost by
                     // this removal.
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler11, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -61,25 +61,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler12;
-                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                EventHandler<FeatureMouseEventArgs> current = this.featureMouseHandler12;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> eventHandler = this.featureMouseHandler12;
-                EventHandler<FeatureMouseEventArgs> eventHandler2;
+                EventHandler<FeatureMouseEventArgs> current = this.featureMouseHandler12;
+                EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseEventArgs>>(ref this.featureMouseHandler12, (EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -90,27 +90,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureMouseClickEventArgs> eventHandler = this.featureMouseClickHandler6;
-                EventHandler<FeatureMouseClickEventArgs> eventHandler2;
+                EventHandler<FeatureMouseClickEventArgs> current = this.featureMouseClickHandler6;
+                EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
+                    previous = current;
                     // The loop ends once the exchange returns the snapshot it was given, which
                     // means the write took effect.
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Combine(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseClickEventArgs> eventHandler = this.featureMouseClickHandler6;
-                EventHandler<FeatureMouseClickEventArgs> eventHandler2;
+                EventHandler<FeatureMouseClickEventArgs> current = this.featureMouseClickHandler6;
+                EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseClickEventArgs>>(ref this.featureMouseClickHandler6, (EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Remove(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
         }
         /// <summary>
@@ -121,25 +121,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler = this.featureMouseDoubleClickHandler6;
-                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler2;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler6;
+                EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Combine(eventHandler2, value), eventHandler2);
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Combine(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler = this.featureMouseDoubleClickHandler6;
-                EventHandler<FeatureMouseDoubleClickEventArgs> eventHandler2;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler6;
+                EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Remove(eventHandler2, value), eventHandler2);
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler6, (EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Remove(previous, value), previous);
                 }
-                while ((object)eventHandler != (object)eventHandler2);
+                while ((object)current != (object)previous);
             }
         }
     }

@@ -20,9 +20,9 @@ namespace Calvobex.Tests
             var added = new List<Calvobex.GoogleMap.DataLayers.DataFeature>();
             dataLayer.DataFeatureAdd += (s, e) => added.Add(e.DataFeature);
 
-            dataLayer.ForwardFeatureLoad("{\"type\":0,\"coordinates\":{\"lat\":48.5,\"lng\":11.25}}", "a", "[]");
-            dataLayer.ForwardFeatureLoad("{\"type\":1,\"coordinates\":[{\"lat\":1,\"lng\":2},{\"lat\":3,\"lng\":4}]}", "b", "[]");
-            dataLayer.ForwardFeatureLoad("{\"type\":0,\"coordinates\":\"broken\"}", "c", "[]");
+            dataLayer.ForwardFeatureAdd("{\"type\":0,\"coordinates\":{\"lat\":48.5,\"lng\":11.25}}", "a", "[]");
+            dataLayer.ForwardFeatureAdd("{\"type\":1,\"coordinates\":[{\"lat\":1,\"lng\":2},{\"lat\":3,\"lng\":4}]}", "b", "[]");
+            dataLayer.ForwardFeatureAdd("{\"type\":0,\"coordinates\":\"broken\"}", "c", "[]");
 
             Assert.Equal(2, dataLayer.GetDataFeatureCollectionCount());
             Assert.Equal(new Point(48.5, 11.25), Assert.IsType<Point>(added[0].Geometry));

@@ -9,44 +9,44 @@ namespace Calvobex.GoogleMap.DataLayers
             this.dataLayer = dataLayer;
         }
 
-        internal void ForwardFeatureLoad(string eventName, string id, string mouseButton)
+        internal void ForwardFeatureAdd(string extendedGeometryJson, string id, string propertiesJson)
         {
-            dataLayer.AddFeature(eventName, id, mouseButton);
+            dataLayer.AddFeature(extendedGeometryJson, id, propertiesJson);
         }
 
-        internal void ForwardFeatureRemove(string eventName, string id, string mouseButton)
+        internal void ForwardFeatureRemove(string extendedGeometryJson, string id, string propertiesJson)
         {
-            dataLayer.CreateAndReport(eventName, id, mouseButton);
+            dataLayer.CreateAndReport(extendedGeometryJson, id, propertiesJson);
         }
 
-        internal void ForwardFeatureLoadStyled(string eventName, string id, string mouseButton, double x, double y, double lat, double lng, Events.MouseButtonOption btn)
+        internal void ForwardFeatureMouseClick(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng, Events.MouseButtonOption btn)
         {
-            dataLayer.RaiseMouseClick(eventName, id, mouseButton, x, y, lat, lng, btn);
+            dataLayer.RaiseMouseClick(extendedGeometryJson, id, propertiesJson, x, y, lat, lng, btn);
         }
 
-        internal void ForwardFeatureLoadAt(string eventName, string id, string mouseButton, double x, double y, double lat, double lng)
+        internal void ForwardFeatureMouseDoubleClick(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseMouseOut(eventName, id, mouseButton, x, y, lat, lng);
+            dataLayer.RaiseMouseOut(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
-        internal void ForwardFeatureRemoveAt(string eventName, string id, string mouseButton, double x, double y, double lat, double lng)
+        internal void ForwardFeatureMouseDown(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseMouseMove(eventName, id, mouseButton, x, y, lat, lng);
+            dataLayer.RaiseMouseMove(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
-        internal void ForwardStyleApply(string eventName, string id, string mouseButton, double x, double y, double lat, double lng)
+        internal void ForwardFeatureMouseOut(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseMouseEnter(eventName, id, mouseButton, x, y, lat, lng);
+            dataLayer.RaiseMouseEnter(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
-        internal void ForwardStyleRevert(string eventName, string id, string mouseButton, double x, double y, double lat, double lng)
+        internal void ForwardFeatureMouseOver(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseDoubleClick(eventName, id, mouseButton, x, y, lat, lng);
+            dataLayer.RaiseDoubleClick(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
-        internal void ForwardStyleReset(string eventName, string id, string mouseButton, double x, double y, double lat, double lng)
+        internal void ForwardFeatureMouseUp(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseRightClick(eventName, id, mouseButton, x, y, lat, lng);
+            dataLayer.RaiseRightClick(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
         public void LoadGeoJsonFromWeb(string url)

@@ -679,7 +679,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         /// </summary>
         public void RaiseDataLayerAddFeatureEvent(string extendedGeometryJsonStr, string id, string propertiesJsonStr)
         {
-            this.m_map.DataLayerService.DataLayer.ForwardFeatureLoad(extendedGeometryJsonStr, id, propertiesJsonStr);
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureAdd(extendedGeometryJsonStr, id, propertiesJsonStr);
         }
 
         /// <summary>
@@ -698,7 +698,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseDataLayerFeatureMouseClickEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng, int button)
         {
-            this.m_map.DataLayerService.DataLayer.ForwardFeatureLoadStyled(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureMouseClick(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng, (MouseButtonOption)button);
         }
 
@@ -709,28 +709,28 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseDataLayerFeatureMouseDoubleClickEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.ForwardFeatureLoadAt(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureMouseDoubleClick(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
         public void RaiseDataLayerFeatureMouseDownEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.ForwardFeatureRemoveAt(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureMouseDown(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
         public void RaiseDataLayerFeatureMouseOutEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.ForwardStyleApply(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureMouseOut(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
         public void RaiseDataLayerFeatureMouseOverEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.ForwardStyleRevert(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureMouseOver(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
 
@@ -740,7 +740,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         public void RaiseDataLayerFeatureMouseUpEvent
             (string extendedGeometryJsonStr, string id, string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            this.m_map.DataLayerService.DataLayer.ForwardStyleReset(
+            this.m_map.DataLayerService.DataLayer.ForwardFeatureMouseUp(
                 extendedGeometryJsonStr, id, propertiesJsonStr, x, y, lat, lng);
         }
     }

@@ -736,7 +736,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         /// </summary>
         public void RaiseDataLayerAddFeatureEvent(string extendedGeometryJsonStr, string id, string propertiesJsonStr)
         {
-            _host.DataLayerService.DataLayer.ForwardFeatureLoad(extendedGeometryJsonStr, id, propertiesJsonStr);
+            _host.DataLayerService.DataLayer.ForwardFeatureAdd(extendedGeometryJsonStr, id, propertiesJsonStr);
         }
 
         /// <summary>
@@ -755,7 +755,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseDataLayerFeatureMouseClickEvent(string extendedGeometryJsonStr, string id,
             string propertiesJsonStr, double x, double y, double lat, double lng, int button)
         {
-            _host.DataLayerService.DataLayer.ForwardFeatureLoadStyled(extendedGeometryJsonStr, id,
+            _host.DataLayerService.DataLayer.ForwardFeatureMouseClick(extendedGeometryJsonStr, id,
                 propertiesJsonStr, x, y, lat, lng, (MouseButtonOption)button);
         }
 
@@ -765,14 +765,14 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseDataLayerFeatureMouseDoubleClickEvent(string extendedGeometryJsonStr, string id,
             string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            _host.DataLayerService.DataLayer.ForwardFeatureLoadAt(extendedGeometryJsonStr, id,
+            _host.DataLayerService.DataLayer.ForwardFeatureMouseDoubleClick(extendedGeometryJsonStr, id,
                 propertiesJsonStr, x, y, lat, lng);
         }
 
         public void RaiseDataLayerFeatureMouseDownEvent(string extendedGeometryJsonStr, string id,
             string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            _host.DataLayerService.DataLayer.ForwardFeatureRemoveAt(extendedGeometryJsonStr, id,
+            _host.DataLayerService.DataLayer.ForwardFeatureMouseDown(extendedGeometryJsonStr, id,
                 propertiesJsonStr, x, y, lat, lng);
         }
 
@@ -783,7 +783,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseDataLayerFeatureMouseOutEvent(string extendedGeometryJsonStr, string id,
             string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            _host.DataLayerService.DataLayer.ForwardStyleApply
+            _host.DataLayerService.DataLayer.ForwardFeatureMouseOut
                 (extendedGeometryJsonStr, id,
                     propertiesJsonStr, x, y, lat, lng);
         }
@@ -791,7 +791,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseDataLayerFeatureMouseOverEvent(string extendedGeometryJsonStr, string id,
             string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            _host.DataLayerService.DataLayer.ForwardStyleRevert
+            _host.DataLayerService.DataLayer.ForwardFeatureMouseOver
                 (extendedGeometryJsonStr, id,
                     propertiesJsonStr, x, y, lat, lng);
         }
@@ -799,7 +799,7 @@ namespace Calvobex.GoogleMap.Maps.Wpf
         public void RaiseDataLayerFeatureMouseUpEvent(string extendedGeometryJsonStr, string id,
             string propertiesJsonStr, double x, double y, double lat, double lng)
         {
-            _host.DataLayerService.DataLayer.ForwardStyleReset(extendedGeometryJsonStr, id,
+            _host.DataLayerService.DataLayer.ForwardFeatureMouseUp(extendedGeometryJsonStr, id,
                 propertiesJsonStr, x, y, lat, lng);
         }
         #endregion

@@ -11,11 +11,10 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
-using BaseFeatureLayerCollection = Calvobex.GoogleMap.FeatureLayers.Collections.LayerCollection;
 
 namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
-    public sealed partial class FeatureLayerCollection : BaseFeatureLayerCollection
+    public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
         /// Custom accessors make each change to clusterablePin3MouseLeaveHandler a single atomic

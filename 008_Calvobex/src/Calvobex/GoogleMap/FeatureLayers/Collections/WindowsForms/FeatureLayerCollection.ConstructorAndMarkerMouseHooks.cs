@@ -2,8 +2,8 @@
  * Turns screen and map coordinates from the map into one mouse-over or double-click event, picked
  * by feature layer type, and looks up layers by id in a dictionary created empty by the
  * constructor. OnMarkerMouseOver and OnMarkerMouseDoubleClick share the same steps: build a LatLng and a
- * truncated Point, then switch on the layer type and raise the matching handler field with path,
- * pointType, point and latLng. Each call raises at most one event, and none when no case matches
+ * truncated Point, then switch on the layer type and raise the matching handler field with layerId,
+ * markerIndex, point and latLng. Each call raises at most one event, and none when no case matches
  * or no subscriber is attached. The drag event keeps its own subscriber list in
  * featureDragHandler66, updated without locks.
  */
@@ -68,9 +68,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
         }
         /// <summary>
         /// This only raises the mouse event for the given layer type; nothing is stored. Every
-        /// event gets its own args object holding the same path, pointType, point and latLng.
+        /// event gets its own args object holding the same layerId, markerIndex, point and latLng.
         /// </summary>
-        internal override void OnMarkerMouseOver(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
+        internal override void OnMarkerMouseOver(EFeatureLayerType type, string layerId, int markerIndex, double X, double Y, double lat, double lng) {
             LatLng latLng = new LatLng(lat, lng);
             // The casts truncate toward zero, so X = 12.9 and Y = -3.7 become the point (12, -3).
             Point point = new Point((int)X, (int)Y);
@@ -79,51 +79,51 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
             switch (type) {
                 // The null-conditional Invoke reads the field once, so the call is skipped when
                 // nobody has subscribed.
-                case EFeatureLayerType.Icon: featureMouseHandler1?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.Icon: featureMouseHandler1?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIcon:featureMouseHandler3?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-
-                case EFeatureLayerType.CharPin: charPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-                case EFeatureLayerType.ClusterableCharPin:clusterableCharPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableIcon:featureMouseHandler3?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.DotPin: dotPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.CharPin: charPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableDotPin:featureMouseHandler19?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-
-                case EFeatureLayerType.IconPin: featureMouseHandler21?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-                case EFeatureLayerType.ClusterableIconPin:featureMouseHandler23?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableCharPin:clusterableCharPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.TextPin: featureMouseHandler25?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.DotPin: dotPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableTextPin:clusterableTextPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-
-                case EFeatureLayerType.Pin1: featureMouseHandler29?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-                case EFeatureLayerType.ClusterablePin1:clusterablePin1MouseOverDelegate?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableDotPin:featureMouseHandler19?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin2: featureMouseHandler33?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.IconPin: featureMouseHandler21?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterablePin2:featureMouseHandler35?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-
-                case EFeatureLayerType.Pin3: Pin3MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
-                    break;
-                case EFeatureLayerType.ClusterablePin3:featureMouseHandler39?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableIconPin:featureMouseHandler23?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin4: featureMouseHandler41?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.TextPin: featureMouseHandler25?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableTextPin:clusterableTextPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin1: featureMouseHandler29?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin1:clusterablePin1MouseOverDelegate?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin2: featureMouseHandler33?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin2:featureMouseHandler35?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin3: Pin3MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin3:featureMouseHandler39?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin4: featureMouseHandler41?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 // The last case sends ClusterablePin4 mouse-overs to featureMouseHandler43;
                 // dragging that layer goes through featureDragHandler66 instead.
-                case EFeatureLayerType.ClusterablePin4: featureMouseHandler43?.Invoke(this, new FeatureMouseEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterablePin4: featureMouseHandler43?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
             }
         }
@@ -132,62 +132,62 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
         /// conversion and type switch, but it raises double-click events with
         /// FeatureMouseDoubleClickEventArgs.
         /// </summary>
-        internal override void OnMarkerMouseDoubleClick(EFeatureLayerType type, string path, int pointType, double X, double Y, double lat, double lng) {
+        internal override void OnMarkerMouseDoubleClick(EFeatureLayerType type, string layerId, int markerIndex, double X, double Y, double lat, double lng) {
             LatLng latLng = new LatLng(lat, lng);
-            // Same truncation as the mouse-over path, so both events report identical pixel
+            // Same truncation as the mouse-over layerId, so both events report identical pixel
             // positions for the same input.
             Point point = new Point((int)X, (int)Y);
             // Only one handler runs per call; an unmatched type raises no event and gives no
             // error.
             switch (type) {
-                case EFeatureLayerType.Icon: featureMouseDoubleClickHandler1?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.Icon: featureMouseDoubleClickHandler1?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIcon: featureMouseDoubleClickHandler2?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
-                    break;
-
-                case EFeatureLayerType.CharPin: charPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
-                    break;
-                case EFeatureLayerType.ClusterableCharPin: clusterableCharPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableIcon: featureMouseDoubleClickHandler2?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.DotPin: dotPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.CharPin: charPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableDotPin: featureMouseDoubleClickHandler10?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableCharPin: clusterableCharPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+
+                case EFeatureLayerType.DotPin: dotPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterableDotPin: featureMouseDoubleClickHandler10?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
                 // This case uses OnIconPinMouseDoubleClickEvent rather than a numbered handler
                 // field; renaming either side breaks the IconPin double-click.
-                case EFeatureLayerType.IconPin: featureMouseDoubleClickHandler11?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.IconPin: featureMouseDoubleClickHandler11?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIconPin: featureMouseDoubleClickHandler12?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
-                    break;
-
-                case EFeatureLayerType.TextPin: featureMouseDoubleClickHandler13?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
-                    break;
-                case EFeatureLayerType.ClusterableTextPin: clusterableTextPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableIconPin: featureMouseDoubleClickHandler12?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin1: featureMouseDoubleClickHandler15?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.TextPin: featureMouseDoubleClickHandler13?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterablePin1: clusterablePin1MouseDoubleClickDelegate?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
-                    break;
-
-                case EFeatureLayerType.Pin2: featureMouseDoubleClickHandler17?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
-                    break;
-                case EFeatureLayerType.ClusterablePin2: featureMouseDoubleClickHandler18?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterableTextPin: clusterableTextPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin3: featureMouseDoubleClickHandler19?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.Pin1: featureMouseDoubleClickHandler15?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterablePin3: clusterablePin3MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterablePin1: clusterablePin1MouseDoubleClickDelegate?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin4: featureMouseDoubleClickHandler21?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.Pin2: featureMouseDoubleClickHandler17?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin2: featureMouseDoubleClickHandler18?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin3: featureMouseDoubleClickHandler19?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+                case EFeatureLayerType.ClusterablePin3: clusterablePin3MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                    break;
+
+                case EFeatureLayerType.Pin4: featureMouseDoubleClickHandler21?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 // The last case sends ClusterablePin4 double-clicks to
                 // featureMouseDoubleClickHandler22; with no subscriber, the double-click is
                 // silently dropped.
-                case EFeatureLayerType.ClusterablePin4: featureMouseDoubleClickHandler22?.Invoke(this, new FeatureMouseDoubleClickEventArgs(path, pointType, point, latLng));
+                case EFeatureLayerType.ClusterablePin4: featureMouseDoubleClickHandler22?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
             }
         }

@@ -22,11 +22,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// feature collection id. No layer is looked up or changed here; the layer's clusters are
         /// replaced later, in OnClusterablePin3ClusteringEnd.
         /// </summary>
-        internal override void OnClusterablePin3ClusteringBegin(string FeatureCollectionId)
+        internal override void OnClusterablePin3ClusteringBegin(string layerId)
         {
             if (!(this.clusteringBeginHandler4 == null))
             {
-                this.clusteringBeginHandler4.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId));
+                this.clusteringBeginHandler4.Invoke(this, new FeatureClusteringEventArgs(layerId));
             }
         }
 
@@ -34,11 +34,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Same as OnClusterablePin3ClusteringBegin, but for clusteringBeginHandler3, whose matching refill is
         /// OnClusterablePin2ClusteringEnd.
         /// </summary>
-        internal override void OnClusterablePin2ClusteringBegin(string FeatureCollectionId2)
+        internal override void OnClusterablePin2ClusteringBegin(string layerId)
         {
             if (!(this.clusteringBeginHandler3 == null))
             {
-                this.clusteringBeginHandler3.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId2));
+                this.clusteringBeginHandler3.Invoke(this, new FeatureClusteringEventArgs(layerId));
             }
         }
 
@@ -46,11 +46,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Same begin notification for clusterablePin1ClusteringBegin, whose matching refill is
         /// OnClusterablePin1ClusteringEnd.
         /// </summary>
-        internal override void OnClusterablePin1ClusteringBegin(string FeatureCollectionId3)
+        internal override void OnClusterablePin1ClusteringBegin(string layerId)
         {
             if (!(this.clusterablePin1ClusteringBegin == null))
             {
-                this.clusterablePin1ClusteringBegin.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId3));
+                this.clusterablePin1ClusteringBegin.Invoke(this, new FeatureClusteringEventArgs(layerId));
             }
         }
 
@@ -59,16 +59,16 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// raises clusteringEndHandler4. Subscribers to the end event therefore always see the new
         /// list, never the old one.
         /// </summary>
-        internal override void OnClusterablePin3ClusteringEnd(string FeatureCollectionId4, string ClusterInformationJsonString)
+        internal override void OnClusterablePin3ClusteringEnd(string layerId, string clustersJson)
         {
-            var pinLayer = this.GetClusterablePin3Layer(FeatureCollectionId4);
+            var pinLayer = this.GetClusterablePin3Layer(layerId);
             // The list is cleared before the JSON is parsed. If Deserialize throws, the layer is
             // left with no clusters and the end event is not raised.
             pinLayer.ClusterCollection.Clusters.Clear();
             var clusters = pinLayer.ClusterCollection.Clusters;
             // The payload must be a JSON array of ve objects. For example, an array of three
             // elements adds exactly three clusters, and an empty array leaves the list empty.
-            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(clustersJson);
             clusters.AddRange(clusterInformation);
             // The list is rebuilt even when nobody listens; only the event is skipped.
             if (this.clusteringEndHandler4 == null)
@@ -76,71 +76,71 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 return;
             }
 
-            this.clusteringEndHandler4.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId4));
+            this.clusteringEndHandler4.Invoke(this, new FeatureClusteringEventArgs(layerId));
         }
 
         /// <summary>
         /// Same replace-then-notify steps as OnClusterablePin3ClusteringEnd, using GetClusterablePin2Layer, the
         /// eta list and clusteringEndHandler3.
         /// </summary>
-        internal override void OnClusterablePin2ClusteringEnd(string FeatureCollectionId5, string ClusterInformationJsonString)
+        internal override void OnClusterablePin2ClusteringEnd(string layerId, string clustersJson)
         {
-            var pinLayer = this.GetClusterablePin2Layer(FeatureCollectionId5);
+            var pinLayer = this.GetClusterablePin2Layer(layerId);
             pinLayer.ClusterCollection.Clusters.Clear();
             var clusters = pinLayer.ClusterCollection.Clusters;
-            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(clustersJson);
             clusters.AddRange(clusterInformation);
             if (this.clusteringEndHandler3 == null)
             {
                 return;
             }
 
-            this.clusteringEndHandler3.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId5));
+            this.clusteringEndHandler3.Invoke(this, new FeatureClusteringEventArgs(layerId));
         }
 
         /// <summary>
         /// Same steps again, using GetClusterablePin1Layer, the esy list and
         /// clusterablePin1ClusteringEnd.
         /// </summary>
-        internal override void OnClusterablePin1ClusteringEnd(string FeatureCollectionId6, string ClusterInformationJsonString)
+        internal override void OnClusterablePin1ClusteringEnd(string layerId, string clustersJson)
         {
-            var pinLayer = this.GetClusterablePin1Layer(FeatureCollectionId6);
+            var pinLayer = this.GetClusterablePin1Layer(layerId);
             pinLayer.ClusterCollection.Clusters.Clear();
             var clusters = pinLayer.ClusterCollection.Clusters;
-            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(clustersJson);
             clusters.AddRange(clusterInformation);
             if (this.clusterablePin1ClusteringEnd == null)
             {
                 return;
             }
 
-            this.clusterablePin1ClusteringEnd.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId6));
+            this.clusterablePin1ClusteringEnd.Invoke(this, new FeatureClusteringEventArgs(layerId));
         }
 
         /// <summary>
         /// Same steps for the text pin layer from GetClusterableTextPinLayer, refilling its etm
         /// list and raising clusterableTextPinClusteringEndHandler.
         /// </summary>
-        internal override void OnClusterableTextPinClusteringEnd(string FeatureCollectionId7, string ClusterInformationJsonString)
+        internal override void OnClusterableTextPinClusteringEnd(string layerId, string clustersJson)
         {
-            var textPinLayer = this.GetClusterableTextPinLayer(FeatureCollectionId7);
+            var textPinLayer = this.GetClusterableTextPinLayer(layerId);
             textPinLayer.ClusterCollection.Clusters.Clear();
             var clusters = textPinLayer.ClusterCollection.Clusters;
-            var clusterInformation = JsonHelper.Deserialize<ve[]>(ClusterInformationJsonString);
+            var clusterInformation = JsonHelper.Deserialize<ve[]>(clustersJson);
             clusters.AddRange(clusterInformation);
             if (this.clusterableTextPinClusteringEndHandler == null)
             {
                 return;
             }
 
-            this.clusterableTextPinClusteringEndHandler.Invoke(this, new FeatureClusteringEventArgs(FeatureCollectionId7));
+            this.clusterableTextPinClusteringEndHandler.Invoke(this, new FeatureClusteringEventArgs(layerId));
         }
 
         /// <summary>
-        /// Raises the text-pin cluster click event. UniqueIdentifier and FeatureArrayId are passed
+        /// Raises the text-pin cluster click event. clusterIndex and markerIndexes are passed
         /// through unchanged, so subscribers receive the same list instance.
         /// </summary>
-        internal override void OnClusterableTextPinClusterMouseClick(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterableTextPinClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterableTextPinClusterMouseClickHandler == null)
             {
@@ -152,14 +152,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // The int casts truncate toward zero. For example, x = 12.9 and y = -3.7 become the
             // point (12, -3), so pixels are never rounded.
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterableTextPinClusterMouseClickHandler.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterableTextPinClusterMouseClickHandler.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Text-pin cluster hover. Unlike the click methods, it builds FeatureClusterMouseEventArgs
         /// rather than FeatureClusterMouseClickEventArgs, with the same conversions.
         /// </summary>
-        internal override void OnClusterableTextPinClusterMouseOver(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterableTextPinClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterableTextPinClusterMouseOverHandler == null)
             {
@@ -167,13 +167,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterableTextPinClusterMouseOverHandler.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterableTextPinClusterMouseOverHandler.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Text-pin cluster leave, built the same way as the hover event.
         /// </summary>
-        internal override void OnClusterableTextPinClusterMouseLeave(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterableTextPinClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterableTextPinClusterMouseLeaveHandler == null)
             {
@@ -181,13 +181,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterableTextPinClusterMouseLeaveHandler.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterableTextPinClusterMouseLeaveHandler.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Click event for clusterablePin1 clusters, using the click-specific argument type.
         /// </summary>
-        internal override void OnClusterablePin1ClusterMouseClick(string FeatureCollectionId11, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin1ClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterablePin1ClusterMouseClick == null)
             {
@@ -195,13 +195,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterablePin1ClusterMouseClick.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId11, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterablePin1ClusterMouseClick.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Hover event for clusterablePin1 clusters, using the same truncating point conversion.
         /// </summary>
-        internal override void OnClusterablePin1ClusterMouseOver(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin1ClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterablePin1ClusterMouseOver == null)
             {
@@ -209,14 +209,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterablePin1ClusterMouseOver.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterablePin1ClusterMouseOver.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Leave event for clusterablePin1 clusters, raised through
         /// clusterablePin1ClusterMouseLeaveDelegate.
         /// </summary>
-        internal override void OnClusterablePin1ClusterMouseLeave(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin1ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterablePin1ClusterMouseLeaveDelegate == null)
             {
@@ -224,14 +224,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterablePin1ClusterMouseLeaveDelegate.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterablePin1ClusterMouseLeaveDelegate.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Click event raised through clusterMouseClickHandler5, with the same argument building as
         /// the other click methods.
         /// </summary>
-        internal override void OnClusterablePin2ClusterMouseClick(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin2ClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseClickHandler5 == null)
             {
@@ -239,13 +239,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseClickHandler5.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterMouseClickHandler5.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Hover event raised through clusterMouseOverHandler4.
         /// </summary>
-        internal override void OnClusterablePin2ClusterMouseOver(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin2ClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseOverHandler4 == null)
             {
@@ -253,13 +253,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseOverHandler4.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterMouseOverHandler4.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Leave event raised through clusterMouseLeaveHandler3.
         /// </summary>
-        internal override void OnClusterablePin2ClusterMouseLeave(string FeatureCollectionId, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin2ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseLeaveHandler3 == null)
             {
@@ -267,14 +267,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseLeaveHandler3.Invoke(this, new FeatureClusterMouseEventArgs(FeatureCollectionId, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterMouseLeaveHandler3.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
         /// Click event raised through clusterMouseClickHandler6, built the same way as
         /// OnClusterablePin2ClusterMouseClick but on a separate event field.
         /// </summary>
-        internal override void OnClusterablePin3ClusterMouseClick(string FeatureCollectionId16, int UniqueIdentifier, List<int> FeatureArrayId, double x, double y, double lat, double lon)
+        internal override void OnClusterablePin3ClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
             if (this.clusterMouseClickHandler6 == null)
             {
@@ -282,7 +282,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseClickHandler6.Invoke(this, new FeatureClusterMouseClickEventArgs(FeatureCollectionId16, UniqueIdentifier, FeatureArrayId, point, latLng));
+            this.clusterMouseClickHandler6.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
     }
 }

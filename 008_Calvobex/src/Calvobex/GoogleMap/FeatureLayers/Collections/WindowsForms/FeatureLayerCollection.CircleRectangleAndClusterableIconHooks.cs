@@ -6,7 +6,7 @@
  * and only then raise the handler, so the stored shape follows the map whether or not anyone
  * listens. The two methods taking a state flag store geometry the same way but raise nothing. When
  * clustering ends, the layer's cluster list is refilled from JSON before the end event is raised.
- * Layers are found by path and shapes within them by index.
+ * Layers are found by layerId and shapes within them by index.
  */
 using System.Collections.Generic;
 using System.Drawing;
@@ -33,7 +33,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Raises circleMouseLeaveHandler; when no handler is attached nothing is built at all. The
         /// int casts truncate toward zero, so mx 12.9 becomes 12 and -0.5 becomes 0.
         /// </summary>
-        internal override void OnCircleMouseLeave(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnCircleMouseLeave(string layerId, int index, double mx, double my, double lat, double lng)
         {
             if (circleMouseLeaveHandler != null)
             {
@@ -42,7 +42,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 #pragma warning disable CS0618
                 // CS0618 is the obsolete-member warning, silenced only around this event-args
                 // construction.
-                this.circleMouseLeaveHandler(this, new FeatureMouseEventArgs(path, index, point, clickPosition));
+                this.circleMouseLeaveHandler(this, new FeatureMouseEventArgs(layerId, index, point, clickPosition));
 #pragma warning restore CS0618
             }
         }
@@ -52,26 +52,26 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// with no range check, so a number the enum does not define still passes through
         /// unchanged.
         /// </summary>
-        internal override void OnCircleMouseClick(string path, int index, double mx, double my, double lat, double lng, int button)
+        internal override void OnCircleMouseClick(string layerId, int index, double mx, double my, double lat, double lng, int button)
         {
             if (circleMouseClickHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.circleMouseClickHandler(this, new FeatureMouseClickEventArgs(path, index, point, clickPosition, (MouseButtonOption)button));
+                this.circleMouseClickHandler(this, new FeatureMouseClickEventArgs(layerId, index, point, clickPosition, (MouseButtonOption)button));
             }
         }
 
         /// <summary>
         /// Same pattern as the leave notification, raising circleMouseDoubleClickHandler instead.
         /// </summary>
-        internal override void OnCircleMouseDoubleClick(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnCircleMouseDoubleClick(string layerId, int index, double mx, double my, double lat, double lng)
         {
             if (circleMouseDoubleClickHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.circleMouseDoubleClickHandler(this, new FeatureMouseDoubleClickEventArgs(path, index, point, clickPosition));
+                this.circleMouseDoubleClickHandler(this, new FeatureMouseDoubleClickEventArgs(layerId, index, point, clickPosition));
             }
         }
 
@@ -84,62 +84,62 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// pointer location, while lat_c/lng_c and radius are what gets stored for the circle at
         /// index.
         /// </summary>
-        internal override void OnCircleDragStart(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        internal override void OnCircleDragStart(string layerId, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
 
             // The store update runs before and regardless of the handler check, so a handler
             // reading the layer already sees the new center and radius.
-            var layer = this.GetCircleLayer(path);
+            var layer = this.GetCircleLayer(layerId);
             layer.Collection.SetCenter(index, lat_c, lng_c);
             layer.Collection.SetRadius(index, radius);
 
             if (circleDragStartHandler != null)
-                this.circleDragStartHandler(this, new FeatureDragEventArgs(path, index, point, position));
+                this.circleDragStartHandler(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
         /// Same as the drag-start method but raises circleDragHandler, so the stored circle is
         /// rewritten on every drag step.
         /// </summary>
-        internal override void OnCircleDrag(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        internal override void OnCircleDrag(string layerId, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
 
-            var layer = this.GetCircleLayer(path);
+            var layer = this.GetCircleLayer(layerId);
             layer.Collection.SetCenter(index, lat_c, lng_c);
             layer.Collection.SetRadius(index, radius);
 
             if (circleDragHandler != null)
-                this.circleDragHandler(this, new FeatureDragEventArgs(path, index, point, position));
+                this.circleDragHandler(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
         /// Final drag notification; the center and radius stored here are the ones the circle keeps
         /// after the drag, then circleDragEndHandler is raised.
         /// </summary>
-        internal override void OnCircleDragEnd(string path, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
+        internal override void OnCircleDragEnd(string layerId, int index, double mx, double my, double lat, double lng, double lat_c, double lng_c, double radius)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
 
-            var layer = this.GetCircleLayer(path);
+            var layer = this.GetCircleLayer(layerId);
             layer.Collection.SetCenter(index, lat_c, lng_c);
             layer.Collection.SetRadius(index, radius);
 
             if (circleDragEndHandler != null)
-                this.circleDragEndHandler(this, new FeatureDragEventArgs(path, index, point, position));
+                this.circleDragEndHandler(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
         /// Writes center and radius for the circle at index without raising any event; state is not
         /// consulted.
         /// </summary>
-        internal override void OnCircleEditableChanged(string path, int index, bool state, double lat, double lng, double radius)
+        internal override void OnCircleEditableChanged(string layerId, int index, bool state, double lat, double lng, double radius)
         {
-            var layer = this.GetCircleLayer(path);
+            var layer = this.GetCircleLayer(layerId);
             layer.Collection.SetCenter(index, lat, lng);
             layer.Collection.SetRadius(index, radius);
         }
@@ -152,14 +152,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Feature mouse notification raising featureMouseHandler11, built the same way as the
         /// circle leave event.
         /// </summary>
-        internal override void OnRectangleMouseMove(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnRectangleMouseMove(string layerId, int index, double mx, double my, double lat, double lng)
         {
             if (featureMouseHandler11 != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
 #pragma warning disable CS0618
-                this.featureMouseHandler11(this, new FeatureMouseEventArgs(path, index, point, clickPosition));
+                this.featureMouseHandler11(this, new FeatureMouseEventArgs(layerId, index, point, clickPosition));
 #pragma warning restore CS0618
             }
         }
@@ -167,14 +167,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Identical to the previous method apart from raising featureMouseHandler12.
         /// </summary>
-        internal override void OnRectangleMouseLeave(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnRectangleMouseLeave(string layerId, int index, double mx, double my, double lat, double lng)
         {
             if (featureMouseHandler12 != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
 #pragma warning disable CS0618
-                this.featureMouseHandler12(this, new FeatureMouseEventArgs(path, index, point, clickPosition));
+                this.featureMouseHandler12(this, new FeatureMouseEventArgs(layerId, index, point, clickPosition));
 #pragma warning restore CS0618
             }
         }
@@ -183,26 +183,26 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Click for features; the button number is cast to MouseButtonOption exactly as in the
         /// circle click.
         /// </summary>
-        internal override void OnRectangleMouseClick(string path, int index, double mx, double my, double lat, double lng, int button)
+        internal override void OnRectangleMouseClick(string layerId, int index, double mx, double my, double lat, double lng, int button)
         {
             if (featureMouseClickHandler6 != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.featureMouseClickHandler6(this, new FeatureMouseClickEventArgs(path, index, point, clickPosition, (MouseButtonOption)button));
+                this.featureMouseClickHandler6(this, new FeatureMouseClickEventArgs(layerId, index, point, clickPosition, (MouseButtonOption)button));
             }
         }
 
         /// <summary>
         /// Double-click for features, raising featureMouseDoubleClickHandler6.
         /// </summary>
-        internal override void OnRectangleMouseDoubleClick(string path, int index, double mx, double my, double lat, double lng)
+        internal override void OnRectangleMouseDoubleClick(string layerId, int index, double mx, double my, double lat, double lng)
         {
             if (featureMouseDoubleClickHandler6 != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.featureMouseDoubleClickHandler6(this, new FeatureMouseDoubleClickEventArgs(path, index, point, clickPosition));
+                this.featureMouseDoubleClickHandler6(this, new FeatureMouseDoubleClickEventArgs(layerId, index, point, clickPosition));
             }
         }
 
@@ -214,57 +214,57 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Rectangle drag: the argument order matters, because LatLngBounds is built as south-west
         /// latitude, south-west longitude, north-east latitude, north-east longitude.
         /// </summary>
-        internal override void OnRectangleDragStart(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleDragStart(string layerId, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
 
             // Bounds are stored before featureDragHandler16 runs, keeping the collection in step
             // even with no handler attached.
-            var layer = this.GetRectangleLayer(path);
+            var layer = this.GetRectangleLayer(layerId);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
 
             if (featureDragHandler16 != null)
-                this.featureDragHandler16(this, new FeatureDragEventArgs(path, index, point, position));
+                this.featureDragHandler16(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
         /// Same storing step as the previous method, then raises featureDragHandler17.
         /// </summary>
-        internal override void OnRectangleDrag(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleDrag(string layerId, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
 
-            var layer = this.GetRectangleLayer(path);
+            var layer = this.GetRectangleLayer(layerId);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
 
             if (featureDragHandler17 != null)
-                this.featureDragHandler17(this, new FeatureDragEventArgs(path, index, point, position));
+                this.featureDragHandler17(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
         /// Same storing step again, then raises featureDragHandler18.
         /// </summary>
-        internal override void OnRectangleDragEnd(string path, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleDragEnd(string layerId, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
 
-            var layer = this.GetRectangleLayer(path);
+            var layer = this.GetRectangleLayer(layerId);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
 
             if (featureDragHandler18 != null)
-                this.featureDragHandler18(this, new FeatureDragEventArgs(path, index, point, position));
+                this.featureDragHandler18(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
         /// Rectangle counterpart of the circle store-only method: bounds are written, no event is
         /// raised and state is not read.
         /// </summary>
-        internal override void OnRectangleEditableChanged(string path, int index, bool state, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
+        internal override void OnRectangleEditableChanged(string layerId, int index, bool state, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
-            var layer = this.GetRectangleLayer(path);
+            var layer = this.GetRectangleLayer(layerId);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
         }
 
@@ -274,11 +274,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Only announces that clustering has begun; the stored cluster list is left untouched
         /// until the end notification arrives.
         /// </summary>
-        internal override void OnClusterableIconClusteringBegin(string path)
+        internal override void OnClusterableIconClusteringBegin(string layerId)
         {
             if (clusteringBeginHandler != null)
             {
-                var arg = new FeatureClusteringEventArgs(path);
+                var arg = new FeatureClusteringEventArgs(layerId);
                 this.clusteringBeginHandler(this, arg);
             }
         }
@@ -286,13 +286,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// <summary>
         /// Sets the features in this collection.
         /// </summary>
-        /// <param name="path">The layer path.</param>
+        /// <param name="layerId">The layer id.</param>
         /// <param name="json">The json string.</param>
-        internal override void OnClusterableIconClusteringEnd(string path, string json)
+        internal override void OnClusterableIconClusteringEnd(string layerId, string json)
         {
-            // Refreshes the cluster list of the layer at path from the json text, then reports
+            // Refreshes the cluster list of the layer layerId from the json text, then reports
             // that clustering has finished.
-            var layer = this.GetClusterableIconLayer(path);
+            var layer = this.GetClusterableIconLayer(layerId);
             // The list is cleared before the JSON is parsed, so if deserializing throws, the layer
             // is left with no clusters.
             layer.ClusterCollection.Clusters.Clear();
@@ -307,7 +307,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // new clusters directly.
             if (clusteringEndHandler != null)
             {
-                var arg = new FeatureClusteringEventArgs(path);
+                var arg = new FeatureClusteringEventArgs(layerId);
                 this.clusteringEndHandler(this, arg);
             }
         }
@@ -316,13 +316,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Cluster click: index identifies the cluster and indexes is handed to the event args as
         /// received, together with the converted pointer and map positions.
         /// </summary>
-        internal override void OnClusterableIconClusterMouseClick(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
+        internal override void OnClusterableIconClusterMouseClick(string layerId, int index, List<int> indexes, double mx, double my, double lat, double lng)
         {
             if (clusterMouseClickHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.clusterMouseClickHandler(this, new FeatureClusterMouseClickEventArgs(path, index, indexes, point, clickPosition));
+                this.clusterMouseClickHandler(this, new FeatureClusterMouseClickEventArgs(layerId, index, indexes, point, clickPosition));
             }
         }
 
@@ -330,13 +330,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Hover counterpart of the cluster click, raising clusterMouseOverHandler with
         /// FeatureClusterMouseEventArgs.
         /// </summary>
-        internal override void OnClusterableIconClusterMouseOver(string path, int index, List<int> indexes, double mx, double my, double lat, double lng)
+        internal override void OnClusterableIconClusterMouseOver(string layerId, int index, List<int> indexes, double mx, double my, double lat, double lng)
         {
             if (clusterMouseOverHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.clusterMouseOverHandler(this, new FeatureClusterMouseEventArgs(path, index, indexes, point, clickPosition));
+                this.clusterMouseOverHandler(this, new FeatureClusterMouseEventArgs(layerId, index, indexes, point, clickPosition));
             }
         }
     }

@@ -26,7 +26,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// When no handler is attached, no Point, LatLng or event args are built, so the cost of
         /// the call is just the null check.
         /// </summary>
-        internal override void OnClusterablePin3ClusterMouseOver(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin3ClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double geoX, double geoY)
         {
             {
                 if (clusterMouseDown != null)
@@ -38,7 +38,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // geoX and geoY go to the LatLng constructor in that order, unchanged. The
                     // other cluster mouse methods build their LatLng the same way.
                     LatLng loc = new LatLng(geoX, geoY);
-                    clusterMouseDown(this, new FeatureClusterMouseEventArgs(layerId, clusterCount, pinFillColorList, pos, loc));
+                    clusterMouseDown(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, pos, loc));
                 }
                 return;
             }
@@ -48,7 +48,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Same steps as OnClusterablePin3ClusterMouseOver, but raises clusterMouseLeaveHandler4. The event args
         /// type is FeatureClusterMouseEventArgs, shared with mouse down and mouse enter.
         /// </summary>
-        internal override void OnClusterablePin3ClusterMouseLeave(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin3ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double geoX, double geoY)
         {
 
             {
@@ -56,7 +56,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     Point pos = new Point((int)screenX, (int)screenY);
                     LatLng loc = new LatLng(geoX, geoY);
-                    clusterMouseLeaveHandler4(this, new FeatureClusterMouseEventArgs(layerId, clusterCount, pinFillColorList, pos, loc));
+                    clusterMouseLeaveHandler4(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, pos, loc));
                 }
                 return;
             }
@@ -115,14 +115,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// FeatureClusterMouseClickEventArgs instead of FeatureClusterMouseEventArgs, so click
         /// handlers receive a separate args type.
         /// </summary>
-        internal override void OnClusterablePin4ClusterMouseClick(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin4ClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double geoX, double geoY)
         {
             {
                 if (clusterClickHandler != null)
                 {
                     Point pos = new Point((int)screenX, (int)screenY);
                     LatLng loc = new LatLng(geoX, geoY);
-                    clusterClickHandler(this, new FeatureClusterMouseClickEventArgs(layerId, clusterCount, pinFillColorList, pos, loc));
+                    clusterClickHandler(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, pos, loc));
                 }
                 return;
             }
@@ -132,7 +132,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// Raises clusterMouseEnter with FeatureClusterMouseEventArgs built from the same arguments
         /// and conversions as the mouse down method.
         /// </summary>
-        internal override void OnClusterablePin4ClusterMouseOver(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin4ClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double geoX, double geoY)
         {
 
             {
@@ -140,7 +140,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     Point pos = new Point((int)screenX, (int)screenY);
                     LatLng loc = new LatLng(geoX, geoY);
-                    clusterMouseEnter(this, new FeatureClusterMouseEventArgs(layerId, clusterCount, pinFillColorList, pos, loc));
+                    clusterMouseEnter(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, pos, loc));
                 }
                 return;
             }
@@ -151,7 +151,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// clusterMouseLeaveHandler4 in OnClusterablePin3ClusterMouseLeave, so the two methods notify separate
         /// subscribers.
         /// </summary>
-        internal override void OnClusterablePin4ClusterMouseLeave(string layerId, int clusterCount, List<int> pinFillColorList, double screenX, double screenY, double geoX, double geoY)
+        internal override void OnClusterablePin4ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double geoX, double geoY)
         {
 
             {
@@ -159,7 +159,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     Point pos = new Point((int)screenX, (int)screenY);
                     LatLng loc = new LatLng(geoX, geoY);
-                    clusterLeaveHandler(this, new FeatureClusterMouseEventArgs(layerId, clusterCount, pinFillColorList, pos, loc));
+                    clusterLeaveHandler(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, pos, loc));
                 }
                 return;
             }

@@ -19,7 +19,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 {
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
-        internal override void OnPolylineMouseLeave(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnPolylineMouseLeave(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng)
         {
             // Checking the handler first means no Point or LatLng is allocated when nothing is
             // subscribed.
@@ -35,12 +35,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             latlngEvent = new LatLng(lat, lng);
 
 
-            // markerSeq is passed through unchanged, so subscribers receive the same sequence
+            // polylineSeq is passed through unchanged, so subscribers receive the same sequence
             // number that identifies the feature within layerName.
-            featureMouseHandler6(this, new FeatureMouseEventArgs(layerName, markerSeq, pointEvent, latlngEvent));
+            featureMouseHandler6(this, new FeatureMouseEventArgs(layerName, polylineSeq, pointEvent, latlngEvent));
         }
 
-        internal override void OnPolylineMouseClick(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng, int _button)
+        internal override void OnPolylineMouseClick(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng, int button)
         {
             if (featureMouseClick == null)
                 return;
@@ -52,13 +52,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             latlngEvent = new LatLng(lat, lng);
 
 
-            // An int cast to an enum is not range checked, so a _button value outside
+            // An int cast to an enum is not range checked, so a button value outside
             // MouseButtonOption's named members still reaches subscribers, as an unnamed enum
             // value.
-            featureMouseClick(this, new FeatureMouseClickEventArgs(layerName, markerSeq, pointEvent, latlngEvent, (MouseButtonOption)_button));
+            featureMouseClick(this, new FeatureMouseClickEventArgs(layerName, polylineSeq, pointEvent, latlngEvent, (MouseButtonOption)button));
         }
 
-        internal override void OnPolylineMouseDoubleClick(string layerName, int markerSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnPolylineMouseDoubleClick(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng)
         {
             if (featureMouseDoubleClick == null)
                 return;
@@ -71,10 +71,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             latlngEvent = new LatLng(lat, lng);
 
 
-            featureMouseDoubleClick(this, new FeatureMouseDoubleClickEventArgs(layerName, markerSeq, pointEvent, latlngEvent));
+            featureMouseDoubleClick(this, new FeatureMouseDoubleClickEventArgs(layerName, polylineSeq, pointEvent, latlngEvent));
         }
 
-        internal override void OnPolylineEditableChanged(string layerName, int polylineSeq, bool plus, string path)
+        internal override void OnPolylineEditableChanged(string layerName, int polylineSeq, bool editable, string path)
         {
             // Parsing runs before the layer lookup, so if FromJson throws, no layer is fetched or
             // changed.
@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             latlngEvent = new LatLng(lat, lng);
 
 
-            // polygonSeq fills the same sequence slot of FeatureMouseEventArgs that markerSeq
+            // polygonSeq fills the same sequence slot of FeatureMouseEventArgs that polylineSeq
             // fills in the marker relays.
             featureMouseEnter(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
@@ -121,7 +121,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureMouseHandler8(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void OnPolygonMouseClick(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, int _button)
+        internal override void OnPolygonMouseClick(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, int button)
         {
             if (featureMouseButtonClick == null)
                 return;
@@ -133,8 +133,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             latlngEvent = new LatLng(lat, lng);
 
 
-            // As with OnPolylineMouseClick, the raw _button int is cast without validation.
-            featureMouseButtonClick(this, new FeatureMouseClickEventArgs(layerName, polygonSeq, pointEvent, latlngEvent, (MouseButtonOption)_button));
+            // As with OnPolylineMouseClick, the raw button int is cast without validation.
+            featureMouseButtonClick(this, new FeatureMouseClickEventArgs(layerName, polygonSeq, pointEvent, latlngEvent, (MouseButtonOption)button));
         }
 
         internal override void OnPolygonMouseDoubleClick(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
@@ -220,7 +220,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             featureDragEnd(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
-        internal override void OnPolygonEditableChanged(string layerName, int polygonSeq, bool plus, string selectedPaths)
+        internal override void OnPolygonEditableChanged(string layerName, int polygonSeq, bool editable, string selectedPaths)
         {
             // Unlike OnPolylineEditableChanged, polygon outlines come as a multi-path string parsed with
             // FromPaths_V3 and are stored with SetPaths rather than SetPath.
@@ -231,10 +231,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             layer.Collection.SetPaths(polygonSeq, paths);
         }
 
-        internal override void OnCircleMouseMove(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng)
+        internal override void OnCircleMouseMove(string layerName, int circleSeq, double mapX, double mapY, double lat, double lng)
         {
             // This relay invokes circleMouseMoveHandler, and its sequence parameter is named
-            // polylineSeq; the code builds the same FeatureMouseEventArgs as the other mouse
+            // circleSeq; the code builds the same FeatureMouseEventArgs as the other mouse
             // relays.
             if (circleMouseMoveHandler == null)
                 return;
@@ -247,7 +247,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
 
             // The sequence number is passed through unchanged, as in every other relay here.
-            circleMouseMoveHandler(this, new FeatureMouseEventArgs(layerName, polylineSeq, pointEvent, latlngEvent));
+            circleMouseMoveHandler(this, new FeatureMouseEventArgs(layerName, circleSeq, pointEvent, latlngEvent));
         }
     }
 }

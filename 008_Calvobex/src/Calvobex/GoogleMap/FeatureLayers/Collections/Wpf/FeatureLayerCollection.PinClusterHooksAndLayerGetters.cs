@@ -10,145 +10,145 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.Wpf
 {
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
-        internal override void OnClusterableTextPinClusteringEnd(string elementId, string chars0)
+        internal override void OnClusterableTextPinClusteringEnd(string layerId, string clustersJson)
         {
-            var layer = GetClusterableTextPinLayer(elementId);
+            var layer = GetClusterableTextPinLayer(layerId);
             layer.ClusterCollection.Clusters.Clear();
-            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(clustersJson)); //reset cluster collection
             map.RaiseEvent(
-                new FeatureClusteringRoutedEventArgs(elementId, ClusterableTextPinClusteringEndEvent));
+                new FeatureClusteringRoutedEventArgs(layerId, ClusterableTextPinClusteringEndEvent));
         }
 
-        internal override void OnClusterableTextPinClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterableTextPinClusterMouseClick(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterableTextPinClusterMouseClickEvent));
+                new FeatureClusterMouseClickRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterableTextPinClusterMouseClickEvent));
         }
 
-        internal override void OnClusterablePin1ClusteringBegin(string elementId)
+        internal override void OnClusterablePin1ClusteringBegin(string layerId)
         {
-            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringBeginEvent));
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin1ClusteringBeginEvent));
         }
 
-        internal override void OnClusterablePin1ClusteringEnd(string elementId, string chars0)
+        internal override void OnClusterablePin1ClusteringEnd(string layerId, string clustersJson)
         {
-            var layer = GetClusterablePin1Layer(elementId);
+            var layer = GetClusterablePin1Layer(layerId);
             layer.ClusterCollection.Clusters.Clear();
-            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(clustersJson)); //reset cluster collection
 
             map.RaiseEvent(
-                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin1ClusteringEndEvent));
+                new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin1ClusteringEndEvent));
         }
 
-        internal override void OnClusterablePin1ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin1ClusterMouseClick(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseClickEvent));
+                new FeatureClusterMouseClickRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseClickEvent));
         }
 
-        internal override void OnClusterablePin1ClusterMouseLeave(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin1ClusterMouseLeave(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseLeaveEvent));
+                new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin1ClusterMouseLeaveEvent));
         }
 
-        internal override void OnClusterablePin2ClusteringBegin(string elementId)
+        internal override void OnClusterablePin2ClusteringBegin(string layerId)
         {
-            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringBeginEvent));
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin2ClusteringBeginEvent));
         }
 
-        internal override void OnClusterablePin2ClusteringEnd(string elementId, string chars0)
+        internal override void OnClusterablePin2ClusteringEnd(string layerId, string clustersJson)
         {
-            var layer = GetClusterablePin2Layer(elementId);
+            var layer = GetClusterablePin2Layer(layerId);
             layer.ClusterCollection.Clusters.Clear();
-            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(clustersJson)); //reset cluster collection
 
             map.RaiseEvent(
-                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin2ClusteringEndEvent));
+                new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin2ClusteringEndEvent));
         }
 
-        internal override void OnClusterablePin2ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin2ClusterMouseClick(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseClickEvent));
+                new FeatureClusterMouseClickRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseClickEvent));
         }
 
-        internal override void OnClusterablePin2ClusterMouseOver(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin2ClusterMouseOver(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseOverEvent));
+                new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin2ClusterMouseOverEvent));
         }
 
-        internal override void OnClusterablePin3ClusteringBegin(string elementId)
+        internal override void OnClusterablePin3ClusteringBegin(string layerId)
         {
-            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin3ClusteringBeginEvent));
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin3ClusteringBeginEvent));
         }
 
-        internal override void OnClusterablePin3ClusteringEnd(string elementId, string chars0)
+        internal override void OnClusterablePin3ClusteringEnd(string layerId, string clustersJson)
         {
-            var layer = GetClusterablePin3Layer(elementId);
+            var layer = GetClusterablePin3Layer(layerId);
             layer.ClusterCollection.Clusters.Clear();
-            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(clustersJson)); //reset cluster collection
 
             map.RaiseEvent(
-                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin3ClusteringEndEvent));
+                new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin3ClusteringEndEvent));
         }
 
-        internal override void OnClusterablePin3ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin3ClusterMouseClick(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseClickEvent));
+                new FeatureClusterMouseClickRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseClickEvent));
         }
 
-        internal override void OnClusterablePin3ClusterMouseLeave(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin3ClusterMouseLeave(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseLeaveEvent));
+                new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin3ClusterMouseLeaveEvent));
         }
 
-        internal override void OnClusterablePin4ClusteringBegin(string elementId)
+        internal override void OnClusterablePin4ClusteringBegin(string layerId)
         {
-            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringBeginEvent));
+            map.RaiseEvent(new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin4ClusteringBeginEvent));
         }
 
-        internal override void OnClusterablePin4ClusteringEnd(string elementId, string chars0)
+        internal override void OnClusterablePin4ClusteringEnd(string layerId, string clustersJson)
         {
-            var layer = GetClusterablePin4Layer(elementId);
+            var layer = GetClusterablePin4Layer(layerId);
             layer.ClusterCollection.Clusters.Clear();
-            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(chars0)); //reset cluster collection
+            layer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Features.Clusters.Cluster[]>(clustersJson)); //reset cluster collection
 
             map.RaiseEvent(
-                new FeatureClusteringRoutedEventArgs(elementId, ClusterablePin4ClusteringEndEvent));
+                new FeatureClusteringRoutedEventArgs(layerId, ClusterablePin4ClusteringEndEvent));
         }
 
-        internal override void OnClusterablePin4ClusterMouseClick(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin4ClusterMouseClick(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseClickRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin4ClusterMouseClickEvent));
+                new FeatureClusterMouseClickRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin4ClusterMouseClickEvent));
         }
 
-        internal override void OnClusterablePin4ClusterMouseOver(string elementId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
+        internal override void OnClusterablePin4ClusterMouseOver(string layerId, int clusterIndex, List<int> clusteredIndices, double left, double top, double latitude, double longitude)
         {
             var point = new Point((int)left, (int)top);
             var latLng = new LatLng(latitude, longitude);
             map.RaiseEvent(
-                new FeatureClusterMouseRoutedEventArgs(elementId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin4ClusterMouseOverEvent));
+                new FeatureClusterMouseRoutedEventArgs(layerId, clusterIndex, clusteredIndices, point, latLng, ClusterablePin4ClusterMouseOverEvent));
         }
 
         protected internal override void AddLayer(IFeatureLayer layer)

@@ -126,9 +126,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        st.CopyFrom(value);
 
-		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
+		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
-			        MarkerCollection.SetDisplaySettings(lq, DisplayModeOption.Normal, markerDisplaySettings);
+			        MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Normal, markerDisplaySettings);
 		        }
 	        }
         }
@@ -148,9 +148,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        st.CopyFrom(value);
 
-		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
+		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
-			        MarkerCollection.SetDisplaySettings(lq, DisplayModeOption.Highlight, markerHighlightDisplaySettings);
+			        MarkerCollection.SetDisplaySettings(i, DisplayModeOption.Highlight, markerHighlightDisplaySettings);
 		        }
 	        }
         }
@@ -270,15 +270,15 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
             // Only clusters of this size currently shown in default mode are redrawn. Clusters in
             // inspect mode keep their highlight color and are skipped.
-            for (var lq = 0; lq < ClusterCollection.Count; lq += 1)
+            for (var i = 0; i < ClusterCollection.Count; i += 1)
             {
-                if (Pin3ClusterExtensions.GetPin3ClusterSize(ClusterCollection, lq) != size) continue;
+                if (Pin3ClusterExtensions.GetPin3ClusterSize(ClusterCollection, i) != size) continue;
 
-                var pt = ClusterCollection.GetDisplayMode(lq);
+                var displayMode = ClusterCollection.GetDisplayMode(i);
 
-                if (pt != DisplayModeOption.Normal) continue;
+                if (displayMode != DisplayModeOption.Normal) continue;
 
-                ClusterCollection.ApplyDisplayMode(lq, pt, size);
+                ClusterCollection.ApplyDisplayMode(i, displayMode, size);
             }
         }
 
@@ -296,15 +296,15 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
             // Mirrors SetClusterColor: only clusters of this size currently in inspect mode are
             // redrawn.
-            for (var lq = 0; lq < ClusterCollection.Count; lq += 1)
+            for (var i = 0; i < ClusterCollection.Count; i += 1)
             {
-                if (Pin3ClusterExtensions.GetPin3ClusterSize(ClusterCollection, lq) != size) continue;
+                if (Pin3ClusterExtensions.GetPin3ClusterSize(ClusterCollection, i) != size) continue;
 
-                var pt = ClusterCollection.GetDisplayMode(lq);
+                var displayMode = ClusterCollection.GetDisplayMode(i);
 
-                if (pt != DisplayModeOption.Highlight) continue;
+                if (displayMode != DisplayModeOption.Highlight) continue;
 
-                ClusterCollection.ApplyDisplayMode(lq, pt, size);
+                ClusterCollection.ApplyDisplayMode(i, displayMode, size);
             }
         }
 
@@ -364,9 +364,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        showMarkerDescription = value;
 
-		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
+		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
-			        MarkerCollection.SetShowDescription(lq, showMarkerDescription);
+			        MarkerCollection.SetShowDescription(i, showMarkerDescription);
 		        }
 	        }
         }
@@ -386,9 +386,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        markerInspectable = value;
 
-		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
+		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
-			        MarkerCollection.SetInspectable(lq, markerInspectable);
+			        MarkerCollection.SetInspectable(i, markerInspectable);
 		        }
 	        }
         }
@@ -408,9 +408,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        markerClickable = value;
 
-		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
+		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
-			        MarkerCollection.SetClickable(lq, markerClickable);
+			        MarkerCollection.SetClickable(i, markerClickable);
 		        }
 	        }
         }
@@ -430,9 +430,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        markerDoubleClickable = value;
 
-		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
+		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
-			        MarkerCollection.SetDoubleClickable(lq, markerDoubleClickable);
+			        MarkerCollection.SetDoubleClickable(i, markerDoubleClickable);
 		        }
 	        }
         }
@@ -452,9 +452,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 
 		        markerDraggable = value;
 
-		        for (var lq = 0; lq < MarkerCollection.Count; lq += 1)
+		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
-			        MarkerCollection.SetDraggable(lq, markerDraggable);
+			        MarkerCollection.SetDraggable(i, markerDraggable);
 		        }
 	        }
         }

@@ -348,11 +348,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 {
                     return;
                 }
-                int newValue = value;
                 int defaultValue = default;
                 // Negative values are clamped to 0, so ZIndex is never below zero; for example, -5
                 // is stored as 0 and 7 is stored as 7.
-                if (newValue < defaultValue)
+                if (value < defaultValue)
                 {
                     this.dZIndex = defaultValue;
                 }

@@ -115,8 +115,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             // Mirrors SetClusterColor for the selected-mode array, but refreshes no labels and
             // re-styles only clusters of that size currently in SelectedMode.
             global::ClusterDisplaySettings clusterDisplaySettings = this.ClusterHighlightStyles[(int)size];
-            Color color2 = color;
-            clusterDisplaySettings.FillColor = color2;
+            clusterDisplaySettings.FillColor = color;
             for (int i = 0; i < this.ClusterCollection.Count; i++)
             {
                 if (Pin2ClusterExtensions.GetPin2ClusterSize(this.ClusterCollection, i) == size)

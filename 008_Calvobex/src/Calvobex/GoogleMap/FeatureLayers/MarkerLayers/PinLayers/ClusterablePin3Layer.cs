@@ -122,9 +122,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 	        {
 		        if (value == null) return;
 
-		        var st = markerDisplaySettings;
-
-		        st.CopyFrom(value);
+		        markerDisplaySettings.CopyFrom(value);
 
 		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {
@@ -144,9 +142,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 	        {
 		        if (value == null) return;
 
-		        var st = markerHighlightDisplaySettings;
-
-		        st.CopyFrom(value);
+		        markerHighlightDisplaySettings.CopyFrom(value);
 
 		        for (var i = 0; i < MarkerCollection.Count; i += 1)
 		        {

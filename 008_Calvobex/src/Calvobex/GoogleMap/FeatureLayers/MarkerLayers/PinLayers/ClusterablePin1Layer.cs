@@ -64,11 +64,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 {
                     return;
                 }
-                Pin1DisplaySettings s = this.dMarkerDisplaySettings;
-                Pin1DisplaySettings t = value;
                 // CopyFrom writes the new values into the held instance, so the getter keeps
                 // returning the same object.
-                s.CopyFrom(t);
+                this.dMarkerDisplaySettings.CopyFrom(value);
                 // Reapplies the updated normal look to every pin, one by one, as index i runs from
                 // 0 to Count - 1.
                 for (int i = default; i < this.MarkerCollection.Count; i++)
@@ -86,9 +84,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
                 {
                     return;
                 }
-                Pin1DisplaySettings s = this.dMarkerHighlightDisplaySettings;
-                Pin1DisplaySettings t = value;
-                s.CopyFrom(t);
+                this.dMarkerHighlightDisplaySettings.CopyFrom(value);
                 for (int i = default; i < this.MarkerCollection.Count; i++)
                 {
                     // Only the Highlight look is reapplied here; the Normal look is left as it is.

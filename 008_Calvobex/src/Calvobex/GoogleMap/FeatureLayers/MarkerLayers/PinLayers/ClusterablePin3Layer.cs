@@ -491,10 +491,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
 			        return;
 		        }
 
-		        var zMin = value;
-
 		        // Negative values clamp to 0: -5 is stored as 0, while 7 is stored as 7.
-		        if (zMin < 0)
+		        if (value < 0)
 		        {
 			        zIndex = 0;
 		        }

@@ -62,10 +62,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             set
             {
                 if (value == null) return;
-                var _originalDisplaySettings = _markerDisplaySettings;
-                var _newDisplaySettings = value;
-
-                _originalDisplaySettings.CopyFrom(_newDisplaySettings);
+                _markerDisplaySettings.CopyFrom(value);
 
                 // The loop has no equality check; assigning identical settings still sends them to
                 // every marker in default mode, while an empty collection only keeps the copy.
@@ -91,10 +88,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             set
             {
                 if (value == null) return;
-                var _originalDisplaySettings = _markerHighlightDisplaySettings;
-                var _newDisplaySettings = value;
-
-                _originalDisplaySettings.CopyFrom(_newDisplaySettings);
+                _markerHighlightDisplaySettings.CopyFrom(value);
 
                 for (int i = 0; i < MarkerCollection.Count; i++)
                 {

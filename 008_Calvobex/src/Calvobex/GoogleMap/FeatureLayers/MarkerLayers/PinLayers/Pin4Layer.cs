@@ -64,10 +64,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             set
             {
                 if (value == null) return;
-                var _originalDisplaySettings = _markerDisplaySettings;
-                var _newDisplaySettings = value;
-
-                _originalDisplaySettings.CopyFrom(_newDisplaySettings);
+                _markerDisplaySettings.CopyFrom(value);
 
                 // Each marker receives the default-mode settings by index; on an empty collection
                 // only the stored copy changes.
@@ -94,10 +91,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             set
             {
                 if (value == null) return;
-                var _originalDisplaySettings = _markerHighlightDisplaySettings;
-                var _newDisplaySettings = value;
-
-                _originalDisplaySettings.CopyFrom(_newDisplaySettings);
+                _markerHighlightDisplaySettings.CopyFrom(value);
 
                 for (int i = 0; i < MarkerCollection.Count; i++)
                 {

@@ -24,10 +24,10 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
 
         #region Constructors
 
-        internal DataLayerService(BridgeSettings browser, global::DataLayer mapControl)
-                : base(browser, mapControl)
+        internal DataLayerService(BridgeSettings settings, global::DataLayer dataLayerManager)
+                : base(settings, dataLayerManager)
         {
-            this.DataLayer = new DataLayer(mapControl);
+            this.DataLayer = new DataLayer(dataLayerManager);
         }
         
         #endregion Constructors

@@ -1,5 +1,5 @@
 /// <summary>
-/// Row of StringTable (o.cs): the order of its rows.
+/// Row of StringTable (SharedHelpers.cs): the order of its rows.
 /// </summary>
 internal enum SiteKind
 {

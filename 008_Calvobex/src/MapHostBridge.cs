@@ -9,10 +9,10 @@ using Calvobex.GoogleMap.Maps.Wpf;
 internal class MapHostBridge
 {
     private readonly Map _map;
-    private readonly MapBridge2 _bridge;
+    private readonly WpfMapBridge _bridge;
     private readonly CacheEntry _options;
 
-    internal MapHostBridge(Map map, MapBridge2 bridge, CacheEntry options)
+    internal MapHostBridge(Map map, WpfMapBridge bridge, CacheEntry options)
     {
         _map = map;
         _bridge = bridge;

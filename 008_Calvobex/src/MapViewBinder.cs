@@ -10,7 +10,7 @@ internal class MapViewBinder
     private readonly StringBoolEventHandler _secondaryContentSetter;
 
     protected internal readonly Map HostMap;
-    protected internal readonly MapBridge3 Base;
+    protected internal readonly WinFormsMapBridge Base;
     protected internal readonly CacheEntry Options;
 
     #endregion //Fields
@@ -33,7 +33,7 @@ internal class MapViewBinder
 
     #region Constructors
 
-    internal MapViewBinder(Map map, MapBridge3 bridge, CacheEntry options)
+    internal MapViewBinder(Map map, WinFormsMapBridge bridge, CacheEntry options)
     {
         _contentSetter = new StringBoolEventHandler(SetContent);
         _mapRenderer = new KeyedIndexNotifier(RenderMap);

@@ -184,7 +184,7 @@ namespace Calvobex.GoogleMap.DataLayers.Wpf
 
         internal DataLayer(global::DataLayer impl) : base(impl)
         {
-            this.map = ((MapBridge2)impl.Bridge).MapControl;
+            this.map = ((WpfMapBridge)impl.Bridge).MapControl;
             this.impl = impl;
 
             this.impl.FeatureAdded = this.OnDataFeatureAdd;

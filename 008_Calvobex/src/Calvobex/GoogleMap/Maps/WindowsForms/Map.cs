@@ -26,7 +26,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
     public class Map : UserControl, IMapOptions
     {
         private readonly ActionHandler eventHandlerMaps;
-        private readonly MapBridge3 webBrowserBridge;
+        private readonly WinFormsMapBridge webBrowserBridge;
         private readonly WebpageCallback webpageCallback;
         private readonly MapViewBinder googleMapRequest;
         private readonly MapBridge mapCommandService;
@@ -847,7 +847,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
         {
             InitializeComponent();
 
-            webBrowserBridge = new MapBridge3(this, DefaultConfig.DefaultOptions);
+            webBrowserBridge = new WinFormsMapBridge(this, DefaultConfig.DefaultOptions);
             eventHandlerMaps = new ActionHandler(EventHandlerMaps);
             controlPanel.Deserialize(DefaultConfig.DefaultOptions);
 

@@ -42,7 +42,7 @@ public partial class Map : UserControl, IMapOptions
     private readonly BridgeSettings _propertyHandler;
     private readonly WebpageCallback _webpageCallback;
     
-    private readonly MapBridge2 _coreUtilities;
+    private readonly WpfMapBridge _coreUtilities;
     private readonly MapBridge _mapManager;
     private readonly MapHostBridge _googleMapManager;
     private readonly GeocodingRequestSender _geocodingSender;
@@ -686,7 +686,7 @@ public partial class Map : UserControl, IMapOptions
 
         _browserSiteHost = new BrowserSiteHost(_webBrowser);
         _overlayPanel.ExtractText(DefaultConfig.DefaultOptions);
-        _coreUtilities = new MapBridge2(this, DefaultConfig.DefaultOptions);
+        _coreUtilities = new WpfMapBridge(this, DefaultConfig.DefaultOptions);
 
         _webpageCallback = new WebpageCallback(this);
         _webBrowser.ObjectForScripting = _webpageCallback;

@@ -5,11 +5,11 @@
  */
 using System.Windows.Media.Imaging;
 
-internal class MapBridge2 : BridgeBase
+internal class WpfMapBridge : BridgeBase
 {
     private readonly PinEventSource _host;
 
-    internal MapBridge2(Calvobex.GoogleMap.Maps.Wpf.Map map, CacheEntry b)
+    internal WpfMapBridge(Calvobex.GoogleMap.Maps.Wpf.Map map, CacheEntry b)
     {
         MapControl = map;
         _host = new RefreshCoordinator(b,this) ;

@@ -7,12 +7,12 @@ using Calvobex.GoogleMap.Maps.WindowsForms;
 using System.Drawing;
 using System.Windows.Media.Imaging;
 
-internal class MapBridge3 : BridgeBase
+internal class WinFormsMapBridge : BridgeBase
 {
     private readonly PinEventSource _surface;
     private readonly Map _owner;
 
-    internal MapBridge3(Map owner, CacheEntry cache)
+    internal WinFormsMapBridge(Map owner, CacheEntry cache)
         : base()
     {
         _owner = owner;

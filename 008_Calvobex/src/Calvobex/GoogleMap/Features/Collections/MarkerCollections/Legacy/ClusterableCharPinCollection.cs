@@ -1,6 +1,6 @@
 /*
  * Holds one clustering pin layer's letter pins as display sets in a list, and passes every change
- * on to the map through ClusterablePinExtensions3. Most calls first run
+ * on to the map through ClusterableCharPinCollectionExtensions. Most calls first run
  * Layer.Source.EnsureInitialized, then change the stored set, then pass the pin's list index to
  * the matching map call. The list position is therefore the key shared by both sides. Per-pin
  * flags are stored in display-set fields that Add pairs with layer defaults, and the getters and
@@ -92,7 +92,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             // map learns of it; with two pins already stored it becomes index 2.
             Pins.Add(clusterableCharPin);
 
-            ClusterablePinExtensions3.AddClusterablePin(this, clusterableCharPin);
+            ClusterableCharPinCollectionExtensions.AddClusterablePin(this, clusterableCharPin);
         }
         /// <summary>
         /// Same as the other Add, but the caller picks the starting mode and both settings; the
@@ -113,7 +113,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins.Add(clusterableCharPin);
 
-            ClusterablePinExtensions3.AddClusterablePin(this, clusterableCharPin);
+            ClusterableCharPinCollectionExtensions.AddClusterablePin(this, clusterableCharPin);
         }
         /// <summary>
         /// Replaces settings only for the given mode; the map is updated even if that mode is not
@@ -125,7 +125,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].SetModeSettings(displayMode, displaySettings);
 
-            ClusterablePinExtensions3.UpdateClusterablePin(this, index, Pins[index]);
+            ClusterableCharPinCollectionExtensions.UpdateClusterablePin(this, index, Pins[index]);
         }
         public void SetDisplayMode(int index, DisplayModeOption displayMode)
         {
@@ -133,7 +133,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].DisplayMode = displayMode;
 
-            ClusterablePinExtensions3.UpdateClusterablePin(this, index, Pins[index]);
+            ClusterableCharPinCollectionExtensions.UpdateClusterablePin(this, index, Pins[index]);
         }
         public void SetDescription(int index, string description)
         {
@@ -141,7 +141,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].CharPinFeature.Description = description;
 
-            ClusterablePinExtensions3.UpdateClusterablePin(this, index, Pins[index]);
+            ClusterableCharPinCollectionExtensions.UpdateClusterablePin(this, index, Pins[index]);
         }
         public void SetText(int index, string text)
         {
@@ -149,7 +149,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].CharPinFeature.Text = text;
 
-            ClusterablePinExtensions3.UpdateClusterablePin(this, index, Pins[index]);
+            ClusterableCharPinCollectionExtensions.UpdateClusterablePin(this, index, Pins[index]);
         }
         /// <summary>
         /// Sets both modes' settings, the text and the description, then sends a single update
@@ -165,13 +165,13 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             Pins[index].SetModeSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
             Pins[index].CharPinFeature.Text = text;
 
-            ClusterablePinExtensions3.UpdateClusterablePin(this, index, Pins[index]);
+            ClusterableCharPinCollectionExtensions.UpdateClusterablePin(this, index, Pins[index]);
         }
         public void RemoveAll()
         {
             Layer.Source.EnsureInitialized();
 
-            ClusterablePinExtensions3.ClearClusterablePins(this);
+            ClusterableCharPinCollectionExtensions.ClearClusterablePins(this);
 
             Pins.Clear();
         }
@@ -184,7 +184,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             Layer.Source.EnsureInitialized();
 
-            ClusterablePinExtensions3.RemoveClusterablePinById(this, index);
+            ClusterableCharPinCollectionExtensions.RemoveClusterablePinById(this, index);
 
             Pins.RemoveAt(index);
         }
@@ -204,7 +204,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].IsOutlined = inspectable;
 
-            ClusterablePinExtensions3.SetClusterablePinState(this, index, inspectable);
+            ClusterableCharPinCollectionExtensions.SetClusterablePinState(this, index, inspectable);
         }
         public bool GetClickable(int index)
         {
@@ -217,7 +217,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             Layer.Source.EnsureInitialized();
             Pins[index].IsFilled = clickable;
-            ClusterablePinExtensions3.SetClusterablePinEnabled(this, index, clickable);
+            ClusterableCharPinCollectionExtensions.SetClusterablePinEnabled(this, index, clickable);
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             Layer.Source.EnsureInitialized();
             Pins[index].IsClickable = doubleClickable;
-            ClusterablePinExtensions3.SetClusterablePinDraggable(this, index, doubleClickable);
+            ClusterableCharPinCollectionExtensions.SetClusterablePinDraggable(this, index, doubleClickable);
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].IsDraggable = visible;
 
-            ClusterablePinExtensions3.SetClusterablePinVisible(this, index, visible);
+            ClusterableCharPinCollectionExtensions.SetClusterablePinVisible(this, index, visible);
         }
 
         /// <summary>
@@ -268,7 +268,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             {
                 clusterableCharPin.IsDraggable = visible;
             }
-            ClusterablePinExtensions3.SetClusterEnabled(this, visible);
+            ClusterableCharPinCollectionExtensions.SetClusterEnabled(this, visible);
         }
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].Opacity = zIndex;
 
-            ClusterablePinExtensions3.SetClusterablePinZIndex(this, index, zIndex);
+            ClusterableCharPinCollectionExtensions.SetClusterablePinZIndex(this, index, zIndex);
         }
         /// <summary>
         /// Gives every pin the same z-index value in Opacity, then passes that value to the map
@@ -302,7 +302,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             }
             for (int i = 0; i < Pins.Count; i++)
             {
-                ClusterablePinExtensions3.SetClusterablePinZIndex(this, i, zIndex);
+                ClusterableCharPinCollectionExtensions.SetClusterablePinZIndex(this, i, zIndex);
             }
         }
         /// <summary>
@@ -320,7 +320,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
 
             Pins[index].IsVisible = draggable;
 
-            ClusterablePinExtensions3.SetClusterablePinSelected(this, index, draggable);
+            ClusterableCharPinCollectionExtensions.SetClusterablePinSelected(this, index, draggable);
         }
         /// <summary>
         /// Show-description is kept in Active, filled from the layer's ShowMarkerDescription in
@@ -337,7 +337,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             Layer.Source.EnsureInitialized();
             Pins[index].Active = showDescription;
-            ClusterablePinExtensions3.SetClusterablePinClickable(this, index, showDescription);
+            ClusterableCharPinCollectionExtensions.SetClusterablePinClickable(this, index, showDescription);
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Keeps an ordered list of per-pin state records for one clusterable pin layer and passes every
- * change on to the helpers in ClusterablePinExtensions. Adding a pin wraps it in a
+ * change on to the helpers in ClusterablePin3CollectionExtensions. Adding a pin wraps it in a
  * Pin3MarkerState, copies seven flags from the layer onto it, appends it and then announces it, so
  * a pin's index is its insertion position. Setters change the stored record first and then hand
  * the collection, index and new value to one helper call, while getters read the record back.
@@ -110,7 +110,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
             // Called after the append, so the helper receives a collection whose Count already
             // includes the new record.
-            ClusterablePinExtensions.SendClusterLabel(this, clusterablePin3Info);
+            ClusterablePin3CollectionExtensions.SendClusterLabel(this, clusterablePin3Info);
         }
         /// <summary>
         /// Adds a pin to the collection
@@ -135,7 +135,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
             Entries.Add(clusterablePin3Info);
 
-            ClusterablePinExtensions.SendClusterLabel(this, clusterablePin3Info);
+            ClusterablePin3CollectionExtensions.SendClusterLabel(this, clusterablePin3Info);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // SendClusterMarker.
             Entries[index].SetDisplaySettings(displayMode, displaySettings);
 
-            ClusterablePinExtensions.SendClusterMarker(this, index, Entries[index]);
+            ClusterablePin3CollectionExtensions.SendClusterMarker(this, index, Entries[index]);
         }
 
 
@@ -169,7 +169,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // before SendClusterMarker receives the record.
             Entries[index].DisplayMode = displayMode;
 
-            ClusterablePinExtensions.SendClusterMarker(this, index, Entries[index]);
+            ClusterablePin3CollectionExtensions.SendClusterMarker(this, index, Entries[index]);
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Entries[index].SetDisplaySettings(DisplayModeOption.Normal, displaySettings);
             Entries[index].SetDisplaySettings(DisplayModeOption.Highlight, highlightDisplaySettings);
 
-            ClusterablePinExtensions.SendClusterMarker(this, index, Entries[index]);
+            ClusterablePin3CollectionExtensions.SendClusterMarker(this, index, Entries[index]);
         }
 
 
@@ -209,7 +209,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Entries[index].Feature.Lat = lat;
             Entries[index].Feature.Lng = lng;
 
-            ClusterablePinExtensions.SetClusterPosition(this, index, lat, lng);
+            ClusterablePin3CollectionExtensions.SetClusterPosition(this, index, lat, lng);
         }
 
 
@@ -219,7 +219,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
             Entries.RemoveAt(index);
 
-            ClusterablePinExtensions.RemoveCluster(this, index);
+            ClusterablePin3CollectionExtensions.RemoveCluster(this, index);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // then receives the empty collection.
             Entries.Clear();
 
-            ClusterablePinExtensions.ResetCluster(this);
+            ClusterablePin3CollectionExtensions.ResetCluster(this);
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // this index.
             Entries[index].IsOutlined = inspectable;
 
-            ClusterablePinExtensions.SetClusterVisible(this, index, inspectable);
+            ClusterablePin3CollectionExtensions.SetClusterVisible(this, index, inspectable);
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         {
             Layer.Owner.EnsureInitialized();
             Entries[index].IsFilled = clickable;
-            ClusterablePinExtensions.SetClusterEnabled(this, index, clickable);
+            ClusterablePin3CollectionExtensions.SetClusterEnabled(this, index, clickable);
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         {
             Layer.Owner.EnsureInitialized();
             Entries[index].IsClickable = doubleClickable;
-            ClusterablePinExtensions.SetClusterDraggable(this, index, doubleClickable);
+            ClusterablePin3CollectionExtensions.SetClusterDraggable(this, index, doubleClickable);
         }
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
 
             // After the record is updated, the new visibility goes to SetClusterClickable for this
             // index.
-            ClusterablePinExtensions.SetClusterClickable(this, index, visible);
+            ClusterablePin3CollectionExtensions.SetClusterClickable(this, index, visible);
         }
 
         /// <summary>
@@ -349,7 +349,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
                 clusterablePin3Info.IsDraggable = visible;
             }
             // One call covers the whole collection instead of one call per pin.
-            ClusterablePinExtensions.SetAllClustersVisible(this, visible);
+            ClusterablePin3CollectionExtensions.SetAllClustersVisible(this, visible);
         }
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
                 clusterablePin3Info.Opacity = zIndex;
             }
             // SetClusterSize receives that single value once, with no index.
-            ClusterablePinExtensions.SetClusterSize(this, zIndex);
+            ClusterablePin3CollectionExtensions.SetClusterSize(this, zIndex);
         }
 
         /// <summary>
@@ -408,7 +408,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Entries[index].IsVisible = draggable;
 
             // After the record changes, the flag goes to SetClusterLabelVisible for this index.
-            ClusterablePinExtensions.SetClusterLabelVisible(this, index, draggable);
+            ClusterablePin3CollectionExtensions.SetClusterLabelVisible(this, index, draggable);
         }
 
         /// <summary>
@@ -436,7 +436,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // Unlike the other setters, the helper runs before the record changes, so while
             // SetClusterOpacityEnabled runs Entries[index].Active still holds the previous value,
             // and if the helper throws, Active stays unchanged.
-            ClusterablePinExtensions.SetClusterOpacityEnabled(this, index, showDescription);
+            ClusterablePin3CollectionExtensions.SetClusterOpacityEnabled(this, index, showDescription);
             Entries[index].Active = showDescription;
         }
     }

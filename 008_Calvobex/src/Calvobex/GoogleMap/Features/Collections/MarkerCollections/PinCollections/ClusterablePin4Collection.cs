@@ -1,6 +1,6 @@
 /*
  * Keeps an ordered list of pin style records for a clusterable pin layer, one record per pin, and
- * reports every change to ClusterablePinExtensions2. Add copies the layer's current defaults into
+ * reports every change to ClusterablePin4CollectionExtensions. Add copies the layer's current defaults into
  * a new record. Each setter writes one field of one record, then sends a notice with that index.
  * The SetAll methods write every record and send a single notice for the whole collection. All
  * mutators and most getters first call Layer.Owner.EnsureInitialized, so the owner must be able to
@@ -71,7 +71,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // The notice runs before the record joins the list, so Count still equals the new
             // pin's index; with 3 pins it is notified while Count is 3 and is then stored at index
             // 3.
-            ClusterablePinExtensions2.NotifyPinAdded(this, dispCtr);
+            ClusterablePin4CollectionExtensions.NotifyPinAdded(this, dispCtr);
             PinItems.Add(dispCtr);
         }
         /// <summary>
@@ -89,7 +89,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
                 Opacity = Layer.ZIndex,
                 Active = Layer.ShowMarkerDescription,
             };
-            ClusterablePinExtensions2.NotifyPinAdded(this, dispCtr);
+            ClusterablePin4CollectionExtensions.NotifyPinAdded(this, dispCtr);
             PinItems.Add(dispCtr);
         }
         public void SetDisplaySettings(int index, DisplayModeOption displayMode, Pin4DisplaySettings displaySettings) {
@@ -97,24 +97,24 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // Replaces the settings for the given mode only; the label is always re-rendered,
             // whichever mode is current.
             PinItems[index].SetPinSettings(displayMode, displaySettings);
-            ClusterablePinExtensions2.RenderPinLabel(this, index, PinItems[index]);
+            ClusterablePin4CollectionExtensions.RenderPinLabel(this, index, PinItems[index]);
         }
         public void SetText(int index, string text) {
             Layer.Owner.EnsureInitialized();
             // The text is set on the pin object itself, which the indexer also returns, so callers
             // holding that pin see the change.
             PinItems[index].Pin.Text = text;
-            ClusterablePinExtensions2.RenderPinLabel(this, index, PinItems[index]);
+            ClusterablePin4CollectionExtensions.RenderPinLabel(this, index, PinItems[index]);
         }
         public void Remove(int index) {
             Layer.Owner.EnsureInitialized();
-            ClusterablePinExtensions2.NotifyPinRemoved(this, index);
+            ClusterablePin4CollectionExtensions.NotifyPinRemoved(this, index);
             PinItems.RemoveAt(index);
         }
         public void RemoveAll() {
             Layer.Owner.EnsureInitialized();
             // The notice is sent before Clear, so the items are still listed while it runs.
-            ClusterablePinExtensions2.NotifyCollectionCleared(this);
+            ClusterablePin4CollectionExtensions.NotifyCollectionCleared(this);
             PinItems.Clear();
         }
         public bool GetInspectable(int index) {
@@ -126,7 +126,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
         {
             Layer.Owner.EnsureInitialized();
             PinItems[index].IsOutlined = inspectable;
-            ClusterablePinExtensions2.NotifyPinStateChanged(this, index, inspectable);
+            ClusterablePin4CollectionExtensions.NotifyPinStateChanged(this, index, inspectable);
         }
         public bool GetClickable(int index) {
             Layer.Owner.EnsureInitialized();
@@ -137,7 +137,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // The clickable flag is stored in IsFilled; the notice receives the index and the new
             // flag.
             PinItems[index].IsFilled = clickable;
-            ClusterablePinExtensions2.NotifyPinVisibilityChanged(this, index, clickable);
+            ClusterablePin4CollectionExtensions.NotifyPinVisibilityChanged(this, index, clickable);
         }
         public bool GetDoubleClickable(int index) {
             Layer.Owner.EnsureInitialized();
@@ -147,7 +147,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Layer.Owner.EnsureInitialized();
             // The double-clickable flag is stored in IsClickable.
             PinItems[index].IsClickable = doubleClickable;
-            ClusterablePinExtensions2.NotifyPinSelectionChanged(this, index, doubleClickable);
+            ClusterablePin4CollectionExtensions.NotifyPinSelectionChanged(this, index, doubleClickable);
         }
         public bool GetVisible(int index) {
             Layer.Owner.EnsureInitialized();
@@ -157,7 +157,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Layer.Owner.EnsureInitialized();
             // Visibility is stored in IsDraggable.
             PinItems[index].IsDraggable = visible;
-            ClusterablePinExtensions2.NotifyPinEnabledChanged(this, index, visible);
+            ClusterablePin4CollectionExtensions.NotifyPinEnabledChanged(this, index, visible);
         }
         internal void SetAllVisible(bool value) {
             this.Layer.Owner.EnsureInitialized();
@@ -165,7 +165,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // empty list still sends the notice.
             foreach (Pin4FeatureStyle dispCom in this.PinItems)
                 dispCom.IsDraggable = value;
-            ClusterablePinExtensions2.NotifyCollectionToggled(this, value);
+            ClusterablePin4CollectionExtensions.NotifyCollectionToggled(this, value);
         }
         public int GetZIndex(int index) {
             Layer.Owner.EnsureInitialized();
@@ -175,7 +175,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Layer.Owner.EnsureInitialized();
             // The z-index is stored in the int field Opacity.
             PinItems[index].Opacity = zIndex;
-            ClusterablePinExtensions2.NotifyPinValueChanged(this, index, zIndex);
+            ClusterablePin4CollectionExtensions.NotifyPinValueChanged(this, index, zIndex);
         }
         internal void SetAllZIndex(int value) {
             this.Layer.Owner.EnsureInitialized();
@@ -183,7 +183,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             // single notice.
             foreach (Pin4FeatureStyle dispCom in this.PinItems)
                 dispCom.Opacity = value;
-            ClusterablePinExtensions2.NotifyPinIndexChanged(this, value);
+            ClusterablePin4CollectionExtensions.NotifyPinIndexChanged(this, value);
         }
         public bool GetDraggable(int index) {
             Layer.Owner.EnsureInitialized();
@@ -193,7 +193,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Layer.Owner.EnsureInitialized();
             // The draggable flag is stored in IsVisible.
             PinItems[index].IsVisible = draggable;
-            ClusterablePinExtensions2.NotifyPinDraggableChanged(this, index, draggable);
+            ClusterablePin4CollectionExtensions.NotifyPinDraggableChanged(this, index, draggable);
         }
         public bool GetShowDescription(int index) {
             Layer.Owner.EnsureInitialized();
@@ -203,7 +203,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollectio
             Layer.Owner.EnsureInitialized();
             // The show-description flag is stored in Active.
             PinItems[index].Active = showDescription;
-            ClusterablePinExtensions2.NotifyPinClickableChanged(this, index, showDescription);
+            ClusterablePin4CollectionExtensions.NotifyPinClickableChanged(this, index, showDescription);
         }
     }
 }

@@ -1,6 +1,6 @@
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
 
-internal static class ClusterablePinExtensions2
+internal static class ClusterablePin4CollectionExtensions
 {
     internal static void NotifyPinStateChanged(this ClusterablePin4Collection collection, int pinId, bool value)
     {

@@ -6,7 +6,7 @@ using Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy;
 /// <summary>
 /// ClusterableCharPinCollection: Native Invokers
 /// </summary>
-internal static class ClusterablePinExtensions3
+internal static class ClusterableCharPinCollectionExtensions
 {
     #region Native Invokers
 

@@ -5,7 +5,7 @@ using Calvobex.GoogleMap.DisplaySettings.Markers;
 using Calvobex.GoogleMap.DisplaySettings.Markers.Pins;
 using Calvobex.GoogleMap.Features.Collections.MarkerCollections.PinCollections;
 
-internal static class ClusterablePinExtensions
+internal static class ClusterablePin3CollectionExtensions
 {
     internal static void SendClusterLabel(this ClusterablePin3Collection features, Pin3MarkerState marker)
     {

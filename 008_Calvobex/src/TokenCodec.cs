@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-internal static class TextCodec2
+internal static class TokenCodec
 {
   internal static bool AreAllDistinct(string[] tokens)
   {
@@ -42,7 +42,7 @@ internal static class TextCodec2
 
   internal static byte[] DecodeToUtf8Bytes(byte[] data, string[] tokens)
   {
-    return Encoding.UTF8.GetBytes(TextCodec2.DecodeBytes(data, tokens));
+    return Encoding.UTF8.GetBytes(TokenCodec.DecodeBytes(data, tokens));
   }
 
   internal static byte[] ParseEncodedBytes(string text, string[] tokens)
@@ -53,7 +53,7 @@ internal static class TextCodec2
     int position = ResourceTable.GetInt(0);
     for (int index = ResourceTable.GetInt(0); index < result.Length; index += ResourceTable.GetInt(1))
     {
-      int value = TextCodec2.IndexOfToken(text.Substring(position, ResourceTable.GetInt(3)), tokens);
+      int value = TokenCodec.IndexOfToken(text.Substring(position, ResourceTable.GetInt(3)), tokens);
       if (value < ResourceTable.GetInt(0))
         throw new Exception(StringDecryptor.DecryptString(string.Empty, 61178));
       result[index] = (byte) value;
@@ -64,6 +64,6 @@ internal static class TextCodec2
 
   internal static byte[] DecodeFromUtf8(byte[] data, string[] tokens)
   {
-    return TextCodec2.ParseEncodedBytes(Encoding.UTF8.GetString(data), tokens);
+    return TokenCodec.ParseEncodedBytes(Encoding.UTF8.GetString(data), tokens);
   }
 }

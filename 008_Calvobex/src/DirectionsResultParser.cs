@@ -22,22 +22,22 @@ internal class DirectionsResultParser
     /// <summary>
     /// Get a DirectionsResult instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>DirectionsResult instance</returns>
-    internal static DirectionsResult ParseResult(int num, string input)
+    internal static DirectionsResult ParseResult(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 
             // get DirectionsResult for responseDirectionsResult object
             return new DirectionsResult()
             {
-                GeocodedWaypointsCollection = GeocodedWaypointParser.ParseGeocodedWaypoints(num + 1, members[(int)ItemOption.GeocodedWaypointsCollection]),
-                RouteCollection = RouteParser.ParseRoutes(num + 1, members[(int)ItemOption.RouteCollection])
+                GeocodedWaypointsCollection = GeocodedWaypointParser.ParseGeocodedWaypoints(level + 1, members[(int)ItemOption.GeocodedWaypointsCollection]),
+                RouteCollection = RouteParser.ParseRoutes(level + 1, members[(int)ItemOption.RouteCollection])
             };
         }
 

@@ -22,14 +22,14 @@ internal class DistanceParser
     /// <summary>
     /// Get a Distance instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>Distance instance</returns>
-    internal static Distance ParseDistance(int num, string input)
+    internal static Distance ParseDistance(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 

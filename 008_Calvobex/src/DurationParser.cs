@@ -22,14 +22,14 @@ internal class DurationParser
     /// <summary>
     /// Get a Duration instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>Duration instance</returns>
-    internal static Duration ParseDuration(int num, string input)
+    internal static Duration ParseDuration(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] propertys = TokenHelper.SplitByToken(num, input);
+            string[] propertys = TokenHelper.SplitByToken(level, input);
             if (!(propertys.Length == ItemCount))
                 return null;
 

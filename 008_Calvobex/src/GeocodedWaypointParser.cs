@@ -24,14 +24,14 @@ internal class GeocodedWaypointParser
     /// <summary>
     /// Get a DirectionsGeocodedWaypoint instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>DirectionsGeocodedWaypoint instance</returns>
-    internal static DirectionsGeocodedWaypoint ParseGeocodedWaypoint(int num, string input)
+    internal static DirectionsGeocodedWaypoint ParseGeocodedWaypoint(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 
@@ -40,7 +40,7 @@ internal class GeocodedWaypointParser
             {
                 PartialMatch = TokenHelper.ParseNullableBool(members[(int) ItemOption.PartialMatch]),
                 PlaceId = TokenHelper.NullIfSentinel(members[(int) ItemOption.PlaceId]),
-                TypeCollection = TokenHelper.ParseStringList(num + 1, members[(int) ItemOption.TypeCollection]),
+                TypeCollection = TokenHelper.ParseStringList(level + 1, members[(int) ItemOption.TypeCollection]),
             };
         }
 
@@ -50,14 +50,14 @@ internal class GeocodedWaypointParser
     /// <summary>
     /// Get a List instance of DirectionsGeocodedWaypoint from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>List of DirectionsGeocodedWaypoint instance</returns>
-    internal static List<DirectionsGeocodedWaypoint> ParseGeocodedWaypoints(int num, string input)
+    internal static List<DirectionsGeocodedWaypoint> ParseGeocodedWaypoints(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] collection = TokenHelper.SplitByToken(num, input);
+            string[] collection = TokenHelper.SplitByToken(level, input);
             if (!(collection.Length > 0))
                 return null;
 
@@ -67,7 +67,7 @@ internal class GeocodedWaypointParser
             {
                 string item = collection[i];
 
-                DirectionsGeocodedWaypoint geocodedWaypoint = ParseGeocodedWaypoint(num + 1, item);
+                DirectionsGeocodedWaypoint geocodedWaypoint = ParseGeocodedWaypoint(level + 1, item);
                 if (geocodedWaypoint != null)
                 {
                     geocodedWaypointCollection.Add(geocodedWaypoint);

@@ -32,31 +32,31 @@ internal class LegParser
     /// <summary>
     /// Get a DirectionsLeg instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>DirectionsLeg instance</returns>
-    internal static DirectionsLeg ParseLeg(int num, string input)
+    internal static DirectionsLeg ParseLeg(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 
             // get DirectionsLeg instance for responseDirectionsResult object
             return new DirectionsLeg()
             {
-                ArrivalTime = DateTimeParser.ParseDateTime(num + 1, members[(int) ItemOption.ArrivalTime]),
-                DepartureTime = DateTimeParser.ParseDateTime(num + 1, members[(int) ItemOption.DepartureTime]),
-                Distance = DistanceParser.ParseDistance(num + 1, members[(int) ItemOption.Distance]),
-                Duration = DurationParser.ParseDuration(num + 1, members[(int) ItemOption.Duration]),
-                DurationInTraffic = DurationParser.ParseDuration(num + 1, members[(int) ItemOption.DurationInTraffic]),
+                ArrivalTime = DateTimeParser.ParseDateTime(level + 1, members[(int) ItemOption.ArrivalTime]),
+                DepartureTime = DateTimeParser.ParseDateTime(level + 1, members[(int) ItemOption.DepartureTime]),
+                Distance = DistanceParser.ParseDistance(level + 1, members[(int) ItemOption.Distance]),
+                Duration = DurationParser.ParseDuration(level + 1, members[(int) ItemOption.Duration]),
+                DurationInTraffic = DurationParser.ParseDuration(level + 1, members[(int) ItemOption.DurationInTraffic]),
                 EndAddress = TokenHelper.NullIfSentinel(members[(int) ItemOption.EndAddress]),
-                EndLocation = LatLngText.ParseLatLng(num + 1, members[(int) ItemOption.EndLocation]),
+                EndLocation = LatLngText.ParseLatLng(level + 1, members[(int) ItemOption.EndLocation]),
                 StartAddress = TokenHelper.NullIfSentinel(members[(int) ItemOption.StartAddress]),
-                StartLocation = LatLngText.ParseLatLng(num + 1, members[(int) ItemOption.StartLocation]),
-                StepCollection = StepParser.ParseSteps(num + 1, members[(int) ItemOption.StepCollection]),
-                ViaWayPointCollection = LatLngText.ParseLatLngs(num + 1, members[(int) ItemOption.ViaWayPointCollection])
+                StartLocation = LatLngText.ParseLatLng(level + 1, members[(int) ItemOption.StartLocation]),
+                StepCollection = StepParser.ParseSteps(level + 1, members[(int) ItemOption.StepCollection]),
+                ViaWayPointCollection = LatLngText.ParseLatLngs(level + 1, members[(int) ItemOption.ViaWayPointCollection])
             };
         }
 
@@ -66,14 +66,14 @@ internal class LegParser
     /// <summary>
     /// Get a List instance of DirectionsLeg from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>List of DirectionsLeg instance</returns>
-    internal static List<DirectionsLeg> ParseLegs(int num, string input)
+    internal static List<DirectionsLeg> ParseLegs(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] legCollection = TokenHelper.SplitByToken(num, input);
+            string[] legCollection = TokenHelper.SplitByToken(level, input);
             if (!(legCollection.Length > 0))
                 return null;
 
@@ -81,7 +81,7 @@ internal class LegParser
 
             foreach (string legItem in legCollection)
             {
-                DirectionsLeg directionsLeg = ParseLeg(num + 1, legItem);
+                DirectionsLeg directionsLeg = ParseLeg(level + 1, legItem);
                 if (directionsLeg != null)
                 {
                     returnedDirectionsLegCollection.Add(directionsLeg);

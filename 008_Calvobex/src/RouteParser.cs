@@ -29,28 +29,28 @@ internal class RouteParser
     /// <summary>
     /// Get a DirectionsRoute instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>DirectionsRoute instance</returns>
-    internal static DirectionsRoute ParseRoute(int num, string input)
+    internal static DirectionsRoute ParseRoute(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] properties = TokenHelper.SplitByToken(num, input);
+            string[] properties = TokenHelper.SplitByToken(level, input);
             if (!(properties.Length == ItemCount))
                 return null;
 
             // get DirectionsRoute instance for responseDirectionsResult object
             return new DirectionsRoute()
             {
-                Bounds = LatLngBoundsText.ParseBounds(num + 1, properties[(int) ItemOption.Bounds]),
+                Bounds = LatLngBoundsText.ParseBounds(level + 1, properties[(int) ItemOption.Bounds]),
                 Copyrights = TokenHelper.NullIfSentinel(properties[(int) ItemOption.Copyrights]),
-                Fare = TransitFareParser.ParseTransitFare(num + 1, properties[(int) ItemOption.Fare]),
-                LegCollection = LegParser.ParseLegs(num + 1, properties[(int) ItemOption.LegCollection]),
-                OverviewPathCollection = LatLngText.ParseLatLngs(num + 1, properties[(int)ItemOption.OverviewPathCollection]),
+                Fare = TransitFareParser.ParseTransitFare(level + 1, properties[(int) ItemOption.Fare]),
+                LegCollection = LegParser.ParseLegs(level + 1, properties[(int) ItemOption.LegCollection]),
+                OverviewPathCollection = LatLngText.ParseLatLngs(level + 1, properties[(int)ItemOption.OverviewPathCollection]),
                 OverviewPolyline = TokenHelper.NullIfSentinel(properties[(int) ItemOption.OverviewPolyline]),
-                WarningCollection = TokenHelper.ParseStringList(num + 1, properties[(int) ItemOption.WarningCollection]),
-                WaypointOrderCollection = TokenHelper.ParseIntList(num + 1, properties[(int)ItemOption.WaypointOrderCollection])
+                WarningCollection = TokenHelper.ParseStringList(level + 1, properties[(int) ItemOption.WarningCollection]),
+                WaypointOrderCollection = TokenHelper.ParseIntList(level + 1, properties[(int)ItemOption.WaypointOrderCollection])
             };
         }
 
@@ -60,14 +60,14 @@ internal class RouteParser
     /// <summary>
     /// Get a List instance of DirectionsRoute from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>List of DirectionsRoute instance</returns>
-    internal static List<DirectionsRoute> ParseRoutes(int num, string input)
+    internal static List<DirectionsRoute> ParseRoutes(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] collection = TokenHelper.SplitByToken(num, input);
+            string[] collection = TokenHelper.SplitByToken(level, input);
             if (!(collection.Length > 0))
                 return null;
 
@@ -75,7 +75,7 @@ internal class RouteParser
 
             foreach (string item in collection)
             {
-                DirectionsRoute directionsRoute = ParseRoute(num + 1, item);
+                DirectionsRoute directionsRoute = ParseRoute(level + 1, item);
                 if (directionsRoute != null)
                 {
                     returnedDirectionsRouteCollection.Add(directionsRoute);

@@ -30,28 +30,28 @@ internal class StepParser
     /// <summary>
     /// Get a DirectionsStep instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>DirectionsStep instance</returns>
-    internal static DirectionsStep ParseStep(int num, string input)
+    internal static DirectionsStep ParseStep(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 
             // get DirectionsStep instance for responseDirectionsResult object
             return new DirectionsStep()
             {
-                Distance = DistanceParser.ParseDistance(num + 1, members[(int) ItemOption.Distance]),
-                Duration = DurationParser.ParseDuration(num + 1, members[(int) ItemOption.Duration]),
-                EndLocation = LatLngText.ParseLatLng(num + 1, members[(int) ItemOption.EndLocation]),
+                Distance = DistanceParser.ParseDistance(level + 1, members[(int) ItemOption.Distance]),
+                Duration = DurationParser.ParseDuration(level + 1, members[(int) ItemOption.Duration]),
+                EndLocation = LatLngText.ParseLatLng(level + 1, members[(int) ItemOption.EndLocation]),
                 Instructions = TokenHelper.NullIfSentinel(members[(int) ItemOption.Instructions]),
-                Path = LatLngText.ParseLatLngs(num + 1, members[(int) ItemOption.Path]),
-                StartLocation = LatLngText.ParseLatLng(num + 1, members[(int) ItemOption.StartLocation]),
-                StepCollection = ParseSteps(num + 1, members[(int) ItemOption.StepCollection]),
-                Transit = TransitDetailsParser.ParseTransitDetails(num + 1, members[(int) ItemOption.Transit]),
+                Path = LatLngText.ParseLatLngs(level + 1, members[(int) ItemOption.Path]),
+                StartLocation = LatLngText.ParseLatLng(level + 1, members[(int) ItemOption.StartLocation]),
+                StepCollection = ParseSteps(level + 1, members[(int) ItemOption.StepCollection]),
+                Transit = TransitDetailsParser.ParseTransitDetails(level + 1, members[(int) ItemOption.Transit]),
                 TravelMode = ParseTravelModeHelper.ParseTravelMode(members[(int)ItemOption.TravelMode])
             };
         }
@@ -62,14 +62,14 @@ internal class StepParser
     /// <summary>
     /// Get a List instance of DirectionsStep from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>List of DirectionsStep instance</returns>
-    internal static List<DirectionsStep> ParseSteps(int num, string input)
+    internal static List<DirectionsStep> ParseSteps(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] stepCollection = TokenHelper.SplitByToken(num, input);
+            string[] stepCollection = TokenHelper.SplitByToken(level, input);
             if (!(stepCollection.Length > 0))
                 return null;
 
@@ -79,7 +79,7 @@ internal class StepParser
             {
                 string stepString = stepCollection[i];
 
-                DirectionsStep directionsStep = ParseStep(num + 1, stepString);
+                DirectionsStep directionsStep = ParseStep(level + 1, stepString);
                 if (directionsStep != null)
                 {
                     returnedDirectionsStepCollection.Add(directionsStep);

@@ -24,14 +24,14 @@ internal class TransitAgencyParser
     /// <summary>
     /// Get a TransitAgency instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>TransitAgency instance</returns>
-    internal static TransitAgency ParseTransitAgency(int num, string input)
+    internal static TransitAgency ParseTransitAgency(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 
@@ -50,14 +50,14 @@ internal class TransitAgencyParser
     /// <summary>
     /// Get a List instance of TransitAgency from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>List of TransitAgency instance</returns>
-    internal static List<TransitAgency> ParseTransitAgencies(int num, string input)
+    internal static List<TransitAgency> ParseTransitAgencies(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] collection = TokenHelper.SplitByToken(num, input);
+            string[] collection = TokenHelper.SplitByToken(level, input);
 
             if (!(collection.Length > 0))
                 return null;
@@ -68,7 +68,7 @@ internal class TransitAgencyParser
             {
                 string item = collection[i];
 
-                TransitAgency transitAgency = ParseTransitAgency(num + 1, item);
+                TransitAgency transitAgency = ParseTransitAgency(level + 1, item);
                 if (transitAgency != null)
                 {
                     transitAgencyCollection.Add(transitAgency);

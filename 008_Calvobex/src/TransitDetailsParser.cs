@@ -28,27 +28,27 @@ internal class TransitDetailsParser
     /// <summary>
     /// Get a TransitDetails instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>TransitDetails instance</returns>
-    internal static TransitDetails ParseTransitDetails(int num, string input)
+    internal static TransitDetails ParseTransitDetails(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 
             // get TransitDetails instance for responseDirectionsResult object
             return new TransitDetails()
             {
-                ArrivalStop = ParseTransitStopHelper.ParseTransitStop(num + 1, members[(int) ItemOption.ArrivalStop]),
-                DepartureStop = ParseTransitStopHelper.ParseTransitStop(num + 1, members[(int)ItemOption.DepartureStop]),
-                ArrivalTime = DateTimeParser.ParseDateTime(num + 1, members[(int) ItemOption.ArrivalTime]),
-                DepartureTime = DateTimeParser.ParseDateTime(num + 1, members[(int) ItemOption.DepartureTime]),
+                ArrivalStop = ParseTransitStopHelper.ParseTransitStop(level + 1, members[(int) ItemOption.ArrivalStop]),
+                DepartureStop = ParseTransitStopHelper.ParseTransitStop(level + 1, members[(int)ItemOption.DepartureStop]),
+                ArrivalTime = DateTimeParser.ParseDateTime(level + 1, members[(int) ItemOption.ArrivalTime]),
+                DepartureTime = DateTimeParser.ParseDateTime(level + 1, members[(int) ItemOption.DepartureTime]),
                 HeadSign = TokenHelper.NullIfSentinel(members[(int) ItemOption.HeadSign]),
                 HeadWay = TokenHelper.ParseNullableInt(members[(int) ItemOption.HeadWay]),
-                Line = TransitLineParser.ParseTransitLine(num + 1, members[(int) ItemOption.Line]),
+                Line = TransitLineParser.ParseTransitLine(level + 1, members[(int) ItemOption.Line]),
                 NumberOfStops = TokenHelper.ParseNullableInt(members[(int) ItemOption.NumberOfStops])
             };
         }

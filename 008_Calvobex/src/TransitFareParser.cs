@@ -22,14 +22,14 @@ internal class TransitFareParser
     /// <summary>
     /// Get a TransitFare instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>TransitFare instance</returns>
-    internal static TransitFare ParseTransitFare(int num, string input)
+    internal static TransitFare ParseTransitFare(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num + 1, input);
+            string[] members = TokenHelper.SplitByToken(level + 1, input);
             if (!(members.Length == ItemCount))
                 return null;
 

@@ -28,14 +28,14 @@ internal class TransitLineParser
     /// <summary>
     /// Get a TransitLine instance from a input string.
     /// </summary>
-    /// <param name="num">nesting level</param>
+    /// <param name="level">nesting level</param>
     /// <param name="input">input string</param>
     /// <returns>TransitLine instance</returns>
-    internal static TransitLine ParseTransitLine(int num, string input)
+    internal static TransitLine ParseTransitLine(int level, string input)
     {
         if (!input.Equals(String.Empty))
         {
-            string[] members = TokenHelper.SplitByToken(num, input);
+            string[] members = TokenHelper.SplitByToken(level, input);
             if (!(members.Length == ItemCount))
                 return null;
 
@@ -44,12 +44,12 @@ internal class TransitLineParser
             {
                 Name = TokenHelper.NullIfSentinel(members[(int) ItemOption.Name]),
                 ShortName = TokenHelper.NullIfSentinel(members[(int) ItemOption.ShortName]),
-                TransitAgencyCollection = TransitAgencyParser.ParseTransitAgencies(num + 1, members[(int) ItemOption.TransitAgencyCollection]),
+                TransitAgencyCollection = TransitAgencyParser.ParseTransitAgencies(level + 1, members[(int) ItemOption.TransitAgencyCollection]),
                 Url = TokenHelper.NullIfSentinel(members[(int) ItemOption.Url]),
                 Icon = TokenHelper.NullIfSentinel(members[(int) ItemOption.Icon]),
                 Color = ColorParser.ParseColorOrTransparent(members[(int) ItemOption.Color]),
                 TextColor = ColorParser.ParseColorOrTransparent(members[(int) ItemOption.TextColor]),
-                Vehicle = ParseTransitVehicleHelper.ParseTransitVehicle(num + 1, members[(int) ItemOption.Vehicle])
+                Vehicle = ParseTransitVehicleHelper.ParseTransitVehicle(level + 1, members[(int) ItemOption.Vehicle])
             };
         }
 

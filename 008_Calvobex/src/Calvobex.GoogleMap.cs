@@ -5,21 +5,21 @@ using Microsoft.Win32;
 
 internal static class BrowserEmulation
 {
-    private static void SetFeatureValue(string a, string b, uint e)
+    private static void SetFeatureValue(string featureName, string valueName, uint value)
     {
         {
-            Microsoft.Win32.RegistryKey g = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(StringDecryptor.DecryptString("", 57428) + a, (Microsoft.Win32.RegistryKeyPermissionCheck)ResourceTable.GetInt(3));
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(StringDecryptor.DecryptString("", 57428) + featureName, (Microsoft.Win32.RegistryKeyPermissionCheck)ResourceTable.GetInt(3));
 
             try
             {
-                g.SetValue(b, e, (Microsoft.Win32.RegistryValueKind)ResourceTable.GetInt(6));
+                key.SetValue(valueName, value, (Microsoft.Win32.RegistryValueKind)ResourceTable.GetInt(6));
             }
 
             finally
             {
-                if (g != null)
+                if (key != null)
                 {
-                    ((System.IDisposable)g).Dispose();
+                    ((System.IDisposable)key).Dispose();
                 }
             }
         }
@@ -27,61 +27,61 @@ internal static class BrowserEmulation
 
     private static uint GetEmulationValue()
     {
-        int a = ResourceTable.GetInt(14);
-        uint b;
+        int majorVersion = ResourceTable.GetInt(14);
+        uint emulationValue;
 
-        Microsoft.Win32.RegistryKey r = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringDecryptor.DecryptString("", 61348), (Microsoft.Win32.RegistryKeyPermissionCheck)ResourceTable.GetInt(1), (System.Security.AccessControl.RegistryRights)ResourceTable.GetInt(1));
+        Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(StringDecryptor.DecryptString("", 61348), (Microsoft.Win32.RegistryKeyPermissionCheck)ResourceTable.GetInt(1), (System.Security.AccessControl.RegistryRights)ResourceTable.GetInt(1));
 
         try
         {
-            object x = r.GetValue(StringDecryptor.DecryptString("", 63288));
+            object versionValue = key.GetValue(StringDecryptor.DecryptString("", 63288));
 
-            if (x == null)
+            if (versionValue == null)
             {
-                x = r.GetValue(StringDecryptor.DecryptString("", 62641));
+                versionValue = key.GetValue(StringDecryptor.DecryptString("", 62641));
 
-                if (x == null)
+                if (versionValue == null)
                 {
                     throw new System.ApplicationException(StringDecryptor.DecryptString("", 61843));
                 }
             }
 
-            string y = x.ToString();
-            char[] @as = new char[ResourceTable.GetInt(1)];
-            @as[ResourceTable.GetInt(0)] = (char)ResourceTable.GetInt(8);
-            int.TryParse(y.Split(@as)[ResourceTable.GetInt(0)], out a);
+            string versionText = versionValue.ToString();
+            char[] separators = new char[ResourceTable.GetInt(1)];
+            separators[ResourceTable.GetInt(0)] = (char)ResourceTable.GetInt(8);
+            int.TryParse(versionText.Split(separators)[ResourceTable.GetInt(0)], out majorVersion);
         }
 
         finally
         {
-            if (r != null)
+            if (key != null)
             {
-                ((System.IDisposable)r).Dispose();
+                ((System.IDisposable)key).Dispose();
             }
         }
 
-        b = (uint)ResourceTable.GetInt(266);
+        emulationValue = (uint)ResourceTable.GetInt(266);
 
-        switch (a - ResourceTable.GetInt(14))
+        switch (majorVersion - ResourceTable.GetInt(14))
         {
             case 0:
-                b = (uint)ResourceTable.GetInt(267);
+                emulationValue = (uint)ResourceTable.GetInt(267);
                 break;
 
             case 1:
-                b = (uint)ResourceTable.GetInt(268);
+                emulationValue = (uint)ResourceTable.GetInt(268);
                 break;
 
             case 2:
-                b = (uint)ResourceTable.GetInt(269);
+                emulationValue = (uint)ResourceTable.GetInt(269);
                 break;
 
             case 3:
-                b = (uint)ResourceTable.GetInt(270);
+                emulationValue = (uint)ResourceTable.GetInt(270);
                 break;
         }
 
-        return b;
+        return emulationValue;
     }
 
     internal static void ApplyBrowserFeatures()
@@ -463,7 +463,7 @@ internal class BrowserSiteHost : IBrowserHost
         }
     }
 
-    private void OnLoadCompleted(object a, System.Windows.Navigation.NavigationEventArgs b)
+    private void OnLoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
     {
         IHostSite r = Browser.Document as IHostSite;
 
@@ -498,12 +498,10 @@ internal class BrowserSiteHost : IBrowserHost
         return (uint)ResourceTable.GetInt(1);
     }
 
-    public uint GetHostInfo(ref DocHostUiInfo a)
+    public uint GetHostInfo(ref DocHostUiInfo info)
     {
-        DocHostFlags b = HostFlags;
-
-        a.Flags = (uint)b;
-        a.DoubleClick = (uint)ResourceTable.GetInt(0);
+        info.Flags = (uint)HostFlags;
+        info.DoubleClick = (uint)ResourceTable.GetInt(0);
 
         return (uint)ResourceTable.GetInt(0);
     }

@@ -52,14 +52,12 @@ internal class EmbeddedAssemblyResolver
 
     public static string DecodeName(int index)
     {
-        char[] ou = "¾\u008E¬¯".ToCharArray();
-        char[] array = ou;
-        for (int i = array.Length; i-- > 0; )
+        char[] chars = "¾\u008E¬¯".ToCharArray();
+        for (int i = chars.Length; i-- > 0; )
         {
-            int num = i;
-            array[num] ^= (char)(153 ^ index);
+            chars[i] ^= (char)(153 ^ index);
         }
-        return new string(array);
+        return new string(chars);
     }
 
     /// <summary>
@@ -73,9 +71,9 @@ internal class EmbeddedAssemblyResolver
         return EmbeddedAssemblyResolver.ResolveAssembly(args.Name);
     }
 
-    private static Assembly ResolveAssembly(string an)
+    private static Assembly ResolveAssembly(string assemblyName)
     {
-        byte[] oh = null;
+        byte[] assemblyBytes = null;
         Monitor.Enter(EmbeddedAssemblyResolver.syncRoot);
         try
         {
@@ -87,16 +85,16 @@ internal class EmbeddedAssemblyResolver
                     EmbeddedAssemblyResolver.LoadEntries(manifestResourceStream);
                 }
                 EmbeddedAssemblyResolver.AssemblyEntry entry;
-                if (EmbeddedAssemblyResolver.TryGetEntry(an, out entry))
+                if (EmbeddedAssemblyResolver.TryGetEntry(assemblyName, out entry))
                 {
                     if (entry.LoadedAssembly == null)
                     {
                         manifestResourceStream.Seek(entry.Offset, SeekOrigin.Begin);
                         BinaryReader binaryReader = new BinaryReader(manifestResourceStream);
-                        oh = new byte[binaryReader.ReadInt32() ^ 1554699686];
-                        binaryReader.Read(oh, 0, oh.Length);
-                        oh = ((MemoryStream)StreamDecompressor.egv(new MemoryStream(oh))).ToArray();
-                        entry.LoadedAssembly = Assembly.Load(oh);
+                        assemblyBytes = new byte[binaryReader.ReadInt32() ^ 1554699686];
+                        binaryReader.Read(assemblyBytes, 0, assemblyBytes.Length);
+                        assemblyBytes = ((MemoryStream)StreamDecompressor.egv(new MemoryStream(assemblyBytes))).ToArray();
+                        entry.LoadedAssembly = Assembly.Load(assemblyBytes);
                     }
                     return (Assembly)entry.LoadedAssembly;
                 }
@@ -118,13 +116,13 @@ internal class EmbeddedAssemblyResolver
     private static bool TryGetEntry(string name, out EmbeddedAssemblyResolver.AssemblyEntry info)
     {
         info = null;
-        bool ouh = EmbeddedAssemblyResolver.entries.ContainsKey(name);
-        if (ouh)
+        bool found = EmbeddedAssemblyResolver.entries.ContainsKey(name);
+        if (found)
         {
             info = (EmbeddedAssemblyResolver.AssemblyEntry)EmbeddedAssemblyResolver.entries[name];
             return true;
         }
-        string[] array = new AssemblyName(name).FullName.Split(new char[]
+        string[] nameParts = new AssemblyName(name).FullName.Split(new char[]
         {
             ','
         });
@@ -134,13 +132,13 @@ internal class EmbeddedAssemblyResolver
         {
             while (enumerator.MoveNext())
             {
-                string text = (string)enumerator.Current;
-                if (string.Equals(text.Split(new char[]
+                string key = (string)enumerator.Current;
+                if (string.Equals(key.Split(new char[]
                 {
                     ','
-                })[0], array[0], StringComparison.OrdinalIgnoreCase))
+                })[0], nameParts[0], StringComparison.OrdinalIgnoreCase))
                 {
-                    info = (EmbeddedAssemblyResolver.AssemblyEntry)EmbeddedAssemblyResolver.entries[text];
+                    info = (EmbeddedAssemblyResolver.AssemblyEntry)EmbeddedAssemblyResolver.entries[key];
                     return true;
                 }
             }
@@ -163,20 +161,20 @@ internal class EmbeddedAssemblyResolver
     private static void LoadEntries(Stream stream)
     {
         BinaryReader binaryReader = new BinaryReader(stream);
-        long num = binaryReader.ReadInt64() ^ 55320385L;
-        stream.Seek(num, SeekOrigin.Begin);
+        long tableOffset = binaryReader.ReadInt64() ^ 55320385L;
+        stream.Seek(tableOffset, SeekOrigin.Begin);
         int count = binaryReader.ReadInt32();
         EmbeddedAssemblyResolver.entries = new Hashtable();
         for (int index = 0; index < count; index++)
         {
-            string empty = binaryReader.ReadString();
-            char[] array = new char[empty.Length];
-            for (int num4 = 0; num4 < array.Length; num4++)
+            string encodedName = binaryReader.ReadString();
+            char[] nameChars = new char[encodedName.Length];
+            for (int i = 0; i < nameChars.Length; i++)
             {
-                array[num4] = (char)(empty[num4] ^ 3914);
+                nameChars[i] = (char)(encodedName[i] ^ 3914);
             }
-            long ouh = binaryReader.ReadInt64();
-            EmbeddedAssemblyResolver.entries[new string(array)] = new EmbeddedAssemblyResolver.AssemblyEntry(ouh);
+            long offset = binaryReader.ReadInt64();
+            EmbeddedAssemblyResolver.entries[new string(nameChars)] = new EmbeddedAssemblyResolver.AssemblyEntry(offset);
         }
     }
     #endregion

@@ -45,13 +45,13 @@ internal static class ScreenCapture
         IntPtr hBitmap = Gdi32.CreateCompatibleBitmap(deviceContext, width, height);
 
         // Select the bitmap object.
-        IntPtr obj = Gdi32.SelectObject(dcCopy, hBitmap);
+        IntPtr oldSelection = Gdi32.SelectObject(dcCopy, hBitmap);
 
         // Bit block transfer into our compatible memory DC.
         Gdi32.BitBlt(dcCopy, 0, 0, width, height, deviceContext, 0, 0, NativeConstants.SourceCopy);
 
         // Restore the old selection.
-        Gdi32.SelectObject(dcCopy, obj);
+        Gdi32.SelectObject(dcCopy, oldSelection);
 
         // Clean up
         Gdi32.DeleteDC(dcCopy);

@@ -20,16 +20,16 @@ internal static class TokenCodec
 
   private static int IndexOfToken(string token, string[] tokens)
   {
-    int num = -1;
+    int foundIndex = -1;
     for (int index = ResourceTable.GetInt(0); index < tokens.Length; index += ResourceTable.GetInt(1))
     {
       if (tokens[index].Equals(token))
       {
-        num = index;
+        foundIndex = index;
         break;
       }
     }
-    return num;
+    return foundIndex;
   }
 
   internal static string DecodeBytes(byte[] data, string[] tokens)

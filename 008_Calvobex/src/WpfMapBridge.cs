@@ -9,10 +9,10 @@ internal class WpfMapBridge : BridgeBase
 {
     private readonly PinEventSource _host;
 
-    internal WpfMapBridge(Calvobex.GoogleMap.Maps.Wpf.Map map, CacheEntry b)
+    internal WpfMapBridge(Calvobex.GoogleMap.Maps.Wpf.Map map, CacheEntry cache)
     {
         MapControl = map;
-        _host = new RefreshCoordinator(b,this) ;
+        _host = new RefreshCoordinator(cache,this) ;
         // Runs once, after the host already holds a reference to this bridge.
         _host.CanMove();
     }

@@ -149,32 +149,32 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         #region Mouse Events for FeatureData
 
         /// <summary>
-        /// Feature mouse notification raising featureMouseHandler11, built the same way as the
+        /// Feature mouse notification raising rectangleMouseMoveHandler, built the same way as the
         /// circle leave event.
         /// </summary>
         internal override void OnRectangleMouseMove(string layerId, int index, double mx, double my, double lat, double lng)
         {
-            if (featureMouseHandler11 != null)
+            if (rectangleMouseMoveHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
 #pragma warning disable CS0618
-                this.featureMouseHandler11(this, new FeatureMouseEventArgs(layerId, index, point, clickPosition));
+                this.rectangleMouseMoveHandler(this, new FeatureMouseEventArgs(layerId, index, point, clickPosition));
 #pragma warning restore CS0618
             }
         }
 
         /// <summary>
-        /// Identical to the previous method apart from raising featureMouseHandler12.
+        /// Identical to the previous method apart from raising rectangleMouseLeaveHandler.
         /// </summary>
         internal override void OnRectangleMouseLeave(string layerId, int index, double mx, double my, double lat, double lng)
         {
-            if (featureMouseHandler12 != null)
+            if (rectangleMouseLeaveHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
 #pragma warning disable CS0618
-                this.featureMouseHandler12(this, new FeatureMouseEventArgs(layerId, index, point, clickPosition));
+                this.rectangleMouseLeaveHandler(this, new FeatureMouseEventArgs(layerId, index, point, clickPosition));
 #pragma warning restore CS0618
             }
         }
@@ -185,24 +185,24 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         internal override void OnRectangleMouseClick(string layerId, int index, double mx, double my, double lat, double lng, int button)
         {
-            if (featureMouseClickHandler6 != null)
+            if (rectangleMouseClickHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.featureMouseClickHandler6(this, new FeatureMouseClickEventArgs(layerId, index, point, clickPosition, (MouseButtonOption)button));
+                this.rectangleMouseClickHandler(this, new FeatureMouseClickEventArgs(layerId, index, point, clickPosition, (MouseButtonOption)button));
             }
         }
 
         /// <summary>
-        /// Double-click for features, raising featureMouseDoubleClickHandler6.
+        /// Double-click for features, raising rectangleMouseDoubleClickHandler.
         /// </summary>
         internal override void OnRectangleMouseDoubleClick(string layerId, int index, double mx, double my, double lat, double lng)
         {
-            if (featureMouseDoubleClickHandler6 != null)
+            if (rectangleMouseDoubleClickHandler != null)
             {
                 var point = new Point((int)mx, (int)my);
                 var clickPosition = new LatLng(lat, lng);
-                this.featureMouseDoubleClickHandler6(this, new FeatureMouseDoubleClickEventArgs(layerId, index, point, clickPosition));
+                this.rectangleMouseDoubleClickHandler(this, new FeatureMouseDoubleClickEventArgs(layerId, index, point, clickPosition));
             }
         }
 
@@ -219,17 +219,17 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var point = new Point((int)mx, (int)my);
             var position = new LatLng(lat, lng);
 
-            // Bounds are stored before featureDragHandler16 runs, keeping the collection in step
+            // Bounds are stored before rectangleDragStartHandler runs, keeping the collection in step
             // even with no handler attached.
             var layer = this.GetRectangleLayer(layerId);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
 
-            if (featureDragHandler16 != null)
-                this.featureDragHandler16(this, new FeatureDragEventArgs(layerId, index, point, position));
+            if (rectangleDragStartHandler != null)
+                this.rectangleDragStartHandler(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
-        /// Same storing step as the previous method, then raises featureDragHandler17.
+        /// Same storing step as the previous method, then raises rectangleDragHandler.
         /// </summary>
         internal override void OnRectangleDrag(string layerId, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
@@ -239,12 +239,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var layer = this.GetRectangleLayer(layerId);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
 
-            if (featureDragHandler17 != null)
-                this.featureDragHandler17(this, new FeatureDragEventArgs(layerId, index, point, position));
+            if (rectangleDragHandler != null)
+                this.rectangleDragHandler(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>
-        /// Same storing step again, then raises featureDragHandler18.
+        /// Same storing step again, then raises rectangleDragEndHandler.
         /// </summary>
         internal override void OnRectangleDragEnd(string layerId, int index, double mx, double my, double lat, double lng, double lat_sw, double lng_sw, double lat_ne, double lng_ne)
         {
@@ -254,8 +254,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var layer = this.GetRectangleLayer(layerId);
             layer.Collection.SetBounds(index, new LatLngBounds(lat_sw, lng_sw, lat_ne, lng_ne));
 
-            if (featureDragHandler18 != null)
-                this.featureDragHandler18(this, new FeatureDragEventArgs(layerId, index, point, position));
+            if (rectangleDragEndHandler != null)
+                this.rectangleDragEndHandler(this, new FeatureDragEventArgs(layerId, index, point, position));
         }
 
         /// <summary>

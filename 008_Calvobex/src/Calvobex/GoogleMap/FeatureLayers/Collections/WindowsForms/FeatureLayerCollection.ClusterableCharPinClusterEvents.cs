@@ -27,7 +27,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 // The field is read only once, before the loop; each retry reuses the value that
                 // CompareExchange returned instead of reading the field again.
                 EventHandler<FeatureClusteringEventArgs> handler = null;
-                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusteringBeginHandler2;
+                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusterableCharPinClusteringBeginHandler;
                 do
                 {
                     handler = oldHandler;
@@ -40,14 +40,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // snapshot, and it always returns what it found there. A different result
                     // means another thread subscribed or unsubscribed in between, so the loop
                     // retries on that newer list rather than overwriting it.
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringBeginHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusteringBeginHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureClusteringEventArgs> handler = null;
-                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusteringBeginHandler2;
+                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusterableCharPinClusteringBeginHandler;
                 do
                 {
                     handler = oldHandler;
@@ -57,7 +57,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // The retry keeps a concurrent subscription from being lost. If this thread
                     // snapshots [A] to remove A while another thread adds B, the exchange fails
                     // and returns [A, B], and the second pass produces B.
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringBeginHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusteringBeginHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
         }
@@ -70,28 +70,28 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureClusteringEventArgs> handler = null;
-                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusteringEndHandler2;
+                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusterableCharPinClusteringEndHandler;
                 do
                 {
                     handler = oldHandler;
                     // Combine does not check for duplicates, so a handler added twice appears
                     // twice in the list and is called twice per invocation.
                     EventHandler<FeatureClusteringEventArgs> newHandler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(handler, value);
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringEndHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusteringEndHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureClusteringEventArgs> handler = null;
-                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusteringEndHandler2;
+                EventHandler<FeatureClusteringEventArgs> oldHandler = this.clusterableCharPinClusteringEndHandler;
                 do
                 {
                     handler = oldHandler;
                     // Removing a handler that was never subscribed returns the snapshot unchanged,
                     // and the exchange writes back the same reference.
                     EventHandler<FeatureClusteringEventArgs> newHandler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(handler, value);
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusteringEndHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusteringEndHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
         }
@@ -104,28 +104,28 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureClusterMouseClickEventArgs> handler = null;
-                EventHandler<FeatureClusterMouseClickEventArgs> oldHandler = this.clusterMouseClickHandler2;
+                EventHandler<FeatureClusterMouseClickEventArgs> oldHandler = this.clusterableCharPinClusterMouseClickHandler;
                 do
                 {
                     handler = oldHandler;
                     EventHandler<FeatureClusterMouseClickEventArgs> newHandler = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(handler, value);
                     // The loop ends only when the exchange succeeds; under contention each extra
                     // pass rebuilds the list from the latest snapshot.
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusterMouseClickHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureClusterMouseClickEventArgs> handler = null;
-                EventHandler<FeatureClusterMouseClickEventArgs> oldHandler = this.clusterMouseClickHandler2;
+                EventHandler<FeatureClusterMouseClickEventArgs> oldHandler = this.clusterableCharPinClusterMouseClickHandler;
                 do
                 {
                     handler = oldHandler;
                     // With a duplicate subscription [A, A], one remove yields [A], so a handler
                     // added twice must be removed twice.
                     EventHandler<FeatureClusterMouseClickEventArgs> newHandler = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(handler, value);
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusterMouseClickHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
         }
@@ -138,26 +138,26 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureClusterMouseEventArgs> handler = null;
-                EventHandler<FeatureClusterMouseEventArgs> oldHandler = this.clusterMouseOverHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> oldHandler = this.clusterableCharPinClusterMouseOverHandler;
                 do
                 {
                     handler = oldHandler;
                     // Passing a null value makes Combine return the snapshot itself, so the list
                     // stays as it was.
                     EventHandler<FeatureClusterMouseEventArgs> newHandler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(handler, value);
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusterMouseOverHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureClusterMouseEventArgs> handler = null;
-                EventHandler<FeatureClusterMouseEventArgs> oldHandler = this.clusterMouseOverHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> oldHandler = this.clusterableCharPinClusterMouseOverHandler;
                 do
                 {
                     handler = oldHandler;
                     EventHandler<FeatureClusterMouseEventArgs> newHandler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(handler, value);
-                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler2, newHandler, handler);
+                    oldHandler = System.Threading.Interlocked.CompareExchange(ref this.clusterableCharPinClusterMouseOverHandler, newHandler, handler);
                 } while ((object)oldHandler != (object)handler);
             }
         }

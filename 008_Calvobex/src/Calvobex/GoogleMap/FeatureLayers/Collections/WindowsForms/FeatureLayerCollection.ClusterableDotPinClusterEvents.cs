@@ -57,32 +57,32 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             }
         }
         /// <summary>
-        /// Click subscribers for a cluster live in clusterMouseClickHandler3 and follow the same
+        /// Click subscribers for a cluster live in clusterableDotPinClusterMouseClickHandler and follow the same
         /// lock-free pattern.
         /// </summary>
         public event EventHandler<FeatureClusterMouseClickEventArgs> ClusterableDotPinClusterMouseClick
         {
             add
             {
-                EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler3;
+                EventHandler<FeatureClusterMouseClickEventArgs> current = clusterableDotPinClusterMouseClickHandler;
                 EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     // The loop exits once the returned field value is the same reference as the
                     // snapshot, meaning the write landed.
-                    current = Interlocked.CompareExchange(ref clusterMouseClickHandler3, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinClusterMouseClickHandler, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
                 }
                 while ((object)current != previous);
             }
             remove
             {
-                EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler3;
+                EventHandler<FeatureClusterMouseClickEventArgs> current = clusterableDotPinClusterMouseClickHandler;
                 EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref clusterMouseClickHandler3, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinClusterMouseClickHandler, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
                 }
                 while ((object)current != previous);
             }
@@ -149,31 +149,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
         /// <summary>
         /// Hover subscribers for a single dot pin, rather than a cluster, are held in
-        /// featureMouseHandler19 and use FeatureMouseEventArgs.
+        /// clusterableDotPinMouseOverHandler and use FeatureMouseEventArgs.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterableDotPinMouseOver
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler19;
+                EventHandler<FeatureMouseEventArgs> current = clusterableDotPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
-                    current = Interlocked.CompareExchange(ref featureMouseHandler19, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseOverHandler, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine((Delegate)previous, (Delegate)value), current);
                 }
                 while ((object)current != previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler19;
+                EventHandler<FeatureMouseEventArgs> current = clusterableDotPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     // If two threads remove the same handler at once, the loser retries against
                     // the updated list, so each call removes at most one occurrence.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler19, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseOverHandler, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove((Delegate)previous, (Delegate)value), current);
                 }
                 while ((object)current != previous);
             }

@@ -71,7 +71,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The hover event's subscribers are kept in their own field with the same
                 // compare-and-swap loop, so hover handlers never mix with leave or click handlers.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler21;
+                EventHandler<FeatureMouseEventArgs> current = iconPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -79,13 +79,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     // The loop repeats until no other thread has changed this field between the
                     // read and the write.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler21, combined, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseOverHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler21;
+                EventHandler<FeatureMouseEventArgs> current = iconPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -93,7 +93,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // A handler that was never added leaves the list as it is, so removing it
                     // again does nothing.
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler21, reduced, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseOverHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -108,27 +108,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The leave event uses a field separate from hover, so a handler must be added to
                 // each event to see both entering and leaving a pin.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler22;
+                EventHandler<FeatureMouseEventArgs> current = iconPinMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     // The exchange only succeeds against the value read in this pass of the loop.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler22, combined, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseLeaveHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler22;
+                EventHandler<FeatureMouseEventArgs> current = iconPinMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // A null result here means no leave handlers remain.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler22, reduced, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseLeaveHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -143,7 +143,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The click subscribers have their own field and are separate from the
                 // double-click list below.
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler11;
+                EventHandler<FeatureMouseClickEventArgs> current = iconPinMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
@@ -151,13 +151,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     // A concurrent add or remove on this field makes the exchange fail and the
                     // loop retry.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler11, combined, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler11;
+                EventHandler<FeatureMouseClickEventArgs> current = iconPinMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
@@ -165,7 +165,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> reduced = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
                     // This clears only the click subscription; the same handler added to another
                     // event stays there.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler11, reduced, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseClickHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -179,7 +179,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The double-click subscribers use the same compare-and-swap pattern on their own
                 // field.
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler11;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = iconPinMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -187,13 +187,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     // Retries until the combined list is published over the value read in this
                     // pass.
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler11, combined, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseDoubleClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler11;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = iconPinMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -201,7 +201,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> reduced = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     // A removal racing with an add is retried, so both changes end up in the final
                     // list.
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler11, reduced, previous);
+                    current = Interlocked.CompareExchange(ref iconPinMouseDoubleClickHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }

@@ -16,7 +16,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
-        /// Mouse-leave subscribers live in featureMouseHandler20, which is null while nobody is
+        /// Mouse-leave subscribers live in clusterableDotPinMouseLeaveHandler, which is null while nobody is
         /// subscribed.
         /// </summary>
         public event EventHandler<Events.WindowsFoms.FeatureMouseEventArgs>
@@ -26,7 +26,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Take a snapshot of the field. Each pass of the loop builds a new delegate from
                 // this snapshot; the field itself is never changed in place.
-                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = featureMouseHandler20;
+                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = clusterableDotPinMouseLeaveHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // field holds H1 and two threads add H2 and H3 at once. A swaps in H1+H2, so
                     // B's call finds H1+H2, writes nothing and returns it. B then loops and
                     // combines H1+H2 with H3, so neither handler is lost.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler20, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseLeaveHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -48,7 +48,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // add.
             remove
             {
-                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = featureMouseHandler20;
+                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = clusterableDotPinMouseLeaveHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
@@ -57,14 +57,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // subscribed, it returns previous unchanged, so the swap succeeds on the first
                     // pass and nothing changes. Removing the only handler leaves the field null.
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler20, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseLeaveHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Click subscribers live in featureMouseClickHandler10 and are updated with the same
+        /// Click subscribers live in clusterableDotPinMouseClickHandler and are updated with the same
         /// lock-free loop as mouse leave.
         /// </summary>
         public event EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs>
@@ -72,33 +72,33 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs> current = featureMouseClickHandler10;
+                EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs> current = clusterableDotPinMouseClickHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     var combined = (EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     // The loop repeats until this swap sees the same delegate it combined from.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler10, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs> current = featureMouseClickHandler10;
+                EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs> current = clusterableDotPinMouseClickHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler10, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseClickHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Double-click subscribers live in featureMouseDoubleClickHandler10, a field separate from
+        /// Double-click subscribers live in clusterableDotPinMouseDoubleClickHandler, a field separate from
         /// the single-click one.
         /// </summary>
         public event EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>
@@ -106,25 +106,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler10;
+                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = clusterableDotPinMouseDoubleClickHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     var combined = (EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler10, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseDoubleClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler10;
+                EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = clusterableDotPinMouseDoubleClickHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler10, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinMouseDoubleClickHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -139,27 +139,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<Events.WindowsFoms.FeatureDragEventArgs> current = dragStartHandler2;
+                EventHandler<Events.WindowsFoms.FeatureDragEventArgs> current = clusterableDotPinDragStartHandler;
                 EventHandler<Events.WindowsFoms.FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     var combined = (EventHandler<Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    // The swap targets dragStartHandler2 only, which keeps the two drag events
+                    // The swap targets clusterableDotPinDragStartHandler only, which keeps the two drag events
                     // independent.
-                    current = Interlocked.CompareExchange(ref dragStartHandler2, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinDragStartHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<Events.WindowsFoms.FeatureDragEventArgs> current = dragStartHandler2;
+                EventHandler<Events.WindowsFoms.FeatureDragEventArgs> current = clusterableDotPinDragStartHandler;
                 EventHandler<Events.WindowsFoms.FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     var reduced = (EventHandler<Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragStartHandler2, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterableDotPinDragStartHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }

@@ -22,7 +22,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The field is read once before the loop; later passes reuse the value that
                 // CompareExchange returned instead of reading it again.
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler2;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = clusterableIconMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -35,7 +35,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // the field's prior value is returned either way. For example, thread A reads
                     // H1, then thread B swaps in H1+H2. A's exchange returns H1+H2, which differs
                     // from H1, so A loops again and stores H1+H2+H3.
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler2, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseDoubleClickHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -43,7 +43,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // another thread cannot undo it.
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler2;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = clusterableIconMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -54,7 +54,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> removed = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     // If the field changed since it was read, the removal is recomputed from the
                     // newer list rather than overwriting it.
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler2, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseDoubleClickHandler, removed, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -62,13 +62,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Drag start follows the same lock-free pattern, storing its handlers in
-        /// featureDragHandler4.
+        /// clusterableIconDragStartHandler.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> ClusterableIconDragStart
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler4;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -77,107 +77,107 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Drag start, drag and drag end each use their own field, so a handler
                     // attached to one of them is never called for the others, even though all
                     // three share one argument type.
-                    current = Interlocked.CompareExchange(ref featureDragHandler4, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconDragStartHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler4;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler4, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconDragStartHandler, removed, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
         }
 
         /// <summary>
-        /// The in-progress drag event keeps its handlers in featureDragHandler5.
+        /// The in-progress drag event keeps its handlers in clusterableIconDragHandler.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> ClusterableIconDrag
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler5;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconDragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler5, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconDragHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler5;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconDragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler5, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconDragHandler, removed, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
         }
 
         /// <summary>
-        /// The drag end event keeps its handlers in featureDragHandler6.
+        /// The drag end event keeps its handlers in clusterableIconDragEndHandler.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> ClusterableIconDragEnd
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler6;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconDragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler6, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconDragEndHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler6;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconDragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler6, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconDragEndHandler, removed, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
         }
 
         /// <summary>
-        /// Polyline mouse move stores its handlers in featureMouseHandler5, using the same
+        /// Polyline mouse move stores its handlers in polylineMouseMoveHandler, using the same
         /// compare-and-swap add and remove.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> PolylineMouseMove
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler5;
+                EventHandler<FeatureMouseEventArgs> current = polylineMouseMoveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler5, combined, previous);
+                    current = Interlocked.CompareExchange(ref polylineMouseMoveHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler5;
+                EventHandler<FeatureMouseEventArgs> current = polylineMouseMoveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -185,7 +185,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> removed = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // The loop ends only when the exchange reports the value this pass started
                     // from, which confirms that the write took effect.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler5, removed, previous);
+                    current = Interlocked.CompareExchange(ref polylineMouseMoveHandler, removed, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }

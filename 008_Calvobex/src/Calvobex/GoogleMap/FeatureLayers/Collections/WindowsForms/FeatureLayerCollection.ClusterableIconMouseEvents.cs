@@ -98,14 +98,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Hover handlers for a single icon take FeatureMouseEventArgs and are held in featureMouseHandler3, updated
+        /// Hover handlers for a single icon take FeatureMouseEventArgs and are held in clusterableIconMouseOverHandler, updated
         /// by the same loop.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconMouseOver
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler3;
+                EventHandler<FeatureMouseEventArgs> current = clusterableIconMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -114,13 +114,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // ReferenceEquals compares delegate identity, not the contents of the
                     // invocation lists, so any replacement of the field forces another pass, even
                     // one with an equal list.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler3, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseOverHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler3;
+                EventHandler<FeatureMouseEventArgs> current = clusterableIconMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -128,39 +128,39 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Removing from a field that is already null makes Remove return null, so the
                     // exchange stores null again and the loop exits at once.
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler3, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseOverHandler, reduced, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
         }
 
         /// <summary>
-        /// Leave handlers for a single icon are kept in featureMouseHandler4, separate from the
-        /// hover handlers in featureMouseHandler3.
+        /// Leave handlers for a single icon are kept in clusterableIconMouseLeaveHandler, separate from the
+        /// hover handlers in clusterableIconMouseOverHandler.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconMouseLeave
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler4;
+                EventHandler<FeatureMouseEventArgs> current = clusterableIconMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler4, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseLeaveHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler4;
+                EventHandler<FeatureMouseEventArgs> current = clusterableIconMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler4, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseLeaveHandler, reduced, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -168,13 +168,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Click subscriptions carry FeatureMouseClickEventArgs and are held in
-        /// featureMouseClickHandler2.
+        /// clusterableIconMouseClickHandler.
         /// </summary>
         public event EventHandler<FeatureMouseClickEventArgs> ClusterableIconMouseClick
         {
             add
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler2;
+                EventHandler<FeatureMouseClickEventArgs> current = clusterableIconMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
@@ -182,19 +182,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     // Each retry starts from the latest value of the field, so the final list
                     // reflects every add and remove that has finished on any thread.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler2, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseClickHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler2;
+                EventHandler<FeatureMouseClickEventArgs> current = clusterableIconMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseClickEventArgs> reduced = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler2, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconMouseClickHandler, reduced, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }

@@ -36,7 +36,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // This snapshot starts the loop; later passes reuse the value CompareExchange
                 // returns instead of reading the field again.
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler12;
+                EventHandler<FeatureMouseClickEventArgs> current = clusterableIconPinMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
@@ -49,7 +49,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // and always returns what it found. Example: threads adding A and B both read
                     // null; the first installs A and gets null back, so it stops; the second gets
                     // A back, which differs from null, so it retries and installs A+B.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler12, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinMouseClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -57,7 +57,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // last handler sets the field to null.
             remove
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler12;
+                EventHandler<FeatureMouseClickEventArgs> current = clusterableIconPinMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
@@ -67,7 +67,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> removed = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
                     // A mismatch here means another thread subscribed or unsubscribed in between;
                     // the retry removes from that newer list so its change is kept.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler12, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinMouseClickHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -78,29 +78,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         public event EventHandler<FeatureMouseDoubleClickEventArgs> ClusterableIconPinMouseDoubleClick
         {
             // Same compare-and-swap loop as the click event, applied to
-            // featureMouseDoubleClickHandler12.
+            // clusterableIconPinMouseDoubleClickHandler.
             add
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler12;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = clusterableIconPinMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler12, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinMouseDoubleClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             // Unsubscribes from the double-click list with the same retry-until-unchanged loop.
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler12;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = clusterableIconPinMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseDoubleClickEventArgs> removed = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler12, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinMouseDoubleClickHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -110,31 +110,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> ClusterableIconPinDragStart
         {
-            // Adds to dragStartHandler3, the first of the three drag fields; the loop retries
+            // Adds to clusterableIconPinDragStartHandler, the first of the three drag fields; the loop retries
             // until no other thread has changed the field since it was read.
             add
             {
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler3;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconPinDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref dragStartHandler3, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinDragStartHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
-            // Removes from dragStartHandler3 only; a handler also attached to the drag or drag-end
+            // Removes from clusterableIconPinDragStartHandler only; a handler also attached to the drag or drag-end
             // events stays attached there.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler3;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconPinDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragStartHandler3, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinDragStartHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -144,31 +144,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> ClusterableIconPinDrag
         {
-            // Adds to dragHandler2; because the event takes the same argument type as drag start
+            // Adds to clusterableIconPinDragHandler; because the event takes the same argument type as drag start
             // and end, one method can be attached to all three.
             add
             {
-                EventHandler<FeatureDragEventArgs> current = dragHandler2;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconPinDragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref dragHandler2, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinDragHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
-            // Removes from dragHandler2 with the same loop, leaving the field null once its last
+            // Removes from clusterableIconPinDragHandler with the same loop, leaving the field null once its last
             // handler is gone.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = dragHandler2;
+                EventHandler<FeatureDragEventArgs> current = clusterableIconPinDragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragHandler2, removed, previous);
+                    current = Interlocked.CompareExchange(ref clusterableIconPinDragHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }

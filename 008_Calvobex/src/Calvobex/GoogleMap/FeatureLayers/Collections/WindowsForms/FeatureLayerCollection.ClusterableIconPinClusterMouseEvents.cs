@@ -20,7 +20,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add {
                 // Snapshot of the current subscribers; the loop keeps refreshing it until no other
                 // thread has changed the field between the read and the swap.
-                EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterMouseClickHandler4;
+                EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterableIconPinClusterMouseClickHandler;
                 EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do {
                     previous = handler;
@@ -30,11 +30,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // returns A+C, writes nothing, and the next pass builds A+C+B. Adding the same
                     // handler twice subscribes it twice, and adding null leaves the list
                     // unchanged.
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinClusterMouseClickHandler, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
-                EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterMouseClickHandler4;
+                EventHandler<FeatureClusterMouseClickEventArgs> handler = this.clusterableIconPinClusterMouseClickHandler;
                 EventHandler<FeatureClusterMouseClickEventArgs> previous;
                 do {
                     previous = handler;
@@ -42,95 +42,95 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // needs two removals. If value is null or not subscribed, the result equals
                     // previous and the field is rewritten unchanged. Removing the only handler leaves
                     // the field null.
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseClickHandler4, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinClusterMouseClickHandler, (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
-        /// Uses the same swap loop on clusterMouseOverHandler3. Its argument type is shared with
+        /// Uses the same swap loop on clusterableIconPinClusterMouseOverHandler. Its argument type is shared with
         /// the cluster mouse-leave event but not with the click event.
         /// </summary>
         public event EventHandler<FeatureClusterMouseEventArgs> ClusterableIconPinClusterMouseOver {
             add {
-                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseOverHandler3;
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterableIconPinClusterMouseOverHandler;
                 EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinClusterMouseOverHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
-                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseOverHandler3;
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterableIconPinClusterMouseOverHandler;
                 EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseOverHandler3, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinClusterMouseOverHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
-        /// Uses the same swap loop on clusterMouseLeaveHandler2, with the cluster mouse argument
+        /// Uses the same swap loop on clusterableIconPinClusterMouseLeaveHandler, with the cluster mouse argument
         /// type.
         /// </summary>
         public event EventHandler<FeatureClusterMouseEventArgs> ClusterableIconPinClusterMouseLeave {
             add {
-                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseLeaveHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterableIconPinClusterMouseLeaveHandler;
                 EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinClusterMouseLeaveHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
-                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterMouseLeaveHandler2;
+                EventHandler<FeatureClusterMouseEventArgs> handler = this.clusterableIconPinClusterMouseLeaveHandler;
                 EventHandler<FeatureClusterMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterMouseLeaveHandler2, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinClusterMouseLeaveHandler, (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
         /// This is the per-pin mouse-over event, using FeatureMouseEventArgs instead of a cluster
-        /// argument type. Its subscribers live in featureMouseHandler23.
+        /// argument type. Its subscribers live in clusterableIconPinMouseOverHandler.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconPinMouseOver {
             add {
-                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler23;
+                EventHandler<FeatureMouseEventArgs> handler = this.clusterableIconPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinMouseOverHandler, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
-                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler23;
+                EventHandler<FeatureMouseEventArgs> handler = this.clusterableIconPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler23, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinMouseOverHandler, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
         }
         /// <summary>
-        /// This is the per-pin mouse-leave event, kept in featureMouseHandler24. It must stay a
+        /// This is the per-pin mouse-leave event, kept in clusterableIconPinMouseLeaveHandler. It must stay a
         /// separate field from the mouse-over one so the two subscriber lists never mix.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterableIconPinMouseLeave {
             add {
-                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler24;
+                EventHandler<FeatureMouseEventArgs> handler = this.clusterableIconPinMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinMouseLeaveHandler, (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
             remove {
-                EventHandler<FeatureMouseEventArgs> handler = this.featureMouseHandler24;
+                EventHandler<FeatureMouseEventArgs> handler = this.clusterableIconPinMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do {
                     previous = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler24, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value), previous);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.clusterableIconPinMouseLeaveHandler, (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value), previous);
                 } while (!object.ReferenceEquals(handler, previous));
             }
         }

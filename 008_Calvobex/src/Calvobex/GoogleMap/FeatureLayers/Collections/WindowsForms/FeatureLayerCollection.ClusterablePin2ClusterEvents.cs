@@ -20,7 +20,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
-        /// Subscribers are held in clusteringBeginHandler3, and a null field means nobody is
+        /// Subscribers are held in clusterablePin2ClusteringBeginHandler, and a null field means nobody is
         /// subscribed, since removing the only handler stores null.
         /// </summary>
         public event EventHandler<FeatureClusteringEventArgs> ClusterablePin2ClusteringBegin
@@ -35,13 +35,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     // Takes a snapshot of the current subscriber list; delegates are immutable, so
                     // the snapshot stays the same even if another thread replaces the field.
-                    comparand = clusteringBeginHandler3;
+                    comparand = clusterablePin2ClusteringBeginHandler;
                     // Combine builds a new delegate instead of editing the snapshot, and with a
                     // null snapshot it returns value itself. Example: the field holds A and B is
                     // added, giving A+B; if another thread stored A+C meanwhile, CompareExchange
                     // returns A+C, which is not A, so the loop runs again and stores A+C+B.
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringBeginHandler3, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusteringBeginHandler, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -49,19 +49,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusteringEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusteringBeginHandler3;
+                    comparand = clusterablePin2ClusteringBeginHandler;
                     // Remove drops the last occurrence of value from the list and returns the
                     // snapshot unchanged if value is absent; removing the only subscriber yields
                     // null. The swap retries as in add, so a remove never discards a concurrent
                     // add.
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringBeginHandler3, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusteringBeginHandler, handler, comparand) != (object)comparand);
             }
         }
 
         /// <summary>
         /// Uses the same lock-free pattern as ClusterablePin2ClusteringBegin, backed by
-        /// clusteringEndHandler3, with the same event-args type.
+        /// clusterablePin2ClusteringEndHandler, with the same event-args type.
         /// </summary>
         public event EventHandler<FeatureClusteringEventArgs> ClusterablePin2ClusteringEnd
         {
@@ -71,9 +71,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusteringEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusteringEndHandler3;
+                    comparand = clusterablePin2ClusteringEndHandler;
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringEndHandler3, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusteringEndHandler, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -81,14 +81,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusteringEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusteringEndHandler3;
+                    comparand = clusterablePin2ClusteringEndHandler;
                     handler = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusteringEndHandler3, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusteringEndHandler, handler, comparand) != (object)comparand);
             }
         }
 
         /// <summary>
-        /// Click subscribers live in clusterMouseClickHandler5; the accessors repeat the retry loop
+        /// Click subscribers live in clusterablePin2ClusterMouseClickHandler; the accessors repeat the retry loop
         /// used for the clustering events.
         /// </summary>
         public event EventHandler<FeatureClusterMouseClickEventArgs> ClusterablePin2ClusterMouseClick
@@ -99,9 +99,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusterMouseClickEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusterMouseClickHandler5;
+                    comparand = clusterablePin2ClusterMouseClickHandler;
                     handler = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Combine(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseClickHandler5, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusterMouseClickHandler, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -109,14 +109,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusterMouseClickEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusterMouseClickHandler5;
+                    comparand = clusterablePin2ClusterMouseClickHandler;
                     handler = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseClickHandler5, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusterMouseClickHandler, handler, comparand) != (object)comparand);
             }
         }
 
         /// <summary>
-        /// Hover subscribers live in clusterMouseOverHandler4, typed with
+        /// Hover subscribers live in clusterablePin2ClusterMouseOverHandler, typed with
         /// FeatureClusterMouseEventArgs like the leave event below.
         /// </summary>
         public event EventHandler<FeatureClusterMouseEventArgs> ClusterablePin2ClusterMouseOver
@@ -127,9 +127,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusterMouseEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusterMouseOverHandler4;
+                    comparand = clusterablePin2ClusterMouseOverHandler;
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseOverHandler4, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusterMouseOverHandler, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -137,14 +137,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusterMouseEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusterMouseOverHandler4;
+                    comparand = clusterablePin2ClusterMouseOverHandler;
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseOverHandler4, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusterMouseOverHandler, handler, comparand) != (object)comparand);
             }
         }
 
         /// <summary>
-        /// Leave subscribers live in clusterMouseLeaveHandler3.
+        /// Leave subscribers live in clusterablePin2ClusterMouseLeaveHandler.
         /// </summary>
         public event EventHandler<FeatureClusterMouseEventArgs> ClusterablePin2ClusterMouseLeave
         {
@@ -154,9 +154,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusterMouseEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusterMouseLeaveHandler3;
+                    comparand = clusterablePin2ClusterMouseLeaveHandler;
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseLeaveHandler3, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusterMouseLeaveHandler, handler, comparand) != (object)comparand);
             }
             remove
             {
@@ -164,11 +164,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusterMouseEventArgs> comparand = null;
                 do
                 {
-                    comparand = clusterMouseLeaveHandler3;
+                    comparand = clusterablePin2ClusterMouseLeaveHandler;
                     // If value was never added, Remove hands back the snapshot itself, so an
                     // uncontended pass writes the same delegate back and the loop ends at once.
                     handler = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(comparand, value);
-                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterMouseLeaveHandler3, handler, comparand) != (object)comparand);
+                } while ((object)System.Threading.Interlocked.CompareExchange(ref clusterablePin2ClusterMouseLeaveHandler, handler, comparand) != (object)comparand);
             }
         }
     }

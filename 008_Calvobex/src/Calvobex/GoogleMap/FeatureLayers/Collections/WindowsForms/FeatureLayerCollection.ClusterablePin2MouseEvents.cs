@@ -29,7 +29,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The value read here is only a first guess. Whenever another thread has already
                 // changed the field, the loop takes the newer value returned by CompareExchange.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler35;
+                EventHandler<FeatureMouseEventArgs> current = clusterablePin2MouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -43,7 +43,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // and builds H1, but another thread has meanwhile stored H2. The call returns
                     // H2, which differs from previous, so the loop repeats and stores Combine(H2,
                     // H1).
-                    current = Interlocked.CompareExchange(ref featureMouseHandler35, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseOverHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -51,7 +51,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Removal uses the same read, rebuild and compare-and-swap loop as add, so adds
                 // and removes on different threads interleave without losing an update.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler35;
+                EventHandler<FeatureMouseEventArgs> current = clusterablePin2MouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -63,7 +63,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> remaining = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // The comparison is by reference, so a different but equal-valued delegate
                     // stored by another thread still counts as a change and forces a retry.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler35, remaining, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseOverHandler, remaining, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -77,7 +77,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler36;
+                EventHandler<FeatureMouseEventArgs> current = clusterablePin2MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -85,13 +85,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
                     // After a failed swap, current already holds the newer list, so the next pass
                     // combines onto it without a separate read of the field.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler36, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseLeaveHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler36;
+                EventHandler<FeatureMouseEventArgs> current = clusterablePin2MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -99,7 +99,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> remaining = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // If two threads remove different handlers at once, the one that loses the
                     // swap recomputes from the other's result, so both removals take effect.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler36, remaining, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseLeaveHandler, remaining, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -113,7 +113,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler18;
+                EventHandler<FeatureMouseClickEventArgs> current = clusterablePin2MouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
@@ -121,13 +121,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
                     // Subscribing the same handler twice yields a two-entry list, and both entries
                     // stay until each is removed.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler18, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseClickHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler18;
+                EventHandler<FeatureMouseClickEventArgs> current = clusterablePin2MouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
@@ -135,7 +135,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseClickEventArgs> remaining = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
                     // Only a swap that sees the exact delegate this pass started from is accepted,
                     // which keeps concurrent click subscriptions from overwriting each other.
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler18, remaining, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseClickHandler, remaining, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -149,7 +149,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler18;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = clusterablePin2MouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -157,13 +157,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
                     // Retries happen only while other threads keep changing this field, and each
                     // retry rebuilds from their latest list.
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler18, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseDoubleClickHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler18;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = clusterablePin2MouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
@@ -171,7 +171,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseDoubleClickEventArgs> remaining = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
                     // Removing a handler from a field that is already null yields null, so the
                     // swap succeeds and the field stays empty.
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler18, remaining, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2MouseDoubleClickHandler, remaining, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
@@ -185,7 +185,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler6;
+                EventHandler<FeatureDragEventArgs> current = clusterablePin2DragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -193,13 +193,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     // The new list is published in a single atomic store, so other threads see
                     // either the old list or the new one, nothing in between.
-                    current = Interlocked.CompareExchange(ref dragStartHandler6, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2DragStartHandler, combined, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler6;
+                EventHandler<FeatureDragEventArgs> current = clusterablePin2DragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -207,7 +207,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> remaining = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     // When the last handler is removed, the field returns to null, the same state
                     // as before any subscription.
-                    current = Interlocked.CompareExchange(ref dragStartHandler6, remaining, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin2DragStartHandler, remaining, previous);
                 }
                 while (!ReferenceEquals(current, previous));
             }

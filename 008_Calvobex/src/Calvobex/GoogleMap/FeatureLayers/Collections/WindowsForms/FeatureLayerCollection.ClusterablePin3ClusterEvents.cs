@@ -21,7 +21,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			{
 				// This is a snapshot of the field. Each later pass of the loop starts from the
 				// value the last CompareExchange actually found.
-				EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler6;
+				EventHandler<FeatureClusterMouseClickEventArgs> current = clusterablePin3ClusterMouseClickHandler;
 				EventHandler<FeatureClusterMouseClickEventArgs> previous;
 				do
 				{
@@ -33,13 +33,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					// it returns what the field held. Example: one thread reads A and builds A+B
 					// while another publishes A+C. The exchange returns A+C, which differs from
 					// previous, so the loop reruns and yields A+C+B.
-					current = Interlocked.CompareExchange(ref clusterMouseClickHandler6, combined, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3ClusterMouseClickHandler, combined, previous);
 				}
 				while ((object)current != (object)previous);
 			}
 			remove
 			{
-				EventHandler<FeatureClusterMouseClickEventArgs> current = clusterMouseClickHandler6;
+				EventHandler<FeatureClusterMouseClickEventArgs> current = clusterablePin3ClusterMouseClickHandler;
 				EventHandler<FeatureClusterMouseClickEventArgs> previous;
 				do
 				{
@@ -50,38 +50,38 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					EventHandler<FeatureClusterMouseClickEventArgs> reduced = (EventHandler<FeatureClusterMouseClickEventArgs>)Delegate.Remove(previous, value);
 					// As in add, a lost race reruns the removal against the newer list, so no
 					// concurrent subscription is overwritten.
-					current = Interlocked.CompareExchange(ref clusterMouseClickHandler6, reduced, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3ClusterMouseClickHandler, reduced, previous);
 				}
 				while ((object)current != (object)previous);
 			}
 		}
 
 		/// <summary>
-		/// This uses the same loop, with subscribers kept in clusterMouseLeaveHandler4.
+		/// This uses the same loop, with subscribers kept in clusterablePin3ClusterMouseLeaveHandler.
 		/// </summary>
 		public event EventHandler<FeatureClusterMouseEventArgs> ClusterablePin3ClusterMouseLeave
 		{
 			add
 			{
-				EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseLeaveHandler4;
+				EventHandler<FeatureClusterMouseEventArgs> current = clusterablePin3ClusterMouseLeaveHandler;
 				EventHandler<FeatureClusterMouseEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureClusterMouseEventArgs> combined = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Combine(previous, value);
-					current = Interlocked.CompareExchange(ref clusterMouseLeaveHandler4, combined, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3ClusterMouseLeaveHandler, combined, previous);
 				}
 				while ((object)current != (object)previous);
 			}
 			remove
 			{
-				EventHandler<FeatureClusterMouseEventArgs> current = clusterMouseLeaveHandler4;
+				EventHandler<FeatureClusterMouseEventArgs> current = clusterablePin3ClusterMouseLeaveHandler;
 				EventHandler<FeatureClusterMouseEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureClusterMouseEventArgs> reduced = (EventHandler<FeatureClusterMouseEventArgs>)Delegate.Remove(previous, value);
-					current = Interlocked.CompareExchange(ref clusterMouseLeaveHandler4, reduced, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3ClusterMouseLeaveHandler, reduced, previous);
 				}
 				while ((object)current != (object)previous);
 			}
@@ -121,51 +121,51 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
 		/// <summary>
 		/// This event carries FeatureMouseEventArgs for a single pin rather than a cluster argument
-		/// type. Its subscribers are kept in featureMouseHandler39.
+		/// type. Its subscribers are kept in clusterablePin3MouseOverHandler.
 		/// </summary>
 		public event EventHandler<FeatureMouseEventArgs> ClusterablePin3MouseOver
 		{
 			add
 			{
-				EventHandler<FeatureMouseEventArgs> current = featureMouseHandler39;
+				EventHandler<FeatureMouseEventArgs> current = clusterablePin3MouseOverHandler;
 				EventHandler<FeatureMouseEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-					current = Interlocked.CompareExchange(ref featureMouseHandler39, combined, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3MouseOverHandler, combined, previous);
 				}
 				while ((object)current != (object)previous);
 			}
 			remove
 			{
-				EventHandler<FeatureMouseEventArgs> current = featureMouseHandler39;
+				EventHandler<FeatureMouseEventArgs> current = clusterablePin3MouseOverHandler;
 				EventHandler<FeatureMouseEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-					current = Interlocked.CompareExchange(ref featureMouseHandler39, reduced, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3MouseOverHandler, reduced, previous);
 				}
 				while ((object)current != (object)previous);
 			}
 		}
 
 		/// <summary>
-		/// Subscribers to the clustering-end notification are kept in clusteringEndHandler4, under
+		/// Subscribers to the clustering-end notification are kept in clusterablePin3ClusteringEndHandler, under
 		/// the same retry rules.
 		/// </summary>
 		public event EventHandler<FeatureClusteringEventArgs> ClusterablePin3ClusteringEnd
 		{
 			add
 			{
-				EventHandler<FeatureClusteringEventArgs> current = clusteringEndHandler4;
+				EventHandler<FeatureClusteringEventArgs> current = clusterablePin3ClusteringEndHandler;
 				EventHandler<FeatureClusteringEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureClusteringEventArgs> combined = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(previous, value);
-					current = Interlocked.CompareExchange(ref clusteringEndHandler4, combined, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3ClusteringEndHandler, combined, previous);
 				}
 				while ((object)current != (object)previous);
 			}
@@ -173,13 +173,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			// recomputes the removal from the latest list.
 			remove
 			{
-				EventHandler<FeatureClusteringEventArgs> current = clusteringEndHandler4;
+				EventHandler<FeatureClusteringEventArgs> current = clusterablePin3ClusteringEndHandler;
 				EventHandler<FeatureClusteringEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureClusteringEventArgs> reduced = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(previous, value);
-					current = Interlocked.CompareExchange(ref clusteringEndHandler4, reduced, previous);
+					current = Interlocked.CompareExchange(ref clusterablePin3ClusteringEndHandler, reduced, previous);
 				}
 				while ((object)current != (object)previous);
 			}

@@ -14,7 +14,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
-        /// Subscribers to this event are stored in dragEndHandler4, and both accessors below change
+        /// Subscribers to this event are stored in clusterablePin3DragEndHandler, and both accessors below change
         /// only that field.
         /// </summary>
         public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> ClusterablePin3DragEnd
@@ -30,7 +30,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 // The first snapshot of the field. After a failed exchange it is replaced by the
                 // value CompareExchange found there, so the retry starts from the latest list
                 // without another read.
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> current = this.dragEndHandler4;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> current = this.clusterablePin3DragEndHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> previous;
                 do
                 {
@@ -49,7 +49,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // operator compares invocation lists by content, so it could end the loop
                     // after a failed exchange if another thread had stored an equal but different
                     // list.
-                    current = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.clusterablePin3DragEndHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -58,7 +58,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             remove
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> current = this.dragEndHandler4;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> current = this.clusterablePin3DragEndHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs> previous;
                 do
                 {
@@ -70,14 +70,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     // When the handler was absent, this exchange writes back the same reference,
                     // succeeds at once and ends the loop.
-                    current = System.Threading.Interlocked.CompareExchange(ref this.dragEndHandler4, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.clusterablePin3DragEndHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Hover handlers are kept in featureMouseHandler41, and these accessors repeat the
+        /// Hover handlers are kept in pin4MouseOverHandler, and these accessors repeat the
         /// drag-end pattern for this field and argument type.
         /// </summary>
         public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> Pin4MouseOver
@@ -85,33 +85,33 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler41;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.pin4MouseOverHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseOverHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler41;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.pin4MouseOverHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler41, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseOverHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Leave handlers use featureMouseHandler42, a different field from the hover one.
+        /// Leave handlers use pin4MouseLeaveHandler, a different field from the hover one.
         /// Subscribing to one of these two events therefore never affects the other, even though
         /// both carry FeatureMouseEventArgs.
         /// </summary>
@@ -120,33 +120,33 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler42;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.pin4MouseLeaveHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseLeaveHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.featureMouseHandler42;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> current = this.pin4MouseLeaveHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseHandler42, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseLeaveHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Click handlers are held in featureMouseClickHandler21 and receive
+        /// Click handlers are held in pin4MouseClickHandler and receive
         /// FeatureMouseClickEventArgs, using the same retry loop as above.
         /// </summary>
         public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> Pin4MouseClick
@@ -154,33 +154,33 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> current = this.featureMouseClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> current = this.pin4MouseClickHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseClickHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> current = this.featureMouseClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> current = this.pin4MouseClickHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseClickHandler21, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseClickHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Double-click handlers use featureMouseDoubleClickHandler21, separate from the click
+        /// Double-click handlers use pin4MouseDoubleClickHandler, separate from the click
         /// field, so a client may subscribe to either event alone.
         /// </summary>
         public event System.EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> Pin4MouseDoubleClick
@@ -188,13 +188,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = this.pin4MouseDoubleClickHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseDoubleClickHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -203,13 +203,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             remove
             {
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> updated = null;
-                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler21;
+                EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> current = this.pin4MouseDoubleClickHandler;
                 EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     updated = (EventHandler<global::Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms.FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref this.featureMouseDoubleClickHandler21, updated, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.pin4MouseDoubleClickHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }

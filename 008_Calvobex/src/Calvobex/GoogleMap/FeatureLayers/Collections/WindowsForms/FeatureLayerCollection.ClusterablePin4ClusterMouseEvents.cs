@@ -122,25 +122,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Unlike the three cluster events, this one takes FeatureMouseEventArgs and writes
-        /// featureMouseHandler43.
+        /// clusterablePin4MouseOverHandler.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> ClusterablePin4MouseOver
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler43;
+                EventHandler<FeatureMouseEventArgs> current = clusterablePin4MouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler43, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4MouseOverHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler43;
+                EventHandler<FeatureMouseEventArgs> current = clusterablePin4MouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -148,7 +148,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // The loop ends only when the exchange found exactly the snapshot it started
                     // from, which means this removal is the write that landed.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler43, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4MouseOverHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }

@@ -45,41 +45,41 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Same steps as OnClusterablePin3ClusterMouseOver, but raises clusterMouseLeaveHandler4. The event args
+        /// Same steps as OnClusterablePin3ClusterMouseOver, but raises clusterablePin3ClusterMouseLeaveHandler. The event args
         /// type is FeatureClusterMouseEventArgs, shared with mouse down and mouse enter.
         /// </summary>
         internal override void OnClusterablePin3ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double geoX, double geoY)
         {
 
             {
-                if (clusterMouseLeaveHandler4 != null)
+                if (clusterablePin3ClusterMouseLeaveHandler != null)
                 {
                     Point pos = new Point((int)screenX, (int)screenY);
                     LatLng loc = new LatLng(geoX, geoY);
-                    clusterMouseLeaveHandler4(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, pos, loc));
+                    clusterablePin3ClusterMouseLeaveHandler(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, pos, loc));
                 }
                 return;
             }
         }
 
         /// <summary>
-        /// Does not clear anything itself. The body only raises clusteringBeginHandler5 with a
+        /// Does not clear anything itself. The body only raises clusterablePin4ClusteringBeginHandler with a
         /// FeatureClusteringEventArgs that carries the layer id and no cluster data.
         /// </summary>
         internal override void OnClusterablePin4ClusteringBegin(string layerId)
         {
             {
                 // With no subscriber, the method returns without creating event args.
-                if (clusteringBeginHandler5 == null)
+                if (clusterablePin4ClusteringBeginHandler == null)
                     return;
 
-                clusteringBeginHandler5(this, new FeatureClusteringEventArgs(layerId));
+                clusterablePin4ClusteringBeginHandler(this, new FeatureClusteringEventArgs(layerId));
             }
         }
 
         /// <summary>
         /// Replaces the stored clusters of one ClusterablePin4Layer with clusters deserialized from
-        /// resultString, then raises clusteringEndHandler5. The layer comes from
+        /// resultString, then raises clusterablePin4ClusteringEndHandler. The layer comes from
         /// GetClusterablePin4Layer. If the entry under layerId is some other layer type, the cast
         /// there throws InvalidCastException before anything is cleared.
         /// </summary>
@@ -103,10 +103,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
                 // The end event is raised only after the new clusters are in the list. Handlers
                 // that read the layer's ClusterCollection therefore see the loaded result.
-                if (clusteringEndHandler5 == null)
+                if (clusterablePin4ClusteringEndHandler == null)
                     return;
 
-                clusteringEndHandler5(this, new FeatureClusteringEventArgs(layerId));
+                clusterablePin4ClusteringEndHandler(this, new FeatureClusteringEventArgs(layerId));
             }
         }
 
@@ -148,7 +148,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Raises clusterLeaveHandler. This is a different handler field from
-        /// clusterMouseLeaveHandler4 in OnClusterablePin3ClusterMouseLeave, so the two methods notify separate
+        /// clusterablePin3ClusterMouseLeaveHandler in OnClusterablePin3ClusterMouseLeave, so the two methods notify separate
         /// subscribers.
         /// </summary>
         internal override void OnClusterablePin4ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double screenX, double screenY, double geoX, double geoY)

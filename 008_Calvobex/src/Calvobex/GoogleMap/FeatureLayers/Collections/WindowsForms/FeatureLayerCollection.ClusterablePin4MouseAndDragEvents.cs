@@ -29,7 +29,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The loop starts from a snapshot of the field and builds the new list from it,
                 // publishing only if no other thread replaced the field meanwhile.
-                EventHandler<FeatureMouseEventArgs> current = this.featureMouseHandler44;
+                EventHandler<FeatureMouseEventArgs> current = this.clusterablePin4MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> original;
                 do
                 {
@@ -39,13 +39,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // snapshot means another thread won, so the loop retries on the newer list.
                     // Example: this thread reads H1, another publishes H1+H2, this exchange
                     // returns H1+H2, and the retry combines onto it so H2 survives.
-                    current = Interlocked.CompareExchange(ref this.featureMouseHandler44, combined, original);
+                    current = Interlocked.CompareExchange(ref this.clusterablePin4MouseLeaveHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = this.featureMouseHandler44;
+                EventHandler<FeatureMouseEventArgs> current = this.clusterablePin4MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> original;
                 do
                 {
@@ -54,7 +54,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // list unchanged when the handler is absent, so an unknown handler finishes in
                     // one pass; removing the only handler leaves the field null.
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.featureMouseHandler44, reduced, original);
+                    current = Interlocked.CompareExchange(ref this.clusterablePin4MouseLeaveHandler, reduced, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -69,9 +69,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 {
                     // Delegate equality compares target and method, so adding the same method on
                     // the same instance again is ignored and it runs once per raise.
-                    if (this.featureMouseClickHandler22 == null || !this.featureMouseClickHandler22.GetInvocationList().Contains(value))
+                    if (this.clusterablePin4MouseClickHandler == null || !this.clusterablePin4MouseClickHandler.GetInvocationList().Contains(value))
                     {
-                        this.featureMouseClickHandler22 += value;
+                        this.clusterablePin4MouseClickHandler += value;
                     }
                 }
             }
@@ -80,9 +80,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 lock (this.dvb)
                 {
                     // A null, missing or already-removed handler leaves the list as it is.
-                    if (value != null && this.featureMouseClickHandler22 != null && this.featureMouseClickHandler22.GetInvocationList().Contains(value))
+                    if (value != null && this.clusterablePin4MouseClickHandler != null && this.clusterablePin4MouseClickHandler.GetInvocationList().Contains(value))
                     {
-                        this.featureMouseClickHandler22 -= value;
+                        this.clusterablePin4MouseClickHandler -= value;
                     }
                 }
             }
@@ -93,9 +93,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 lock (this.dvb)
                 {
-                    if (this.featureMouseDoubleClickHandler22 == null || !this.featureMouseDoubleClickHandler22.GetInvocationList().Contains(value))
+                    if (this.clusterablePin4MouseDoubleClickHandler == null || !this.clusterablePin4MouseDoubleClickHandler.GetInvocationList().Contains(value))
                     {
-                        this.featureMouseDoubleClickHandler22 += value;
+                        this.clusterablePin4MouseDoubleClickHandler += value;
                     }
                 }
             }
@@ -103,9 +103,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 lock (this.dvb)
                 {
-                    if (value != null && this.featureMouseDoubleClickHandler22 != null && this.featureMouseDoubleClickHandler22.GetInvocationList().Contains(value))
+                    if (value != null && this.clusterablePin4MouseDoubleClickHandler != null && this.clusterablePin4MouseDoubleClickHandler.GetInvocationList().Contains(value))
                     {
-                        this.featureMouseDoubleClickHandler22 -= value;
+                        this.clusterablePin4MouseDoubleClickHandler -= value;
                     }
                 }
             }
@@ -116,9 +116,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 lock (this.dvb)
                 {
-                    if (this.dragStartHandler9 == null || !this.dragStartHandler9.GetInvocationList().Contains(value))
+                    if (this.clusterablePin4DragStartHandler == null || !this.clusterablePin4DragStartHandler.GetInvocationList().Contains(value))
                     {
-                        this.dragStartHandler9 += value;
+                        this.clusterablePin4DragStartHandler += value;
                     }
                 }
             }
@@ -126,9 +126,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 lock (this.dvb)
                 {
-                    if (value != null && this.dragStartHandler9 != null && this.dragStartHandler9.GetInvocationList().Contains(value))
+                    if (value != null && this.clusterablePin4DragStartHandler != null && this.clusterablePin4DragStartHandler.GetInvocationList().Contains(value))
                     {
-                        this.dragStartHandler9 -= value;
+                        this.clusterablePin4DragStartHandler -= value;
                     }
                 }
             }
@@ -143,9 +143,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 lock (this.dvb)
                 {
-                    if (this.dragHandler7 == null || !this.dragHandler7.GetInvocationList().Contains(value))
+                    if (this.clusterablePin4DragHandler == null || !this.clusterablePin4DragHandler.GetInvocationList().Contains(value))
                     {
-                        this.dragHandler7 += value;
+                        this.clusterablePin4DragHandler += value;
                     }
                 }
             }
@@ -153,9 +153,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 lock (this.dvb)
                 {
-                    if (value != null && this.dragHandler7 != null && this.dragHandler7.GetInvocationList().Contains(value))
+                    if (value != null && this.clusterablePin4DragHandler != null && this.clusterablePin4DragHandler.GetInvocationList().Contains(value))
                     {
-                        this.dragHandler7 -= value;
+                        this.clusterablePin4DragHandler -= value;
                     }
                 }
             }

@@ -167,29 +167,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Pin1MouseOver keeps its subscribers in featureMouseHandler29 and uses the same lock-free
+        /// Pin1MouseOver keeps its subscribers in pin1MouseOverHandler and uses the same lock-free
         /// add and remove loop as the events above.
         /// </summary>
         public event EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> Pin1MouseOver
         {
             add
             {
-                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = featureMouseHandler29;
+                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = pin1MouseOverHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> combined =
                         (EventHandler<Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    // Stores combined only if featureMouseHandler29 still equals previous; a
+                    // Stores combined only if pin1MouseOverHandler still equals previous; a
                     // concurrent change makes the loop rebuild from the returned value.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler29, combined, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseOverHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = featureMouseHandler29;
+                EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> current = pin1MouseOverHandler;
                 EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> previous;
                 do
                 {
@@ -197,7 +197,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<Events.WindowsFoms.FeatureMouseEventArgs> remaining =
                         (EventHandler<Events.WindowsFoms.FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // Removing a handler that was never added leaves the stored list as it was.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler29, remaining, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseOverHandler, remaining, previous);
                 }
                 while ((object)current != (object)previous);
             }

@@ -5,7 +5,7 @@
  * truncated Point, then switch on the layer type and raise the matching handler field with layerId,
  * markerIndex, point and latLng. Each call raises at most one event, and none when no case matches
  * or no subscriber is attached. The drag event keeps its own subscriber list in
- * featureDragHandler66, updated without locks.
+ * clusterablePin4DragEndHandler, updated without locks.
  */
 using System;
 using System.Collections.Generic;
@@ -26,7 +26,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> ClusterablePin4DragEnd {
             add {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler66, previous;
+                EventHandler<FeatureDragEventArgs> current = clusterablePin4DragEndHandler, previous;
                 do {
                     previous = current;
                     // Delegates are immutable, so Combine builds a new chain; with no subscribers
@@ -35,18 +35,18 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                     // CompareExchange returns the field's value before the swap; if another thread
                     // changed it meanwhile, that value differs from previous, the swap is skipped,
                     // and the loop retries with the newer chain.
-                    current = Interlocked.CompareExchange(ref featureDragHandler66, combined, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4DragEndHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             // Same retry loop as add, so a concurrent add or remove is never lost.
             remove {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler66, previous;
+                EventHandler<FeatureDragEventArgs> current = clusterablePin4DragEndHandler, previous;
                 do {
                     previous = current;
                     // Remove drops the last matching occurrence; if value was never added it
                     // returns previous unchanged, and removing the only handler yields null.
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler66, reduced, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4DragEndHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -79,9 +79,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
             switch (type) {
                 // The null-conditional Invoke reads the field once, so the call is skipped when
                 // nobody has subscribed.
-                case EFeatureLayerType.Icon: featureMouseHandler1?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Icon: iconMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIcon:featureMouseHandler3?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterableIcon:clusterableIconMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
                 case EFeatureLayerType.CharPin: charPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
@@ -91,39 +91,39 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
 
                 case EFeatureLayerType.DotPin: dotPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableDotPin:featureMouseHandler19?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterableDotPin:clusterableDotPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.IconPin: featureMouseHandler21?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.IconPin: iconPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIconPin:featureMouseHandler23?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterableIconPin:clusterableIconPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.TextPin: featureMouseHandler25?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.TextPin: textPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 case EFeatureLayerType.ClusterableTextPin:clusterableTextPinMouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin1: featureMouseHandler29?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Pin1: pin1MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 case EFeatureLayerType.ClusterablePin1:clusterablePin1MouseOverDelegate?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin2: featureMouseHandler33?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Pin2: pin2MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterablePin2:featureMouseHandler35?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterablePin2:clusterablePin2MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
                 case EFeatureLayerType.Pin3: Pin3MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterablePin3:featureMouseHandler39?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterablePin3:clusterablePin3MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin4: featureMouseHandler41?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Pin4: pin4MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                // The last case sends ClusterablePin4 mouse-overs to featureMouseHandler43;
-                // dragging that layer goes through featureDragHandler66 instead.
-                case EFeatureLayerType.ClusterablePin4: featureMouseHandler43?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
+                // The last case sends ClusterablePin4 mouse-overs to clusterablePin4MouseOverHandler;
+                // dragging that layer goes through clusterablePin4DragEndHandler instead.
+                case EFeatureLayerType.ClusterablePin4: clusterablePin4MouseOverHandler?.Invoke(this, new FeatureMouseEventArgs(layerId, markerIndex, point, latLng));
                     break;
             }
         }
@@ -140,9 +140,9 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
             // Only one handler runs per call; an unmatched type raises no event and gives no
             // error.
             switch (type) {
-                case EFeatureLayerType.Icon: featureMouseDoubleClickHandler1?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Icon: iconMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIcon: featureMouseDoubleClickHandler2?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterableIcon: clusterableIconMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
                 case EFeatureLayerType.CharPin: charPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
@@ -152,42 +152,42 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
 
                 case EFeatureLayerType.DotPin: dotPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableDotPin: featureMouseDoubleClickHandler10?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterableDotPin: clusterableDotPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
                 // This case uses OnIconPinMouseDoubleClickEvent rather than a numbered handler
                 // field; renaming either side breaks the IconPin double-click.
-                case EFeatureLayerType.IconPin: featureMouseDoubleClickHandler11?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.IconPin: iconPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterableIconPin: featureMouseDoubleClickHandler12?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterableIconPin: clusterableIconPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.TextPin: featureMouseDoubleClickHandler13?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.TextPin: textPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 case EFeatureLayerType.ClusterableTextPin: clusterableTextPinMouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin1: featureMouseDoubleClickHandler15?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Pin1: pin1MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 case EFeatureLayerType.ClusterablePin1: clusterablePin1MouseDoubleClickDelegate?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin2: featureMouseDoubleClickHandler17?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Pin2: pin2MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
-                case EFeatureLayerType.ClusterablePin2: featureMouseDoubleClickHandler18?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterablePin2: clusterablePin2MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin3: featureMouseDoubleClickHandler19?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Pin3: pin3MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 case EFeatureLayerType.ClusterablePin3: clusterablePin3MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
 
-                case EFeatureLayerType.Pin4: featureMouseDoubleClickHandler21?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.Pin4: pin4MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
                 // The last case sends ClusterablePin4 double-clicks to
-                // featureMouseDoubleClickHandler22; with no subscriber, the double-click is
+                // clusterablePin4MouseDoubleClickHandler; with no subscriber, the double-click is
                 // silently dropped.
-                case EFeatureLayerType.ClusterablePin4: featureMouseDoubleClickHandler22?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
+                case EFeatureLayerType.ClusterablePin4: clusterablePin4MouseDoubleClickHandler?.Invoke(this, new FeatureMouseDoubleClickEventArgs(layerId, markerIndex, point, latLng));
                     break;
             }
         }

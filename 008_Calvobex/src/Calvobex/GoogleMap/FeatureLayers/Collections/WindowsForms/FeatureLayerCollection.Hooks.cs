@@ -24,10 +24,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             switch (type)
             {
                 case EFeatureLayerType.Icon:
-                    featureMouseHandler2?.Invoke(this, args);
+                    iconMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableIcon:
-                    featureMouseHandler4?.Invoke(this, args);
+                    clusterableIconMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.CharPin:
                     charPinMouseLeaveHandler?.Invoke(this, args);
@@ -39,31 +39,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     dotPinMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    featureMouseHandler20?.Invoke(this, args);
+                    clusterableDotPinMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.IconPin:
-                    featureMouseHandler22?.Invoke(this, args);
+                    iconPinMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    featureMouseHandler24?.Invoke(this, args);
+                    clusterableIconPinMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.TextPin:
-                    featureMouseHandler26?.Invoke(this, args);
+                    textPinMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
                     clusterableTextPinMouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin1:
-                    featureMouseHandler30?.Invoke(this, args);
+                    pin1MouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
                     clusterablePin1MouseLeaveDelegate?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin2:
-                    featureMouseHandler34?.Invoke(this, args);
+                    pin2MouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    featureMouseHandler36?.Invoke(this, args);
+                    clusterablePin2MouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin3:
                     Pin3MouseLeaveHandler?.Invoke(this, args);
@@ -72,10 +72,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     clusterablePin3MouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin4:
-                    featureMouseHandler42?.Invoke(this, args);
+                    pin4MouseLeaveHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    featureMouseHandler44?.Invoke(this, args);
+                    clusterablePin4MouseLeaveHandler?.Invoke(this, args);
                     break;
             }
         }
@@ -86,10 +86,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             switch (type)
             {
                 case EFeatureLayerType.Icon:
-                    featureMouseClickHandler1?.Invoke(this, args);
+                    iconMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableIcon:
-                    featureMouseClickHandler2?.Invoke(this, args);
+                    clusterableIconMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.CharPin:
                     charPinMouseClickHandler?.Invoke(this, args);
@@ -101,31 +101,31 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     dotPinMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableDotPin:
-                    featureMouseClickHandler10?.Invoke(this, args);
+                    clusterableDotPinMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.IconPin:
-                    featureMouseClickHandler11?.Invoke(this, args);
+                    iconPinMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
-                    featureMouseClickHandler12?.Invoke(this, args);
+                    clusterableIconPinMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.TextPin:
-                    featureMouseClickHandler13?.Invoke(this, args);
+                    textPinMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
                     clusterableTextPinMouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin1:
-                    featureMouseClickHandler15?.Invoke(this, args);
+                    pin1MouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterablePin1:
                     clusterablePin1MouseClickDelegate?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin2:
-                    featureMouseClickHandler17?.Invoke(this, args);
+                    pin2MouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterablePin2:
-                    featureMouseClickHandler18?.Invoke(this, args);
+                    clusterablePin2MouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin3:
                     Pin3MouseClickHandler?.Invoke(this, args);
@@ -134,10 +134,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     clusterablePin3MouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.Pin4:
-                    featureMouseClickHandler21?.Invoke(this, args);
+                    pin4MouseClickHandler?.Invoke(this, args);
                     break;
                 case EFeatureLayerType.ClusterablePin4:
-                    featureMouseClickHandler22?.Invoke(this, args);
+                    clusterablePin4MouseClickHandler?.Invoke(this, args);
                     break;
             }
         }
@@ -153,7 +153,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetIconLayer(layerId).IconCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        featureDragHandler3?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        iconDragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableIcon:
@@ -161,7 +161,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetClusterableIconLayer(layerId).IconCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        featureDragHandler6?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        clusterableIconDragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.CharPin:
@@ -201,7 +201,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetIconPinLayer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        featureDragHandler33?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        iconPinDragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
@@ -217,7 +217,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetTextPinLayer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        featureDragHandler39?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        textPinDragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
@@ -233,7 +233,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetPin1Layer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        featureDragHandler45?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        pin1DragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin1:
@@ -249,7 +249,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetPin2Layer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        dragEndHandler2?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        pin2DragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin2:
@@ -265,7 +265,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetPin3Layer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        dragEndHandler3?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        pin3DragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin3:
@@ -273,7 +273,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetClusterablePin3Layer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        dragEndHandler4?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        clusterablePin3DragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.Pin4:
@@ -281,7 +281,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetPin4Layer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        dragEndHandler5?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        pin4DragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin4:
@@ -289,7 +289,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var feature = this.GetClusterablePin4Layer(layerId).MarkerCollection[index];
                         feature.Lat = lat;
                         feature.Lng = lng;
-                        featureDragHandler66?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
+                        clusterablePin4DragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, point, latLng));
                     }
                     break;
             }
@@ -298,19 +298,19 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         internal override void OnPolylineDragStart(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
         {
             GetPolylineLayer(layerId).Collection.SetPath(index, PathExtensions.FromJson(pathJSON));
-            featureDragHandler7?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
+            polylineDragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
         }
 
         internal override void OnPolylineDrag(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
         {
             GetPolylineLayer(layerId).Collection.SetPath(index, PathExtensions.FromJson(pathJSON));
-            featureDragHandler8?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
+            polylineDragHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
         }
 
         internal override void OnPolylineDragEnd(string layerId, int index, double x, double y, double lat, double lng, string pathJSON)
         {
             GetPolylineLayer(layerId).Collection.SetPath(index, PathExtensions.FromJson(pathJSON));
-            featureDragHandler9?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
+            polylineDragEndHandler?.Invoke(this, new FeatureDragEventArgs(layerId, index, new Point((int)x, (int)y), new LatLng(lat, lng)));
         }
 
         private void OnPolylineLayerRemoved(string layerId) => Host.InvokeMember(StringDecryptor.DecryptString("", 60845), new object[] { layerId });

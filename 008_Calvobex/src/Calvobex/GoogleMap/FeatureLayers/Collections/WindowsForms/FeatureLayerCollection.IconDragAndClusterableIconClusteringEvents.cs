@@ -18,15 +18,15 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     {
         #region IconDrag
         /// <summary>
-        /// Drag subscribers are stored in featureDragHandler2, while IconDragEnd uses
-        /// featureDragHandler3, so the two lists never share subscribers.
+        /// Drag subscribers are stored in iconDragHandler, while IconDragEnd uses
+        /// iconDragEndHandler, so the two lists never share subscribers.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> IconDrag {
             add {
                 EventHandler<FeatureDragEventArgs> handler;
                 // The field is read once before the loop; later passes reuse the value
                 // CompareExchange returned instead of reading the field again.
-                EventHandler<FeatureDragEventArgs> compared = featureDragHandler2;
+                EventHandler<FeatureDragEventArgs> compared = iconDragHandler;
                 do {
                     handler = compared;
                     // Combine with a null current list returns value itself, and with a null value
@@ -38,13 +38,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // back, which matches its snapshot, so it stops. The second gets A back, which
                     // differs from its null snapshot, so it loops, combines A with B and stores
                     // A+B.
-                    compared = Interlocked.CompareExchange(ref featureDragHandler2, withValue, handler);
+                    compared = Interlocked.CompareExchange(ref iconDragHandler, withValue, handler);
                 }
                 while ((object)compared != (object)handler);
             }
             remove {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> compared = featureDragHandler2;
+                EventHandler<FeatureDragEventArgs> compared = iconDragHandler;
                 do {
                     handler = compared;
                     // Remove drops the last occurrence of value's invocation list. If value is
@@ -53,7 +53,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var withoutValue = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
                     // If another thread changed the field since the snapshot, the removal is
                     // redone on the newer list, so that thread's change is not lost.
-                    compared = Interlocked.CompareExchange(ref featureDragHandler2, withoutValue, handler);
+                    compared = Interlocked.CompareExchange(ref iconDragHandler, withoutValue, handler);
                 }
                 while ((object)compared != (object)handler);
             }
@@ -64,21 +64,21 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         public event EventHandler<FeatureDragEventArgs> IconDragEnd {
             add {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> compared = featureDragHandler3;
+                EventHandler<FeatureDragEventArgs> compared = iconDragEndHandler;
                 do {
                     handler = compared;
                     var withValue = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
-                    compared = Interlocked.CompareExchange(ref featureDragHandler3, withValue, handler);
+                    compared = Interlocked.CompareExchange(ref iconDragEndHandler, withValue, handler);
                 }
                 while ((object)compared != (object)handler);
             }
             remove {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> compared = featureDragHandler3;
+                EventHandler<FeatureDragEventArgs> compared = iconDragEndHandler;
                 do {
                     handler = compared;
                     var withoutValue = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
-                    compared = Interlocked.CompareExchange(ref featureDragHandler3, withoutValue, handler);
+                    compared = Interlocked.CompareExchange(ref iconDragEndHandler, withoutValue, handler);
                 }
                 while ((object)compared != (object)handler);
             }

@@ -20,7 +20,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
             add {
                 // The field is read once before the loop; after a failed swap the loop reuses the
                 // value CompareExchange hands back instead of reading again.
-                System.EventHandler<FeatureMouseEventArgs> current = featureMouseHandler1;
+                System.EventHandler<FeatureMouseEventArgs> current = iconMouseOverHandler;
                 System.EventHandler<FeatureMouseEventArgs> previous;
                 // The casts to object in the loop condition force a reference comparison. Delegate
                 // equality compares targets and methods, so an equal but different list published
@@ -33,21 +33,21 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                     // field held. Example: the field holds A and two threads add B and C at once.
                     // The first swap leaves A+B; the second gets A+B back, sees it differs from A,
                     // and retries to build A+B+C, so no subscription is lost.
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseHandler1, combined, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseOverHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             // Remove drops only the last matching occurrence, so a handler added twice needs two
             // removals. A handler that was never added makes Remove return previous, and the swap
             // stores the same reference again.
             remove {
-                System.EventHandler<FeatureMouseEventArgs> current = featureMouseHandler1;
+                System.EventHandler<FeatureMouseEventArgs> current = iconMouseOverHandler;
                 System.EventHandler<FeatureMouseEventArgs> previous;
                 do {
                     previous = current;
                     System.EventHandler<FeatureMouseEventArgs> reduced =
                         (System.EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(previous, value);
                     // Removing the only handler makes reduced null, which leaves the field empty.
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseHandler1, reduced, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseOverHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -55,47 +55,47 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
         // Occurs whenever the mouse leaves a feature.
         public event System.EventHandler<FeatureMouseEventArgs> IconMouseLeave {
             // IconMouseLeave shares its argument type with IconMouseOver but keeps its own field,
-            // featureMouseHandler2; pointing both accessors at one field would send hover and
+            // iconMouseLeaveHandler; pointing both accessors at one field would send hover and
             // leave to the same subscribers.
             add {
-                System.EventHandler<FeatureMouseEventArgs> current = featureMouseHandler2;
+                System.EventHandler<FeatureMouseEventArgs> current = iconMouseLeaveHandler;
                 System.EventHandler<FeatureMouseEventArgs> previous;
                 do {
                     previous = current;
                     System.EventHandler<FeatureMouseEventArgs> combined =
                         (System.EventHandler<FeatureMouseEventArgs>)System.Delegate.Combine(previous, value);
-                    // Same compare-and-retry step as for hover, applied to featureMouseHandler2.
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseHandler2, combined, previous);
+                    // Same compare-and-retry step as for hover, applied to iconMouseLeaveHandler.
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseLeaveHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                System.EventHandler<FeatureMouseEventArgs> current = featureMouseHandler2;
+                System.EventHandler<FeatureMouseEventArgs> current = iconMouseLeaveHandler;
                 System.EventHandler<FeatureMouseEventArgs> previous;
                 do {
                     previous = current;
                     System.EventHandler<FeatureMouseEventArgs> reduced =
                         (System.EventHandler<FeatureMouseEventArgs>)System.Delegate.Remove(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseHandler2, reduced, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseLeaveHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
 
         // Occurs whenever a feature is clicked.
         public event System.EventHandler<FeatureMouseClickEventArgs> IconMouseClick {
-            // Click handlers live in featureMouseClickHandler1 and follow the same
+            // Click handlers live in iconMouseClickHandler and follow the same
             // combine-then-swap loop.
             add {
-                System.EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler1;
+                System.EventHandler<FeatureMouseClickEventArgs> current = iconMouseClickHandler;
                 System.EventHandler<FeatureMouseClickEventArgs> previous;
                 do {
                     previous = current;
                     System.EventHandler<FeatureMouseClickEventArgs> combined =
                         (System.EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Combine(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseClickHandler1, combined, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseClickHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                System.EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler1;
+                System.EventHandler<FeatureMouseClickEventArgs> current = iconMouseClickHandler;
                 System.EventHandler<FeatureMouseClickEventArgs> previous;
                 do {
                     previous = current;
@@ -103,7 +103,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                         (System.EventHandler<FeatureMouseClickEventArgs>)System.Delegate.Remove(previous, value);
                     // A failed swap loops with the newer list, so a concurrent click subscription
                     // stays in place after the removal.
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseClickHandler1, reduced, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseClickHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -111,25 +111,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
         // Occurs whenever a feature is double-clicked.
         public event System.EventHandler<FeatureMouseDoubleClickEventArgs> IconMouseDoubleClick {
             add {
-                System.EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler1;
+                System.EventHandler<FeatureMouseDoubleClickEventArgs> current = iconMouseDoubleClickHandler;
                 System.EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do {
                     previous = current;
                     System.EventHandler<FeatureMouseDoubleClickEventArgs> combined =
                         (System.EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Combine(previous, value);
-                    // Publishes the double-click list only when featureMouseDoubleClickHandler1 is
+                    // Publishes the double-click list only when iconMouseDoubleClickHandler is
                     // still unchanged.
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseDoubleClickHandler1, combined, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseDoubleClickHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove {
-                System.EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler1;
+                System.EventHandler<FeatureMouseDoubleClickEventArgs> current = iconMouseDoubleClickHandler;
                 System.EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do {
                     previous = current;
                     System.EventHandler<FeatureMouseDoubleClickEventArgs> reduced =
                         (System.EventHandler<FeatureMouseDoubleClickEventArgs>)System.Delegate.Remove(previous, value);
-                    current = System.Threading.Interlocked.CompareExchange(ref featureMouseDoubleClickHandler1, reduced, previous);
+                    current = System.Threading.Interlocked.CompareExchange(ref iconMouseDoubleClickHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }

@@ -35,7 +35,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Reads the field once before the loop. Later passes reuse the value that
                 // CompareExchange returns, so the field is not read again.
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler31;
+                EventHandler<FeatureDragEventArgs> current = iconPinDragStartHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
@@ -48,7 +48,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // the field holds A, and another thread stores A+B after A was read. The swap
                     // of A+C then fails and returns A+B. A+B no longer equals A, so the loop runs
                     // again and stores A+B+C.
-                    current = Interlocked.CompareExchange(ref featureDragHandler31, combined, original);
+                    current = Interlocked.CompareExchange(ref iconPinDragStartHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -56,7 +56,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // returns original, and the loop writes it back and ends.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler31;
+                EventHandler<FeatureDragEventArgs> current = iconPinDragStartHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
@@ -64,7 +64,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // If the handler was added twice, Remove takes out only its last occurrence,
                     // so it is still called once. Removing the only handler returns null.
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler31, removed, original);
+                    current = Interlocked.CompareExchange(ref iconPinDragStartHandler, removed, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -80,26 +80,26 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // subscribers are kept apart from drag-start and drag-end subscribers.
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler32;
+                EventHandler<FeatureDragEventArgs> current = iconPinDragHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler32, combined, original);
+                    current = Interlocked.CompareExchange(ref iconPinDragHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
             // Removes from the drag-move list only. The other events keep their handlers.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler32;
+                EventHandler<FeatureDragEventArgs> current = iconPinDragHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler32, removed, original);
+                    current = Interlocked.CompareExchange(ref iconPinDragHandler, removed, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -111,11 +111,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> IconPinDragEnd
         {
-            // The drag-end handler list is kept in the field featureDragHandler33. Adding follows the same read,
+            // The drag-end handler list is kept in the field iconPinDragEndHandler. Adding follows the same read,
             // combine and compare-exchange steps as the other events.
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler33;
+                EventHandler<FeatureDragEventArgs> current = iconPinDragEndHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
@@ -123,21 +123,21 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(original, value);
                     // A failed exchange loads the newer list into current, so the next pass
                     // combines with it instead of the stale copy.
-                    current = Interlocked.CompareExchange(ref featureDragHandler33, combined, original);
+                    current = Interlocked.CompareExchange(ref iconPinDragEndHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
-            // Removal from the drag-end list ends after one pass unless another thread changed featureDragHandler33
+            // Removal from the drag-end list ends after one pass unless another thread changed iconPinDragEndHandler
             // in the meantime.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler33;
+                EventHandler<FeatureDragEventArgs> current = iconPinDragEndHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler33, removed, original);
+                    current = Interlocked.CompareExchange(ref iconPinDragEndHandler, removed, original);
                 }
                 while ((object)current != (object)original);
             }

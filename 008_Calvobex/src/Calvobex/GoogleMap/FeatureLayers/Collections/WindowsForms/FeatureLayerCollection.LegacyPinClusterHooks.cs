@@ -32,7 +32,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			clusterableCharPinLayer.ClusterCollection.Clusters.AddRange(JsonHelper.Deserialize<Cluster[]>(clusterArrayJson));
 			// Raised only after the list is refilled, so handlers see the new clusters rather than
 			// the old ones.
-			clusteringEndHandler2?.Invoke(this, new FeatureClusteringEventArgs(layerId));
+			clusterableCharPinClusteringEndHandler?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// </summary>
 		internal override void OnClusterableCharPinClusteringBegin(string layerId)
 		{
-			clusteringBeginHandler2?.Invoke(this, new FeatureClusteringEventArgs(layerId));
+			clusterableCharPinClusteringBeginHandler?.Invoke(this, new FeatureClusteringEventArgs(layerId));
 		}
 
 		internal override void OnClusterableDotPinClusteringBegin(string layerId)
@@ -112,21 +112,21 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// </summary>
 		internal override void OnClusterableCharPinClusterMouseClick(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
-			if (clusterMouseClickHandler2 != null)
+			if (clusterableCharPinClusterMouseClickHandler != null)
 			{
 				System.Drawing.Point point = new System.Drawing.Point((int)pointX, (int)pointY);
 				LatLng latLng = new LatLng(mapPointX, mapPointY);
-				clusterMouseClickHandler2?.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterNumber, indexes, point, latLng));
+				clusterableCharPinClusterMouseClickHandler?.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterNumber, indexes, point, latLng));
 			}
 		}
 
 		internal override void OnClusterableCharPinClusterMouseOver(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
-			if (clusterMouseOverHandler2 != null)
+			if (clusterableCharPinClusterMouseOverHandler != null)
 			{
 				System.Drawing.Point point = new System.Drawing.Point((int)pointX, (int)pointY);
 				LatLng latLng = new LatLng(mapPointX, mapPointY);
-				clusterMouseOverHandler2?.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterNumber, indexes, point, latLng));
+				clusterableCharPinClusterMouseOverHandler?.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterNumber, indexes, point, latLng));
 			}
 		}
 
@@ -145,11 +145,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// </summary>
 		internal override void OnClusterableDotPinClusterMouseClick(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
-			if (clusterMouseClickHandler3 != null)
+			if (clusterableDotPinClusterMouseClickHandler != null)
 			{
 				System.Drawing.Point point = new System.Drawing.Point((int)pointX, (int)pointY);
 				LatLng latLng = new LatLng(mapPointX, mapPointY);
-				clusterMouseClickHandler3?.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterNumber, indexes, point, latLng));
+				clusterableDotPinClusterMouseClickHandler?.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterNumber, indexes, point, latLng));
 			}
 		}
 
@@ -179,21 +179,21 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// </summary>
 		internal override void OnClusterableIconPinClusterMouseClick(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
-			if (clusterMouseClickHandler4 != null)
+			if (clusterableIconPinClusterMouseClickHandler != null)
 			{
 				System.Drawing.Point point = new System.Drawing.Point((int)pointX, (int)pointY);
 				LatLng latLng = new LatLng(mapPointX, mapPointY);
-				clusterMouseClickHandler4?.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterNumber, indexes, point, latLng));
+				clusterableIconPinClusterMouseClickHandler?.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterNumber, indexes, point, latLng));
 			}
 		}
 
 		internal override void OnClusterableIconPinClusterMouseOver(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
-			if (clusterMouseOverHandler3 != null)
+			if (clusterableIconPinClusterMouseOverHandler != null)
 			{
 				System.Drawing.Point point = new System.Drawing.Point((int)pointX, (int)pointY);
 				LatLng latLng = new LatLng(mapPointX, mapPointY);
-				clusterMouseOverHandler3?.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterNumber, indexes, point, latLng));
+				clusterableIconPinClusterMouseOverHandler?.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterNumber, indexes, point, latLng));
 			}
 		}
 
@@ -203,11 +203,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// </summary>
 		internal override void OnClusterableIconPinClusterMouseLeave(string layerId, int clusterNumber, List<int> indexes, double pointX, double pointY, double mapPointX, double mapPointY)
 		{
-			if (clusterMouseLeaveHandler2 != null)
+			if (clusterableIconPinClusterMouseLeaveHandler != null)
 			{
 				System.Drawing.Point point = new System.Drawing.Point((int)pointX, (int)pointY);
 				LatLng latLng = new LatLng(mapPointX, mapPointY);
-				clusterMouseLeaveHandler2?.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterNumber, indexes, point, latLng));
+				clusterableIconPinClusterMouseLeaveHandler?.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterNumber, indexes, point, latLng));
 			}
 		}
 	}

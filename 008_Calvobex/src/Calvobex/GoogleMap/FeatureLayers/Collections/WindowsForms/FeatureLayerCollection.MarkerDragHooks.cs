@@ -67,7 +67,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         // Changing the field named here changes which subscribers hear about this
                         // type. The same type in OnMarkerDrag raises a different field, so
                         // the two must be edited separately.
-                        this.featureDragHandler4?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterableIconDragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 // Char pins, dot pins, icon pins and text pins all expose MarkerCollection. The
@@ -102,7 +102,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var dotPin = this.GetClusterableDotPinLayer(layerName).MarkerCollection[index];
                         dotPin.Lat = latitude;
                         dotPin.Lng = longitude;
-                        this.dragStartHandler2?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterableDotPinDragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.IconPin:
@@ -110,7 +110,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var iconPin = this.GetIconPinLayer(layerName).MarkerCollection[index];
                         iconPin.Lat = latitude;
                         iconPin.Lng = longitude;
-                        this.featureDragHandler31?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.iconPinDragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
@@ -118,7 +118,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var iconPin = this.GetClusterableIconPinLayer(layerName).MarkerCollection[index];
                         iconPin.Lat = latitude;
                         iconPin.Lng = longitude;
-                        this.dragStartHandler3?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterableIconPinDragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.TextPin:
@@ -126,7 +126,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var textPin = this.GetTextPinLayer(layerName).MarkerCollection[index];
                         textPin.Lat = latitude;
                         textPin.Lng = longitude;
-                        this.featureDragHandler37?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.textPinDragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
@@ -144,7 +144,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin1 = this.GetPin1Layer(layerName).MarkerCollection[index];
                         pin1.Lat = latitude;
                         pin1.Lng = longitude;
-                        this.dragStartHandler4?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin1DragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin1:
@@ -160,7 +160,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin2 = this.GetPin2Layer(layerName).MarkerCollection[index];
                         pin2.Lat = latitude;
                         pin2.Lng = longitude;
-                        this.dragStartHandler5?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin2DragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin2:
@@ -168,7 +168,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin2 = this.GetClusterablePin2Layer(layerName).MarkerCollection[index];
                         pin2.Lat = latitude;
                         pin2.Lng = longitude;
-                        this.dragStartHandler6?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterablePin2DragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.Pin3:
@@ -176,7 +176,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin = this.GetPin3Layer(layerName).MarkerCollection[index];
                         pin.Lat = latitude;
                         pin.Lng = longitude;
-                        this.dragStartHandler7?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin3DragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin3:
@@ -192,7 +192,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin = this.GetPin4Layer(layerName).MarkerCollection[index];
                         pin.Lat = latitude;
                         pin.Lng = longitude;
-                        this.dragStartHandler8?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin4DragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin4:
@@ -200,7 +200,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin = this.GetClusterablePin4Layer(layerName).MarkerCollection[index];
                         pin.Lat = latitude;
                         pin.Lng = longitude;
-                        this.dragStartHandler9?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterablePin4DragStartHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     // There is no default branch. An unlisted type produces no write, no event and
                     // no error.
@@ -220,7 +220,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var latLng = new LatLng(latitude, longitude);
             switch (featureType)
             {
-                // Icon raises featureDragHandler2 here, not dragStartHandler. The link between a
+                // Icon raises iconDragHandler here, not dragStartHandler. The link between a
                 // type and its field is set case by case and follows no pattern that can be relied
                 // on when editing.
                 case EFeatureLayerType.Icon:
@@ -231,7 +231,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         // The FeatureDragEventArgs carries the layer name and index unchanged, so
                         // a handler can find the same marker again through the matching layer
                         // getter.
-                        this.featureDragHandler2?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.iconDragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableIcon:
@@ -239,7 +239,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var icon = this.GetClusterableIconLayer(layerName).IconCollection[index];
                         icon.Lat = latitude;
                         icon.Lng = longitude;
-                        this.featureDragHandler5?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterableIconDragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.CharPin:
@@ -282,7 +282,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var iconPin = this.GetIconPinLayer(layerName).MarkerCollection[index];
                         iconPin.Lat = latitude;
                         iconPin.Lng = longitude;
-                        this.featureDragHandler32?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.iconPinDragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableIconPin:
@@ -290,7 +290,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var iconPin = this.GetClusterableIconPinLayer(layerName).MarkerCollection[index];
                         iconPin.Lat = latitude;
                         iconPin.Lng = longitude;
-                        this.dragHandler2?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterableIconPinDragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.TextPin:
@@ -298,7 +298,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var textPin = this.GetTextPinLayer(layerName).MarkerCollection[index];
                         textPin.Lat = latitude;
                         textPin.Lng = longitude;
-                        this.featureDragHandler38?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.textPinDragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterableTextPin:
@@ -316,7 +316,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin1 = this.GetPin1Layer(layerName).MarkerCollection[index];
                         pin1.Lat = latitude;
                         pin1.Lng = longitude;
-                        this.dragHandler3?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin1DragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin1:
@@ -332,7 +332,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin2 = this.GetPin2Layer(layerName).MarkerCollection[index];
                         pin2.Lat = latitude;
                         pin2.Lng = longitude;
-                        this.dragHandler4?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin2DragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin2:
@@ -348,7 +348,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin = this.GetPin3Layer(layerName).MarkerCollection[index];
                         pin.Lat = latitude;
                         pin.Lng = longitude;
-                        this.dragHandler5?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin3DragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 case EFeatureLayerType.ClusterablePin3:
@@ -366,7 +366,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin = this.GetPin4Layer(layerName).MarkerCollection[index];
                         pin.Lat = latitude;
                         pin.Lng = longitude;
-                        this.dragHandler6?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.pin4DragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
                 // This is the last case. Any type after it in the enum, if one exists, falls
@@ -376,7 +376,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                         var pin = this.GetClusterablePin4Layer(layerName).MarkerCollection[index];
                         pin.Lat = latitude;
                         pin.Lng = longitude;
-                        this.dragHandler7?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
+                        this.clusterablePin4DragHandler?.Invoke(this, new FeatureDragEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), latLng));
                     }
                     break;
             }
@@ -392,8 +392,8 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             // With no subscriber, the call does nothing at all. With subscribers, the same layer
             // name, index, point and LatLng are passed that a drag call would pass.
-            if (this.featureMouseHandler5 != null)
-                this.featureMouseHandler5(this, new FeatureMouseEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), new LatLng(latitude, longitude)));
+            if (this.polylineMouseMoveHandler != null)
+                this.polylineMouseMoveHandler(this, new FeatureMouseEventArgs(layerName, index, new Point((int)mouseX, (int)mouseY), new LatLng(latitude, longitude)));
         }
     }
 }

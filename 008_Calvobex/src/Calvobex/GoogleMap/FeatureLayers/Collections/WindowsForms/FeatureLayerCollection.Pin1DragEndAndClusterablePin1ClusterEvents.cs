@@ -19,7 +19,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
             add {
                 // This is a snapshot of the current list, and each retry refreshes it from the
                 // CompareExchange result.
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler45;
+                EventHandler<FeatureDragEventArgs> current = pin1DragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do {
                     previous = current;
@@ -31,12 +31,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                     // delegate equality, so it ends exactly when the swap took place. For example,
                     // two threads adding A and B both read null. A's swap succeeds, B's returns A,
                     // so B retries with A and stores A then B.
-                    current = Interlocked.CompareExchange(ref featureDragHandler45, combined, previous);
+                    current = Interlocked.CompareExchange(ref pin1DragEndHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             // Mirrors add with the same snapshot, build and swap loop.
             remove {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler45;
+                EventHandler<FeatureDragEventArgs> current = pin1DragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do {
                     previous = current;
@@ -44,7 +44,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms {
                     // unchanged and the swap just rewrites it. Removing the only handler yields
                     // null.
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler45, reduced, previous);
+                    current = Interlocked.CompareExchange(ref pin1DragEndHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }

@@ -18,7 +18,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
-        /// Subscriptions are stored in featureMouseHandler30, and both accessors below update it
+        /// Subscriptions are stored in pin1MouseLeaveHandler, and both accessors below update it
         /// with a compare-and-swap loop instead of a lock.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> Pin1MouseLeave
@@ -27,7 +27,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // This snapshot is only a first guess, and each failed exchange replaces it with
                 // the value another thread wrote.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler30;
+                EventHandler<FeatureMouseEventArgs> current = pin1MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -42,7 +42,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // builds [X,Y,Z] and retries. The loop test casts to object so that reference
                     // identity, not delegate equality by invocation list, decides whether the swap
                     // happened.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler30, combined, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseLeaveHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -50,7 +50,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Removal retries the same way as add, so an add from another thread is never
                 // overwritten by a stale removed list.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler30;
+                EventHandler<FeatureMouseEventArgs> current = pin1MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -59,129 +59,129 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // value is not subscribed, the same list comes back unchanged. Removing the
                     // only handler yields null, which leaves the event with no subscribers.
                     EventHandler<FeatureMouseEventArgs> removed = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler30, removed, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseLeaveHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Click handlers live in featureMouseClickHandler15 and use the identical retry loop, so
+        /// Click handlers live in pin1MouseClickHandler and use the identical retry loop, so
         /// any change to the pattern has to be repeated in all five events.
         /// </summary>
         public event EventHandler<FeatureMouseClickEventArgs> Pin1MouseClick
         {
             add
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler15;
+                EventHandler<FeatureMouseClickEventArgs> current = pin1MouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseClickEventArgs> combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler15, combined, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler15;
+                EventHandler<FeatureMouseClickEventArgs> current = pin1MouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseClickEventArgs> removed = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler15, removed, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseClickHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Double-click handlers are kept in featureMouseDoubleClickHandler15, a list separate from
+        /// Double-click handlers are kept in pin1MouseDoubleClickHandler, a list separate from
         /// the single-click one.
         /// </summary>
         public event EventHandler<FeatureMouseDoubleClickEventArgs> Pin1MouseDoubleClick
         {
             add
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler15;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = pin1MouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler15, combined, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseDoubleClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler15;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = pin1MouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseDoubleClickEventArgs> removed = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler15, removed, previous);
+                    current = Interlocked.CompareExchange(ref pin1MouseDoubleClickHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Drag-start handlers go to dragStartHandler4, and Pin1Drag handlers go to dragHandler3.
+        /// Drag-start handlers go to pin1DragStartHandler, and Pin1Drag handlers go to pin1DragHandler.
         /// Both events use FeatureDragEventArgs but keep independent lists.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> Pin1DragStart
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler4;
+                EventHandler<FeatureDragEventArgs> current = pin1DragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref dragStartHandler4, combined, previous);
+                    current = Interlocked.CompareExchange(ref pin1DragStartHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler4;
+                EventHandler<FeatureDragEventArgs> current = pin1DragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragStartHandler4, removed, previous);
+                    current = Interlocked.CompareExchange(ref pin1DragStartHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Same pattern as Pin1DragStart, but the accessors target dragHandler3, so subscribing
+        /// Same pattern as Pin1DragStart, but the accessors target pin1DragHandler, so subscribing
         /// here leaves the drag-start list unchanged.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> Pin1Drag
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = dragHandler3;
+                EventHandler<FeatureDragEventArgs> current = pin1DragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref dragHandler3, combined, previous);
+                    current = Interlocked.CompareExchange(ref pin1DragHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = dragHandler3;
+                EventHandler<FeatureDragEventArgs> current = pin1DragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -189,7 +189,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // If the exchange finds a different list because another thread added or
                     // removed a handler, the loop repeats the removal against that newer list.
                     EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragHandler3, removed, previous);
+                    current = Interlocked.CompareExchange(ref pin1DragHandler, removed, previous);
                 }
                 while ((object)current != (object)previous);
             }

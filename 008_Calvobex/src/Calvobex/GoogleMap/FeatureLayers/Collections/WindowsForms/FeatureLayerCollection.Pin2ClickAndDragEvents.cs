@@ -24,32 +24,32 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             // Each event must pass its own field, because two events given the same field would
             // share one handler list.
-            add { CombineHandler(ref featureMouseClickHandler17, value); }
-            remove { RemoveHandler(ref featureMouseClickHandler17, value); }
+            add { CombineHandler(ref pin2MouseClickHandler, value); }
+            remove { RemoveHandler(ref pin2MouseClickHandler, value); }
         }
 
         public event EventHandler<Events.WindowsFoms.FeatureMouseDoubleClickEventArgs> Pin2MouseDoubleClick
         {
-            add { CombineHandler(ref featureMouseDoubleClickHandler17, value); }
-            remove { RemoveHandler(ref featureMouseDoubleClickHandler17, value); }
+            add { CombineHandler(ref pin2MouseDoubleClickHandler, value); }
+            remove { RemoveHandler(ref pin2MouseDoubleClickHandler, value); }
         }
 
         public event EventHandler<Events.WindowsFoms.FeatureDragEventArgs> Pin2DragStart
         {
-            add { CombineHandler(ref dragStartHandler5, value); }
-            remove { RemoveHandler(ref dragStartHandler5, value); }
+            add { CombineHandler(ref pin2DragStartHandler, value); }
+            remove { RemoveHandler(ref pin2DragStartHandler, value); }
         }
 
         public event EventHandler<Events.WindowsFoms.FeatureDragEventArgs> Pin2Drag
         {
-            add { CombineHandler(ref dragHandler4, value); }
-            remove { RemoveHandler(ref dragHandler4, value); }
+            add { CombineHandler(ref pin2DragHandler, value); }
+            remove { RemoveHandler(ref pin2DragHandler, value); }
         }
 
         public event EventHandler<Events.WindowsFoms.FeatureDragEventArgs> Pin2DragEnd
         {
-            add { CombineHandler(ref dragEndHandler2, value); }
-            remove { RemoveHandler(ref dragEndHandler2, value); }
+            add { CombineHandler(ref pin2DragEndHandler, value); }
+            remove { RemoveHandler(ref pin2DragEndHandler, value); }
         }
 
         private static void CombineHandler<T>(ref T field, T value) where T : class

@@ -25,7 +25,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The field is read once here; each retry uses the value that CompareExchange
                 // returns instead of reading again.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler33;
+                EventHandler<FeatureMouseEventArgs> current = pin2MouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> original;
                 do
                 {
@@ -36,14 +36,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // The field is replaced only if it still holds the original reference. The
                     // value found there is returned either way, and the loop compares it with the
                     // snapshot to decide whether to retry.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler33, combined, original);
+                    current = Interlocked.CompareExchange(ref pin2MouseOverHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
             // Uses the same retry loop as add, but it shrinks the list rather than growing it.
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler33;
+                EventHandler<FeatureMouseEventArgs> current = pin2MouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> original;
                 do
                 {
@@ -52,7 +52,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // subscribed, original comes back unchanged and the loop still ends after one
                     // swap. Removing the only handler sets the field to null.
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler33, reduced, original);
+                    current = Interlocked.CompareExchange(ref pin2MouseOverHandler, reduced, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -67,25 +67,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 // Same snapshot-then-swap pattern as Pin2MouseOver, applied to this event's field.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler34;
+                EventHandler<FeatureMouseEventArgs> current = pin2MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler34, combined, original);
+                    current = Interlocked.CompareExchange(ref pin2MouseLeaveHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler34;
+                EventHandler<FeatureMouseEventArgs> current = pin2MouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> original;
                 do
                 {
                     original = current;
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler34, reduced, original);
+                    current = Interlocked.CompareExchange(ref pin2MouseLeaveHandler, reduced, original);
                 }
                 while ((object)current != (object)original);
             }

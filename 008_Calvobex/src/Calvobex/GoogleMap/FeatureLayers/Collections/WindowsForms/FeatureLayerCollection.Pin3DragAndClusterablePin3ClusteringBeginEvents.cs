@@ -18,7 +18,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         #region ClusterablePin3ClusteringBegin
         /// <summary>
-        /// Subscribers are held in clusteringBeginHandler4. No lock is taken, so several threads
+        /// Subscribers are held in clusterablePin3ClusteringBeginHandler. No lock is taken, so several threads
         /// may subscribe or unsubscribe at the same time.
         /// </summary>
         public event EventHandler<FeatureClusteringEventArgs> ClusterablePin3ClusteringBegin
@@ -30,7 +30,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                 EventHandler<FeatureClusteringEventArgs> handler;
                 // The field is read once before the loop. On each retry the snapshot is replaced
                 // by the value CompareExchange found, not by a fresh read.
-                EventHandler<FeatureClusteringEventArgs> current = this.clusteringBeginHandler4;
+                EventHandler<FeatureClusteringEventArgs> current = this.clusterablePin3ClusteringBeginHandler;
                 do
                 {
                     handler = current;
@@ -43,7 +43,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // and this thread reads A, but another thread publishes A+B first. The
                     // exchange then returns A+B, the loop repeats, and A+B+C is stored, so neither
                     // subscription is lost.
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusterablePin3ClusteringBeginHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
 
@@ -51,7 +51,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             remove
             {
                 EventHandler<FeatureClusteringEventArgs> handler;
-                EventHandler<FeatureClusteringEventArgs> current = this.clusteringBeginHandler4;
+                EventHandler<FeatureClusteringEventArgs> current = this.clusterablePin3ClusteringBeginHandler;
                 do
                 {
                     handler = current;
@@ -61,7 +61,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusteringEventArgs> newEvent = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(handler, value);
                     // Removing the only subscriber publishes null, which returns the field to its
                     // empty state.
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusteringBeginHandler4, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureClusteringEventArgs>>(ref this.clusterablePin3ClusteringBeginHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
         }
@@ -70,14 +70,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         #region Pin3MouseDoubleClick
         /// <summary>
-        /// The same lock-free pattern applies here, over featureMouseDoubleClickHandler19.
+        /// The same lock-free pattern applies here, over pin3MouseDoubleClickHandler.
         /// </summary>
         public event EventHandler<FeatureMouseDoubleClickEventArgs> Pin3MouseDoubleClick
         {
             add
             {
                 EventHandler<FeatureMouseDoubleClickEventArgs> handler;
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler19;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.pin3MouseDoubleClickHandler;
                 do
                 {
                     handler = current;
@@ -85,21 +85,21 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // A failed exchange means another thread changed the list first. The loop
                     // rebuilds from the delegate that was returned, so concurrent double-click
                     // subscriptions all survive.
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.pin3MouseDoubleClickHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureMouseDoubleClickEventArgs> handler;
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.featureMouseDoubleClickHandler19;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = this.pin3MouseDoubleClickHandler;
                 do
                 {
                     handler = current;
                     // Removing a handler that is not subscribed leaves the list as it was, so the
                     // exchange stores the same reference it found.
                     EventHandler<FeatureMouseDoubleClickEventArgs> newEvent = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(handler, value);
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.featureMouseDoubleClickHandler19, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureMouseDoubleClickEventArgs>>(ref this.pin3MouseDoubleClickHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
         }
@@ -116,26 +116,26 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> current = this.dragStartHandler7;
+                EventHandler<FeatureDragEventArgs> current = this.pin3DragStartHandler;
                 do
                 {
                     handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
-                    // Publishes into dragStartHandler7 only after confirming that no other thread
+                    // Publishes into pin3DragStartHandler only after confirming that no other thread
                     // replaced it since the snapshot.
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.pin3DragStartHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> current = this.dragStartHandler7;
+                EventHandler<FeatureDragEventArgs> current = this.pin3DragStartHandler;
                 do
                 {
                     handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragStartHandler7, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.pin3DragStartHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
         }
@@ -144,35 +144,35 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         #region Pin3Drag
         /// <summary>
-        /// Pin3Drag keeps its subscribers in dragHandler5, independent of dragStartHandler7 and
-        /// dragEndHandler3.
+        /// Pin3Drag keeps its subscribers in pin3DragHandler, independent of pin3DragStartHandler and
+        /// pin3DragEndHandler.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> Pin3Drag
         {
             add
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> current = this.dragHandler5;
+                EventHandler<FeatureDragEventArgs> current = this.pin3DragHandler;
                 do
                 {
                     handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
                     // When two threads subscribe at once, one exchange succeeds and the other
                     // retries against the list that already contains the first handler.
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.pin3DragHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> current = this.dragHandler5;
+                EventHandler<FeatureDragEventArgs> current = this.pin3DragHandler;
                 do
                 {
                     handler = current;
                     // Removal leaves other subscribers in order. Example: A+B+C minus B gives A+C.
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragHandler5, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.pin3DragHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
         }
@@ -181,35 +181,35 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         #region Pin3DragEnd
         /// <summary>
-        /// Pin3DragEnd keeps its subscribers in dragEndHandler3.
+        /// Pin3DragEnd keeps its subscribers in pin3DragEndHandler.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> Pin3DragEnd
         {
             add
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> current = this.dragEndHandler3;
+                EventHandler<FeatureDragEventArgs> current = this.pin3DragEndHandler;
                 do
                 {
                     handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(handler, value);
                     // The exchange is retried until it is made against the current list, so no add
                     // is overwritten by a stale snapshot.
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.pin3DragEndHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
 
             remove
             {
                 EventHandler<FeatureDragEventArgs> handler;
-                EventHandler<FeatureDragEventArgs> current = this.dragEndHandler3;
+                EventHandler<FeatureDragEventArgs> current = this.pin3DragEndHandler;
                 do
                 {
                     handler = current;
                     EventHandler<FeatureDragEventArgs> newEvent = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(handler, value);
                     // Unsubscribing from drag end does not touch the drag start or drag lists, so
                     // a handler attached to several drag events must be removed from each.
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.dragEndHandler3, newEvent, handler);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<FeatureDragEventArgs>>(ref this.pin3DragEndHandler, newEvent, handler);
                 } while ((object)current != (object)handler);
             }
         }

@@ -15,7 +15,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
-        /// Subscribers are kept in dragStartHandler8; with no subscribers the field is null.
+        /// Subscribers are kept in pin4DragStartHandler; with no subscribers the field is null.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> Pin4DragStart
         {
@@ -23,7 +23,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // This snapshot is the value the first compare-and-swap expects to still find in
                 // the field.
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler8;
+                EventHandler<FeatureDragEventArgs> current = pin4DragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -38,7 +38,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // swaps in its handler and gets null back, so it exits; B gets A's delegate
                     // back, which is not null, so B loops, combines onto A's delegate and swaps in
                     // A+B.
-                    current = Interlocked.CompareExchange(ref dragStartHandler8, updated, previous);
+                    current = Interlocked.CompareExchange(ref pin4DragStartHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -46,7 +46,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Removal uses the same retry loop as add, so a removal racing with a subscription
                 // cannot undo it.
-                EventHandler<FeatureDragEventArgs> current = dragStartHandler8;
+                EventHandler<FeatureDragEventArgs> current = pin4DragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -55,89 +55,89 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // subscribed the original delegate comes back unchanged, and removing the only
                     // handler yields null.
                     EventHandler<FeatureDragEventArgs> updated = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragStartHandler8, updated, previous);
+                    current = Interlocked.CompareExchange(ref pin4DragStartHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Same lock-free add and remove pattern as Pin4DragStart, backed by dragHandler6.
+        /// Same lock-free add and remove pattern as Pin4DragStart, backed by pin4DragHandler.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> Pin4Drag
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = dragHandler6;
+                EventHandler<FeatureDragEventArgs> current = pin4DragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> updated = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref dragHandler6, updated, previous);
+                    current = Interlocked.CompareExchange(ref pin4DragHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = dragHandler6;
+                EventHandler<FeatureDragEventArgs> current = pin4DragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> updated = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragHandler6, updated, previous);
+                    current = Interlocked.CompareExchange(ref pin4DragHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Same pattern, backed by dragEndHandler5.
+        /// Same pattern, backed by pin4DragEndHandler.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> Pin4DragEnd
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = dragEndHandler5;
+                EventHandler<FeatureDragEventArgs> current = pin4DragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> updated = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref dragEndHandler5, updated, previous);
+                    current = Interlocked.CompareExchange(ref pin4DragEndHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = dragEndHandler5;
+                EventHandler<FeatureDragEventArgs> current = pin4DragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> updated = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref dragEndHandler5, updated, previous);
+                    current = Interlocked.CompareExchange(ref pin4DragEndHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Same pattern for the clustering-begin subscribers, backed by clusteringBeginHandler5 and
+        /// Same pattern for the clustering-begin subscribers, backed by clusterablePin4ClusteringBeginHandler and
         /// typed with FeatureClusteringEventArgs.
         /// </summary>
         public event EventHandler<FeatureClusteringEventArgs> ClusterablePin4ClusteringBegin
         {
             add
             {
-                EventHandler<FeatureClusteringEventArgs> current = clusteringBeginHandler5;
+                EventHandler<FeatureClusteringEventArgs> current = clusterablePin4ClusteringBeginHandler;
                 EventHandler<FeatureClusteringEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureClusteringEventArgs> updated = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref clusteringBeginHandler5, updated, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4ClusteringBeginHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -145,38 +145,38 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // event must check for null.
             remove
             {
-                EventHandler<FeatureClusteringEventArgs> current = clusteringBeginHandler5;
+                EventHandler<FeatureClusteringEventArgs> current = clusterablePin4ClusteringBeginHandler;
                 EventHandler<FeatureClusteringEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureClusteringEventArgs> updated = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref clusteringBeginHandler5, updated, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4ClusteringBeginHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Same pattern for the clustering-end subscribers, backed by clusteringEndHandler5.
+        /// Same pattern for the clustering-end subscribers, backed by clusterablePin4ClusteringEndHandler.
         /// </summary>
         public event EventHandler<FeatureClusteringEventArgs> ClusterablePin4ClusteringEnd
         {
             add
             {
-                EventHandler<FeatureClusteringEventArgs> current = clusteringEndHandler5;
+                EventHandler<FeatureClusteringEventArgs> current = clusterablePin4ClusteringEndHandler;
                 EventHandler<FeatureClusteringEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureClusteringEventArgs> updated = (EventHandler<FeatureClusteringEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref clusteringEndHandler5, updated, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4ClusteringEndHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureClusteringEventArgs> current = clusteringEndHandler5;
+                EventHandler<FeatureClusteringEventArgs> current = clusterablePin4ClusteringEndHandler;
                 EventHandler<FeatureClusteringEventArgs> previous;
                 do
                 {
@@ -184,7 +184,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureClusteringEventArgs> updated = (EventHandler<FeatureClusteringEventArgs>)Delegate.Remove(previous, value);
                     // When this returns previous the new list is in place; any other value means a
                     // concurrent change, and the loop retries from that value.
-                    current = Interlocked.CompareExchange(ref clusteringEndHandler5, updated, previous);
+                    current = Interlocked.CompareExchange(ref clusterablePin4ClusteringEndHandler, updated, previous);
                 }
                 while ((object)current != (object)previous);
             }

@@ -27,14 +27,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> PolygonDrag
         {
-            // Subscribing to PolygonDrag updates featureDragHandler11. The accessor never blocks;
+            // Subscribing to PolygonDrag updates polygonDragHandler. The accessor never blocks;
             // it retries whenever another thread changes the field between the read and the
             // exchange.
             add
             {
                 // The field is read once before the loop, and later iterations use the newer value
                 // returned by CompareExchange instead of reading it again.
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler11, previous;
+                EventHandler<FeatureDragEventArgs> current = polygonDragHandler, previous;
                 do
                 {
                     previous = current;
@@ -45,12 +45,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // Example: threads adding A and B both read null. The first exchange stores A
                     // and returns null, which ends that loop. The second returns A, which differs
                     // from its null, so it retries and stores A followed by B.
-                    current = Interlocked.CompareExchange(ref featureDragHandler11, combined, previous);
+                    current = Interlocked.CompareExchange(ref polygonDragHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler11, previous;
+                EventHandler<FeatureDragEventArgs> current = polygonDragHandler, previous;
                 do
                 {
                     previous = current;
@@ -58,7 +58,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // list unchanged when the handler is absent. It yields null once the final
                     // handler is removed.
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler11, reduced, previous);
+                    current = Interlocked.CompareExchange(ref polygonDragHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }
@@ -67,26 +67,26 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> PolygonDragStart
         {
-            // PolygonDragStart keeps its handlers in featureDragHandler10 and uses the same retry
+            // PolygonDragStart keeps its handlers in polygonDragStartHandler and uses the same retry
             // loop as PolygonDrag.
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler10, previous;
+                EventHandler<FeatureDragEventArgs> current = polygonDragStartHandler, previous;
                 do
                 {
                     previous = current;
                     var combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler10, combined, previous);
+                    current = Interlocked.CompareExchange(ref polygonDragStartHandler, combined, previous);
                 } while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler10, previous;
+                EventHandler<FeatureDragEventArgs> current = polygonDragStartHandler, previous;
                 do
                 {
                     previous = current;
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler10, reduced, previous);
+                    current = Interlocked.CompareExchange(ref polygonDragStartHandler, reduced, previous);
                 } while ((object)current != (object)previous);
             }
         }

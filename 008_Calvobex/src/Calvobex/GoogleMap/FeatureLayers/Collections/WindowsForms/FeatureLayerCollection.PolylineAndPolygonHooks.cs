@@ -23,7 +23,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             // Checking the handler first means no Point or LatLng is allocated when nothing is
             // subscribed.
-            if (featureMouseHandler6 == null)
+            if (polylineMouseLeaveHandler == null)
                 return;
 
             // The cast truncates toward zero, so mapX 12.9 becomes 12 and -3.7 becomes -3;
@@ -37,7 +37,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
             // polylineSeq is passed through unchanged, so subscribers receive the same sequence
             // number that identifies the feature within layerName.
-            featureMouseHandler6(this, new FeatureMouseEventArgs(layerName, polylineSeq, pointEvent, latlngEvent));
+            polylineMouseLeaveHandler(this, new FeatureMouseEventArgs(layerName, polylineSeq, pointEvent, latlngEvent));
         }
 
         internal override void OnPolylineMouseClick(string layerName, int polylineSeq, double mapX, double mapY, double lat, double lng, int button)
@@ -108,7 +108,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         internal override void OnPolygonMouseLeave(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng)
         {
-            if (featureMouseHandler8 == null)
+            if (polygonMouseLeaveHandler == null)
                 return;
 
             Point pointEvent = new Point((int)mapX, (int)mapY);
@@ -118,7 +118,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             latlngEvent = new LatLng(lat, lng);
 
 
-            featureMouseHandler8(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+            polygonMouseLeaveHandler(this, new FeatureMouseEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
         internal override void OnPolygonMouseClick(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, int button)
@@ -167,13 +167,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var newPaths = PathExtensions.FromJsonList(path);
 
             // The outline is stored before the handler check, so the polygon layer holds the
-            // dragged shape even when featureDragHandler10 has no subscribers.
+            // dragged shape even when polygonDragStartHandler has no subscribers.
             layer.Collection.SetPaths(polygonSeq, newPaths);
 
-            if (featureDragHandler10 == null)
+            if (polygonDragStartHandler == null)
                 return;
 
-            featureDragHandler10(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+            polygonDragStartHandler(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
         internal override void OnPolygonDrag(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)
@@ -188,14 +188,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
             var newPaths = PathExtensions.FromJsonList(path);
 
-            // Same store-then-notify order as OnPolygonDragStart, with featureDragHandler11 as the
+            // Same store-then-notify order as OnPolygonDragStart, with polygonDragHandler as the
             // only difference.
             layer.Collection.SetPaths(polygonSeq, newPaths);
 
-            if (featureDragHandler11 == null)
+            if (polygonDragHandler == null)
                 return;
 
-            featureDragHandler11(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
+            polygonDragHandler(this, new FeatureDragEventArgs(layerName, polygonSeq, pointEvent, latlngEvent));
         }
 
         internal override void OnPolygonDragEnd(string layerName, int polygonSeq, double mapX, double mapY, double lat, double lng, string path)

@@ -24,7 +24,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         #region Public Events
 
         /// <summary>
-        /// Handlers for the end of a line drag live in featureDragHandler9, and both accessors
+        /// Handlers for the end of a line drag live in polylineDragEndHandler, and both accessors
         /// update only that field.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> PolylineDragEnd
@@ -32,7 +32,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             add
             {
                 // Snapshot of the current invocation list; it is null while nobody is subscribed.
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler9;
+                EventHandler<FeatureDragEventArgs> current = polylineDragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -44,14 +44,14 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // previous only when our combined delegate was stored. For example, if another
                     // thread stored handler B after we read A, we get B back and loop to combine
                     // onto B.
-                    current = Interlocked.CompareExchange(ref featureDragHandler9, combined, previous);
+                    current = Interlocked.CompareExchange(ref polylineDragEndHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
                 // Removal starts from a fresh snapshot for the same reason as adding.
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler9;
+                EventHandler<FeatureDragEventArgs> current = polylineDragEndHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -62,7 +62,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     // A failed exchange means the list changed underneath us, so the removal is
                     // redone against the value now stored.
-                    current = Interlocked.CompareExchange(ref featureDragHandler9, reduced, previous);
+                    current = Interlocked.CompareExchange(ref polylineDragEndHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -103,25 +103,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// PolygonMouseLeave subscribers are kept in featureMouseHandler8.
+        /// PolygonMouseLeave subscribers are kept in polygonMouseLeaveHandler.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> PolygonMouseLeave
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler8;
+                EventHandler<FeatureMouseEventArgs> current = polygonMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     var combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler8, combined, previous);
+                    current = Interlocked.CompareExchange(ref polygonMouseLeaveHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler8;
+                EventHandler<FeatureMouseEventArgs> current = polygonMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -129,7 +129,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     var reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // A handler added twice stays once after a single removal, because Remove
                     // takes out just one occurrence.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler8, reduced, previous);
+                    current = Interlocked.CompareExchange(ref polygonMouseLeaveHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }

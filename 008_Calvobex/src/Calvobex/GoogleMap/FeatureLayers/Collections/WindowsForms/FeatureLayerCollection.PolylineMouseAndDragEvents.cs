@@ -25,7 +25,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {   
         /// <summary>
-        /// Handlers for this event live in featureMouseHandler6; the other four events follow the
+        /// Handlers for this event live in polylineMouseLeaveHandler; the other four events follow the
         /// identical pattern with their own fields.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> PolylineMouseLeave
@@ -34,7 +34,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // This snapshot seeds the loop; a stale read is harmless because the exchange
                 // below detects it and retries.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler6;
+                EventHandler<FeatureMouseEventArgs> current = polylineMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -48,13 +48,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // what the field held before. For example, another thread adds B between the
                     // read and this line, so current is B rather than null. The loop then repeats
                     // and combines value with B instead of discarding it.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler6, combined, previous);
+                    current = Interlocked.CompareExchange(ref polylineMouseLeaveHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler6;
+                EventHandler<FeatureMouseEventArgs> current = polylineMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -65,7 +65,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
                     // Same compare-and-retry as in add, so a concurrent add is kept rather than
                     // overwritten by the shorter list.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler6, reduced, previous);
+                    current = Interlocked.CompareExchange(ref polylineMouseLeaveHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -136,32 +136,32 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Drag start and drag share the FeatureDragEventArgs type but keep separate fields,
-        /// featureDragHandler7 and featureDragHandler8, so a handler added to one is not in the
+        /// polylineDragStartHandler and polylineDragHandler, so a handler added to one is not in the
         /// other's list.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> PolylineDragStart
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler7;
+                EventHandler<FeatureDragEventArgs> current = polylineDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler7, combined, previous);
+                    current = Interlocked.CompareExchange(ref polylineDragStartHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler7;
+                EventHandler<FeatureDragEventArgs> current = polylineDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler7, reduced, previous);
+                    current = Interlocked.CompareExchange(ref polylineDragStartHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -175,25 +175,25 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler8;
+                EventHandler<FeatureDragEventArgs> current = polylineDragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler8, combined, previous);
+                    current = Interlocked.CompareExchange(ref polylineDragHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler8;
+                EventHandler<FeatureDragEventArgs> current = polylineDragHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler8, reduced, previous);
+                    current = Interlocked.CompareExchange(ref polylineDragHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }

@@ -38,7 +38,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			{
 				// Reads the field once before the loop; each retry then works from the value that
 				// CompareExchange returned, not from a fresh read.
-				EventHandler<FeatureDragEventArgs> current = featureDragHandler16;
+				EventHandler<FeatureDragEventArgs> current = rectangleDragStartHandler;
 				EventHandler<FeatureDragEventArgs> previous;
 				do
 				{
@@ -50,7 +50,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					// it always returns the value it found. Example: the field holds A and this
 					// thread builds A+B, but another thread stores A+C first. The call returns
 					// A+C, which differs from A, so the loop repeats from A+C and stores A+C+B.
-					current = Interlocked.CompareExchange(ref featureDragHandler16, combined, previous);
+					current = Interlocked.CompareExchange(ref rectangleDragStartHandler, combined, previous);
 				}
 				while ((object)current != (object)previous);
 			}
@@ -59,7 +59,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 			// handler was the only entry, the field becomes null.
 			remove
 			{
-				EventHandler<FeatureDragEventArgs> current = featureDragHandler16;
+				EventHandler<FeatureDragEventArgs> current = rectangleDragStartHandler;
 				EventHandler<FeatureDragEventArgs> previous;
 				do
 				{
@@ -67,7 +67,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 					// Delegate.Remove drops only the last occurrence of the handler, so a handler
 					// subscribed twice needs two removals.
 					EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-					current = Interlocked.CompareExchange(ref featureDragHandler16, removed, previous);
+					current = Interlocked.CompareExchange(ref rectangleDragStartHandler, removed, previous);
 				}
 				while ((object)current != (object)previous);
 			}
@@ -77,29 +77,29 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// </summary>
 		public event EventHandler<FeatureDragEventArgs> RectangleDrag
 		{
-			// Same lock-free combine loop as RectangleDragStart, but on featureDragHandler17, so
+			// Same lock-free combine loop as RectangleDragStart, but on rectangleDragHandler, so
 			// contention here never retries the other events.
 			add
 			{
-				EventHandler<FeatureDragEventArgs> current = featureDragHandler17;
+				EventHandler<FeatureDragEventArgs> current = rectangleDragHandler;
 				EventHandler<FeatureDragEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-					current = Interlocked.CompareExchange(ref featureDragHandler17, combined, previous);
+					current = Interlocked.CompareExchange(ref rectangleDragHandler, combined, previous);
 				}
 				while ((object)current != (object)previous);
 			}
 			remove
 			{
-				EventHandler<FeatureDragEventArgs> current = featureDragHandler17;
+				EventHandler<FeatureDragEventArgs> current = rectangleDragHandler;
 				EventHandler<FeatureDragEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-					current = Interlocked.CompareExchange(ref featureDragHandler17, removed, previous);
+					current = Interlocked.CompareExchange(ref rectangleDragHandler, removed, previous);
 				}
 				while ((object)current != (object)previous);
 			}
@@ -109,28 +109,28 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 		/// </summary>
 		public event EventHandler<FeatureDragEventArgs> RectangleDragEnd
 		{
-			// Same add loop, targeting featureDragHandler18.
+			// Same add loop, targeting rectangleDragEndHandler.
 			add
 			{
-				EventHandler<FeatureDragEventArgs> current = featureDragHandler18;
+				EventHandler<FeatureDragEventArgs> current = rectangleDragEndHandler;
 				EventHandler<FeatureDragEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
-					current = Interlocked.CompareExchange(ref featureDragHandler18, combined, previous);
+					current = Interlocked.CompareExchange(ref rectangleDragEndHandler, combined, previous);
 				}
 				while ((object)current != (object)previous);
 			}
 			remove
 			{
-				EventHandler<FeatureDragEventArgs> current = featureDragHandler18;
+				EventHandler<FeatureDragEventArgs> current = rectangleDragEndHandler;
 				EventHandler<FeatureDragEventArgs> previous;
 				do
 				{
 					previous = current;
 					EventHandler<FeatureDragEventArgs> removed = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
-					current = Interlocked.CompareExchange(ref featureDragHandler18, removed, previous);
+					current = Interlocked.CompareExchange(ref rectangleDragEndHandler, removed, previous);
 				}
 				while ((object)current != (object)previous);
 			}

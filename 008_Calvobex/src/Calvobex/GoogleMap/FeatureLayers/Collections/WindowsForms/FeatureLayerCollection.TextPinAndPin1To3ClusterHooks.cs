@@ -18,27 +18,27 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
-        /// Raises the clustering-begin event held in clusteringBeginHandler4, passing only the
+        /// Raises the clustering-begin event held in clusterablePin3ClusteringBeginHandler, passing only the
         /// feature collection id. No layer is looked up or changed here; the layer's clusters are
         /// replaced later, in OnClusterablePin3ClusteringEnd.
         /// </summary>
         internal override void OnClusterablePin3ClusteringBegin(string layerId)
         {
-            if (!(this.clusteringBeginHandler4 == null))
+            if (!(this.clusterablePin3ClusteringBeginHandler == null))
             {
-                this.clusteringBeginHandler4.Invoke(this, new FeatureClusteringEventArgs(layerId));
+                this.clusterablePin3ClusteringBeginHandler.Invoke(this, new FeatureClusteringEventArgs(layerId));
             }
         }
 
         /// <summary>
-        /// Same as OnClusterablePin3ClusteringBegin, but for clusteringBeginHandler3, whose matching refill is
+        /// Same as OnClusterablePin3ClusteringBegin, but for clusterablePin2ClusteringBeginHandler, whose matching refill is
         /// OnClusterablePin2ClusteringEnd.
         /// </summary>
         internal override void OnClusterablePin2ClusteringBegin(string layerId)
         {
-            if (!(this.clusteringBeginHandler3 == null))
+            if (!(this.clusterablePin2ClusteringBeginHandler == null))
             {
-                this.clusteringBeginHandler3.Invoke(this, new FeatureClusteringEventArgs(layerId));
+                this.clusterablePin2ClusteringBeginHandler.Invoke(this, new FeatureClusteringEventArgs(layerId));
             }
         }
 
@@ -56,7 +56,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
 
         /// <summary>
         /// Replaces the cluster list of the pin layer found by GetClusterablePin3Layer and then
-        /// raises clusteringEndHandler4. Subscribers to the end event therefore always see the new
+        /// raises clusterablePin3ClusteringEndHandler. Subscribers to the end event therefore always see the new
         /// list, never the old one.
         /// </summary>
         internal override void OnClusterablePin3ClusteringEnd(string layerId, string clustersJson)
@@ -71,17 +71,17 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var clusterInformation = JsonHelper.Deserialize<ve[]>(clustersJson);
             clusters.AddRange(clusterInformation);
             // The list is rebuilt even when nobody listens; only the event is skipped.
-            if (this.clusteringEndHandler4 == null)
+            if (this.clusterablePin3ClusteringEndHandler == null)
             {
                 return;
             }
 
-            this.clusteringEndHandler4.Invoke(this, new FeatureClusteringEventArgs(layerId));
+            this.clusterablePin3ClusteringEndHandler.Invoke(this, new FeatureClusteringEventArgs(layerId));
         }
 
         /// <summary>
         /// Same replace-then-notify steps as OnClusterablePin3ClusteringEnd, using GetClusterablePin2Layer, the
-        /// eta list and clusteringEndHandler3.
+        /// eta list and clusterablePin2ClusteringEndHandler.
         /// </summary>
         internal override void OnClusterablePin2ClusteringEnd(string layerId, string clustersJson)
         {
@@ -90,12 +90,12 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             var clusters = pinLayer.ClusterCollection.Clusters;
             var clusterInformation = JsonHelper.Deserialize<ve[]>(clustersJson);
             clusters.AddRange(clusterInformation);
-            if (this.clusteringEndHandler3 == null)
+            if (this.clusterablePin2ClusteringEndHandler == null)
             {
                 return;
             }
 
-            this.clusteringEndHandler3.Invoke(this, new FeatureClusteringEventArgs(layerId));
+            this.clusterablePin2ClusteringEndHandler.Invoke(this, new FeatureClusteringEventArgs(layerId));
         }
 
         /// <summary>
@@ -228,61 +228,61 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         }
 
         /// <summary>
-        /// Click event raised through clusterMouseClickHandler5, with the same argument building as
+        /// Click event raised through clusterablePin2ClusterMouseClickHandler, with the same argument building as
         /// the other click methods.
         /// </summary>
         internal override void OnClusterablePin2ClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
-            if (this.clusterMouseClickHandler5 == null)
+            if (this.clusterablePin2ClusterMouseClickHandler == null)
             {
                 return;
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseClickHandler5.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
+            this.clusterablePin2ClusterMouseClickHandler.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
-        /// Hover event raised through clusterMouseOverHandler4.
+        /// Hover event raised through clusterablePin2ClusterMouseOverHandler.
         /// </summary>
         internal override void OnClusterablePin2ClusterMouseOver(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
-            if (this.clusterMouseOverHandler4 == null)
+            if (this.clusterablePin2ClusterMouseOverHandler == null)
             {
                 return;
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseOverHandler4.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
+            this.clusterablePin2ClusterMouseOverHandler.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
-        /// Leave event raised through clusterMouseLeaveHandler3.
+        /// Leave event raised through clusterablePin2ClusterMouseLeaveHandler.
         /// </summary>
         internal override void OnClusterablePin2ClusterMouseLeave(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
-            if (this.clusterMouseLeaveHandler3 == null)
+            if (this.clusterablePin2ClusterMouseLeaveHandler == null)
             {
                 return;
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseLeaveHandler3.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
+            this.clusterablePin2ClusterMouseLeaveHandler.Invoke(this, new FeatureClusterMouseEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
 
         /// <summary>
-        /// Click event raised through clusterMouseClickHandler6, built the same way as
+        /// Click event raised through clusterablePin3ClusterMouseClickHandler, built the same way as
         /// OnClusterablePin2ClusterMouseClick but on a separate event field.
         /// </summary>
         internal override void OnClusterablePin3ClusterMouseClick(string layerId, int clusterIndex, List<int> markerIndexes, double x, double y, double lat, double lon)
         {
-            if (this.clusterMouseClickHandler6 == null)
+            if (this.clusterablePin3ClusterMouseClickHandler == null)
             {
                 return;
             }
             LatLng latLng = new LatLng(lat, lon);
             dv.Point point = new dv.Point((int)x, (int)y);
-            this.clusterMouseClickHandler6.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
+            this.clusterablePin3ClusterMouseClickHandler.Invoke(this, new FeatureClusterMouseClickEventArgs(layerId, clusterIndex, markerIndexes, point, latLng));
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The field is read once before the loop. Later passes reuse the value that
                 // CompareExchange returned, so no second read is needed.
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler38;
+                EventHandler<FeatureDragEventArgs> current = textPinDragHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
@@ -43,7 +43,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // it always returns what the field held. Example: thread A reads [X], then
                     // thread B publishes [X, B]. A's exchange fails and returns [X, B], which
                     // differs from [X], so A loops and publishes [X, B, A] instead of dropping B.
-                    current = Interlocked.CompareExchange(ref featureDragHandler38, combined, original);
+                    current = Interlocked.CompareExchange(ref textPinDragHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -51,7 +51,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             // retried rather than lost.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler38;
+                EventHandler<FeatureDragEventArgs> current = textPinDragHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
@@ -60,7 +60,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // handler that is not subscribed returns the list unchanged, and removing the
                     // only handler yields null, which leaves the event with no subscribers.
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler38, reduced, original);
+                    current = Interlocked.CompareExchange(ref textPinDragHandler, reduced, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -73,32 +73,32 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         [Description("Occurs when dragging the text pin ends.")]
         public event EventHandler<FeatureDragEventArgs> TextPinDragEnd
         {
-            // This is the same compare-and-swap add as TextPinDrag but on featureDragHandler39, so
+            // This is the same compare-and-swap add as TextPinDrag but on textPinDragEndHandler, so
             // drag-end subscribers are kept apart from drag subscribers even though both use
             // FeatureDragEventArgs.
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler39;
+                EventHandler<FeatureDragEventArgs> current = textPinDragEndHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
                     original = current;
                     var combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler39, combined, original);
+                    current = Interlocked.CompareExchange(ref textPinDragEndHandler, combined, original);
                 }
                 while ((object)current != (object)original);
             }
-            // Removing a drag-end handler never touches featureDragHandler38, so drag subscribers
+            // Removing a drag-end handler never touches textPinDragHandler, so drag subscribers
             // are unaffected.
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler39;
+                EventHandler<FeatureDragEventArgs> current = textPinDragEndHandler;
                 EventHandler<FeatureDragEventArgs> original;
                 do
                 {
                     original = current;
                     var reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref featureDragHandler39, reduced, original);
+                    current = Interlocked.CompareExchange(ref textPinDragEndHandler, reduced, original);
                 }
                 while ((object)current != (object)original);
             }

@@ -16,7 +16,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
     public sealed partial class FeatureLayerCollection : LayerCollection
     {
         /// <summary>
-        /// Hover subscriptions are stored in featureMouseHandler25, which is kept apart from the
+        /// Hover subscriptions are stored in textPinMouseOverHandler, which is kept apart from the
         /// leave event's field even though both events use FeatureMouseEventArgs.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> TextPinMouseOver
@@ -25,7 +25,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // The field is read once before the loop. Later passes reuse the value
                 // CompareExchange returned instead of rereading the field.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler25;
+                EventHandler<FeatureMouseEventArgs> current = textPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -38,7 +38,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // the call returns whatever the field held. For example, if another thread
                     // added handler B after our snapshot, current holds the list with B and
                     // differs from previous, so the loop combines again from it.
-                    current = Interlocked.CompareExchange(ref featureMouseHandler25, combined, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseOverHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
@@ -46,7 +46,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
             {
                 // Removal repeats the add loop's snapshot-and-retry steps, with Delegate.Remove in
                 // place of Combine.
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler25;
+                EventHandler<FeatureMouseEventArgs> current = textPinMouseOverHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
@@ -55,115 +55,115 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     // subscribed, the result equals previous, and removing the only handler yields
                     // null.
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler25, reduced, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseOverHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Leave subscriptions use the same pattern against featureMouseHandler26.
+        /// Leave subscriptions use the same pattern against textPinMouseLeaveHandler.
         /// </summary>
         public event EventHandler<FeatureMouseEventArgs> TextPinMouseLeave
         {
             add
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler26;
+                EventHandler<FeatureMouseEventArgs> current = textPinMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> combined = (EventHandler<FeatureMouseEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler26, combined, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseLeaveHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseEventArgs> current = featureMouseHandler26;
+                EventHandler<FeatureMouseEventArgs> current = textPinMouseLeaveHandler;
                 EventHandler<FeatureMouseEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseEventArgs> reduced = (EventHandler<FeatureMouseEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseHandler26, reduced, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseLeaveHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Click subscriptions live in featureMouseClickHandler13 and carry
+        /// Click subscriptions live in textPinMouseClickHandler and carry
         /// FeatureMouseClickEventArgs.
         /// </summary>
         public event EventHandler<FeatureMouseClickEventArgs> TextPinMouseClick
         {
             add
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler13;
+                EventHandler<FeatureMouseClickEventArgs> current = textPinMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseClickEventArgs> combined = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler13, combined, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseClickEventArgs> current = featureMouseClickHandler13;
+                EventHandler<FeatureMouseClickEventArgs> current = textPinMouseClickHandler;
                 EventHandler<FeatureMouseClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseClickEventArgs> reduced = (EventHandler<FeatureMouseClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseClickHandler13, reduced, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseClickHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Double-click subscriptions live in featureMouseDoubleClickHandler13, a different field
+        /// Double-click subscriptions live in textPinMouseDoubleClickHandler, a different field
         /// from the click event despite the matching suffix.
         /// </summary>
         public event EventHandler<FeatureMouseDoubleClickEventArgs> TextPinMouseDoubleClick
         {
             add
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler13;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = textPinMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseDoubleClickEventArgs> combined = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler13, combined, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseDoubleClickHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureMouseDoubleClickEventArgs> current = featureMouseDoubleClickHandler13;
+                EventHandler<FeatureMouseDoubleClickEventArgs> current = textPinMouseDoubleClickHandler;
                 EventHandler<FeatureMouseDoubleClickEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<FeatureMouseDoubleClickEventArgs> reduced = (EventHandler<FeatureMouseDoubleClickEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref featureMouseDoubleClickHandler13, reduced, previous);
+                    current = Interlocked.CompareExchange(ref textPinMouseDoubleClickHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }
         }
 
         /// <summary>
-        /// Drag-start subscriptions live in featureDragHandler37 and carry FeatureDragEventArgs.
+        /// Drag-start subscriptions live in textPinDragStartHandler and carry FeatureDragEventArgs.
         /// </summary>
         public event EventHandler<FeatureDragEventArgs> TextPinDragStart
         {
             add
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler37;
+                EventHandler<FeatureDragEventArgs> current = textPinDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -171,13 +171,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> combined = (EventHandler<FeatureDragEventArgs>)Delegate.Combine(previous, value);
                     // The loop ends only when the exchange succeeds, that is, when the returned
                     // value is the same snapshot that combined was built from.
-                    current = Interlocked.CompareExchange(ref featureDragHandler37, combined, previous);
+                    current = Interlocked.CompareExchange(ref textPinDragStartHandler, combined, previous);
                 }
                 while ((object)current != (object)previous);
             }
             remove
             {
-                EventHandler<FeatureDragEventArgs> current = featureDragHandler37;
+                EventHandler<FeatureDragEventArgs> current = textPinDragStartHandler;
                 EventHandler<FeatureDragEventArgs> previous;
                 do
                 {
@@ -185,7 +185,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
                     EventHandler<FeatureDragEventArgs> reduced = (EventHandler<FeatureDragEventArgs>)Delegate.Remove(previous, value);
                     // A failed exchange here means another add or remove ran first. The next pass
                     // removes value from that newer list, so the other change is kept.
-                    current = Interlocked.CompareExchange(ref featureDragHandler37, reduced, previous);
+                    current = Interlocked.CompareExchange(ref textPinDragStartHandler, reduced, previous);
                 }
                 while ((object)current != (object)previous);
             }

@@ -30,13 +30,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// again, so code that raises through any of these fields has to test for null or use
         /// ?.Invoke.
         /// </summary>
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler1;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler2;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler1;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler1;
+        private EventHandler<FeatureMouseEventArgs> iconMouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> iconMouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> iconMouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> iconMouseDoubleClickHandler;
         private EventHandler<FeatureDragEventArgs> dragStartHandler;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler2;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler3;
+        private EventHandler<FeatureDragEventArgs> iconDragHandler;
+        private EventHandler<FeatureDragEventArgs> iconDragEndHandler;
         /// <summary>
         /// Template for every five-field cluster group: two FeatureClusteringEventArgs slots, whose
         /// names here mark a begin and an end of clustering, then one
@@ -54,20 +54,20 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// cluster group. Each field is its own storage: a handler attached to one slot is never
         /// reached by raising another, even one with the same argument type.
         /// </summary>
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler3;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler4;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler2;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler2;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler4;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler5;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler6;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler5;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler6;
+        private EventHandler<FeatureMouseEventArgs> clusterableIconMouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterableIconMouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> clusterableIconMouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> clusterableIconMouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> clusterableIconDragStartHandler;
+        private EventHandler<FeatureDragEventArgs> clusterableIconDragHandler;
+        private EventHandler<FeatureDragEventArgs> clusterableIconDragEndHandler;
+        private EventHandler<FeatureMouseEventArgs> polylineMouseMoveHandler;
+        private EventHandler<FeatureMouseEventArgs> polylineMouseLeaveHandler;
         private EventHandler<FeatureMouseClickEventArgs> featureMouseClick;
         private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClick;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler7;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler8;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler9;
+        private EventHandler<FeatureDragEventArgs> polylineDragStartHandler;
+        private EventHandler<FeatureDragEventArgs> polylineDragHandler;
+        private EventHandler<FeatureDragEventArgs> polylineDragEndHandler;
         /// <summary>
         /// These are plain delegate fields, not field-like events, so += and -= on them are
         /// ordinary read-modify-write steps with no locking, and two threads subscribing at once
@@ -75,11 +75,11 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// for example with Interlocked.CompareExchange in a loop.
         /// </summary>
         private EventHandler<FeatureMouseEventArgs> featureMouseEnter;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler8;
+        private EventHandler<FeatureMouseEventArgs> polygonMouseLeaveHandler;
         private EventHandler<FeatureMouseClickEventArgs> featureMouseButtonClick;
         private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseButtonDoubleClick;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler10;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler11;
+        private EventHandler<FeatureDragEventArgs> polygonDragStartHandler;
+        private EventHandler<FeatureDragEventArgs> polygonDragHandler;
         private EventHandler<FeatureDragEventArgs> featureDragEnd;
         /// <summary>
         /// Here the names spell out every slot: mouse move, leave, click, double click, drag start,
@@ -94,13 +94,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         private EventHandler<FeatureDragEventArgs> circleDragStartHandler;
         private EventHandler<FeatureDragEventArgs> circleDragHandler;
         private EventHandler<FeatureDragEventArgs> circleDragEndHandler;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler11;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler12;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler6;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler6;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler16;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler17;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler18;
+        private EventHandler<FeatureMouseEventArgs> rectangleMouseMoveHandler;
+        private EventHandler<FeatureMouseEventArgs> rectangleMouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> rectangleMouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> rectangleMouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> rectangleDragStartHandler;
+        private EventHandler<FeatureDragEventArgs> rectangleDragHandler;
+        private EventHandler<FeatureDragEventArgs> rectangleDragEndHandler;
         /// <summary>
         /// When raising, read the field into a local first and test that local. A delegate is
         /// immutable, so the copy stays valid even if another thread clears or replaces the field
@@ -118,10 +118,10 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// over and then leave. Since the types match, the compiler cannot catch the two being used
         /// the wrong way round.
         /// </summary>
-        private EventHandler<FeatureClusteringEventArgs> clusteringBeginHandler2;
-        private EventHandler<FeatureClusteringEventArgs> clusteringEndHandler2;
-        private EventHandler<FeatureClusterMouseClickEventArgs> clusterMouseClickHandler2;
-        private EventHandler<FeatureClusterMouseEventArgs> clusterMouseOverHandler2;
+        private EventHandler<FeatureClusteringEventArgs> clusterableCharPinClusteringBeginHandler;
+        private EventHandler<FeatureClusteringEventArgs> clusterableCharPinClusteringEndHandler;
+        private EventHandler<FeatureClusterMouseClickEventArgs> clusterableCharPinClusterMouseClickHandler;
+        private EventHandler<FeatureClusterMouseEventArgs> clusterableCharPinClusterMouseOverHandler;
         private EventHandler<FeatureClusterMouseEventArgs> clusterMouseLeaveHandler;
         /// <summary>
         /// From here to the end the layout settles into a repeating run of two seven-field feature
@@ -154,7 +154,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         private EventHandler<FeatureClusteringEventArgs> clusterableDotPinClusteringBeginHandler;
         private EventHandler<FeatureClusteringEventArgs> clusteringDotReloadHandler;
-        private EventHandler<FeatureClusterMouseClickEventArgs> clusterMouseClickHandler3;
+        private EventHandler<FeatureClusterMouseClickEventArgs> clusterableDotPinClusterMouseClickHandler;
         private EventHandler<FeatureClusterMouseEventArgs> clusterMouseDragHandler;
         private EventHandler<FeatureClusterMouseEventArgs> clusterMouseHoverHandler;
         /// <summary>
@@ -162,20 +162,20 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// captured, for as long as the field holds it. Unsubscribing or clearing the field is what
         /// lets those objects be collected.
         /// </summary>
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler19;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler20;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler10;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler10;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler2;
+        private EventHandler<FeatureMouseEventArgs> clusterableDotPinMouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterableDotPinMouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> clusterableDotPinMouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> clusterableDotPinMouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> clusterableDotPinDragStartHandler;
         private EventHandler<FeatureDragEventArgs> dragHandler;
         private EventHandler<FeatureDragEventArgs> clusterableDotPinDragEndHandler;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler21;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler22;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler11;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler11;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler31;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler32;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler33;
+        private EventHandler<FeatureMouseEventArgs> iconPinMouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> iconPinMouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> iconPinMouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> iconPinMouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> iconPinDragStartHandler;
+        private EventHandler<FeatureDragEventArgs> iconPinDragHandler;
+        private EventHandler<FeatureDragEventArgs> iconPinDragEndHandler;
         /// <summary>
         /// Both clustering slots carry FeatureClusteringEventArgs, so one method can be added to
         /// both the begin and the end slot. That method then gets no type-level hint of which one
@@ -183,23 +183,23 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         /// </summary>
         private EventHandler<FeatureClusteringEventArgs> clusterableIconPinClusteringBeginHandler;
         private EventHandler<FeatureClusteringEventArgs> clusterableIconPinClusteringEndHandler;
-        private EventHandler<FeatureClusterMouseClickEventArgs> clusterMouseClickHandler4;
-        private EventHandler<FeatureClusterMouseEventArgs> clusterMouseOverHandler3;
-        private EventHandler<FeatureClusterMouseEventArgs> clusterMouseLeaveHandler2;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler23;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler24;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler12;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler12;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler3;
-        private EventHandler<FeatureDragEventArgs> dragHandler2;
+        private EventHandler<FeatureClusterMouseClickEventArgs> clusterableIconPinClusterMouseClickHandler;
+        private EventHandler<FeatureClusterMouseEventArgs> clusterableIconPinClusterMouseOverHandler;
+        private EventHandler<FeatureClusterMouseEventArgs> clusterableIconPinClusterMouseLeaveHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterableIconPinMouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterableIconPinMouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> clusterableIconPinMouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> clusterableIconPinMouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> clusterableIconPinDragStartHandler;
+        private EventHandler<FeatureDragEventArgs> clusterableIconPinDragHandler;
         private EventHandler<FeatureDragEventArgs> dragEndHandler;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler25;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler26;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler13;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler13;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler37;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler38;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler39;
+        private EventHandler<FeatureMouseEventArgs> textPinMouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> textPinMouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> textPinMouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> textPinMouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> textPinDragStartHandler;
+        private EventHandler<FeatureDragEventArgs> textPinDragHandler;
+        private EventHandler<FeatureDragEventArgs> textPinDragEndHandler;
         /// <summary>
         /// Every slot uses EventHandler&lt;T&gt;, so each handler receives the typed arguments plus
         /// a sender typed only as object. A handler must cast the sender before using it as
@@ -217,13 +217,13 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         private EventHandler<FeatureDragEventArgs> clusterableTextPinDragStartHandler;
         private EventHandler<FeatureDragEventArgs> clusterableTextPinDragHandler;
         private EventHandler<FeatureDragEventArgs> clusterableTextPinDragEndHandler;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler29;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler30;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler15;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler15;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler4;
-        private EventHandler<FeatureDragEventArgs> dragHandler3;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler45;
+        private EventHandler<FeatureMouseEventArgs> pin1MouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> pin1MouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> pin1MouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> pin1MouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> pin1DragStartHandler;
+        private EventHandler<FeatureDragEventArgs> pin1DragHandler;
+        private EventHandler<FeatureDragEventArgs> pin1DragEndHandler;
         /// <summary>
         /// Because the class is partial, any of its parts can assign these private fields directly.
         /// Assigning with = replaces every handler already stored instead of adding one.
@@ -240,70 +240,70 @@ namespace Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms
         private EventHandler<FeatureDragEventArgs> clusterablePin1DragStartHandler;
         private EventHandler<FeatureDragEventArgs> clusterablePin1DragHandler;
         private EventHandler<FeatureDragEventArgs> clusterablePin1DragEndHandler;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler33;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler34;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler17;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler17;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler5;
-        private EventHandler<FeatureDragEventArgs> dragHandler4;
-        private EventHandler<FeatureDragEventArgs> dragEndHandler2;
+        private EventHandler<FeatureMouseEventArgs> pin2MouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> pin2MouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> pin2MouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> pin2MouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> pin2DragStartHandler;
+        private EventHandler<FeatureDragEventArgs> pin2DragHandler;
+        private EventHandler<FeatureDragEventArgs> pin2DragEndHandler;
         /// <summary>
         /// The class is sealed and the fields are private, so only code inside this class's own
         /// parts can reach them, and no derived type can add handlers to a slot.
         /// </summary>
-        private EventHandler<FeatureClusteringEventArgs> clusteringBeginHandler3;
-        private EventHandler<FeatureClusteringEventArgs> clusteringEndHandler3;
-        private EventHandler<FeatureClusterMouseClickEventArgs> clusterMouseClickHandler5;
-        private EventHandler<FeatureClusterMouseEventArgs> clusterMouseOverHandler4;
-        private EventHandler<FeatureClusterMouseEventArgs> clusterMouseLeaveHandler3;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler35;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler36;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler18;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler18;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler6;
+        private EventHandler<FeatureClusteringEventArgs> clusterablePin2ClusteringBeginHandler;
+        private EventHandler<FeatureClusteringEventArgs> clusterablePin2ClusteringEndHandler;
+        private EventHandler<FeatureClusterMouseClickEventArgs> clusterablePin2ClusterMouseClickHandler;
+        private EventHandler<FeatureClusterMouseEventArgs> clusterablePin2ClusterMouseOverHandler;
+        private EventHandler<FeatureClusterMouseEventArgs> clusterablePin2ClusterMouseLeaveHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterablePin2MouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterablePin2MouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> clusterablePin2MouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> clusterablePin2MouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> clusterablePin2DragStartHandler;
         private EventHandler<FeatureDragEventArgs> PinDragHandler;
         private EventHandler<FeatureDragEventArgs> PinDragEndHandler;
         private EventHandler<FeatureMouseEventArgs> Pin3MouseOverHandler;
         private EventHandler<FeatureMouseEventArgs> Pin3MouseLeaveHandler;
         private EventHandler<FeatureMouseClickEventArgs> Pin3MouseClickHandler;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler19;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler7;
-        private EventHandler<FeatureDragEventArgs> dragHandler5;
-        private EventHandler<FeatureDragEventArgs> dragEndHandler3;
-        private EventHandler<FeatureClusteringEventArgs> clusteringBeginHandler4;
-        private EventHandler<FeatureClusteringEventArgs> clusteringEndHandler4;
-        private EventHandler<FeatureClusterMouseClickEventArgs> clusterMouseClickHandler6;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> pin3MouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> pin3DragStartHandler;
+        private EventHandler<FeatureDragEventArgs> pin3DragHandler;
+        private EventHandler<FeatureDragEventArgs> pin3DragEndHandler;
+        private EventHandler<FeatureClusteringEventArgs> clusterablePin3ClusteringBeginHandler;
+        private EventHandler<FeatureClusteringEventArgs> clusterablePin3ClusteringEndHandler;
+        private EventHandler<FeatureClusterMouseClickEventArgs> clusterablePin3ClusterMouseClickHandler;
         private EventHandler<FeatureClusterMouseEventArgs> clusterMouseDown;
-        private EventHandler<FeatureClusterMouseEventArgs> clusterMouseLeaveHandler4;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler39;
+        private EventHandler<FeatureClusterMouseEventArgs> clusterablePin3ClusterMouseLeaveHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterablePin3MouseOverHandler;
         private EventHandler<FeatureMouseEventArgs> clusterablePin3MouseLeaveHandler;
         private EventHandler<FeatureMouseClickEventArgs> clusterablePin3MouseClickHandler;
         private EventHandler<FeatureMouseDoubleClickEventArgs> clusterablePin3MouseDoubleClickHandler;
         private EventHandler<FeatureDragEventArgs> clusterablePin3DragStartHandler;
         private EventHandler<FeatureDragEventArgs> clusterablePin3DragHandler;
-        private EventHandler<FeatureDragEventArgs> dragEndHandler4;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler41;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler42;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler21;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler21;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler8;
-        private EventHandler<FeatureDragEventArgs> dragHandler6;
-        private EventHandler<FeatureDragEventArgs> dragEndHandler5;
-        private EventHandler<FeatureClusteringEventArgs> clusteringBeginHandler5;
-        private EventHandler<FeatureClusteringEventArgs> clusteringEndHandler5;
+        private EventHandler<FeatureDragEventArgs> clusterablePin3DragEndHandler;
+        private EventHandler<FeatureMouseEventArgs> pin4MouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> pin4MouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> pin4MouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> pin4MouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> pin4DragStartHandler;
+        private EventHandler<FeatureDragEventArgs> pin4DragHandler;
+        private EventHandler<FeatureDragEventArgs> pin4DragEndHandler;
+        private EventHandler<FeatureClusteringEventArgs> clusterablePin4ClusteringBeginHandler;
+        private EventHandler<FeatureClusteringEventArgs> clusterablePin4ClusteringEndHandler;
         private EventHandler<FeatureClusterMouseClickEventArgs> clusterClickHandler;
         private EventHandler<FeatureClusterMouseEventArgs> clusterMouseEnter;
         private EventHandler<FeatureClusterMouseEventArgs> clusterLeaveHandler;
         /// <summary>
         /// Final seven-field group. Unlike the pairs before it, it has no cluster group after it.
         /// </summary>
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler43;
-        private EventHandler<FeatureMouseEventArgs> featureMouseHandler44;
-        private EventHandler<FeatureMouseClickEventArgs> featureMouseClickHandler22;
-        private EventHandler<FeatureMouseDoubleClickEventArgs> featureMouseDoubleClickHandler22;
-        private EventHandler<FeatureDragEventArgs> dragStartHandler9;
-        private EventHandler<FeatureDragEventArgs> dragHandler7;
-        private EventHandler<FeatureDragEventArgs> featureDragHandler66;
+        private EventHandler<FeatureMouseEventArgs> clusterablePin4MouseOverHandler;
+        private EventHandler<FeatureMouseEventArgs> clusterablePin4MouseLeaveHandler;
+        private EventHandler<FeatureMouseClickEventArgs> clusterablePin4MouseClickHandler;
+        private EventHandler<FeatureMouseDoubleClickEventArgs> clusterablePin4MouseDoubleClickHandler;
+        private EventHandler<FeatureDragEventArgs> clusterablePin4DragStartHandler;
+        private EventHandler<FeatureDragEventArgs> clusterablePin4DragHandler;
+        private EventHandler<FeatureDragEventArgs> clusterablePin4DragEndHandler;
         /// <summary>
         /// Layers keyed by name. The field is readonly, so the dictionary object is fixed once the
         /// constructor ends, though its entries can still change. Keys are unique and never null.

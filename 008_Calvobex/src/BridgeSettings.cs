@@ -8,202 +8,202 @@ internal class BridgeSettings
       Client = client;
     }
 
-    internal bool GetToggle01( )
+    internal bool GetMap45DegreeImageryEnable( )
     {
       return (bool)Client.InvokeMember( "egI" );
     }
 
-    internal void SetToggle01( bool enabled )
+    internal void SetMap45DegreeImageryEnable( bool enabled )
     {
       Client.InvokeMember( "fa", new object[] { enabled } );
     }
 
-    internal bool GetToggle02( )
+    internal bool GetMapDoubleClickZoomEnable( )
     {
       return (bool)Client.InvokeMember( "ek" );
     }
 
-    internal void SetToggle02( bool enabled )
+    internal void SetMapDoubleClickZoomEnable( bool enabled )
     {
       Client.InvokeMember( "fb", new object[] { enabled } );
     }
 
-    internal bool GetToggle03( )
+    internal bool GetMapDraggable( )
     {
       return (bool)Client.InvokeMember( "ko" );
     }
 
-    internal void SetToggle03( bool enabled )
+    internal void SetMapDraggable( bool enabled )
     {
       Client.InvokeMember( "fc", new object[] { enabled } );
     }
 
-    internal bool GetToggle04( )
+    internal bool GetMapKeyboardShortcutsEnable( )
     {
       return (bool)Client.InvokeMember( "hj" );
     }
 
-    internal void SetToggle04( bool enabled )
+    internal void SetMapKeyboardShortcutsEnable( bool enabled )
     {
       Client.InvokeMember( "fd", new object[] { enabled } );
     }
 
-    internal bool GetToggle05( )
+    internal bool GetMapTypeControlEnable( )
     {
       return (bool)Client.InvokeMember( "cB" );
     }
 
-    internal void SetToggle05( bool enabled )
+    internal void SetMapTypeControlEnable( bool enabled )
     {
       Client.InvokeMember( "fe", new object[] { enabled } );
     }
 
-    internal bool GetToggle06( )
+    internal bool GetMapOverviewControlEnable( )
     {
       return (bool)Client.InvokeMember( "bH" );
     }
 
-    internal void SetToggle06( bool enabled )
+    internal void SetMapOverviewControlEnable( bool enabled )
     {
       Client.InvokeMember( "ff", new object[] { enabled } );
     }
 
-    internal bool GetToggle07( )
+    internal bool GetMapPanControlEnable( )
     {
       return (bool)Client.InvokeMember( "ir" );
     }
 
-    internal void SetToggle07( bool enabled )
+    internal void SetMapPanControlEnable( bool enabled )
     {
       Client.InvokeMember( "fg", new object[] { enabled } );
     }
 
-    internal bool GetToggle08( )
+    internal bool GetMapRotateControlEnable( )
     {
       return (bool)Client.InvokeMember( "jm" );
     }
 
-    internal void SetToggle08( bool enabled )
+    internal void SetMapRotateControlEnable( bool enabled )
     {
       Client.InvokeMember( "fh", new object[] { enabled } );
     }
 
-    internal bool GetToggle09( )
+    internal bool GetMapScaleControlEnable( )
     {
       return (bool)Client.InvokeMember( "ck" );
     }
 
-    internal void SetToggle09( bool enabled )
+    internal void SetMapScaleControlEnable( bool enabled )
     {
       Client.InvokeMember( "fi", new object[] { enabled } );
     }
 
-    internal bool GetToggle10( )
+    internal bool GetMapScrollWheelEnable( )
     {
       return (bool)Client.InvokeMember( "iQ" );
     }
 
-    internal void SetToggle10( bool enabled )
+    internal void SetMapScrollWheelEnable( bool enabled )
     {
       Client.InvokeMember( "fj", new object[] { enabled } );
     }
 
-    internal bool GetToggle11( )
+    internal bool GetMapStreetViewControlEnable( )
     {
       return (bool)Client.InvokeMember( "dA" );
     }
 
-    internal void SetToggle11( bool enabled )
+    internal void SetMapStreetViewControlEnable( bool enabled )
     {
       Client.InvokeMember( "fk", new object[] { enabled } );
     }
 
-    internal bool GetToggle12( )
+    internal bool GetMapZoomControlEnable( )
     {
       return (bool)Client.InvokeMember( "gr" );
     }
 
-    internal void SetToggle12( bool enabled )
+    internal void SetMapZoomControlEnable( bool enabled )
     {
       Client.InvokeMember( "fl", new object[] { enabled } );
     }
 
-    internal bool GetToggle13( )
+    internal bool GetMapFullScreenControlEnable( )
     {
       return (bool)Client.InvokeMember( "cW" );
     }
 
-    internal void SetToggle13( bool enabled )
+    internal void SetMapFullScreenControlEnable( bool enabled )
     {
       Client.InvokeMember( "fm", new object[] { enabled } );
     }
 
-    internal bool GetToggle14( )
+    internal bool GetFindAddressEnable( )
     {
       return (bool)Client.InvokeMember( "cP" );
     }
 
-    internal void SetToggle14( bool enabled )
+    internal void SetFindAddressEnable( bool enabled )
     {
       Client.InvokeMember( "fn", new object[] { enabled } );
     }
 
-    internal bool GetToggle15( )
+    internal bool GetDrawFoundAddressEnable( )
     {
       return (bool)Client.InvokeMember( "dY" );
     }
 
-    internal void SetToggle15( bool enabled )
+    internal void SetDrawFoundAddressEnable( bool enabled )
     {
       Client.InvokeMember( "fo", new object[] { enabled } );
     }
 
-    internal bool GetToggle16( )
+    internal bool GetFindRouteEnable( )
     {
       return (bool)Client.InvokeMember( "jC" );
     }
 
-    internal void SetToggle16( bool enabled )
+    internal void SetFindRouteEnable( bool enabled )
     {
       Client.InvokeMember( "fp", new object[] { enabled } );
     }
 
-    internal bool GetToggle17( )
+    internal bool GetDrawFoundRouteEnable( )
     {
       return (bool)Client.InvokeMember( "jV" );
     }
 
-    internal void SetToggle17( bool enabled )
+    internal void SetDrawFoundRouteEnable( bool enabled )
     {
       Client.InvokeMember( "fq", new object[] { enabled } );
     }
 
-    internal bool GetToggle18( )
+    internal bool GetTrafficLayerEnable( )
     {
       return (bool)Client.InvokeMember( "gd" );
     }
 
-    internal void SetToggle18( bool enabled )
+    internal void SetTrafficLayerEnable( bool enabled )
     {
       Client.InvokeMember( "fr", new object[] { enabled } );
     }
 
-    internal bool GetToggle19( )
+    internal bool GetTransitLayerEnable( )
     {
       return (bool)Client.InvokeMember( "eo" );
     }
 
-    internal void SetToggle19( bool enabled )
+    internal void SetTransitLayerEnable( bool enabled )
     {
       Client.InvokeMember( "fs", new object[] { enabled } );
     }
 
-    internal bool GetToggle20( )
+    internal bool GetBicyclingLayerEnable( )
     {
       return (bool)Client.InvokeMember( "hZ" );
     }
 
-    internal void SetToggle20( bool enabled )
+    internal void SetBicyclingLayerEnable( bool enabled )
     {
       Client.InvokeMember( "ft", new object[] { enabled } );
     }

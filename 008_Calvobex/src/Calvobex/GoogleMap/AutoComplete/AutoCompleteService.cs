@@ -66,14 +66,14 @@ namespace Calvobex.GoogleMap.AutoComplete
                 if (!_BridgeSettings.Client.IsInitialized)
                     return _FindAddressEnable;
 
-                return _FindAddressEnable = _BridgeSettings.GetToggle14();
+                return _FindAddressEnable = _BridgeSettings.GetFindAddressEnable();
             }
             set
             {
                 _FindAddressEnable = value;
 
                 if (_BridgeSettings.Client.IsInitialized)
-                    _BridgeSettings.SetToggle14(_FindAddressEnable);
+                    _BridgeSettings.SetFindAddressEnable(_FindAddressEnable);
             }
         }
 
@@ -84,14 +84,14 @@ namespace Calvobex.GoogleMap.AutoComplete
                 if (!_BridgeSettings.Client.IsInitialized)
                     return _DrawFoundAddresEnable;
 
-                return _DrawFoundAddresEnable = _BridgeSettings.GetToggle15();
+                return _DrawFoundAddresEnable = _BridgeSettings.GetDrawFoundAddressEnable();
             }
             set
             {
                 _DrawFoundAddresEnable = value;
 
                 if (_BridgeSettings.Client.IsInitialized)
-                    _BridgeSettings.SetToggle15(_DrawFoundAddresEnable);
+                    _BridgeSettings.SetDrawFoundAddressEnable(_DrawFoundAddresEnable);
             }
         }
 
@@ -113,14 +113,14 @@ namespace Calvobex.GoogleMap.AutoComplete
                 if (!_BridgeSettings.Client.IsInitialized)
                     return _FindRouteEnable;
 
-                return _FindRouteEnable = _BridgeSettings.GetToggle16();
+                return _FindRouteEnable = _BridgeSettings.GetFindRouteEnable();
             }
             set
             {
                 _FindRouteEnable = value;
 
                 if (_BridgeSettings.Client.IsInitialized)
-                    _BridgeSettings.SetToggle16(_FindRouteEnable);
+                    _BridgeSettings.SetFindRouteEnable(_FindRouteEnable);
             }
         }
 
@@ -131,14 +131,14 @@ namespace Calvobex.GoogleMap.AutoComplete
                 if (!_BridgeSettings.Client.IsInitialized)
                     return _DrawFoundRouteEnable;
 
-                return _DrawFoundRouteEnable = _BridgeSettings.GetToggle17();
+                return _DrawFoundRouteEnable = _BridgeSettings.GetDrawFoundRouteEnable();
             }
             set
             {
                 _DrawFoundRouteEnable = value;
 
                 if (_BridgeSettings.Client.IsInitialized)
-                    _BridgeSettings.SetToggle17(_DrawFoundRouteEnable);
+                    _BridgeSettings.SetDrawFoundRouteEnable(_DrawFoundRouteEnable);
             }
         }
 

@@ -17,7 +17,7 @@ namespace Calvobex.GoogleMap.DataLayers
 			get
 			{
 				if(_MapView.Client.IsInitialized)
-					_TrafficLayerEnable = _MapView.GetToggle18();
+					_TrafficLayerEnable = _MapView.GetTrafficLayerEnable();
 
 				return _TrafficLayerEnable;
 			}
@@ -26,7 +26,7 @@ namespace Calvobex.GoogleMap.DataLayers
 				_TrafficLayerEnable = value;
 
 				if(_MapView.Client.IsInitialized)
-					_MapView.SetToggle18(_TrafficLayerEnable);
+					_MapView.SetTrafficLayerEnable(_TrafficLayerEnable);
 			}
 		}
 
@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.DataLayers
 			get
 			{
 				if(_MapView.Client.IsInitialized)
-					_TransitLayerEnable = _MapView.GetToggle19();
+					_TransitLayerEnable = _MapView.GetTransitLayerEnable();
 
 				return _TransitLayerEnable;
 			}
@@ -49,7 +49,7 @@ namespace Calvobex.GoogleMap.DataLayers
 				_TransitLayerEnable = value;
 
 				if(_MapView.Client.IsInitialized)
-					_MapView.SetToggle19(_TransitLayerEnable);
+					_MapView.SetTransitLayerEnable(_TransitLayerEnable);
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace Calvobex.GoogleMap.DataLayers
 			get
 			{
 				if(_MapView.Client.IsInitialized)
-					_BicyclingLayerEnable = _MapView.GetToggle20();
+					_BicyclingLayerEnable = _MapView.GetBicyclingLayerEnable();
 
 				return _BicyclingLayerEnable;
 			}
@@ -72,7 +72,7 @@ namespace Calvobex.GoogleMap.DataLayers
 				_BicyclingLayerEnable = value;
 
 				if(_MapView.Client.IsInitialized)
-					_MapView.SetToggle20(value);
+					_MapView.SetBicyclingLayerEnable(value);
 			}
 		}
 

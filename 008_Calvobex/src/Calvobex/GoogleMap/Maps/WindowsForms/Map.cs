@@ -503,7 +503,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    map45DegreeImageryEnable = uiCommandService.GetToggle01();
+                    map45DegreeImageryEnable = uiCommandService.GetMap45DegreeImageryEnable();
                 }
                 return map45DegreeImageryEnable;
             }
@@ -512,7 +512,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 map45DegreeImageryEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle01(map45DegreeImageryEnable);
+                    uiCommandService.SetMap45DegreeImageryEnable(map45DegreeImageryEnable);
                 }
             }
         }
@@ -526,7 +526,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapDoubleClickZoomEnable = uiCommandService.GetToggle02();
+                    mapDoubleClickZoomEnable = uiCommandService.GetMapDoubleClickZoomEnable();
                 }
                 return mapDoubleClickZoomEnable;
             }
@@ -535,7 +535,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapDoubleClickZoomEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle02(mapDoubleClickZoomEnable);
+                    uiCommandService.SetMapDoubleClickZoomEnable(mapDoubleClickZoomEnable);
                 }
             }
         }
@@ -549,7 +549,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapDraggable = uiCommandService.GetToggle03();
+                    mapDraggable = uiCommandService.GetMapDraggable();
                 }
                 return mapDraggable;
             }
@@ -558,7 +558,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapDraggable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle03(mapDraggable);
+                    uiCommandService.SetMapDraggable(mapDraggable);
                 }
             }
         }
@@ -572,7 +572,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapKeyboardShortcutsEnable = uiCommandService.GetToggle04();
+                    mapKeyboardShortcutsEnable = uiCommandService.GetMapKeyboardShortcutsEnable();
                 }
                 return mapKeyboardShortcutsEnable;
             }
@@ -581,7 +581,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapKeyboardShortcutsEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle04(mapKeyboardShortcutsEnable);
+                    uiCommandService.SetMapKeyboardShortcutsEnable(mapKeyboardShortcutsEnable);
                 }
             }
         }
@@ -595,7 +595,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapTypeControlEnable = uiCommandService.GetToggle05();
+                    mapTypeControlEnable = uiCommandService.GetMapTypeControlEnable();
                 }
                 return mapTypeControlEnable;
             }
@@ -604,7 +604,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapTypeControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle05(mapTypeControlEnable);
+                    uiCommandService.SetMapTypeControlEnable(mapTypeControlEnable);
                 }
             }
         }
@@ -618,7 +618,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapOverviewControlEnable = uiCommandService.GetToggle06();
+                    mapOverviewControlEnable = uiCommandService.GetMapOverviewControlEnable();
                 }
                 return mapOverviewControlEnable;
             }
@@ -627,7 +627,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapOverviewControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle06(mapOverviewControlEnable);
+                    uiCommandService.SetMapOverviewControlEnable(mapOverviewControlEnable);
                 }
             }
         }
@@ -641,7 +641,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapPanControlEnable = uiCommandService.GetToggle07();
+                    mapPanControlEnable = uiCommandService.GetMapPanControlEnable();
                 }
                 return mapPanControlEnable;
             }
@@ -650,7 +650,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapPanControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle07(mapPanControlEnable);
+                    uiCommandService.SetMapPanControlEnable(mapPanControlEnable);
                 }
             }
         }
@@ -664,7 +664,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapRotateControlEnable = uiCommandService.GetToggle08();
+                    mapRotateControlEnable = uiCommandService.GetMapRotateControlEnable();
                 }
                 return mapRotateControlEnable;
             }
@@ -673,7 +673,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapRotateControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle08(mapRotateControlEnable);
+                    uiCommandService.SetMapRotateControlEnable(mapRotateControlEnable);
                 }
             }
         }
@@ -687,7 +687,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapScaleControlEnable = uiCommandService.GetToggle09();
+                    mapScaleControlEnable = uiCommandService.GetMapScaleControlEnable();
                 }
                 return mapScaleControlEnable;
             }
@@ -696,7 +696,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapScaleControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle09(mapScaleControlEnable);
+                    uiCommandService.SetMapScaleControlEnable(mapScaleControlEnable);
                 }
             }
         }
@@ -710,7 +710,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapScrollWheelEnable = uiCommandService.GetToggle10();
+                    mapScrollWheelEnable = uiCommandService.GetMapScrollWheelEnable();
                 }
                 return mapScrollWheelEnable;
             }
@@ -719,7 +719,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapScrollWheelEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle10(mapScrollWheelEnable);
+                    uiCommandService.SetMapScrollWheelEnable(mapScrollWheelEnable);
                 }
             }
         }
@@ -733,7 +733,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapStreetViewControlEnable = uiCommandService.GetToggle11();
+                    mapStreetViewControlEnable = uiCommandService.GetMapStreetViewControlEnable();
                 }
                 return mapStreetViewControlEnable;
             }
@@ -742,7 +742,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapStreetViewControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle11(mapStreetViewControlEnable);
+                    uiCommandService.SetMapStreetViewControlEnable(mapStreetViewControlEnable);
                 }
             }
         }
@@ -756,7 +756,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapZoomControlEnable = uiCommandService.GetToggle12();
+                    mapZoomControlEnable = uiCommandService.GetMapZoomControlEnable();
                 }
                 return mapZoomControlEnable;
             }
@@ -765,7 +765,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapZoomControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle12(mapZoomControlEnable);
+                    uiCommandService.SetMapZoomControlEnable(mapZoomControlEnable);
                 }
             }
         }
@@ -779,7 +779,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapFullScreenControlEnable = uiCommandService.GetToggle13();
+                    mapFullScreenControlEnable = uiCommandService.GetMapFullScreenControlEnable();
                 }
                 return mapFullScreenControlEnable;
             }
@@ -788,7 +788,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapFullScreenControlEnable = value;
                 if (IsMapAvailable)
                 {
-                    uiCommandService.SetToggle13(mapFullScreenControlEnable);
+                    uiCommandService.SetMapFullScreenControlEnable(mapFullScreenControlEnable);
                 }
             }
         }

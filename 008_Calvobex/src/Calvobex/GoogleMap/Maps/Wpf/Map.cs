@@ -247,7 +247,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMap45DegreeImageryEnable = _propertyHandler.GetToggle01();
+                _bMap45DegreeImageryEnable = _propertyHandler.GetMap45DegreeImageryEnable();
             }
             return _bMap45DegreeImageryEnable;
         }
@@ -256,7 +256,7 @@ public partial class Map : UserControl, IMapOptions
             _bMap45DegreeImageryEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle01(_bMap45DegreeImageryEnable);
+                _propertyHandler.SetMap45DegreeImageryEnable(_bMap45DegreeImageryEnable);
             }
         }
     }
@@ -269,7 +269,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapDoubleClickZoomEnable = _propertyHandler.GetToggle02();
+                _bMapDoubleClickZoomEnable = _propertyHandler.GetMapDoubleClickZoomEnable();
             }
             return _bMapDoubleClickZoomEnable;
         }
@@ -278,7 +278,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapDoubleClickZoomEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle02(_bMapDoubleClickZoomEnable);
+                _propertyHandler.SetMapDoubleClickZoomEnable(_bMapDoubleClickZoomEnable);
             }
         }
     }
@@ -291,7 +291,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapDraggable = _propertyHandler.GetToggle03();
+                _bMapDraggable = _propertyHandler.GetMapDraggable();
             }
             return _bMapDraggable;
         }
@@ -300,7 +300,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapDraggable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle03(_bMapDraggable);
+                _propertyHandler.SetMapDraggable(_bMapDraggable);
             }
         }
     }
@@ -313,7 +313,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapKeyboardShortcutsEnable = _propertyHandler.GetToggle04();
+                _bMapKeyboardShortcutsEnable = _propertyHandler.GetMapKeyboardShortcutsEnable();
             }
             return _bMapKeyboardShortcutsEnable;
         }
@@ -322,7 +322,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapKeyboardShortcutsEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle04(_bMapKeyboardShortcutsEnable);
+                _propertyHandler.SetMapKeyboardShortcutsEnable(_bMapKeyboardShortcutsEnable);
             }
         }
     }
@@ -335,7 +335,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapTypeControlEnable = _propertyHandler.GetToggle05();
+                _bMapTypeControlEnable = _propertyHandler.GetMapTypeControlEnable();
             }
             return _bMapTypeControlEnable;
         }
@@ -344,7 +344,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapTypeControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle05(_bMapTypeControlEnable);
+                _propertyHandler.SetMapTypeControlEnable(_bMapTypeControlEnable);
             }
         }
     }
@@ -357,7 +357,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapOverviewControlEnable = _propertyHandler.GetToggle06();
+                _bMapOverviewControlEnable = _propertyHandler.GetMapOverviewControlEnable();
             }
             return _bMapOverviewControlEnable;
         }
@@ -366,7 +366,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapOverviewControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle06(_bMapOverviewControlEnable);
+                _propertyHandler.SetMapOverviewControlEnable(_bMapOverviewControlEnable);
             }
         }
     }
@@ -379,7 +379,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapPanControlEnable = _propertyHandler.GetToggle07();
+                _bMapPanControlEnable = _propertyHandler.GetMapPanControlEnable();
             }
             return _bMapPanControlEnable;
         }
@@ -388,7 +388,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapPanControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle07(_bMapPanControlEnable);
+                _propertyHandler.SetMapPanControlEnable(_bMapPanControlEnable);
             }
         }
     }
@@ -401,7 +401,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapRotateControlEnable = _propertyHandler.GetToggle08();
+                _bMapRotateControlEnable = _propertyHandler.GetMapRotateControlEnable();
             }
             return _bMapRotateControlEnable;
         }
@@ -410,7 +410,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapRotateControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle08(_bMapRotateControlEnable);
+                _propertyHandler.SetMapRotateControlEnable(_bMapRotateControlEnable);
             }
         }
     }
@@ -423,7 +423,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapScaleControlEnable = _propertyHandler.GetToggle09();
+                _bMapScaleControlEnable = _propertyHandler.GetMapScaleControlEnable();
             }
             return _bMapScaleControlEnable;
         }
@@ -432,7 +432,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapScaleControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle09(_bMapScaleControlEnable);
+                _propertyHandler.SetMapScaleControlEnable(_bMapScaleControlEnable);
             }
         }
     }
@@ -443,7 +443,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapScrollWheelEnable = _propertyHandler.GetToggle10();
+                _bMapScrollWheelEnable = _propertyHandler.GetMapScrollWheelEnable();
             }
             return _bMapScrollWheelEnable;
         }
@@ -452,7 +452,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapScrollWheelEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle10(_bMapScrollWheelEnable);
+                _propertyHandler.SetMapScrollWheelEnable(_bMapScrollWheelEnable);
             }
         }
     }
@@ -463,7 +463,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                return _bMapStreetViewControlEnable = _propertyHandler.GetToggle11();
+                return _bMapStreetViewControlEnable = _propertyHandler.GetMapStreetViewControlEnable();
             }
             return _bMapStreetViewControlEnable;
         }
@@ -472,7 +472,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapStreetViewControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle11(_bMapStreetViewControlEnable);
+                _propertyHandler.SetMapStreetViewControlEnable(_bMapStreetViewControlEnable);
             }
         }
     }
@@ -483,7 +483,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapZoomControlEnable = _propertyHandler.GetToggle12();
+                _bMapZoomControlEnable = _propertyHandler.GetMapZoomControlEnable();
             }
             return _bMapZoomControlEnable;
         }
@@ -492,7 +492,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapZoomControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle12(_bMapZoomControlEnable);
+                _propertyHandler.SetMapZoomControlEnable(_bMapZoomControlEnable);
             }
         }
     }
@@ -503,7 +503,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _bMapFullScreenControlEnable = _propertyHandler.GetToggle13();
+                _bMapFullScreenControlEnable = _propertyHandler.GetMapFullScreenControlEnable();
             }
             return _bMapFullScreenControlEnable;
         }
@@ -512,7 +512,7 @@ public partial class Map : UserControl, IMapOptions
             _bMapFullScreenControlEnable = value;
             if (IsMapAvailable)
             {
-                _propertyHandler.SetToggle13(_bMapFullScreenControlEnable);
+                _propertyHandler.SetMapFullScreenControlEnable(_bMapFullScreenControlEnable);
             }
         }
     }

@@ -21,15 +21,15 @@ internal partial class DataLayer
 		}
 	}
 
-	internal FeatureClickHandler FeatureCreated
+	internal FeatureClickHandler FeatureRemoved
 	{
 		get
 		{
-			return this.featureCreated;
+			return this.featureRemoved;
 		}
 		set
 		{
-			this.featureCreated = value;
+			this.featureRemoved = value;
 		}
 	}
 
@@ -45,43 +45,7 @@ internal partial class DataLayer
 		}
 	}
 
-	internal FeatureDragHandler FeatureMouseOut
-	{
-		get
-		{
-			return this.featureMouseOut;
-		}
-		set
-		{
-			this.featureMouseOut = value;
-		}
-	}
-
-	internal FeatureDragEndHandler FeatureMouseMove
-	{
-		get
-		{
-			return this.featureMouseMove;
-		}
-		set
-		{
-			this.featureMouseMove = value;
-		}
-	}
-
-	internal FeatureDragEndHandler FeatureMouseEnter
-	{
-		get
-		{
-			return this.featureMouseEnter;
-		}
-		set
-		{
-			this.featureMouseEnter = value;
-		}
-	}
-
-	internal FeatureDragEndHandler FeatureDoubleClick
+	internal FeatureDragHandler FeatureDoubleClick
 	{
 		get
 		{
@@ -93,15 +57,51 @@ internal partial class DataLayer
 		}
 	}
 
-	internal FeatureDragEndHandler FeatureRightClick
+	internal FeatureDragEndHandler FeatureMouseDown
 	{
 		get
 		{
-			return this.featureRightClick;
+			return this.featureMouseDown;
 		}
 		set
 		{
-			this.featureRightClick = value;
+			this.featureMouseDown = value;
+		}
+	}
+
+	internal FeatureDragEndHandler FeatureMouseOut
+	{
+		get
+		{
+			return this.featureMouseOut;
+		}
+		set
+		{
+			this.featureMouseOut = value;
+		}
+	}
+
+	internal FeatureDragEndHandler FeatureMouseOver
+	{
+		get
+		{
+			return this.featureMouseOver;
+		}
+		set
+		{
+			this.featureMouseOver = value;
+		}
+	}
+
+	internal FeatureDragEndHandler FeatureMouseUp
+	{
+		get
+		{
+			return this.featureMouseUp;
+		}
+		set
+		{
+			this.featureMouseUp = value;
 		}
 	}
 
@@ -399,17 +399,17 @@ internal partial class DataLayer
 		}
 	}
 
-	internal void CreateAndReport(string extendedGeometryJsonStr, string id, string properties)
+	internal void ReportRemovedFeature(string extendedGeometryJsonStr, string id, string properties)
 	{
 		DataFeature dataFeature = this.CreateFeature(extendedGeometryJsonStr, id, properties);
 		bool isNull = dataFeature == null;
 		if (!isNull)
 		{
-			this.FeatureCreated(dataFeature);
+			this.FeatureRemoved(dataFeature);
 		}
 	}
 
-	internal void RaiseMouseClick(string extendedGeometryJsonStr, string id, string properties, double latitude, double longitude, double pixelX, double pixelY, MouseButtonOption buttonOption)
+	internal void RaiseMouseClick(string extendedGeometryJsonStr, string id, string properties, double x, double y, double lat, double lng, MouseButtonOption buttonOption)
 	{
 		DataFeature dataFeature = this.CreateFeature(extendedGeometryJsonStr, id, properties);
 		bool isNull = dataFeature == null;
@@ -422,13 +422,13 @@ internal partial class DataLayer
 			bool differs = !this.Features[i].Equals(dataFeature);
 			if (!differs)
 			{
-				this.FeatureClick(this.Features[i], i, latitude, longitude, pixelX, pixelY, buttonOption);
+				this.FeatureClick(this.Features[i], i, x, y, lat, lng, buttonOption);
 				break;
 			}
 		}
 	}
 
-	internal void RaiseMouseOut(string extendedGeometryJsonStr, string id, string properties, double latitude, double longitude, double pixelX, double pixelY)
+	internal void RaiseDoubleClick(string extendedGeometryJsonStr, string id, string properties, double x, double y, double lat, double lng)
 	{
 		DataFeature dataFeature = this.CreateFeature(extendedGeometryJsonStr, id, properties);
 		bool isNull = dataFeature == null;
@@ -441,13 +441,13 @@ internal partial class DataLayer
 			bool differs = !this.Features[i].Equals(dataFeature);
 			if (!differs)
 			{
-				this.FeatureMouseOut(this.Features[i], i, latitude, longitude, pixelX, pixelY);
+				this.FeatureDoubleClick(this.Features[i], i, x, y, lat, lng);
 				break;
 			}
 		}
 	}
 
-	internal void RaiseMouseMove(string extendedGeometryJsonStr, string id, string properties, double latitude, double longitude, double pixelX, double pixelY)
+	internal void RaiseMouseDown(string extendedGeometryJsonStr, string id, string properties, double x, double y, double lat, double lng)
 	{
 		DataFeature dataFeature = this.CreateFeature(extendedGeometryJsonStr, id, properties);
 		bool isNull = dataFeature == null;
@@ -460,13 +460,13 @@ internal partial class DataLayer
 			bool differs = !this.Features[i].Equals(dataFeature);
 			if (!differs)
 			{
-				this.FeatureMouseMove(this.Features[i], i, latitude, longitude, pixelX, pixelY);
+				this.FeatureMouseDown(this.Features[i], i, x, y, lat, lng);
 				break;
 			}
 		}
 	}
 
-	internal void RaiseMouseEnter(string extendedGeometryJsonStr, string id, string properties, double latitude, double longitude, double pixelX, double pixelY)
+	internal void RaiseMouseOut(string extendedGeometryJsonStr, string id, string properties, double x, double y, double lat, double lng)
 	{
 		DataFeature dataFeature = this.CreateFeature(extendedGeometryJsonStr, id, properties);
 		bool isNull = dataFeature == null;
@@ -479,13 +479,13 @@ internal partial class DataLayer
 			bool differs = !this.Features[i].Equals(dataFeature);
 			if (!differs)
 			{
-				this.FeatureMouseEnter(this.Features[i], i, latitude, longitude, pixelX, pixelY);
+				this.FeatureMouseOut(this.Features[i], i, x, y, lat, lng);
 				break;
 			}
 		}
 	}
 
-	internal void RaiseDoubleClick(string extendedGeometryJsonStr, string id, string properties, double latitude, double longitude, double pixelX, double pixelY)
+	internal void RaiseMouseOver(string extendedGeometryJsonStr, string id, string properties, double x, double y, double lat, double lng)
 	{
 		DataFeature dataFeature = this.CreateFeature(extendedGeometryJsonStr, id, properties);
 		bool isNull = dataFeature == null;
@@ -498,13 +498,13 @@ internal partial class DataLayer
 			bool differs = !this.Features[i].Equals(dataFeature);
 			if (!differs)
 			{
-				this.FeatureDoubleClick(this.Features[i], i, latitude, longitude, pixelX, pixelY);
+				this.FeatureMouseOver(this.Features[i], i, x, y, lat, lng);
 				break;
 			}
 		}
 	}
 
-	internal void RaiseRightClick(string extendedGeometryJsonStr, string id, string properties, double latitude, double longitude, double pixelX, double pixelY)
+	internal void RaiseMouseUp(string extendedGeometryJsonStr, string id, string properties, double x, double y, double lat, double lng)
 	{
 		DataFeature dataFeature = this.CreateFeature(extendedGeometryJsonStr, id, properties);
 		bool isNull = dataFeature == null;
@@ -517,7 +517,7 @@ internal partial class DataLayer
 			bool differs = !this.Features[i].Equals(dataFeature);
 			if (!differs)
 			{
-				this.FeatureRightClick(this.Features[i], i, latitude, longitude, pixelX, pixelY);
+				this.FeatureMouseUp(this.Features[i], i, x, y, lat, lng);
 				break;
 			}
 		}
@@ -525,19 +525,19 @@ internal partial class DataLayer
 
 	private FeatureClickHandler featureAdded;
 
-	private FeatureClickHandler featureCreated;
+	private FeatureClickHandler featureRemoved;
 
 	private FeatureMouseHandler featureClick;
 
-	private FeatureDragHandler featureMouseOut;
+	private FeatureDragHandler featureDoubleClick;
 
-	private FeatureDragEndHandler featureMouseMove;
+	private FeatureDragEndHandler featureMouseDown;
 
-	private FeatureDragEndHandler featureMouseEnter;
+	private FeatureDragEndHandler featureMouseOut;
 
-	private FeatureDragEndHandler featureDoubleClick;
+	private FeatureDragEndHandler featureMouseOver;
 
-	private FeatureDragEndHandler featureRightClick;
+	private FeatureDragEndHandler featureMouseUp;
 
 	private readonly JavaScriptSerializer serializer = new JavaScriptSerializer();
 

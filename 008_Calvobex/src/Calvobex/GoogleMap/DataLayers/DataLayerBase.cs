@@ -16,7 +16,7 @@ namespace Calvobex.GoogleMap.DataLayers
 
         internal void ForwardFeatureRemove(string extendedGeometryJson, string id, string propertiesJson)
         {
-            dataLayer.CreateAndReport(extendedGeometryJson, id, propertiesJson);
+            dataLayer.ReportRemovedFeature(extendedGeometryJson, id, propertiesJson);
         }
 
         internal void ForwardFeatureMouseClick(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng, Events.MouseButtonOption btn)
@@ -26,27 +26,27 @@ namespace Calvobex.GoogleMap.DataLayers
 
         internal void ForwardFeatureMouseDoubleClick(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseMouseOut(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
+            dataLayer.RaiseDoubleClick(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
         internal void ForwardFeatureMouseDown(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseMouseMove(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
+            dataLayer.RaiseMouseDown(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
         internal void ForwardFeatureMouseOut(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseMouseEnter(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
+            dataLayer.RaiseMouseOut(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
         internal void ForwardFeatureMouseOver(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseDoubleClick(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
+            dataLayer.RaiseMouseOver(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
         internal void ForwardFeatureMouseUp(string extendedGeometryJson, string id, string propertiesJson, double x, double y, double lat, double lng)
         {
-            dataLayer.RaiseRightClick(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
+            dataLayer.RaiseMouseUp(extendedGeometryJson, id, propertiesJson, x, y, lat, lng);
         }
 
         public void LoadGeoJsonFromWeb(string url)

@@ -332,19 +332,19 @@ namespace Calvobex.GoogleMap.DataLayers.WindowsForms
             // conversion only compiles if each method's parameters fit that slot's delegate type.
             _dataLayerManager.FeatureAdded = OnDataFeatureAdd;
 
-            _dataLayerManager.FeatureCreated = OnDataFeatureRemove;
+            _dataLayerManager.FeatureRemoved = OnDataFeatureRemove;
 
             _dataLayerManager.FeatureClick = OnDataFeatureMouseClick;
 
-            _dataLayerManager.FeatureMouseOut = OnDataFeatureMouseDoubleClick;
+            _dataLayerManager.FeatureDoubleClick = OnDataFeatureMouseDoubleClick;
 
-            _dataLayerManager.FeatureMouseMove = OnDataFeatureMouseDown;
+            _dataLayerManager.FeatureMouseDown = OnDataFeatureMouseDown;
 
-            _dataLayerManager.FeatureMouseEnter = OnDataFeatureMouseOut;
+            _dataLayerManager.FeatureMouseOut = OnDataFeatureMouseOut;
 
-            _dataLayerManager.FeatureDoubleClick = OnDataFeatureMouseOver;
+            _dataLayerManager.FeatureMouseOver = OnDataFeatureMouseOver;
 
-            _dataLayerManager.FeatureRightClick = OnDataFeatureMouseUp;
+            _dataLayerManager.FeatureMouseUp = OnDataFeatureMouseUp;
         }
 
         /// <summary>

@@ -188,13 +188,13 @@ namespace Calvobex.GoogleMap.DataLayers.Wpf
             this.impl = impl;
 
             this.impl.FeatureAdded = this.OnDataFeatureAdd;
-            this.impl.FeatureCreated = this.OnDataFeatureRemove;
+            this.impl.FeatureRemoved = this.OnDataFeatureRemove;
             this.impl.FeatureClick = this.OnDataFeatureMouseClick;
-            this.impl.FeatureMouseOut = this.OnDataFeatureMouseDoubleClick;
-            this.impl.FeatureMouseMove = this.OnDataFeatureMouseDown;
-            this.impl.FeatureMouseEnter = this.OnDataFeatureMouseOut;
-            this.impl.FeatureDoubleClick = this.OnDataFeatureMouseOver;
-            this.impl.FeatureRightClick = this.OnDataFeatureMouseUp;
+            this.impl.FeatureDoubleClick = this.OnDataFeatureMouseDoubleClick;
+            this.impl.FeatureMouseDown = this.OnDataFeatureMouseDown;
+            this.impl.FeatureMouseOut = this.OnDataFeatureMouseOut;
+            this.impl.FeatureMouseOver = this.OnDataFeatureMouseOver;
+            this.impl.FeatureMouseUp = this.OnDataFeatureMouseUp;
         }
 
         #region 私有

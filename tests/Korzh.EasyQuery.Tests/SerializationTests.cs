@@ -37,6 +37,20 @@ namespace Korzh.EasyQuery.Tests
         }
 
         [Fact]
+        public void XmlWithTheModelReferenceResolvesTheModelOnLoad()
+        {
+            var m = TestModel.Create();
+            m.Id = "orders";
+            var q = TestModel.BigOrdersQuery(m);
+            q.StoreModelPath = true;
+            var xml = q.SaveToXmlString();
+            var q2 = new DbQuery(TestModel.Create()) { StoreModelPath = true };
+            q2.ModelResolver = (id, ct) => System.Threading.Tasks.Task.FromResult<DataModel>(id == "orders" ? m : null);
+            q2.LoadFromXmlString(xml);
+            Assert.Same(m, q2.Model);
+        }
+
+        [Fact]
         public void UnknownAttributeBecomesAGhostThatBlocksTheBuild()
         {
             var json = TestModel.BigOrdersQuery(TestModel.Create()).SaveToJsonString();

@@ -2464,7 +2464,8 @@ FROM ""Tmp_Work""
             var historyEntry = repo.Context.GetHistoryEntry(work, prop, work.GetPropertyValue(prop));
             if (historyEntry != null)
             {
-              propParameter = $@"'{historyEntry}'";
+              p.Add(new NpgsqlParameter(prop + "_HistoryEntry", historyEntry));
+              propParameter = "@" + prop + "_HistoryEntry";
               propGuidParameter = "@" + prop;
             }
           }

@@ -1,11 +1,13 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using iSiMAN5.Data.Databases;
+using Npgsql;
 using Xunit;
 
 namespace iSiMAN5.Data.Tests
@@ -35,6 +37,39 @@ namespace iSiMAN5.Data.Tests
                     return Task.FromResult(table);
                 }
             }
+
+            private protected override int RunQuery(string sql, params object[] parameters)
+            {
+                using (var c = Db.Sqlite(_path, ""))
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    cmd.Parameters.AddRange(parameters);
+                    return cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>PostgreSQLQueries with its writer step on a plain connection, for the same reason.</summary>
+        private class RawPostgreSQLQueries : PostgreSQLQueries
+        {
+            private readonly string _database;
+
+            public RawPostgreSQLQueries(string database) : base(new PostgreSQL()) => _database = database;
+
+            private protected override int RunQuery(string sql, params object[] parameters)
+            {
+                using (var c = new NpgsqlConnection(Db.PgConnectionString(_database)))
+                {
+                    c.Open();
+                    using (var cmd = c.CreateCommand())
+                    {
+                        cmd.CommandText = "SET search_path TO isiman,public;" + Environment.NewLine + sql;
+                        cmd.Parameters.AddRange(parameters);
+                        return cmd.ExecuteNonQuery();
+                    }
+                }
+            }
         }
 
         private static SQLite SeededDatabase()
@@ -58,6 +93,60 @@ namespace iSiMAN5.Data.Tests
                 string Owner(string condition) => (string)Db.Rows(c, $"SELECT {condition} FROM \"{table}\" WHERE \"Guid\" = '{guid}'").Single()[0];
                 Assert.Equal(Db.Project, Owner(db.GetProjectCondition(table)));
                 Assert.Equal(Db.LevelB, Owner(db.GetLevelCondition(table)));
+            }
+        }
+
+        /// <summary>
+        /// The seeded item gets no inspection date and the current user as inspector; it is then
+        /// given a first date by item and has the date cleared by level. Each step must store the
+        /// date and log it once, and leave the unchanged inspector unlogged.
+        /// </summary>
+        private static void AssertFirstInspectionDateIsSetAndCleared(DbConnection c, string schema, QueriesBase queries)
+        {
+            Configuration.UsernameHandler = () => "inspector";
+            Db.Seed(c, schema);
+            Db.Execute(c, $@"UPDATE {schema}""D_InventoryItem"" SET ""InspectionDate"" = NULL, ""Inspector"" = 'inspector'");
+            string Logged() => string.Join("|", Db.Rows(c, $@"SELECT ""PropertyName"", ""NewValue"" FROM {schema}""D_InventoryItemHistory"" ORDER BY ""Date""").Select(r => $"{r[0]}={r[1]}"));
+            object Date() => Db.Rows(c, $@"SELECT ""InspectionDate"" FROM {schema}""D_InventoryItem""").Single()[0];
+
+            queries.InspectionDate(new[] { Guid.Parse(Db.Item) }, new DateTime(2021, 5, 4));
+            Assert.Equal(new DateTime(2021, 5, 4), Date());
+            Assert.Equal("InspectionDate=2021-05-04 00:00:00.0000000", Logged());
+
+            queries.InspectionDateLevel(new[] { Guid.Parse(Db.LevelB) }, null);
+            Assert.Equal(DBNull.Value, Date());
+            Assert.Equal("InspectionDate=2021-05-04 00:00:00.0000000|InspectionDate=", Logged());
+        }
+
+        [Fact]
+        public void InspectionDate_SetsAFirstDateAndClearsIt_Sqlite()
+        {
+            var path = Db.NewSqlitePath();
+            using (var c = Db.Sqlite(path))
+                AssertFirstInspectionDateIsSetAndCleared(c, "", new RawSQLiteQueries(new SQLite(path)));
+        }
+
+        [Fact]
+        public void InspectionDate_SetsAFirstDateAndClearsIt_PostgreSQL()
+        {
+            string name = "isiman_test_" + Guid.NewGuid().ToString("N");
+            using (var admin = new NpgsqlConnection(Db.PgConnectionString("postgres")))
+            {
+                admin.Open();
+                Db.Execute(admin, $"CREATE DATABASE \"{name}\"");
+                try
+                {
+                    using (var c = new NpgsqlConnection(Db.PgConnectionString(name)))
+                    {
+                        c.Open();
+                        Db.Execute(c, Properties.Resources.pgsql);
+                        AssertFirstInspectionDateIsSetAndCleared(c, "isiman.", new RawPostgreSQLQueries(name));
+                    }
+                }
+                finally
+                {
+                    Db.Execute(admin, $"DROP DATABASE \"{name}\"");
+                }
             }
         }
 

@@ -94,7 +94,7 @@ FROM ""D_InventoryItem""
 WHERE 
 	""Guid"" IN ({ids}) AND
 	""RecordState"" = {(int)RecordStates.Active} AND
-  ""InspectionDate"" != @InspectionDate
+  ""InspectionDate"" IS DISTINCT FROM @InspectionDate
 	;
 
 INSERT INTO ""D_InventoryItemHistory""
@@ -121,7 +121,7 @@ FROM ""D_InventoryItem""
 WHERE 
 	""Guid"" IN ({ids}) AND
 	""RecordState"" = {(int)RecordStates.Active} AND
-  ""Inspector"" != @Inspector
+  ""Inspector"" IS DISTINCT FROM @Inspector
 	;
 
 UPDATE ""D_InventoryItem"" SET
@@ -131,14 +131,14 @@ UPDATE ""D_InventoryItem"" SET
 WHERE 
 	""Guid"" IN ({ids}) AND
 	""RecordState"" = {(int)RecordStates.Active} AND
-  (""InspectionDate"" != @InspectionDate OR ""Inspector"" != @Inspector)
+  (""InspectionDate"" IS DISTINCT FROM @InspectionDate OR ""Inspector"" IS DISTINCT FROM @Inspector)
 ;";
       // The date is sent twice. The typed value is used for the comparison and the update, and the
       // ToInvariantString form is used as the NewValue of the date history row. LastChange is read
       // once, so history Date and item LastChange carry the same timestamp.
       RunQuery(sql,
-        new NpgsqlParameter("InspectionDate", inspectionDate),
-        new NpgsqlParameter("InspectionDateString", inspectionDate.ToInvariantString()),
+        new NpgsqlParameter("InspectionDate", (object)inspectionDate ?? DBNull.Value),
+        new NpgsqlParameter("InspectionDateString", (object)inspectionDate.ToInvariantString() ?? DBNull.Value),
         new NpgsqlParameter("Inspector", Configuration.UsernameHandler()),
         new NpgsqlParameter("LastChange", System.DateTime.Now));
     }
@@ -175,7 +175,7 @@ FROM ""D_InventoryItem""
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
 	""RecordState"" = {(int)RecordStates.Active} AND
-  ""InspectionDate"" != @InspectionDate
+  ""InspectionDate"" IS DISTINCT FROM @InspectionDate
 	;
 
 INSERT INTO ""D_InventoryItemHistory""
@@ -202,7 +202,7 @@ FROM ""D_InventoryItem""
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
 	""RecordState"" = {(int)RecordStates.Active} AND
-  ""Inspector"" != @Inspector
+  ""Inspector"" IS DISTINCT FROM @Inspector
 	;
 
 UPDATE ""D_InventoryItem"" SET
@@ -212,11 +212,11 @@ UPDATE ""D_InventoryItem"" SET
 WHERE 
 	""LevelGuid"" IN ({ids}) AND
 	""RecordState"" = {(int)RecordStates.Active} AND
-  (""InspectionDate"" != @InspectionDate OR ""Inspector"" != @Inspector)
+  (""InspectionDate"" IS DISTINCT FROM @InspectionDate OR ""Inspector"" IS DISTINCT FROM @Inspector)
 ;";
       RunQuery(sql,
-        new NpgsqlParameter("InspectionDate", inspectionDate),
-        new NpgsqlParameter("InspectionDateString", inspectionDate.ToInvariantString()),
+        new NpgsqlParameter("InspectionDate", (object)inspectionDate ?? DBNull.Value),
+        new NpgsqlParameter("InspectionDateString", (object)inspectionDate.ToInvariantString() ?? DBNull.Value),
         new NpgsqlParameter("Inspector", Configuration.UsernameHandler()),
         new NpgsqlParameter("LastChange", System.DateTime.Now));
     }

@@ -97,7 +97,7 @@ FROM [D_InventoryItem]
 WHERE 
 	[Guid] IN ({guidIn}) AND
 	[RecordState] = {(int)RecordStates.Active} AND
-  [InspectionDate] != @InspectionDate
+  [InspectionDate] IS NOT @InspectionDate
 	;
 
 INSERT INTO [D_InventoryItemHistory]
@@ -124,7 +124,7 @@ FROM [D_InventoryItem]
 WHERE 
 	[Guid] IN ({guidIn}) AND
 	[RecordState] = {(int)RecordStates.Active} AND
-  [Inspector] != @Inspector
+  [Inspector] IS NOT @Inspector
 	;
 
 UPDATE [D_InventoryItem] SET
@@ -134,7 +134,7 @@ UPDATE [D_InventoryItem] SET
 WHERE 
 	[Guid] IN ({guidIn}) AND
 	[RecordState] = {(int)RecordStates.Active} AND
-  ([InspectionDate] != @InspectionDate OR [Inspector] != @Inspector)
+  ([InspectionDate] IS NOT @InspectionDate OR [Inspector] IS NOT @Inspector)
 ;";
 			// The date is passed twice: as a DateTime for the column and the comparison, and as
 			// text from ToInvariantString for the history NewValue. The inspector is whatever
@@ -182,7 +182,7 @@ FROM [D_InventoryItem]
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
 	[RecordState] = {(int)RecordStates.Active} AND
-  [InspectionDate] != @InspectionDate
+  [InspectionDate] IS NOT @InspectionDate
 	;
 
 INSERT INTO [D_InventoryItemHistory]
@@ -209,7 +209,7 @@ FROM [D_InventoryItem]
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
 	[RecordState] = {(int)RecordStates.Active} AND
-  [Inspector] != @Inspector
+  [Inspector] IS NOT @Inspector
 	;
 
 UPDATE [D_InventoryItem] SET
@@ -219,7 +219,7 @@ UPDATE [D_InventoryItem] SET
 WHERE 
 	[LevelGuid] IN ({guidIn}) AND
 	[RecordState] = {(int)RecordStates.Active} AND
-  ([InspectionDate] != @InspectionDate OR [Inspector] != @Inspector)
+  ([InspectionDate] IS NOT @InspectionDate OR [Inspector] IS NOT @Inspector)
 ;";
 			RunQuery(sql,
 				new SQLiteParameter("InspectionDate", inspectionDate),

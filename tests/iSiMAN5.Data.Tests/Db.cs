@@ -84,5 +84,28 @@ INSERT INTO {schema}""D_Work"" (""Guid"", ""LastChange"", ""RecordState"", ""Inv
 INSERT INTO {schema}""D_Attachment"" (""Guid"", ""Type"", ""LastChange"", ""RecordState"", ""Name"", ""Extension"", ""DataType"", ""WorkGuid"")
   VALUES ('{Attachment}', 3, '2020-01-01', 0, 'photo', 'jpg', 0, '{Work}');");
         }
+
+        internal static void WithPgDatabase(Action<NpgsqlConnection> test)
+        {
+            string name = "isiman_test_" + Guid.NewGuid().ToString("N");
+            using (var admin = new NpgsqlConnection(Db.PgConnectionString("postgres")))
+            {
+                admin.Open();
+                Db.Execute(admin, $"CREATE DATABASE \"{name}\"");
+                try
+                {
+                    using (var c = new NpgsqlConnection(Db.PgConnectionString(name)))
+                    {
+                        c.Open();
+                        Db.Execute(c, Properties.Resources.pgsql);
+                        test(c);
+                    }
+                }
+                finally
+                {
+                    Db.Execute(admin, $"DROP DATABASE \"{name}\"");
+                }
+            }
+        }
     }
 }

@@ -129,25 +129,7 @@ namespace iSiMAN5.Data.Tests
         [Fact]
         public void InspectionDate_SetsAFirstDateAndClearsIt_PostgreSQL()
         {
-            string name = "isiman_test_" + Guid.NewGuid().ToString("N");
-            using (var admin = new NpgsqlConnection(Db.PgConnectionString("postgres")))
-            {
-                admin.Open();
-                Db.Execute(admin, $"CREATE DATABASE \"{name}\"");
-                try
-                {
-                    using (var c = new NpgsqlConnection(Db.PgConnectionString(name)))
-                    {
-                        c.Open();
-                        Db.Execute(c, Properties.Resources.pgsql);
-                        AssertFirstInspectionDateIsSetAndCleared(c, "isiman.", new RawPostgreSQLQueries(name));
-                    }
-                }
-                finally
-                {
-                    Db.Execute(admin, $"DROP DATABASE \"{name}\"");
-                }
-            }
+            Db.WithPgDatabase(c => AssertFirstInspectionDateIsSetAndCleared(c, "isiman.", new RawPostgreSQLQueries(c.Database)));
         }
 
         [Fact]

@@ -30,33 +30,10 @@ namespace iSiMAN5.Data.Tests
             }
         }
 
-        private static void WithPgDatabase(Action<NpgsqlConnection> test)
-        {
-            string name = "isiman_test_" + Guid.NewGuid().ToString("N");
-            using (var admin = new NpgsqlConnection(Db.PgConnectionString("postgres")))
-            {
-                admin.Open();
-                Db.Execute(admin, $"CREATE DATABASE \"{name}\"");
-                try
-                {
-                    using (var c = new NpgsqlConnection(Db.PgConnectionString(name)))
-                    {
-                        c.Open();
-                        Db.Execute(c, Properties.Resources.pgsql);
-                        test(c);
-                    }
-                }
-                finally
-                {
-                    Db.Execute(admin, $"DROP DATABASE \"{name}\"");
-                }
-            }
-        }
-
         [Fact]
         public void PgsqlScript_CreatesEveryMappedTableInSchemaIsiman_AndLevelLeafView()
         {
-            WithPgDatabase(c =>
+            Db.WithPgDatabase(c =>
             {
                 var tables = Db.Rows(c, "SELECT table_name FROM information_schema.tables WHERE table_schema = 'isiman' AND table_type = 'BASE TABLE'").Select(r => (string)r[0]);
                 Assert.Empty(Db.MappedTables().Except(tables));
@@ -100,7 +77,7 @@ ALTER TABLE {schema}""D_Attachment"" ADD COLUMN ""FileName"" TEXT NULL;";
         public void UpdateScripts_InVersionOrder_BringVersion001ToTheSchemaOfThePgsqlScript()
         {
             const string columns = "SELECT table_name, string_agg(column_name, ',' ORDER BY column_name) FROM information_schema.columns WHERE table_schema = 'isiman' GROUP BY table_name ORDER BY table_name";
-            WithPgDatabase(current => WithPgDatabase(old =>
+            Db.WithPgDatabase(current => Db.WithPgDatabase(old =>
             {
                 Db.Execute(old, Downgrade("isiman."));
                 Update(old, DatabaseType.PostgreSQL);

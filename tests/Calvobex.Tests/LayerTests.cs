@@ -4,7 +4,10 @@ using Calvobex.GoogleMap.FeatureLayers;
 using Calvobex.GoogleMap.FeatureLayers.Events.WindowsFoms;
 using Xunit;
 using FeatureLayerCollection = Calvobex.GoogleMap.FeatureLayers.Collections.WindowsForms.FeatureLayerCollection;
+using LatLng = Calvobex.GoogleMap.GeoData.LatLng;
+using LineString = Calvobex.GoogleMap.DataLayers.Geometries.LineString;
 using MultiPoint = Calvobex.GoogleMap.DataLayers.Geometries.MultiPoint;
+using Path = Calvobex.GoogleMap.GeoData.Path;
 using Point = Calvobex.GoogleMap.DataLayers.Geometries.Point;
 
 namespace Calvobex.Tests
@@ -31,6 +34,20 @@ namespace Calvobex.Tests
             Assert.Equal(multi, multi.CopyToGeometry());
             Assert.Same(added[1], dataLayer.GetDataFeature(1));
             Assert.Null(dataLayer.GetDataFeature(2));
+        }
+
+        [Fact]
+        public void GeometriesHoldingEqualPointsAreOneKeyInAHashSet()
+        {
+            var set = new HashSet<Calvobex.GoogleMap.DataLayers.Geometries.Geometry>
+            {
+                new MultiPoint(new List<Point> { new Point(1, 2), new Point(3, 4) }),
+                new MultiPoint(new List<Point> { new Point(1, 2), new Point(3, 4) }),
+                new LineString(new Path(new List<LatLng> { new LatLng(1, 2), new LatLng(3, 4) })),
+                new LineString(new Path(new List<LatLng> { new LatLng(1, 2), new LatLng(3, 4) })),
+            };
+
+            Assert.Equal(2, set.Count);
         }
 
         [Fact]

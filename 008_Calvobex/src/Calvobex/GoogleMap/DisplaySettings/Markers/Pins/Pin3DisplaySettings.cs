@@ -75,7 +75,7 @@ namespace Calvobex.GoogleMap.DisplaySettings.Markers.Pins
                     (float) D,
                     (float) D,
                     180f + 30f,
-                    360f + 30f);
+                    180f);
 
                 path.AddLine(
                     (float) (Width / 2f - diameter / 2f + semiCos60Diameter),

@@ -114,15 +114,11 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             this.Layer.Host.EnsureInitialized();
 
-            // The description and the Normal settings are both stored before the single refresh
-            // call.
+            // The description and both mode settings are stored before the single refresh call.
             this.Entries[index].DotPinFeature.Description = description;
             this.Entries[index].SetModeSettings(DisplayModeOption.Normal, displaySettings);
-            DotPinCollectionExtensions.RefreshDotPin(this, index, this.Entries[index]);
-
-            // The highlight settings are stored only after the refresh call, so that call sees the
-            // entry's earlier highlight settings.
             this.Entries[index].SetModeSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
+            DotPinCollectionExtensions.RefreshDotPin(this, index, this.Entries[index]);
         }
 
         public void SetLocation(int index, double lat, double lng)

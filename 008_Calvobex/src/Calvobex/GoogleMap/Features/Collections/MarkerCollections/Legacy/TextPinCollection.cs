@@ -121,12 +121,12 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
         {
             Layer.Owner.EnsureInitialized();
             // Both mode settings, the text and the description are replaced in this entry. The
-            // state is sent once, right after the normal settings are stored.
+            // state is sent once, after all of them are stored.
             Entries[index].SetModeSettings(DisplayModeOption.Normal, displaySettings);
-            TextPinExtensions.SendTextPinState(this, index, Entries[index]);
             Entries[index].SetModeSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
             Entries[index].TextPinFeature.Text = text;
             Entries[index].TextPinFeature.Description = description;
+            TextPinExtensions.SendTextPinState(this, index, Entries[index]);
         }
 
         public void RemoveAll()

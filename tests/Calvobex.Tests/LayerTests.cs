@@ -39,15 +39,17 @@ namespace Calvobex.Tests
         [Fact]
         public void GeometriesHoldingEqualPointsAreOneKeyInAHashSet()
         {
-            var set = new HashSet<Calvobex.GoogleMap.DataLayers.Geometries.Geometry>
+            var set = new HashSet<object>
             {
                 new MultiPoint(new List<Point> { new Point(1, 2), new Point(3, 4) }),
                 new MultiPoint(new List<Point> { new Point(1, 2), new Point(3, 4) }),
                 new LineString(new Path(new List<LatLng> { new LatLng(1, 2), new LatLng(3, 4) })),
                 new LineString(new Path(new List<LatLng> { new LatLng(1, 2), new LatLng(3, 4) })),
+                new Calvobex.GoogleMap.Features.Polygon(new List<Path> { new Path(new List<LatLng> { new LatLng(1, 2) }) }),
+                new Calvobex.GoogleMap.Features.Polygon(new List<Path> { new Path(new List<LatLng> { new LatLng(1, 2) }) }),
             };
 
-            Assert.Equal(2, set.Count);
+            Assert.Equal(3, set.Count);
         }
 
         [Fact]

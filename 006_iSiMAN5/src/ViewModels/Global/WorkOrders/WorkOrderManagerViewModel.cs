@@ -500,6 +500,8 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
 
+                    try
+                    {
                     // The repository is disposed only after the awaited Task.Run finishes, because
                     // the await sits inside the using block.
                     using (var repo = GetRepository())
@@ -516,7 +518,11 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                             }
                         });
                     }
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
 
                     //renew list
                     await LoadWorkOrders();
@@ -554,6 +560,8 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
 
+                    try
+                    {
                     // Like Delete, this runs the lookup and save on a worker thread, and disposes
                     // the repository once the awaited task completes.
                     using (var repo = GetRepository())
@@ -570,9 +578,12 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                             }
                         });
                     }
-
-                    //process end
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        //process end
+                        pd.CloseDialog();
+                    }
                 }
             }
             catch (Exception ex)
@@ -613,6 +624,8 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
 
+                    try
+                    {
                     using (var repo = GetRepository())
                     {
                         await Task.Run(async () =>
@@ -626,9 +639,12 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                             }
                         });
                     }
-
-                    //process end
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        //process end
+                        pd.CloseDialog();
+                    }
 
                     //renew list
                     await LoadWorkOrders();
@@ -676,6 +692,8 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
                     var cnt = 0;
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         // The Guids are captured from the selection; OfType skips any entry that
@@ -693,8 +711,11 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         LoadWork();
                         DoneDateSet = true;
                     }
-
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                 }
             }
             catch (Exception ex)
@@ -741,6 +762,8 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
 
                     var cnt = 0;
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
@@ -753,8 +776,11 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     {
                         LoadWork();
                     }
-
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                 }
             }
             catch (Exception ex)
@@ -797,6 +823,8 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
 
                     var cnt = 0;
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
@@ -810,8 +838,11 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         LoadWork();
                         DoneDateSet = true;
                     }
-
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                 }
             }
             catch (Exception ex)
@@ -852,8 +883,15 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
 
                         var wr = vm.SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
 
-                        var cnt = await SelectedWorkOrder.AddWork(wr, Database);
-                        pd.CloseDialog();
+                        var cnt = 0;
+                        try
+                        {
+                        cnt = await SelectedWorkOrder.AddWork(wr, Database);
+                        }
+                        finally
+                        {
+                            pd.CloseDialog();
+                        }
 
                         if (cnt > 0)
                         {
@@ -900,6 +938,8 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     //process
                     var pd = await ShowProgressDialog(null, LocalizationHelper.GetLocalized("Messages.Processing"));
 
+                    try
+                    {
                     var wr = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
 
                     if (await SelectedWorkOrder.RemoveWork(wr, Database) > 0)
@@ -907,8 +947,11 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         LoadWork();
                         WorkChanged = true;
                     }
-
-                    pd.CloseDialog();
+                    }
+                    finally
+                    {
+                        pd.CloseDialog();
+                    }
                 }
             }
             catch (Exception ex)

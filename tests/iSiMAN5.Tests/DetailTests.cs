@@ -30,5 +30,26 @@ namespace iSiMAN5.Tests
 
             Assert.Null(valueString.GetValue(field));
         }
+
+        [Fact]
+        public void Custom_field_value_typed_for_an_item_without_its_entry_is_kept()
+        {
+            var program = typeof(LocalizationHelper).Assembly;
+            var treeType = program.GetType("iSiMAN5.App.Model.Dto.TreeDto");
+            var fieldType = program.GetType("iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem.UdfItemViewModel`1").MakeGenericType(program.GetType("iSiMAN5.App.Model.Dto.InventoryItemDto"));
+            var settings = new ProjectUdfSettings { Mode = UdfSettings.UdfSettingsModes.OptionOrEnterCustom };
+            var settingsDto = Activator.CreateInstance(program.GetType("iSiMAN5.App.Model.Dto.ProjectUdfSettingsDto"), Any, null, new object[] { settings }, null);
+            var field = Activator.CreateInstance(fieldType, Any, null, new object[] { null, settingsDto }, null);
+            // A tree loaded with no entry for this field.
+            var tree = Activator.CreateInstance(treeType, Any, null, new object[] { new Tree() }, null);
+            fieldType.GetMethod("Load").Invoke(field, new[] { tree });
+
+            fieldType.GetProperty("Text").SetValue(field, "Oak");
+            fieldType.GetMethod("Update").Invoke(field, null);
+
+            var entries = (System.Collections.IEnumerable)treeType.GetProperty("UdfDataDtos").GetValue(tree);
+            var entry = Assert.Single(entries);
+            Assert.Equal("Oak", entry.GetType().GetProperty("Value").GetValue(entry));
+        }
     }
 }

@@ -3,8 +3,8 @@
  * the field's option list, depending on the field settings' mode. Load reads the item's entry for
  * this field into SelectedItem and Text and records it as the baseline. A PropertyChanged handler
  * keeps Text and SelectedItem in step and sets ValueChanged against that baseline. Update writes
- * the edited value back into the matching entry. In Both mode it also appends a new typed value to
- * the shared option list.
+ * the edited value back into the matching entry, adding one when the item has none. In Both mode it
+ * also appends a new typed value to the shared option list.
  */
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -220,11 +220,15 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.BasicViewItem
 
                 var inventoryItemUdfData = InventoryItem.UdfDataDtos.Where(x => x.UdfSettings.Guid == _udfSettings.Guid).FirstOrDefault();
 
-                // If the item has no entry for this field, the value is not stored, although the
-                // baseline is still moved forward below.
+                // If the item has no entry for this field yet, a new entry without a stored row is
+                // added, as the item's relations are mapped for a field with no stored value.
                 if (inventoryItemUdfData != null)
                 {
                     inventoryItemUdfData.Value = newVal;
+                }
+                else
+                {
+                    InventoryItem.UdfDataDtos.Add(new InventoryItemUdfDataDto(null, _udfSettings) { Value = newVal });
                 }
 
                

@@ -79,7 +79,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                             }
 
                             // map to dto
-                            _loadedInventoryItem = InventoryItemDto.Create(loadedTree, Parent.Parent.Project);
+                            _loadedInventoryItem = InventoryItemDto.Create(loadedTree, Parent.Parent.Project, true);
                         }
 
                         // The cast requires InventoryItemDto.Create to return a TreeDto for a
@@ -103,7 +103,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                             }
 
                             // map to dto
-                            _loadedInventoryItem = InventoryItemDto.Create(loadedTreeGroup, Parent.Parent.Project);
+                            _loadedInventoryItem = InventoryItemDto.Create(loadedTreeGroup, Parent.Parent.Project, true);
                         }
 
                         LoadInventoryItemValues((TreeGroupDto)_loadedInventoryItem, groups);
@@ -124,7 +124,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                             }
 
                             // map to dto
-                            _loadedInventoryItem = InventoryItemDto.Create(loadedShrub, Parent.Parent.Project);
+                            _loadedInventoryItem = InventoryItemDto.Create(loadedShrub, Parent.Parent.Project, true);
                         }
 
                         LoadInventoryItemValues((ShrubDto)_loadedInventoryItem, groups);
@@ -144,7 +144,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail
                             }
 
                             // map to dto
-                            _loadedInventoryItem = InventoryItemDto.Create(loadedShrubGroup, Parent.Parent.Project);
+                            _loadedInventoryItem = InventoryItemDto.Create(loadedShrubGroup, Parent.Parent.Project, true);
                         }
 
                         LoadInventoryItemValues((ShrubGroupDto)_loadedInventoryItem, groups);

@@ -43,8 +43,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
         private readonly Timer _recordingTimer = new Timer(1000) { };
         private readonly Stopwatch _recordingStopwatch = new Stopwatch();
         /// <summary>
-        /// True once Init has finished for the current device pair; ApplyConfiguration clears it so
-        /// the next Init rebuilds MediaCapture.
+        /// True once Init has initialized capture for the current device pair; ApplyConfiguration
+        /// clears it so the next Init rebuilds MediaCapture.
         /// </summary>
         private bool _inited;
         /// <summary>
@@ -457,7 +457,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                     await SetDevices();
 
                     // Capture is initialized only when both a camera and a microphone were
-                    // selected.
+                    // selected; otherwise _inited stays false and no preview is started.
                     if (SelectedVideoDevice != null && SelectedAudioDevice != null)
                     {
                         await _mediaCapture.InitializeAsync(
@@ -493,7 +493,7 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                     }
 
                     CaptureElement.Source = _mediaCapture;
-                    _inited = true;
+                    _inited = SelectedVideoDevice != null && SelectedAudioDevice != null;
                 }
             }
             catch (Exception ex)

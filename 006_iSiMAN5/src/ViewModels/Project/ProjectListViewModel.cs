@@ -577,8 +577,9 @@ namespace iSiMAN5.ViewModels.Project
                     : Projects.Where(x => x.Guid == selectedProject.Guid).FirstOrDefault();
 
                 // The requested project is matched by Guid because the list holds newly created
-                // DTOs. Without a match the first project in name order is selected, and an empty
-                // list selects nothing.
+                // DTOs. The old selection is cleared first. Without a match the first project in
+                // name order is selected, and an empty list selects nothing.
+                SelectedProjects.Clear();
                 if (projectEdited != null)
                 {
                     SelectedProjects.Add(projectEdited);

@@ -67,16 +67,17 @@ namespace iSiMAN5.App.Model.Base
 
 		/// <summary>
 		/// Runs on a thread-pool thread, so ErrorsChanged and the PropertyChanged events for Errors
-		/// and IsValid are raised from that thread.
+		/// and IsValid are raised from that thread. Runs of one object take turns, so a run that
+		/// read an older value cannot overwrite the results of a later one.
 		/// </summary>
 		public Task<bool> ValidateAsync()
 		{
-			return Task.Run(() => Validate());
+			return Task.Run(() => { lock (_validationErrors) return Validate(); });
 		}
 
 		public Task<bool> ValidateAsync(string propertyName)
 		{
-			return Task.Run(() => Validate(propertyName));
+			return Task.Run(() => { lock (_validationErrors) return Validate(propertyName); });
 		}
 
 		/// <summary>

@@ -502,22 +502,22 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
 
                     try
                     {
-                    // The repository is disposed only after the awaited Task.Run finishes, because
-                    // the await sits inside the using block.
-                    using (var repo = GetRepository())
-                    {
-                        await Task.Run(async () =>
+                        // The repository is disposed only after the awaited Task.Run finishes, because
+                        // the await sits inside the using block.
+                        using (var repo = GetRepository())
                         {
-                            var workOrder = await repo.GetAsync<WorkOrder>(SelectedWorkOrder.Guid);
-                            if (workOrder != null)
+                            await Task.Run(async () =>
                             {
-                                await SelectedWorkOrder.RemoveAllWork(Database);
+                                var workOrder = await repo.GetAsync<WorkOrder>(SelectedWorkOrder.Guid);
+                                if (workOrder != null)
+                                {
+                                    await SelectedWorkOrder.RemoveAllWork(Database);
 
-                                repo.Delete(workOrder, Data.Models.Base.RecordStates.Deleted);
-                                await repo.SaveAsync();
-                            }
-                        });
-                    }
+                                    repo.Delete(workOrder, Data.Models.Base.RecordStates.Deleted);
+                                    await repo.SaveAsync();
+                                }
+                            });
+                        }
                     }
                     finally
                     {
@@ -562,22 +562,22 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
 
                     try
                     {
-                    // Like Delete, this runs the lookup and save on a worker thread, and disposes
-                    // the repository once the awaited task completes.
-                    using (var repo = GetRepository())
-                    {
-                        await Task.Run(async () =>
+                        // Like Delete, this runs the lookup and save on a worker thread, and disposes
+                        // the repository once the awaited task completes.
+                        using (var repo = GetRepository())
                         {
-                            var model = await repo.GetAsync<WorkOrder>(SelectedWorkOrder.Guid);
-                            if (model != null)
+                            await Task.Run(async () =>
                             {
-                                model.Locked = true;
-                                SelectedWorkOrder.Locked = true;
+                                var model = await repo.GetAsync<WorkOrder>(SelectedWorkOrder.Guid);
+                                if (model != null)
+                                {
+                                    model.Locked = true;
+                                    SelectedWorkOrder.Locked = true;
 
-                                await repo.SaveAsync();
-                            }
-                        });
-                    }
+                                    await repo.SaveAsync();
+                                }
+                            });
+                        }
                     }
                     finally
                     {
@@ -626,19 +626,19 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
 
                     try
                     {
-                    using (var repo = GetRepository())
-                    {
-                        await Task.Run(async () =>
+                        using (var repo = GetRepository())
                         {
-                            var model = await repo.GetAsync<WorkOrder>(SelectedWorkOrder.Guid);
-                            if (model != null)
+                            await Task.Run(async () =>
                             {
-                                model.RecordState = Data.Models.Base.RecordStates.Archived;
+                                var model = await repo.GetAsync<WorkOrder>(SelectedWorkOrder.Guid);
+                                if (model != null)
+                                {
+                                    model.RecordState = Data.Models.Base.RecordStates.Archived;
 
-                                await repo.SaveAsync();
-                            }
-                        });
-                    }
+                                    await repo.SaveAsync();
+                                }
+                            });
+                        }
                     }
                     finally
                     {
@@ -694,23 +694,23 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     var cnt = 0;
                     try
                     {
-                    await Task.Run(async () =>
-                    {
-                        // The Guids are captured from the selection; OfType skips any entry that
-                        // is not a work row.
-                        var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
-                        cnt = await Database.Queries.SetWorkDoneAcceptanceDate(selectedWorkGuids, vm.Value, true, false);
+                        await Task.Run(async () =>
+                        {
+                            // The Guids are captured from the selection; OfType skips any entry that
+                            // is not a work row.
+                            var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
+                            cnt = await Database.Queries.SetWorkDoneAcceptanceDate(selectedWorkGuids, vm.Value, true, false);
 
-                        await Database.Queries.InventoryItemAutoArchive(selectedWorkGuids);
-                    });
+                            await Database.Queries.InventoryItemAutoArchive(selectedWorkGuids);
+                        });
 
-                    if (cnt > 0)
-                    {
-                        // Started without await, so the progress dialog below may close while the
-                        // reload is still running.
-                        LoadWork();
-                        DoneDateSet = true;
-                    }
+                        if (cnt > 0)
+                        {
+                            // Started without await, so the progress dialog below may close while the
+                            // reload is still running.
+                            LoadWork();
+                            DoneDateSet = true;
+                        }
                     }
                     finally
                     {
@@ -764,18 +764,18 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     var cnt = 0;
                     try
                     {
-                    await Task.Run(async () =>
-                    {
-                        var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
-                        // Only the update count matters. A count of 0 means nothing changed, so
-                        // the grid keeps its rows and its selection.
-                        cnt = await Database.Queries.SetWorkDoneAcceptanceDate(selectedWorkGuids, vm.Value, false, true);
-                    });
+                        await Task.Run(async () =>
+                        {
+                            var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
+                            // Only the update count matters. A count of 0 means nothing changed, so
+                            // the grid keeps its rows and its selection.
+                            cnt = await Database.Queries.SetWorkDoneAcceptanceDate(selectedWorkGuids, vm.Value, false, true);
+                        });
 
-                    if (cnt > 0)
-                    {
-                        LoadWork();
-                    }
+                        if (cnt > 0)
+                        {
+                            LoadWork();
+                        }
                     }
                     finally
                     {
@@ -825,19 +825,19 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                     var cnt = 0;
                     try
                     {
-                    await Task.Run(async () =>
-                    {
-                        var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
-                        cnt = await Database.Queries.SetWorkDoneAcceptanceDate(selectedWorkGuids, vm.Value, true, true);
+                        await Task.Run(async () =>
+                        {
+                            var selectedWorkGuids = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
+                            cnt = await Database.Queries.SetWorkDoneAcceptanceDate(selectedWorkGuids, vm.Value, true, true);
 
-                        await Database.Queries.InventoryItemAutoArchive(selectedWorkGuids);
-                    });
+                            await Database.Queries.InventoryItemAutoArchive(selectedWorkGuids);
+                        });
 
-                    if (cnt > 0)
-                    {
-                        LoadWork();
-                        DoneDateSet = true;
-                    }
+                        if (cnt > 0)
+                        {
+                            LoadWork();
+                            DoneDateSet = true;
+                        }
                     }
                     finally
                     {
@@ -886,7 +886,7 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         var cnt = 0;
                         try
                         {
-                        cnt = await SelectedWorkOrder.AddWork(wr, Database);
+                            cnt = await SelectedWorkOrder.AddWork(wr, Database);
                         }
                         finally
                         {
@@ -940,13 +940,13 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
 
                     try
                     {
-                    var wr = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
+                        var wr = SelectedWork.OfType<WorkOrderWorkDto>().Select(x => x.Guid).ToList();
 
-                    if (await SelectedWorkOrder.RemoveWork(wr, Database) > 0)
-                    {
-                        LoadWork();
-                        WorkChanged = true;
-                    }
+                        if (await SelectedWorkOrder.RemoveWork(wr, Database) > 0)
+                        {
+                            LoadWork();
+                            WorkChanged = true;
+                        }
                     }
                     finally
                     {
@@ -1133,40 +1133,40 @@ namespace iSiMAN5.ViewModels.Global.WorkOrders
                         Syncfusion.XlsIO.ExcelEngine excelEngine = null;
                         try
                         {
-                        var options = new ExcelExportingOptions()
-                        {
-                            ExportMode = Syncfusion.UI.Xaml.Grid.Converter.ExportMode.Value,
-                            ExcludeColumns = new List<string>() { "RecordState" },
-                        };
-                        // The export engine is built from the grid on the calling thread, because
-                        // the grid is a WPF element. Only the workbook formatting and saving move
-                        // to the worker thread.
-                        excelEngine = selected ? grid.ExportToExcel(grid.SelectedItems, options) : grid.ExportToExcel(grid.View, options);
-
-                        await Task.Run(() =>
-                        {
-                            // Guards against an engine with no workbook or no sheet. In that case
-                            // nothing is saved.
-                            if (excelEngine.Excel.Workbooks.Count > 0 && excelEngine.Excel.Workbooks[0].Worksheets.Count > 0)
+                            var options = new ExcelExportingOptions()
                             {
-                                var workbook = excelEngine.Excel.Workbooks[0];
-                                // Sets every used row to a fixed height of 15. This overrides any
-                                // height the export derived from wrapped cells.
-                                workbook.Worksheets[0].UsedRange.RowHeight = 15;
+                                ExportMode = Syncfusion.UI.Xaml.Grid.Converter.ExportMode.Value,
+                                ExcludeColumns = new List<string>() { "RecordState" },
+                            };
+                            // The export engine is built from the grid on the calling thread, because
+                            // the grid is a WPF element. Only the workbook formatting and saving move
+                            // to the worker thread.
+                            excelEngine = selected ? grid.ExportToExcel(grid.SelectedItems, options) : grid.ExportToExcel(grid.View, options);
 
-                                // The chosen file's extension picks the format. ToLower makes
-                                // Export.CSV match too, and a CSV file is written with a semicolon
-                                // as the separator.
-                                if (Path.GetExtension(dialog.FileName).ToLower() == ".csv")
+                            await Task.Run(() =>
+                            {
+                                // Guards against an engine with no workbook or no sheet. In that case
+                                // nothing is saved.
+                                if (excelEngine.Excel.Workbooks.Count > 0 && excelEngine.Excel.Workbooks[0].Worksheets.Count > 0)
                                 {
-                                    workbook.SaveAs(dialog.FileName, ";");
+                                    var workbook = excelEngine.Excel.Workbooks[0];
+                                    // Sets every used row to a fixed height of 15. This overrides any
+                                    // height the export derived from wrapped cells.
+                                    workbook.Worksheets[0].UsedRange.RowHeight = 15;
+
+                                    // The chosen file's extension picks the format. ToLower makes
+                                    // Export.CSV match too, and a CSV file is written with a semicolon
+                                    // as the separator.
+                                    if (Path.GetExtension(dialog.FileName).ToLower() == ".csv")
+                                    {
+                                        workbook.SaveAs(dialog.FileName, ";");
+                                    }
+                                    else
+                                    {
+                                        workbook.SaveAs(dialog.FileName);
+                                    }
                                 }
-                                else
-                                {
-                                    workbook.SaveAs(dialog.FileName);
-                                }
-                            }
-                        });
+                            });
                         }
                         finally
                         {

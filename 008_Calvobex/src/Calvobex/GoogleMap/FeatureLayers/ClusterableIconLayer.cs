@@ -149,6 +149,7 @@ namespace Calvobex.GoogleMap.FeatureLayers
             // The stored style is changed in place. Indexing by (int)size relies on the enum
             // values running from 0 without gaps, as the constructor's array sizing assumes.
             SizeStyles[(int) size].FillColor = color;
+            IconClusterExtensions.RefreshClusterLabels(ClusterCollection);
 
             for (var i = 0; i < ClusterCollection.Count; i++)
             {

@@ -263,6 +263,7 @@ namespace Calvobex.GoogleMap.FeatureLayers.MarkerLayers.PinLayers
             }
 
             ClusterColors[(int)size].FillColor = color;
+            Pin3ClusterExtensions.RefreshPin3ClusterLabels(ClusterCollection);
 
             // Only clusters of this size currently shown in default mode are redrawn. Clusters in
             // inspect mode keep their highlight color and are skipped.

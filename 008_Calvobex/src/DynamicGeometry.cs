@@ -57,10 +57,10 @@ internal class DynamicGeometry
     /// <param name="to">The LatLng of the second location.</param>
     public double? GetBearing(LatLng from, LatLng to)
     {
-        double? dist = (double)Host.InvokeMember("google.maps.geometry.spherical.computeLength", new object[] {
+        double? heading = (double)Host.InvokeMember("google.maps.geometry.spherical.computeHeading", new object[] {
             from.Lat, from.Lng, to.Lat, to.Lng
         });
-        return dist;
+        return heading;
     }
 
     /// <summary>
@@ -95,15 +95,15 @@ internal class DynamicGeometry
     }
 
     /// <summary>
-    /// Returns the LatLng resulting from moving a distance from an origin in the specified heading.
+    /// Returns the origin LatLng from which moving a distance in the specified heading ends at the given LatLng.
     /// </summary>
-    /// <param name="from">The LatLng of the origin of the computation.</param>
+    /// <param name="from">The LatLng of the destination of the movement.</param>
     /// <param name="distance">The distance travelled.</param>
     /// <param name="heading">The heading.</param>
-    /// <returns>The LatLng of the destination.</returns>
+    /// <returns>The LatLng of the origin.</returns>
     public LatLng TranslateRelative(LatLng from, double distance, double heading)
     {
-        dynamic latLng = Host.InvokeMember("google.maps.geometry.spherical.Offset", new object[] {
+        dynamic latLng = Host.InvokeMember("google.maps.geometry.spherical.computeOffsetOrigin", new object[] {
             from.Lat, from.Lng, distance, heading
         });
 
@@ -114,14 +114,14 @@ internal class DynamicGeometry
     }
 
     /// <summary>
-    /// Returns the perimeter of a path on Earth.
+    /// Returns the signed area of a closed path on Earth; its sign follows the direction of the path.
     /// </summary>
-    /// <param name="path">A path.</param>
-    public double? GetPathPerimeter(Path path)
+    /// <param name="path">A closed path.</param>
+    public double? GetSignedPathArea(Path path)
     {
         string pathJson = path.ToJson();
-        double? len = (double)Host.InvokeMember("google.maps.geometry.spherical.computeLength", new object[] { pathJson });
-        return len;
+        double? area = (double)Host.InvokeMember("google.maps.geometry.spherical.computeSignedArea", new object[] { pathJson });
+        return area;
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ namespace Calvobex.GoogleMap.Geometry
         public double? ComputeArea(Path path)
         {
             this.geometry.Host.EnsureInitialized();
-            return this.geometry.GetPathLength(path);
+            return this.geometry.GetPathArea(path);
         }
 
         ///
@@ -67,7 +67,7 @@ namespace Calvobex.GoogleMap.Geometry
         public double? ComputeLength(Path path)
         {
             this.geometry.Host.EnsureInitialized();
-            return this.geometry.GetPathArea(path);
+            return this.geometry.GetPathLength(path);
         }
 
         ///
@@ -114,7 +114,7 @@ namespace Calvobex.GoogleMap.Geometry
         public double? ComputeSignedArea(Path path)
         {
             this.geometry.Host.EnsureInitialized();
-            return this.geometry.GetPathPerimeter(path);
+            return this.geometry.GetSignedPathArea(path);
         }
 
         ///

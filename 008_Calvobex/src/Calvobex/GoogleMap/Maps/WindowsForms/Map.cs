@@ -449,7 +449,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 if (IsMapAvailable)
                 {
-                    mapZoom = mapCommandService.GetHeading();
+                    mapZoom = mapCommandService.GetZoom();
                 }
                 return mapZoom;
             }
@@ -462,7 +462,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 mapZoom = value;
                 if (IsMapAvailable)
                 {
-                    mapCommandService.SetHeading(mapZoom);
+                    mapCommandService.SetZoom(mapZoom);
                 }
             }
         }

@@ -200,7 +200,7 @@ public partial class Map : UserControl, IMapOptions
         {
             if (IsMapAvailable)
             {
-                _mapZoom = _mapManager.GetHeading();
+                _mapZoom = _mapManager.GetZoom();
             }
             return _mapZoom;
         }
@@ -210,7 +210,7 @@ public partial class Map : UserControl, IMapOptions
             _mapZoom = value;
             if (IsMapAvailable)
             {
-                _mapManager.SetHeading(_mapZoom);
+                _mapManager.SetZoom(_mapZoom);
             }
         }
     }

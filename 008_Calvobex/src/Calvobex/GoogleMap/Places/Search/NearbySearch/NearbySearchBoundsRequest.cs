@@ -31,9 +31,9 @@ namespace Calvobex.GoogleMap.Places.Search.NearbySearch
                 throw new NoNullAllowedException("Bounds must be not null");
             }
 
-            if ((RankBy.HasValue) && (RankBy == RankByOption.Prominence))
+            if ((RankBy.HasValue) && (RankBy == RankByOption.Distance))
             {
-                throw new Exception("RankBy can't be RankBy.ByProminence when searching using bounds");
+                throw new Exception("RankBy can't be RankBy.Distance when searching using bounds");
             }
         }
     }

@@ -243,7 +243,7 @@ internal static class PolygonCollectionExtensions
         var json = PathExtensions.ToJsonList(path);
 
         collection.Layer.Context.InvokeMember("p.modify", new object[] { collection.Layer.Id, index, json });
-        polygon.Polygon.Paths.Clear();
+        if (polygon.Polygon.Paths != path) polygon.Polygon.Paths.Clear();
         polygon.Polygon.Paths = path;
     }
 

@@ -19,7 +19,7 @@ internal class FileReaderWrapper
         {
             if (File.Exists(fileName))
             {
-                fsRead = new FileStream(fileName, FileMode.Open);
+                fsRead = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 binReader = new BinaryReader(fsRead);
                 valid = true;
             }

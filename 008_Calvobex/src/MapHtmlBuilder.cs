@@ -56,9 +56,9 @@ internal static class MapHtmlBuilder
 
         htmlBodyStr += DecryptResource(Resources.ByteArray12);
         htmlBodyStr += Text(62907);
-        htmlBodyStr += map.MapCenter.Lat.ToString();
+        htmlBodyStr += map.MapCenter.Lat.ToString(System.Globalization.CultureInfo.InvariantCulture);
         htmlBodyStr += Text(58739);
-        htmlBodyStr += map.MapCenter.Lng.ToString();
+        htmlBodyStr += map.MapCenter.Lng.ToString(System.Globalization.CultureInfo.InvariantCulture);
         htmlBodyStr += Text(58223);
         htmlBodyStr += Text(62358);
         htmlBodyStr += map.MapZoom.ToString();

@@ -78,10 +78,10 @@ internal class ParseTransitVehicleHelper
             ,
             Type = ParseVehicleTypeHelper.ParseVehicleType(agencyItems[(int)ItemOption.Type])
             ,
-            Icon = TokenHelper.NullIfSentinel(agencyItems[(int)ItemOption.LocalIcon])
+            Icon = TokenHelper.NullIfSentinel(agencyItems[(int)ItemOption.Icon])
             ,
             LocalIcon = TokenHelper
-            .NullIfSentinel(agencyItems[(int)ItemOption.Icon])
+            .NullIfSentinel(agencyItems[(int)ItemOption.LocalIcon])
         };
     }
 }

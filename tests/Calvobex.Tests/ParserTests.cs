@@ -56,6 +56,15 @@ namespace Calvobex.Tests
         }
 
         [Fact]
+        public void ATransitVehicleKeepsItsIconAndItsLocalIconApart()
+        {
+            var vehicle = ParseTransitVehicleHelper.ParseTransitVehicle(1, "Bus" + T(1) + "3" + T(1) + "icon.png" + T(1) + "local.png");
+
+            Assert.Equal("icon.png", vehicle.Icon);
+            Assert.Equal("local.png", vehicle.LocalIcon);
+        }
+
+        [Fact]
         public void LatLngListsRoundTripThroughTheTokenText()
         {
             var points = new List<Calvobex.GoogleMap.GeoData.LatLng> { new Calvobex.GoogleMap.GeoData.LatLng(1.5, 2.5), new Calvobex.GoogleMap.GeoData.LatLng(-3, 4) };

@@ -92,7 +92,7 @@ namespace iSiMAN5.App.Controls.AttachedProperties
         private static void IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var frameworkElement = (FrameworkElement)sender;
-            if (frameworkElement.IsVisible && (bool)((FrameworkElement)sender).GetValue(IsFocusedProperty))
+            if (frameworkElement.IsVisible && (bool?)((FrameworkElement)sender).GetValue(IsFocusedProperty) == true)
             {
                 // Unsubscribes once focus has been given, so later visibility changes leave focus
                 // alone.

@@ -117,7 +117,7 @@ internal static class PinThreeExtensions
                                                 /*4*/position.Y,
                                                 /*5*/ColorConverter.ToHexString(settings.TextColor),
                                                 /*6*/MarkerDisplaySettings.KeyPrefix,
-                                                /*7*/MarkerMetrics.GetLabelHeight(settings.Size) + "px",
+                                                /*7*/fontSize + "px",
                                                 /*8*/ToJsStringContent(marker.Feature.Text),
                                                 /*9*/ToJsStringContent(marker.Feature.Description)
                                             });

@@ -89,7 +89,7 @@ internal class MapBridge
     internal LatLngBounds GetBounds()
     {
         dynamic bounds = Wrapped.InvokeMember("mapBounds");
-        return new LatLngBounds((double)bounds.SouthWest.Lat, (double)bounds.NorthEast.Lng, (double)bounds.NorthEast.Lat, (double)bounds.SouthWest.Lng);
+        return new LatLngBounds((double)bounds.SouthWest.Lat, (double)bounds.SouthWest.Lng, (double)bounds.NorthEast.Lat, (double)bounds.NorthEast.Lng);
     }
 
     /// <summary>

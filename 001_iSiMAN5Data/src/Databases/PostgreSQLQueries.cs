@@ -1926,7 +1926,8 @@ WHERE ""D_Attachment"".""{nameof(InventoryItemAttachment.InventoryItemGuid)}"" I
     /// <summary>
     /// Returns one flat DataTable for charting, built from the same inputs as
     /// GetInventoryItemTableData. Child-table columns come in through LEFT JOINs whose ON clauses
-    /// carry the item filter, the work filter and the record-state parameter. D_Attachment and any
+    /// match each child row to its own item and carry the work filter and the record-state
+    /// parameter. D_Attachment and any
     /// other table are ignored, because the switch has no case for them.
     /// </summary>
     public override async Task<DataTable> GetChartSeriesData(IQueryable<Guid> inventoryItemQuery,
@@ -1989,15 +1990,15 @@ WHERE ""D_Attachment"".""{nameof(InventoryItemAttachment.InventoryItemGuid)}"" I
             selectColumns.Add($@"""{table}"".""{column}"" AS ""{alias}""");
             // The join text for a child table is the same for all of its columns, so
             // joins.Distinct keeps a single join per table.
-            joins.Add($@"LEFT JOIN ""D_Work"" ON (""D_Work"".""{nameof(Work.InventoryItemGuid)}"" IN ({inventoryItemSql}) {(workSql != null ? $@"AND ""D_Work"".""Guid"" IN({workSql})" : "")} AND ""D_Work"".""{nameof(Work.RecordState)}"" = @DynamicFilterParam_000001)");
+            joins.Add($@"LEFT JOIN ""D_Work"" ON (""D_Work"".""{nameof(Work.InventoryItemGuid)}"" = ""D_InventoryItem"".""Guid"" {(workSql != null ? $@"AND ""D_Work"".""Guid"" IN({workSql})" : "")} AND ""D_Work"".""{nameof(Work.RecordState)}"" = @DynamicFilterParam_000001)");
             break;
           case "D_TreePathogen":
             selectColumns.Add($@"""{table}"".""{column}"" AS ""{alias}""");
-            joins.Add($@"LEFT JOIN ""D_TreePathogen"" ON (""D_TreePathogen"".""{nameof(TreePathogen.InventoryItemGuid)}"" IN ({inventoryItemSql}) AND ""D_TreePathogen"".""{nameof(TreePathogen.RecordState)}"" = @DynamicFilterParam_000001)");
+            joins.Add($@"LEFT JOIN ""D_TreePathogen"" ON (""D_TreePathogen"".""{nameof(TreePathogen.InventoryItemGuid)}"" = ""D_InventoryItem"".""Guid"" AND ""D_TreePathogen"".""{nameof(TreePathogen.RecordState)}"" = @DynamicFilterParam_000001)");
             break;
           case "D_InventoryItemGroupSpecies":
             selectColumns.Add($@"""{table}"".""{column}"" AS ""{alias}""");
-            joins.Add($@"LEFT JOIN ""D_InventoryItemGroupSpecies"" ON (""D_InventoryItemGroupSpecies"".""{nameof(InventoryItemGroupSpecies.InventoryItemGuid)}"" IN ({inventoryItemSql}) AND ""D_InventoryItemGroupSpecies"".""{nameof(InventoryItemGroupSpecies.RecordState)}"" = @DynamicFilterParam_000001)");
+            joins.Add($@"LEFT JOIN ""D_InventoryItemGroupSpecies"" ON (""D_InventoryItemGroupSpecies"".""{nameof(InventoryItemGroupSpecies.InventoryItemGuid)}"" = ""D_InventoryItem"".""Guid"" AND ""D_InventoryItemGroupSpecies"".""{nameof(InventoryItemGroupSpecies.RecordState)}"" = @DynamicFilterParam_000001)");
             break;
         }
       }

@@ -27,6 +27,7 @@ namespace iSiMAN5.Data.Databases
   using System.Linq.Expressions;
   using System.Reflection;
   using System.Text;
+  using System.Text.RegularExpressions;
   using System.Threading.Tasks;
 
   /// <summary>
@@ -1629,7 +1630,16 @@ DROP TABLE ""Tmp_Levels""
       var inventoryItemSql = inventoryItemCondition.sql;
       var inventoryItemParams = inventoryItemCondition.parameters;
 
-      var (workSql, _) = GetQuery(workQuery, recordStateFilterEnabled);
+      var (workSql, workParams) = GetQuery(workQuery, recordStateFilterEnabled);
+
+      // The work query's own parameters join the item list under a prefix, so that a value which
+      // the item query binds under the same generated name does not take their place.
+      foreach (var workParam in workParams ?? new List<NpgsqlParameter>())
+      {
+        workSql = Regex.Replace(workSql, "@" + workParam.ParameterName + @"\b", "@Work_" + workParam.ParameterName);
+        workParam.ParameterName = "Work_" + workParam.ParameterName;
+        inventoryItemParams.Add(workParam);
+      }
 
       if (queryFilter != null)
       {
@@ -1940,7 +1950,16 @@ WHERE ""D_Attachment"".""{nameof(InventoryItemAttachment.InventoryItemGuid)}"" I
       var inventoryItemSql = inventoryItemCondition.sql;
       var inventoryItemParams = inventoryItemCondition.parameters;
 
-      var (workSql, _) = GetQuery(workQuery, recordStateFilterEnabled);
+      var (workSql, workParams) = GetQuery(workQuery, recordStateFilterEnabled);
+
+      // The work query's own parameters join the item list under a prefix, so that a value which
+      // the item query binds under the same generated name does not take their place.
+      foreach (var workParam in workParams ?? new List<NpgsqlParameter>())
+      {
+        workSql = Regex.Replace(workSql, "@" + workParam.ParameterName + @"\b", "@Work_" + workParam.ParameterName);
+        workParam.ParameterName = "Work_" + workParam.ParameterName;
+        inventoryItemParams.Add(workParam);
+      }
 
       if (queryFilter != null)
       {

@@ -22,6 +22,7 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using IsolationLevel = System.Data.IsolationLevel;
 
@@ -1490,7 +1491,15 @@ DROP TABLE [Tmp_Levels]
 			// GetQuery turns each LINQ query into SQL text plus parameters; a null workQuery
 			// yields null text, so the works are not narrowed further.
 			var (inventoryItemIds, parameters) = GetQuery(inventoryItemQuery, recordStateFilterEnabled);
-			var workIds = GetQuery(workQuery, recordStateFilterEnabled).Sql;
+			var (workIds, workParameters) = GetQuery(workQuery, recordStateFilterEnabled);
+			// The work query's own parameters join the list under a prefix, so that a value which
+			// the item query binds under the same generated name does not take their place.
+			foreach (var workParameter in workParameters ?? new List<SQLiteParameter>())
+			{
+				workIds = Regex.Replace(workIds, "@" + workParameter.ParameterName + @"\b", "@Work_" + workParameter.ParameterName);
+				workParameter.ParameterName = "Work_" + workParameter.ParameterName;
+				parameters.Add(workParameter);
+			}
 			// queryFilter's SQL must select a single Guid column so INTERSECT can combine it with
 			// the item query; its named parameters join the shared list.
 			if (queryFilter.HasValue)
@@ -1740,7 +1749,15 @@ DROP TABLE [Tmp_Levels]
 		public override async Task<DataTable> GetChartSeriesData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string param, dynamic value)> parameters)? queryFilter, IList<(string table, string column, string alias)> columns, bool recordStateFilterEnabled = true)
 		{
 			var (inventoryItemIds, parameters) = GetQuery(inventoryItemQuery, recordStateFilterEnabled);
-			var workIds = GetQuery(workQuery, recordStateFilterEnabled).Sql;
+			var (workIds, workParameters) = GetQuery(workQuery, recordStateFilterEnabled);
+			// The work query's own parameters join the list under a prefix, so that a value which
+			// the item query binds under the same generated name does not take their place.
+			foreach (var workParameter in workParameters ?? new List<SQLiteParameter>())
+			{
+				workIds = Regex.Replace(workIds, "@" + workParameter.ParameterName + @"\b", "@Work_" + workParameter.ParameterName);
+				workParameter.ParameterName = "Work_" + workParameter.ParameterName;
+				parameters.Add(workParameter);
+			}
 			if (queryFilter.HasValue)
 			{
 				inventoryItemIds += " INTERSECT " + queryFilter.Value.Item1;

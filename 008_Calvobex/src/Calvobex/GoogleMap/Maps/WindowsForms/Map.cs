@@ -1307,7 +1307,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
                 Counter.Decrement();
                 mapWindowBridge.RefreshOverlay();
             }
-            else
+            if (Counter.Count == 0u)
             {
                 ProxySettings.RestoreSavedProxy();
             }

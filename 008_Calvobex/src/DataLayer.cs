@@ -167,7 +167,7 @@ internal partial class DataLayer
 			return;
 		}
 		string pathsJson = PathExtensions.ToJsonList(paths);
-		this.Bridge.InvokeMember("(id => map.data.remove(map.data.getFeatureById(id)))", new object[]
+		this.Bridge.InvokeMember("(data => map.data.add(data))", new object[]
 		{
 			pathsJson
 		});

@@ -66,7 +66,7 @@ namespace Calvobex.GoogleMap.DataLayers
             var geoJson = System.IO.File.ReadAllText(fullPath);
 
             dataLayer.Bridge.EnsureInitialized();
-            dataLayer.NotifyWarning(geoJson);
+            dataLayer.NotifyInfo(geoJson);
         }
 
         public string ExportDataFeatureCollectionToGeoJsonString()
@@ -85,7 +85,7 @@ namespace Calvobex.GoogleMap.DataLayers
 
             dataLayer.Bridge.EnsureInitialized();
             var geoJsonString = dataLayer.SerializeFeature(dataFeature);
-            dataLayer.NotifyWarning(geoJsonString);
+            dataLayer.NotifyInfo(geoJsonString);
         }
 
         public int GetDataFeatureCollectionCount()

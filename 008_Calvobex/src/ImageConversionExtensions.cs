@@ -18,7 +18,10 @@ internal static class ImageConversionExtensions
             BitmapEncoder enc = new BmpBitmapEncoder();
             enc.Frames.Add(BitmapFrame.Create(bitmapImage));
             enc.Save(outStream);
-            bitmap = new System.Drawing.Bitmap(outStream);
+            // GDI+ reads a stream-backed bitmap's stream for as long as it lives, so the bitmap
+            // returned is a copy that no longer needs the stream.
+            using (var streamBitmap = new System.Drawing.Bitmap(outStream))
+                bitmap = new System.Drawing.Bitmap(streamBitmap);
         }
         return bitmap;
     }

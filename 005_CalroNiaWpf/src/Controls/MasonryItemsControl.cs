@@ -134,17 +134,17 @@ namespace CalroNia.Wpf.Controls
         }
 
         /// <summary>
-        /// Requires the generator to already have a FrameworkElement container for the value,
-        /// otherwise it throws. It then passes that container, not the value, to the base.
+        /// Requires a child declared as content to be a FrameworkElement, otherwise it throws.
+        /// Such a child is its own container, so the value itself goes to the base.
         /// </summary>
         protected override void AddChild(object value)
         {
-            if (!(ItemContainerGenerator.ContainerFromItem(value) is FrameworkElement))
+            if (!(value is FrameworkElement))
             {
                 throw new InvalidDataException("Child has to derive from FrameworkElement.");
             }
 
-            base.AddChild(ItemContainerGenerator.ContainerFromItem(value));
+            base.AddChild(value);
         }
 
         protected virtual void HandleChildDesiredSizeChanged(UIElement child)

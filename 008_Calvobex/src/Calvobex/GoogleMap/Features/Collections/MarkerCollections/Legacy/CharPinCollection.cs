@@ -134,7 +134,7 @@ namespace Calvobex.GoogleMap.Features.Collections.MarkerCollections.Legacy
             Layer.Owner.EnsureInitialized();
             Entries[index].CharPinFeature.Text = text;
             Entries[index].CharPinFeature.Description = description;
-            // The plain settings go to Full and the highlight settings go to Partial.
+            // The plain settings go to Normal and the highlight settings go to Highlight.
             Entries[index].SetModeSettings(DisplayModeOption.Normal , displaySettings);
             Entries[index].SetModeSettings(DisplayModeOption.Highlight, highlightDisplaySettings);
             CharPinCollectionExtensions.UpdateCharPin(this, index, Entries[index]);

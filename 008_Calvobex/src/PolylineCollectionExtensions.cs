@@ -125,7 +125,7 @@ internal static class PolylineCollectionExtensions
 
     internal static void SetPolylineDoubleClickable(this PolylineCollection me, int valueIndex, bool value)
     {
-        me.Layer.Context.InvokeMember("SetSuppressInfoWindows", new object[] {
+        me.Layer.Context.InvokeMember("SetDoubleClickable", new object[] {
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        value });

@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Data.Entity;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
+using EntityFramework.DynamicFilters;
 using iSiMAN5.Data.Databases;
 using Npgsql;
 using Xunit;
@@ -72,6 +75,25 @@ namespace iSiMAN5.Data.Tests
             }
         }
 
+        public interface IChartRow { int RecordState { get; set; } }
+        public class ChartItem : IChartRow { public Guid Guid { get; set; } public int RecordState { get; set; } public int Number { get; set; } }
+        public class ChartWork : IChartRow { public Guid Guid { get; set; } public int RecordState { get; set; } }
+
+        /// <summary>A context of the test's own over the seeded item and work tables, with the
+        /// program's record-state filter, which builds the LINQ queries that the queries take.</summary>
+        [DbConfigurationType(typeof(ISiManDbConfiguration))]
+        public class ChartContext : DbContext
+        {
+            static ChartContext() => Database.SetInitializer<ChartContext>(null);
+            public ChartContext(DbConnection c) : base(c, false) { }
+            protected override void OnModelCreating(DbModelBuilder b)
+            {
+                b.Entity<ChartItem>().ToTable("D_InventoryItem").HasKey(x => x.Guid);
+                b.Entity<ChartWork>().ToTable("D_Work").HasKey(x => x.Guid);
+                b.Filter("RecordState", (IChartRow e) => e.RecordState, (ChartContext c) => 0);
+            }
+        }
+
         private static SQLite SeededDatabase()
         {
             var path = Db.NewSqlitePath();
@@ -130,6 +152,23 @@ namespace iSiMAN5.Data.Tests
         public void InspectionDate_SetsAFirstDateAndClearsIt_PostgreSQL()
         {
             Db.WithPgDatabase(c => AssertFirstInspectionDateIsSetAndCleared(c, "isiman.", new RawPostgreSQLQueries(c.Database)));
+        }
+
+        [Fact]
+        public async Task ChartSeries_NarrowsWorksByAWorkQueryThatBindsItsOwnValue()
+        {
+            var db = SeededDatabase();
+            using (var c = Db.Sqlite(db.Path, ""))
+            using (var ctx = new ChartContext(c))
+            {
+                // Both queries capture a value, which EF names p__linq__0 in each.
+                int number = 7, active = 0;
+                var items = ctx.Set<ChartItem>().Where(i => i.Number == number).Select(i => i.Guid);
+                var works = ctx.Set<ChartWork>().Where(w => w.RecordState == active).Select(w => w.Guid);
+                var table = await new RawSQLiteQueries(db).GetChartSeriesData(items, works, null,
+                    new List<(string, string, string)> { ("D_InventoryItem", "Guid", "Item"), ("D_Work", "Guid", "Work") });
+                Assert.Equal(Db.Work, table.Rows.Cast<DataRow>().Single()["Work"].ToString());
+            }
         }
 
         [Fact]

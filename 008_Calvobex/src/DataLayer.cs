@@ -167,10 +167,7 @@ internal partial class DataLayer
 			return;
 		}
 		string pathsJson = PathExtensions.ToJsonList(paths);
-		this.Bridge.InvokeMember("(data => map.data.add(data))", new object[]
-		{
-			pathsJson
-		});
+		this.NotifyInfo(pathsJson);
 	}
 
 	internal string SerializeFeatures()

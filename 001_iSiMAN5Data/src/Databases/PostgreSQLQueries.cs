@@ -1630,15 +1630,11 @@ DROP TABLE ""Tmp_Levels""
       var inventoryItemSql = inventoryItemCondition.sql;
       var inventoryItemParams = inventoryItemCondition.parameters;
 
-      var (workSql, workParams) = GetQuery(workQuery, recordStateFilterEnabled);
+      var (workSql, workParams) = GetQuery(workQuery, recordStateFilterEnabled, "Work_");
 
-      // The work query's own parameters join the item list under a prefix, so that a value which
-      // the item query binds under the same generated name does not take their place.
-      foreach (var workParam in workParams ?? new List<NpgsqlParameter>())
+      if (workParams != null)
       {
-        workSql = Regex.Replace(workSql, "@" + workParam.ParameterName + @"\b", "@Work_" + workParam.ParameterName);
-        workParam.ParameterName = "Work_" + workParam.ParameterName;
-        inventoryItemParams.Add(workParam);
+        inventoryItemParams.AddRange(workParams);
       }
 
       if (queryFilter != null)
@@ -1950,15 +1946,11 @@ WHERE ""D_Attachment"".""{nameof(InventoryItemAttachment.InventoryItemGuid)}"" I
       var inventoryItemSql = inventoryItemCondition.sql;
       var inventoryItemParams = inventoryItemCondition.parameters;
 
-      var (workSql, workParams) = GetQuery(workQuery, recordStateFilterEnabled);
+      var (workSql, workParams) = GetQuery(workQuery, recordStateFilterEnabled, "Work_");
 
-      // The work query's own parameters join the item list under a prefix, so that a value which
-      // the item query binds under the same generated name does not take their place.
-      foreach (var workParam in workParams ?? new List<NpgsqlParameter>())
+      if (workParams != null)
       {
-        workSql = Regex.Replace(workSql, "@" + workParam.ParameterName + @"\b", "@Work_" + workParam.ParameterName);
-        workParam.ParameterName = "Work_" + workParam.ParameterName;
-        inventoryItemParams.Add(workParam);
+        inventoryItemParams.AddRange(workParams);
       }
 
       if (queryFilter != null)
@@ -2340,9 +2332,11 @@ FROM
     /// callers then skip the work filter. DynamicFilters parameters that the SQL text references
     /// but the query did not supply are added here. DynamicFilterParam_000001 gets the integer 0.
     /// DynamicFilterParam_000002 becomes a boolean that is DBNull when the record-state filter is
-    /// on and true when it is off.
+    /// on and true when it is off. A prefix renames every parameter and its placeholders, so that
+    /// a second query's generated names (p__linq__0, ...) do not meet the first query's in one
+    /// command.
     /// </summary>
-    private (string sql, List<NpgsqlParameter> parameters) GetQuery<T>(IQueryable<T> query, bool recordStateFilterEnabled)
+    private (string sql, List<NpgsqlParameter> parameters) GetQuery<T>(IQueryable<T> query, bool recordStateFilterEnabled, string prefix = null)
     {
       if (query != null)
       {
@@ -2369,6 +2363,15 @@ FROM
           if (!dbParameters.Exists(x => x.ParameterName == "DynamicFilterParam_000002"))
           {
             dbParameters.Add(new NpgsqlParameter("DynamicFilterParam_000002", NpgsqlTypes.NpgsqlDbType.Boolean) { Value = recordStateFilterEnabled ? DBNull.Value : (object)true });
+          }
+        }
+
+        if (prefix != null)
+        {
+          foreach (var x in dbParameters)
+          {
+            sql = Regex.Replace(sql, "@" + x.ParameterName + @"\b", "@" + prefix + x.ParameterName);
+            x.ParameterName = prefix + x.ParameterName;
           }
         }
 

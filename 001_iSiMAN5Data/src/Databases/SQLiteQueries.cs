@@ -1491,15 +1491,9 @@ DROP TABLE [Tmp_Levels]
 			// GetQuery turns each LINQ query into SQL text plus parameters; a null workQuery
 			// yields null text, so the works are not narrowed further.
 			var (inventoryItemIds, parameters) = GetQuery(inventoryItemQuery, recordStateFilterEnabled);
-			var (workIds, workParameters) = GetQuery(workQuery, recordStateFilterEnabled);
-			// The work query's own parameters join the list under a prefix, so that a value which
-			// the item query binds under the same generated name does not take their place.
-			foreach (var workParameter in workParameters ?? new List<SQLiteParameter>())
-			{
-				workIds = Regex.Replace(workIds, "@" + workParameter.ParameterName + @"\b", "@Work_" + workParameter.ParameterName);
-				workParameter.ParameterName = "Work_" + workParameter.ParameterName;
-				parameters.Add(workParameter);
-			}
+			var (workIds, workParameters) = GetQuery(workQuery, recordStateFilterEnabled, "Work_");
+			if (workParameters != null)
+				parameters.AddRange(workParameters);
 			// queryFilter's SQL must select a single Guid column so INTERSECT can combine it with
 			// the item query; its named parameters join the shared list.
 			if (queryFilter.HasValue)
@@ -1749,15 +1743,9 @@ DROP TABLE [Tmp_Levels]
 		public override async Task<DataTable> GetChartSeriesData(IQueryable<Guid> inventoryItemQuery, IQueryable<Guid> workQuery, (string query, List<(string param, dynamic value)> parameters)? queryFilter, IList<(string table, string column, string alias)> columns, bool recordStateFilterEnabled = true)
 		{
 			var (inventoryItemIds, parameters) = GetQuery(inventoryItemQuery, recordStateFilterEnabled);
-			var (workIds, workParameters) = GetQuery(workQuery, recordStateFilterEnabled);
-			// The work query's own parameters join the list under a prefix, so that a value which
-			// the item query binds under the same generated name does not take their place.
-			foreach (var workParameter in workParameters ?? new List<SQLiteParameter>())
-			{
-				workIds = Regex.Replace(workIds, "@" + workParameter.ParameterName + @"\b", "@Work_" + workParameter.ParameterName);
-				workParameter.ParameterName = "Work_" + workParameter.ParameterName;
-				parameters.Add(workParameter);
-			}
+			var (workIds, workParameters) = GetQuery(workQuery, recordStateFilterEnabled, "Work_");
+			if (workParameters != null)
+				parameters.AddRange(workParameters);
 			if (queryFilter.HasValue)
 			{
 				inventoryItemIds += " INTERSECT " + queryFilter.Value.Item1;
@@ -2078,9 +2066,11 @@ FROM
 		/// DynamicFilterParam_000001 and DynamicFilterParam_000002 without listing them among the
 		/// query's parameters. Missing ones are added here: the first as 0, the second as DBNull
 		/// when the record-state filter is enabled and as true when it is disabled. A null query
-		/// returns null for both parts.
+		/// returns null for both parts. A prefix renames every parameter and its placeholders, so
+		/// that a second query's generated names (p__linq__0, ...) do not meet the first query's
+		/// in one command.
 		/// </summary>
-		private (string Sql, List<SQLiteParameter> Parameters) GetQuery<T>(IQueryable<T> query, bool recordStateFilterEnabled)
+		private (string Sql, List<SQLiteParameter> Parameters) GetQuery<T>(IQueryable<T> query, bool recordStateFilterEnabled, string prefix = null)
 		{
 			if (query == null)
 				return (null, null);
@@ -2093,6 +2083,12 @@ FROM
 				parameters.Add(new SQLiteParameter("DynamicFilterParam_000001") { Value = 0 });
 			if (sql.Contains("DynamicFilterParam_000002") && !parameters.Exists(x => x.ParameterName == "DynamicFilterParam_000002"))
 				parameters.Add(new SQLiteParameter("DynamicFilterParam_000002") { Value = recordStateFilterEnabled ? DBNull.Value : (object)true });
+			if (prefix != null)
+				foreach (var parameter in parameters)
+				{
+					sql = Regex.Replace(sql, "@" + parameter.ParameterName + @"\b", "@" + prefix + parameter.ParameterName);
+					parameter.ParameterName = prefix + parameter.ParameterName;
+				}
 			return (sql, parameters);
 		}
 

@@ -1094,8 +1094,7 @@ namespace Korzh.EasyQuery
             // Only the parts selected in options enter update mode and are cleared; the others
             // keep their current content. Every element is visited: the Query element supplies id
             // and name attributes, and all other elements go to LoadNode. Any exception stops
-            // reading and is not rethrown; content read so far stays, and the finally block still
-            // ends update mode.
+            // reading and reaches the caller; the finally block still ends update mode.
             if (options.Contains(QueryReadWriteOptions.Conditions))
                 Root.BeginUpdate();
             if (options.Contains(QueryReadWriteOptions.Columns)) {
@@ -1138,9 +1137,6 @@ namespace Korzh.EasyQuery
                         }
                     }
                 }
-            }
-            catch {
-                return;
             }
             finally {
                 if (options.Contains(QueryReadWriteOptions.Conditions))
@@ -1189,8 +1185,8 @@ namespace Korzh.EasyQuery
 
         /// <summary>
         /// An id attribute resolves the model through ModelResolver, blocking until the task ends.
-        /// After that a model must exist. A path attribute then loads model content from that file
-        /// into the current model.
+        /// After that a model must exist. A non-empty path attribute then loads model content from
+        /// that file into the current model; a model without a file is written with an empty path.
         /// </summary>
         private void LoadModelFromXmlReader(System.Xml.XmlReader reader) {
             //Attributes Ids = "id" and "path" are case-sencitive
@@ -1200,7 +1196,7 @@ namespace Korzh.EasyQuery
             }
             CheckDataModel();
             var modelPath = reader.GetAttribute("path");
-            if (modelPath != null) {
+            if (!string.IsNullOrEmpty(modelPath)) {
                 Model.LoadFromXmlFile(modelPath);
             }
         }

@@ -48,6 +48,7 @@ namespace Korzh.EasyQuery.Tests
             q2.ModelResolver = (id, ct) => System.Threading.Tasks.Task.FromResult<DataModel>(id == "orders" ? m : null);
             q2.LoadFromXmlString(xml);
             Assert.Same(m, q2.Model);
+            Assert.Equal(Sql(q), Sql(q2));
         }
 
         [Fact]
@@ -69,6 +70,14 @@ namespace Korzh.EasyQuery.Tests
         {
             var q = new DbQuery(TestModel.Create());
             Assert.Throws<System.BadImageFormatException>(() => q.LoadFromJsonString("[1]"));
+        }
+
+        [Fact]
+        public void XmlThatBreaksOffIsRejected()
+        {
+            var xml = TestModel.BigOrdersQuery(TestModel.Create()).SaveToXmlString();
+            var q = new DbQuery(TestModel.Create());
+            Assert.Throws<System.Xml.XmlException>(() => q.LoadFromXmlString(xml.Substring(0, xml.Length / 2)));
         }
     }
 }

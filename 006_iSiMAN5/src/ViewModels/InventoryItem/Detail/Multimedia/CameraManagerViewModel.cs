@@ -82,7 +82,8 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
             Title = LocalizationHelper.GetLocalized("CameraManager");
 
             // Only user-driven selection changes reach ApplyConfiguration; changes made during
-            // Init are ignored through _initializing.
+            // Init are ignored through _initializing. The handler runs as async void, so a failure
+            // to stop or start the preview is caught and shown here.
             PropertyChanged += async (o, e) =>
             {
                 if (_initializing)
@@ -94,7 +95,15 @@ namespace iSiMAN5.ViewModels.InventoryItem.Detail.Multimedia
                 {
                     case nameof(SelectedAudioDevice):
                     case nameof(SelectedVideoDevice):
-                        await ApplyConfiguration();
+                        try
+                        {
+                            await ApplyConfiguration();
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Error(ex);
+                            await ShowErrorDialog(ex.Message);
+                        }
                         break;
                 }
             };

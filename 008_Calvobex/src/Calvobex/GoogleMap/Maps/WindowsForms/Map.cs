@@ -1321,6 +1321,7 @@ namespace Calvobex.GoogleMap.Maps.WindowsForms
             {
                 components.Dispose();
             }
+            BridgeBase.ConnectivityChanged -= new EventHandler(WebBrowserEventHandlerService_WebBrowserLoaded);
 
             base.Dispose(disposing);
         }

@@ -140,7 +140,7 @@ internal static class PolylineCollectionExtensions
                                                        me.Layer.Id,
                                                        valueIndex,
                                                        path_encoded_string });
-        polyline.PolylineFeature.Path.LatLngs.Clear();
+        if (polyline.PolylineFeature.Path != path) polyline.PolylineFeature.Path.LatLngs.Clear();
         polyline.PolylineFeature.Path = path;
     }
 

@@ -211,7 +211,7 @@ internal partial class DataLayer
 	internal StyleOptions GetDefaultStyle()
 	{
 		string style = (string)this.Bridge.InvokeMember("(() => JSON.stringify(map.data.getStyle()))();");
-		return (style != "(() => JSON.stringify(map.data.getStyle()))();") ? JsonHelper.Deserialize<StyleOptions>(style) : new StyleOptions();
+		return !string.IsNullOrEmpty(style) ? JsonHelper.Deserialize<StyleOptions>(style) : new StyleOptions();
 	}
 
 	private Geometry RetrieveGeometry(string extendedGeometryJsonStr)

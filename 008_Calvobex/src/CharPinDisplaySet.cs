@@ -107,6 +107,6 @@ internal class CharPinDisplaySet : PinDisplayBase
     {
         // XOR of the base hash, the pin's hash and a hash combined from both settings in order;
         // CharPinFeature must be non-null here too.
-        return base.GetHashCode() ^ this.CharPinFeature.GetHashCode() ^ unchecked(this.displaySettings.Aggregate(17, (hash, settings) => hash * 31 + settings.GetHashCode()));
+        return base.GetHashCode() ^ this.CharPinFeature.GetHashCode() ^ this.displaySettings.ContentHashCode();
     }
 }

@@ -35,6 +35,6 @@ internal class CircleDisplayState : FeatureDisplayBase
 
     public override int GetHashCode()
     {
-        return base.GetHashCode() ^ this.Circle.GetHashCode() ^ this.m_circleDisplaySettingsCollection.Aggregate(17, (h, s) => unchecked(h * 31 + s.GetHashCode()));
+        return base.GetHashCode() ^ this.Circle.GetHashCode() ^ this.m_circleDisplaySettingsCollection.ContentHashCode();
     }
 }

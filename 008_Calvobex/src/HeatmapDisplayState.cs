@@ -35,6 +35,6 @@ internal class HeatmapDisplayState : DisplayStateBase
 
     public override int GetHashCode()
     {
-        return base.GetHashCode() ^ this.Heatmap.GetHashCode() ^ this.m_heatmapDisplaySettingsCollection.Aggregate(17, (h, s) => unchecked(h * 31 + s.GetHashCode()));
+        return base.GetHashCode() ^ this.Heatmap.GetHashCode() ^ this.m_heatmapDisplaySettingsCollection.ContentHashCode();
     }
 }

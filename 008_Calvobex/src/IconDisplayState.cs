@@ -35,6 +35,6 @@ internal class IconDisplayState : PinDisplayBase
 
     public override int GetHashCode()
     {
-        return base.GetHashCode() ^ this.Icon.GetHashCode() ^ this.m_iconDisplaySettingsSettings.Aggregate(17, (h, s) => unchecked(h * 31 + s.GetHashCode()));
+        return base.GetHashCode() ^ this.Icon.GetHashCode() ^ this.m_iconDisplaySettingsSettings.ContentHashCode();
     }
 }

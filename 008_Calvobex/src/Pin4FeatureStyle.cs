@@ -50,7 +50,7 @@ internal class Pin4FeatureStyle : PinDisplayBase {
 	}
 
 	public override int GetHashCode() {
-		return base.GetHashCode() ^ this.Pin.GetHashCode() ^ this.pinSettings.Aggregate(17, (h, s) => unchecked(h * 31 + s.GetHashCode()));
+		return base.GetHashCode() ^ this.Pin.GetHashCode() ^ this.pinSettings.ContentHashCode();
 	}
 	#endregion
 	#endregion

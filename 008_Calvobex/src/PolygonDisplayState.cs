@@ -35,6 +35,6 @@ internal class PolygonDisplayState : FeatureDisplayBase
 
     public override int GetHashCode()
     {
-        return base.GetHashCode() ^ this.Polygon.GetHashCode() ^ this.m_polygonDisplaySettingsCollection.Aggregate(17, (h, s) => unchecked(h * 31 + s.GetHashCode()));
+        return base.GetHashCode() ^ this.Polygon.GetHashCode() ^ this.m_polygonDisplaySettingsCollection.ContentHashCode();
     }
 }

@@ -105,6 +105,6 @@ internal class RectangleDisplaySet : FeatureDisplayBase
     {
         // XOR of the base hash, the rectangle's hash and a hash combined in order from the settings
         // elements; RectangleFeature must be non-null here as well.
-        return base.GetHashCode() ^ this.RectangleFeature.GetHashCode() ^ this.displaySettings.Aggregate(17, (h, s) => unchecked(h * 31 + s.GetHashCode()));
+        return base.GetHashCode() ^ this.RectangleFeature.GetHashCode() ^ this.displaySettings.ContentHashCode();
     }
 }

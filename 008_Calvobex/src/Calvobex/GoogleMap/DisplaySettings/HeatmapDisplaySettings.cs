@@ -79,7 +79,7 @@ namespace Calvobex.GoogleMap.DisplaySettings
 
         public override int GetHashCode()
         {
-            return Gradient.Aggregate(17, (h, g) => unchecked(h * 31 + g.GetHashCode())) ^ Radius.GetHashCode() ^ Opacity.GetHashCode() ;
+            return Gradient.ContentHashCode() ^ Radius.GetHashCode() ^ Opacity.GetHashCode() ;
         }
 
     }

@@ -40,7 +40,7 @@ namespace Calvobex.GoogleMap.Features
         public override int GetHashCode()
         {
             return FeatureType.GetHashCode() ^
-                WeightedLatLngs.Aggregate(17, (h, w) => unchecked(h * 31 + w.GetHashCode()));
+                WeightedLatLngs.ContentHashCode();
         }
     }
 }

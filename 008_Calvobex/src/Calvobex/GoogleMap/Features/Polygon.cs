@@ -32,7 +32,7 @@ namespace Calvobex.GoogleMap.Features
         {
             return
                 FeatureType.GetHashCode() ^
-                Paths.Aggregate(17, (h, p) => unchecked(h * 31 + p.GetHashCode()));
+                Paths.ContentHashCode();
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Calvobex.GoogleMap.GeoData
         /// <returns>A 32-bit signed integer hash code</returns>
         public override int GetHashCode()
         {
-            return LatLngs.Aggregate(17, (h, l) => unchecked(h * 31 + l.GetHashCode()));
+            return LatLngs.ContentHashCode();
         }
     }
 }

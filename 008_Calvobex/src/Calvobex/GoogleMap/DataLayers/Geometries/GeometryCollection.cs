@@ -103,7 +103,7 @@ namespace Calvobex.GoogleMap.DataLayers.Geometries
 
         public override int GetHashCode()
         {
-            return (base.GetHashCode() ^ this.Geometries.Aggregate(17, (h, g) => unchecked(h * 31 + g.GetHashCode())));
+            return (base.GetHashCode() ^ this.Geometries.ContentHashCode());
         }
         
         #endregion Public Methods

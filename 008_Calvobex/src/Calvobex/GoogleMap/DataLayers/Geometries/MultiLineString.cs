@@ -85,7 +85,7 @@ namespace Calvobex.GoogleMap.DataLayers.Geometries
 
         public override int GetHashCode()
         {
-            return (base.GetHashCode() ^ this.LineStrings.Aggregate(17, (h, l) => unchecked(h * 31 + l.GetHashCode())));
+            return (base.GetHashCode() ^ this.LineStrings.ContentHashCode());
         }
         
         #endregion Public Methods

@@ -85,7 +85,7 @@ namespace Calvobex.GoogleMap.DataLayers.Geometries
 
         public override int GetHashCode()
         {
-            return (base.GetHashCode() ^ this.Points.Aggregate(17, (h, p) => unchecked(h * 31 + p.GetHashCode())));
+            return (base.GetHashCode() ^ this.Points.ContentHashCode());
         }
 
         #endregion Public Methods

@@ -113,7 +113,7 @@ namespace Calvobex.GoogleMap.DataLayers.Geometries
 
         public override int GetHashCode()
         {
-            return (base.GetHashCode() ^ this.Polygons.Aggregate(17, (h, p) => unchecked(h * 31 + p.GetHashCode())));
+            return (base.GetHashCode() ^ this.Polygons.ContentHashCode());
         }
         
         #endregion Public Methods

@@ -101,7 +101,7 @@ namespace Calvobex.GoogleMap.DataLayers.Geometries
         /// <returns></returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ Rings.Aggregate(17, (h, r) => unchecked(h * 31 + r.GetHashCode()));
+            return base.GetHashCode() ^ Rings.ContentHashCode();
         }
     }
 }

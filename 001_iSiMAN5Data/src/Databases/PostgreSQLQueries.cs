@@ -27,7 +27,6 @@ namespace iSiMAN5.Data.Databases
   using System.Linq.Expressions;
   using System.Reflection;
   using System.Text;
-  using System.Text.RegularExpressions;
   using System.Threading.Tasks;
 
   /// <summary>
@@ -2332,9 +2331,8 @@ FROM
     /// callers then skip the work filter. DynamicFilters parameters that the SQL text references
     /// but the query did not supply are added here. DynamicFilterParam_000001 gets the integer 0.
     /// DynamicFilterParam_000002 becomes a boolean that is DBNull when the record-state filter is
-    /// on and true when it is off. A prefix renames every parameter and its placeholders, so that
-    /// a second query's generated names (p__linq__0, ...) do not meet the first query's in one
-    /// command.
+    /// on and true when it is off. A prefix renames every parameter and its placeholders through
+    /// PrefixParameters.
     /// </summary>
     private (string sql, List<NpgsqlParameter> parameters) GetQuery<T>(IQueryable<T> query, bool recordStateFilterEnabled, string prefix = null)
     {
@@ -2368,11 +2366,7 @@ FROM
 
         if (prefix != null)
         {
-          foreach (var x in dbParameters)
-          {
-            sql = Regex.Replace(sql, "@" + x.ParameterName + @"\b", "@" + prefix + x.ParameterName);
-            x.ParameterName = prefix + x.ParameterName;
-          }
+          sql = PrefixParameters(sql, dbParameters, prefix);
         }
 
         return (sql, dbParameters);

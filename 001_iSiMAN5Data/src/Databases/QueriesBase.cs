@@ -15,7 +15,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -850,6 +852,21 @@ WHERE
       // Each item's ToString is wrapped in single quotes, so two guids become 'x','y' with x and y
       // in the default Guid text form. An empty sequence gives an empty string.
       return string.Join(",", items.Select(x => "'" + x.ToString() + "'"));
+    }
+
+    /// <summary>
+    /// Renames every parameter and its placeholders in the SQL with the prefix, so that a second
+    /// query's generated names (p__linq__0, ...) do not meet the first query's in one command.
+    /// </summary>
+    private protected static string PrefixParameters(string sql, IEnumerable<DbParameter> parameters, string prefix)
+    {
+      foreach (var parameter in parameters)
+      {
+        // A whole-word match, so p__linq__1 does not touch p__linq__10.
+        sql = Regex.Replace(sql, "@" + parameter.ParameterName + @"\b", "@" + prefix + parameter.ParameterName);
+        parameter.ParameterName = prefix + parameter.ParameterName;
+      }
+      return sql;
     }
 
     /// <summary>

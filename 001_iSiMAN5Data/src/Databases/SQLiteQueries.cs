@@ -22,7 +22,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using IsolationLevel = System.Data.IsolationLevel;
 
@@ -2066,9 +2065,8 @@ FROM
 		/// DynamicFilterParam_000001 and DynamicFilterParam_000002 without listing them among the
 		/// query's parameters. Missing ones are added here: the first as 0, the second as DBNull
 		/// when the record-state filter is enabled and as true when it is disabled. A null query
-		/// returns null for both parts. A prefix renames every parameter and its placeholders, so
-		/// that a second query's generated names (p__linq__0, ...) do not meet the first query's
-		/// in one command.
+		/// returns null for both parts. A prefix renames every parameter and its placeholders
+		/// through PrefixParameters.
 		/// </summary>
 		private (string Sql, List<SQLiteParameter> Parameters) GetQuery<T>(IQueryable<T> query, bool recordStateFilterEnabled, string prefix = null)
 		{
@@ -2084,11 +2082,7 @@ FROM
 			if (sql.Contains("DynamicFilterParam_000002") && !parameters.Exists(x => x.ParameterName == "DynamicFilterParam_000002"))
 				parameters.Add(new SQLiteParameter("DynamicFilterParam_000002") { Value = recordStateFilterEnabled ? DBNull.Value : (object)true });
 			if (prefix != null)
-				foreach (var parameter in parameters)
-				{
-					sql = Regex.Replace(sql, "@" + parameter.ParameterName + @"\b", "@" + prefix + parameter.ParameterName);
-					parameter.ParameterName = prefix + parameter.ParameterName;
-				}
+				sql = PrefixParameters(sql, parameters, prefix);
 			return (sql, parameters);
 		}
 
